@@ -1,0 +1,7 @@
+namespace Enterprise.UseCases.Produto.Contratos
+{
+    public record OutrasReferenciasProdutoOutput
+    {
+        public string CodigoDeBarras { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+
+namespace Enterprise.Datasets.Lib
+{
+    [AttributeUsage(AttributeTargets.Property,
+                    AllowMultiple = false)]
+    public class ParametroAttribute : Attribute
+    {
+        public ParametroAttribute()
+        {
+        }
+    }
+}

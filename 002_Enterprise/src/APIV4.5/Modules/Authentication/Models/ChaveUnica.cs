@@ -1,0 +1,7 @@
+namespace Enterprise.Models
+{
+    public class ChaveUnica: BaseTabelaComOidGeradoPeloControlaOid
+    {
+        public string Descricao { get; set; }
+    }
+}

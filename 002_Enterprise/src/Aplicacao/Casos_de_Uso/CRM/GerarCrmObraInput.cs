@@ -1,0 +1,11 @@
+using Newtonsoft.Json;
+
+namespace Enterprise.UseCases.CRM
+{
+    public record GerarCrmObraInput
+    {
+        public int IdObra { get; set; }
+        [JsonIgnore]
+        public int UsuarioOid { get; set; }
+    }
+}

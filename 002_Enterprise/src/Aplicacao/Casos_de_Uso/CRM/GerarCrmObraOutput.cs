@@ -1,0 +1,7 @@
+namespace Enterprise.UseCases.CRM
+{
+    public record GerarCrmObraOutput
+    {
+        public int OidCrmObra { get; set; }
+    }
+}

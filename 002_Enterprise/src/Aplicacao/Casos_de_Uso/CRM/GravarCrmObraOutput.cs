@@ -1,0 +1,7 @@
+namespace Enterprise.UseCases.CRM
+{
+    public record GravarCrmObraOutput
+    {
+        public int OidCrmObra { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Enterprise.UseCases.CupomDesconto.Contratos
+{
+    public record CupomDescontoOutput
+    {
+        public Enterprise.Models.CupomDesconto Cupom { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+using Enterprise.Datasets.LivroFiscal;
+namespace Enterprise.UseCases.CentralDeRelatorios.Filtros.Contratos.Inputs
+{
+    public record FiltrosRelatorioR0022 : FiltrosResumoDeIcms
+    {
+    }
+}

@@ -1,0 +1,7 @@
+using Enterprise.Datasets.Estoque.PosicaoFisicaEstoque;
+namespace Enterprise.UseCases.CentralDeRelatorios.Filtros.Contratos.Inputs
+{
+    public record FiltrosRelatorioR0023 : PosicaoFisicaEstoqueDataSet.FiltrosPosicaoFisicaDeEstoque
+    {
+    }
+}

@@ -1,0 +1,7 @@
+using Enterprise.Datasets.Compras.PedidosCompras;
+namespace Enterprise.UseCases.CentralDeRelatorios.Filtros.Contratos.Inputs
+{
+    public record FiltrosRelatorioR0026 : PedidosComprasDataSet.FiltrosPedidosCompras
+    {
+    }
+}

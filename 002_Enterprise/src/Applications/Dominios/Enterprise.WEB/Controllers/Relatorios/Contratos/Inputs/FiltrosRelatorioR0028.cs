@@ -1,0 +1,7 @@
+using Enterprise.Datasets.Venda.PedidosDeVenda;
+namespace Enterprise.UseCases.CentralDeRelatorios.Filtros.Contratos.Inputs
+{
+    public record FiltrosRelatorioR0028 : FiltrosPedidosDeVenda
+    {
+    }
+}

@@ -1,0 +1,22 @@
+namespace Enterprise.UseCases.MuWhatsapp;
+
+public class MapearStatusSessao
+{
+    public string _(string statusApi, bool sessaoAtiva, bool possuiToken)
+    {
+        return sessaoAtiva && possuiToken ? statusApi switch
+        {
+            "CLOSED" => "DESCONECTADO",
+            "QRCODE" => "AGUARDANDO_LEITURA_QRCODE",
+            "CONNECTED" => "CONFIGURADO",
+            null => "ERRO",
+            "" => "ERRO",
+            _ => "DESCONHECIDO",
+        }
+        :
+        !sessaoAtiva && !possuiToken ? "DESCONFIGURADO"
+        :
+        !sessaoAtiva && possuiToken ? "DESCONECTADO"
+        : "ERRO";
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Enterprise.UseCases.Recebimento
+{
+    public record GravarDocumentoRecebidoOutput
+    {
+        public List<GravarDocumentoRecebidoOutputCartaoSemTef> CartaoSemTef { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using Enterprise.Models;
+using Enterprise.Utils;
+using Microsoft.EntityFrameworkCore;
+
+namespace Enterprise.UseCases.TipoDocumento
+{
+  public record ObterTiposDocumentosAPrazoOutput
+  {
+    public List<TipoDeDocumentoItem> TiposDocumentos { get; set; }
+  }
+}

@@ -1,0 +1,8 @@
+namespace Enterprise.UseCases.Seguranca.Contratos
+{
+    public record TokenIntegracaoPlugBoletoInput
+    {
+        public string? ApiKey { get; set; }
+        public int OidPessoaBancaria { get; set; }
+    }
+}

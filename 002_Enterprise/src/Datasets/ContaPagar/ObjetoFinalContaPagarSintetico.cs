@@ -1,0 +1,42 @@
+using System;
+
+namespace Enterprise.Datasets.ContaPagar
+{
+    public record ObjetoFinalContaPagarSintetico
+    {
+        public string NumeroDocumento { get; set; }
+        public string Descricao { get; set; }
+        public string Fornecedor { get; set; }
+        public string Filial { get; set; }
+        public string CodigoFilial { get; set; }
+        public string LocalPortador { get; set; }
+        public string TpO { get; set; }
+        public string DocDeOrigem { get; set; }
+        public DateTime? Chegada { get; set; }
+        public DateTime Vencimento { get; set; }
+        public DateTime? Programacao { get; set; }
+        public decimal ValorNominal { get; set; }
+        public decimal ValorCreditos { get; set; }
+        public decimal ValorAPagar { get; set; }
+        public int DiasAtraso { get; set; }
+        public string Situacao { get; set; }
+        public string TipoDeDocumento { get; set; }
+        public decimal ValorEncargos { get; set; }
+        public decimal ValorDescontos { get; set; }
+        public DateTime? DataAgendamento { get; set; }
+        public decimal ValorEmAberto { get; set; }
+        public decimal ValorAPagarEmAberto { get; set; }
+        public decimal ValorAVencer { get; set; }
+        public decimal ValorVencido { get; set; }
+        public decimal ValorPago { get; set; }
+        public string NomeContaContabil1 { get; set; }
+        public string NomeContaContabil2 { get; set; }
+		public string Grupo1 { get; set; }
+		public string Grupo2 { get; set; }
+		internal int Oid { get; set; }
+        internal int OidSituacao { get; set; }
+        internal int CodigoSituacaoPrevisao { get; set; }
+        internal int OidFilial { get; set; }
+        internal int OidTipo { get; set; }
+    }
+}

@@ -1,0 +1,72 @@
+using Dev.Components.Classes;
+using Dev.Components.Encrypt;
+using Enterprise.Domain.Cadastro;
+using Enterprise.Domain.Estoque;
+using Enterprise.Domain.Fiscal;
+using Enterprise.Domain.RegistroEntrada;
+using Enterprise.Domain.TelaContadores;
+using Enterprise.Interface.Datasets.API;
+using Enterprise.Methods.Contadores;
+using Enterprise.Methods.Estoque;
+using Enterprise.Methods.Fiscal;
+using Enterprise.Methods.Dorlenia;
+using GrupoFornecedores;
+using GrupoProduto.API;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Org.BouncyCastle.Asn1.X509;
+using Telas.OperacoesInternas.Model;
+
+namespace Enterprise.Datasets.Estoque
+{
+    public record ObjetoFinalRegistroInventario
+    {
+        public string ProdutoST { get; set; }
+
+        public string TipoLinha { get; set; }
+
+        public decimal Aliquota { get; set; }
+
+        public string ClasseProduto { get; set; }
+
+        public string NomeClasse { get; set; }
+
+        public string ClassificacaoFiscal { get; set; }
+
+        public string CodigoProduto { get; set; }
+
+        public string Discriminacao { get; set; }
+
+        public string Unidade { get; set; }
+
+        public decimal? Quantidade => SaldoCusto - SaldoCustoDeposito;
+
+        public decimal? PrecoUnitario { get; set; } = null;
+
+        public decimal? PrecoTotal { get; set; } = null;
+
+        public string TipoClasse { get; set; }
+
+        /* COLUNAS AUXILIARES */
+        internal decimal SaldoCusto { get; set; }
+
+        internal decimal SaldoCustoDeposito { get; set; }
+
+        internal decimal CustoMedio { get; set; }
+
+        internal decimal IcmsMedio { get; set; }
+
+        internal string CodPro { get; set; }
+
+        internal string CodInterno { get; set; }
+
+        internal string ClasProd { get; set; }
+
+        internal string CF { get; set; }
+
+        internal string ClasFiscal { get; set; }
+
+        internal string DigitoVerificador { get; set; }
+
+        internal string CodigoNcm { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Enterprise.Models
+{
+    public class ParametroGeral
+    {
+        public int? NumeroOrdem { get; set; }
+    }
+}

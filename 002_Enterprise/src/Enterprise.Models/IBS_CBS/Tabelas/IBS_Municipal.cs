@@ -1,0 +1,21 @@
+#region Usings
+using Enterprise.Attributes;
+using Enterprise.Models.Interfaces;
+using System;
+
+#endregion
+
+namespace Enterprise.Models
+{
+    public class IBS_Municipal : BaseTabela
+    {
+        public int Id { get; set; }
+        public int MunicipioOid { get; set; }
+        public decimal PercentualIBS { get; set; }
+        public decimal PercentualVariacaoAliqReferencia { get; set; }  
+        public DateTime? DataInicioVigencia { get; set; }
+        public DateTime? DataFimVigencia { get; set; }
+        public DateTime? AtualizadoEm { get; set; }
+        public int? AtualizadoPor { get; set; }
+    }
+}

@@ -1,0 +1,28 @@
+#region Usings
+using Enterprise.Attributes;
+using GalraRo.Core;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+using Enterprise.UseCases;
+using Enterprise.Models.Classes;
+
+#endregion
+
+namespace Enterprise.Models
+{
+    /* TABELAS LEGADO
+     *  itemExterno     
+     */
+    public class ItemExterno : Item
+    {
+        public byte[] Dado { get; set; }
+        public string DadoTexto { get; set; }
+        public int RTipo { get; set; }
+        public Anexo Anexo { get; set; }
+
+        protected override void DefinirClasseOid()
+        {
+            ClasseOid = (int)ItemTipo.ItemExterno;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Enterprise
+{
+	public enum ConferenciaFinalizada
+	{
+		EmAberto,
+		Finalizada,
+		Confirmada
+	}
+}

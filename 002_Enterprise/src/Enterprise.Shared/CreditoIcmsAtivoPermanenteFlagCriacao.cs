@@ -1,0 +1,8 @@
+namespace Enterprise
+{
+	public enum CreditoIcmsAtivoPermanenteFlagCriacao
+	{
+		Manual = 0,
+		Automatico = 1
+	}
+}

@@ -1,0 +1,12 @@
+namespace Enterprise
+{
+    public enum EstadoObjeto
+    {
+        Buscado,
+        RecemCriado,
+        Alterado,
+        Excluido,
+        EmCriacao,
+        Morto
+    }
+}

@@ -1,0 +1,9 @@
+namespace Enterprise
+{
+    public enum FlagCriacaoNotaFiscal
+    {
+        CriadoNoTrade = 0,
+        CriadoNoMasterEn = 1,
+        CriadoNoMasterEnViaImportacaoXml = 2,
+    }
+}

@@ -1,0 +1,9 @@
+namespace Enterprise
+{
+	public enum IndiceSituacaoCrediario
+	{
+		Bloqueio = 0,
+		MaiorAtraso = 1,
+		LimiteCredito = 2
+	}
+}

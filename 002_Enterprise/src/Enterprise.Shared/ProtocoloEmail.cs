@@ -1,0 +1,9 @@
+namespace Enterprise
+{
+	public enum ProtocoloEmail
+	{
+		NaoDefinido = 0,
+		SSL = 38082,
+		TLS = 38083
+	}
+}

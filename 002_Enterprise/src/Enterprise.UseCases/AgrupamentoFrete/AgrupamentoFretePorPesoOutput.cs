@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Enterprise.UseCases.AgrupamentoFrete
+{
+    public record AgrupamentoFretePorPesoOutput
+    {
+        public List<AgrupamentoFretePorPesoOutputItem> DadosAgrupamento { get; set; }
+    }
+}

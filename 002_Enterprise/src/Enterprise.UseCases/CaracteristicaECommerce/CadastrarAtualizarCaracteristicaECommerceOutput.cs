@@ -1,0 +1,5 @@
+namespace Enterprise.UseCases.CaracteristicaECommerce;
+public record CadastrarAtualizarCaracteristicaECommerceOutput
+{
+    public CaracteristicaECommerceProdutoOutput CaracteristicaECommerce { get; set; }
+}

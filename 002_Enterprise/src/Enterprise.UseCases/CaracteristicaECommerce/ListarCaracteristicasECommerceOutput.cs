@@ -1,0 +1,6 @@
+namespace Enterprise.UseCases.CaracteristicaECommerce;
+
+public class ListarCaracteristicasECommerceOutput
+{
+    public List<CaracteristicaECommerceOutput> CaracteristicasECommerce;
+}

@@ -1,0 +1,36 @@
+using Enterprise.Models;
+using Enterprise.UseCases.ETL.Contratos;
+using System.Collections.Immutable;
+using System.Linq;
+
+namespace Enterprise.UseCases.ETL.Conversores
+{
+    public static class ConversorPessoaETLOutput
+    {
+        public static PessoaETLOutput ConverterObjetoPessoaEmPessoaOutput(Pessoa cliente)
+        {
+            #region PessoaETLOutput
+            var contratoCliente = new PessoaETLOutput();
+
+            contratoCliente.Oid = cliente.Oid;
+            contratoCliente.Codigo = cliente.Codigo;
+            contratoCliente.Nome = cliente.Nome;
+            contratoCliente.RazaoSocial = cliente.RazaoSocial;
+            contratoCliente.CpfCnpj = cliente.Identificador;
+            contratoCliente.InscricaoEstadual = cliente.Aditivos?.Where(x => x.DadoAdicionalOid == (cliente.ClasseOid == 46 ? Enterprise.Oids.Oid.DadoAdicional.PessoaJuridica.INSCRICAO_ESTADUAL : Enterprise.Oids.Oid.DadoAdicional.PessoaFisica.INSCRICAO_ESTADUAL)).FirstOrDefault()?.ValorTexto;
+            contratoCliente.InscricaoSuframa = cliente.ClasseOid == 46 ? cliente.Aditivos?.Where(x => x.DadoAdicionalOid == Enterprise.Oids.Oid.DadoAdicional.PessoaJuridica.INSCRICAO_SUFRAMA).FirstOrDefault()?.ValorTexto : null;
+            contratoCliente.Contribuinte =  (cliente.Aditivos?.Where(x => x.DadoAdicionalOid == Enterprise.Oids.Oid.DadoAdicional.PessoaFisicaJuridica.CONTRIBUINTE).FirstOrDefault()?.ValorTexto ?? "N") == "S";
+            contratoCliente.DataNascimento = cliente.Aditivos?.Where(a => a.DadoAdicionalOid == Enterprise.Oids.Oid.DadoAdicional.PessoaFisicaJuridica.DATA_NASCIMENTO).FirstOrDefault()?.ValorDataHora;
+            contratoCliente.Telefone = cliente.Comunicacoes?.Where(c => c.CategoriaOid == 1071).FirstOrDefault()?.Valor;
+            contratoCliente.Celular = cliente.Comunicacoes?.Where(c => c.CategoriaOid == 1075).FirstOrDefault()?.Valor;
+            contratoCliente.Email = cliente.Comunicacoes?.Where(c => c.CategoriaOid == 1073).FirstOrDefault()?.Valor;
+            contratoCliente.Enderecos = cliente.Enderecos != null ? ImmutableList.ToImmutableList(
+                                            cliente.Enderecos.ToList().Select(e => ConversorEnderecoETLOutput.ConverterObjetoEnderecoEmEnderecoOutput(e))) : null;
+            contratoCliente.Classificacoes = cliente.Classificacoes?
+                .Select(c => c.CategoriaOid).ToList();
+            #endregion
+
+            return contratoCliente;
+        }
+    }
+}

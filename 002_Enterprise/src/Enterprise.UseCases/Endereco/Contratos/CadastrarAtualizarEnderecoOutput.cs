@@ -1,0 +1,9 @@
+using Enterprise.Models;
+
+namespace Enterprise.UseCases.Endereco
+{
+    public record CadastrarAtualizarEnderecoOutput
+    {
+        public Models.Endereco? Endereco { get; set; }
+    }
+}

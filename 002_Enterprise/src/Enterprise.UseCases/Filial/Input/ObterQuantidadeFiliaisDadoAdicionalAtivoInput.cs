@@ -1,0 +1,6 @@
+namespace Enterprise.UseCases.Filial;
+
+public record ObterQuantidadeFiliaisDadoAdicionalAtivoInput
+{
+    public int ItemOid { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace Enterprise.UseCases.Filial;
+
+public record QuantidadeFiliaisDadoAdicionalOutPut
+{
+    public int Quantidade { get; set; }
+}

@@ -1,0 +1,12 @@
+using Enterprise.Models;
+using Enterprise.UseCases.Common;
+using Newtonsoft.Json;
+
+namespace Enterprise.UseCases.Filial
+{
+    public record OutrosDadosFilialOutput
+    {
+        public EnderecoFilialOutput? Endereco { get; set; }
+        public List<string>? Telefones { get; set; }
+    }
+}

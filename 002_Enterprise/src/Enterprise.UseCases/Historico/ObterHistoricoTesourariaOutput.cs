@@ -1,0 +1,8 @@
+namespace Enterprise.UseCases.Historico;
+
+public record ObterHistoricoTesourariaOutput
+{
+    public int HistoricoOid { get; set; }
+
+    public string Historico { get; set; }
+}

@@ -1,0 +1,30 @@
+namespace Enterprise.UseCases.Mensageria.EventoMensageria;
+
+public class ListarEventosMensageriaOutput
+{
+    public int Id { get; set; }
+
+    public string NomeInterno { get; set; } = null!;
+
+    public string Nome { get; set; } = null!;
+
+    public bool EnviarEmail { get; set; }
+
+    public bool EnviarWhatsapp { get; set; }
+
+    public bool Interno { get; set; }
+
+    public bool Ativo { get; set; }
+
+    public TimeSpan? HoraSilencioInicio { get; set; }
+
+    public TimeSpan? HoraSilencioFim { get; set; }
+
+    public int MaximoTentativas { get; set; }
+
+    public int OidUsuario { get; set; }
+
+    public DateTime CriadoEm { get; set; }
+
+    public DateTime AtualizadoEm { get; set; }
+}

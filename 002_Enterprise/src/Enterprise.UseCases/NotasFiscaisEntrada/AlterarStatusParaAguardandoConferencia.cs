@@ -1,0 +1,132 @@
+using Enterprise.DB;
+using Enterprise.DB.TransactionContext;
+using Enterprise.Models;
+using Enterprise.Utils;
+using Enterprise.Utils.Constantes;
+using Enterprise.Validacoes;
+
+namespace Enterprise.UseCases.NotasFiscaisEntrada;
+
+public class AlterarStatusParaAguardandoConferencia
+{
+    public ResultadoOperacao<bool> Executar(int numeroOrdem, EnterpriseDBContext dbContext, ITransactionContext transactionContext, int oidUsuario)
+    {
+        try
+        {
+            transactionContext.BeginTransaction(dbContext);
+
+            var resultadoValidacao = _ExecutarValidacoes(numeroOrdem, dbContext);
+            var resultado = resultadoValidacao.DadosValidos
+                ? _SalvarNoBanco(numeroOrdem, dbContext, oidUsuario)
+                : new ResultadoOperacao<bool>
+                {
+                    Resultado = false,
+                    Status = StatusOperacao.ERRO,
+                    Erro = new ErroSistema
+                    {
+                        CodigoErro = "E000A",
+                        Mensagem = new UseCases.Erros.ObterMensagemErro().Executar("E000A", new Dictionary<string, string>()
+                        {
+                            {"%mensagem", resultadoValidacao.Mensagem}
+                        })
+                    }
+                };
+
+            transactionContext.Commit();
+            return resultado;
+        }
+        catch (Exception e)
+        {
+            transactionContext.Rollback();
+            return ObterResultadoOperacaoParaExcecao<bool>.Obter(e);
+        }
+    }
+
+    /// <summary>
+    /// Validações da entrada de dados
+    /// </summary>
+    public ResultadoValidacao<bool> _ExecutarValidacoes(int numeroOrdem, EnterpriseDBContext dbContext)
+    {
+        return new PipelineValidacoes<bool>(_:false)
+            .Adicionar(
+                _ => numeroOrdem > 0,
+                _ => "Número Ordem deve ser maior que 0"
+            )
+            .Adicionar(
+                _ => dbContext.NotasFiscaisEntradas.Where(x => x.NumeroOrdem == numeroOrdem).SingleOrDefault() is not null,
+                _ => "Nota fiscal não encontrada."
+            )
+            .Adicionar(
+                _ => _ObterUltimoLogNotaEntrada((numeroOrdem,dbContext))?.SituacaoNota == SituacaoConferenciaNotaFiscal.ENVIO_PARA_COLETOR,
+                _ => "Nota fiscal não está em uso no coletor  (Situação = A). Status não pode ser alterado."
+            )
+            .Executar();
+    }
+
+    private void _GravarLogOperacaoEntradaESaida(int numeroOrdem, EnterpriseDBContext dbContext, int? oidUsuario)
+    {
+        var logNotaEntrada = _ObterUltimoLogNotaEntrada((numeroOrdem, dbContext));
+
+        var logOperacaoEntradaSaida = new LogOperacaoEntradaSaida
+        {
+            DataHora = new ObterDataHoraBD().Executar(dbContext),
+            EstNota = logNotaEntrada.EstNota,
+            FilialAdicional = logNotaEntrada.FilialAdicional,
+            FilialAtualizada = logNotaEntrada.FilialAtualizada,
+            FilialNotaFiscal = logNotaEntrada.FilialNotaFiscal,
+            NumeroOrdem = logNotaEntrada.NumeroOrdem,
+            TipoNotaFiscal = logNotaEntrada.TipoNotaFiscal,
+            OidUsuario = oidUsuario,
+            SituacaoNota = Enterprise.Utils.Constantes.SituacaoConferenciaNotaFiscal.AGUARDANDO_CONFERENCIA_MERCADORIA
+        };
+
+        dbContext.Add(logOperacaoEntradaSaida);
+        dbContext.SaveChanges();
+    }
+
+    private void _GravarLogOperacao(int numeroOrdem, EnterpriseDBContext dbContext, int oidUsuario)
+    {
+        var notaFiscalEntrada = dbContext.NotasFiscaisEntradas.Where(x => x.NumeroOrdem == numeroOrdem).FirstOrDefault();
+
+        LogOperacao logOperacao = new()
+        {
+            Oid = new GerarOid().Executar<LogOperacao>(dbContext),
+            Data = new ObterDataHoraBD().Executar(dbContext),
+            NumeroOrdem = notaFiscalEntrada.NumeroOrdem,
+            Arquivo = "NFENTRACAD",
+            UsuarioOid = oidUsuario,
+            CodigoOperacao = "A",
+            Opcao = "APP conferência - API Rest Legado/[AlterarStatusParaAgConferencia]",
+            CodigoFilial = notaFiscalEntrada.CodigoFilial,
+            NumeroDocumento = notaFiscalEntrada.NumeroNota,
+            Referencia = "APP Conferência -  Situação de conferência alterado de A (envio para o coletor) para 1 (ag conferência)",
+            ClienteOid = 7,
+            CodigoProduto = "",
+            Sistema = "API",
+            HistoricoAlteracao = ""
+        };
+
+        dbContext.Add(logOperacao);
+        dbContext.SaveChanges();
+    }
+    public ResultadoOperacao<bool> _SalvarNoBanco(int numeroOrdem, EnterpriseDBContext dbContext, int oidUsuario)
+    {
+        _GravarLogOperacaoEntradaESaida(numeroOrdem, dbContext, oidUsuario);
+        _GravarLogOperacao(numeroOrdem, dbContext, oidUsuario);
+        return new ResultadoOperacao<bool>
+        {
+            Resultado = true,
+            Erro = null,
+            Status = StatusOperacao.SUCESSO
+        };
+    }
+
+    private Func<(int numeroOrdem, EnterpriseDBContext dbContext), LogOperacaoEntradaSaida>
+        _ObterUltimoLogNotaEntrada = new MemoizeOneArgument<(int numeroOrdem, EnterpriseDBContext dbContext), LogOperacaoEntradaSaida>(
+            input => input.dbContext.LogsOperacaoEntradaSaida
+                .Where(x => x.NumeroOrdem == input.numeroOrdem && x.TipoNotaFiscal == "E")
+                .OrderByDescending(x => x.DataHora)
+                .ThenByDescending(x => x.NumeroOperacao)
+                .FirstOrDefault()
+        ).Memoize();
+}

@@ -1,0 +1,6 @@
+namespace Enterprise.UseCases.Obra;
+public record FaseObraObra
+{
+    public int idFase { get; set; }
+    public string dataReferencia { get; set; }
+}

@@ -1,0 +1,7 @@
+namespace Enterprise.UseCases.ProcessamentoNeoCredit;
+
+public record StatusProcessamentoNeocredit
+{
+    public TipoAprovacao TipoAprovacao { get; set; }
+    public bool SucessoAprovacao { get; set; }
+}

@@ -1,0 +1,22 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace Enterprise.UseCases.TaxaseImpostos;
+
+public record SalvarIBS_MunicipalInput
+{
+    public int? Id { get; set; }
+
+    public int MunicipioOid { get; set; }
+
+    public decimal PercentualIBS { get; set; }
+
+    public decimal PercentualVariacaoAliqReferencia { get; set; }
+
+    public DateTime DataInicioVigencia { get; set; }
+
+    public DateTime DataFimVigencia { get; set; }
+
+    public DateTime? AtualizadoEm { get; set; }
+
+    public int? AtualizadoPor { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace Enterprise.UseCases.Tributacao
+{
+    public record SalvarDadosNotaTributosOutput : CamposDadosNotaTributos
+    {
+    }
+}

@@ -1,0 +1,66 @@
+using Enterprise.DB;
+using Enterprise.DB.TransactionContext;
+using Enterprise.Email.Parametros;
+using Enterprise.UseCases;
+using Enterprise.UseCases.Contabilidade;
+using Enterprise.UseCases.PessoaFisica.Contratos;
+using Enterprise.UseCases.Seguranca;
+using Enterprise.UseCases.Usuario;
+using Enterprise.UseCases.Ws.RealJus.Contratos;
+using Enterprise.Web.Aplicativo;
+using Enterprise.Web.Dto;
+using Enterprise.Web.Model;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.SignalR;
+using Microsoft.EntityFrameworkCore;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+
+namespace Enterprise.Web.Controllers
+{
+
+    [Route("api/[controller]")]
+    public class PlanosDeContasController : ControllerBase
+    {
+
+        private readonly ITransactionContext transactionContext;
+        private readonly EnterpriseDBContext dbContext;
+        
+
+        public PlanosDeContasController(EnterpriseDBContext dbContext, ITransactionContext transactionContext)
+        {
+            this.transactionContext = transactionContext;
+            this.dbContext = dbContext;
+        }
+
+        [HttpGet("listar")]
+        public async Task<IActionResult> Listar(ListarPlanosDeContasInput filtros,
+                                                                            [FromServices] UsuarioLogado usuario)
+        {
+
+            var task = new Task<IActionResult>(() =>
+            {
+
+                var resultado = new ListarPlanosDeContas(new AutorizacaoUsuarioServices(usuario))
+                                                            .Executar(filtros, dbContext);
+
+                if (resultado.Status != ResultadoOperacao.StatusOperacao.Sucesso)
+                    return BadRequest(resultado.Erro);
+
+
+                return Ok(resultado.Resultado);
+
+            });
+
+            task.Start();
+            await task;
+
+            return task.Result;
+
+
+        }
+
+    }
+}

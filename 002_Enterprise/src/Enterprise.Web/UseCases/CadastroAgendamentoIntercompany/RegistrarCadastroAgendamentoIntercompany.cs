@@ -1,0 +1,59 @@
+using Confluent.Kafka;
+using Enterprise.Logging;
+using Enterprise.Utils;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
+using System;
+using System.Threading.Tasks;
+
+namespace Enterprise.UseCases.Mensageria
+{
+    public class RegistrarCadastroAgendamentoIntercompany : IRegistrarCadastroAgendamentoIntercompany
+    {
+        private Log log = new Log("RegistrarCadastroAgendamentoIntercompany");
+
+        public async Task<ResultadoOperacao<bool>> Registrar(EventoCadastroAgendamentoIntercompanyInput dados)
+        {
+            try
+            {
+                #region Alternativa
+
+                var producerConfig = new ProducerConfig
+                {
+                    BootstrapServers = ObterEnderecoMicroKafka._(),
+                    MessageMaxBytes = 31457280                    
+                };
+
+
+                var TOPICO = "AgendamentoInterCompany";
+                // Criar produtor
+                using (var producer = new ProducerBuilder<Null, string>(producerConfig).Build())
+                {
+                    // Montar a mensagem que será enviado para o NC
+                    var mensagem = new Message<Null, string>
+                    {
+                        Value = JsonConvert.SerializeObject(dados, new JsonSerializerSettings
+                        {
+                            ContractResolver = new CamelCasePropertyNamesContractResolver()
+                        }) 
+                    };
+
+                    // Finalmente enviar para o NC
+                    await producer.ProduceAsync(TOPICO, mensagem);
+                }
+
+                #endregion
+            
+                return new ResultadoOperacao<bool>()
+                {
+                    Resultado = true,
+                    Status = StatusOperacao.SUCESSO
+                };
+            }
+            catch (Exception e)
+            {
+                return ObterResultadoOperacaoParaExcecao<bool>.Obter(e);
+            }
+        }
+    }
+}

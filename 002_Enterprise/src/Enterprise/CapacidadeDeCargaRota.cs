@@ -1,0 +1,8 @@
+namespace Enterprise.Models
+{
+    public class CapacidadeDeCargaRota
+    {
+        public int CapacidadeDeCarga { get; set; }
+        public string CodigoRota { get; set; }        
+    }
+}

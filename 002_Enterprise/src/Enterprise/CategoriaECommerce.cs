@@ -1,0 +1,13 @@
+namespace Enterprise.Models
+{
+    public class CategoriaECommerce:BaseTabela
+    {
+        public int Id { get; set; }
+        public int PlataformaECommerceOid { get; set; }
+        public int Codigo { get; set; }
+        public string Nome { get; set; }
+        public int CategoriaECommercePaiId { get; set; }
+        public int? CodigoCatalogo { get; set; }
+        public CategoriaECommerce CategoriaECommercePai { get; set; }
+    }
+}

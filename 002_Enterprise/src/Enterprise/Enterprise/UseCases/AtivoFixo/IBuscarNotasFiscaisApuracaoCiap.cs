@@ -1,0 +1,11 @@
+using Enterprise.DB.Enumeradores;
+
+#nullable disable
+
+namespace Enterprise.UseCases.AtivoFixo
+{
+	public interface IBuscarNotasFiscaisApuracaoCiap
+	{
+		ResultadoOperacao<BuscarNotasFiscaisApuracaoCiap.Output> Executar(BuscarNotasFiscaisApuracaoCiap.Input input, EnterpriseDBContext dbContext, IObterQueryNotasFiscaisApuracaoCiap obterQueryNotasFiscaisApuracaoCiap);
+	}
+}

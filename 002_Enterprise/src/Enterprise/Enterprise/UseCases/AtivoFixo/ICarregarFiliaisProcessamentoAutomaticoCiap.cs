@@ -1,0 +1,9 @@
+using Enterprise.DB.Enumeradores;
+
+namespace Enterprise.UseCases.AtivoFixo
+{
+	public interface ICarregarFiliaisProcessamentoAutomaticoCiap
+	{
+		ResultadoOperacao<CarregarFiliaisProcessamentoAutomaticoCiap.Output> Executar(CarregarFiliaisProcessamentoAutomaticoCiap.Input input, EnterpriseDBContext dbContext);
+	}
+}

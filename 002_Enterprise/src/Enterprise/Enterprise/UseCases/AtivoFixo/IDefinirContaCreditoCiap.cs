@@ -1,0 +1,9 @@
+using Enterprise.DB.Enumeradores;
+
+namespace Enterprise.UseCases.AtivoFixo
+{
+	public interface IDefinirContaCreditoCiap
+	{
+		ResultadoOperacao<DefinirContaCreditoCiap.Output> Executar(DefinirContaCreditoCiap.Input input, EnterpriseDBContext dbContext);
+	}
+}

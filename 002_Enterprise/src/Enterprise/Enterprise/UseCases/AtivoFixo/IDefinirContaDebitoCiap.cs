@@ -1,0 +1,11 @@
+using Enterprise.DB.Enumeradores;
+
+#nullable disable
+
+namespace Enterprise.UseCases.AtivoFixo
+{
+	public interface IDefinirContaDebitoCiap
+	{
+		ResultadoOperacao<DefinirContaDebitoCiap.Output> Executar(DefinirContaDebitoCiap.Input input, EnterpriseDBContext dbContext);
+	}
+}

@@ -1,0 +1,11 @@
+using Enterprise.DB.Enumeradores;
+
+#nullable disable
+
+namespace Enterprise.UseCases.AtivoFixo
+{
+	public interface IDefinirContaPlanoContaContabil
+	{
+		ResultadoOperacao<DefinirContaPlanoContaContabil.Output> Executar(DefinirContaPlanoContaContabil.Input input, EnterpriseDBContext dbContext);
+	}
+}

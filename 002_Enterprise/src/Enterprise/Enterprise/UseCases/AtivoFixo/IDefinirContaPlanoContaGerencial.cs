@@ -1,0 +1,11 @@
+using Enterprise.DB.Enumeradores;
+
+#nullable disable
+
+namespace Enterprise.UseCases.AtivoFixo
+{
+	public interface IDefinirContaPlanoContaGerencial
+	{
+		ResultadoOperacao<DefinirContaPlanoContaGerencial.Output> Executar(DefinirContaPlanoContaGerencial.Input input, EnterpriseDBContext dbContext);
+	}
+}

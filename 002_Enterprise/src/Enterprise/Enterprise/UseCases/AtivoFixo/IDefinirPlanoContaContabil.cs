@@ -1,0 +1,11 @@
+using Enterprise.DB.Enumeradores;
+
+#nullable disable
+
+namespace Enterprise.UseCases.AtivoFixo
+{
+	public interface IDefinirPlanoContaContabil
+	{
+		ResultadoOperacao<DefinirPlanoContaContabil.Output> Executar(DefinirPlanoContaContabil.Input input, EnterpriseDBContext dbContext);
+	}
+}

@@ -1,0 +1,11 @@
+using Enterprise.DB.Enumeradores;
+
+#nullable disable
+
+namespace Enterprise.UseCases.AtivoFixo
+{
+	public interface IDefinirPlanoContaGerencial
+	{
+		ResultadoOperacao<DefinirPlanoContaGerencial.Output> Executar(DefinirPlanoContaGerencial.Input input, EnterpriseDBContext dbContext);
+	}
+}

@@ -1,0 +1,9 @@
+using Enterprise.DB.Enumeradores;
+
+namespace Enterprise.UseCases.AtivoFixo
+{
+	public interface IObterHistoricoCiap
+	{
+		ResultadoOperacao<ObterHistoricoCiap.Output> Executar(ObterHistoricoCiap.Input input, EnterpriseDBContext dbContext);
+	}
+}

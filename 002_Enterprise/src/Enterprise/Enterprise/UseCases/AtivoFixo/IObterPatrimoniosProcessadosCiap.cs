@@ -1,0 +1,9 @@
+using Enterprise.DB.Enumeradores;
+
+namespace Enterprise.UseCases.AtivoFixo
+{
+	public interface IObterPatrimoniosProcessadosCiap
+	{
+		ResultadoOperacao<ObterPatrimoniosProcessadosCiap.Output> Executar(ObterPatrimoniosProcessadosCiap.Input input, EnterpriseDBContext dbContext);
+	}
+}

@@ -1,0 +1,11 @@
+using Enterprise.DB.Enumeradores;
+
+namespace Enterprise.UseCases.AtivoFixo
+{
+	public interface IValidarExclusaoNotaFiscalEntrada
+	{
+		ResultadoOperacao<ValidarExclusaoNotaFiscalEntrada.Output> Executar(ValidarExclusaoNotaFiscalEntrada.Input input,
+																		    EnterpriseDBContext dbContext,
+																		    IObterPatrimoniosCadastradosNotaFiscal obterPatrimoniosCadastradosNotaFiscal);
+	}
+}

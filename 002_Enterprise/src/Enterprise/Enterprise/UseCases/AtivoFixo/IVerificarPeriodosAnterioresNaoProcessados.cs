@@ -1,0 +1,10 @@
+using Enterprise.DB.Enumeradores;
+
+namespace Enterprise.UseCases.AtivoFixo
+{
+    public interface IVerificarPeriodosAnterioresNaoProcessados
+    {
+        ResultadoOperacao<VerificarPeriodosAnterioresNaoProcessados.Output> Executar(VerificarPeriodosAnterioresNaoProcessados.Input input,
+                                                                                             EnterpriseDBContext dbContext);
+    }
+}

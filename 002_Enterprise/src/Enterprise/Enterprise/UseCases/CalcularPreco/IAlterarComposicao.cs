@@ -1,0 +1,10 @@
+using Enterprise.DB.Enumeradores;
+
+namespace Enterprise.UseCases.CalcularPreco
+{
+    public interface IAlterarComposicao
+    {
+        ResultadoOperacao<AlterarComposicaoOutput> Executar(AlterarComposicaoInput dados,
+                                                            EnterpriseDBContext dbContext);
+    }
+}

@@ -1,0 +1,10 @@
+using Enterprise.DB.Enumeradores;
+
+namespace Enterprise.UseCases.CalcularPreco
+{
+    public interface IAtualizarPesquisa
+    {
+        ResultadoOperacao<AtualizarPesquisaOutput> Executar(AtualizarPesquisaInput dados,
+                                                            EnterpriseDBContext dbContext);
+    }
+}

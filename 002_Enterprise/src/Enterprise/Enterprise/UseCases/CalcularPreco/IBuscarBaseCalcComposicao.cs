@@ -1,0 +1,10 @@
+using Enterprise.DB.Enumeradores;
+
+namespace Enterprise.UseCases.CalcularPreco
+{
+    public interface IBuscarBaseCalcComposicao
+    {
+        ResultadoOperacao<BuscarBaseCalcComposicaoOutput> Executar(BuscarBaseCalcComposicaoInput dados,
+                                                            EnterpriseDBContext dbContext);
+    }
+}

@@ -1,0 +1,12 @@
+using Enterprise.DB.Enumeradores;
+
+#nullable disable
+
+namespace Enterprise.UseCases.CalcularPreco
+{
+	public interface IBuscarPercentualComposicaoValor
+	{
+		ResultadoOperacao<BuscarPercentualComposicaoValorOutput> Executar(BuscarPercentualComposicaoValorInput dados,
+											EnterpriseDBContext dbContext);
+	}
+}

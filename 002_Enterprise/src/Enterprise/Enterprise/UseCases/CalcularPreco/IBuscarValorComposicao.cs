@@ -1,0 +1,10 @@
+using Enterprise.DB.Enumeradores;
+
+namespace Enterprise.UseCases.CalcularPreco
+{
+	public interface IBuscarValorComposicao
+	{
+		ResultadoOperacao<BuscarValorComposicaoOutput> Executar(BuscarValorComposicaoInput dados,
+											EnterpriseDBContext dbContext);
+	}
+}

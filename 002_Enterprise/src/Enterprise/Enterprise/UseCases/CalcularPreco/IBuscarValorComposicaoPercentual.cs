@@ -1,0 +1,12 @@
+using Enterprise.DB.Enumeradores;
+
+#nullable disable
+
+namespace Enterprise.UseCases.CalcularPreco
+{
+	public interface IBuscarValorComposicaoPercentual
+	{
+		ResultadoOperacao<BuscarValorComposicaoPercentualOutput> Executar(BuscarValorComposicaoPercentualInput dados,
+											EnterpriseDBContext dbContext);
+	}
+}

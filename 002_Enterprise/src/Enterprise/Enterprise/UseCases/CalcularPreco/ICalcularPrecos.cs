@@ -1,0 +1,10 @@
+using Enterprise.DB.Enumeradores;
+
+namespace Enterprise.UseCases.CalcularPreco
+{
+	public interface ICalcularPrecos
+	{
+		ResultadoOperacao<CalcularPrecosOutput> Executar(CalcularPrecosInput dados,
+											 EnterpriseDBContext dbContext);
+	}
+}

@@ -1,0 +1,10 @@
+using Enterprise.DB.Enumeradores;
+
+namespace Enterprise.UseCases.CalcularPreco
+{
+    public interface ICarregarComposicaoPorPesquisa
+    {
+        ResultadoOperacao<CarregarComposicaoPorPesquisaOutput> Executar(CarregarComposicaoPorPesquisaInput dados,
+                                                            EnterpriseDBContext dbContext);
+    }
+}

@@ -1,0 +1,10 @@
+using Enterprise.DB.Enumeradores;
+
+namespace Enterprise.UseCases.CalcularPreco
+{
+    public interface IExcluirComposicao
+    {
+        ResultadoOperacao<ExcluirComposicaoOutput> Executar(ExcluirComposicaoInput dados,
+                                                            EnterpriseDBContext dbContext);
+    }
+}

@@ -1,0 +1,10 @@
+using Enterprise.DB.Enumeradores;
+
+namespace Enterprise.UseCases.CalcularPreco
+{
+    public interface IExisteComposicao
+    {
+        ResultadoOperacao<ExisteComposicaoOutput> Executar(ExisteComposicaoInput dados,
+                                                            EnterpriseDBContext dbContext);
+    }
+}

@@ -1,0 +1,10 @@
+using Enterprise.DB.Enumeradores;
+
+namespace Enterprise.UseCases.CalcularPreco
+{
+    public interface IInserirComposicao
+    {
+        ResultadoOperacao<InserirComposicaoOutput> Executar(InserirComposicaoInput dados,
+                                                            EnterpriseDBContext dbContext);
+    }
+}

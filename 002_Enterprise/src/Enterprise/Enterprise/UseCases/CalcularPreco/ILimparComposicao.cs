@@ -1,0 +1,10 @@
+using Enterprise.DB.Enumeradores;
+
+namespace Enterprise.UseCases.CalcularPreco
+{
+    public interface ILimparComposicao
+    {
+        ResultadoOperacao<LimparComposicaoOutput> Executar(LimparComposicaoInput dados,
+                                                            EnterpriseDBContext dbContext);
+    }
+}

@@ -1,0 +1,10 @@
+using Enterprise.DB.Enumeradores;
+
+namespace Enterprise.UseCases.CalcularPreco
+{
+    public interface IObterParametrosParaCalcularPreco
+    {
+        ResultadoOperacao<ObterParametrosParaCalcularPrecoOutput> Executar(ObterParametrosParaCalcularPrecoInput dados,
+                                                            EnterpriseDBContext dbContext);
+    }
+}

@@ -1,0 +1,10 @@
+using Enterprise.DB.Enumeradores;
+
+namespace Enterprise.UseCases.CalcularPreco
+{
+    public interface IObterUfPorEntidade
+    {
+        ResultadoOperacao<ObterUfPorEntidadeOutput> Executar(ObterUfPorEntidadeInput dados,
+                                                            EnterpriseDBContext dbContext);
+    }
+}

@@ -1,0 +1,10 @@
+using Enterprise.DB.Enumeradores;
+
+namespace Enterprise.UseCases.Calendario
+{
+	public interface IObterProximoDiaUtil
+	{
+		ResultadoOperacao<ObterProximoDiaUtil.Output> Executar(ObterProximoDiaUtil.Input input,
+														  EnterpriseDBContext dbContext);
+	}
+}

@@ -1,0 +1,9 @@
+using Enterprise.DB.Enumeradores;
+
+namespace Enterprise.UseCases.Calendario
+{
+	public interface IObterUltimoDiaUtilMes
+	{
+		ResultadoOperacao<ObterUltimoDiaUtilMes.Output> Executar(ObterUltimoDiaUtilMes.Input input, EnterpriseDBContext dbContext);
+	}
+}

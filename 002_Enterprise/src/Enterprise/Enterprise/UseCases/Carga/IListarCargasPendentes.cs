@@ -1,0 +1,9 @@
+using Enterprise.DB.Enumeradores;
+
+namespace Enterprise.UseCases.Carga
+{
+    public interface IListarCargasPendentes
+    {
+        ResultadoOperacao<ListarCargasPendentes.Output> Executar(EnterpriseDBContext dbContext);
+    }
+}

@@ -1,0 +1,11 @@
+using Enterprise.DB.Enumeradores;
+
+namespace Enterprise.UseCases.Carga
+{
+	public interface IObterItensPedidoIncluirCarga
+	{
+		ResultadoOperacao<ObterItensPedidoIncluirCarga.Output> Executar(ObterItensPedidoIncluirCarga.Input input,
+																   EnterpriseDBContext dbContext,
+																   Usuario.IObterDadosUsuario obterDadosUsuario);
+	}
+}

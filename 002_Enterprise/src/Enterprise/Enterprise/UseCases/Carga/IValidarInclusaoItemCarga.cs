@@ -1,0 +1,11 @@
+using Enterprise.DB.Enumeradores;
+
+namespace Enterprise.UseCases.Carga
+{
+	public interface IValidarInclusaoItemCarga
+	{
+		ResultadoOperacao<ValidarInclusaoItemCarga.Output> Executar(ValidarInclusaoItemCarga.Input input,
+																   EnterpriseDBContext dbContext,
+																   Usuario.IObterDadosUsuario obterDadosUsuario);
+	}
+}

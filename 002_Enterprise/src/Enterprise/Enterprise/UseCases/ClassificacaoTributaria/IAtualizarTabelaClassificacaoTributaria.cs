@@ -1,0 +1,9 @@
+using Enterprise.DB.Enumeradores;
+
+namespace Enterprise.UseCases.ClassificacaoTributaria
+{
+	public interface IAtualizarTabelaClassificacaoTributaria
+	{
+		ResultadoOperacao<AtualizarTabelaClassificacaoTributaria.Output> Executar(EnterpriseDBContext dbContext);
+	}
+}

@@ -1,0 +1,11 @@
+using Enterprise.DB.Enumeradores;
+
+namespace Enterprise.UseCases.ClassificacaoTributaria
+{
+	public interface IListarClassificacaoTributaria
+	{
+		ResultadoOperacao<ListarClassificacaoTributaria.Output> Executar(ListarClassificacaoTributaria.Input filtros,
+																		EnterpriseDBContext dbContext,
+																		IAtualizarTabelaClassificacaoTributaria atualizarTabelaClassificacaoTributaria);
+	}
+}

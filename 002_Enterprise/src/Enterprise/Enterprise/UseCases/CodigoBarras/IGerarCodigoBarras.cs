@@ -1,0 +1,9 @@
+using Enterprise.DB.Enumeradores;
+
+namespace Enterprise.UseCases.CodigoBarras
+{
+	public interface IGerarCodigoBarras
+	{
+		ResultadoOperacao<GerarCodigoBarras.Output> Executar(GerarCodigoBarras.Input input);
+	}
+}

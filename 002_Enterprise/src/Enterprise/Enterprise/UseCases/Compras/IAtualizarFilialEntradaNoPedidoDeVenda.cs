@@ -1,0 +1,12 @@
+using Enterprise.DB.Enumeradores;
+
+#nullable disable
+
+namespace Enterprise.UseCases.Compras
+{
+	public interface IAtualizarFilialEntradaNoPedidoDeVenda
+	{
+		ResultadoOperacao<AtualizarFilialEntradaNoPedidoDeVendaOutput> Executar(AtualizarFilialEntradaNoPedidoDeVendaInput input,
+						                                                        EnterpriseDBContext dbContext);
+	}
+}

@@ -1,0 +1,17 @@
+using Enterprise.DB.TransactionContext;
+using Enterprise.UseCases.Comunicacao;
+using Enterprise.DB.Enumeradores;
+
+
+#nullable disable
+
+namespace Enterprise.UseCases.Comunicacao
+{
+	public interface IEditarComunicacaoPessoa
+	{
+		ResultadoOperacao<ComunicacaoOutput> Executar(EditarComunicacaoPessoaInput dados,
+																		  int oidPessoa,
+																		  EnterpriseDBContext dbContext,
+																		  ITransactionContext transactionContext);
+	}
+}

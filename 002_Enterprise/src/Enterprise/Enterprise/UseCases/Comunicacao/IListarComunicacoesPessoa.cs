@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using Enterprise.DB.Enumeradores;
+
+namespace Enterprise.UseCases.Comunicacao
+{
+	public interface IListarComunicacoesPessoa
+	{
+		ResultadoOperacao<List<ComunicacaoOutput>> Executar(int oidPessoa, int[] oidsTipoComunicacao, EnterpriseDBContext dbContext);
+	}
+}

@@ -1,0 +1,11 @@
+using Enterprise.DB.Enumeradores;
+
+namespace Enterprise.UseCases.Comunicacao
+{
+	public interface IObterTelefonesPessoa
+	{
+		ResultadoOperacao<ObterTelefonesPessoa.Output> Executar(ObterTelefonesPessoa.Input input,
+																EnterpriseDBContext dbContext,
+																Usuario.IObterDadosUsuario obterDadosUsuario);
+	}
+}

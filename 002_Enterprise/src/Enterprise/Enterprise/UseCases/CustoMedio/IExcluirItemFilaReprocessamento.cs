@@ -1,0 +1,10 @@
+using Enterprise.DB.Enumeradores;
+
+namespace Enterprise.UseCases.CustoMedio
+{
+	public interface IExcluirItemFilaReprocessamento
+	{
+		ResultadoOperacao<ExcluirItemFilaReprocessamento.Output> Executar(ExcluirItemFilaReprocessamento.Input input,
+																   EnterpriseDBContext dbContext);
+	}
+}

@@ -1,0 +1,9 @@
+using Enterprise.DB.Enumeradores;
+
+namespace Enterprise.UseCases.CustoMedio
+{
+    public interface IObterDataUltimoEncerramentoCustoMedioDiarioProcessado
+    {
+        ResultadoOperacao<ObterDataUltimoEncerramentoCustoMedioDiarioProcessado.Output> Executar(EnterpriseDBContext dbContext);
+    }
+}

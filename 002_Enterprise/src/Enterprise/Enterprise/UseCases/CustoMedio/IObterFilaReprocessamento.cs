@@ -1,0 +1,9 @@
+using Enterprise.DB.Enumeradores;
+
+namespace Enterprise.UseCases.CustoMedio
+{
+	public interface IObterFilaReprocessamento
+	{
+		ResultadoOperacao<ObterFilaReprocessamento.Output> Executar(EnterpriseDBContext dbContext);
+	}
+}

@@ -1,0 +1,9 @@
+using Enterprise.DB.Enumeradores;
+
+namespace Enterprise.UseCases.CustoMedio
+{
+	public interface IObterHistoricosRejeicaoCustoMedio
+	{
+		ResultadoOperacao<ObterHistoricosRejeicaoCustoMedio.Output> Executar(ObterHistoricosRejeicaoCustoMedio.Input input, EnterpriseDBContext dbContext);
+	}
+}

@@ -1,0 +1,11 @@
+using Enterprise.DB.Enumeradores;
+
+#nullable disable
+
+namespace Enterprise.UseCases.CustoMedio
+{
+	public interface IObterItensNotaFiscalComRejeicaoCustoMedio
+	{
+		ResultadoOperacao<ObterItensNotaFiscalComRejeicaoCustoMedio.Output> Executar(ObterItensNotaFiscalComRejeicaoCustoMedio.Input input, EnterpriseDBContext dbContext);
+	}
+}

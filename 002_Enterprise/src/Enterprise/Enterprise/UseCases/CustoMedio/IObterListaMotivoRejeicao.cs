@@ -1,0 +1,9 @@
+using Enterprise.DB.Enumeradores;
+
+namespace Enterprise.UseCases.CustoMedio
+{
+    public interface IObterListaMotivoRejeicao
+    {
+        ResultadoOperacao<ObterListaMotivoRejeicao.Output> Executar(EnterpriseDBContext dbContext);
+    }
+}

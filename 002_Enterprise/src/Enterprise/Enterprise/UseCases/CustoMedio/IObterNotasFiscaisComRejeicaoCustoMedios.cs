@@ -1,0 +1,11 @@
+using Enterprise.DB.Enumeradores;
+
+#nullable disable
+
+namespace Enterprise.UseCases.CustoMedio
+{
+	public interface IObterNotasFiscaisComRejeicaoCustoMedios
+	{
+		ResultadoOperacao<ObterNotasFiscaisComRejeicaoCustoMedio.Output> Executar(ObterNotasFiscaisComRejeicaoCustoMedio.Input input, EnterpriseDBContext dbContext);
+	}
+}

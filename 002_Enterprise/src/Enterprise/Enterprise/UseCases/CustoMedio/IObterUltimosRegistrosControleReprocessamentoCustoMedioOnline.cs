@@ -1,0 +1,9 @@
+using Enterprise.DB.Enumeradores;
+
+namespace Enterprise.UseCases.CustoMedio
+{
+	public interface IObterUltimosRegistrosControleReprocessamentoCustoMedioOnline
+	{
+		ResultadoOperacao<ObterUltimosRegistrosControleReprocessamentoCustoMedioOnline.Output> Executar(ObterUltimosRegistrosControleReprocessamentoCustoMedioOnline.Input input, EnterpriseDBContext dbContext);
+	}
+}

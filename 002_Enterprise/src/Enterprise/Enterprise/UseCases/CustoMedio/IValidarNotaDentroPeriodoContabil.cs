@@ -1,0 +1,10 @@
+using Enterprise.DB.Enumeradores;
+
+namespace Enterprise.UseCases.CustoMedio
+{
+    public interface IValidarNotaDentroPeriodoContabil
+    {
+        ResultadoOperacao<ValidarNotaDentroPeriodoContabil.Output> Executar(ValidarNotaDentroPeriodoContabil.Input input,
+                                                                            EnterpriseDBContext dbContext);
+    }
+}

@@ -1,0 +1,10 @@
+using Enterprise.DB.Enumeradores;
+
+namespace Enterprise.UseCases.CustoMedio
+{
+	public interface IValidarPeriodoContabil
+	{
+		ResultadoOperacao<ValidarPeriodoContabil.Output> Executar(ValidarPeriodoContabil.Input input,
+																  EnterpriseDBContext dbContext);
+	}
+}

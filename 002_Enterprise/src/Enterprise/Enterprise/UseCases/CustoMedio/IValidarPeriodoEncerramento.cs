@@ -1,0 +1,11 @@
+using Enterprise.DB.Enumeradores;
+
+#nullable disable
+
+namespace Enterprise.UseCases.CustoMedio
+{
+	public interface IValidarPeriodoEncerramento
+	{
+		ResultadoOperacao<ValidarPeriodoEncerramento.Output> Executar(ValidarPeriodoEncerramento.Input input, EnterpriseDBContext dbContext);
+	}
+}

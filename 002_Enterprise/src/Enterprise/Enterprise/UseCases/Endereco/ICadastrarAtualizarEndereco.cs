@@ -1,0 +1,12 @@
+using Enterprise.DB.Enumeradores;
+using Enterprise.DB.TransactionContext;
+
+namespace Enterprise.UseCases.Endereco
+{
+	public interface ICadastrarAtualizarEndereco
+	{
+		ResultadoOperacao<CadastrarAtualizarEnderecoOutput> Executar(CadastrarAtualizarEnderecoInput dados,
+																		   EnterpriseDBContext dBContext,
+																		   ITransactionContext transactionContext);
+	}
+}

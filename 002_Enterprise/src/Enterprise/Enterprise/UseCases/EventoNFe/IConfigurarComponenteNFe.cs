@@ -1,0 +1,14 @@
+using Enterprise.DB.Enumeradores;
+using Enterprise.UseCases.Filial;
+
+#nullable disable
+
+namespace Enterprise.UseCases.EventoNFe
+{
+	public interface IConfigurarComponenteNFe
+	{
+		ResultadoOperacao<ConfigurarComponenteNFe.Output> Executar(ConfigurarComponenteNFe.Input input,
+                                                                   EnterpriseDBContext dbContext,
+                                                                   IObterFusoHorarioUTC obterFusoHorarioUTC);
+	}
+}

@@ -1,0 +1,10 @@
+using Enterprise.DB.Enumeradores;
+
+namespace Enterprise.UseCases.EventoNFe
+{
+	public interface IObterEventosNFe
+	{
+		ResultadoOperacao<ObterEventosNFe.Output> Executar(ObterEventosNFe.Input input, 
+                                                           EnterpriseDBContext dbContext);
+	}
+}

@@ -1,0 +1,32 @@
+using System;
+
+namespace Enterprise.UseCases.Mensageria.EventoMensageria
+{
+    public class CadastrarEventoMensageriaInput
+    {
+        public string Nome { get; set; }
+        public bool? EnviarEmail { get; set; }
+        public bool? EnviarWhatsapp { get; set; }
+        public bool? Ativo { get; set; }
+        public int? MaximoTentativas { get; set; }
+        public string HoraSilencioInicio { get; set; }
+        public string HoraSilencioFim { get; set; }
+    }
+
+    public class CadastrarEventoMensageriaOutput
+    {
+        public int Id { get; set; }
+        public string NomeInterno { get; set; }
+        public string Nome { get; set; }
+        public bool EnviarEmail { get; set; }
+        public bool EnviarWhatsapp { get; set; }
+        public bool Interno { get; set; }
+        public bool Ativo { get; set; }
+        public TimeSpan? HoraSilencioInicio { get; set; }
+        public TimeSpan? HoraSilencioFim { get; set; }
+        public int MaximoTentativas { get; set; }
+        public int OidUsuario { get; set; }
+        public DateTime CriadoEm { get; set; }
+        public DateTime AtualizadoEm { get; set; }
+    }
+}

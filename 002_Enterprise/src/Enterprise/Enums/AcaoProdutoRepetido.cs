@@ -1,0 +1,13 @@
+namespace Enterprise;
+
+using Enterprise.ProjetoWeb.Core;
+
+
+public enum AcaoProdutoRepetido
+{
+    [StringValue("0", "Inserir Novo")]
+    InserirNovo = 0,
+
+    [StringValue("1", "Incrementar Quantidade")]
+    IncrementarQuantidade = 1
+}

@@ -1,0 +1,9 @@
+namespace Enterprise;
+
+public enum AgendamentoIntercompanyStatus : int
+{
+    NaFilaDeProcessamento,
+    ProcessadoComSucesso,
+    ProcessadoComErro,
+    RetiradoDaFila
+}

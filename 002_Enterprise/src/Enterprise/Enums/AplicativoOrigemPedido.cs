@@ -1,0 +1,13 @@
+#region
+
+using Enterprise.ProjetoWeb.Core;
+
+#endregion
+
+namespace Enterprise;
+
+public enum AplicativoOrigemPedido
+{
+    API = 38911,
+    TradeOrca_OrcWeb = 15892
+}

@@ -1,0 +1,6 @@
+namespace Enterprise;
+
+public enum CategoriaProfissao
+{
+    Cargo = 2435
+}

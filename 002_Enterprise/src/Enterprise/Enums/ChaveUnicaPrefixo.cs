@@ -1,0 +1,22 @@
+#region
+
+using System.ComponentModel;
+
+#endregion
+
+namespace Enterprise;
+
+public enum ChaveUnicaPrefixo
+{
+    [Description("PD")]
+    PedidoSaidaVenda,
+
+    [Description("LI")]
+    LoteInternoProduto,
+
+    [Description("NL")]
+    NumeroLista,
+
+    [Description("NO")]
+    NumeroOrdem
+}

@@ -1,0 +1,15 @@
+using Enterprise.DB;
+using Enterprise.Web;
+
+namespace Enterprise.Models
+{
+    public class Moeda : Item
+    {
+        public string Simbolo { get; set; }
+        public int CasasDecimais { get; set; }
+        protected override void DefinirClasseOid()
+        {
+            ClasseOid = (int)TipoClasse.Moeda;
+        }
+    }
+}

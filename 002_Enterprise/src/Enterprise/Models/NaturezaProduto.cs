@@ -1,0 +1,14 @@
+using Enterprise.DB;
+using Enterprise.DB.Extensions;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace Enterprise.Models
+{
+    public class NaturezaProduto
+    {
+        public string Codigo { get; set; }
+        public string Descricao { get; set; }
+        public char Situacao { get; set; }
+    }
+}

@@ -1,0 +1,118 @@
+using Enterprise.Models;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Metadata.Builders;
+
+namespace Enterprise.ModelsConfiguration
+{
+    public class ItemNotaFiscalSaidaComplementoConfiguration : IEntityTypeConfiguration<ItemNotaFiscalSaidaComplemento>
+    {
+        public void Configure(EntityTypeBuilder<ItemNotaFiscalSaidaComplemento> builder)
+        {
+            builder.ToTable("ItNFSaiComplemento");
+            builder.HasKey(i => new { i.NumeroOrdem, i.Item });
+            builder.Property(i => i.NumeroOrdem).HasColumnName("numord");
+            builder.Property(i => i.Item).HasColumnName("item").HasColumnType("varchar");
+            builder.Property(i => i.OfertaOid).HasColumnName("itemOferta");
+            builder.Property(i => i.PisBaseCalculo).HasColumnName("BASECAL_PIS").HasColumnType("numeric");
+            builder.Property(i => i.Pis).HasColumnName("PIS").HasColumnType("numeric");
+            builder.Property(i => i.PisValor).HasColumnName("VALOR_PIS").HasColumnType("numeric");
+            builder.Property(i => i.PisCst).HasColumnName("CST_PIS").HasColumnType("varchar");
+            builder.Property(i => i.CofinsBaseCalculo).HasColumnName("BASECAL_COFINS").HasColumnType("numeric");
+            builder.Property(i => i.Cofins).HasColumnName("COFINS").HasColumnType("numeric");
+            builder.Property(i => i.CofinsValor).HasColumnName("VALOR_COFINS").HasColumnType("numeric");
+            builder.Property(i => i.CofinsCst).HasColumnName("CST_COFINS").HasColumnType("varchar");
+            builder.Property(i => i.CodigoMensagemIPI).HasColumnName("CODMENSAGEMIPI").HasColumnType("varchar");
+            builder.Property(i => i.ComissaoFuncionario).HasColumnName("COMISSAOFUNCIONARIO").HasColumnType("numeric");
+            builder.Property(i => i.FuncionarioOID).HasColumnName("OIDFUNCIONARIO").HasColumnType("int");
+            builder.Property(i => i.PesoFinal).HasColumnName("PESOFINAL").HasColumnType("numeric");
+            builder.Property(i => i.PesoInicial).HasColumnName("PESOINICIAL").HasColumnType("numeric");
+            builder.Property(i => i.MarkupRealVenda).HasColumnName("MARKUPREALVENDA").HasColumnType("numeric");
+            builder.Property(i => i.PesquisaPrecoOID).HasColumnName("OIDPESQUISADEPRECO").HasColumnType("int");
+            builder.Property(i => i.PercentualBonificacao).HasColumnName("PERCBONIFICACAO").HasColumnType("numeric");
+            builder.Property(i => i.PercentualComissaoVendaExterna).HasColumnName("PERCCOMISVENDEXT").HasColumnType("numeric");
+            builder.Property(i => i.PercentualComissaoVendaInterna).HasColumnName("PERCCOMISVENDINT").HasColumnType("numeric");
+            builder.Property(i => i.PercentualCustoFinanceiro).HasColumnName("PERCCUSTOFINANCEIRO").HasColumnType("numeric");
+            builder.Property(i => i.ProdutoEmOferta).HasColumnName("PRODUTOEMOFERTA").HasColumnType("int");
+            builder.Property(i => i.ValorCustoFrete).HasColumnName("VALCUSTOFRETE").HasColumnType("numeric");
+            builder.Property(i => i.ValorCustoReal).HasColumnName("VALCUSTOREAL").HasColumnType("numeric");
+            builder.Property(i => i.CreditoICMSRessarcimento).HasColumnName("CREDICMSRESSARC").HasColumnType("numeric");
+            builder.Property(i => i.ClienteCentroDeCustoID).HasColumnName("ID_CLIENTECENTROCUSTO").HasColumnType("int");
+            builder.Property(i => i.SaldoSubstitutoTributario).HasColumnName("SALDOST").HasColumnType("numeric");
+            builder.Property(i => i.SubstituicaoTributariaRessarcimento).HasColumnName("STRESSARC").HasColumnType("numeric");
+            builder.Property(i => i.CodigoDeposito).HasColumnName("CODIGODEPOSITO").HasColumnType("varchar");
+            builder.Property(i => i.ItemNfGerada).HasColumnName("ITEMNFGERADA").HasColumnType("varchar");
+            builder.Property(i => i.NumeroOrdemNfGerada).HasColumnName("NUMORDNFGERADA").HasColumnType("int");
+            builder.Property(i => i.CustoVenda).HasColumnName("CUSTOVENDA").HasColumnType("numeric");
+            builder.Property(i => i.CofinsMedio).HasColumnName("COFINSMEDIO").HasColumnType("numeric");
+            builder.Property(i => i.PisMedio).HasColumnName("PISMEDIO").HasColumnType("numeric");
+            builder.Property(i => i.SubstituicaoTributariaMedia).HasColumnName("STMEDIA").HasColumnType("numeric");
+            builder.Property(i => i.CodigoVendedor).HasColumnName("CODVEND").HasColumnType("varchar");
+            builder.Property(i => i.CustoReal).HasColumnName("CUSTOREAL").HasColumnType("numeric");
+            builder.Property(i => i.DepositoTransferencia).HasColumnName("DEPOSITOTRANSFERENCIA").HasColumnType("varchar");
+            builder.Property(i => i.Juros).HasColumnName("JUROS").HasColumnType("numeric");
+            builder.Property(i => i.NumeroPedidoAutomatico).HasColumnName("NUMPEDAUTOMATICO").HasColumnType("int");
+            builder.Property(i => i.ReducaoPISCofins).HasColumnName("PIS_COFINS_REDUCAO").HasColumnType("varchar");
+            builder.Property(i => i.BaseTributacao).HasColumnName("BASESTRIB").HasColumnType("numeric");
+            builder.Property(i => i.AliquotaICMSSimplesNacional).HasColumnName("ALIQICMSSN").HasColumnType("numeric");
+            builder.Property(i => i.ValorICMSSimplesNacional).HasColumnName("VALORICMSSN").HasColumnType("numeric");
+            builder.Property(i => i.CSOSimplesNAcional).HasColumnName("CSOSN").HasColumnType("varchar");
+            builder.Property(i => i.BaseSTUltimaEntrada).HasColumnName("BASESTULTIMAENTRADA").HasColumnType("numeric");
+            builder.Property(i => i.ValorSTUltimaEntrada).HasColumnName("VALORSTULTIMAENTRADA").HasColumnType("numeric");
+            builder.Property(i => i.AliquotaICMSSubstituicaoTributaria).HasColumnName("aliqicmsst").HasColumnType("numeric");
+            builder.Property(i => i.BaseICMSSubstituicaoTributaria).HasColumnName("baseicmsst").HasColumnType("decimal");
+            builder.Property(i => i.DepositoOutraFilial).HasColumnName("DEPOUTRAFILIAL").HasColumnType("varchar");
+            builder.Property(i => i.PrecoVendaOriginal).HasColumnName("PRECOVENDAORIG").HasColumnType("numeric");
+            builder.Property(i => i.ComissaoOferta).HasColumnName("ComisOferta").HasColumnType("numeric");
+            builder.Property(i => i.CargaTributariaMedia).HasColumnName("CargaTributariaMedia").HasColumnType("varchar");
+            builder.Property(i => i.InformacoesSuporte).HasColumnName("INFOSUPORTE").HasColumnType("varchar");
+            builder.Property(i => i.ValorUnitarioIPISemDesconto).HasColumnName("VlrUnitIPISemDes").HasColumnType("decimal");
+            builder.Property(i => i.AliquotaIPISemDesconto).HasColumnName("AliqIPISemDes").HasColumnType("decimal");
+            builder.Property(i => i.BaseCalculoICMS).HasColumnName("BASECALCULOICMS").HasColumnType("numeric");
+            builder.Property(i => i.ObservacaoBaseSubstituicaoTributaria).HasColumnName("OBSBASESUBSTRI").HasColumnType("numeric");
+            builder.Property(i => i.ObservacaoValorIPI).HasColumnName("OBSVALORIPI").HasColumnType("numeric");
+            builder.Property(i => i.ObservacaoSubstituicaoTributaria).HasColumnName("OBSVALSUBSTRI").HasColumnType("numeric");
+            builder.Property(i => i.ValorAcrescimo).HasColumnName("VALORACRESCIMO").HasColumnType("numeric");
+            builder.Property(i => i.ValorDesconto).HasColumnName("VALORDESCONTO").HasColumnType("numeric");
+            builder.Property(i => i.ValorDespesaInclusa).HasColumnName("VALORDESPINCL").HasColumnType("numeric");
+            builder.Property(i => i.ValorICMS).HasColumnName("VALORICMS").HasColumnType("numeric");
+            builder.Property(i => i.DescontoICMSSuframa).HasColumnName("DESCICMSSUFRAMA").HasColumnType("numeric");
+            builder.Property(i => i.NFCI).HasColumnName("NFCI").HasColumnType("varchar");
+            builder.Property(i => i.FCI_NUMORDORIGEM).HasColumnName("FCI_NUMORDORIGEM").HasColumnType("int");
+            builder.Property(i => i.FCI_RITEMORIGEM).HasColumnName("FCI_RITEMORIGEM").HasColumnType("varchar");
+            builder.Property(i => i.CENQIPI).HasColumnName("CENQIPI").HasColumnType("varchar");
+            builder.Property(i => i.ValorFrete).HasColumnName("ValorFrete").HasColumnType("numeric");
+            builder.Property(i => i.ValorSeguro).HasColumnName("ValorSeguro").HasColumnType("numeric");
+            builder.Property(i => i.CM_PIS).HasColumnName("CM_PIS").HasColumnType("varchar");
+            builder.Property(i => i.CM_COFINS).HasColumnName("CM_COFINS").HasColumnType("varchar");
+            builder.Property(i => i.ValorICMSDesonerado).HasColumnName("ValorICMSDesonerado").HasColumnType("numeric");
+            builder.Property(i => i.MotDesICMS).HasColumnName("MotDesICMS").HasColumnType("varchar");
+            builder.Property(i => i.PercentualFCP).HasColumnName("pFCP").HasColumnType("numeric");
+            builder.Property(i => i.ValorFCP).HasColumnName("vFCP").HasColumnType("numeric");
+            builder.Property(i => i.RE_ALIQICMS).HasColumnName("RE_ALIQICMS").HasColumnType("numeric");
+            builder.Property(i => i.RE_VALORICMS).HasColumnName("RE_VALORICMS").HasColumnType("numeric");
+            builder.Property(i => i.VALORDESCONTOPISCOFINS).HasColumnName("VALORDESCONTOPISCOFINS").HasColumnType("numeric");
+            builder.Property(i => i.VALORDESCONTOICMS).HasColumnName("VALORDESCONTOICMS").HasColumnType("numeric");
+            builder.Property(i => i.pBCEfet).HasColumnName("pBCEfet").HasColumnType("numeric");
+            builder.Property(i => i.vBCEfet).HasColumnName("vBCEfet").HasColumnType("numeric");
+            builder.Property(i => i.pICMSEfet).HasColumnName("pICMSEfet").HasColumnType("numeric");
+            builder.Property(i => i.vICMSEfet).HasColumnName("vICMSEfet").HasColumnType("numeric");
+            builder.Property(i => i.VICMSDESONINF).HasColumnName("VICMSDESONINF").HasColumnType("numeric");
+            builder.Property(i => i.PISPRECO).HasColumnName("PISPRECO").HasColumnType("numeric");
+            builder.Property(i => i.COFINSPRECO).HasColumnName("COFINSPRECO").HasColumnType("numeric");
+            builder.Property(i => i.cBENEF).HasColumnName("cBENEF").HasColumnType("varchar");
+            builder.Property(i => i.DataAtualizacaoCusto).HasColumnName("DataAtualizacaoCusto").HasColumnType("datetime");
+            builder.Property(i => i.ICMSOPMEDIO).HasColumnName("ICMSOPMEDIO").HasColumnType("numeric");
+            builder.Property(i => i.ICMSIPI).HasColumnName("ICMSIPI").HasColumnType("varchar");
+            builder.Property(i => i.CUSTOPONDERADO).HasColumnName("CUSTOPONDERADO").HasColumnType("numeric");
+            builder.Property(i => i.DESCONTOOFERTA).HasColumnName("DESCONTOOFERTA").HasColumnType("numeric");
+            builder.Property(i => i.pDIF).HasColumnName("pDIF").HasColumnType("numeric");
+            builder.Property(i => i.vICMSDif).HasColumnName("vICMSDif").HasColumnType("numeric");
+            builder.Property(i => i.CUSTOBASEICMS).HasColumnName("CUSTOBASEICMS").HasColumnType("numeric");
+            builder.Property(i => i.DIFERENCABASE).HasColumnName("DIFERENCABASE").HasColumnType("numeric");
+            builder.Property(i => i.BASEEXCEDENTE).HasColumnName("BASEEXCEDENTE").HasColumnType("numeric");
+            builder.Property(i => i.SituacaoConferencia).HasColumnName("SituacaoConferencia").HasColumnType("numeric");
+            builder.Property(i => i.BASESTMEDIA).HasColumnName("BASESTMEDIA").HasColumnType("numeric");
+            builder.Property(i => i.ValorCashbackTotal).HasColumnName("ValorCashbackTotal").HasColumnType("decimal");
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using Enterprise.Contratos;
+
+namespace Enterprise.UseCases.AjustaEst
+{
+    public record ProdutosEmOfertaOutPut
+    {
+        public List<ProdutosEmOfertaOutPutItem> ProdutosOferta { get; set; }
+    } 
+}

@@ -1,0 +1,5 @@
+using Enterprise.Datasets.Compras.ComprasPendentes;
+
+namespace Enterprise.UseCases.CentralDeRelatorios.Filtros.Contratos.Inputs;
+
+public record FiltrosRelatorioR0008 : FiltrosComprasPendentesAnalitico { }

@@ -1,0 +1,5 @@
+using Enterprise.Datasets.Compras.ComprasPendentesVendaSobEncomenda;
+
+namespace Enterprise.UseCases.CentralDeRelatorios.Filtros.Contratos.Inputs;
+
+public record FiltrosRelatorioR0009 : FiltrosComprasPendentesVendaSobEncomenda { }

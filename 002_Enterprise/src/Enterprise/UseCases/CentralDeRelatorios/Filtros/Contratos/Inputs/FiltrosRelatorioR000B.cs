@@ -1,0 +1,6 @@
+using Enterprise.Datasets.Compras;
+using Enterprise.Datasets.LivroFiscal.RegistroDeEntrada;
+
+namespace Enterprise.UseCases.CentralDeRelatorios.Filtros.Contratos.Inputs;
+
+public record FiltrosRelatorioR000B : FiltrosRegistroDeEntrada { }

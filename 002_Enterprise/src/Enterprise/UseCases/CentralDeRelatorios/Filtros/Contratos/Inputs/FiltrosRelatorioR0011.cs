@@ -1,0 +1,5 @@
+using Enterprise.Datasets.Base;
+using Enterprise.Datasets.Logistica;
+
+namespace Enterprise.UseCases.CentralDeRelatorios.Filtros.Contratos.Inputs;
+public record FiltrosRelatorioR0011 : FiltrosFaturamentoPendente { }

@@ -1,0 +1,7 @@
+namespace Enterprise.UseCases.CupomDesconto
+{
+    public record UtilizarCupomDescontoOutput
+    {
+        public int IdCupomDescontoControle { get; set; }
+    }
+}

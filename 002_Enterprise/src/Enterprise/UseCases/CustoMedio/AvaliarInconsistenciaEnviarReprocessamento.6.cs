@@ -1,0 +1,66 @@
+using Microsoft.EntityFrameworkCore;
+using System.Collections.Generic;
+using System.Linq;
+using Enterprise.Models;
+using Enterprise.Framework.Context;
+using Enterprise.Framework.Repository.CustoMedio;
+using Enterprise.Framework.Repository.NotaFiscalSaida;
+using Enterprise.ObjectValues.Transferencia;
+using Enterprise.DB;
+using Enterprise.UseCases.Connections;
+
+namespace Enterprise.UseCases.CustoMedio;
+
+public partial class AvaliarInconsistenciaEnviarReprocessamento : IAvaliarInconsistenciaEnviarReprocessamento
+{
+    public List<OutputInconsistenciaItem> _AvaliarDevolucaoCompraSemCustoNotaOriginal(int numeroOrdem, SituacaoRejeicaoCustoOnline situacao, EnterpriseDBContext dbContext)
+    {
+        var intConsulta = dbContext.RejeicoesCustoOnline.Join(
+            dbContext.ItensNotasFiscaisSaidas,
+            a => new
+            {
+                NumeroOrdem = a.NumeroOrdem.Value,
+                Item = a.Item,
+            },
+            b => new
+            {
+                NumeroOrdem = b.NumeroOrdem,
+                Item = b.Item,
+            },
+            (a, b) => new
+            {
+                RejeicaoCustoOnline = a,
+                ItemNotaFiscalSaida = b,
+            }).Join(
+            dbContext.ItensNotasFiscaisEntradas,
+            a => new
+            {
+                NumeroOrdem = a.ItemNotaFiscalSaida.NumeroOrdemDevolucao,
+                Item = a.ItemNotaFiscalSaida.ItemDevolucao,
+            },
+            b => new
+            {
+                NumeroOrdem = b.NumeroOrdem,
+                Item = b.Item,
+            },
+            (a, b) => new
+            {
+                RejeicaoCustoOnline = a.RejeicaoCustoOnline,
+                ItemNotaFiscalSaida = a.ItemNotaFiscalSaida,
+                ItemNotaFiscalEntrada = b
+            }).Where(p => p.RejeicaoCustoOnline.Tipo == "S" &&
+                          p.RejeicaoCustoOnline.NumeroOrdem == numeroOrdem &&
+                          p.RejeicaoCustoOnline.Situacao == situacao &&
+                          p.RejeicaoCustoOnline.CodigoMotivo == 4 &&
+                          p.ItemNotaFiscalSaida.NumeroOrdemDevolucao > 7 &&
+                          (p.ItemNotaFiscalEntrada.Complemento.ValorCustoMedioAtualizado == default(decimal?) || p.ItemNotaFiscalEntrada.Complemento.ValorCustoMedioAtualizado <= (decimal?)0)
+            ).Select(p => new OutputInconsistenciaItem
+            {
+                Item = p.ItemNotaFiscalEntrada.Item,
+                CodigoProduto = p.ItemNotaFiscalEntrada.CodigoProduto,
+                Descricao = p.ItemNotaFiscalEntrada.Produto.Complemento.DescricaoLonga,
+            }).Distinct().ToList();
+
+        return intConsulta;
+    }
+}

@@ -1,0 +1,11 @@
+using Enterprise.Interfaces;
+
+namespace Enterprise.UseCases.Expedicao
+{
+    public partial class ObterNotasFiscaisGerarRomaneioEntrega : IObterNotasFiscaisGerarRomaneioEntrega
+    {
+        public partial record OutputNotaFiscal
+        {
+        }
+    }
+}

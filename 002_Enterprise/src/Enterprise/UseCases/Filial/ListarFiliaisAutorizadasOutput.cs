@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Enterprise.UseCases.Filial
+{
+    public record ListarFiliaisAutorizadasOutput
+    {
+        public List<FilialAutorizadaOutput> Filiais { get; set; }
+    }
+}

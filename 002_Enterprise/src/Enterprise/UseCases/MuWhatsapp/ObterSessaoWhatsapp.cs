@@ -1,0 +1,25 @@
+using System;
+
+namespace Enterprise.UseCases.MuWhatsapp
+{
+    public class ObterSessaoWhatsapp
+    {
+        public String _(string codigo, string tipo)
+            {
+                // Gerar sessão baseado no tipo
+                if(string.IsNullOrEmpty(codigo) && tipo?.ToUpper() == "SESSAOPADRAO")
+                {
+                    return "SessaoPadrao";
+                }
+                if(!string.IsNullOrEmpty(codigo) && tipo?.ToUpper() == "VENDEDOR")
+                {
+                    return "Vendedor_" + codigo;
+                }
+                if (!string.IsNullOrEmpty(codigo) && tipo?.ToUpper() == "FILIAL")
+                {
+                    return "Filial_" + codigo;
+                }
+                return "ERRO" + codigo;
+            }
+    }
+}

@@ -1,0 +1,18 @@
+namespace Enterprise.UseCases.Parametro;
+
+public record ObterParametroOutput
+{
+    public string? Valor { get; set; }
+    public int OidTipoParametro { get; set; }
+    public int OidItem { get; set; }
+    public string? TipoParametro { get; set; }
+    public string? Nome { get; set; }
+    public string? NomeInterno { get; set; }
+    public int OidAditivo { get; set; }
+
+    public string? ValorTexto => Valor;
+
+    public bool Ativado() => Valor?[..1].ToUpper() == "S";
+    public bool Desativado() => Valor?[..1].ToUpper() != "S";
+    public bool DesativadoExplicito() => Valor?[..1].ToUpper() == "N";
+}

@@ -1,0 +1,14 @@
+using Enterprise.Models;
+using Enterprise.UseCases.Erros;
+using Enterprise.UseCases.ProdutoECommerce.Contratos;
+using Enterprise.UseCases.ProdutoECommerce.Conversores;
+using Enterprise.Utils;
+using Enterprise.Validacoes;
+
+namespace Enterprise.UseCases.ProdutoECommerce
+{
+    public record CadastrarAtualizarVariacaoOutput
+    {
+        public SkuProdutoECommerce Variacao { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Enterprise.UseCases.Recebimento;
+
+public record ObterReciboAtoFinanceiroInputRecebeAVista
+{
+    public int OidTipo { get; set; }
+}

@@ -1,0 +1,8 @@
+namespace Enterprise.UseCases.Recebimento;
+
+public record VerificarDocumentoProcessadoInput
+{
+    public int OidAtoFinanceiro { get; set; }
+    public int QuantidadeRecebidos { get; set; }
+    public int QuantidadeSelecionada { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace Enterprise.UseCases.Recebimento;
+
+public record VerificarDocumentoProcessadoOutput
+{
+    public bool Processado { get; set; }
+}

@@ -1,0 +1,87 @@
+namespace Enterprise.UseCases.SenhaLiberacao
+{
+    public record ConsultarPermissaoSenhaOutput
+    {
+        public string CodigoSenha { get; set; }
+        public string Nome { get; set; }
+        public string Cargo { get; set; }
+        public string Senha { get; set; }
+
+        public string AlterarLimiteCredito { get; set; }
+        public string CreditoClienteBloqueado { get; set; }
+        public string CreditoAcimaLimite { get; set; }
+        public string VendaClienteEmAtraso { get; set; }
+        public string VendaCheckOutClienteBloqueado { get; set; }
+        public string QuantidadeMaiorQueDisponivel { get; set; }
+        public string ChequeAcimaDoLimite { get; set; }
+        public string DescontoAcimaDoLimite { get; set; }
+        public string FormaDePagamento { get; set; }
+        public string CancelamentoECF { get; set; }
+        public string NegociacaoDeCompra { get; set; }
+        public string TipoCredito { get; set; }
+        public string NotaManualCheckout { get; set; }
+        public string ManutencaoNotasRetroativas { get; set; }
+        public string ClienteComOrcamentoAberto { get; set; }
+        public string ClienteOutroVendedor { get; set; }
+        public string TaxaDeRevenda { get; set; }
+        public string ConsultaMarkupOrcamento { get; set; }
+        public string ConsultaIndividualAreaVenda { get; set; }
+        public string AlterarPreco { get; set; }
+        public string RemarcacaoCusto { get; set; }
+        public string TrocarItemConjuntoMontagem { get; set; }
+        public string OrcamentoSemEstoque { get; set; }
+        public string CancelarOrcamentoInterno { get; set; }
+        public string TipoDocumentoCliente { get; set; }
+        public string SalvarOrcamentoOutroVendedor { get; set; }
+        public string OperacoesGeraisECF { get; set; }
+        public string MontagemSemRecebimento { get; set; }
+        public string DocumentoAcimaPrazoMedio { get; set; }
+        public string AlterarImpressaoRelatorio { get; set; }
+        public string AlterarPrazoGarantiaProduto { get; set; }
+        public string OperacaoDeInventario { get; set; }
+        public string EntregaSemPrevisao { get; set; }
+        public string JurosDeRecebimentoEmAtraso { get; set; }
+        public string SolicitacaoManutencaoReserva { get; set; }
+        public string CancelamentoNF { get; set; }
+        public string DevolucaoClientesContribuintes { get; set; }
+        public string AlteracaoDadosDevolucaoVenda { get; set; }
+        public string ValorFreteInferior { get; set; }
+        public string RecebimentoEntrega { get; set; }
+        public string ReexportarPedidoCompra { get; set; }
+        public string SimplesRemessa { get; set; }
+        public string NumeroDeSerieNaoCadastrado { get; set; }
+        public string ConcederCreditoRMA { get; set; }
+        public string AlterarCreditoRMA { get; set; }
+        public string ProdutoSemReserva { get; set; }
+        public string AlterarLoteReservado { get; set; }
+        public string VendaFuturaComPagamentoDevolucao { get; set; }
+        public string RetiradaFilialNaoPreferencial { get; set; }
+        public string EntradaNotaComDivergencia { get; set; }
+        public string OrcamentoComDescontoAcima { get; set; }
+        public string DevolucaoTinta { get; set; }
+        public string ConsumidorFinal { get; set; }
+        public string ConferenciaParcialColetor { get; set; }
+        public string PersonalizarFormulaTinta { get; set; }
+        public string OrcamentoSemEnderecoCobranca { get; set; }
+        public string VendaSemLote { get; set; }
+        public string AlterarPrecoOferta { get; set; }
+        public string OutroLocalOrcamento { get; set; }
+        public string ClienteAutorizado { get; set; }
+        public string DescontoContaAReceberVencido { get; set; }
+        public string FormaPagtoContaCorrente { get; set; }
+        public string RefazerRecebimentoTEF { get; set; }
+        public string AlterarFreteOrcamento { get; set; }
+        public string AlterarValorAcrescimo { get; set; }
+        public string SimularPesquisaOrcamento { get; set; }
+        public string AcessoRentabilidade { get; set; }
+        public string LimitetoleranciaCredito { get; set; }
+        public string AlterarTipoEntregaNoCaixa { get; set; }
+        public string ValorParcelaMinimaMenor { get; set; }
+        public string FaturamentoDiretoCliente { get; set; }
+        public string FaturamentoTrasnferencia { get; set; }
+        public string AlterarAvaliacaoQualidadeFornecedor { get; set; }
+        public string ReimprimirMapaDeCarga { get; set; }
+        public string RemontarCarga { get; set; }
+        public string OperacaoCaixa { get; set; }
+    }
+}

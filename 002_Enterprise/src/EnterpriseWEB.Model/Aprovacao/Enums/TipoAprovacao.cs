@@ -1,0 +1,10 @@
+using Enterprise.ProjetoWeb.Core;
+
+namespace Enterprise
+{
+    public enum TipoAprovacao
+    {
+        PEDIDO = 0,
+        LIMITE_CREDITO = 1,
+    }
+}

@@ -1,0 +1,9 @@
+namespace Enterprise
+{
+    public enum StatusCadastro
+    {
+        COMPLETO,
+        INCOMPLETO,
+        COM_ERRO,
+    }
+}

@@ -1,0 +1,8 @@
+namespace Enterprise
+{
+    public enum TipoVendedor
+    {
+        Vendedor = 1,
+        Representante = 2,
+    }
+}

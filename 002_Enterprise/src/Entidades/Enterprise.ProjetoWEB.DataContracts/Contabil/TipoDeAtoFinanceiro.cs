@@ -1,0 +1,47 @@
+namespace Enterprise
+{
+    public enum TipoDeAtoFinanceiro
+    {
+        Receber_Antecipacao = 2717,
+        Receber_Baixa = 2718,
+        Receber_Cancelamento = 2719,
+        Receber_Consolidacao = 2720,
+        Receber_Devolucao = 2721,
+        Receber_LucrosEPerdas = 2722,
+        Receber_Prorrogacao = 2723,
+        Receber_Estorno = 12674,
+        Receber_CobrancaEscritural = 18651,
+        Receber_AutorizacaoDeRecebimento = 23550,
+        Receber_Adiantamento = 23739,
+        Receber_CreditoAdiantamento = 23744,
+        Receber_AjusteDeDados = 27169,
+        Receber_DescontoDocumentoEmBanco = 28364,
+        Receber_AlteracaoDeEncargos = 29191,
+        Receber_AntecipacaoFinanceira = 29852,
+        Receber_BaixaDevolvida = 36219,
+        Receber_CreditoCartao = 36908,
+        Receber_TarifaAntecipadaCobrancaEscritural = 37623,
+        Receber_TransferenciaParaDebito = 37776,
+        Receber_CancelamentoCreditoCartao = 37789,
+        Receber_AntecipacaoCartao = 38032,
+        Receber_RetornoMarketplace = 39509,
+
+        Pagar_Prorrogacao = 2357,
+        Pagar_Antecipacao = 2358,
+        Pagar_Baixa = 2372,
+        Pagar_LucrosEPerdas = 2399,
+        Pagar_Cancelamento = 2405,
+        Pagar_Devolucao = 2407,
+        Pagar_Consolidacao = 2439,
+        Pagar_FechamentoDeBordero = 2852,
+        Pagar_Autorizacao = 8127,
+        Pagar_Desautorizacao = 8128,
+        Pagar_Estorno = 10066,
+        Pagar_Agendamento = 16986,
+        Pagar_AutorizacaoDePagamento = 20669,
+        Pagar_Adiantamento = 23709,
+        Pagar_CreditoAdiantamento = 23724,
+        Pagar_TransferenciaParaCredito = 37775,
+        Pagar_Visto = 38396
+    }
+}

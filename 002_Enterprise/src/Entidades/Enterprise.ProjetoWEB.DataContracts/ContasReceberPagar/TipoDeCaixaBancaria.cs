@@ -1,0 +1,8 @@
+namespace Enterprise
+{
+    public enum TipoDeCaixaBancaria
+    {
+        ContaCorrente = 1,
+        Caixa = 2
+    }
+}

@@ -1,0 +1,9 @@
+namespace Enterprise
+{
+    public enum TipoDocumentoAberto
+    {
+        ApenasAberto = 1,
+        EmProtesto = 2,
+        TituloVencido = 3
+    }
+}

@@ -1,0 +1,16 @@
+namespace Enterprise
+{
+    public enum TipoEmail
+    {
+        ORCAMENTO,
+        PEDIDO_COMPRA,
+        BOLETO,
+        RELATORIO,
+        MENSAGERIA
+    }
+
+    public enum TipoMensagem
+    {
+        ORCAMENTO
+    }
+}

@@ -1,0 +1,8 @@
+namespace Enterprise
+{
+    public enum TipoComposicao
+    {
+        PorPercentual = 23045,
+        PorValor = 23050
+    }
+}

@@ -1,0 +1,9 @@
+namespace Enterprise
+{
+    public enum TratamentoVendaAutoServicoControleValidade
+    {
+        NaoPermite = 0,
+        PermiteComSelecaoLoteVenda = 1,
+        PermiteSemSelecaoLoteVenda = 2
+    }
+}

@@ -1,0 +1,8 @@
+namespace Enterprise
+{
+    public enum TipoPesquisaHistorico
+    {
+        Produto = 1,
+        Cliente = 2
+    }
+}

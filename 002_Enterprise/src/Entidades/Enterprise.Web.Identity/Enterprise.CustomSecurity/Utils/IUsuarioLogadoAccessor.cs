@@ -1,0 +1,9 @@
+using Microsoft.AspNetCore.Http;
+
+namespace Enterprise.DB
+{
+    public interface IUsuarioLogadoAccessor
+    {
+        Enterprise.Web.UsuarioLogado UsuarioLogado { get; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Enterprise.Datasets.Lib
+{
+    public interface IFiltro
+    {
+        bool FiltroPreenchido();
+
+        bool PossuiValorReal();
+
+        string ToSqlWhere(string nomeColuna);
+    }
+}

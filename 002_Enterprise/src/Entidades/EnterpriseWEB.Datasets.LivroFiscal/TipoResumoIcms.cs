@@ -1,0 +1,8 @@
+namespace Enterprise.Datasets.LivroFiscal
+{
+    public enum TipoResumoIcms
+    {
+        Saida=1,
+        Entrada=2
+    }
+}

@@ -1,0 +1,10 @@
+namespace Enterprise.Datasets.Logistica
+{
+    internal enum Condicao
+    {
+        nenhuma,
+        RateioOutrasDespesas,
+        TipoEntrEF,
+        TipoEntrF
+    }
+}

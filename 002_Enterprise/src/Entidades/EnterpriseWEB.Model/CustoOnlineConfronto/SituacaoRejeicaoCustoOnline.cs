@@ -1,0 +1,9 @@
+namespace Enterprise
+{
+    public enum SituacaoRejeicaoCustoOnline
+    {
+        AguardandoAnalise,
+        EnviadoParaReprocessamento,
+        DispensadoRecalculo
+    }
+}

@@ -1,0 +1,9 @@
+namespace Enterprise
+{
+    public enum StatusProtocoloIntegracaoECommerce
+    {
+        PENDENTE,
+        FINALIZADO,
+        FALHA
+    }
+}

@@ -1,0 +1,11 @@
+using Enterprise.ProjetoWeb.Core;
+
+namespace Enterprise
+{
+    public enum SituacaoFatoFinanceiro
+    {
+        Confirmado = 1,
+        AguardandoConfirmacao = 2,
+        Cancelado = 3
+    }
+}

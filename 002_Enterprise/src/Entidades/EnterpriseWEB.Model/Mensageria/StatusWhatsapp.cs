@@ -1,0 +1,11 @@
+using Enterprise.ProjetoWeb.Core;
+
+
+namespace Enterprise
+{
+    public enum StatusWhatsapp
+    {
+        SUCESSO = 0,
+        ERRO = 1,
+    }
+}

@@ -1,0 +1,8 @@
+namespace Enterprise.Fox.UseCases.Planilha
+{
+    public enum ModoConversao
+    {
+        NaoIdentificarTipos,
+        IdentificarTipos
+    }
+}

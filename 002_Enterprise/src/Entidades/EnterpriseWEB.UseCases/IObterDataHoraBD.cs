@@ -1,0 +1,10 @@
+using Enterprise.DB;
+using System;
+
+namespace Enterprise.UseCases
+{
+    public interface IObterDataHoraBD
+    {
+        public DateTime Executar(EnterpriseDBContext dbContext);
+    }
+}

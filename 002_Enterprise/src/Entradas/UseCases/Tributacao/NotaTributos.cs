@@ -1,0 +1,27 @@
+using Enterprise.Logging;
+using Enterprise.Models;
+
+namespace Enterprise.UseCases.Tributacao
+{
+    public abstract record CamposDadosNotaTributos
+    {
+        public int NumeroDeOrdem { get; set; }
+	    public int? CodigoMunicipioFatoGeradorIBS { get; set; }
+        public byte? TipoEnteGovernamental { get; set; }
+	    public byte? TipoOperacaoGovernamental { get; set; }
+        public decimal? PercentualRedutor { get; set; }
+        public decimal? TotalImpostoSeletivo { get; set; }
+        public decimal? TotalBaseCalculoIBSCBS { get; set; }
+        public decimal? TotalDiferimentoEstado {get;set;}
+        public decimal? TotalIBSEstado { get; set; }
+        public decimal? TotalDiferimentoMunicipio {get;set;}
+        public decimal? TotalIBSMunicipio { get; set; }
+        public decimal? TotalIBS { get; set; }
+        public decimal? TotalDiferimentoCBS {get;set;}
+        public decimal? TotalCBS { get; set; }
+        public decimal? TotalIBSMonofasico { get; set; }
+        public decimal? TotalCBSMonofasica { get; set; }
+        public decimal? TotalNotaFiscal { get; set; }
+        public string TipoNotaFiscalCredito { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+using Enterprise.Logging;
+using Enterprise.Models;
+
+namespace Enterprise.UseCases.Tributacao
+{
+    public record SalvarDadosNotaTributosInput : CamposDadosNotaTributos
+    {
+        public TipoNota TipoNota { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+using Enterprise.Logging;
+using Enterprise.Models;
+
+namespace Enterprise.UseCases.Tributacao
+{
+    public record SalvarDadosNotaTributosOutput : CamposDadosNotaTributos
+    {
+
+    }
+}

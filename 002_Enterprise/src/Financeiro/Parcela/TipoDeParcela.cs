@@ -1,0 +1,14 @@
+using System.ComponentModel;
+
+namespace Enterprise
+{
+    [TypeConverter(typeof(TipoDeParcela))]
+    public enum TipoDeParcela
+    {
+        // Orgine - Finanças::FormaDePagamento
+        AVista = 1159,
+        Entrada = 1160,
+        ContraApresentacao = 1161,
+        Parcelado = 2311
+    }
+}

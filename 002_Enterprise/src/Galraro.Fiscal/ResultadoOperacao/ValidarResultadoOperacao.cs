@@ -1,0 +1,11 @@
+using Galraro.Fiscal;
+
+namespace Enterprise.Validacoes;
+
+public static class ValidarResultadoOperacao
+{
+    public static bool Executar<T>(ResultadoOperacao<T> resultadoOperacao)
+    {
+        return resultadoOperacao.Status == StatusOperacao.SUCESSO;
+    }
+}

@@ -1,0 +1,10 @@
+using Enterprise.DB;
+using Enterprise.DB.TransactionContext;
+
+namespace Enterprise.UseCases.Anexo
+{
+    public interface IAnexarDocumento
+    {
+        ResultadoOperacao<AnexarDocumentoOutput> Executar(AnexarDocumentoInput input, EnterpriseDBContext dbContext, ITransactionContext transactionContext);
+    }
+}

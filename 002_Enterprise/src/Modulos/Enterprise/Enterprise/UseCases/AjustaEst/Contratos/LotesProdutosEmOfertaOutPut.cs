@@ -1,0 +1,7 @@
+namespace Enterprise.UseCases.AjustaEst
+{
+    public record LotesProdutosEmOfertaOutPut
+    {
+        public List<LotesProdutosEmOfertaOutPutItem> LotesProdutosOferta { get; set; }
+    }
+}

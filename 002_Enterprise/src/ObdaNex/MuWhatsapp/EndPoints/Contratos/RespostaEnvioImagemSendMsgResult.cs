@@ -1,0 +1,7 @@
+namespace Enterprise.UseCases.MuWhatsapp.EndPoints.Contratos
+{
+    public record SendMsgResult
+    {
+        public string messageSendResult { get; set; }
+    }
+}

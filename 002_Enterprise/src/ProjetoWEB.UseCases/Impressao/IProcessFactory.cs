@@ -1,0 +1,7 @@
+namespace Enterprise.PDFtoPrinter
+{
+    public interface IProcessFactory
+    {
+        System.Diagnostics.Process Create(string executablePath, PrintingOptions options);
+    }
+}

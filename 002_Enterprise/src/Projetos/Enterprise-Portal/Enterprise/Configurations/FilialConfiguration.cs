@@ -1,0 +1,39 @@
+using Enterprise.Models;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Metadata.Builders;
+
+namespace Enterprise.Models.Configuration;
+public class FilialConfiguration : IEntityTypeConfiguration<Filial>
+{
+    public void Configure(EntityTypeBuilder<Filial> builder)
+    {
+        builder.ToTable("FILIALCAD")
+        .HasKey(f=> f.Oid);
+
+        builder.Property(f=> f.Oid)
+        .HasColumnName("OID");
+
+        builder.Property(f=> f.Nome)
+        .HasColumnName("NOME")
+        .HasColumnType("varchar");
+
+        builder.Property(f=> f.CodigoEmpresa)
+        .HasColumnName("CODEMPRESA")
+        .HasColumnType("char");
+
+        builder.Property(f=> f.CodigoFilial)
+        .HasColumnName("FILIAL")
+        .HasColumnType("char");
+
+         builder.Property(f=> f.Cnpj)
+        .HasColumnName("CGC")
+        .HasColumnType("varchar");
+        
+        builder.Property(f=> f.EmpresaOid)
+        .HasColumnName("OIDEMPRESA");
+
+        builder.HasOne(c=> c.Empresa)
+                .WithMany()
+                .HasForeignKey(c=> c.EmpresaOid);
+    }
+}

@@ -1,0 +1,10 @@
+using Enterprise.ProjetoWeb.Core;
+
+namespace Enterprise
+{
+    public enum StatusOperacao
+    {
+        SUCESSO = 0,
+        ERRO = 1,
+    }
+}

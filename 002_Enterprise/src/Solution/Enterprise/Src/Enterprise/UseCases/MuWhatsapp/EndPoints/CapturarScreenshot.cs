@@ -1,0 +1,29 @@
+using System.Net.Http.Headers;
+
+namespace Enterprise.UseCases.MuWhatsapp.EndPoints;
+
+public class CapturarScreenshot
+{
+    public ResultadoOperacao<string> _(string sessao)
+    {
+        var url = new Uri(ConstantesMuWhatsapp.GetUrlApiMuWhatsapp() + $"/api/{sessao}/take-screenshot");
+        var authToken = TokenStorageWhatsapp.LoadToken(sessao);
+        var token = new AuthenticationHeaderValue("Bearer", authToken);
+        var response = new Enterprise.REST.Comum.JsonHttpClient().Get<string>(url, "application/json", token);
+
+        if (response.Success && !string.IsNullOrWhiteSpace(response.Data))
+        {
+            return ResultadoOperacao<string>.Sucesso(response.Data);
+        }
+
+        var mensagem = response.Success
+            ? "A resposta do screenshot está vazia."
+            : $"Erro ao capturar screenshot da sessão. {response.Message ?? response.ReturnJson}";
+
+        return ResultadoOperacao<string>.Falha(new ErroSistema
+        {
+            CodigoErro = "E000C",
+            Mensagem = mensagem
+        });
+    }
+}

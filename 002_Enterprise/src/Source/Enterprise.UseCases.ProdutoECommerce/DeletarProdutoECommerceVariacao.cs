@@ -1,0 +1,7 @@
+namespace Enterprise.UseCases.ProdutoECommerce
+{
+    public record DeletarProdutoECommerceVariacaoOutput
+    {
+        public bool Excluido { get; set; }
+    }
+}

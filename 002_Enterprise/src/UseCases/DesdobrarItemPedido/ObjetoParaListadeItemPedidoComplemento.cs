@@ -1,0 +1,2 @@
+namespace Enterprise.UseCases.DesdobrarItemPedido;
+public record ObjetoParaListadeItemPedidoComplemento(int? IdFreteEspecial, int IdTipoFrete);

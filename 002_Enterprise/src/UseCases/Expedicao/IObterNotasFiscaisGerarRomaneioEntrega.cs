@@ -1,0 +1,10 @@
+using Enterprise.DB;
+using Enterprise.UseCases.Expedicao.Contratos;
+using static Enterprise.UseCases.Expedicao.ObterNotasFiscaisGerarRomaneioEntrega;
+
+namespace Enterprise.UseCases.Expedicao;
+
+public interface IObterNotasFiscaisGerarRomaneioEntrega
+{
+    public ResultadoOperacao<Output> Executar(Input input, EnterpriseDBContext dbContext, IObterDataHoraBD obterDataHoraBD);
+}

@@ -1,0 +1,14 @@
+using Enterprise.DB;
+using Enterprise.DB.TransactionContext;
+using Enterprise.UseCases.Expedicao.Contratos;
+using static Enterprise.UseCases.Expedicao.RegistrarRotaEntrega;
+
+namespace Enterprise.UseCases.Expedicao;
+
+public interface IRegistrarRotaEntrega
+{
+    public ResultadoOperacao<Output> Executar(
+        Input input,
+        EnterpriseDBContext dbContext,
+        ITransactionContext transactionContext);
+}

@@ -1,0 +1,8 @@
+namespace Enterprise.UseCases.InterCompany;
+public record AtualizarCadastrarConfiguracaoInterCompanyOutput
+{
+    public Models.ConfiguracaoInterCompany ConfiguracaoInterCompany
+    {
+        get; set;
+    }
+}

@@ -1,0 +1,17 @@
+namespace Enterprise.UseCases.InterCompany;
+
+public record AtualizarRetornoRequisicaoInterCompanyInput
+{
+    public Guid Uid
+    {
+        get; set;
+    }
+    public string RetornoRequisicao
+    {
+        get; set;
+    }
+    public Models.AgendamentoIntercompanyStatus Status
+    {
+        get; set;
+    }
+}

@@ -1,0 +1,8 @@
+namespace Enterprise.UseCases.Pessoa;
+
+using Enterprise.UseCases.Pessoa.Contratos;
+
+public record CadastrarAtualizarPessoaOutput
+{
+    public PessoaOutput? Pessoa { get; set; }
+}

@@ -1,0 +1,8 @@
+using Enterprise.UseCases.ProdutoECommerce.Contratos;
+
+namespace Enterprise.UseCases.ProdutoECommerce;
+
+public record CadastrarAtualizarProdutoECommerceOutput
+{
+    public ProdutoECommerceOutput ProdutoECommerce { get; set; }
+}

@@ -1,0 +1,9 @@
+namespace Enterprise.UseCases.ProdutoECommerce.Contratos
+{
+    public class SubCategoriaECommerceOutput
+    {
+        public int Id { get; set; }
+        public int Codigo { get; set; }
+        public string Nome { get; set; }
+    }
+}

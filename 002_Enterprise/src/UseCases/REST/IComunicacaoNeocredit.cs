@@ -1,0 +1,6 @@
+namespace Enterprise.UseCases.REST;
+
+public interface IComunicacaoNeocredit<T, R>
+{
+    ResultadoOperacao<R> EnviarProcessamento(T dados);
+}

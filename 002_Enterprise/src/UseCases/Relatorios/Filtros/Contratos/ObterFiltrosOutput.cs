@@ -1,0 +1,12 @@
+namespace Enterprise.UseCases.CentralDeRelatorios.Filtros.Contratos;
+
+public record ObterFiltrosOutput
+{
+    public int Id { get; set; }
+    public string CodigoRelatorio { get; set; }
+    public int OidUsuario { get; set; }
+    public string Nome { get; set; }
+    public string? Filtro { get; set; }
+    public DateTime DataCriacao { get; set; }
+    public DateTime DataAtualizacao { get; set; }
+}

@@ -1,0 +1,120 @@
+using Enterprise.DB;
+using Enterprise.Logger;
+using Enterprise.Utils;
+using Enterprise.Validacoes;
+
+namespace Enterprise.UseCases.TaxaseImpostos;
+
+public record ObterIBS_EstadualInput()
+{
+    public int Id { get; set; }
+}
+
+public record ObterIBS_EstadualOutput()
+{
+    public int ID { get; set; }
+    public string UF { get; set; }
+    public decimal PercentualIBS { get; set; }
+    public decimal PercentualVariacaoAliqReferencia { get; set; }
+    public DateTime DataInicioVigencia { get; set; }
+    public DateTime DataFimVigencia { get; set; }
+    public DateTime? AtualizadoEm { get; set; }
+    public int? AtualizadoPorOid { get; set; }
+    public string AtualizadoPorNome { get; set; }
+}
+
+public class ObterIBS_Estadual
+{
+    public ResultadoOperacao<ObterIBS_EstadualOutput> Executar(ObterIBS_EstadualInput filtros, DB.EnterpriseDBContext dbContext)
+    {
+        try
+        {
+            // Inicializando parâmetros obrigatórios se forem nulos
+            filtros = filtros ?? new ObterIBS_EstadualInput();
+
+            ResultadoValidacao<ObterIBS_EstadualInput> validacoes = _ExecutarValidacoes(filtros, dbContext);
+            if (validacoes.DadosValidos)
+            {
+                return _ContinuarAposValidacoes(filtros, dbContext);
+            }
+            else
+            {
+                return new ResultadoOperacao<ObterIBS_EstadualOutput>()
+                {
+                    Resultado = null,
+                    Status = StatusOperacao.ERRO,
+                    Erro = new Enterprise.UseCases.Erros.ErroSistema()
+                    {
+                        CodigoErro = "E000A",
+                        Mensagem = new Erros.ObterMensagemErro().Executar("E000A", new Dictionary<string, string>() { { "%mensagem", validacoes.Mensagem } })
+                    }
+                };
+            }
+        }
+        catch (Exception ex)
+        {
+            return Utils.ObterResultadoOperacaoParaExcecao<ObterIBS_EstadualOutput>.Obter(ex);
+        }
+    }
+
+    public ResultadoValidacao<ObterIBS_EstadualInput> _ExecutarValidacoes(ObterIBS_EstadualInput filtros, DB.EnterpriseDBContext dbContext)
+    {
+        var validacoes = new PipelineValidacoes<ObterIBS_EstadualInput>(filtros)
+            .Adicionar(r => (r != null) && (r.Id > 0), "ID não pode ser nulo ou zero")
+            .Adicionar(r => _ObterImpostoEstadual(r.Id, dbContext) != null, $"Imposto id {filtros.Id} não encontrado na base de dados")
+            .Adicionar(r => _ObterImpostoEstadual(r.Id, dbContext).ID == r.Id, $"Falha ao consultar o imposto id {filtros.Id} na base de dados");
+
+        return validacoes.Executar();
+    }
+
+    private ResultadoOperacao<ObterIBS_EstadualOutput> _ContinuarAposValidacoes(ObterIBS_EstadualInput input, DB.EnterpriseDBContext dbContext)
+    {
+        var impostoEstadual = _ObterImpostoEstadual(input.Id, dbContext);
+
+        // Ajustando o resultado da operação
+        var resultado = new ResultadoOperacao<ObterIBS_EstadualOutput>()
+        {
+            Resultado = impostoEstadual,
+            Status = StatusOperacao.SUCESSO
+        };
+
+        return resultado;
+    }
+
+    private static string _ObterSqlConsulta(int id)
+    {
+        string sql = $@"SELECT NA.ID, NA.UF, NA.pIBS, NA.pVariacaoAliqReferencia, ISNULL(NA.DtInicioVigencia, '1900-01-01T00:00:00') DtInicioVigencia,
+            ISNULL(NA.DtFimVigencia, '4000-01-01T00:00:00') DtFimVigencia, NA.AtualizadoEm, NA.AtualizadoPor, U.Nome AtualizadoPorNome
+            FROM ALIQUOTA_IBS_ESTADUAL NA
+            LEFT JOIN ITEM U WITH(NOLOCK) ON U.OID = ISNULL(NA.AtualizadoPor, 7)
+            WHERE NA.ID = {id}";
+
+        return sql;
+    }
+
+    Func<int /*impostoOID*/, EnterpriseDBContext, ObterIBS_EstadualOutput> _ObterImpostoEstadual = new Enterprise.Utils.Memoize<int, EnterpriseDBContext, ObterIBS_EstadualOutput>((int impostoOID, EnterpriseDBContext dbContext) =>
+    {
+        using (var reader = ExecutarSQL.RetornarDataReaderMU(_ObterSqlConsulta(impostoOID), dbContext))
+        {
+            if (reader.Read())
+            {
+                return new ()
+                {
+                    ID = reader.GetValue<int>("ID"),
+                    UF = reader.GetString("UF"),
+                    PercentualIBS = reader.GetValue<decimal>("pIBS"),
+                    PercentualVariacaoAliqReferencia = reader.GetValue<decimal>("pVariacaoAliqReferencia"),
+                    DataInicioVigencia = reader.GetValue<DateTime>("DtInicioVigencia"),
+                    DataFimVigencia = reader.GetValue<DateTime>("DtFimVigencia"),
+                    AtualizadoEm = reader.GetNullableValue<DateTime>("AtualizadoEm"),
+                    AtualizadoPorOid = reader.GetNullableValue<int>("AtualizadoPor"),
+                    AtualizadoPorNome = reader.GetString("AtualizadoPorNome")
+                };
+            }
+
+            reader.Dispose();
+
+            return null;
+        }
+    });
+}

@@ -1,0 +1,5 @@
+namespace Enterprise.UseCases.Tintometrico.Contratos;
+
+public record ListaFormulaOutput {
+    public List<ListaFormulaOutputItem> ListaFormula {get; set;}
+}

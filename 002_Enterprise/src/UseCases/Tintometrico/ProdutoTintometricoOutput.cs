@@ -1,0 +1,11 @@
+using Enterprise.Entidades;
+using System.Collections.Generic;
+
+namespace Enterprise.UseCases.Tintometrico
+{
+    public record ProdutoTintometricoOutput
+    {
+        public List<ProdutoTintometricoOutputItem> DadosProduto { get; set; } = null!;
+
+    }
+}

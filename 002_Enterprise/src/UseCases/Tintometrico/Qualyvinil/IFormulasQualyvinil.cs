@@ -1,0 +1,6 @@
+namespace Enterprise.UseCases.Tintometrico.Qualyvinil;
+
+public interface IFormulasQualyvinil<T, R>
+{
+    ResultadoOperacao<R> ObterFormulas(T dados);
+}

@@ -1,0 +1,6 @@
+namespace Enterprise.UseCases.Tintometrico.Renner;
+
+public interface ICadastrosRenner<T, R>
+{
+    ResultadoOperacao<R> ObterCadastro(T dados);
+}

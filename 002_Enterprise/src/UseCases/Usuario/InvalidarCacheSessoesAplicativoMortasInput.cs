@@ -1,0 +1,7 @@
+namespace Enterprise.UseCases.Usuario
+{
+	public class InvalidarCacheSessoesAplicativoMortasInput
+	{
+		public List<int> OidsSessoesAplicativo { get; set; } = new();
+	}
+}

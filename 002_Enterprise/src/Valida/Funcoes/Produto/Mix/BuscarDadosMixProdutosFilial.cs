@@ -1,0 +1,109 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Enterprise.DB;
+using Enterprise.UseCases.Produto;
+using Enterprise.Domain.Entity.Core.Enum.Cliente;
+using Enterprise.Domain.Entity.Core.Enum.Produto;
+using Enterprise.Domain.Entity.Core.Struct;
+
+namespace Enterprise.Fox.UseCases.Produto
+{
+    public class BuscarDadosMixProdutosFilial
+    {
+        public ResultadoOperacaoFox Executar(ref object produtos, object fornecedores, object classe, bool testeUnitario)
+        {
+            var resultado = new ResultadoOperacaoFox();
+
+            try
+            {
+                using (var enterpriseDbContext = new ObterDBContext().Obter(testeUnitario))
+                {
+                    var casoUso = new Enterprise.UseCases.Produto.BuscarDadosMixProdutosFilial();
+
+                    var input = new Enterprise.UseCases.Produto.BuscarDadosMixProdutosFilial.Input()
+                    {
+                        CodigosProdutos = produtos is string produto ? (string.IsNullOrWhiteSpace(produto) ? null : new[] { produto }.ToList()) :
+                                                                   produtos.ConverterArrayFoxParaLista<string>().ToList(),
+                        FornecedoresOid = fornecedores is int fornecedor ? (fornecedor > 7 ? new[] { fornecedor }.ToList() : null) :
+                                                                                                       fornecedores.ConverterArrayFoxParaLista<int>().ToList(),
+                        ClasseProduto = classe is DBNull ? null : (string)classe
+                    };
+
+                    var saida = casoUso.Executar(input, enterpriseDbContext);
+
+                    resultado = new ResultadoOperacaoFox
+                    {
+                        Status = saida.Status,
+                        Erro = saida.Erro
+                    };
+
+                    if (saida.Status.Equals(StatusOperacao.Ok))
+                    {
+                        resultado.Resultado = saida.Resultado.Produtos.Select(p =>
+                              new CursorProduto
+                              {
+                                  Codigo = p.CodigoProduto,
+                                  Referencia = p.Referencia,
+                                  Descricao = p.Descricao,
+                                  Filial = p.CodigoFilial,
+                                  NomeFilial = p.NomeFilial,
+                                  EstoqueMinimo = p.EstoqueMinimo.GetValueOrDefault(),
+                                  EstoqueMaximo = p.EstoqueMaximo.GetValueOrDefault(),
+                                  LoteEconomico = p.LoteEconomico.GetValueOrDefault(),
+                                  SaldoMinimoEstoque = p.SaldoMinimoEstoque.GetValueOrDefault(),
+                                  QuantidadeMinimaCompra = p.QuantidadeMinimaCompra.GetValueOrDefault(),
+                                  QuantidadeMinimaVenda = p.QuantidadeMinimaVenda.GetValueOrDefault(),
+                                  Localizacao = p.Localizacao,
+                                  TipoEntrega = p.TipoEntrega,
+                                  ControlaLote = p.ControlaLote.GetValueOrDefault() ? 1 : 0,
+                                  ParticipaSugestaoCompras = p.ParticipaSugestaoCompras.GetValueOrDefault() ? 1 : 0,
+                                  BloqueiaEntregaFutura = p.BloqueiaEntregaFutura.GetValueOrDefault() ? 1 : 0,
+                                  BloqueiaSolicitacaoTransferencia = p.BloqueiaSolicitacaoTransferencia.GetValueOrDefault() ? 1 : 0,
+                                  BloquearVenda = p.BloquearVenda.GetValueOrDefault() ? 1 : 0,
+                                  BloqueiaReservaLote = p.BloqueiaReservaLote.GetValueOrDefault() ? 1 : 0,
+                                  BloqueiaSugestaoAbastecimento = p.BloqueiaSugestaoAbastecimento.GetValueOrDefault() ? 1 : 0,
+                                  ControlaValidade = p.ControlaValidade.GetValueOrDefault() ? 1 : 0,
+                                  BloquearCompra = p.BloquearCompra.GetValueOrDefault() ? 1 : 0,
+                                  BloquearRecebimentoTransferencia = p.BloquearRecebimentoTransferencia.GetValueOrDefault() ? 1 : 0,
+
+                              }).ConverterListaParaCursorFox();
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                resultado = ResultadoOperacaoFox.ObterResultadoExcecao(ex);
+            }
+
+            return resultado;
+        }
+
+        private record CursorProduto
+        {
+            public string Codigo { get; set; }
+            public string Referencia { get; set; }
+            public string Descricao { get; set; }
+            public string Filial { get; set; }
+            public string NomeFilial { get; set; }
+            public decimal EstoqueMinimo { get; set; }
+            public decimal EstoqueMaximo { get; set; }
+            public decimal LoteEconomico { get; set; }
+            public decimal SaldoMinimoEstoque { get; set; }
+            public decimal QuantidadeMinimaCompra { get; set; }
+            public decimal QuantidadeMinimaVenda { get; set; }
+            public string Localizacao { get; set; }
+            public string TipoEntrega { get; set; }
+            public int ControlaLote { get; set; }
+            public int ParticipaSugestaoCompras { get; set; }
+            public int BloqueiaEntregaFutura { get; set; }
+            public int BloqueiaSolicitacaoTransferencia { get; set; }
+            public int BloquearVenda { get; set; }
+            public int BloqueiaReservaLote { get; set; }
+            public int BloqueiaSugestaoAbastecimento { get; set; }
+            public int ControlaValidade { get; set; }
+            public int BloquearCompra { get; set; }
+            public int BloquearRecebimentoTransferencia { get; set; }
+        }
+    }
+}

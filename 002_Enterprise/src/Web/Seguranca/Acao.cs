@@ -1,0 +1,8 @@
+namespace Enterprise.Web.Seguranca;
+
+public enum Acao
+{
+    PERMITIR,
+    NEGAR,
+    ABSTER
+}

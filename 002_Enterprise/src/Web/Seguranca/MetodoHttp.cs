@@ -1,0 +1,12 @@
+namespace Enterprise.Web.Seguranca;
+
+public enum MetodoHttp
+{
+    TODOS,
+    POST,
+    GET,
+    PATCH,
+    PUT,
+    DELETE,
+    OPTIONS
+}

@@ -1,0 +1,9 @@
+namespace Enterprise.UseCases.Tributacao
+{
+    public record ExcluirDadosNotaTributosInput
+    {
+
+        public int NumeroDeOrdem { get; set; }
+
+    }
+}
