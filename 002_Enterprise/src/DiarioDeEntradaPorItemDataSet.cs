@@ -4,9 +4,7 @@ using Enterprise.DB;
 using Enterprise.Validacoes;
 using Enterprise.UseCases.Erros;
 using Enterprise.UseCases.Parametro;
-using Enterprise.Datasets.Extensions;
-using Enterprise.Utils.Extensions;
-using Enterprise.Utils.Parametros.ControleDeEstoque;
+using static Enterprise.Utils.Parametros.ControleDeEstoque;
 
 namespace Enterprise.Datasets.Entrada.DiarioDeEntrada
 {
@@ -291,7 +289,7 @@ namespace Enterprise.Datasets.Entrada.DiarioDeEntrada
         {
             var obterParametroInput = new ObterParametroInput
             {
-                NomeInterno = Empresa.CHAVE_MOVIMENTACAO_ESTOQUE,
+                NomeInterno = Enterprise.Utils.Parametros.ControleDeEstoque.Empresa.CHAVE_MOVIMENTACAO_ESTOQUE,
                 OidItem = oidEmpresa
             };
 

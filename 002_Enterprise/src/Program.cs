@@ -57,7 +57,7 @@ namespace Enterprise
                         throw new Exception("1 - String de conexão vazia. Confira variáveis DB_HOST/DB_USER/DB_PASSWORD/DB_PORT/DB_NAME.");
                     }
 
-                    var sqlOptions = options.UseSqlServer(connectionString);
+                    var sqlOptions = options.UsarBancoConfigurado(connectionString);
                     if (Env.@_("USANDO_SQLSERVER_2008")?.ToLower() == "true")
                     {
                         sqlOptions.ReplaceService<IQueryTranslationPostprocessorFactory, SqlServer2008QueryTranslationPostprocessorFactory>();

@@ -1,5 +1,4 @@
 using Enterprise.DB;
-using Enterprise.Migrations;
 using Enterprise.Web;
 using Microsoft.EntityFrameworkCore;
 using System.Data;

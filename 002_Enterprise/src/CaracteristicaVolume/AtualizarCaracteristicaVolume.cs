@@ -11,6 +11,8 @@ using Enterprise.UseCases.CaracteristicaVolume.Contratos;
 
 namespace Enterprise.UseCases.CaracteristicaVolume
 {
+    using Enterprise.Models;
+
     public class AtualizarCaracteristicaVolume
     {
         public ResultadoValidacao<CadastrarAtualizarCaracteristicaVolumeInput> _ExecutarValidacoes(int numeroPedido, CadastrarAtualizarCaracteristicaVolumeInput dados, EnterpriseDBContext dbContext)

@@ -9,6 +9,8 @@ using System.Linq;
 
 namespace Enterprise.UseCases.CaracteristicaVolume
 {
+    using Enterprise.Models;
+
     public class BuscarCaracteristicaVolume
     {
         public ResultadoValidacao<int> _ExecutarValidacoes(int numeroPedido, int? numeroCarga, EnterpriseDBContext dbContext)

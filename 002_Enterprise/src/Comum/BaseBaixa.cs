@@ -1,7 +1,14 @@
 using Microsoft.EntityFrameworkCore;
+using Enterprise.UseCases.Tesouraria.Contratos;
+using Enterprise.Utils;
+using Enterprise.Validacoes;
+using Enterprise.Web;
+using static Enterprise.Utils.Parametros;
+using GalraRo.Core;
 
 namespace Enterprise.UseCases.Tesouraria.Comum
 {
+    using Enterprise.Models; // aqui dentro: as entidades vêm antes dos namespaces Enterprise.UseCases.CaixaBancaria, .Categoria, .TPO...
 
     public abstract class BaseBaixa<T> where T : DocumentoDeOrigem, new()
     {

@@ -4,7 +4,6 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
-using Enterprise.Extensions;
 using Enterprise.Logging;
 using Enterprise.Models;
 

@@ -2,10 +2,9 @@ using System;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Mvc;
 using Enterprise.DB;
-using Enterprise.UseCases.Cep;
 using Enterprise.DB.TransactionContext;
-using Enterprise.Extensions;
 using Enterprise.Logging;
+using Enterprise.UseCases.Cep;
 
 namespace Enterprise.Web.Controllers
 {

@@ -5,7 +5,6 @@ using System.Diagnostics;
 
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
-using Enterprise.UseCases.WhatsApp;
 
 namespace Enterprise.UseCases.MuWhatsapp
 {

@@ -1,36 +1,20 @@
-using Enterprise.APIs;
 using Enterprise.DB;
-using Enterprise.Datasets.Comissao.Obra;
 using Enterprise.Datasets.Comissao.Produto;
-using Enterprise.Datasets.Comissao.TodasAs;
-using Enterprise.Datasets.Comissao.Venda;
-using Enterprise.Datasets.Compra;
 using Enterprise.Datasets.ContaPagar;
 using Enterprise.Datasets.ContaReceber;
 using Enterprise.Datasets.Estoque;
-using Enterprise.Datasets.Estoque.MovimentoEstoque;
-using Enterprise.Datasets.Financeiro.BalanceteSaldo;
-using Enterprise.Datasets.Fiscal;
-using Enterprise.Datasets.Fiscal.Notas;
-using Enterprise.Datasets.Fiscal.Notas.NotaFiscal;
 using Enterprise.Datasets.Lib;
 using Enterprise.Datasets.Obras;
-using Enterprise.Datasets.Pessoas.Enderecos;
-using Enterprise.Datasets.Produto;
-using Enterprise.Datasets.Produto.RelatorioProduto;
-using Enterprise.Datasets.Sped.Bloco_H.Analitico;
 using Enterprise.Datasets.Tesouraria;
 using Enterprise.Datasets.Venda;
-using Enterprise.Datasets.Venda.Pedido;
-using Enterprise.UseCases.Compra;
 using Enterprise.UseCases.Relatorios;
+using Enterprise.Utils;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using static Enterprise.Utils.FunctionalExtensions;
 
 
 namespace Enterprise.Web.Controllers
@@ -43,21 +27,21 @@ namespace Enterprise.Web.Controllers
         {
             var R0046Task = new Task<IActionResult>(() =>
             {
-                var contextoImutavel = new ObterDadosImutaveisRelatorio().Executar(new ObterDadosImutaveisRelatorio.Input()
+                var contextoImutavel = new ObterDadosImutaveisRelatorio()._(new ObterDadosImutaveisRelatorio.Input()
                 {
                     OidUsuario = usuarioLogado.OidUsuario.GetValueOrDefault(),
                 }, dbContext);
 
                 var result = contextoImutavel
                              .PipeResultado(r => new ComissaoPorProdutoSinteticoPorStatusDataSet(dbContext, filtros, r.Resultado).Carregar())
-                             .PipeResultado(r => new GerarRelatorioJasper<ComissaoPorProdutoSinteticoPorStatusDataSet>().Executar(
+                             .PipeResultado(r => new GerarRelatorioJasper<ComissaoPorProdutoSinteticoPorStatusDataSet>()._(
                                     new GerarRelatorioJasper<ComissaoPorProdutoSinteticoPorStatusDataSet>.Input
                                     {
                                         Dataset = r.Resultado,
                                         Ambiente = Ambiente.CONTAINER_LINUX
                                     }));
 
-                if (result.Status == StatusResultadoOperacao.OK)
+                if (result.Status == StatusOperacao.SUCESSO)
                     return Ok(result.Resultado);
 
                 return BadRequest(result.Erro);
@@ -73,21 +57,21 @@ namespace Enterprise.Web.Controllers
         {
             var R0043Task = new Task<IActionResult>(() =>
             {
-                var contextoImutavel = new ObterDadosImutaveisRelatorio().Executar(new ObterDadosImutaveisRelatorio.Input()
+                var contextoImutavel = new ObterDadosImutaveisRelatorio()._(new ObterDadosImutaveisRelatorio.Input()
                 {
                     OidUsuario = usuarioLogado.OidUsuario.GetValueOrDefault(),
                 }, dbContext);
 
                 var result = contextoImutavel
                              .PipeResultado(r => new ContaReceberAnaliticoDataSet(dbContext, filtros, r.Resultado).Carregar())
-                             .PipeResultado(r => new GerarRelatorioJasper<ContaReceberAnaliticoDataSet>().Executar(
+                             .PipeResultado(r => new GerarRelatorioJasper<ContaReceberAnaliticoDataSet>()._(
                                     new GerarRelatorioJasper<ContaReceberAnaliticoDataSet>.Input
                                     {
                                         Dataset = r.Resultado,
                                         Ambiente = Ambiente.CONTAINER_LINUX
                                     }));
 
-                if (result.Status == StatusResultadoOperacao.OK)
+                if (result.Status == StatusOperacao.SUCESSO)
                     return Ok(result.Resultado);
 
                 return BadRequest(result.Erro);
@@ -103,21 +87,21 @@ namespace Enterprise.Web.Controllers
         {
             var R0044Task = new Task<IActionResult>(() =>
             {
-                var contextoImutavel = new ObterDadosImutaveisRelatorio().Executar(new ObterDadosImutaveisRelatorio.Input()
+                var contextoImutavel = new ObterDadosImutaveisRelatorio()._(new ObterDadosImutaveisRelatorio.Input()
                 {
                     OidUsuario = usuarioLogado.OidUsuario.GetValueOrDefault(),
                 }, dbContext);
 
                 var result = contextoImutavel
                              .PipeResultado(r => new ContaReceberSinteticoDataSet(dbContext, filtros, r.Resultado).Carregar())
-                             .PipeResultado(r => new GerarRelatorioJasper<ContaReceberSinteticoDataSet>().Executar(
+                             .PipeResultado(r => new GerarRelatorioJasper<ContaReceberSinteticoDataSet>()._(
                                     new GerarRelatorioJasper<ContaReceberSinteticoDataSet>.Input
                                     {
                                         Dataset = r.Resultado,
                                         Ambiente = Ambiente.CONTAINER_LINUX
                                     }));
 
-                if (result.Status == StatusResultadoOperacao.OK)
+                if (result.Status == StatusOperacao.SUCESSO)
                     return Ok(result.Resultado);
 
                 return BadRequest(result.Erro);
@@ -133,21 +117,21 @@ namespace Enterprise.Web.Controllers
         {
             var R0045Task = new Task<IActionResult>(() =>
             {
-                var contextoImutavel = new ObterDadosImutaveisRelatorio().Executar(new ObterDadosImutaveisRelatorio.Input()
+                var contextoImutavel = new ObterDadosImutaveisRelatorio()._(new ObterDadosImutaveisRelatorio.Input()
                 {
                     OidUsuario = usuarioLogado.OidUsuario.GetValueOrDefault(),
                 }, dbContext);
 
                 var result = contextoImutavel
                              .PipeResultado(r => new ContaPagarAnaliticoDataSet(dbContext, filtros, r.Resultado).Carregar())
-                             .PipeResultado(r => new GerarRelatorioJasper<ContaPagarAnaliticoDataSet>().Executar(
+                             .PipeResultado(r => new GerarRelatorioJasper<ContaPagarAnaliticoDataSet>()._(
                                     new GerarRelatorioJasper<ContaPagarAnaliticoDataSet>.Input
                                     {
                                         Dataset = r.Resultado,
                                         Ambiente = Ambiente.CONTAINER_LINUX
                                     }));
 
-                if (result.Status == StatusResultadoOperacao.OK)
+                if (result.Status == StatusOperacao.SUCESSO)
                     return Ok(result.Resultado);
 
                 return BadRequest(result.Erro);
@@ -163,21 +147,21 @@ namespace Enterprise.Web.Controllers
         {
             var R0046Task = new Task<IActionResult>(() =>
             {
-                var contextoImutavel = new ObterDadosImutaveisRelatorio().Executar(new ObterDadosImutaveisRelatorio.Input()
+                var contextoImutavel = new ObterDadosImutaveisRelatorio()._(new ObterDadosImutaveisRelatorio.Input()
                 {
                     OidUsuario = usuarioLogado.OidUsuario.GetValueOrDefault(),
                 }, dbContext);
 
                 var result = contextoImutavel
                              .PipeResultado(r => new ContaPagarSinteticoDataSet(dbContext, filtros, r.Resultado).Carregar())
-                             .PipeResultado(r => new GerarRelatorioJasper<ContaPagarSinteticoDataSet>().Executar(
+                             .PipeResultado(r => new GerarRelatorioJasper<ContaPagarSinteticoDataSet>()._(
                                     new GerarRelatorioJasper<ContaPagarSinteticoDataSet>.Input
                                     {
                                         Dataset = r.Resultado,
                                         Ambiente = Ambiente.CONTAINER_LINUX
                                     }));
 
-                if (result.Status == StatusResultadoOperacao.OK)
+                if (result.Status == StatusOperacao.SUCESSO)
                     return Ok(result.Resultado);
 
                 return BadRequest(result.Erro);
@@ -193,21 +177,21 @@ namespace Enterprise.Web.Controllers
         {
             var R0045Task = new Task<IActionResult>(() =>
             {
-                var contextoImutavel = new ObterDadosImutaveisRelatorio().Executar(new ObterDadosImutaveisRelatorio.Input()
+                var contextoImutavel = new ObterDadosImutaveisRelatorio()._(new ObterDadosImutaveisRelatorio.Input()
                 {
                     OidUsuario = usuarioLogado.OidUsuario.GetValueOrDefault(),
                 }, dbContext);
 
                 var result = contextoImutavel
                              .PipeResultado(r => new AnaliticoBaixasContaReceberDataSet(dbContext, filtros, r.Resultado).Carregar())
-                             .PipeResultado(r => new GerarRelatorioJasper<AnaliticoBaixasContaReceberDataSet>().Executar(
+                             .PipeResultado(r => new GerarRelatorioJasper<AnaliticoBaixasContaReceberDataSet>()._(
                                     new GerarRelatorioJasper<AnaliticoBaixasContaReceberDataSet>.Input
                                     {
                                         Dataset = r.Resultado,
                                         Ambiente = Ambiente.CONTAINER_LINUX
                                     }));
 
-                if (result.Status == StatusResultadoOperacao.OK)
+                if (result.Status == StatusOperacao.SUCESSO)
                     return Ok(result.Resultado);
 
                 return BadRequest(result.Erro);
@@ -223,21 +207,21 @@ namespace Enterprise.Web.Controllers
         {
             var R0048Task = new Task<IActionResult>(() =>
             {
-                var contextoImutavel = new ObterDadosImutaveisRelatorio().Executar(new ObterDadosImutaveisRelatorio.Input()
+                var contextoImutavel = new ObterDadosImutaveisRelatorio()._(new ObterDadosImutaveisRelatorio.Input()
                 {
                     OidUsuario = usuarioLogado.OidUsuario.GetValueOrDefault(),
                 }, dbContext);
 
                 var result = contextoImutavel
                              .PipeResultado(r => new AnaliticoBaixasContaPagarDataSet(dbContext, filtros, r.Resultado).Carregar())
-                             .PipeResultado(r => new GerarRelatorioJasper<AnaliticoBaixasContaPagarDataSet>().Executar(
+                             .PipeResultado(r => new GerarRelatorioJasper<AnaliticoBaixasContaPagarDataSet>()._(
                                     new GerarRelatorioJasper<AnaliticoBaixasContaPagarDataSet>.Input
                                     {
                                         Dataset = r.Resultado,
                                         Ambiente = Ambiente.CONTAINER_LINUX
                                     }));
 
-                if (result.Status == StatusResultadoOperacao.OK)
+                if (result.Status == StatusOperacao.SUCESSO)
                     return Ok(result.Resultado);
 
                 return BadRequest(result.Erro);
@@ -253,21 +237,21 @@ namespace Enterprise.Web.Controllers
         {
             var R0049Task = new Task<IActionResult>(() =>
             {
-                var contextoImutavel = new ObterDadosImutaveisRelatorio().Executar(new ObterDadosImutaveisRelatorio.Input()
+                var contextoImutavel = new ObterDadosImutaveisRelatorio()._(new ObterDadosImutaveisRelatorio.Input()
                 {
                     OidUsuario = usuarioLogado.OidUsuario.GetValueOrDefault(),
                 }, dbContext);
 
                 var result = contextoImutavel
                              .PipeResultado(r => new LancamentosFatoFinanceiroDataSet(dbContext, filtros, r.Resultado).Carregar())
-                             .PipeResultado(r => new GerarRelatorioJasper<LancamentosFatoFinanceiroDataSet>().Executar(
+                             .PipeResultado(r => new GerarRelatorioJasper<LancamentosFatoFinanceiroDataSet>()._(
                                     new GerarRelatorioJasper<LancamentosFatoFinanceiroDataSet>.Input
                                     {
                                         Dataset = r.Resultado,
                                         Ambiente = Ambiente.CONTAINER_LINUX
                                     }));
 
-                if (result.Status == StatusResultadoOperacao.OK)
+                if (result.Status == StatusOperacao.SUCESSO)
                     return Ok(result.Resultado);
 
                 return BadRequest(result.Erro);
@@ -283,21 +267,21 @@ namespace Enterprise.Web.Controllers
         {
             var R0051Task = new Task<IActionResult>(() =>
             {
-                var contextoImutavel = new ObterDadosImutaveisRelatorio().Executar(new ObterDadosImutaveisRelatorio.Input()
+                var contextoImutavel = new ObterDadosImutaveisRelatorio()._(new ObterDadosImutaveisRelatorio.Input()
                 {
                     OidUsuario = usuarioLogado.OidUsuario.GetValueOrDefault(),
                 }, dbContext);
 
                 var result = contextoImutavel
                              .PipeResultado(r => new VendaAcompanhaObraSinteticoDataSet(dbContext, filtros, r.Resultado).Carregar())
-                             .PipeResultado(r => new GerarRelatorioJasper<VendaAcompanhaObraDataSetBase>().Executar(
+                             .PipeResultado(r => new GerarRelatorioJasper<VendaAcompanhaObraDataSetBase>()._(
                                     new GerarRelatorioJasper<VendaAcompanhaObraDataSetBase>.Input
                                     {
                                         Dataset = r.Resultado,
                                         Ambiente = Ambiente.CONTAINER_LINUX
                                     }));
 
-                if (result.Status == StatusResultadoOperacao.OK)
+                if (result.Status == StatusOperacao.SUCESSO)
                     return Ok(result.Resultado);
 
                 return BadRequest(result.Erro);

@@ -1,7 +1,6 @@
 using Enterprise.Datasets;
 using Enterprise.Datasets.Compras.PedidosCompras;
 using Enterprise.Datasets.Estoque.MovimentacaoDeEstoque;
-using Enterprise.Datasets.Estoque.ValorTotalDoEstoque;
 using Enterprise.Datasets.Logs;
 using Enterprise.Datasets.Venda.PedidosDeVenda;
 using Enterprise.UseCases.CentralDeRelatorios.Filtros.Contratos.Inputs;
@@ -23,7 +22,7 @@ public partial class RelatoriosController : ControllerBase {
                 .PipeResultado((r) => new MovimentacaoDeEstoqueDataSet(dbContext, filtros, r.Resultado).Carregar())
                 .PipeResultado((r) => new GerarRelatorioJasper<MovimentacaoDeEstoqueDataSet>()._(new GerarRelatorioJasper<MovimentacaoDeEstoqueDataSet>.Input() { Dataset = r.Resultado, Ambiente = Ambiente.CONTAINER_LINUX }));
 
-            if(retorno.Status == EnumResultadoOperacao.OK)
+            if(retorno.Status == StatusOperacao.SUCESSO)
                 return Ok(retorno.Resultado);
             else
                 return BadRequest(retorno.Erro);
@@ -44,7 +43,7 @@ public partial class RelatoriosController : ControllerBase {
                 .PipeResultado((r) => new PedidosComprasSinteticoDataSet(dbContext, filtros, r.Resultado, PedidosComprasDataSet.EnumTipoDeRelatorioPedidosCompras.Sintetico).Carregar())
                 .PipeResultado((r) => new GerarRelatorioJasper<PedidosComprasSinteticoDataSet>()._(new GerarRelatorioJasper<PedidosComprasSinteticoDataSet>.Input() { Dataset = r.Resultado, Ambiente = Ambiente.CONTAINER_LINUX }));
 
-            if(retorno.Status == EnumResultadoOperacao.OK)
+            if(retorno.Status == StatusOperacao.SUCESSO)
                 return Ok(retorno.Resultado);
             else
                 return BadRequest(retorno.Erro);
@@ -65,7 +64,7 @@ public partial class RelatoriosController : ControllerBase {
                 .PipeResultado((r) => new PedidosDeVendaAnaliticoDataSet(dbContext, filtros, r.Resultado).Carregar())
                 .PipeResultado((r) => new GerarRelatorioJasper<PedidosDeVendaAnaliticoDataSet>()._(new GerarRelatorioJasper<PedidosDeVendaAnaliticoDataSet>.Input() { Dataset = r.Resultado, Ambiente = Ambiente.CONTAINER_LINUX }));
 
-            if(retorno.Status == EnumResultadoOperacao.OK)
+            if(retorno.Status == StatusOperacao.SUCESSO)
                 return Ok(retorno.Resultado);
             else
                 return BadRequest(retorno.Erro);
@@ -86,7 +85,7 @@ public partial class RelatoriosController : ControllerBase {
                 .PipeResultado((r) => new PedidosDeVendaSinteticoDataSet(dbContext, filtros, r.Resultado).Carregar())
                 .PipeResultado((r) => new GerarRelatorioJasper<PedidosDeVendaSinteticoDataSet>()._(new GerarRelatorioJasper<PedidosDeVendaSinteticoDataSet>.Input() { Dataset = r.Resultado, Ambiente = Ambiente.CONTAINER_LINUX }));
 
-            if(retorno.Status == EnumResultadoOperacao.OK)
+            if(retorno.Status == StatusOperacao.SUCESSO)
                 return Ok(retorno.Resultado);
             else
                 return BadRequest(retorno.Erro);
@@ -107,7 +106,7 @@ public partial class RelatoriosController : ControllerBase {
                 .PipeResultado((r) => new ValorTotalDoEstoqueDataSet(dbContext, filtros, r.Resultado).Carregar())
                 .PipeResultado((r) => new GerarRelatorioJasper<ValorTotalDoEstoqueDataSet>()._(new GerarRelatorioJasper<ValorTotalDoEstoqueDataSet>.Input() { Dataset = r.Resultado, Ambiente = Ambiente.CONTAINER_LINUX }));
 
-            if(retorno.Status == EnumResultadoOperacao.OK)
+            if(retorno.Status == StatusOperacao.SUCESSO)
                 return Ok(retorno.Resultado);
             else
                 return BadRequest(retorno.Erro);
@@ -128,7 +127,7 @@ public partial class RelatoriosController : ControllerBase {
                 .PipeResultado((r) => new ClientesInadimplentesAnaliticoDataSet(dbContext, filtros, r.Resultado).Carregar())
                 .PipeResultado((r) => new GerarRelatorioJasper<ClientesInadimplentesAnaliticoDataSet>()._(new GerarRelatorioJasper<ClientesInadimplentesAnaliticoDataSet>.Input() { Dataset = r.Resultado, Ambiente = Ambiente.CONTAINER_LINUX }));
 
-            if(retorno.Status == EnumResultadoOperacao.OK)
+            if(retorno.Status == StatusOperacao.SUCESSO)
                 return Ok(retorno.Resultado);
             else
                 return BadRequest(retorno.Erro);
@@ -149,7 +148,7 @@ public partial class RelatoriosController : ControllerBase {
                 .PipeResultado((r) => new OcorrenciasDeLogDataSet(dbContext, filtros, r.Resultado).Carregar())
                 .PipeResultado((r) => new GerarRelatorioJasper<OcorrenciasDeLogDataSet>()._(new GerarRelatorioJasper<OcorrenciasDeLogDataSet>.Input() { Dataset = r.Resultado, Ambiente = Ambiente.CONTAINER_LINUX }));
 
-            if(retorno.Status == EnumResultadoOperacao.OK)
+            if(retorno.Status == StatusOperacao.SUCESSO)
                 return Ok(retorno.Resultado);
             else
                 return BadRequest(retorno.Erro);
@@ -170,7 +169,7 @@ public partial class RelatoriosController : ControllerBase {
                 .PipeResultado((r) => new ClientesInadimplentesSinteticoDataSet(dbContext, filtros, r.Resultado).Carregar())
                 .PipeResultado((r) => new GerarRelatorioJasper<ClientesInadimplentesSinteticoDataSet>()._(new GerarRelatorioJasper<ClientesInadimplentesSinteticoDataSet>.Input() { Dataset = r.Resultado, Ambiente = Ambiente.CONTAINER_LINUX }));
 
-            if(retorno.Status == EnumResultadoOperacao.OK)
+            if(retorno.Status == StatusOperacao.SUCESSO)
                 return Ok(retorno.Resultado);
             else
                 return BadRequest(retorno.Erro);

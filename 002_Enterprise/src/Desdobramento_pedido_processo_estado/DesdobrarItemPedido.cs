@@ -1,17 +1,10 @@
-using Enterprise.Configuration;
 using Enterprise.DB;
 using Enterprise.Models;
 using Enterprise.Oids;
-using Enterprise.UseCases.CapacidadeCarga;
 using Enterprise.UseCases.DesdobrarItemPedido.Contratos;
 using Enterprise.UseCases.Estoque;
-using Enterprise.UseCases.FaltaProduto;
 using Enterprise.UseCases.HistoricoPedido;
-using Enterprise.UseCases.Municipio;
-using Enterprise.UseCases.NecessidadeEstoque.Contratos;
 using Enterprise.UseCases.Pedido;
-using Enterprise.UseCases.ValidarOrcamentoEPedido;
-using Enterprise.UseCases.VendaProduto;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;

@@ -344,8 +344,8 @@ namespace Enterprise.DB
     
             if (!usarConexaoTransacao)
             {
-                using (SqlConnection conexao = new SqlConnection(dBContext.StringConexao))
-                using (SqlCommand comando = new SqlCommand(query, conexao))
+                using (SqlConnection conexaoSql = new SqlConnection(dBContext.StringConexao))
+                using (SqlCommand comando = new SqlCommand(query, conexaoSql))
                 {
                     comando.AdicionarParameters(parametrosSql);
                     log?.Info($"Executando SQL #{hashQuery}# \n@@\n{query}{(parametrosSql != null ? parametrosSql.MontarParametrosLog() : "")}\n@@\n");
@@ -667,8 +667,8 @@ namespace Enterprise.DB
             // Caso não use a Transação (retorna na conexão) faz o processo padrão
             if (usarConexaoTransacao == false)
             {
-                using (SqlConnection conexao = new SqlConnection(dBContext.StringConexao))
-                using (SqlCommand comando = new SqlCommand(queryPaginada, conexao))
+                using (SqlConnection conexaoSql = new SqlConnection(dBContext.StringConexao))
+                using (SqlCommand comando = new SqlCommand(queryPaginada, conexaoSql))
                 {
                     comando.AdicionarParameters(parametrosSql);
                     log?.Info($"Executando SQL #{hashQuery}# \n@@\n{queryPaginada}{(parametrosSql != null ? parametrosSql.MontarParametrosLog() : "")}\n@@\n");

@@ -1,8 +1,5 @@
 using Enterprise.DB;
 using Enterprise.Datasets.Lib;
-using Enterprise.Datasets.ModelosLibNotaFiscal;
-using Enterprise.Modelos.Geral;
-using Enterprise.Repositorios.Geral.Contratos;
 using Enterprise.UseCases.CentralDeRelatorios;
 using Enterprise.UseCases.CentralDeRelatorios.Filtros;
 using Enterprise.UseCases.CentralDeRelatorios.Filtros.Contratos.Inputs;

@@ -1,13 +1,6 @@
 using Enterprise.DB;
 using Enterprise.Models;
-using Enterprise.Models.Controlas;
-using Enterprise.Models.Controlas.Aditivos;
-using Enterprise.Models.Controlas.Itens;
-using Enterprise.Models.Controlas.Itens.SubItens;
-using Enterprise.Models.Controlas.TiposPesquisas;
-using Enterprise.Models.Controlas.Usuarios;
 using Enterprise.Oids;
-using Enterprise.Serialization;
 using Enterprise.UseCases.CalcularPreco;
 using Microsoft.EntityFrameworkCore;
 using System;
@@ -502,7 +495,7 @@ namespace Enterprise.Fox.UseCases.CalcularPreco
 
                 var baseCalculoDescricao = obterDescricao(tp.OidBaseCalculo);
                 var sinalDescricao = obterDescricao(tp.SinalOid);
-                var calculoDescricao = obterDescricao(tp.OidCalculo);
+                var calculoDescricao = obterDescricao(tp.OidCalculo ?? 0);
                 var tipoDescricao = obterDescricao(tp.TipoOid);
 
                 if (!string.IsNullOrWhiteSpace(baseCalculoDescricao))

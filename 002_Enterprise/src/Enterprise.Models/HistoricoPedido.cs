@@ -1,14 +1,10 @@
 #region Usings
-using Enterprise.Attributes;
 using Enterprise.Web;
 using System;
-using Enterprise.Models.Interfaces;
 using Enterprise.DB;
-using Enterprise.Models.Classes;
 using Microsoft.EntityFrameworkCore;
 using System.Text.Json.Serialization;
 using Newtonsoft.Json;
-using Enterprise.Util;
 using Newtonsoft.Json.Converters;
 
 #endregion

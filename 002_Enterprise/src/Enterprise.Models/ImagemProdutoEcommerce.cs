@@ -1,4 +1,3 @@
-using Enterprise.Models.Interfaces;
 using System;
 using System.ComponentModel.DataAnnotations;
 

@@ -1,13 +1,10 @@
 #region Usings
-using Enterprise.Attributes;
 using Enterprise.Web;
 using GalraRo.Core;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using Enterprise.Models.Interfaces;
 using Enterprise.DB;
 using Enterprise.UseCases;
-using Enterprise.Models.Classes;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Storage;
 using System.Text.Json.Serialization;
@@ -33,7 +30,7 @@ namespace Enterprise.Models
 
         protected override void DefinirClasseOid()
         {
-            ClasseOid = (int)ItemTipo.Insumo;
+            ClasseOid = (int)ClassesMasterEn.Insumo;
         }
 
         protected override void DefinirValoresPadrao(UsuarioLogado usuario, EnterpriseDBContext? dbContext = null)

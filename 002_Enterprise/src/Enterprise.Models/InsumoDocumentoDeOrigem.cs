@@ -1,7 +1,5 @@
 #region Usings
-using Enterprise.Attributes;
 using Enterprise.Web;
-using Enterprise.Models.Interfaces;
 using Enterprise.DB;
 
 #endregion

@@ -1,16 +1,12 @@
 #region Usings
-using Enterprise.Attributes;
 using Enterprise.Web;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations.Schema;
-using Enterprise.Util;
 using System.Transactions;
 using Enterprise.DB;
-using Enterprise.Models.Interfaces;
 using Enterprise.UseCases;
-using Enterprise.Models.Classes;
 using GalraRo.Core;
 
 #endregion

@@ -1,10 +1,8 @@
 #region Usings
-using Enterprise.Attributes;
 using GalraRo.Core;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Enterprise.UseCases;
-using Enterprise.Models.Classes;
 
 #endregion
 
@@ -22,7 +20,7 @@ namespace Enterprise.Models
 
         protected override void DefinirClasseOid()
         {
-            ClasseOid = (int)ItemTipo.ItemExterno;
+            ClasseOid = (int)ClassesMasterEn.ItemExterno;
         }
     }
 }

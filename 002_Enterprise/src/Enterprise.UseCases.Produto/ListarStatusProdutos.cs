@@ -20,7 +20,7 @@ namespace Enterprise.UseCases.Produto
             }
             catch (Exception ex)
             {
-                return Utils.ObterResultadoOperacaoParaExcecao<List<Models.StatusProduto>>.Obter(ex);
+                return Enterprise.Utils.ObterResultadoOperacaoParaExcecao<List<Models.StatusProduto>>.Obter(ex);
             }
         }
 

@@ -2,8 +2,6 @@ using Enterprise.DB;
 using Enterprise.Models;
 using Enterprise.RestLegado;
 using Enterprise.UseCases.Erros;
-using Enterprise.UseCases.Logotipo;
-using Enterprise.UseCases.Logotipo.Contratos;
 using Enterprise.UseCases.Parametro;
 using Enterprise.Utils;
 using Enterprise.Validacoes;

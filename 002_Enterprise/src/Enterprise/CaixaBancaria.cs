@@ -8,7 +8,7 @@ namespace Enterprise.Models
 
         protected override void DefinirClasseOid()
         {
-            ClasseOid = (int)Classe.Caixa;
+            ClasseOid = (int)ClassesMasterEn.CaixaBancaria;
         }
     }
 }

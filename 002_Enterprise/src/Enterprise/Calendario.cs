@@ -10,7 +10,7 @@ namespace Enterprise.Models
         public IList<DiaDiferente> DiasDiferentes { get; set; }
         protected override void DefinirClasseOid()
         {
-            ClasseOid = (int)Classe.Calendario;
+            ClasseOid = (int)ClassesMasterEn.Calendario;
         }
     }
 }

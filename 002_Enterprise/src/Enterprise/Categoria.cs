@@ -10,7 +10,7 @@ namespace Enterprise.Models
         public List<Atributo> Atributos { get; set; }
         protected override void DefinirClasseOid()
         {
-            ClasseOid = (int)Classe.Categoria;
+            ClasseOid = (int)ClassesMasterEn.Categoria;
         }
     }
 }

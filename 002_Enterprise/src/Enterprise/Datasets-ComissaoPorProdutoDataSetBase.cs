@@ -4,11 +4,7 @@ using System.Linq;
 using System.Text;
 using Enterprise.DB;
 using Enterprise.Datasets.Lib;
-using Enterprise.Datasets.Lib.SaidaCsv;
-using IG = Enterprise.Domains.BI.IG;
 using GalraRo.Core;
-using Enterprise.Datasets.Lib.SaidaTxt;
-using Enterprise.Datasets.Lib.RelatorioPagination;
 using Enterprise.UseCases.Erros;
 using System.ComponentModel;
 using Enterprise.UseCases.Parametro;
@@ -677,7 +673,7 @@ namespace Enterprise.Datasets.Comissao.Produto {
         {
             var isNota = tipoSelect == "NF";
             var isDevolucao = tipoSelect == "DEV";
-            var sql = new SqlTextBuilder(primeiroCondicional: true);
+            var sql = new SqlTextBuilder(desativarParametros: true);
             sql.Adicionar($"M.TPO like '{(isDevolucao ? "6" : "2")}%'");
             sql.AdicionarAndCondicaoPeriodo(isNota ? "M.DTEMIS" : (isDevolucao ? "M.DtCheg" : "V.DtVen"), this.DataInicial, this.DataFinal);
             sql.AdicionarAndCondicao("M.FILIAL", ListaFiliais);

@@ -4,7 +4,6 @@ using Enterprise.Utils;
 using Enterprise.Validacoes;
 using Microsoft.Data.SqlClient;
 using Microsoft.EntityFrameworkCore;
-using Enterprise.UseCases.Filiais;
 using Enterprise.UseCases.Erros;
 
 namespace Enterprise.UseCases.Estoque

@@ -39,6 +39,9 @@ namespace Enterprise.Logging
         public string[] Tags { get; set; } = null!;
         public bool UsarModuloComoNomeArquivo { get; set; } = false;
         public bool EnviarParaSaidaPadrao { get; set; } = false;
+        // Se falsos, mensagens nulas / vazias não são registradas.
+        public bool PermitirValoresNulos { get; set; } = true;
+        public bool PermitirValoresVazios { get; set; } = true;
 
         private static bool InterromperEscritaDeLogs { get; set; }
 
@@ -61,11 +64,17 @@ namespace Enterprise.Logging
             string modulo,
             string[]? tags = null,
             bool usarModuloComoNomArquivo = false,
-            bool enviarParaSaidaPadrao = false
+            bool enviarParaSaidaPadrao = false,
+            string? metodo = null,
+            bool permitirValoresNulos = true,
+            bool permitirValoresVazios = true
         )
         {
             Modulo = modulo;
-            Tags = tags ?? new string[] { };
+            // O método informado entra como mais uma tag das linhas de log.
+            Tags = (tags ?? new string[] { }).Concat(metodo is null ? new string[] { } : new[] { metodo }).ToArray();
+            PermitirValoresNulos = permitirValoresNulos;
+            PermitirValoresVazios = permitirValoresVazios;
             UsarModuloComoNomeArquivo = usarModuloComoNomArquivo;
             EnviarParaSaidaPadrao = enviarParaSaidaPadrao;
         }
@@ -349,6 +358,10 @@ namespace Enterprise.Logging
             {
                 return;
             }
+            if ((!PermitirValoresNulos && logData.Mensagem == null) || (!PermitirValoresVazios && logData.Mensagem == string.Empty))
+            {
+                return;
+            }
             try
             {
                 MessageQueue.Add(logData);
@@ -414,7 +427,7 @@ namespace Enterprise.Logging
 
             var nomeArquivo = obterNomeArquivo();
 
-            var ambiente = ObterAmbienteDeExecucao.Obter();
+            var ambiente = ObterAmbienteDeExecucao._();
 
             var controleDados = new ControleDadosFox();
 

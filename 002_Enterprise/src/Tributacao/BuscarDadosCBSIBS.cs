@@ -1,7 +1,7 @@
 using Enterprise.Models;
 using Enterprise.UseCases.Usuario;
 using Enterprise.Utils;
-using Enterprise.Utils.Parametros;
+using static Enterprise.Utils.Parametros;
 using Enterprise.Validacoes;
 
 namespace Enterprise.UseCases.Tributacao;

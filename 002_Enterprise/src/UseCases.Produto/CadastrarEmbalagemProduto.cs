@@ -1,17 +1,15 @@
 using Enterprise.DB;
-using Enterprise.DB.SQL;
 using Enterprise.DB.TransactionContext;
 using Enterprise.Models;
 using Enterprise.UseCases.Erros;
-using Enterprise.UseCases.Produto.Conversores;
-using Enterprise.UseCases.Produto.Utils;
 using Enterprise.UseCases.Usuario;
-using Enterprise.UseCases.Utils;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Enterprise.UseCases.Produto.Utils;
+using Enterprise.UseCases.Produto.Conversores;
 
 namespace Enterprise.UseCases.Produto
 {

@@ -27,7 +27,7 @@ namespace Enterprise.UseCases.Produto
             }
         }
 
-        private static bool _ExecutarValidacoes(Input input, out Model.ErroSistema erroSistema)
+        private static bool _ExecutarValidacoes(Input input, out ErroSistema erroSistema)
         {
             var resultadoValidacao = new PipelineValidacoes<Input>(input)
                 .Adicionar(p => p != null, "Dados de entrada inválidos.")
@@ -36,7 +36,7 @@ namespace Enterprise.UseCases.Produto
 
             if (!resultadoValidacao.DadosValidos)
             {
-                erroSistema = new Model.ErroSistema
+                erroSistema = new ErroSistema
                 {
                     CodigoErro = "E000A",
                     Mensagem = new Erros.ObterMensagemErro().Executar("E000A", new Dictionary<string, string>()

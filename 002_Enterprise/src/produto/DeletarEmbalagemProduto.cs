@@ -8,9 +8,9 @@ using Enterprise.UseCases.Erros;
 using Enterprise.UseCases.Usuario;
 using Enterprise.Utils;
 using Enterprise.UseCases.Produto.Contratos;
-using Enterprise.UseCases.Produto.Utils;
 using Enterprise.Validacoes;
 using Newtonsoft.Json;
+using Enterprise.UseCases.Produto.Utils;
 
 namespace Enterprise.UseCases.Produto
 {

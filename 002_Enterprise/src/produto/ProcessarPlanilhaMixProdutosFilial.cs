@@ -1,19 +1,16 @@
 using System;
 using System.IO;
 using System.Linq;
-using Enterprise.API.Model;
 using Enterprise.DB;
-using Enterprise.File;
-using Enterprise.Infra.Startup;
 using Enterprise.UseCases.Produto;
 using Microsoft.Extensions.DependencyInjection;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
-using Enterprise.Cache;
 using CsvHelper;
 using System.Globalization;
 using System.Text;
+using Enterprise.DB.Utils;
 
 namespace Enterprise.Fox.UseCases.Produto
 {
@@ -38,8 +35,8 @@ namespace Enterprise.Fox.UseCases.Produto
 
                 using (var DB = new ObterDBContext().Obter(testeUnitario))
                 {
-                    var UseCase = new UseCases.Produto.ProcessarPlanilhaMixProdutosFilial();
-                    var Parametros = new UseCases.Produto.ProcessarPlanilhaMixProdutosFilial.Input()
+                    var UseCase = new Enterprise.UseCases.Produto.ProcessarPlanilhaMixProdutosFilial();
+                    var Parametros = new Enterprise.UseCases.Produto.ProcessarPlanilhaMixProdutosFilial.Input()
                     {
                         Planilha = Planilha
                     };
@@ -49,7 +46,7 @@ namespace Enterprise.Fox.UseCases.Produto
                         Status = ResultadoUseCase.Status,
                         Erro = ResultadoUseCase.Erro
                     };
-                    if (ResultadoUseCase.Status == StatusOperacao.OK)
+                    if (ResultadoUseCase.Status == StatusOperacao.SUCESSO)
                     {
                         Resultado.Resultado = new Cursores()
                         {

@@ -340,13 +340,13 @@ namespace DradeLia.Wpf.Ciclo
         {
             try
             {
-                var raw = danfe.TipoSaida == TipoSaidaDanfe.Epl2;
+                var raw = danfe.TipoSaida == TipoSaidaDanfe.Zpl;
                 var simplificado = danfe.Modelo == "Simplificado";
                 var evento = impressao.Sucesso
-                    ? EventoDoHistoricoDeImpressao.ImpressaoConcluida
-                    : impressao.ImpressoraIndisponivel && !raw && !simplificado && !ImpressorDeDanfe.NomeSimples(danfe.Impressora ?? "")
-                        ? EventoDoHistoricoDeImpressao.FalhaNaImpressaoComImpressoraPadrao
-                        : EventoDoHistoricoDeImpressao.FalhaNaImpressao;
+                    ? EventoDoHistoricoDeImpressao.Concluida
+                    : impressao.ImpressoraIndisponivel && !raw && !simplificado && !NomeDeImpressora.Simples(danfe.Impressora ?? "")
+                        ? EventoDoHistoricoDeImpressao.FilaInacessivel
+                        : EventoDoHistoricoDeImpressao.Falha;
 
                 var pedido = new PedidoDeHistoricoDeImpressao(item.NumOrd, evento, danfe.Impressora ?? "", raw, danfe.Vias);
                 var resultado = _servicos.RegistrarHistoricoDeImpressao(pedido);

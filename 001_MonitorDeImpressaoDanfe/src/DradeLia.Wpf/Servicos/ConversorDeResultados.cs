@@ -37,7 +37,7 @@ public static class ConversorDeResultados
         if (resultado is null)
             return ResultadoServico<TDestino>.Erro("E0000", "O UseCase não devolveu resultado.");
 
-        if (resultado.Status == StatusOperacao.Ok)
+        if (resultado.Status == StatusOperacao.SUCESSO)
             return ResultadoServico<TDestino>.Ok(projetar(resultado.Resultado!));
 
         var codigo = resultado.Erro?.CodigoErro ?? "";

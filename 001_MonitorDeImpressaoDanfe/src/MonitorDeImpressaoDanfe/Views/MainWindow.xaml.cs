@@ -125,7 +125,7 @@ namespace DradeLia.Wpf.Views
             {
                 var decisao = _bandeja.AoFecharJanela();
 
-                if (decisao.Acao == TiposDeFechamento.MinimizarParaBandeja)
+                if (decisao.Acao == AcaoDeFechamento.Ocultar)
                 {
                     e.Cancel = true;
                     Hide();

@@ -3,7 +3,6 @@ using Enterprise.DB.TransactionContext;
 using Enterprise.UseCases.Anexo;
 using Enterprise.Utils;
 using Newtonsoft.Json;
-using ExcluirTodosAnexosFunc = Enterprise.UseCases.Anexo.ExcluirTodosAnexos;
 
 namespace Enterprise.Fox.UseCases.Anexo;
 

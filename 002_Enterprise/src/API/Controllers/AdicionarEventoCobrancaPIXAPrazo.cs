@@ -1,27 +1,19 @@
 using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
-using Enterprise.UseCases.AutorizacaoAcesso;
 using Enterprise.UseCases.Erros;
-using Enterprise.UseCases.IntegracaoFrete;
 using Enterprise.UseCases.Relatorios;
 using Microsoft.AspNetCore.Mvc;
 using System;
 using System.Globalization;
 using Enterprise.Logging;
-using Enterprise.DB.AuditoriaCampos;
-using Enterprise.UseCases.DTO.ModuloFiscal.Nota;
 using Enterprise.Utils;
-using Enterprise.SistemaOnline;
-using Enterprise.UseCases.Impostos;
 using System.Text.Json;
-using Enterprise.UseCases.Autenticacao.Usuario;
 using Enterprise.Models;
 using Microsoft.EntityFrameworkCore;
 using System.Linq;
 using Enterprise.Validacoes;
 using Enterprise.UseCases.Evento.Contratos.PixAPrazo;
 using Enterprise.UseCases.Mensageria.PixAPrazo;
-using Enterprise.NFE.Auth;
 using Enterprise.UseCases.Contratos;
 
 namespace Enterprise.UseCases.Evento

@@ -4,9 +4,9 @@ using Enterprise.DB.Utils;
 using Enterprise.UseCases;
 using Enterprise.UseCases.Oferta;
 using Enterprise.UseCases.Oferta.Contratos;
+using Enterprise.UseCases.Produto.Contratos;
 using Enterprise.UseCases.Usuario;
-using ERP.Erro.EmailErro;
-using ERP.Erro.ErrosClasses;
+using Enterprise.Application.ContextoOferta.Inputs;
 using Microsoft.AspNetCore.Mvc;
 using System;
 using System.Collections.Generic;
@@ -59,7 +59,7 @@ namespace Enterprise.Web.Controllers
 
                 ResultadoOperacao<DadosOfertaOutput> retorno = new CadastrarOferta().Executar(dados, dbContext,transactionContext);
 
-                if (retorno.Status != StatusOperacao.OK)
+                if (retorno.Status != StatusOperacao.SUCESSO)
                 {
                     return BadRequest(retorno.Erro);
                 }
@@ -92,7 +92,7 @@ namespace Enterprise.Web.Controllers
 
                 ResultadoOperacao<CadastrarFiliaisOfertaOutput> retorno = new CadastrarFiliaisOferta().Executar(dados, dbContext,transactionContext);
 
-                if (retorno.Status != StatusOperacao.OK)
+                if (retorno.Status != StatusOperacao.SUCESSO)
                 {
                     return BadRequest(retorno.Erro);
                 }
@@ -128,7 +128,7 @@ namespace Enterprise.Web.Controllers
 
                 ResultadoOperacao<CadastrarFormasDePagamentoOfertaOutput> retorno = new CadastrarFormasDePagamentoOferta().Executar(dados, dbContext,transactionContext);
 
-                if (retorno.Status != StatusOperacao.OK)
+                if (retorno.Status != StatusOperacao.SUCESSO)
                 {
                     return BadRequest(retorno.Erro);
                 }
@@ -166,7 +166,7 @@ namespace Enterprise.Web.Controllers
 
                 ResultadoOperacao<ListaFormaPagamentoOutput> retorno = new CadastrarTipoDocumentoFormaPagamentoOferta().Executar(filtros, dbContext, transactionContext);
 
-                if (retorno.Status != StatusOperacao.OK)
+                if (retorno.Status != StatusOperacao.SUCESSO)
                 {
                     return BadRequest(retorno.Erro);
                 }
@@ -203,7 +203,7 @@ namespace Enterprise.Web.Controllers
 
                 ResultadoOperacao<ListaPromocaoClienteOutput> retorno = new CadastroClienteOferta().Executar(filtros, dbContext,transactionContext);
 
-                if (retorno.Status != StatusOperacao.OK)
+                if (retorno.Status != StatusOperacao.SUCESSO)
                 {
                     return BadRequest(retorno.Erro);
                 }
@@ -255,7 +255,7 @@ namespace Enterprise.Web.Controllers
 
                 ResultadoOperacao<CadastrarProdutosOfertaOutput> retorno = new CadastrarProdutosOferta().Executar(filtros, dbContext, transactionContext);
 
-                if (retorno.Status != StatusOperacao.OK)
+                if (retorno.Status != StatusOperacao.SUCESSO)
                 {
                     return BadRequest(retorno.Erro);
                 }
@@ -284,7 +284,7 @@ namespace Enterprise.Web.Controllers
             {
                 ResultadoOperacao<DadosOfertaOutput> retorno = new BuscarOferta().Executar(oid, dbContext);
 
-                if (retorno.Status != StatusOperacao.OK)
+                if (retorno.Status != StatusOperacao.SUCESSO)
                 {
                     return BadRequest(retorno.Erro);
                 }
@@ -312,7 +312,7 @@ namespace Enterprise.Web.Controllers
             {
                 ResultadoOperacao<BucarFiliaisOfertaOutput> retorno = new BuscarFiliaisOferta().Executar(oid, dbContext);
 
-                if (retorno.Status != StatusOperacao.OK)
+                if (retorno.Status != StatusOperacao.SUCESSO)
                 {
                     return BadRequest(retorno.Erro);
                 }
@@ -341,7 +341,7 @@ namespace Enterprise.Web.Controllers
             {
                 ResultadoOperacao<ListaFormaPagamentoOutput> retorno = new BuscarFormaPagamentoOferta().Executar(oid, dbContext);
 
-                if (retorno.Status != StatusOperacao.OK)
+                if (retorno.Status != StatusOperacao.SUCESSO)
                 {
                     return BadRequest(retorno.Erro);
                 }
@@ -369,7 +369,7 @@ namespace Enterprise.Web.Controllers
             {
                 ResultadoOperacao<ListaPromocaoClienteOutput> retorno = new BuscarClientesOferta().Executar(oid, dbContext);
 
-                if (retorno.Status != StatusOperacao.OK)
+                if (retorno.Status != StatusOperacao.SUCESSO)
                 {
                     return BadRequest(retorno.Erro);
                 }
@@ -397,7 +397,7 @@ namespace Enterprise.Web.Controllers
             {
                 ResultadoOperacao<BuscarProdutosOfertaOutput> retorno = new BuscarProdutosOferta().Executar(oid, dbContext);
 
-                if (retorno.Status != StatusOperacao.OK)
+                if (retorno.Status != StatusOperacao.SUCESSO)
                 {
                     return BadRequest(retorno.Erro);
                 }
@@ -425,7 +425,7 @@ namespace Enterprise.Web.Controllers
             {
                 ResultadoOperacao<List<Enterprise.Models.Promocao>> retorno = new ListarOfertas().Executar(filtros, dbContext);
 
-                if (retorno.Status != StatusOperacao.OK)
+                if (retorno.Status != StatusOperacao.SUCESSO)
                 {
                     return BadRequest(retorno.Erro);
                 }
@@ -453,7 +453,7 @@ namespace Enterprise.Web.Controllers
             {
                 ResultadoOperacao<ListarGrupoDeOfertasOutput> retorno = new ListarGrupoDeOfertas().Executar(filtros, dbContext);
 
-                if (retorno.Status != StatusOperacao.OK)
+                if (retorno.Status != StatusOperacao.SUCESSO)
                 {
                     return BadRequest(retorno.Erro);
                 }
@@ -480,7 +480,7 @@ namespace Enterprise.Web.Controllers
         {
             Task<IActionResult> task = new Task<IActionResult>(() =>
             {
-                ResultadoOperacao<Enterprise.UseCases.Produto.Contratos.GenericDeletarOutput> retorno = new DeletarOferta().Executar(new DeletarOfertaInput()
+                ResultadoOperacao<GenericDeletarOutput> retorno = new DeletarOferta().Executar(new DeletarOfertaInput()
                 {
                     OidOferta = oid,
                     OidUsuario = usuario.OidUsuario.Value,
@@ -488,7 +488,7 @@ namespace Enterprise.Web.Controllers
                 }, dbContext, transactionContext);
 
 
-                if (retorno.Status != StatusOperacao.OK)
+                if (retorno.Status != StatusOperacao.SUCESSO)
                 {
                     return BadRequest(retorno.Erro);
                 }
@@ -514,7 +514,7 @@ namespace Enterprise.Web.Controllers
         {
             Task<IActionResult> task = new Task<IActionResult>(() =>
             {
-                ResultadoOperacao<Enterprise.UseCases.Produto.Contratos.GenericDeletarOutput> retorno = new DeletarFiliaisOferta().Executar(new DeletarFiliaisOfertaInput()
+                ResultadoOperacao<GenericDeletarOutput> retorno = new DeletarFiliaisOferta().Executar(new DeletarFiliaisOfertaInput()
                 {
                     OidOferta = oid,
                     OidUsuario = usuario.OidUsuario.Value,
@@ -523,7 +523,7 @@ namespace Enterprise.Web.Controllers
                 }, dbContext, transactionContext);
 
 
-                if (retorno.Status != StatusOperacao.OK)
+                if (retorno.Status != StatusOperacao.SUCESSO)
                 {
                     return BadRequest(retorno.Erro);
                 }
@@ -551,7 +551,7 @@ namespace Enterprise.Web.Controllers
         {
             Task<IActionResult> task = new Task<IActionResult>(() =>
             {
-                ResultadoOperacao<Enterprise.UseCases.Produto.Contratos.GenericDeletarOutput> retorno = new DeletarFormaPagamentoOferta().Executar(new DeletarFormaPagamentoOfertaInput()
+                ResultadoOperacao<GenericDeletarOutput> retorno = new DeletarFormaPagamentoOferta().Executar(new DeletarFormaPagamentoOfertaInput()
                 {
                     OidOferta = oid,
                     OidUsuario = usuario.OidUsuario.Value,
@@ -560,7 +560,7 @@ namespace Enterprise.Web.Controllers
                 }, dbContext, transactionContext);
 
 
-                if (retorno.Status != StatusOperacao.OK)
+                if (retorno.Status != StatusOperacao.SUCESSO)
                 {
                     return BadRequest(retorno.Erro);
                 }
@@ -586,7 +586,7 @@ namespace Enterprise.Web.Controllers
         {
             Task<IActionResult> task = new Task<IActionResult>(() =>
             {
-                ResultadoOperacao<Enterprise.UseCases.Produto.Contratos.GenericDeletarOutput> retorno = new DeletarClienteOferta().Executar(new DeletarClienteOfertaInput()
+                ResultadoOperacao<GenericDeletarOutput> retorno = new DeletarClienteOferta().Executar(new DeletarClienteOfertaInput()
                 {
                     OidOferta = oid,
                     OidUsuario = usuario.OidUsuario.Value,
@@ -595,7 +595,7 @@ namespace Enterprise.Web.Controllers
                 }, dbContext, transactionContext);
 
 
-                if (retorno.Status != StatusOperacao.OK)
+                if (retorno.Status != StatusOperacao.SUCESSO)
                 {
                     return BadRequest(retorno.Erro);
                 }
@@ -621,7 +621,7 @@ namespace Enterprise.Web.Controllers
         {
             Task<IActionResult> task = new Task<IActionResult>(() =>
             {
-                ResultadoOperacao<Enterprise.UseCases.Produto.Contratos.GenericDeletarOutput> retorno = new DeletarProdutoOferta().Executar(new DeletarProdutoOfertaInput()
+                ResultadoOperacao<GenericDeletarOutput> retorno = new DeletarProdutoOferta().Executar(new DeletarProdutoOfertaInput()
                 {
                     OidOferta = oid,
                     OidUsuario = usuario.OidUsuario.Value,                    
@@ -630,7 +630,7 @@ namespace Enterprise.Web.Controllers
                 }, dbContext, transactionContext);
 
 
-                if (retorno.Status != StatusOperacao.OK)
+                if (retorno.Status != StatusOperacao.SUCESSO)
                 {
                     return BadRequest(retorno.Erro);
                 }
@@ -665,7 +665,7 @@ namespace Enterprise.Web.Controllers
 
                 ResultadoOperacao<DadosOfertaOutput> retorno = new AtualizarOferta().Executar(filtros, dbContext, transactionContext);
 
-                if (retorno.Status != StatusOperacao.OK)
+                if (retorno.Status != StatusOperacao.SUCESSO)
                 {
                     return BadRequest(retorno.Erro);
                 }
@@ -705,7 +705,7 @@ namespace Enterprise.Web.Controllers
 
                 ResultadoOperacao<AtualizarProdutoOfertaOutput> retorno = new AtualizarProdutoOferta().Executar(filtros, dbContext, transactionContext);
 
-                if (retorno.Status != StatusOperacao.OK)
+                if (retorno.Status != StatusOperacao.SUCESSO)
                 {
                     return BadRequest(retorno.Erro);
                 }

@@ -2,7 +2,6 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Mvc;
 
 using Enterprise.DB.TransactionContext;
-using Enterprise.Web.Filtros;
 using Enterprise.UseCases.PessoaBancaria;
 
 namespace Enterprise.Web.Controllers

@@ -29,7 +29,7 @@ namespace Enterprise.Web.Controllers
 
                 ResultadoOperacao<BuscarLojasComprasOutput> ret = new BuscarLojasCompras().Executar(filtros, dbContext);
 
-                if (ret.Status != StatusResultadoOperacao.OK) return BadRequest(ret.Erro);
+                if (ret.Status != StatusOperacao.SUCESSO) return BadRequest(ret.Erro);
 
                 return Ok(ret.Resultado.LojasCompras);
             });
@@ -52,7 +52,7 @@ namespace Enterprise.Web.Controllers
 
                 ResultadoOperacao<BuscarLojasComprasOutput> cartaoCredito = new BuscarLojasCompras().Executar(ent, dbContext);
 
-                if (cartaoCredito.Status != StatusResultadoOperacao.OK) return BadRequest(cartaoCredito.Erro);
+                if (cartaoCredito.Status != StatusOperacao.SUCESSO) return BadRequest(cartaoCredito.Erro);
 
                 return Ok(cartaoCredito.Resultado.LojasCompras[0]);
             });

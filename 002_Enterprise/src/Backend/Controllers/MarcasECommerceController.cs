@@ -37,7 +37,7 @@ namespace Enterprise.Web.Controllers
 
                 var ret = new ListarMarcasECommerce().Executar(input, dbContext);
 
-                if (ret.Status != StatusResultadoOperacao.OK) return BadRequest(ret.Erro);
+                if (ret.Status != StatusOperacao.SUCESSO) return BadRequest(ret.Erro);
 
                 return Ok(ret.Resultado);
             });
@@ -54,7 +54,7 @@ namespace Enterprise.Web.Controllers
             {
                 var ret = new AtualizarMarcaECommerce().Executar(id, dados, dbContext, transactionContext);
 
-                if (ret.Status != StatusResultadoOperacao.OK) return BadRequest(ret.Erro);
+                if (ret.Status != StatusOperacao.SUCESSO) return BadRequest(ret.Erro);
 
                 return Ok(ret.Resultado.MarcaECommerce);
             });

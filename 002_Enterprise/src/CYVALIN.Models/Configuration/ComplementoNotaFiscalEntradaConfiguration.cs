@@ -1,6 +1,3 @@
-using Enterprise.Models.Domain;
-using Enterprise.Models.Enumeradores;
-using Enterprise.Models.Util.Enumeradores;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 

@@ -1,5 +1,3 @@
-using Enterprise.Models.Domain;
-using Enterprise.Models.Enumeradores;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 

@@ -33,10 +33,10 @@ namespace Enterprise.Web.Controllers
                     (!somentePrimeiroNivel.HasValue || somentePrimeiroNivel.Value),
                     usuarioLogado, _dbContext);
 
-                if (result.Status == Enums.RetornoStatus.Sucesso && result.Resultado.Categorias.Count == 0)
+                if (result.Status == StatusOperacao.SUCESSO && result.Resultado.Categorias.Count == 0)
                     return NotFound("Nenhum registro encontrado.");
 
-                if (result.Status == Enums.RetornoStatus.Sucesso && result.Resultado.Categorias.Count > 0)
+                if (result.Status == StatusOperacao.SUCESSO && result.Resultado.Categorias.Count > 0)
                     return Ok(result.Resultado.Categorias);
 
                 return BadRequest(result.Erro);
@@ -62,10 +62,10 @@ namespace Enterprise.Web.Controllers
                     false,
                     usuarioLogado, _dbContext);
 
-                if (result.Status == Enums.RetornoStatus.Sucesso && result.Resultado.Categorias.Count == 0)
+                if (result.Status == StatusOperacao.SUCESSO && result.Resultado.Categorias.Count == 0)
                     return NotFound("Nenhum registro encontrado.");
 
-                if (result.Status == Enums.RetornoStatus.Sucesso && result.Resultado.Categorias.Count > 0)
+                if (result.Status == StatusOperacao.SUCESSO && result.Resultado.Categorias.Count > 0)
                     return Ok(result.Resultado.Categorias);
 
                 return BadRequest(result.Erro);
@@ -92,7 +92,7 @@ namespace Enterprise.Web.Controllers
             {
                 var result = new ListarCategoriasDescendentes().Executar(input, this._dbContext);
 
-                if (result.Status != Enums.RetornoStatus.Sucesso)
+                if (result.Status != StatusOperacao.SUCESSO)
                     return BadRequest(result.Erro);
 
                 return Ok(result.Resultado);

@@ -6,7 +6,7 @@ using Enterprise.Oids;
 using Enterprise.UseCases.Erros;
 using Enterprise.UseCases.Parametro;
 using Enterprise.Utils;
-using Enterprise.Utils.Parametros;
+using static Enterprise.Utils.Parametros;
 using Enterprise.Validacoes;
 
 namespace Enterprise.UseCases.CustoMedio;

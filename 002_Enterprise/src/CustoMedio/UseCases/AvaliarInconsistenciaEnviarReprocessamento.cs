@@ -1,20 +1,12 @@
 using Enterprise.DB;
-using Enterprise.DependencyInjection;
-using Enterprise.Enums;
-using Enterprise.Enums.Filiais;
 using Enterprise.Models;
-using Enterprise.Models.Auxiliar;
-using Enterprise.Models.CustoMedio;
 using Enterprise.Services;
-using Enterprise.Services.CustoMedio;
-using Enterprise.Services.Outros;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Collections.Concurrent;
 using System.Data;
 using System.Data.SqlClient;
-using static Enterprise.Utils.CoreUtils;
 
 namespace Enterprise.UseCases.CustoMedio
 {

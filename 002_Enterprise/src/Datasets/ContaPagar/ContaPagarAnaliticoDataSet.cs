@@ -1,12 +1,8 @@
 using System.Dynamic;
 using Enterprise.DB;
-using Enterprise.Datasets.Cobranca;
 using Enterprise.Datasets.ContaReceber;
 using Enterprise.Datasets.Lib;
-using Enterprise.Extensions;
-using Enterprise.Services.Repository.Lib;
 using Microsoft.SqlServer.Server;
-using Index = Enterprise.Datasets.Cobranca.Index;
 
 namespace Enterprise.Datasets.ContaPagar;
 

@@ -1,6 +1,5 @@
 using Enterprise.Datasets.Lib;
 using Enterprise.DB;
-using Enterprise.ProjetoWeb.Core;
 using Enterprise.UseCases;
 using Enterprise.UseCases.Calendario;
 using Enterprise.UseCases.Filial;
@@ -11,7 +10,7 @@ using GalraRo.Core;
 using System.ComponentModel;
 using Enterprise.UseCases.Parametro;
 using Enterprise.UseCases.Erros;
-using Enterprise.UseCases.Formatos;
+using Enterprise.ProjetoWeb.Core;
 
 namespace Enterprise.Datasets.ContaPagar
 {

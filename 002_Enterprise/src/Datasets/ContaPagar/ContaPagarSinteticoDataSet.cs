@@ -1,9 +1,5 @@
-using Enterprise.Apl;
 using Enterprise.DB;
 using Enterprise.Datasets.Lib;
-using Enterprise.Globais;
-using Enterprise.Lib.Collections;
-using Enterprise.Utilitarios;
 
 namespace Enterprise.Datasets.ContaPagar
 {

@@ -1,20 +1,4 @@
-using Dev.Components.Classes;
-using Dev.Components.Encrypt;
-using Enterprise.Domain.Cadastro;
-using Enterprise.Domain.Estoque;
-using Enterprise.Domain.Fiscal;
-using Enterprise.Domain.RegistroEntrada;
-using Enterprise.Domain.TelaContadores;
-using Enterprise.Interface.Datasets.API;
-using Enterprise.Methods.Contadores;
-using Enterprise.Methods.Estoque;
-using Enterprise.Methods.Fiscal;
-using Enterprise.Methods.Dorlenia;
-using GrupoFornecedores;
-using GrupoProduto.API;
 using Microsoft.EntityFrameworkCore.Infrastructure;
-using Org.BouncyCastle.Asn1.X509;
-using Telas.OperacoesInternas.Model;
 
 namespace Enterprise.Datasets.Estoque
 {

@@ -1,18 +1,5 @@
-using Dev.Components.Classes;
-using Dev.Components.Encrypt;
-using Enterprise.Domain.Cadastro;
-using Enterprise.Domain.Estoque;
-using Enterprise.Domain.Fiscal;
-using Enterprise.Interface.Datasets.API;
-using Enterprise.Methods.Estoque;
-using Enterprise.Methods.Fiscal;
-using Enterprise.Methods.Dorlenia;
-using GrupoFornecedores;
-using GrupoProduto.API;
 using Microsoft.EntityFrameworkCore.Infrastructure;
-using Org.BouncyCastle.Asn1.X509;
 using System.Buffers.Text;
-using Telas.OperacoesInternas.Model;
 
 namespace Enterprise.Datasets.Estoque
 {

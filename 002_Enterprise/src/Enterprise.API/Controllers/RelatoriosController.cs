@@ -1,14 +1,9 @@
 using System.Threading.Tasks;
 using Enterprise.DB;
-using Enterprise.Datasets.Auxiliar;
 using Enterprise.Datasets.Estoque.PosicaoFisicaEstoque;
-using Enterprise.Datasets.Improdutivo.ClienteInativo;
 using Enterprise.Datasets.Lib;
-using Enterprise.Datasets.LivroFiscal.GuiaIcmsSt;
 using Enterprise.Datasets.LivroFiscal.RegistroDeEntrada;
 using Enterprise.Datasets.LivroFiscal.RegistroDeSaida;
-using Enterprise.Datasets.LivroFiscal.ResumoEntradaSaidaFiscal;
-using Enterprise.Datasets.Produto.Tabelas;
 using Enterprise.UseCases.CentralDeRelatorios.Filtros.Contratos.Inputs;
 using Enterprise.UseCases.Relatorios;
 using Enterprise.Utils;
@@ -36,7 +31,7 @@ namespace Enterprise.Web.Controllers
                     })) switch
                 {
                     {
-                        Status : ResultadoStatus.SUCESSO
+                        Status : StatusOperacao.SUCESSO
                     }
                     r1 => Ok(r1.Resultado), var r2 => BadRequest(r2.Erro)
                 };
@@ -63,7 +58,7 @@ namespace Enterprise.Web.Controllers
                     })) switch
                 {
                     {
-                        Status : ResultadoStatus.SUCESSO
+                        Status : StatusOperacao.SUCESSO
                     }
                     r1 => Ok(r1.Resultado), var r2 => BadRequest(r2.Erro)
                 };
@@ -90,7 +85,7 @@ namespace Enterprise.Web.Controllers
                     })) switch
                 {
                     {
-                        Status : ResultadoStatus.SUCESSO
+                        Status : StatusOperacao.SUCESSO
                     }
                     r1 => Ok(r1.Resultado), var r2 => BadRequest(r2.Erro)
                 };
@@ -117,7 +112,7 @@ namespace Enterprise.Web.Controllers
                     })) switch
                 {
                     {
-                        Status : ResultadoStatus.SUCESSO
+                        Status : StatusOperacao.SUCESSO
                     }
                     r1 => Ok(r1.Resultado), var r2 => BadRequest(r2.Erro)
                 };
@@ -144,7 +139,7 @@ namespace Enterprise.Web.Controllers
                     })) switch
                 {
                     {
-                        Status : ResultadoStatus.SUCESSO
+                        Status : StatusOperacao.SUCESSO
                     }
                     r1 => Ok(r1.Resultado), var r2 => BadRequest(r2.Erro)
                 };
@@ -171,7 +166,7 @@ namespace Enterprise.Web.Controllers
                     })) switch
                 {
                     {
-                        Status : ResultadoStatus.SUCESSO
+                        Status : StatusOperacao.SUCESSO
                     }
                     r1 => Ok(r1.Resultado), var r2 => BadRequest(r2.Erro)
                 };
@@ -198,7 +193,7 @@ namespace Enterprise.Web.Controllers
                     })) switch
                 {
                     {
-                        Status : ResultadoStatus.SUCESSO
+                        Status : StatusOperacao.SUCESSO
                     }
                     r1 => Ok(r1.Resultado), var r2 => BadRequest(r2.Erro)
                 };
@@ -225,7 +220,7 @@ namespace Enterprise.Web.Controllers
                     })) switch
                 {
                     {
-                        Status : ResultadoStatus.SUCESSO
+                        Status : StatusOperacao.SUCESSO
                     }
                     r1 => Ok(r1.Resultado), var r2 => BadRequest(r2.Erro)
                 };

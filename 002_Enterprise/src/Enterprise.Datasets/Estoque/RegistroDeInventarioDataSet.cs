@@ -6,8 +6,8 @@ using GalraRo.Core;
 using Enterprise.Datasets.Lib;
 using Enterprise.UseCases.CentralDeRelatorios.Filtros.Contratos.Inputs;
 using Enterprise.Validacoes;
-using Enterprise.Utils.Parametros.NucleoComercial;
-using Enterprise.Utils.Parametros.ControleDeEstoque;
+using static Enterprise.Utils.Parametros.NucleoComercial;
+using static Enterprise.Utils.Parametros.ControleDeEstoque;
 using Enterprise.UseCases.Erros;
 using Enterprise.UseCases.DadoAdicional;
 using Enterprise.UseCases.Filial;
@@ -549,7 +549,7 @@ namespace Enterprise.Datasets.Estoque
         {
             var clasprod = "";
 
-            MascaraClasse ??= new ObterParametros().Executar(new ObterParametroInput { NomeInterno = Empresa.ESTR_CLASSEPRODUTO, OidItem = ParametrosImutaveis.OidEmpresa }, dbContext).RBang().Valor ?? "";
+            MascaraClasse ??= new ObterParametros().Executar(new ObterParametroInput { NomeInterno = Enterprise.Utils.Parametros.NucleoComercial.Empresa.ESTR_CLASSEPRODUTO, OidItem = ParametrosImutaveis.OidEmpresa }, dbContext).RBang().Valor ?? "";
 
             if (MascaraClasse != "")
             {

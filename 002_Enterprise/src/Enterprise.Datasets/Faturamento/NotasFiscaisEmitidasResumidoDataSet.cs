@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Enterprise.DB;
 using Enterprise.Datasets.Lib;
-using Enterprise.Lib;
 using Enterprise.UseCases.CentralDeRelatorios.Filtros.Contratos.Inputs;
 using Enterprise.UseCases.Erros;
 using Enterprise.Validacoes;

@@ -1,5 +1,6 @@
 using Enterprise.DB;
 using Enterprise.UseCases.AtivoFixo;
+using Enterprise.DB.Utils;
 
 namespace Enterprise.Fox.UseCases.AtivoFixo;
 

@@ -1,6 +1,8 @@
 using Enterprise.DB;
 using Enterprise.UseCases;
 using Enterprise.UseCases.AtivoFixo;
+using Enterprise.DB.Utils;
+using Enterprise.Fox.Base;
 
 namespace Enterprise.Fox.UseCases.AtivoFixo;
 
@@ -26,7 +28,7 @@ public class CadastrarPatrimonioPendente
                     using EnterpriseDBContext db = new ObterDBContext().Obter(testeUnitario);
                     Enterprise.UseCases.AtivoFixo.CadastrarPatrimonioPendente useCase = new Enterprise.UseCases.AtivoFixo.CadastrarPatrimonioPendente();
 
-                    ResultadoOperacao<Enterprise.UseCases.AtivoFixo.CadastrarPatrimonioPendente.Output> resultado = useCase.Executar(input, db, monitorProgresso, new ObterDataHoraBD(), new DefinirPlanoContaContabil(), new DefinirContaPlanoContaContabil(), new DefinirPlanoContaGerencial(), new DefinirContaPlanoContaGerencial(), new DefinirContaCreditoCiap(), new DefinirContaDebitoCiap(), new VerificarInconsistenciasCadastroAutomaticoPatrimonio());
+                    ResultadoOperacao<Enterprise.UseCases.AtivoFixo.CadastrarPatrimonioPendente.Output> resultado = useCase.Executar(input, db, monitorProgresso, new ObterDataHoraBD(), new DefinirPlanoContaContabil(), new DefinirContaPlanoContaContabil(), new DefinirPlanoContaGerencial(), new DefinirContaPlanoContaGerencial(), new DefinirContaCreditoCiap(), new DefinirContaDebitoCiap(), new Enterprise.UseCases.AtivoFixo.VerificarInconsistenciasCadastroAutomaticoPatrimonio());
                     monitorProgresso.Finalizar(new ResultadoOperacaoFox()
                     {
                         Status = resultado.Status,

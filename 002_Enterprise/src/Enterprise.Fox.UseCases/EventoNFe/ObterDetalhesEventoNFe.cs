@@ -3,6 +3,7 @@ using Enterprise.UseCases.Usuario;
 using Enterprise.UseCases.EventoNFe;
 using System;
 using System.Linq;
+using Enterprise.DB.Utils;
 
 namespace Enterprise.Fox.UseCases.EventoNFe
 {
@@ -31,7 +32,7 @@ namespace Enterprise.Fox.UseCases.EventoNFe
                         Erro = resultado.Erro
                     };
 
-                    if (resultado.Status == TipoRetorno.OK)
+                    if (resultado.Status == StatusOperacao.SUCESSO)
                     {
                         resultadoOperacao.Resultado = CursorFox.ConverterListaParaCursorFox(
                             resultado.Resultado.Itens.Select(p => new CursorDetalhes()

@@ -1,4 +1,5 @@
 using Enterprise.DB;
+using Enterprise.DB.Utils;
 
 namespace Enterprise.Fox.UseCases.EventoNFe
 {
@@ -25,7 +26,7 @@ namespace Enterprise.Fox.UseCases.EventoNFe
                     Erro = resultado.Erro
                 };
 
-                if (resultado.Status == Contracts.StatusOperacao.Executado)
+                if (resultado.Status == StatusOperacao.SUCESSO)
                 {
                     var cursors = resultado.Resultado.Eventos.Select(p => {
                         return new CursorEventos
@@ -58,7 +59,7 @@ namespace Enterprise.Fox.UseCases.EventoNFe
         private record CursorEventos
         {
             public string Evento { get; set; }
-            public DateTime DataEvento { get; set; }
+            public DateTime? DataEvento { get; set; }
             public DateTime? DataAutorizacao { get; set; }
             public string Protocolo { get; set; }
             public decimal? ValorCBS { get; set; }

@@ -1,5 +1,5 @@
-using Enterprise.UseCases.EventoNFe.Contracts;
 using Enterprise.DB;
+using Enterprise.DB.Utils;
 
 namespace Enterprise.Fox.UseCases.EventoNFe
 {
@@ -26,7 +26,7 @@ namespace Enterprise.Fox.UseCases.EventoNFe
                     Erro = resultado.Erro
                 };
 
-                if (resultado.Status == Enterprise.Contracts.StatusOperacao.Executado)
+                if (resultado.Status == StatusOperacao.SUCESSO)
                 {
                     var cursors = resultado.Resultado.Historico.Select(p => {
                         return new CursorHistorico
@@ -63,7 +63,7 @@ namespace Enterprise.Fox.UseCases.EventoNFe
             public int? Operacao { get; set; }
             public string DescricaoOperacao { get; set; }
             public string Historico { get; set; }
-            public DateTime Processamento { get; set; }
+            public DateTime? Processamento { get; set; }
             public string Usuario { get; set; }
             public string CodigoStatus { get; set; }
             public string CodigoMensagem { get; set; }

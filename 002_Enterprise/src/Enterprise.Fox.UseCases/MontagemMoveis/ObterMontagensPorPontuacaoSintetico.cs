@@ -2,6 +2,7 @@ using Enterprise.DB;
 using Enterprise.UseCases.MontagemMoveis;
 using Enterprise.UseCases.Usuario;
 using System.Linq;
+using Enterprise.DB.Utils;
 
 namespace Enterprise.Fox.UseCases.MontagemMoveis
 {
@@ -40,7 +41,7 @@ namespace Enterprise.Fox.UseCases.MontagemMoveis
 
                 resposta = new ResultadoOperacaoFox { Status = resultado.Status, Erro = resultado.Erro };
 
-                if (resultado.Status == OperacaoUseCaseStatus.OK)
+                if (resultado.Status == StatusOperacao.SUCESSO)
                 {
                     var montagens = resultado
                         .Resultado.Montagens.GroupBy(p => new { p.CodigoMontadora, p.Montadora })

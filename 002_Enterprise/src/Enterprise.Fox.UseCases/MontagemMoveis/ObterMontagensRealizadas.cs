@@ -1,6 +1,7 @@
 using Enterprise.DB;
 using Enterprise.UseCases.MontagemMoveis;
 using System.Linq;
+using Enterprise.DB.Utils;
 
 namespace Enterprise.Fox.UseCases.MontagemMoveis
 {
@@ -35,7 +36,7 @@ namespace Enterprise.Fox.UseCases.MontagemMoveis
 
                 resposta = new ResultadoOperacaoFox { Status = resultado.Status, Erro = resultado.Erro };
 
-                if (resultado.Status == OperacaoUseCaseStatus.OK)
+                if (resultado.Status == StatusOperacao.SUCESSO)
                 {
                     var montagens = resultado
                         .Resultado.Montagens.Select(p =>

@@ -4,6 +4,7 @@ using System;
 using System.Linq;
 using Enterprise.UseCases.Produto;
 using Enterprise.UseCases;
+using Enterprise.DB.Utils;
 
 namespace Enterprise.Fox.UseCases.Produto
 {
@@ -31,7 +32,7 @@ namespace Enterprise.Fox.UseCases.Produto
                     ? new[] { stringFilial }.ToList()
                     : CursorFox.ConverterArrayFoxParaLista<string>(filiais).ToList(),
                 };
-                var output = useCase.Executar(input, db, new BuscarDadosMixProdutosFilial());
+                var output = useCase.Executar(input, db, new Enterprise.UseCases.Produto.BuscarDadosMixProdutosFilial());
                 resultado = new ResultadoOperacaoFox
                 {
                     Status = output.Status,

@@ -23,7 +23,7 @@ public class ListarVendedoresParaCheckOut
 
 				var output = new global::Enterprise.UseCases.Vendedor.ListarVendedoresParaCheckOut()
 								 .Executar(input, contexto);
-				if (output.Status == EnumStatus.Executado)
+				if (output.Status == StatusOperacao.SUCESSO)
 				{
 					var listaFox = new List<VendedorCheckOutFoxOutPut>();
 
@@ -69,7 +69,7 @@ public class ListarVendedoresParaCheckOut
 
 				var output = new global::Enterprise.UseCases.Vendedor.ListarVendedoresParaCheckOut()
 								 .Executar(input, contexto);
-				if (output.Status == EnumStatus.Executado)
+				if (output.Status == StatusOperacao.SUCESSO)
 				{
 					var listaFox = new List<VendedorCheckOutFoxOutPut>();
 

@@ -25,7 +25,7 @@ namespace Enterprise.Web.Controllers
         {
             ResultadoOperacao<ListaOpcoesOutput> resultado = new ListarOpcoes().Executar(dbContext);
 
-            if (resultado.Status != TiposResultadoOperacao.Sucesso) return BadRequest(resultado.Erro);
+            if (resultado.Status != StatusOperacao.SUCESSO) return BadRequest(resultado.Erro);
 
             return Ok(resultado.Resultado.Opcoes);
         });

@@ -43,7 +43,7 @@ namespace Enterprise.Web.Controllers
 
                 ResultadoOperacao<BuscarCadastrarAtualizarCaracteristicaVolumeOutput> resultado = new CadastrarCaracteristicaVolume().Executar(numeroPedido, dados, usuario.OidUsuario.Value, dbContext, transactionContext);
 
-                if (resultado.Status != TiposResultadoOperacao.Sucesso) return BadRequest(resultado.Erro);
+                if (resultado.Status != StatusOperacao.SUCESSO) return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado);
             });
@@ -55,7 +55,7 @@ namespace Enterprise.Web.Controllers
 
                 ResultadoOperacao<DesdobrarItemPedidoOutput> resultado = new DesdobrarItemPedido().Executar(numeroPedido, dados, usuario.OidUsuario.Value, dbContext_, transactionContext_);
 
-                if (resultado.Status != TiposResultadoOperacao.Sucesso) return BadRequest(resultado.Erro);
+                if (resultado.Status != StatusOperacao.SUCESSO) return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado);
             });
@@ -68,7 +68,7 @@ namespace Enterprise.Web.Controllers
 
                 ResultadoOperacao<BuscarCadastrarAtualizarCaracteristicaVolumeOutput> resultado = new AtualizarCaracteristicaVolume().Executar(numeroPedido, dados, usuario.OidUsuario.Value, dbContext, transactionContext);
 
-                if (resultado.Status != TiposResultadoOperacao.Sucesso) return BadRequest(resultado.Erro);
+                if (resultado.Status != StatusOperacao.SUCESSO) return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado);
             });
@@ -78,7 +78,7 @@ namespace Enterprise.Web.Controllers
         {
             ResultadoOperacao<List<BuscarCadastrarAtualizarCaracteristicaVolumeOutput>> resultado = new BuscarCaracteristicaVolume().Executar(numeroPedido, null, usuario.OidUsuario.Value, dbContext);
 
-            if (resultado.Status != TiposResultadoOperacao.Sucesso) return BadRequest(resultado.Erro);
+            if (resultado.Status != StatusOperacao.SUCESSO) return BadRequest(resultado.Erro);
 
             return Ok(resultado.Resultado);
         });
@@ -90,7 +90,7 @@ namespace Enterprise.Web.Controllers
         {
             ResultadoOperacao<List<BuscarCadastrarAtualizarCaracteristicaVolumeOutput>> resultado = new BuscarCaracteristicaVolume().Executar(numeroPedido, numeroCarga, usuario.OidUsuario.Value, dbContext);
 
-            if (resultado.Status != TiposResultadoOperacao.Sucesso) return BadRequest(resultado.Erro);
+            if (resultado.Status != StatusOperacao.SUCESSO) return BadRequest(resultado.Erro);
 
             return Ok(resultado.Resultado);
         });
@@ -100,7 +100,7 @@ namespace Enterprise.Web.Controllers
         {
             ResultadoOperacao<List<ReservarLoteProdutoOutput>> resultado = new ReservarLotesProduto().Executar(numeroPedido, dados, usuario.OidUsuario.GetValueOrDefault(), dbContext, transactionContext);
 
-            if (resultado.Status != TiposResultadoOperacao.Sucesso) return BadRequest(resultado.Erro);
+            if (resultado.Status != StatusOperacao.SUCESSO) return BadRequest(resultado.Erro);
 
             return Ok(resultado.Resultado);
         });
@@ -110,7 +110,7 @@ namespace Enterprise.Web.Controllers
         {
             ResultadoOperacao<List<ReservarLoteProdutoOutput>> resultado = new BuscarReservasLotesProduto().Executar(numeroPedido, numeroCarga, dbContext);
 
-            if (resultado.Status != TiposResultadoOperacao.Sucesso) return BadRequest(resultado.Erro);
+            if (resultado.Status != StatusOperacao.SUCESSO) return BadRequest(resultado.Erro);
 
             return Ok(resultado.Resultado);
         });
@@ -122,7 +122,7 @@ namespace Enterprise.Web.Controllers
             StatusEnvioMensagemWhatsapp useCase = new StatusEnvioMensagemWhatsapp();
 
             ResultadoOperacao<AdiconarEventoSucessoOutput> resultado = useCase.Executar(numeroPedido, dados, usuario.OidUsuario.GetValueOrDefault(), dbContext, transactionContext);
-            if (resultado.Status != TiposResultadoOperacao.Sucesso) return BadRequest(resultado.Erro);
+            if (resultado.Status != StatusOperacao.SUCESSO) return BadRequest(resultado.Erro);
 
             return Ok(resultado.Resultado);
         });
@@ -135,7 +135,7 @@ namespace Enterprise.Web.Controllers
             {
                 ResultadoOperacao<SinalizarOrcamentoEmUsoNoColetorOutput> resultado = new SinalizarOrcamentoEmUsoNoColetor().Executar(numeroPedido, numeroCarga, usuario.OidUsuario.Value, usuario.Nome, enderecoIpApiEnterprise, dbContext, transactionContext);
 
-                if (resultado.Status != TiposResultadoOperacao.Sucesso) return BadRequest(resultado.Erro);
+                if (resultado.Status != StatusOperacao.SUCESSO) return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado);
             });
@@ -146,7 +146,7 @@ namespace Enterprise.Web.Controllers
         {
             ResultadoOperacao<LiberarOrcamentoEmUsoNoColetorOutput> resultado = new LiberarOrcamentoEmUsoNoColetor().Executar(numeroPedido, numeroCarga, dbContext, transactionContext);
 
-            if (resultado.Status != TiposResultadoOperacao.Sucesso) return BadRequest(resultado.Erro);
+            if (resultado.Status != StatusOperacao.SUCESSO) return BadRequest(resultado.Erro);
 
             return Ok(resultado.Resultado);
         });

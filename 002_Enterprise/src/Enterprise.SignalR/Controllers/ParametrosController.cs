@@ -28,7 +28,7 @@ namespace Enterprise.Web.Controllers
         {
             ResultadoOperacao<ObterParametroOutput> resultado = new ObterParametros().Executar(filtros, dbContext, true);
 
-            if (resultado.Status != TiposResultadoOperacao.Sucesso) return BadRequest(resultado.Erro);
+            if (resultado.Status != StatusOperacao.SUCESSO) return BadRequest(resultado.Erro);
 
             return Ok(resultado.Resultado);
         });
@@ -44,7 +44,7 @@ namespace Enterprise.Web.Controllers
 
             ResultadoOperacao<ObterParametroOutput> resultado = new ObterParametros().Executar(filtros, dbContext, true);
 
-            if (resultado.Status != TiposResultadoOperacao.Sucesso) return BadRequest(resultado.Erro);
+            if (resultado.Status != StatusOperacao.SUCESSO) return BadRequest(resultado.Erro);
 
             return Ok(resultado.Resultado);
         });

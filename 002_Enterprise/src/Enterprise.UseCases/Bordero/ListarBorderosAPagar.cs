@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
-using Enterprise.Controllers;
 using Enterprise.DB;
 using Enterprise.DB.Utils;
-using Enterprise.ExtensionMethods;
 using Enterprise.UseCases.Seguranca;
-using Enterprise.UseCases.Utils;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
 

@@ -108,11 +108,11 @@ namespace Enterprise.UseCases.Bordero
 
             if (input.DataBordero.PossuiValor())
             {
-                sql.AdicionarAndCondicaoPeriodo("B.CRIADOEM", input.DataBordero.Value.Truncar(), input.DataBordero.Value.Truncar(), comHora: true);
+                sql.AdicionarAndCondicaoPeriodo("B.CRIADOEM", input.DataBordero.Value.Truncar(), input.DataBordero.Value.Truncar(), dataFinalSomarMaisUm: true);
             }
             else
             {
-                sql.AdicionarAndCondicaoPeriodo("B.CRIADOEM", input.DataBorderoInicial, input.DataBorderoFinal, comHora: true);
+                sql.AdicionarAndCondicaoPeriodo("B.CRIADOEM", input.DataBorderoInicial, input.DataBorderoFinal, dataFinalSomarMaisUm: true);
             }
 
             if (paginado && input.DataHoraConsulta.PossuiValor())

@@ -1,13 +1,6 @@
-using Enterprise.Controllers;
 using Enterprise.DB;
-using Enterprise.DB.Models;
-using Enterprise.Sincronismo;
-using Enterprise.UseCases.Configuracao.Agencia;
-using Enterprise.UseCases.Configuracao.Banco;
 using Enterprise.UseCases.Empresa;
-using Enterprise.UseCases.Financeiro.CaixaBancaria;
 using Enterprise.UseCases.Seguranca;
-using Enterprise.UseCases.Utils;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
 

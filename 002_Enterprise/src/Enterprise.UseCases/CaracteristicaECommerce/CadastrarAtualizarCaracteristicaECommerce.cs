@@ -11,7 +11,7 @@ namespace Enterprise.UseCases.CaracteristicaECommerce {
   using Enterprise.UseCases.Erros;
   using Enterprise.UseCases.Semente;
   using Enterprise.Utils;
-  using Enterprise.Utils.Constantes;
+  using static Enterprise.Utils.Constantes;
   using Enterprise.Validacoes;
   
   public class CadastrarAtualizarCaracteristicaECommerce {

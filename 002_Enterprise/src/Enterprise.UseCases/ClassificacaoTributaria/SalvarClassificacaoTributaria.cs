@@ -5,10 +5,9 @@ using Newtonsoft.Json;
 using Microsoft.Data.SqlClient;
 using Enterprise.DB;
 using Enterprise.Models;
-using Enterprise.UseCases.LogOperacao;
 using Enterprise.Validacoes;
 using Enterprise.Utils;
-using Enterprise.Utils.Constantes;
+using static Enterprise.Utils.Constantes;
 using Enterprise.DB.TransactionContext;
 using Enterprise.UseCases.Erros;
 
@@ -119,7 +118,7 @@ namespace Enterprise.UseCases.ClassificacaoTributaria
             var registroSerializado = JsonConvert.SerializeObject(registro);
             return new GravarLogOperacaoInput
             {
-                Tipo = alterando ? Operacao.ALTERACAO : Operacao.INCLUSAO,
+                Tipo = alterando ? Operacao.ATUALIZACAO : Operacao.INCLUSAO,
                 Historico = $"Salvar - {tipo} Registro CBSIBS_CLASSTRIB [{registro.Codigo}].",
                 HistoricoAlteracao = registroSerializado.Length > 254 ? registroSerializado.Substring(0, 254) : registroSerializado,
                 Filial = string.Empty,
@@ -138,7 +137,7 @@ namespace Enterprise.UseCases.ClassificacaoTributaria
             }
             var registro = dbContext.SituacoesTributarias.Where(x => x.Codigo == codigo).SingleOrDefault();
             return registro;
-        }).Executar();
+        }).Memoize();
 
         private Func<string, EnterpriseDBContext, Enterprise.Models.ClassificacaoTributaria> _ObterRegistroClassificacaoTributaria = new Memoize<string, EnterpriseDBContext, Enterprise.Models.ClassificacaoTributaria>((codigo, dbContext) =>
         {
@@ -148,6 +147,6 @@ namespace Enterprise.UseCases.ClassificacaoTributaria
             }
             var registro = dbContext.ClassificacoesTributarias.Where(x => x.Codigo == codigo).SingleOrDefault();
             return registro;
-        }).Executar();
+        }).Memoize();
     }
 }

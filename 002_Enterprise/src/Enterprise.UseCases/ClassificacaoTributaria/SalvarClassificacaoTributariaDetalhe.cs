@@ -2,9 +2,8 @@ using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
 using Enterprise.Models;
 using Enterprise.UseCases.Erros;
-using Enterprise.UseCases.LogOperacao;
 using Enterprise.Utils;
-using Enterprise.Utils.Constantes;
+using static Enterprise.Utils.Constantes;
 using Enterprise.Validacoes;
 using Microsoft.Data.SqlClient;
 using Microsoft.EntityFrameworkCore;
@@ -142,7 +141,7 @@ namespace Enterprise.UseCases.ClassificacaoTributaria
 
             return new GravarLogOperacaoInput()
             {
-                Tipo = alterando ? Operacao.UPDATE : Operacao.INSERT,
+                Tipo = alterando ? Operacao.ATUALIZACAO : Operacao.INCLUSAO,
                 Historico = $"Salvar - {tipoOperacao} Registro CLASSTRIB_DETALHE [{registro.Id}].",
                 HistoricoAlteracao = historicoAlteracao.Length > 254 ? historicoAlteracao[..254] : historicoAlteracao,
                 Filial = string.Empty,

@@ -1,7 +1,4 @@
-using Aspose.Words;
 using Enterprise.DB;
-using Enterprise.DB.Collections;
-using Enterprise.DB.DTO;
 using Enterprise.DB.TransactionContext;
 using Enterprise.Models;
 using Enterprise.Utils;
@@ -14,6 +11,8 @@ using Microsoft.AspNetCore.SignalR;
 
 namespace Enterprise.UseCases.Coletor
 {
+    using Carga = Enterprise.Models.Carga;
+    using Pedido = Enterprise.Models.Pedido;
     public class SinalizarOrcamentoEmUsoNoColetor
     {
         public Carga _ObterCarga(int numeroCarga, EnterpriseDBContext dbContext)
@@ -188,7 +187,7 @@ namespace Enterprise.UseCases.Coletor
             var resultado = new HistoricoPedido.GerarHistoricoPedido().Executar(new HistoricoPedido.GerarHistoricoPedidoInput
             {
                 NumeroPedido = numeroPedido,
-                Historico = $"Pedido em uso para conferência carga [{numeroCarga}] - APP Conferência - API Rest Enterprise | POST Orcamento/Carga/EmUsoParaConferenciaNoColetor  - versão {Env.GetString("VERSAO_ENTERPRISE")}",
+                Historico = $"Pedido em uso para conferência carga [{numeroCarga}] - APP Conferência - API Rest Enterprise | POST Orcamento/Carga/EmUsoParaConferenciaNoColetor  - versão {Env._("VERSAO_ENTERPRISE")}",
                 OidUsuario = oidUsuario,
                 DbContext = dbContext
             });

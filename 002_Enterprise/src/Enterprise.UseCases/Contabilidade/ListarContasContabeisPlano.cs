@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Enterprise.DB;
 using Enterprise.DB.Utils;
-using Enterprise.Enum;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
 
@@ -31,8 +30,8 @@ public class ListarContasContabeisPlano
         _dbContext = dbContext;
 
         return ExecutarParaObterResultadoOperacao.Executar(input: input,
-            validacoes: _ => { return _ExecutarValidacoes(input: input); },
-            metodo: _ => { return _BuscarNoBanco(input: input); });
+            executarValidacoes: _ => { return _ExecutarValidacoes(input: input); },
+            funcaoOperacao: _ => { return _BuscarNoBanco(input: input); });
     }
 
     public ResultadoOperacao<PagedResult<ListarContasContabeisPlanoOutput>> ExecutarPaginado(ListarContasContabeisPlanoInput input, EnterpriseDBContext dbContext)
@@ -40,16 +39,16 @@ public class ListarContasContabeisPlano
         _dbContext = dbContext;
 
         return ExecutarParaObterResultadoOperacao.Executar(input: input,
-            validacoes: _ => { return _ExecutarValidacoes(input: input); },
-            metodo: _ => { return _BuscarNoBancoPaginado(input: input); });
+            executarValidacoes: _ => { return _ExecutarValidacoes(input: input); },
+            funcaoOperacao: _ => { return _BuscarNoBancoPaginado(input: input); });
     }
 
     private ResultadoValidacao<bool> _ExecutarValidacoes(ListarContasContabeisPlanoInput input)
     {
         return
-            new PipelineValidacoes<bool>(objetoParaValidar: true)
-            .Adicionar(falhaSeNao: _ => { return input != null; }, mensagem: "Input não foi informado.")
-            .Adicionar(falhaSeNao: _ => { return input.PlanoDeContasOid > 7; }, mensagem: "Plano de Contas não foi informado.")
+            new PipelineValidacoes<bool>(Dados: true)
+            .Adicionar(validacaoFn: _ => { return input != null; }, mensagem: "Input não foi informado.")
+            .Adicionar(validacaoFn: _ => { return input.PlanoDeContasOid > 7; }, mensagem: "Plano de Contas não foi informado.")
             .Executar();
     }
 
@@ -84,7 +83,7 @@ public class ListarContasContabeisPlano
             .AdicionarAndCondicaoOID("CC.RPLANODECONTAS", input.PlanoDeContasOid)
             .AdicionarAndCondicaoIn("CC.GRUPOPRINCIPAL", input.GrupoPrincipalOid)
             .AdicionarAndCondicaoFaixaHierarquia("CC.HIERARQUIANUMERO", input.HierarquiaInicial?.Replace(".", ""), input.HierarquiaFinal?.Replace(".", ""))
-            .AdicionarAndCondicao("CC.CRIADOEM", input.DataHoraConsulta, "<", addAntesAndSeFizerSentido: true)
+            .AdicionarAndCondicao("CC.CRIADOEM", input.DataHoraConsulta, "<")
             .AdicionarAndCondicao("CC.HIERARQUIANUMERO", input.HierarquiaSuperior?.Replace(".", ""), "LIKE");
 
         // Apenas analíticas

@@ -191,20 +191,20 @@ namespace Enterprise.UseCases.ControleIntegracao
             return query;
         }
 
-        private Func<EnterpriseDBContext, List<Categoria>> _ObterTiposIntegracaoWMS =
-            new MemoizeOneArgument<EnterpriseDBContext, List<Categoria>>(
+        private Func<EnterpriseDBContext, List<Models.Categoria>> _ObterTiposIntegracaoWMS =
+            new MemoizeOneArgument<EnterpriseDBContext, List<Models.Categoria>>(
                 dbContext => dbContext.Categorias
                                     .Where(x => (x.Oid == Oid.Categoria.TipoIntegracao.WMS || x.CategoriaPaiOid == Oid.Categoria.TipoIntegracao.WMS) && x.Oid > 7).ToList())
                                     .Memoize();
 
-        private Func<EnterpriseDBContext, List<Categoria>> _ObterOperacoesIntegracao =
-            new MemoizeOneArgument<EnterpriseDBContext, List<Categoria>>(
+        private Func<EnterpriseDBContext, List<Models.Categoria>> _ObterOperacoesIntegracao =
+            new MemoizeOneArgument<EnterpriseDBContext, List<Models.Categoria>>(
                 dbContext => dbContext.Categorias
                                     .Where(x => x.CategoriaPaiOid == Oid.Categoria.OPERACAO_INTEGRACAO && x.Oid > 7).ToList())
                                     .Memoize();
 
-        private Func<EnterpriseDBContext, List<Categoria>> _ObterStatusIntegracao =
-            new MemoizeOneArgument<EnterpriseDBContext, List<Categoria>>(
+        private Func<EnterpriseDBContext, List<Models.Categoria>> _ObterStatusIntegracao =
+            new MemoizeOneArgument<EnterpriseDBContext, List<Models.Categoria>>(
                 dbContext => dbContext.Categorias
                                     .Where(x => x.CategoriaPaiOid == Oid.Categoria.SITUACAO_INTEGRACAO && x.Oid > 7).ToList())
                                     .Memoize();

@@ -30,7 +30,7 @@ namespace Enterprise.UseCases.CustoMedio
                                                                 new { b.CodigoFilial, CodigoProduto = b.CodigoProduto } select new { a.RejeicaoCustoOnline, a.ItemNotaFiscalEntrada, ItemFilialEstoque = b };
 
             var result = rejeicoesCustoOnlineItensItensFiliaisEstoques.Where(p => p.RejeicaoCustoOnline.Tipo == "E" && p.RejeicaoCustoOnline.NumeroOrdem == numeroOrdem)
-                 .Where(p => p.RejeicaoCustoOnline.Situacao == (int)situacao)
+                 .Where(p => (int?)p.RejeicaoCustoOnline.Situacao == (int)situacao)
                  .Where(p => p.RejeicaoCustoOnline.CodigoMotivo == 11)
                  .Where(p => p.ItemNotaFiscalEntrada.Nota.CustoMedio == null || p.ItemNotaFiscalEntrada.Nota.CustoMedio == false)
                  .Where(p => p.ItemNotaFiscalEntrada.Quantidade > 0)

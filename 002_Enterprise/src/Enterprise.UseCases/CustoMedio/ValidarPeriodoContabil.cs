@@ -1,6 +1,5 @@
 using Enterprise.DB;
 using Enterprise.Models;
-using Enterprise.UseCases.CustoMedio.Interfaces;
 using Enterprise.UseCases.Erros;
 using Enterprise.Utils;
 using Enterprise.Validacoes;

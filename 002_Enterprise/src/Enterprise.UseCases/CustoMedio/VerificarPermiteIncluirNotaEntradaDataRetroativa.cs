@@ -4,11 +4,10 @@ using Enterprise.UseCases.Erros;
 using Enterprise.UseCases.Parametro;
 using Enterprise.UseCases.Usuario;
 using Enterprise.Utils;
-using Enterprise.Utils.Parametros.ControleDeEstoque;
-using Enterprise.Utils.Parametros.NucleoComum;
-using Enterprise.Utils.Parametros.SistemaVendas;
+using static Enterprise.Utils.Parametros.ControleDeEstoque;
+using static Enterprise.Utils.Parametros.NucleoComum;
+using static Enterprise.Utils.Parametros.SistemaVendas;
 using Enterprise.Validacoes;
-using RBang = Enterprise.Utils.ObterResultadoOperacaoEmTipoNuanceRBang;
 
 namespace Enterprise.UseCases.CustoMedio
 {

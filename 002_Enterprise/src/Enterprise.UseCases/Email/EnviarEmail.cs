@@ -1,5 +1,4 @@
 using Enterprise.Logging;
-using Enterprise.Services.Contratos;
 using Enterprise.UseCases.Contratos;
 using Enterprise.Utils;
 using Enterprise.Validacoes;

@@ -47,7 +47,7 @@ namespace Enterprise.UseCases.Empresa
             var utilizacao = query.Where(u => u.ItemOid == oidUsuario && u.UnidadeOid == 10449).SingleOrDefault();
             
             return new ResultadoOperacao<ObterEmpresaUsuarioLogadoOutput>() {
-                Status = utilizacao == null ? StatusOperacao.ERRO_SEM_SUCESSO : StatusOperacao.SUCESSO,
+                Status = utilizacao == null ? StatusOperacao.ERRO : StatusOperacao.SUCESSO,
                 Resultado = utilizacao == null ? null : new ObterEmpresaUsuarioLogadoOutput {
                     OidFilialPadraoUsuario = utilizacao.FilialUtilizada!.Oid,
                     CodigoFilialPadraoUsuario = utilizacao.FilialUtilizada!.CodigoFilial,

@@ -6,14 +6,13 @@ using Enterprise.DB.TransactionContext;
 using Enterprise.Models;
 using Enterprise.Oids;
 using Enterprise.UseCases.Endereco.Contratos;
-using Enterprise.UseCases.Endereco.Conversores;
-using Enterprise.UseCases.Endereco.Helpers;
 using Enterprise.UseCases.Erros;
-using Enterprise.UseCases.LogOperacao;
 using Enterprise.UseCases.Parametro;
 using Enterprise.Utils;
-using Enterprise.Utils.Parametros.SistemaVendas;
+using static Enterprise.Utils.Parametros.SistemaVendas;
 using Enterprise.Validacoes;
+using Enterprise.UseCases.Endereco.Helpers;
+using Enterprise.UseCases.Endereco.Conversores;
 
 namespace Enterprise.UseCases.Endereco
 {

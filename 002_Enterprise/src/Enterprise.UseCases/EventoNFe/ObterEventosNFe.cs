@@ -24,7 +24,7 @@ namespace Enterprise.UseCases.EventoNFe
             public int Id { get; set; }
             public TipoEventoNotaFiscalEletronica EventoOid { get; set; }
             public string Evento { get; set; }
-            public DateTime DataHoraEvento { get; set; }
+            public DateTime? DataHoraEvento { get; set; }
             public DateTime? DataHoraAutorizacao { get; set; }
             public string NumeroProtocolo { get; set; }
             public decimal? ValorTotalCBS { get; set; }

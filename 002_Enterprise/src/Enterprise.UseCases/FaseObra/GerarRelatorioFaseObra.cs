@@ -1,5 +1,4 @@
 using System;
-using Enterprise.UseCases.Common;
 using Enterprise.UseCases.Relatorios;
 using Enterprise.Utils;
 using GalraRo.OpenXml;

@@ -1,5 +1,4 @@
 using Enterprise.Models;
-using Enterprise.UseCases.Common;
 using Newtonsoft.Json;
 
 namespace Enterprise.UseCases.Filial

@@ -1,5 +1,4 @@
 using Enterprise.DB;
-using Enterprise.Models.Enums;
 using Enterprise.Oids;
 using Enterprise.UseCases.Erros;
 using Enterprise.UseCases.Usuario;
@@ -71,7 +70,7 @@ namespace Enterprise.UseCases.Fornecedor
                     Mensagem = new ObterMensagemErro().Executar("E000A", new Dictionary<string, string>() { { "%mensagem", validacao.Mensagem } })
                 } : null
                 ,
-                Status = validacao.DadosValidos ? StatusOperacao.Sucesso : StatusOperacao.Erro
+                Status = validacao.DadosValidos ? StatusOperacao.SUCESSO : StatusOperacao.ERRO
             };
 
             return saida;

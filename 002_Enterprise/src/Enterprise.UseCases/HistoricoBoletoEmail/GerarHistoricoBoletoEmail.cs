@@ -1,10 +1,7 @@
 using Enterprise.DB;
 using Enterprise.Models;
-using Enterprise.Models.Enums;
 using Enterprise.Oids;
-using Enterprise.UseCases.ControleBoletoEmail;
 using Enterprise.UseCases.Historico;
-using Enterprise.UseCases.Log;
 using Enterprise.Utils;
 
 namespace Enterprise.UseCases.HistoricoBoletoEmail

@@ -6,10 +6,7 @@ using Enterprise.Oids;
 using Enterprise.UseCases.Erros;
 using Enterprise.UseCases.LoteProduto.Contratos;
 using Enterprise.UseCases.Parametro;
-using Enterprise.UseCases.Parametro.Contratos;
 using Enterprise.UseCases.Usuario;
-using Enterprise.UseCases.Usuario.Contratos;
-using Enterprise.UseCases.Utils;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
 using Microsoft.EntityFrameworkCore;
@@ -55,7 +52,7 @@ namespace Enterprise.UseCases.LoteProduto
                                                                                                                                                     .Adicionar(_ => nota.SituacaoLote == "1", $"Nota numeroOrdem {numeroOrdem} não encontra-se 'Aguardando entrada de dados de lote' (SitLote = 1).")
                                                                                                                                                     .Adicionar(_ => !nota.DataCancelamento.HasValue, $"Nota numeroOrdem {numeroOrdem} encontra-se cancelada.")
                                                                                                                                                     .Adicionar(_ => !string.IsNullOrWhiteSpace(nota.IntegracaoEstoque) && _ObterNota((numeroOrdem, dbContext)).IntegracaoEstoque != "0", $"Nota numeroOrdem {numeroOrdem} não está integrada com controle de estoque.")
-                                                                                                                                                    .Adicionar(_ => nota.ComplementoNotaFiscalEntrada.FlagCriacao == FlagCriacao.Cliente || (nota.Atualizado ?? false), $"Nota numeroOrdem {numeroOrdem} não foi confirmada.")
+                                                                                                                                                    .Adicionar(_ => nota.ComplementoNotaFiscalEntrada.FlagCriacao == FlagCriacaoNotaFiscal.CriadoNoTrade || (nota.Atualizado ?? false), $"Nota numeroOrdem {numeroOrdem} não foi confirmada.")
                                                                                                                                                     .Adicionar(_ => nota.TPO.Substring(0, 1) == "1" || (nota.TPO.Substring(0, 1) == "7" && string.IsNullOrWhiteSpace(nota.CodigoFilialTransferencia)), $"Nota numeroOrdem {numeroOrdem} não é uma nota de compra/entrada.")
                                                                                                                                                     .Adicionar(_ => dados.ListaItens != null && dados.ListaItens.Count > 0, $"É necessário informar a lista de itens.");
 

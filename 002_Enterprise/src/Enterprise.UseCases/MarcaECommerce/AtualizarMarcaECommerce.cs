@@ -1,9 +1,5 @@
-using Enterprise.Constants.Logging;
 using Enterprise.DB;
-using Enterprise.DB.Connection;
-using Enterprise.DB.ORM.SqlKata;
 using Enterprise.DB.TransactionContext;
-using Enterprise.ENUMS.Logger;
 using Enterprise.Logging;
 using Enterprise.Models;
 using Enterprise.UseCases.Erros;

@@ -11,6 +11,8 @@ using Enterprise.DB.Utils;
 
 namespace Enterprise.UseCases.MontagemMoveis
 {
+    using Expedicao = Enterprise.Models.Expedicao;
+
     public class ConfirmarPrevisaoMontagem :
         IConfirmarPrevisaoMontagem
     {
@@ -153,7 +155,7 @@ namespace Enterprise.UseCases.MontagemMoveis
                     numeroTentativa = dbContext.HistoricosAtendimentosExpedicao
                         .Where(p => p.TipoHistorico == "5")
                         .OrderByDescending(p => p.NumeroOrdemMontagem)
-                        .Select(p => p.NumeroOrdemMontagem)
+                        .Select(p => (int?)p.NumeroOrdemMontagem)
                         .FirstOrDefault().GetValueOrDefault() + 1;
                 }
                 else

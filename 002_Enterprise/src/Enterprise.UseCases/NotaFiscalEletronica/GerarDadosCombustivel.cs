@@ -50,7 +50,7 @@ namespace Enterprise.UseCases.NotaFiscalEletronica
 				return false;
 			}
 			var CodigoANP = produtoComplemento.CodigoANP;
-			var DescricaoANP = _ObterDescricaoCodigoANP(CodigoANP!.Value, dbContext);
+			var DescricaoANP = _ObterDescricaoCodigoANP(CodigoANP, dbContext);
 
 			item.CodigoANP = CodigoANP;
 			item.DescricaoANP = DescricaoANP;

@@ -1,5 +1,4 @@
 using Enterprise.DB;
-using Enterprise.DB.Model;
 using Enterprise.DB.TransactionContext;
 using Enterprise.DB.Utils;
 using Enterprise.Utils;

@@ -65,7 +65,7 @@ public class AdicionarControleExclusividadeNotaFiscalEntrada
 
         var notaFiscaisNaoEncontradas = listaNumerosOrdens.Except(notaFiscaisEncontradas).ToList();
 
-        return new PipelineValidacoes<int>(_:0)
+        return new PipelineValidacoes<int>(Dados:0)
             .Adicionar(
                 _ => notaFiscaisNaoEncontradas.Count <= 0,
                 $"Nota(s) fiscal(is) [{string.Join(",", notaFiscaisNaoEncontradas)}] não encontrada(s)."

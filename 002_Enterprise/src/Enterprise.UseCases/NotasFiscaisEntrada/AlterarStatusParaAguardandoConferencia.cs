@@ -2,7 +2,8 @@ using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
 using Enterprise.Models;
 using Enterprise.Utils;
-using Enterprise.Utils.Constantes;
+using static Enterprise.Utils.Constantes;
+using LogOperacao = Enterprise.Models.LogOperacao; // a entidade, não Constantes.LogOperacao
 using Enterprise.Validacoes;
 
 namespace Enterprise.UseCases.NotasFiscaisEntrada;
@@ -47,7 +48,7 @@ public class AlterarStatusParaAguardandoConferencia
     /// </summary>
     public ResultadoValidacao<bool> _ExecutarValidacoes(int numeroOrdem, EnterpriseDBContext dbContext)
     {
-        return new PipelineValidacoes<bool>(_:false)
+        return new PipelineValidacoes<bool>(Dados:false)
             .Adicionar(
                 _ => numeroOrdem > 0,
                 _ => "Número Ordem deve ser maior que 0"

@@ -4,7 +4,8 @@ using Enterprise.Models;
 using Enterprise.UseCases.ControleExclusividade;
 using Enterprise.UseCases.ControleExclusividade.Contratos;
 using Enterprise.Utils;
-using Enterprise.Utils.Constantes;
+using static Enterprise.Utils.Constantes;
+using LogOperacao = Enterprise.Models.LogOperacao; // a entidade, não Constantes.LogOperacao
 using Enterprise.Validacoes;
 
 namespace Enterprise.UseCases.NotasFiscaisEntrada;
@@ -48,7 +49,7 @@ public class AlterarStatusParaEmConferenciaColetor
 
     public ResultadoValidacao<bool> _ExecutarValidacoes(int numeroOrdem, EnterpriseDBContext dbContext)
     {
-        return new PipelineValidacoes<bool>(_:false)
+        return new PipelineValidacoes<bool>(Dados:false)
             .Adicionar(
                 _ => numeroOrdem > 0,
                 _ => "Número Ordem deve ser maior que 0"

@@ -4,7 +4,7 @@ using Enterprise.Models;
 using System.Linq;
 using System;
 using System.Collections.Generic;
-using Enterprise.Utils.Constantes.LogOperacao;
+using static Enterprise.Utils.Constantes.LogOperacao;
 using Microsoft.EntityFrameworkCore;
 using System.Text;
 using Enterprise.UseCases.Erros;
@@ -21,6 +21,8 @@ using Enterprise.Logging;
 
 namespace Enterprise.UseCases.Obra
 {
+    using Enterprise.Models;
+
     public class CadastrarAtualizarObra
     {
         public ResultadoOperacao<ObraOutput> Executar(CadastrarAtualizarObraInput dados, EnterpriseDBContext dbContext, ITransactionContext transactionContext)

@@ -7,7 +7,6 @@ using Enterprise.DB.Utils;
 using Enterprise.DTOs;
 using Enterprise.Logging;
 using Enterprise.Models;
-using Enterprise.UseCases.LogOperacao;
 using Enterprise.UseCases.Parametro;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
@@ -307,7 +306,7 @@ namespace Enterprise.UseCases.Oferta
                 .Adicionar(a => item.PercentualDesconto >= decimal.Zero ? ValidadorDecimais._(item.PercentualDesconto, casasDecimais: 2) : true, $"Produto [{item.CodigoProduto}]: PercentualDesconto deve ter no máximo 2 casas decimais.")
                 .Adicionar(a => item.PercentualDesconto > decimal.Zero ? item.PrecoOferta == decimal.Zero : true, $"Produto [{item.CodigoProduto}]: Somente um dos campos PrecoOferta ou PercentualDesconto deve ser informado.")
                 .Adicionar(a => item.PercentualDesconto > decimal.Zero ? item.QuantidadeOfertada > decimal.Zero : true, $"Produto [{item.CodigoProduto}]: Se PercentualDesconto for informado, a QuantidadeOfertada deve ser informada.")
-                .Adicionar(msgValidacao: $"Produto [{item.CodigoProduto}]: O cálculo do Percentual de Desconto com base no valor do Preço da Oferta, teve um resultado fora do intervalo >= 0 e < 100.", validacao: a => _validaPercentualDescontoQuandoInformadoNulo(item))
+                .Adicionar(mensagem: $"Produto [{item.CodigoProduto}]: O cálculo do Percentual de Desconto com base no valor do Preço da Oferta, teve um resultado fora do intervalo >= 0 e < 100.", validacaoFn: a => _validaPercentualDescontoQuandoInformadoNulo(item))
                 .Adicionar(a => (!string.IsNullOrWhiteSpace(item.CodigoProduto) && oferta != default) ? (item.QuantidadeOfertada > decimal.Zero ? (_ObterVendaMinima(oferta.Oid, item.CodigoProduto, dbContext) > decimal.Zero ? item.QuantidadeOfertada % _ObterVendaMinima(oferta.Oid, item.CodigoProduto, dbContext) == decimal.Zero : true) : true) : true, a => $"Produto [{item.CodigoProduto}]: Valor de QuantidadeOfertada deve ser multiplo da Venda Mínima [{_ObterVendaMinima(oferta.Oid, item.CodigoProduto, dbContext)}].")
 
                 .Adicionar(a => (item.QuantidadeAtacado == decimal.Zero | parametroOfertaValorDiferenciadoQuantidadeVendidaAtacadoAtivado), $"Produto [{item.CodigoProduto}]: Não pode ser informado valor no campo QuantidadeAtacado quando o parâmetro [Oferta – Tratar valor diferenciado pela Quantidade vendida (Atacado)?] está com o valor <> 'S'.")

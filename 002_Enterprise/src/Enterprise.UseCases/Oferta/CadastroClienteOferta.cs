@@ -5,7 +5,6 @@ using Enterprise.Validacoes;
 using Enterprise.DB.TransactionContext;
 using System.Text.Json.Serialization;
 using Enterprise.Utils;
-using Enterprise.UseCases.LogOperacao;
 using Enterprise.UseCases.Erros;
 using Enterprise.UseCases.Oferta.Contratos;
 
@@ -161,7 +160,7 @@ namespace Enterprise.UseCases.Oferta
 
                 return new ResultadoOperacao<ListaPromocaoClienteOutput>
                 {
-                    Resultado = (resultadoGravarLogOperacao.Status == StatusOperacao.OK) ? new ListaPromocaoClienteOutput {
+                    Resultado = (resultadoGravarLogOperacao.Status == StatusOperacao.SUCESSO) ? new ListaPromocaoClienteOutput {
                         Promocao = promocao,
                         ListaPromocoesClientes = _promocoesClientes
                     } : null,

@@ -3,7 +3,6 @@ using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
 using Enterprise.Models;
 using Enterprise.UseCases.Erros;
-using Enterprise.UseCases.LogOperacao;
 using Enterprise.UseCases.Produto.Contratos;
 using Enterprise.Utils;
 

@@ -5,7 +5,6 @@ using Enterprise.Validacoes;
 using Enterprise.DB.TransactionContext;
 using System.Text.Json.Serialization;
 using Enterprise.Utils;
-using Enterprise.UseCases.LogOperacao;
 using Enterprise.UseCases.Erros;
 using Enterprise.UseCases.Produto.Contratos;
 
@@ -100,7 +99,7 @@ namespace Enterprise.UseCases.Oferta
 
                 return new ResultadoOperacao<GenericDeletarOutput>
                 {
-                    Resultado = (resultadoGravarLogOperacao.Status == StatusOperacao.OK) ? new GenericDeletarOutput {
+                    Resultado = (resultadoGravarLogOperacao.Status == StatusOperacao.SUCESSO) ? new GenericDeletarOutput {
                         Excluido = true
                     } : null,
                     Erro = resultadoGravarLogOperacao.Erro,

@@ -4,7 +4,6 @@ using Enterprise.DB.TransactionContext;
 using Enterprise.DB.Utils;
 using Enterprise.Models;
 using Enterprise.UseCases.Erros;
-using Enterprise.UseCases.LogOperacao;
 using Enterprise.UseCases.Produto.Contratos;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
@@ -98,7 +97,7 @@ namespace Enterprise.UseCases.Oferta
                 var gravarLogOperacaoResultado = new GravarLogOperacao().Executar(new GravarLogOperacaoInput
                 {
                     Tipo = Operacao.EXCLUSAO,
-                    Historico = $"Excluída a Forma de Pagamento [{filtros.OidFormaPagamento}] de [{nomeOferta}] - {oferta.Inicio:dd/MM/yyyy} {oferta.HorarioInicio} a {oferta.Termino:dd/MM/yyyy} {oferta.HorarioTermino} V:{ObterVersao.Executar()}",
+                    Historico = $"Excluída a Forma de Pagamento [{filtros.OidFormaPagamento}] de [{nomeOferta}] - {oferta.Inicio:dd/MM/yyyy} {oferta.HorarioInicio} a {oferta.Termino:dd/MM/yyyy} {oferta.HorarioTermino} V:{ObterVersao._()}",
                     HistoricoAlteracao = sTextoHistoricoAlteracao,
                     UsuarioOid = filtros.OidUsuario,
                     Filial = dbContext.Filiais.Find(filtros.OidFilialUsuario)?.CodigoFilial,

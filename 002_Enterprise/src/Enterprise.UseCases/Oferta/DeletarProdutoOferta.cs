@@ -140,9 +140,9 @@ namespace Enterprise.UseCases.Oferta
 
                 var nomePromocao = oferta.Nome.Length > 100 ? oferta.Nome[..100] : oferta.Nome;
 
-                var gravarLogOperacao = new UseCases.LogOperacao.GravarLogOperacao();
+                var gravarLogOperacao = new GravarLogOperacao();
                 var logOperacaoResult = gravarLogOperacao.Executar(
-                    new LogOperacao.GravarLogOperacaoInput
+                    new GravarLogOperacaoInput
                     {
                         Tipo = Operacao.EXCLUSAO,
                         Historico = $"Excluído o Produto [{produtoOferta.CodigoExterno1}] da [{nomePromocao}] - {oferta.Inicio:dd/MM/yyyy} {oferta.HorarioInicio} a {oferta.Termino:dd/MM/yyyy} {oferta.HorarioTermino} V:{ObterVersao.@_()}",

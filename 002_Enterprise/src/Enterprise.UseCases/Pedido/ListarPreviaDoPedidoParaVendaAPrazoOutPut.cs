@@ -1,5 +1,4 @@
 using System.Linq.Expressions;
-using Enterprise.UseCases.Espelhos;
 
 namespace Enterprise.UseCases.Pedido
 {

@@ -3,20 +3,16 @@ using System.ComponentModel.DataAnnotations;
 using Enterprise.Validacoes;
 using Enterprise.DB;
 using Enterprise.Models;
-using Enterprise.DB.Repositorios;
 using Enterprise.Utils;
 using System.Linq.Expressions;
-using Enterprise.UseCases.Espelhos;
 using Enterprise.UseCases.Erros;
 using Enterprise.UseCases.TipoDocumento;
-using Enterprise.UseCases.OrdemEntrega;
-using GalraRo.Utils;
-using Enterprise.UseCases.Fedex;
 using Microsoft.EntityFrameworkCore;
 
 
 namespace Enterprise.UseCases.Pedido
 {
+    using Filial = Enterprise.Models.Filial;
     public class ObterPreviaDoPedidoParaVendaAPrazo
     {
         public ResultadoOperacao<ListarPreviaDoPedidoParaVendaAPrazoOutPut> Executar(PreviaDoPedidoParaVendaAPrazoInput filtros, EnterpriseDBContext dbContext)

@@ -2,8 +2,6 @@ using GalraRo.Core;
 using System.ComponentModel.DataAnnotations;
 using Enterprise.Validacoes;
 using Enterprise.DB;
-using Enterprise.DB.Repositorios;
-using Enterprise.DatabaseFunctions;
 using System.Data;
 using Enterprise.Models;
 using Enterprise.Utils;

@@ -5,6 +5,7 @@ using Enterprise.Models;
 using Enterprise.UseCases.Tesouraria.Contratos;
 using Enterprise.Utils;
 using System.Text.Json;
+using Enterprise.UseCases.PixAPrazo.Contratos;
 
 namespace Enterprise.UseCases.PixAPrazo
 {

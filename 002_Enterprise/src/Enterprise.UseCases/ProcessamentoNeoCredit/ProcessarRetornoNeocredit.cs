@@ -6,7 +6,6 @@ using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
 using Enterprise.Logging;
 using Enterprise.Models;
-using Enterprise.Models.Enums;
 using Enterprise.Oids;
 using Enterprise.Utils;
 using Enterprise.UseCases.Parametro;
@@ -19,6 +18,7 @@ using Newtonsoft.Json;
 
 namespace Enterprise.UseCases.ProcessamentoNeoCredit
 {
+    using Enterprise.Models; // aqui dentro: as entidades vêm antes dos namespaces Enterprise.UseCases.* de mesmo nome
     public class ProcessarRetornoNeocredit
     {
         private Log log = new Log("ProcessarRetornoNeocredit");

@@ -1,5 +1,4 @@
 using Enterprise.DB;
-using Enterprise.Enumeradores;
 using Enterprise.Models;
 using Enterprise.Oids;
 using Enterprise.UseCases.Erros;
@@ -29,7 +28,7 @@ namespace Enterprise.UseCases.Produto
                                 Erro = new ErroSistema
                                 {
                                     CodigoErro = "E000A",
-                                    Mensagem = new ObterMensagemErro().Executar("E000A", dicionarioValores: new Dictionary<string, string>()
+                                    Mensagem = new ObterMensagemErro().Executar("E000A", parametros: new Dictionary<string, string>()
                                     {
                                         { "%mensagem", resultadoValidacao.Mensagem }
                                     })

@@ -48,7 +48,7 @@ namespace Enterprise.UseCases.Produto
 
         public ResultadoValidacao<ListarProdutosInventariadosInput> _ExecutarValidacoes(ListarProdutosInventariadosInput filtros, EnterpriseDBContext dbContext)
         {
-            Func<Filial> ObterFilial = new MemoizeNoArguments<Filial>(new Func<Filial>(() => dbContext.Filiais.SingleOrDefault(x => x.CodigoFilial == filtros.CodigoFilial))).Memoize();
+            Func<Models.Filial> ObterFilial = new MemoizeNoArguments<Models.Filial>(new Func<Models.Filial>(() => dbContext.Filiais.SingleOrDefault(x => x.CodigoFilial == filtros.CodigoFilial))).Memoize();
 
             return new PipelineValidacoes<ListarProdutosInventariadosInput>(filtros)
                 .Adicionar(_ => ObterFilial() != null, "Deve ser informada uma filial previamente cadastrada")              
@@ -190,7 +190,7 @@ namespace Enterprise.UseCases.Produto
                 .Where(x => !string.IsNullOrWhiteSpace(filtros.CodigoProduto) ? x.CodigoProduto == filtros.CodigoProduto : true)
                 .Where(x => !string.IsNullOrWhiteSpace(filtros.Lote) ? x.Lote == filtros.Lote : true);
 
-            return query.Where(x => filtros.FiltroContados == 1 ? x.Quantidade > 0 : filtros.FiltroContados == 2 ? x.Quantidade == 0 : true).GetPaged(numeroPagina, tamanhoPagina);
+            return query.Where(x => filtros.FiltroContados == FiltroContados.ProdutosContados ? x.Quantidade > 0 : filtros.FiltroContados == FiltroContados.ProdutosNaoContados ? x.Quantidade == 0 : true).GetPaged(numeroPagina, tamanhoPagina);
         }
     }
 }

@@ -1,4 +1,3 @@
-using Enterprise.Constantes;
 using Enterprise.DB;
 using Enterprise.Models;
 using Enterprise.UseCases.Erros;
@@ -236,7 +235,17 @@ public class ValidarExclusaoFilialProduto : IValidarExclusaoFilialProduto
         /// <summary>
         /// Produto tem quantidade em reserva.
         /// </summary>
-        ProdutoComQuantidadeEmReserva
+        ProdutoComQuantidadeEmReserva,
+
+        /// <summary>
+        /// Produto sem configuração (ItemFilEst) na filial (validação de lista).
+        /// </summary>
+        ProdutoSemConfiguracaoFilial,
+
+        /// <summary>
+        /// Produto relacionado a outra filial (validação de lista).
+        /// </summary>
+        ProdutoRelacionadoAOutraFilial
     } 
 
     /// <summary>

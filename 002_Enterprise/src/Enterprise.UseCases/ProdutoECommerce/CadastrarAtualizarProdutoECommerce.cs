@@ -6,12 +6,12 @@ using Enterprise.Models;
 using Enterprise.Oids;
 using Enterprise.UseCases.Erros;
 using Enterprise.UseCases.ProdutoECommerce.Contratos;
-using Enterprise.UseCases.ProdutoECommerce.Conversores;
 using Enterprise.UseCases.Semente;
 using Enterprise.Utils;
-using Enterprise.Utils.Constantes;
+using static Enterprise.Utils.Constantes;
 using Enterprise.Validacoes;
 using Microsoft.EntityFrameworkCore;
+using Enterprise.UseCases.ProdutoECommerce.Conversores;
 
 /// <summary>
 /// Cadastra ou Atualiza um Produto e-Commerce

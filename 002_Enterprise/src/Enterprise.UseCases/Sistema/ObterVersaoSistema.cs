@@ -1,5 +1,5 @@
 using Enterprise.DB;
-using Enterprise.Utils.Parametros;
+using static Enterprise.Utils.Parametros;
 
 namespace Enterprise.UseCases.Sistema;
 

@@ -1,7 +1,6 @@
 using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
-using Enterprise.UseCases.LogOperacao;
-using Enterprise.Utils.Constantes.LogOperacao;
+using static Enterprise.Utils.Constantes.LogOperacao;
 using Enterprise.Utils;
 using Microsoft.Data.SqlClient;
 using Newtonsoft.Json;
@@ -231,14 +230,14 @@ namespace Enterprise.UseCases.TaxaseImpostos
             
             return new GravarLogOperacaoInput()
             {
-                Tipo = alterando ? Operacao.Alterar : Operacao.Inserir,
+                Tipo = alterando ? Operacao.ATUALIZACAO : Operacao.INCLUSAO,
                 Historico = $"Salvar - {operacaoTexto} Registro ALIQUOTA_IBS_MUNICIPAL [{registro.Id}].",
                 HistoricoAlteracao = json.Length > 254 ? json.Substring(0, 254) : json,
                 Filial = string.Empty,
                 Opcao = opcao,
                 Arquivo = "IBS_MUNICIP",
                 UsuarioOid = registro.AtualizadoPor,
-                Sistema = Sistema.ENTERPRISE_API
+                Sistema = Constantes.LogOperacao.Sistema.ENTERPRISE_API
             };
         }
     }

@@ -21,7 +21,7 @@ namespace Enterprise.UseCases.Tributacao
                 ExecutarSQL.ObterColuna<int>(
                     "NUMORD",
                     tipoNota == TipoNota.SAIDA ? "NFSAIDACAD" : "NFENTRACAD",
-                    "NUMORD", numOrd, dbContext) == numOrd).Obter();
+                    "NUMORD", numOrd, dbContext) == numOrd).Memoize();
 
         public SalvarDadosNotaTributos()
         {

@@ -24,7 +24,7 @@ namespace Enterprise.Web.Controllers
             {
                 var resultado = new ListarAutorizadores().Executar(filtros, dbContext);
 
-                if (resultado.Status != ResultadoOperacao.StatusOperacaoUsecase.OK) return BadRequest(resultado.Erro);
+                if (resultado.Status != StatusOperacao.SUCESSO) return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado.listaAutorizadores);
             });

@@ -2,12 +2,12 @@ using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
 using Enterprise.Models;
 using Enterprise.UseCases.LGPD;
-using Enterprise.UseCases.LGPD.Contratos;
 using Microsoft.AspNetCore.Mvc;
 using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Enterprise.UseCases.LGPD.Contratos;
 
 namespace Enterprise.Web.Controllers
 {
@@ -29,7 +29,7 @@ namespace Enterprise.Web.Controllers
             var task = new Task<IActionResult>(() =>
             {
                 var result = new Enterprise.UseCases.LGPD.ObterDadosLGPD().Executar(cpf, usuario.OidUsuario ?? 0, dbContext);
-                if (result.Status != Utils.StatusOperacao.Sucesso)
+                if (result.Status != StatusOperacao.SUCESSO)
                 {
                     return BadRequest(result.Erro);
                 }
@@ -46,7 +46,7 @@ namespace Enterprise.Web.Controllers
             var task = new Task<IActionResult>(() =>
             {
                 var result = new Enterprise.UseCases.LGPD.Anonimizar().Executar(cpf, dbContext, usuario.OidUsuario ?? 0);
-                if (result.Status != Utils.StatusOperacao.Sucesso)
+                if (result.Status != StatusOperacao.SUCESSO)
                 {
                     return BadRequest(result.Erro);
                 }
@@ -66,7 +66,7 @@ namespace Enterprise.Web.Controllers
                 var obterEmpresaUsuarioLogado = new Utils.MemoizeNoArguments<UseCases.Empresa.ObterEmpresaUsuarioLogadoOutput>(() =>
                 {
                     var result = new Enterprise.UseCases.Empresa.ObterEmpresaUsuarioLogado().Executar(usuario.OidUsuario, dbContext);
-                    if (result.Status != Utils.StatusOperacao.Sucesso)
+                    if (result.Status != StatusOperacao.SUCESSO)
                     {
                         return new UseCases.Empresa.ObterEmpresaUsuarioLogadoOutput()
                         {
@@ -90,7 +90,7 @@ namespace Enterprise.Web.Controllers
                     Cpf = cpf,
                     DataAtual = DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss")
                 });
-                if (result.Status != Utils.StatusOperacao.Sucesso)
+                if (result.Status != StatusOperacao.SUCESSO)
                 {
                     return BadRequest(result.Erro);
                 }

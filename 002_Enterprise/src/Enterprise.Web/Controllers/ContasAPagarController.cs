@@ -8,7 +8,6 @@ using Enterprise.UseCases.Seguranca;
 using Enterprise.UseCases.Tesouraria.Contratos;
 using Enterprise.UseCases.Tesouraria.Pagar;
 using Enterprise.Utils;
-using Enterprise.Web.Filtros;
 using Microsoft.AspNetCore.Mvc;
 using System;
 using System.Threading.Tasks;
@@ -36,12 +35,12 @@ namespace Enterprise.Web.Controllers
 					Oid = oid
 				};
 
-				var resultado = new BuscarContaAPagar().Executar(parametros, usuarioLogado: usuarioLogado, dbContext: _dbContext);
-                if (resultado.Status == StatusOperacao.Sucesso && resultado.Resultado.ContasAPagar.Count == 0)
+				var resultado = new BuscarContaAPagar().Executar(parametros, null, null, usuarioLogado, _dbContext);
+                if (resultado.Status == StatusOperacao.SUCESSO && resultado.Resultado.ContasAPagar.Count == 0)
                 {
                     return NotFound();
                 }
-                else if (resultado.Status == StatusOperacao.Sucesso && resultado.Resultado.ContasAPagar.Count == 1)
+                else if (resultado.Status == StatusOperacao.SUCESSO && resultado.Resultado.ContasAPagar.Count == 1)
                 {
                     return Ok(resultado.Resultado.ContasAPagar[0]);
                 }
@@ -69,7 +68,7 @@ namespace Enterprise.Web.Controllers
 				dados.Usuario = usuario;
 
 				var resultado = new BaixarContaPagar().Executar(dados, _dbContext, _transactionContext);
-				if (resultado.Status != StatusOperacao.Sucesso)
+				if (resultado.Status != StatusOperacao.SUCESSO)
 				{
 					return BadRequest(resultado.Erro);
 				}
@@ -89,7 +88,7 @@ namespace Enterprise.Web.Controllers
 					return ExecutarSQL.VerificarExisteRegistro("SELECT ID FROM LOGANTECIPACAO (NOLOCK)", _dbContext, null);
 				});
 
-				if (resultado.Status != StatusOperacao.Sucesso)
+				if (resultado.Status != StatusOperacao.SUCESSO)
 				{
 					return BadRequest(resultado.Erro);
 				}
@@ -106,7 +105,7 @@ namespace Enterprise.Web.Controllers
             var task = new Task<IActionResult>(() =>
             {
                 var result = new ListarContasAPagarParaPesquisa(new AutorizacaoUsuarioServices(usuario)).ExecutarPaginado(filtros, _dbContext);
-                if (result.Status != Utils.StatusOperacao.Sucesso)
+                if (result.Status != StatusOperacao.SUCESSO)
                 {
                     return BadRequest(result.Erro);
                 }
@@ -124,7 +123,7 @@ namespace Enterprise.Web.Controllers
             var task = new Task<IActionResult>(() =>
             {
                 var result = new ConsultarSaldosDeFornecedores(new AutorizacaoUsuarioServices(usuario)).Executar(filtros, _dbContext);
-                if (result.Status != Utils.StatusOperacao.Sucesso)
+                if (result.Status != StatusOperacao.SUCESSO)
                 {
                     return BadRequest(result.Erro);
                 }

@@ -12,7 +12,6 @@ using Enterprise.UseCases.Tesouraria.Receber;
 using Enterprise.UseCases.Usuario;
 
 using Enterprise.Utils;
-using Enterprise.Web.Filtros;
 using Microsoft.AspNetCore.Mvc;
 using System;
 using System.Threading.Tasks;
@@ -40,12 +39,12 @@ namespace Enterprise.Web.Controllers
 					Oid = oid
 				};
 
-				var resultado = new BuscarContaAReceber().Executar(parametros, usuarioLogado: usuarioLogado, dbContext: _dbContext);
-				if (resultado.Status == StatusOperacao.Sucesso && resultado.Resultado.ContasAReceber.Count == 0)
+				var resultado = new BuscarContaAReceber().Executar(parametros, null, null, usuarioLogado, _dbContext);
+				if (resultado.Status == StatusOperacao.SUCESSO && resultado.Resultado.ContasAReceber.Count == 0)
 				{
 					return NotFound();
 				}
-				else if (resultado.Status == StatusOperacao.Sucesso && resultado.Resultado.ContasAReceber.Count == 1)
+				else if (resultado.Status == StatusOperacao.SUCESSO && resultado.Resultado.ContasAReceber.Count == 1)
 				{
 					return Ok(resultado.Resultado.ContasAReceber[0]);
 				}
@@ -74,7 +73,7 @@ namespace Enterprise.Web.Controllers
 				dados.Origem = OrigemBaixa.Manual;
 
 				var resultado = new BaixarContaReceber().Executar(dados, _dbContext, _transactionContext);
-				if (resultado.Status != StatusOperacao.Sucesso)
+				if (resultado.Status != StatusOperacao.SUCESSO)
 				{
 					return BadRequest(resultado.Erro);
 				}
@@ -91,7 +90,7 @@ namespace Enterprise.Web.Controllers
             var task = new Task<IActionResult>(() =>
             {
                 var result = new ListarContasAReceberParaPesquisa(new AutorizacaoUsuarioServices(usuario)).ExecutarPaginado(filtros, _dbContext);
-                if (result.Status != Utils.StatusOperacao.Sucesso)
+                if (result.Status != StatusOperacao.SUCESSO)
                 {
                     return BadRequest(result.Erro);
                 }
@@ -109,7 +108,7 @@ namespace Enterprise.Web.Controllers
             var task = new Task<IActionResult>(() =>
             {
                 var result = new ConsultarSaldosDeClientes(new AutorizacaoUsuarioServices(usuario)).Executar(filtros, _dbContext);
-                if (result.Status != Utils.StatusOperacao.Sucesso)
+                if (result.Status != StatusOperacao.SUCESSO)
                 {
                     return BadRequest(result.Erro);
                 }

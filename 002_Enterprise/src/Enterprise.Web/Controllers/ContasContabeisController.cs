@@ -6,7 +6,6 @@ using Enterprise.UseCases;
 using Enterprise.UseCases.Contabilidade;
 
 using Enterprise.Utils;
-using Enterprise.Web.Filtros;
 using Microsoft.AspNetCore.Mvc;
 using System;
 using System.Threading.Tasks;
@@ -38,11 +37,11 @@ namespace Enterprise.Web.Controllers
             var task = new Task<IActionResult>(() =>
             {
                 var result = new BuscarContaContabil().Executar(filtros, dbContext);
-                if (result.Status == StatusOperacao.Sucesso && result.Resultado.Oid == 0)
+                if (result.Status == StatusOperacao.SUCESSO && result.Resultado.Oid == 0)
                 {
                     return NotFound();
                 }
-                else if (result.Status == StatusOperacao.Sucesso)
+                else if (result.Status == StatusOperacao.SUCESSO)
                 {
                     return Ok(result.Resultado);
                 }
@@ -61,7 +60,7 @@ namespace Enterprise.Web.Controllers
             var task = new Task<IActionResult>(() =>
             {
                 var result = new ListarContasContabeisPlano().ExecutarPaginado(filtros, dbContext);
-                if (result.Status != StatusOperacao.Sucesso)
+                if (result.Status != StatusOperacao.SUCESSO)
                 {
                     return BadRequest(result.Erro);
                 }

@@ -3,14 +3,8 @@ using Enterprise.DB.TransactionContext;
 using Enterprise.Models;
 using Enterprise.UseCases;
 using Enterprise.UseCases.ControleIntegracao;
-using Enterprise.UseCases.Georreferenciamento;
-using Enterprise.UseCases.Georreferenciamento.BuscarPontos;
-using Enterprise.UseCases.Georreferenciamento.BuscarPontosNaArea;
 using Enterprise.UseCases.Usuario;
-using Enterprise.UseCases.Usuario.Adicionar;
-using Enterprise.UseCases.Usuario.ObterPorToken;
 using Enterprise.Utils;
-using Enterprise.Web.Filtros;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
@@ -63,7 +57,7 @@ namespace Enterprise.Web.Controllers
                 };
 
                 var resultado = new ListarControlesIntegracoes().Executar(filtros, dbContext);
-                if (resultado.Status != StatusOperacao.Sucesso)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                 {
                     return BadRequest(resultado.Erro);
                 }

@@ -1,7 +1,5 @@
 using Enterprise.DB;
-using Enterprise.DB.Models;
 using Enterprise.DB.TransactionContext;
-using Enterprise.Service;
 using Enterprise.UseCases.CRM;
 using Enterprise.UseCases.Usuario;
 using Microsoft.AspNetCore.Mvc;
@@ -36,7 +34,7 @@ namespace Enterprise.Web.Controllers
                 input.UsuarioOid = usuario.OidUsuario.Value;
 
                 ResultadoOperacao<GerarCrmObraOutput> resultado = new UseCases.CRM.GerarCrmObra().Executar(input, dbContext, transactionContext);
-                if (resultado.Status != UseCases.Utils.StatusOperacao.Sucesso)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                 {
                     return BadRequest(resultado.Erro);
                 }

@@ -1,7 +1,5 @@
 using Enterprise.DB;
-using Enterprise.DB.Models;
 using Enterprise.DB.TransactionContext;
-using Enterprise.Service;
 using Enterprise.UseCases.CupomDesconto;
 using Enterprise.UseCases.CupomDesconto.Contratos;
 using Enterprise.UseCases.Usuario;
@@ -32,7 +30,7 @@ namespace Enterprise.Web.Controllers
             Task<IActionResult> tarefa = new(() =>
             {
                 ResultadoOperacao<UseCases.CupomDesconto.CupomDescontoOutput> resultado = new UseCases.CupomDesconto.BuscarCupomPorId().Executar(id, dbContext);
-                if (resultado.Status != UseCases.Utils.StatusOperacao.Sucesso)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                 {
                     return BadRequest(resultado.Erro);
                 }
@@ -52,7 +50,7 @@ namespace Enterprise.Web.Controllers
             Task<IActionResult> tarefa = new(() =>
             {
                 ResultadoOperacao<ListarTodosOsCuponsOutput> resultado = new ListarTodosOsCupons().Executar(tamanhoPagina, numeroPagina, dbContext);
-                if (resultado.Status != UseCases.Utils.StatusOperacao.Sucesso)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                 {
                     return BadRequest(resultado.Erro);
                 }
@@ -77,7 +75,7 @@ namespace Enterprise.Web.Controllers
                 };
 
                 ResultadoOperacao<ListarCuponsDescontoPorCpfCnpjOutput> resultado = new ListarCuponsDescontoPorCpfCnpj().Executar(cpfCnpj, input, dbContext);
-                if (resultado.Status != UseCases.Utils.StatusOperacao.Sucesso)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                 {
                     return BadRequest(resultado.Erro);
                 }
@@ -97,7 +95,7 @@ namespace Enterprise.Web.Controllers
             Task<IActionResult> tarefa = new(() =>
             {
                 ResultadoOperacao<UseCases.CupomDesconto.Contratos.CupomDescontoOutput> resultado = new CadastrarCupomDesconto().Executar(dados, usuario.OidUsuario!.Value, dbContext, transactionContext);
-                if (resultado.Status != UseCases.Utils.StatusOperacao.Sucesso)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                 {
                     return BadRequest(resultado.Erro);
                 }
@@ -117,7 +115,7 @@ namespace Enterprise.Web.Controllers
             Task<IActionResult> tarefa = new(() =>
             {
                 ResultadoOperacao<UtilizarCupomDescontoOutput> resultado = new UtilizarCupomDesconto().Executar(dados, dbContext, transactionContext);
-                if (resultado.Status != UseCases.Utils.StatusOperacao.Sucesso)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                 {
                     return BadRequest(resultado.Erro);
                 }
@@ -137,7 +135,7 @@ namespace Enterprise.Web.Controllers
             Task<IActionResult> tarefa = new(() =>
             {
                 ResultadoOperacao<UseCases.CupomDesconto.Contratos.CupomDescontoOutput> resultado = new AtualizarCupomDesconto().Executar(id, dados, usuario.OidUsuario!.Value, dbContext, transactionContext);
-                if (resultado.Status != UseCases.Utils.StatusOperacao.Sucesso)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                 {
                     return BadRequest(resultado.Erro);
                 }
@@ -157,7 +155,7 @@ namespace Enterprise.Web.Controllers
             Task<IActionResult> tarefa = new(() =>
             {
                 ResultadoOperacao<bool> resultado = new DeletarCupomDesconto().Executar(id, usuario.OidUsuario.Value, dbContext, transactionContext);
-                if (resultado.Status != UseCases.Utils.StatusOperacao.Sucesso)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                 {
                     return BadRequest(resultado.Erro);
                 }

@@ -20,7 +20,7 @@ namespace Enterprise.Web.Controllers
             {
                 UseCases.CustoMedio.ValidarPeriodoEncerramento.Input input = new UseCases.CustoMedio.ValidarPeriodoEncerramento.Input { Ano = ano, Mes = mes, TipoValidacao = UseCases.CustoMedio.ValidarPeriodoEncerramento.TipoValidacao.Todas };
                 ResultadoOperacao<UseCases.CustoMedio.ValidarPeriodoEncerramento.Output> resultado = new UseCases.CustoMedio.ValidarPeriodoEncerramento().Executar(input, dbContext);
-                if (resultado.Status != UseCases.Utils.StatusOperacao.Sucesso)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                 {
                     return BadRequest(resultado.Erro);
                 }

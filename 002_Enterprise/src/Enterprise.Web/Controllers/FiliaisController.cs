@@ -1,8 +1,6 @@
 using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
 using Enterprise.UseCases.Filial;
-using Enterprise.UseCases.Logotipo;
-using Enterprise.UseCases.Logotipo.Contratos;
 using Enterprise.UseCases.Usuario;
 using Enterprise.Utils;
 using Microsoft.AspNetCore.Http;
@@ -40,7 +38,7 @@ namespace Enterprise.Web.Controllers
             {
                 ResultadoOperacao<ListarFiliaisOutput> resultadoOperacao = new ListarFiliaisPorEmpresa().Executar(usuario.OidEmpresa.Value, dbContext);
 
-                if (resultadoOperacao.Status != EnumStatusOperacao.Sucesso)
+                if (resultadoOperacao.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultadoOperacao.Erro);
 
                 return Ok(resultadoOperacao.Resultado.Filiais);
@@ -60,7 +58,7 @@ namespace Enterprise.Web.Controllers
             {
                 ResultadoOperacao<BuscarLogotipoOutput> resultadoOperacao = new BuscarLogotipo().Executar(CodigoFilial, dbContext);
 
-                if (resultadoOperacao.Status != EnumStatusOperacao.Sucesso)
+                if (resultadoOperacao.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultadoOperacao.Erro);
 
                 return Ok(resultadoOperacao.Resultado);
@@ -80,7 +78,7 @@ namespace Enterprise.Web.Controllers
             {
                 var resultadoOperacao = new ListarFiliaisAutorizadasPorUsuario().Executar(Convert.ToInt32(usuario.OidUsuario), dbContext, 0);
 
-                if (resultadoOperacao.Status != EnumStatusOperacao.Sucesso)
+                if (resultadoOperacao.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultadoOperacao.Erro);
 
                 return Ok(resultadoOperacao.Resultado.Filiais.Where(x => x.EmpresaOid == usuario.OidEmpresa).ToList());
@@ -100,7 +98,7 @@ namespace Enterprise.Web.Controllers
             {
                 var resultadoOperacao = new ObterOutrosDadosFilial().Executar(Convert.ToInt32(usuario.OidUsuario), dbContext);
 
-                if (resultadoOperacao.Status != EnumStatusOperacao.Sucesso)
+                if (resultadoOperacao.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultadoOperacao.Erro);
 
                 return Ok(resultadoOperacao.Resultado);
@@ -137,7 +135,7 @@ namespace Enterprise.Web.Controllers
             {
                 ResultadoOperacao<ListarFiliaisOutPut> resultadoOperacao = new ListarFiliais().Executar(filtros, dbContext);
 
-                if (resultadoOperacao.Status != EnumStatusOperacao.Sucesso)
+                if (resultadoOperacao.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultadoOperacao.Erro);
 
                 return Ok(resultadoOperacao.Resultado.Filiais);
@@ -157,7 +155,7 @@ namespace Enterprise.Web.Controllers
             {
                 ResultadoOperacao<ListarFiliaisPorCidadeOutput> resultadoOperacao = new ListarFiliaisPorCidade().Executar(new FilialPorCidadeInput() { NomeCidade = NomeCidade, UsuarioOid = usuario.OidUsuario.GetValueOrDefault() }, dbContext);
 
-                if (resultadoOperacao.Status != EnumStatusOperacao.Sucesso)
+                if (resultadoOperacao.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultadoOperacao.Erro);
 
                 return Ok(resultadoOperacao.Resultado.Filiais);
@@ -177,7 +175,7 @@ namespace Enterprise.Web.Controllers
             {
                 ResultadoOperacao<ListarFiliaisPorEstadoOutput> resultadoOperacao = new ListarFiliaisPorEstado().Executar(new FilialPorEstadoInput() { SiglaEstado = Sigla, UsuarioOid = usuario.OidUsuario.GetValueOrDefault() }, dbContext);
 
-                if (resultadoOperacao.Status != EnumStatusOperacao.Sucesso)
+                if (resultadoOperacao.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultadoOperacao.Erro);
 
                 return Ok(resultadoOperacao.Resultado.Filiais);
@@ -197,7 +195,7 @@ namespace Enterprise.Web.Controllers
             {
                 ResultadoOperacao<ListarFiliaisPorNomeOutput> resultadoOperacao = new ListarFiliaisPorNome().Executar(new FilialPorNomeInput() { Nome = Nome, UsuarioOid = usuario.OidUsuario.GetValueOrDefault() }, dbContext);
 
-                if (resultadoOperacao.Status != EnumStatusOperacao.Sucesso)
+                if (resultadoOperacao.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultadoOperacao.Erro);
 
                 return Ok(resultadoOperacao.Resultado.Filiais);
@@ -217,7 +215,7 @@ namespace Enterprise.Web.Controllers
             {
                 ResultadoOperacao<ListarFiliaisPorRegionalCompraOutput> resultadoOperacao = new ListarFiliaisPorRegionalCompra().Executar(new FilialPorRegionalCompraInput() { RegionalOid = regionalOid, UsuarioOid = usuario.OidUsuario.GetValueOrDefault() }, dbContext);
 
-                if (resultadoOperacao.Status != EnumStatusOperacao.Sucesso)
+                if (resultadoOperacao.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultadoOperacao.Erro);
 
                 return Ok(resultadoOperacao.Resultado.Filiais);
@@ -237,7 +235,7 @@ namespace Enterprise.Web.Controllers
             {
                 ResultadoOperacao<ObterFilialPorCodigoOutPut> resultadoOperacao = new ObterFilialPorCodigo().Executar(new ObterFilialPorCodigoInput() { Codigo = codigoFilial, UsuarioOid = usuario.OidUsuario.GetValueOrDefault() }, dbContext);
 
-                if (resultadoOperacao.Status != EnumStatusOperacao.Sucesso)
+                if (resultadoOperacao.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultadoOperacao.Erro);
 
                 return Ok(resultadoOperacao.Resultado);
@@ -257,7 +255,7 @@ namespace Enterprise.Web.Controllers
             {
                 ResultadoOperacao<QuantidadeFiliaisDadoAdicionalOutPut> resultadoOperacao = new ObterQuantidadeFiliaisComDadoAdicionalAtivo().Executar(new ObterQuantidadeFiliaisDadoAdicionalAtivoInput() { ItemOid = oid }, dbContext);
 
-                if (resultadoOperacao.Status != EnumStatusOperacao.Sucesso)
+                if (resultadoOperacao.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultadoOperacao.Erro);
 
                 return Ok(resultadoOperacao.Resultado.Quantidade);

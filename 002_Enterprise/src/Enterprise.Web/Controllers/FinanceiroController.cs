@@ -31,7 +31,7 @@ namespace Enterprise.Web.Controllers
                 var resultOperation = new ListarLocaisPortadores(new UseCases.Seguranca.AutorizacaoUsuarioServices(usuario));
                 ResultadoOperacao<List<ListarLocaisPortadoresOutput>> resultadoExecucao = resultOperation.Executar(filtros, dbContext);
 
-                if (resultadoExecucao.Status != EnumStatusOperacao.Sucesso)
+                if (resultadoExecucao.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultadoExecucao.Erro);
 
                 return Ok(resultadoExecucao.Resultado);
@@ -60,7 +60,7 @@ namespace Enterprise.Web.Controllers
             {
                 ResultadoOperacao<List<ListarCategoriasDescendentesOutput>> resultadoOperacao = new ListarCategoriasDescendentes().Executar(input, dbContext);
 
-                if (resultadoOperacao.Status != EnumStatusOperacao.Sucesso)
+                if (resultadoOperacao.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultadoOperacao.Erro);
 
                 return Ok(resultadoOperacao.Resultado);
@@ -89,7 +89,7 @@ namespace Enterprise.Web.Controllers
             {
                 ResultadoOperacao<List<ListarCategoriasDescendentesOutput>> resultadoOperacao = new ListarCategoriasDescendentes().Executar(input, dbContext);
 
-                if (resultadoOperacao.Status != EnumStatusOperacao.Sucesso)
+                if (resultadoOperacao.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultadoOperacao.Erro);
 
                 return Ok(resultadoOperacao.Resultado);
@@ -118,7 +118,7 @@ namespace Enterprise.Web.Controllers
             {
                 ResultadoOperacao<List<ListarCategoriasDescendentesOutput>> resultadoOperacao = new ListarCategoriasDescendentes().Executar(input, dbContext);
 
-                if (resultadoOperacao.Status != EnumStatusOperacao.Sucesso)
+                if (resultadoOperacao.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultadoOperacao.Erro);
 
                 return Ok(resultadoOperacao.Resultado);
@@ -147,7 +147,7 @@ namespace Enterprise.Web.Controllers
             {
                 ResultadoOperacao<List<ListarCategoriasDescendentesOutput>> resultadoOperacao = new ListarCategoriasDescendentes().Executar(input, dbContext);
 
-                if (resultadoOperacao.Status != EnumStatusOperacao.Sucesso)
+                if (resultadoOperacao.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultadoOperacao.Erro);
 
                 return Ok(resultadoOperacao.Resultado);

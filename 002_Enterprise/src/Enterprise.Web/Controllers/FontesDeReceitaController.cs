@@ -1,6 +1,5 @@
 using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
-using Enterprise.DB.UTIL;
 using Enterprise.UseCases.FonteReceita;
 using Enterprise.UseCases.Pedido;
 using Enterprise.Utils;
@@ -32,7 +31,7 @@ namespace Enterprise.Web.Controllers
             {
                 ResultadoOperacao<List<ListarFontesDeReceitaOutput>> resultadoOperacao = new ListarFontesDeReceita().Executar(filtros, dbContext);
 
-                if (resultadoOperacao.Status != EnumStatusOperacao.Sucesso)
+                if (resultadoOperacao.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultadoOperacao.Erro);
 
                 return Ok(resultadoOperacao.Resultado);
@@ -57,7 +56,7 @@ namespace Enterprise.Web.Controllers
                 });
 
 
-                if (resultadoOperacao.Status != EnumStatusOperacao.Sucesso)
+                if (resultadoOperacao.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultadoOperacao.Erro);
 
                 return Ok(resultadoOperacao.Resultado);

@@ -1,6 +1,5 @@
 using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
-using Enterprise.DB.UTIL;
 using Enterprise.UseCases.Financeiro;
 using Enterprise.Utils;
 using Microsoft.AspNetCore.Authorization;
@@ -31,7 +30,7 @@ namespace Enterprise.Web.Controllers
             {
                 ResultadoOperacao<List<ListarFormasDePagamentoOutput>> resultadoOperacao = new ListarFormasDePagamento().Executar( filtros, dbContext);
 
-                if (resultadoOperacao.Status != EnumStatusOperacao.Sucesso)
+                if (resultadoOperacao.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultadoOperacao.Erro);
 
                 return Ok(resultadoOperacao.Resultado);

@@ -1,6 +1,5 @@
 using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
-using Enterprise.DB.UTIL;
 using Enterprise.UseCases.Fornecedor;
 using Enterprise.Utils;
 using Microsoft.AspNetCore.Http;
@@ -30,7 +29,7 @@ namespace Enterprise.Web.Controllers
             {
                 ResultadoOperacao<FornecedorOutput> resultadoOperacao = new BuscarFornecedor().Executar(oid, dbContext);
 
-                if (resultadoOperacao.Status != EnumStatusOperacao.Sucesso)
+                if (resultadoOperacao.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultadoOperacao.Erro);
 
                 return Ok(resultadoOperacao.Resultado);
@@ -50,7 +49,7 @@ namespace Enterprise.Web.Controllers
             {
                 ResultadoOperacao<ListarTodosFornecedoresOutput> resultadoOperacao = new ListarFornecedores().Executar(cpfCnpjNome, codigoFornecedor, inscricaoEstadual, dbContext);
 
-                if (resultadoOperacao.Status != EnumStatusOperacao.Sucesso)
+                if (resultadoOperacao.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultadoOperacao.Erro);
 
                 return Ok(resultadoOperacao.Resultado.Fornecedores);

@@ -6,7 +6,6 @@ using Enterprise.UseCases.Obra;
 using Enterprise.UseCases.Obra.Contratos;
 using Enterprise.UseCases.Usuario;
 using Enterprise.Utils;
-using Enterprise.Utils.Services;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using System;
@@ -45,7 +44,7 @@ namespace Enterprise.Web.Controllers
 
                var resultado = new CadastrarAtualizarObra().Executar(dados, dbContext, transactionContext);
 
-               if (resultado.Status != ResultadoOperacao.Status.Ok)
+               if (resultado.Status != StatusOperacao.SUCESSO)
                {
                    return BadRequest(resultado.Erro);
                }
@@ -77,7 +76,7 @@ namespace Enterprise.Web.Controllers
                     tamanhoPagina,
                     dbContext);
 
-                if (resultado.Status != ResultadoOperacao.Status.Ok)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                 {
                     return BadRequest(resultado.Erro);
                 }
@@ -105,12 +104,12 @@ namespace Enterprise.Web.Controllers
 
                 var resultado = new BuscarObras().Executar(filtro, null, null, dbContext);
 
-                if (resultado.Status == ResultadoOperacao.Status.Ok
+                if (resultado.Status == StatusOperacao.SUCESSO
                     && resultado.Resultado.Obras.Count == 1)
                 {
                     return Ok(resultado.Resultado.Obras[0]);
                 }
-                if (resultado.Status == ResultadoOperacao.Status.Ok
+                if (resultado.Status == StatusOperacao.SUCESSO
                     && resultado.Resultado.Obras.Count == 0)
                 {
                     return NotFound();
@@ -133,7 +132,7 @@ namespace Enterprise.Web.Controllers
            {
                var resultado = new ExcluirObra().Executar(idObra, usuario.OidUsuario, dbContext, transactionContext);
 
-               if (resultado.Status != ResultadoOperacao.Status.Ok)
+               if (resultado.Status != StatusOperacao.SUCESSO)
                {
                    return BadRequest(resultado.Erro);
                }
@@ -159,7 +158,7 @@ namespace Enterprise.Web.Controllers
                     UsuarioOid = usuario.OidUsuario
                 }, null, null, this.dbContext);
 
-                if (resultado.Status == ResultadoOperacao.Status.Ok
+                if (resultado.Status == StatusOperacao.SUCESSO
                     && resultado.Resultado.Obras.Count == 0)
                 {
                     return NotFound();
@@ -172,7 +171,7 @@ namespace Enterprise.Web.Controllers
                     var obterEmpresaUsuarioLogado = new MemoizeNoArguments<ObterEmpresaUsuarioLogadoOutput>(() =>
                     {
                         var resultado = new ObterEmpresaUsuarioLogado().Executar(usuario.OidUsuario, dbContext);
-                        if (resultado.Status != ResultadoOperacao.Status.Ok)
+                        if (resultado.Status != StatusOperacao.SUCESSO)
                         {
                             return new ObterEmpresaUsuarioLogadoOutput { NomeEmpresa = "", OidFilialPadraoUsuario = 0 };
                         }
@@ -320,7 +319,7 @@ namespace Enterprise.Web.Controllers
 
 
 
-                if (resultadoGeracao.Status != ResultadoOperacao.Status.Ok)
+                if (resultadoGeracao.Status != StatusOperacao.SUCESSO)
                 {
                     return BadRequest(resultadoGeracao.Erro);
                 }
@@ -345,7 +344,7 @@ namespace Enterprise.Web.Controllers
                     UsuarioOid = usuario.OidUsuario
                 }, null, null, this.dbContext);
 
-                if (resultado.Status == ResultadoOperacao.Status.Ok
+                if (resultado.Status == StatusOperacao.SUCESSO
                     && resultado.Resultado.Obras.Count == 0)
                 {
                     return NotFound();
@@ -358,7 +357,7 @@ namespace Enterprise.Web.Controllers
                     var obterEmpresaUsuarioLogado = new MemoizeNoArguments<ObterEmpresaUsuarioLogadoOutput>(() =>
                     {
                         var resultado = new ObterEmpresaUsuarioLogado().Executar(usuario.OidUsuario, dbContext);
-                        if (resultado.Status != ResultadoOperacao.Status.Ok)
+                        if (resultado.Status != StatusOperacao.SUCESSO)
                         {
                             return new ObterEmpresaUsuarioLogadoOutput { NomeEmpresa = "", OidFilialPadraoUsuario = 0 };
                         }
@@ -506,7 +505,7 @@ namespace Enterprise.Web.Controllers
 
 
 
-                if (resultadoGeracao.Status != ResultadoOperacao.Status.Ok)
+                if (resultadoGeracao.Status != StatusOperacao.SUCESSO)
                 {
                     return BadRequest(resultadoGeracao.Erro);
                 }
@@ -536,7 +535,7 @@ namespace Enterprise.Web.Controllers
                         var obterEmpresaUsuarioLogado = new MemoizeNoArguments<ObterEmpresaUsuarioLogadoOutput>(() =>
                         {
                             var resultado = new ObterEmpresaUsuarioLogado().Executar(usuario.OidUsuario, dbContext);
-                            if (resultado.Status != ResultadoOperacao.Status.Ok)
+                            if (resultado.Status != StatusOperacao.SUCESSO)
                             {
                                 return new ObterEmpresaUsuarioLogadoOutput { NomeEmpresa = "", OidFilialPadraoUsuario = 0 };
                             }
@@ -578,7 +577,7 @@ namespace Enterprise.Web.Controllers
                         });
                     });
 
-                if (resultado.Status != ResultadoOperacao.Status.Ok)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                 {
                     return BadRequest(resultado.Erro);
                 }
@@ -608,7 +607,7 @@ namespace Enterprise.Web.Controllers
                         var obterEmpresaUsuarioLogado = new MemoizeNoArguments<ObterEmpresaUsuarioLogadoOutput>(() =>
                         {
                             var resultado = new ObterEmpresaUsuarioLogado().Executar(usuario.OidUsuario, dbContext);
-                            if (resultado.Status != ResultadoOperacao.Status.Ok)
+                            if (resultado.Status != StatusOperacao.SUCESSO)
                             {
                                 return new ObterEmpresaUsuarioLogadoOutput { NomeEmpresa = "", OidFilialPadraoUsuario = 0 };
                             }
@@ -639,7 +638,7 @@ namespace Enterprise.Web.Controllers
                         });
                     });
 
-                if (resultado.Status != ResultadoOperacao.Status.Ok)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                 {
                     return BadRequest(resultado.Erro);
                 }

@@ -1,15 +1,9 @@
 using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
-using Enterprise.Email.Parametros;
 using Enterprise.UseCases;
 using Enterprise.UseCases.Contabilidade;
-using Enterprise.UseCases.PessoaFisica.Contratos;
 using Enterprise.UseCases.Seguranca;
 using Enterprise.UseCases.Usuario;
-using Enterprise.UseCases.Ws.RealJus.Contratos;
-using Enterprise.Web.Aplicativo;
-using Enterprise.Web.Dto;
-using Enterprise.Web.Model;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.SignalR;
@@ -46,7 +40,7 @@ namespace Enterprise.Web.Controllers
                 var resultado = new ListarPlanosDeContas(new AutorizacaoUsuarioServices(usuario))
                                                             .Executar(filtros, dbContext);
 
-                if (resultado.Status != ResultadoOperacao.StatusOperacao.Sucesso)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
 

@@ -1,12 +1,9 @@
 using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
-using Enterprise.Email.Parametros;
 using Enterprise.UseCases.Boleto;
 using Enterprise.UseCases.Seguranca;
 using Enterprise.UseCases.Seguranca.Contratos;
 using Enterprise.UseCases.Usuario;
-using Enterprise.UseCases.Validacao.Input;
-using Enterprise.Web.Model;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Caching.Memory;
@@ -40,7 +37,7 @@ namespace Enterprise.Web.Controllers
 
                 var resultado = new GerarTokenIntegracaoPlugBoletoPorBanco().Executar(input, usuario, dbContext, transactionContext);
 
-                if (resultado.Status != ResultadoOperacao.StatusOperacao.Sucesso)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
 
@@ -64,7 +61,7 @@ namespace Enterprise.Web.Controllers
 
                 var resultado = new ObterTokenIntegracaoPlugBoletoPorBanco().Executar(input, usuario, dbContext);
 
-                if (resultado.Status != ResultadoOperacao.StatusOperacao.Sucesso)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
 
@@ -93,7 +90,7 @@ namespace Enterprise.Web.Controllers
                 var resultado = new LiquidarBoletoIntegracaoTecnoSpeed()
                        .Executar(input, token, dbContext, transactionContext);
 
-                if (resultado.Status != ResultadoOperacao.StatusOperacao.Sucesso)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                 {
                     if (resultado.Erro?.Mensagem?.Contains("Token inválido") ?? false)
                         return Unauthorized(resultado.Erro.Mensagem.Replace("Erro na validação dos dados:", "", StringComparison.OrdinalIgnoreCase).Trim());

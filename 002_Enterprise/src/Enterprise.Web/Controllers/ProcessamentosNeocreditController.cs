@@ -1,12 +1,10 @@
 using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
-using Enterprise.Email.Parametros;
 using Enterprise.Logging;
 using Enterprise.UseCases;
 using Enterprise.UseCases.ProcessamentoNeoCredit;
 using Enterprise.UseCases.ProcessamentoNeoCredit.Contratos;
 using Enterprise.UseCases.Usuario;
-using Enterprise.Web.Model;
 using Microsoft.AspNetCore.Mvc;
 
 namespace Enterprise.Web.Controllers
@@ -36,7 +34,7 @@ namespace Enterprise.Web.Controllers
                                     .Executar(id, dbContext, transactionContext, new ComunicacaoNeocredit());
 
 
-                if (resultado.Status != ResultadoOperacao.StatusOperacao.Sucesso)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado.Processamento);
@@ -60,7 +58,7 @@ namespace Enterprise.Web.Controllers
                                     .Executar(id, usuario.OidUsuario.Value, dadosNeocredit, dbContext, transactionContext);
 
 
-                if (resultado.Status != ResultadoOperacao.StatusOperacao.Sucesso)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado);
@@ -84,7 +82,7 @@ namespace Enterprise.Web.Controllers
                                     .Executar(id, dadosAtualizar, dbContext, transactionContext);
 
 
-                if (resultado.Status != ResultadoOperacao.StatusOperacao.Sucesso)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado.Processamento);

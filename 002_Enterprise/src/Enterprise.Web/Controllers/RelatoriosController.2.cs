@@ -1,5 +1,6 @@
 using Enterprise.DB;
 using Enterprise.UseCases.Relatorios;
+using Enterprise.Utils;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Configuration;
@@ -28,10 +29,10 @@ public partial class RelatoriosController : ControllerBase
             .PipeResultado(r => new GerarRelatorioJasper<Datasets.Compras.EspecialDeCompras.MediaTrimestral.EspecialDeComprasMediaTrimestralDataSet>()._(new GerarRelatorioJasper<Datasets.Compras.EspecialDeCompras.MediaTrimestral.EspecialDeComprasMediaTrimestralDataSet>.Input
             {
                 Dataset = r.Resultado,
-                Ambiente = Utils.Ambiente.CONTAINER_LINUX,
+                Ambiente = Ambiente.CONTAINER_LINUX,
             }));
 
-            if (resultado.Status == Utils.StatusOperacao.SUCESSO)
+            if (resultado.Status == StatusOperacao.SUCESSO)
             {
                 return Ok(resultado.Resultado);
             }
@@ -64,10 +65,10 @@ public partial class RelatoriosController : ControllerBase
             .PipeResultado(r => new GerarRelatorioJasper<Datasets.Venda.ListaDeOferta.ListaDeOfertaDataset>()._(new GerarRelatorioJasper<Datasets.Venda.ListaDeOferta.ListaDeOfertaDataset>.Input
             {
                 Dataset = r.Resultado,
-                Ambiente = Utils.Ambiente.CONTAINER_LINUX,
+                Ambiente = Ambiente.CONTAINER_LINUX,
             }));
 
-            if (resultado.Status == Utils.StatusOperacao.SUCESSO)
+            if (resultado.Status == StatusOperacao.SUCESSO)
             {
                 return Ok(resultado.Resultado);
             }
@@ -100,10 +101,10 @@ public partial class RelatoriosController : ControllerBase
             .PipeResultado(r => new GerarRelatorioJasper<Datasets.Compras.ChegadaPedidoSobEncomenda.ChegadaPedidoSobEncomendaDataSet>()._(new GerarRelatorioJasper<Datasets.Compras.ChegadaPedidoSobEncomenda.ChegadaPedidoSobEncomendaDataSet>.Input
             {
                 Dataset = r.Resultado,
-                Ambiente = Utils.Ambiente.CONTAINER_LINUX,
+                Ambiente = Ambiente.CONTAINER_LINUX,
             }));
 
-            if (resultado.Status == Utils.StatusOperacao.SUCESSO)
+            if (resultado.Status == StatusOperacao.SUCESSO)
             {
                 return Ok(resultado.Resultado);
             }
@@ -136,10 +137,10 @@ public partial class RelatoriosController : ControllerBase
             .PipeResultado(r => new GerarRelatorioJasper<Datasets.Venda.ProdutosRemarcados.PrecoVendaDataSet>()._(new GerarRelatorioJasper<Datasets.Venda.ProdutosRemarcados.PrecoVendaDataSet>.Input
             {
                 Dataset = r.Resultado,
-                Ambiente = Utils.Ambiente.CONTAINER_LINUX,
+                Ambiente = Ambiente.CONTAINER_LINUX,
             }));
 
-            if (resultado.Status == Utils.StatusOperacao.SUCESSO)
+            if (resultado.Status == StatusOperacao.SUCESSO)
             {
                 return Ok(resultado.Resultado);
             }
@@ -172,10 +173,10 @@ public partial class RelatoriosController : ControllerBase
             .PipeResultado(r => new GerarRelatorioJasper<Datasets.ReformaTributaria.ApuracaoIbsCbsDataSet>()._(new GerarRelatorioJasper<Datasets.ReformaTributaria.ApuracaoIbsCbsDataSet>.Input
             {
                 Dataset = r.Resultado,
-                Ambiente = Utils.Ambiente.CONTAINER_LINUX,
+                Ambiente = Ambiente.CONTAINER_LINUX,
             }));
 
-            if (resultado.Status == Utils.StatusOperacao.SUCESSO)
+            if (resultado.Status == StatusOperacao.SUCESSO)
             {
                 return Ok(resultado.Resultado);
             }
@@ -208,10 +209,10 @@ public partial class RelatoriosController : ControllerBase
             .PipeResultado(r => new GerarRelatorioJasper<Datasets.Venda.ProdutosRemarcados.PrecoFuturoDataSet>()._(new GerarRelatorioJasper<Datasets.Venda.ProdutosRemarcados.PrecoFuturoDataSet>.Input
             {
                 Dataset = r.Resultado,
-                Ambiente = Utils.Ambiente.CONTAINER_LINUX,
+                Ambiente = Ambiente.CONTAINER_LINUX,
             }));
 
-            if (resultado.Status == Utils.StatusOperacao.SUCESSO)
+            if (resultado.Status == StatusOperacao.SUCESSO)
             {
                 return Ok(resultado.Resultado);
             }
@@ -244,10 +245,10 @@ public partial class RelatoriosController : ControllerBase
             .PipeResultado(r => new GerarRelatorioJasper<Datasets.Vendas.PedidosComLiberacao.PedidosComLiberacaoDataSet>()._(new GerarRelatorioJasper<Datasets.Vendas.PedidosComLiberacao.PedidosComLiberacaoDataSet>.Input
             {
                 Dataset = r.Resultado,
-                Ambiente = Utils.Ambiente.CONTAINER_LINUX,
+                Ambiente = Ambiente.CONTAINER_LINUX,
             }));
 
-            if (resultado.Status == Utils.StatusOperacao.SUCESSO)
+            if (resultado.Status == StatusOperacao.SUCESSO)
             {
                 return Ok(resultado.Resultado);
             }
@@ -280,10 +281,10 @@ public partial class RelatoriosController : ControllerBase
             .PipeResultado(r => new GerarRelatorioJasper<Datasets.Compras.EspecialDeCompras.MediaTrimestral.EspecialDeComprasMediaTrimestralSimplificadoDataSet>()._(new GerarRelatorioJasper<Datasets.Compras.EspecialDeCompras.MediaTrimestral.EspecialDeComprasMediaTrimestralSimplificadoDataSet>.Input
             {
                 Dataset = r.Resultado,
-                Ambiente = Utils.Ambiente.CONTAINER_LINUX,
+                Ambiente = Ambiente.CONTAINER_LINUX,
             }));
 
-            if (resultado.Status == Utils.StatusOperacao.SUCESSO)
+            if (resultado.Status == StatusOperacao.SUCESSO)
             {
                 return Ok(resultado.Resultado);
             }

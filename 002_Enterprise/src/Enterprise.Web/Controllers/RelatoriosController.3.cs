@@ -19,7 +19,7 @@ public partial class RelatoriosController : ControllerBase
     {
         Task<IActionResult> task = new Task<IActionResult>(() =>
         {
-            ResultadoOperacao<Datasets.Lib.ParametrosImutaveis> _parametros = new ObterDadosImutaveisRelatorio().Executar(new ObterDadosImutaveisRelatorio.Input()
+            ResultadoOperacao<Datasets.Lib.ParametrosImutaveis> _parametros = new ObterDadosImutaveisRelatorio()._(new ObterDadosImutaveisRelatorio.Input()
             {
                 OidUsuario = usuarioLogado.OidUsuario.GetValueOrDefault(),
             }, dbContext);
@@ -27,13 +27,13 @@ public partial class RelatoriosController : ControllerBase
                                     .PipeResultado(r => new DiarioDeSaidaPorNotaDataSet(dbContext, filtros, r.Resultado).Carregar() )
                                     .PipeResultado(r =>
                                                 new GerarRelatorioJasper<DiarioDeSaidaPorNotaDataSet>()
-                                                .Executar(new GerarRelatorioJasper<DiarioDeSaidaPorNotaDataSet>.Input()
+                                                ._(new GerarRelatorioJasper<DiarioDeSaidaPorNotaDataSet>.Input()
                                                 {
                                                     Dataset = r.Resultado,
                                                     Ambiente = Ambiente.CONTAINER_LINUX
                                                 }));
             
-            if (resultado.Status == OperacaoStatus.Sucesso)
+            if (resultado.Status == StatusOperacao.SUCESSO)
                 return Ok(resultado.Resultado);
             return BadRequest(resultado.Erro);
 
@@ -49,7 +49,7 @@ public partial class RelatoriosController : ControllerBase
     {
         Task<IActionResult> task = new Task<IActionResult>(() =>
         {
-            ResultadoOperacao<Datasets.Lib.ParametrosImutaveis> _parametros = new ObterDadosImutaveisRelatorio().Executar(new ObterDadosImutaveisRelatorio.Input()
+            ResultadoOperacao<Datasets.Lib.ParametrosImutaveis> _parametros = new ObterDadosImutaveisRelatorio()._(new ObterDadosImutaveisRelatorio.Input()
             {
                 OidUsuario = usuarioLogado.OidUsuario.GetValueOrDefault(),
             }, dbContext);
@@ -57,13 +57,13 @@ public partial class RelatoriosController : ControllerBase
                                     .PipeResultado(r => new DiarioDeEntradaPorNotaDataSet(dbContext, filtros, r.Resultado).Carregar() )
                                     .PipeResultado(r =>
                                                 new GerarRelatorioJasper<DiarioDeEntradaPorNotaDataSet>()
-                                                .Executar(new GerarRelatorioJasper<DiarioDeEntradaPorNotaDataSet>.Input()
+                                                ._(new GerarRelatorioJasper<DiarioDeEntradaPorNotaDataSet>.Input()
                                                 {
                                                     Dataset = r.Resultado,
                                                     Ambiente = Ambiente.CONTAINER_LINUX
                                                 }));
             
-            if (resultado.Status == OperacaoStatus.Sucesso)
+            if (resultado.Status == StatusOperacao.SUCESSO)
                 return Ok(resultado.Resultado);
             return BadRequest(resultado.Erro);
 
@@ -78,7 +78,7 @@ public partial class RelatoriosController : ControllerBase
     {
         Task<IActionResult> task = new Task<IActionResult>(() =>
         {
-            ResultadoOperacao<Datasets.Lib.ParametrosImutaveis> _parametros = new ObterDadosImutaveisRelatorio().Executar(new ObterDadosImutaveisRelatorio.Input()
+            ResultadoOperacao<Datasets.Lib.ParametrosImutaveis> _parametros = new ObterDadosImutaveisRelatorio()._(new ObterDadosImutaveisRelatorio.Input()
             {
                 OidUsuario = usuarioLogado.OidUsuario.GetValueOrDefault(),
             }, dbContext);
@@ -86,13 +86,13 @@ public partial class RelatoriosController : ControllerBase
                                     .PipeResultado(r => new DiarioDeEntradaPorItemDataSet(dbContext, filtros, r.Resultado).Carregar() )
                                     .PipeResultado(r =>
                                                 new GerarRelatorioJasper<DiarioDeEntradaPorItemDataSet>()
-                                                .Executar(new GerarRelatorioJasper<DiarioDeEntradaPorItemDataSet>.Input()
+                                                ._(new GerarRelatorioJasper<DiarioDeEntradaPorItemDataSet>.Input()
                                                 {
                                                     Dataset = r.Resultado,
                                                     Ambiente = Ambiente.CONTAINER_LINUX
                                                 }));
             
-            if (resultado.Status == OperacaoStatus.Sucesso)
+            if (resultado.Status == StatusOperacao.SUCESSO)
                 return Ok(resultado.Resultado);
             return BadRequest(resultado.Erro);
 
@@ -107,7 +107,7 @@ public partial class RelatoriosController : ControllerBase
     {
         Task<IActionResult> task = new Task<IActionResult>(() =>
         {
-            ResultadoOperacao<Datasets.Lib.ParametrosImutaveis> _parametros = new ObterDadosImutaveisRelatorio().Executar(new ObterDadosImutaveisRelatorio.Input()
+            ResultadoOperacao<Datasets.Lib.ParametrosImutaveis> _parametros = new ObterDadosImutaveisRelatorio()._(new ObterDadosImutaveisRelatorio.Input()
             {
                 OidUsuario = usuarioLogado.OidUsuario.GetValueOrDefault(),
             }, dbContext);
@@ -115,13 +115,13 @@ public partial class RelatoriosController : ControllerBase
                                     .PipeResultado(r => new DiarioDeSaidaPorItemDataSet(dbContext, filtros, r.Resultado).Carregar() )
                                     .PipeResultado(r =>
                                                 new GerarRelatorioJasper<DiarioDeSaidaPorItemDataSet>()
-                                                .Executar(new GerarRelatorioJasper<DiarioDeSaidaPorItemDataSet>.Input()
+                                                ._(new GerarRelatorioJasper<DiarioDeSaidaPorItemDataSet>.Input()
                                                 {
                                                     Dataset = r.Resultado,
                                                     Ambiente = Ambiente.CONTAINER_LINUX
                                                 }));
             
-            if (resultado.Status == OperacaoStatus.Sucesso)
+            if (resultado.Status == StatusOperacao.SUCESSO)
                 return Ok(resultado.Resultado);
             return BadRequest(resultado.Erro);
 
@@ -136,7 +136,7 @@ public partial class RelatoriosController : ControllerBase
     {
         Task<IActionResult> task = new Task<IActionResult>(() =>
         {
-            ResultadoOperacao<Datasets.Lib.ParametrosImutaveis> _parametros = new ObterDadosImutaveisRelatorio().Executar(new ObterDadosImutaveisRelatorio.Input()
+            ResultadoOperacao<Datasets.Lib.ParametrosImutaveis> _parametros = new ObterDadosImutaveisRelatorio()._(new ObterDadosImutaveisRelatorio.Input()
             {
                 OidUsuario = usuarioLogado.OidUsuario.GetValueOrDefault(),
             }, dbContext);
@@ -144,13 +144,13 @@ public partial class RelatoriosController : ControllerBase
                                     .PipeResultado(r => new VendaNormalOuEncomendaDataSet(dbContext, filtros, r.Resultado).Carregar() )
                                     .PipeResultado(r =>
                                                 new GerarRelatorioJasper<VendaNormalOuEncomendaDataSet>()
-                                                .Executar(new GerarRelatorioJasper<VendaNormalOuEncomendaDataSet>.Input()
+                                                ._(new GerarRelatorioJasper<VendaNormalOuEncomendaDataSet>.Input()
                                                 {
                                                     Dataset = r.Resultado,
                                                     Ambiente = Ambiente.CONTAINER_LINUX
                                                 }));
             
-            if (resultado.Status == OperacaoStatus.Sucesso)
+            if (resultado.Status == StatusOperacao.SUCESSO)
                 return Ok(resultado.Resultado);
             return BadRequest(resultado.Erro);
 
@@ -166,7 +166,7 @@ public partial class RelatoriosController : ControllerBase
     {
         Task<IActionResult> task = new Task<IActionResult>(() =>
         {
-            ResultadoOperacao<Datasets.Lib.ParametrosImutaveis> _parametros = new ObterDadosImutaveisRelatorio().Executar(new ObterDadosImutaveisRelatorio.Input()
+            ResultadoOperacao<Datasets.Lib.ParametrosImutaveis> _parametros = new ObterDadosImutaveisRelatorio()._(new ObterDadosImutaveisRelatorio.Input()
             {
                 OidUsuario = usuarioLogado.OidUsuario.GetValueOrDefault(),
             }, dbContext);
@@ -174,13 +174,13 @@ public partial class RelatoriosController : ControllerBase
                                     .PipeResultado(r => new ComissaoPorProdutoAnaliticoDataSet(dbContext, filtros, r.Resultado).Carregar() )
                                     .PipeResultado(r =>
                                                 new GerarRelatorioJasper<ComissaoPorProdutoAnaliticoDataSet>()
-                                                .Executar(new GerarRelatorioJasper<ComissaoPorProdutoAnaliticoDataSet>.Input()
+                                                ._(new GerarRelatorioJasper<ComissaoPorProdutoAnaliticoDataSet>.Input()
                                                 {
                                                     Dataset = r.Resultado,
                                                     Ambiente = Ambiente.CONTAINER_LINUX
                                                 }));
             
-            if (resultado.Status == OperacaoStatus.Sucesso)
+            if (resultado.Status == StatusOperacao.SUCESSO)
                 return Ok(resultado.Resultado);
             return BadRequest(resultado.Erro);
 
@@ -196,7 +196,7 @@ public partial class RelatoriosController : ControllerBase
     {
         Task<IActionResult> task = new Task<IActionResult>(() =>
         {
-            ResultadoOperacao<Datasets.Lib.ParametrosImutaveis> _parametros = new ObterDadosImutaveisRelatorio().Executar(new ObterDadosImutaveisRelatorio.Input()
+            ResultadoOperacao<Datasets.Lib.ParametrosImutaveis> _parametros = new ObterDadosImutaveisRelatorio()._(new ObterDadosImutaveisRelatorio.Input()
             {
                 OidUsuario = usuarioLogado.OidUsuario.GetValueOrDefault(),
             }, dbContext);
@@ -204,13 +204,13 @@ public partial class RelatoriosController : ControllerBase
                                     .PipeResultado(r => new ComissaoPorProdutoAnaliticoPorStatusDataSet(dbContext, filtros, r.Resultado).Carregar() )
                                     .PipeResultado(r =>
                                                 new GerarRelatorioJasper<ComissaoPorProdutoAnaliticoPorStatusDataSet>()
-                                                .Executar(new GerarRelatorioJasper<ComissaoPorProdutoAnaliticoPorStatusDataSet>.Input()
+                                                ._(new GerarRelatorioJasper<ComissaoPorProdutoAnaliticoPorStatusDataSet>.Input()
                                                 {
                                                     Dataset = r.Resultado,
                                                     Ambiente = Ambiente.CONTAINER_LINUX
                                                 }));
             
-            if (resultado.Status == OperacaoStatus.Sucesso)
+            if (resultado.Status == StatusOperacao.SUCESSO)
                 return Ok(resultado.Resultado);
             return BadRequest(resultado.Erro);
 
@@ -226,7 +226,7 @@ public partial class RelatoriosController : ControllerBase
     {
         Task<IActionResult> task = new Task<IActionResult>(() =>
         {
-            ResultadoOperacao<Datasets.Lib.ParametrosImutaveis> _parametros = new ObterDadosImutaveisRelatorio().Executar(new ObterDadosImutaveisRelatorio.Input()
+            ResultadoOperacao<Datasets.Lib.ParametrosImutaveis> _parametros = new ObterDadosImutaveisRelatorio()._(new ObterDadosImutaveisRelatorio.Input()
             {
                 OidUsuario = usuarioLogado.OidUsuario.GetValueOrDefault(),
             }, dbContext);
@@ -234,13 +234,13 @@ public partial class RelatoriosController : ControllerBase
                                     .PipeResultado(r => new ComissaoPorProdutoSinteticoDataSet(dbContext, filtros, r.Resultado).Carregar() )
                                     .PipeResultado(r =>
                                                 new GerarRelatorioJasper<ComissaoPorProdutoSinteticoDataSet>()
-                                                .Executar(new GerarRelatorioJasper<ComissaoPorProdutoSinteticoDataSet>.Input()
+                                                ._(new GerarRelatorioJasper<ComissaoPorProdutoSinteticoDataSet>.Input()
                                                 {
                                                     Dataset = r.Resultado,
                                                     Ambiente = Ambiente.CONTAINER_LINUX
                                                 }));
             
-            if (resultado.Status == OperacaoStatus.Sucesso)
+            if (resultado.Status == StatusOperacao.SUCESSO)
                 return Ok(resultado.Resultado);
             return BadRequest(resultado.Erro);
 

@@ -19,20 +19,20 @@ namespace Enterprise.Web.Controllers
         {
             var task = new Task<IActionResult>(() =>
             {
-                var dadosImutaveis = new ObterDadosImutaveisRelatorio().ObterDadosImutaveis(new ObterDadosImutaveisRelatorio.Input { OidUsuario = usuarioLogado.OidUsuario.GetValueOrDefault() }, dbContext);
+                var dadosImutaveis = new ObterDadosImutaveisRelatorio()._(new ObterDadosImutaveisRelatorio.Input { OidUsuario = usuarioLogado.OidUsuario.GetValueOrDefault() }, dbContext);
 
                 var resultado = dadosImutaveis
                     .PipeResultado(r =>
                         new ComprasPendentesSinteticoDataSet(dbContext, filtros, r.Resultado).Carregar()
                     ).PipeResultado(r => new GerarRelatorioJasper<ComprasPendentesSinteticoDataSet>()
-                        .ObterRelatorio(new GerarRelatorioJasper<ComprasPendentesSinteticoDataSet>.Input
+                        ._(new GerarRelatorioJasper<ComprasPendentesSinteticoDataSet>.Input
                         {
                             Dataset = r.Resultado,
                             Ambiente = Ambiente.CONTAINER_LINUX
                         }));
 
 
-                return resultado.Status == ResultadoOperacao<object>.Sucesso ? Ok(resultado.Resultado) : BadRequest(resultado.Erro);
+                return resultado.Status == StatusOperacao.SUCESSO ? Ok(resultado.Resultado) : BadRequest(resultado.Erro);
             });
             task.Start();
             var resultado = await task;
@@ -45,20 +45,20 @@ namespace Enterprise.Web.Controllers
         {
             var task = new Task<IActionResult>(() =>
             {
-                var dadosImutaveis = new ObterDadosImutaveisRelatorio().ObterDadosImutaveis(new ObterDadosImutaveisRelatorio.Input { OidUsuario = usuarioLogado.OidUsuario.GetValueOrDefault() }, dbContext);
+                var dadosImutaveis = new ObterDadosImutaveisRelatorio()._(new ObterDadosImutaveisRelatorio.Input { OidUsuario = usuarioLogado.OidUsuario.GetValueOrDefault() }, dbContext);
 
                 var resultado = dadosImutaveis
                     .PipeResultado(r =>
                         new ComprasPendentesVendaSobEncomendaAnaliticoDataSet(dbContext, filtros, r.Resultado).Carregar()
                     ).PipeResultado(r => new GerarRelatorioJasper<ComprasPendentesVendaSobEncomendaAnaliticoDataSet>()
-                        .ObterRelatorio(new GerarRelatorioJasper<ComprasPendentesVendaSobEncomendaAnaliticoDataSet>.Input
+                        ._(new GerarRelatorioJasper<ComprasPendentesVendaSobEncomendaAnaliticoDataSet>.Input
                         {
                             Dataset = r.Resultado,
                             Ambiente = Ambiente.CONTAINER_LINUX
                         }));
 
 
-                return resultado.Status == ResultadoOperacao<object>.Sucesso ? Ok(resultado.Resultado) : BadRequest(resultado.Erro);
+                return resultado.Status == StatusOperacao.SUCESSO ? Ok(resultado.Resultado) : BadRequest(resultado.Erro);
             });
             task.Start();
             var resultado = await task;
@@ -70,20 +70,20 @@ namespace Enterprise.Web.Controllers
         {
             var task = new Task<IActionResult>(() =>
             {
-                var dadosImutaveis = new ObterDadosImutaveisRelatorio().ObterDadosImutaveis(new ObterDadosImutaveisRelatorio.Input { OidUsuario = usuarioLogado.OidUsuario.GetValueOrDefault() }, dbContext);
+                var dadosImutaveis = new ObterDadosImutaveisRelatorio()._(new ObterDadosImutaveisRelatorio.Input { OidUsuario = usuarioLogado.OidUsuario.GetValueOrDefault() }, dbContext);
 
                 var resultado = dadosImutaveis
                     .PipeResultado(r =>
                         new PosicaoFisicaEstoqueAtualModeloUmDataSet(dbContext, filtros, r.Resultado, PosicaoFisicaEstoqueDataSet.TipoDeRelatorio.Atual).Carregar()
                     ).PipeResultado(r => new GerarRelatorioJasper<PosicaoFisicaEstoqueAtualModeloUmDataSet>()
-                        .ObterRelatorio(new GerarRelatorioJasper<PosicaoFisicaEstoqueAtualModeloUmDataSet>.Input
+                        ._(new GerarRelatorioJasper<PosicaoFisicaEstoqueAtualModeloUmDataSet>.Input
                         {
                             Dataset = r.Resultado,
                             Ambiente = Ambiente.CONTAINER_LINUX
                         }));
 
 
-                return resultado.Status == ResultadoOperacao<object>.Sucesso ? Ok(resultado.Resultado) : BadRequest(resultado.Erro);
+                return resultado.Status == StatusOperacao.SUCESSO ? Ok(resultado.Resultado) : BadRequest(resultado.Erro);
             });
             task.Start();
             var resultado = await task;
@@ -96,20 +96,20 @@ namespace Enterprise.Web.Controllers
         {
             var task = new Task<IActionResult>(() =>
             {
-                var dadosImutaveis = new ObterDadosImutaveisRelatorio().ObterDadosImutaveis(new ObterDadosImutaveisRelatorio.Input { OidUsuario = usuarioLogado.OidUsuario.GetValueOrDefault() }, dbContext);
+                var dadosImutaveis = new ObterDadosImutaveisRelatorio()._(new ObterDadosImutaveisRelatorio.Input { OidUsuario = usuarioLogado.OidUsuario.GetValueOrDefault() }, dbContext);
 
                 var resultado = dadosImutaveis
                     .PipeResultado(r =>
                         new PosicaoFisicaEstoqueAtualModeloDoisDataSet(dbContext, filtros, r.Resultado, PosicaoFisicaEstoqueDataSet.TipoDeRelatorio.Atual).Carregar()
                     ).PipeResultado(r => new GerarRelatorioJasper<PosicaoFisicaEstoqueAtualModeloDoisDataSet>()
-                        .ObterRelatorio(new GerarRelatorioJasper<PosicaoFisicaEstoqueAtualModeloDoisDataSet>.Input
+                        ._(new GerarRelatorioJasper<PosicaoFisicaEstoqueAtualModeloDoisDataSet>.Input
                         {
                             Dataset = r.Resultado,
                             Ambiente = Ambiente.CONTAINER_LINUX
                         }));
 
 
-                return resultado.Status == ResultadoOperacao<object>.Sucesso ? Ok(resultado.Resultado) : BadRequest(resultado.Erro);
+                return resultado.Status == StatusOperacao.SUCESSO ? Ok(resultado.Resultado) : BadRequest(resultado.Erro);
             });
             task.Start();
             var resultado = await task;
@@ -121,20 +121,20 @@ namespace Enterprise.Web.Controllers
         {
             var task = new Task<IActionResult>(() =>
             {
-                var dadosImutaveis = new ObterDadosImutaveisRelatorio().ObterDadosImutaveis(new ObterDadosImutaveisRelatorio.Input { OidUsuario = usuarioLogado.OidUsuario.GetValueOrDefault() }, dbContext);
+                var dadosImutaveis = new ObterDadosImutaveisRelatorio()._(new ObterDadosImutaveisRelatorio.Input { OidUsuario = usuarioLogado.OidUsuario.GetValueOrDefault() }, dbContext);
 
                 var resultado = dadosImutaveis
                     .PipeResultado(r =>
                         new ComprasPendentesVendaSobEncomendaSinteticoDataSet(dbContext, filtros, r.Resultado).Carregar()
                     ).PipeResultado(r => new GerarRelatorioJasper<ComprasPendentesVendaSobEncomendaSinteticoDataSet>()
-                        .ObterRelatorio(new GerarRelatorioJasper<ComprasPendentesVendaSobEncomendaSinteticoDataSet>.Input
+                        ._(new GerarRelatorioJasper<ComprasPendentesVendaSobEncomendaSinteticoDataSet>.Input
                         {
                             Dataset = r.Resultado,
                             Ambiente = Ambiente.CONTAINER_LINUX
                         }));
 
 
-                return resultado.Status == ResultadoOperacao<object>.Sucesso ? Ok(resultado.Resultado) : BadRequest(resultado.Erro);
+                return resultado.Status == StatusOperacao.SUCESSO ? Ok(resultado.Resultado) : BadRequest(resultado.Erro);
             });
             task.Start();
             var resultado = await task;
@@ -146,20 +146,20 @@ namespace Enterprise.Web.Controllers
         {
             var task = new Task<IActionResult>(() =>
             {
-                var dadosImutaveis = new ObterDadosImutaveisRelatorio().ObterDadosImutaveis(new ObterDadosImutaveisRelatorio.Input { OidUsuario = usuarioLogado.OidUsuario.GetValueOrDefault() }, dbContext);
+                var dadosImutaveis = new ObterDadosImutaveisRelatorio()._(new ObterDadosImutaveisRelatorio.Input { OidUsuario = usuarioLogado.OidUsuario.GetValueOrDefault() }, dbContext);
 
                 var resultado = dadosImutaveis
                     .PipeResultado(r =>
                         new FaturamentoPendenteDataSet(dbContext, filtros, r.Resultado).Carregar()
                     ).PipeResultado(r => new GerarRelatorioJasper<FaturamentoPendenteDataSet>()
-                        .ObterRelatorio(new GerarRelatorioJasper<FaturamentoPendenteDataSet>.Input
+                        ._(new GerarRelatorioJasper<FaturamentoPendenteDataSet>.Input
                         {
                             Dataset = r.Resultado,
                             Ambiente = Ambiente.CONTAINER_LINUX
                         }));
 
 
-                return resultado.Status == ResultadoOperacao<object>.Sucesso ? Ok(resultado.Resultado) : BadRequest(resultado.Erro);
+                return resultado.Status == StatusOperacao.SUCESSO ? Ok(resultado.Resultado) : BadRequest(resultado.Erro);
             });
             task.Start();
             var resultado = await task;
@@ -171,20 +171,20 @@ namespace Enterprise.Web.Controllers
         {
             var task = new Task<IActionResult>(() =>
             {
-                var dadosImutaveis = new ObterDadosImutaveisRelatorio().ObterDadosImutaveis(new ObterDadosImutaveisRelatorio.Input { OidUsuario = usuarioLogado.OidUsuario.GetValueOrDefault() }, dbContext);
+                var dadosImutaveis = new ObterDadosImutaveisRelatorio()._(new ObterDadosImutaveisRelatorio.Input { OidUsuario = usuarioLogado.OidUsuario.GetValueOrDefault() }, dbContext);
 
                 var resultado = dadosImutaveis
                     .PipeResultado(r =>
                         new PosicaoFisicaEstoqueAtualModeloCincoDataSet(dbContext, filtros, r.Resultado, PosicaoFisicaEstoqueDataSet.TipoDeRelatorio.Atual).Carregar()
                     ).PipeResultado(r => new GerarRelatorioJasper<PosicaoFisicaEstoqueAtualModeloCincoDataSet>()
-                        .ObterRelatorio(new GerarRelatorioJasper<PosicaoFisicaEstoqueAtualModeloCincoDataSet>.Input
+                        ._(new GerarRelatorioJasper<PosicaoFisicaEstoqueAtualModeloCincoDataSet>.Input
                         {
                             Dataset = r.Resultado,
                             Ambiente = Ambiente.CONTAINER_LINUX
                         }));
 
 
-                return resultado.Status == ResultadoOperacao<object>.Sucesso ? Ok(resultado.Resultado) : BadRequest(resultado.Erro);
+                return resultado.Status == StatusOperacao.SUCESSO ? Ok(resultado.Resultado) : BadRequest(resultado.Erro);
             });
             task.Start();
             var resultado = await task;

@@ -1,7 +1,6 @@
 using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
 using Enterprise.UseCases.Pessoa;
-using Enterprise.UseCases.Usuario.CalcularComissoes;
 using Enterprise.UseCases.Vendedor;
 using GalraRo.Core;
 using Microsoft.AspNetCore.Http;
@@ -29,7 +28,7 @@ public class VendedoresController : ControllerBase
             var usecase = new ValidarVendendor();
             var result = usecase.Executar(filtros, dbContext);
 
-            if (result.Status != StatusResultadoOperacao.Sucesso)
+            if (result.Status != StatusOperacao.SUCESSO)
             {
                 return BadRequest(result.Erro);
             }
@@ -51,7 +50,7 @@ public class VendedoresController : ControllerBase
             var usecase = new BuscarVendedores();
             var result = usecase.Executar(filtros, dbContext);
 
-            if (result.Status != StatusResultadoOperacao.Sucesso)
+            if (result.Status != StatusOperacao.SUCESSO)
             {
                 return BadRequest(result.Erro);
             }
@@ -80,7 +79,7 @@ public class VendedoresController : ControllerBase
         {
             var result = new ListarPessoasPorClassificacao().ExecutarPaginado(filtrosVendedor, dbContext);
 
-            if (result.Status != StatusResultadoOperacao.Sucesso)
+            if (result.Status != StatusOperacao.SUCESSO)
                 return BadRequest(result.Erro);
 
             return Ok(result.Resultado);

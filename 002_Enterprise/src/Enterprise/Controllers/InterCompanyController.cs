@@ -4,13 +4,10 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using System.Threading.Tasks;
 using System;
-using Enterprise.DB.ModelsEnterpriseTI;
 using Enterprise.DB.Utils;
 using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
 using Microsoft.EntityFrameworkCore;
-using Enterprise.Servico;
-using Enterprise.UseCases.Comercializavel;
 using Enterprise.UseCases.Produto;
 using Enterprise.UseCases.Filial;
 using Enterprise.UseCases.Tesouraria.Contratos;
@@ -35,7 +32,7 @@ namespace Enterprise.Web.Controllers
             Task<IActionResult> retorno = new Task<IActionResult>(() =>
             {
                 var operacao = new BuscarConfiguracaoInterCompany().Executar(_dbContext);
-                if (operacao.noError() is false)
+                if ((operacao.Status == StatusOperacao.SUCESSO) is false)
                     return BadRequest(operacao.Erro);
                 return Ok(operacao.Resultado);
             });
@@ -52,7 +49,7 @@ namespace Enterprise.Web.Controllers
             {
                 filtros.Operacao = Operacao.INCLUSAO;
                 var operacao = new AtualizarCadastrarConfiguracaoInterCompany().Executar(filtros, usuario, _dbContext, _transactionContext);
-                if (operacao.noError() is false)
+                if ((operacao.Status == StatusOperacao.SUCESSO) is false)
                     return BadRequest(operacao.Erro);
                 return Ok(operacao.Resultado);
             });
@@ -68,7 +65,7 @@ namespace Enterprise.Web.Controllers
             {
                 filtros.Operacao = Operacao.ATUALIZACAO;
                 var operacao = new AtualizarCadastrarConfiguracaoInterCompany().Executar(filtros, usuario, _dbContext, _transactionContext);
-                if (operacao.noError() is false)
+                if ((operacao.Status == StatusOperacao.SUCESSO) is false)
                     return BadRequest(operacao.Erro);
                 return Ok(operacao.Resultado);
             });
@@ -89,7 +86,7 @@ namespace Enterprise.Web.Controllers
             Task<IActionResult> retorno = new Task<IActionResult>(() =>
             {
                 var operacao = new BaixarContasAPagarEReceberIntercompany().Executar(dados, usuario, _dbContext);
-                if (operacao.noError() is false)
+                if ((operacao.Status == StatusOperacao.SUCESSO) is false)
                     return BadRequest(operacao.Erro);
                 return Ok(operacao.Resultado);
             });
@@ -111,7 +108,7 @@ namespace Enterprise.Web.Controllers
             {
                 var operacao = new ObterTitulosEmAbertoIntercompany().Executar(filtros, usuario, _dbContext);
 
-                if (operacao.noError() is true && operacao.Resultado != null && operacao.Resultado.Entities != null)
+                if ((operacao.Status == StatusOperacao.SUCESSO) is true && operacao.Resultado != null && operacao.Resultado.Entities != null)
                 {
                     if (operacao.Resultado.Entities?.Count == 0)
                     {
@@ -119,7 +116,7 @@ namespace Enterprise.Web.Controllers
                     }
                 }
 
-                if (operacao.noError() is true)
+                if ((operacao.Status == StatusOperacao.SUCESSO) is true)
                     return Ok(operacao.Resultado);
 
                 return BadRequest(operacao.Erro);
@@ -147,12 +144,12 @@ namespace Enterprise.Web.Controllers
 
                 var operacao = new ListarLocaisDeRecebimentoIntercompany().Executar(segmentoAtuacao, usuario, _dbContext);
 
-                if (operacao.noError() is true && operacao.Resultado.LocalDeRecebimento.Count == 0)
+                if ((operacao.Status == StatusOperacao.SUCESSO) is true && operacao.Resultado.LocalDeRecebimento.Count == 0)
                 {
                     return NotFound("Nenhum registro encontrado");
                 }
 
-                if (operacao.noError() is true)
+                if ((operacao.Status == StatusOperacao.SUCESSO) is true)
                     return Ok(operacao.Resultado.LocalDeRecebimento);
 
                 return BadRequest(operacao.Erro);
@@ -179,12 +176,12 @@ namespace Enterprise.Web.Controllers
             {
                 var operacao = new ObterTipoDeDocumentoDeBaixaIntercompany().Executar(segmentoAtuacao, usuarioLogado, _dbContext);
 
-                if (operacao.noError() is true && operacao.Resultado.Categorias.Count == 0)
+                if ((operacao.Status == StatusOperacao.SUCESSO) is true && operacao.Resultado.Categorias.Count == 0)
                 {
                     return NotFound("Nenhum registro encontrado.");
                 }
 
-                if (operacao.noError() is true && operacao.Resultado.Categorias.Count > 0)
+                if ((operacao.Status == StatusOperacao.SUCESSO) is true && operacao.Resultado.Categorias.Count > 0)
                 {
                     return Ok(operacao.Resultado.Categorias);
                 }
@@ -208,7 +205,7 @@ namespace Enterprise.Web.Controllers
             {
                 var operacao = new ObterContaPagarIntercompany().Executar(oid, usuarioLogado, _dbContext);
 
-                if (operacao.noError() is false)
+                if ((operacao.Status == StatusOperacao.SUCESSO) is false)
                     return BadRequest(operacao.Erro);
                 return Ok(operacao.Resultado);
             });
@@ -229,7 +226,7 @@ namespace Enterprise.Web.Controllers
             {
                 var operacao = new ObterContaReceberIntercompany().Executar(oid, usuarioLogado, _dbContext);
 
-                if (operacao.noError() is false)
+                if ((operacao.Status == StatusOperacao.SUCESSO) is false)
                     return BadRequest(operacao.Erro);
                 return Ok(operacao.Resultado);
             });
@@ -255,7 +252,7 @@ namespace Enterprise.Web.Controllers
             {
                 var operacao = new ObterFiliaisAutorizadasEmpresaCorrenteIntercompany().Executar(segmentoAtuacao, usuarioLogado, _dbContext);
 
-                if (operacao.noError() is true)
+                if ((operacao.Status == StatusOperacao.SUCESSO) is true)
                 {
                     if (operacao.Resultado.Filiais?.Count == 0)
                     {
@@ -263,7 +260,7 @@ namespace Enterprise.Web.Controllers
                     }
                 }
 
-                if (operacao.noError() is true)
+                if ((operacao.Status == StatusOperacao.SUCESSO) is true)
                 {
                     if (operacao.Resultado.Filiais?.Count > 0)
                     {
@@ -289,14 +286,14 @@ namespace Enterprise.Web.Controllers
 
             Task<IActionResult> retorno = new Task<IActionResult>(() =>
             {
-                dados.Tipo = Enterprise.DB.Enumeradores.ClassesMasterEn.ContaAReceber;
+                dados.Tipo = ClassesMasterEn.ContaAReceber;
                 dados.Intercompany = true;
                 dados.Usuario = usuarioLogado;
                 dados.Origem = OrigemBaixa.Intercompany;
 
                 var operacao = new BaixarContaReceberIntercompany().Executar(dados, usuarioLogado, _dbContext);
 
-                if (operacao.noError() is false)
+                if ((operacao.Status == StatusOperacao.SUCESSO) is false)
                     return BadRequest(operacao.Erro);
                 return Ok(operacao.Resultado);
             });
@@ -316,13 +313,13 @@ namespace Enterprise.Web.Controllers
 
             Task<IActionResult> retorno = new Task<IActionResult>(() =>
             {
-                dados.Tipo = Enterprise.DB.Enumeradores.ClassesMasterEn.ContaAReceber;
+                dados.Tipo = ClassesMasterEn.ContaAReceber;
                 dados.Intercompany = true;
                 dados.Usuario = usuarioLogado;
 
                 var operacao = new BaixarContaPagarIntercompany().Executar(dados, usuarioLogado, _dbContext);
 
-                if (operacao.noError() is false)
+                if ((operacao.Status == StatusOperacao.SUCESSO) is false)
                     return BadRequest(operacao.Erro);
                 return Ok(operacao.Resultado);
             });
@@ -345,12 +342,12 @@ namespace Enterprise.Web.Controllers
 
                 var operacao = new BuscarDocumentoDeOrigemPagarIntercompany().Executar(SegmentoAtuacao.Varejo, oid, usuarioLogado, _dbContext);
 
-                if (operacao.noError() is true && operacao.Resultado.DocumentoDeOrigemPagar.Count == 0)
+                if ((operacao.Status == StatusOperacao.SUCESSO) is true && operacao.Resultado.DocumentoDeOrigemPagar.Count == 0)
                 {
                     return NotFound();
                 }
 
-                if (operacao.noError() is true && operacao.Resultado.DocumentoDeOrigemPagar.Count == 1)
+                if ((operacao.Status == StatusOperacao.SUCESSO) is true && operacao.Resultado.DocumentoDeOrigemPagar.Count == 1)
                 {
                     return Ok(operacao.Resultado.DocumentoDeOrigemPagar[0]);
                 }
@@ -376,7 +373,7 @@ namespace Enterprise.Web.Controllers
 
                 var operacao = new ObterContasDoDocumentosOrigemIntercompany().Executar(SegmentoAtuacao.Varejo, oid, usuarioLogado, _dbContext);
 
-                if (operacao.noError() is true && operacao.Resultado != null && operacao.Resultado.Contas != null)
+                if ((operacao.Status == StatusOperacao.SUCESSO) is true && operacao.Resultado != null && operacao.Resultado.Contas != null)
                 {
                     if (operacao.Resultado.Contas?.Count == 0)
                     {
@@ -384,7 +381,7 @@ namespace Enterprise.Web.Controllers
                     }
                 }
 
-                if (operacao.noError() is true)
+                if ((operacao.Status == StatusOperacao.SUCESSO) is true)
                     return Ok(operacao.Resultado.Contas);
 
                 return BadRequest(operacao.Erro);
@@ -408,12 +405,12 @@ namespace Enterprise.Web.Controllers
 
                 var operacao = new BuscarDetalhesDeNotaDocumentosDoDocumentoDeOrigemIntercompany().Executar(SegmentoAtuacao.Varejo, oid, usuarioLogado, _dbContext);
 
-                if (operacao.noError() is true && operacao.Resultado is null)
+                if ((operacao.Status == StatusOperacao.SUCESSO) is true && operacao.Resultado is null)
                 {
                     return NotFound("Nenhum registro encontrado");
                 }
 
-                if (operacao.noError() is true)
+                if ((operacao.Status == StatusOperacao.SUCESSO) is true)
                     return Ok(operacao.Resultado);
 
                 return BadRequest(operacao.Erro);
@@ -437,12 +434,12 @@ namespace Enterprise.Web.Controllers
 
                 var operacao = new BuscarDocumentoDeOrigemReceberIntercompany().Executar(SegmentoAtuacao.Atacado, oid, usuarioLogado, _dbContext);
 
-                if (operacao.noError() is true && operacao.Resultado.DocumentoDeOrigemReceber.Count == 0)
+                if ((operacao.Status == StatusOperacao.SUCESSO) is true && operacao.Resultado.DocumentoDeOrigemReceber.Count == 0)
                 {
                     return NotFound();
                 }
 
-                if (operacao.noError() is true && operacao.Resultado.DocumentoDeOrigemReceber.Count == 1)
+                if ((operacao.Status == StatusOperacao.SUCESSO) is true && operacao.Resultado.DocumentoDeOrigemReceber.Count == 1)
                 {
                     return Ok(operacao.Resultado.DocumentoDeOrigemReceber[0]);
                 }
@@ -468,7 +465,7 @@ namespace Enterprise.Web.Controllers
 
                 var operacao = new ObterContasDoDocumentosOrigemIntercompany().Executar(SegmentoAtuacao.Atacado, oid, usuarioLogado, _dbContext);
 
-                if (operacao.noError() is true && operacao.Resultado != null && operacao.Resultado.Contas != null)
+                if ((operacao.Status == StatusOperacao.SUCESSO) is true && operacao.Resultado != null && operacao.Resultado.Contas != null)
                 {
                     if (operacao.Resultado.Contas?.Count == 0)
                     {
@@ -476,7 +473,7 @@ namespace Enterprise.Web.Controllers
                     }
                 }
 
-                if (operacao.noError() is true)
+                if ((operacao.Status == StatusOperacao.SUCESSO) is true)
                     return Ok(operacao.Resultado.Contas);
 
                 return BadRequest(operacao.Erro);
@@ -500,12 +497,12 @@ namespace Enterprise.Web.Controllers
 
                 var operacao = new BuscarDetalhesDeNotaDocumentosDoDocumentoDeOrigemIntercompany().Executar(SegmentoAtuacao.Atacado, oid, usuarioLogado, _dbContext);
 
-                if (operacao.noError() is true && operacao.Resultado is null)
+                if ((operacao.Status == StatusOperacao.SUCESSO) is true && operacao.Resultado is null)
                 {
                     return NotFound("Nenhum registro encontrado");
                 }
 
-                if (operacao.noError() is true)
+                if ((operacao.Status == StatusOperacao.SUCESSO) is true)
                     return Ok(operacao.Resultado);
 
                 return BadRequest(operacao.Erro);
@@ -528,7 +525,7 @@ namespace Enterprise.Web.Controllers
             {
                 var operacao = new CadastrarAgendamentoInterCompany().Executar(dados, usuarioLogado, _dbContext, _transactionContext);
 
-                if (operacao.noError() is true)
+                if ((operacao.Status == StatusOperacao.SUCESSO) is true)
                     return Ok(operacao.Resultado);
 
                 return BadRequest(operacao.Erro);
@@ -553,7 +550,7 @@ namespace Enterprise.Web.Controllers
 
                 var operacao = new AtualizarRetornoRequisicaoInterCompany().Executar(dados, _dbContext, _transactionContext);
 
-                if (operacao.noError() is true)
+                if ((operacao.Status == StatusOperacao.SUCESSO) is true)
                     return Ok(operacao.Resultado);
 
                 return BadRequest(operacao.Erro);
@@ -577,12 +574,12 @@ namespace Enterprise.Web.Controllers
             {
                 var operacao = new ListarAgendamentoInterCompany().Executar(dados, usuarioLogado, _dbContext, _transactionContext);
 
-                if (operacao.noError() is true && operacao.Resultado.RowsCount == 0)
+                if ((operacao.Status == StatusOperacao.SUCESSO) is true && operacao.Resultado.RowsCount == 0)
                 {
                     return NotFound("Nenhum registro encontrado");
                 }
 
-                if (operacao.noError() is true)
+                if ((operacao.Status == StatusOperacao.SUCESSO) is true)
                     return Ok(operacao.Resultado);
 
                 return BadRequest(operacao.Erro);

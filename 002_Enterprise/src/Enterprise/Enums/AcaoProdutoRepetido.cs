@@ -1,6 +1,6 @@
+using Enterprise.ProjetoWeb.Core;
 namespace Enterprise;
 
-using Enterprise.ProjetoWeb.Core;
 
 
 public enum AcaoProdutoRepetido

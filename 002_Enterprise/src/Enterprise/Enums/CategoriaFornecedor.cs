@@ -1,6 +1,5 @@
 #region
 
-using Enterprise.ProjetoWeb.Core;
 
 #endregion
 

@@ -9,7 +9,7 @@ namespace Enterprise.Models
         public int CasasDecimais { get; set; }
         protected override void DefinirClasseOid()
         {
-            ClasseOid = (int)TipoClasse.Moeda;
+            ClasseOid = (int)ClassesMasterEn.Moeda;
         }
     }
 }

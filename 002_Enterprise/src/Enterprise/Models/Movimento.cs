@@ -19,7 +19,7 @@ namespace Enterprise.Models
         public int TwNumOrdNfs { get; set; }
         protected override void DefinirClasseOid()
         {
-            ClasseOid = (int)TipoClasse.Movimento;
+            ClasseOid = (int)ClassesMasterEn.Movimento;
         }
     }
 }

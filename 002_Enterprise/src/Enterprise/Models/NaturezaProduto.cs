@@ -1,5 +1,4 @@
 using Enterprise.DB;
-using Enterprise.DB.Extensions;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using Enterprise.Web;
 using Enterprise.DB;
 using Microsoft.EntityFrameworkCore;
-using Enterprise.DB.Extensions;
-using Enterprise.Models.Extensions;
 using DocumentFormat.OpenXml.Office2010.PowerPoint;
 
 namespace Enterprise.Models

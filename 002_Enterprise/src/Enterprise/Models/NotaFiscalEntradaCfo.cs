@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Enterprise.DB;
-using Enterprise.DB.Extensions;
 using Enterprise.Web;
 using Microsoft.EntityFrameworkCore;
 

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using Enterprise.Web;
 using Enterprise.DB;
 using Microsoft.EntityFrameworkCore;
-using Enterprise.DB.Extensions;
 using DocumentFormat.OpenXml.Drawing;
-using Enterprise.Models.Extensions;
 
 namespace Enterprise.Models
 {

@@ -1,4 +1,3 @@
-using Enterprise.Models.Database;
 
 
 namespace Enterprise.Models

@@ -1,6 +1,5 @@
 using System;
 
-using Enterprise.ApiRequests;
 using Enterprise.Datasets.Danfe;
 using Enterprise.DB;
 using Enterprise.Utils;

@@ -48,6 +48,17 @@ namespace Enterprise.Oids
             public static int CATALOGOMU_CADASTRADO_ECOMMERCE_CLIENTE = 39739;
         }
 
+        /// <summary>
+        /// Tipos (categorias superiores) de tipos de documento.
+        /// </summary>
+        public static class Tipo
+        {
+            public static int CHEQUE_AVISTA_TABELA_COMUM = 11054;
+            public static int CHEQUE_AVISTA_TABELA_ESPECIFICA_PORTADOR = 11055;
+            public static int CHEQUE_AVISTA_TABELA_ESPECIFICA_SETOR = 11056;
+            public static int RECIBO = 16550;
+        }
+
         public static class Categoria
         {
             public static int GERAL = 1;
@@ -78,6 +89,7 @@ namespace Enterprise.Oids
             public static int ITEM_EXTERNO = 33;
             public static int TIPO_DOCUMENTO = 140;
             public static int ADMINISTRADORA_CARTOES = 17763;
+            public static int A_PAGAR_POR_OBRIGACAO = 10307;
             public static int FATO_FINANCEIRO = 148;
             public static int ATO_FINANCEIRO = 149;
             public static int LOCAL_PORTADOR = 17900;
@@ -373,6 +385,7 @@ namespace Enterprise.Oids
 
         public static class DadoAdicional
         {
+            public static int DIAS_LIMITE_PA_RP_C = 19751;
             public static int OID_OPTANTE_SIMPLES_NACIONAL = 32079;
             public static int CODIGO_MUNICIPIO_IBGE = 30534;
             public static int OID_ADITIVO_ORGAO_PUBLICO = 27154;

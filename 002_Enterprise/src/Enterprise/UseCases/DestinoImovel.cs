@@ -1,7 +1,6 @@
 using Enterprise.DB;
 using Enterprise.Models;
 using Enterprise.Utils;
-using Enterprise.UseCases.Validacoes;
 using Enterprise.UseCases.Erros;
 using Enterprise.Validacoes;
 using Newtonsoft.Json;

@@ -20,5 +20,5 @@ public interface IReservarFaixaDeOids
     }
 
 
-    ResultadoOperacao<Output> _(EnterpriseDBContext ctx, Metodo metodo, int delta = 0, int oidAcimaDe = 0);
+    ResultadoOperacao<Output> Executar(EnterpriseDBContext ctx, Metodo metodo, int delta = 0, int oidAcimaDe = 0);
 }

@@ -2,7 +2,7 @@ using System.Linq.Expressions;
 
 namespace Enterprise.Utils;
 
-public class Constantes
+public partial class Constantes
 {
     public const string CodigoErroSistemaMenuInformacao = "E0002";
     public const string CodigoErroSistemaApi= "E000A";
@@ -11,5 +11,12 @@ public class Constantes
         USUARIO,
         APLICATIVO,
         FRASE_SECRETA,
+    }
+
+    // Oids dos aplicativos (tabela Aplicativo) usados nas sessões e no licenciamento
+    public static class AplicativosEnterprise
+    {
+        public const int API = (int)AplicativoGalraro.API;
+        public const int Trade = (int)AplicativoGalraro.TradeOrca_OrcWeb;
     }
 }

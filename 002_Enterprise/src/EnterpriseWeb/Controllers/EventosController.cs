@@ -44,8 +44,8 @@ public class EventosController : ControllerBase
                 new Confluent.Kafka.Message<Null, string>
                 {
                     Value = JsonSerializer.Serialize(new{
-                        IdNota = dados.IdNota,
-                        Usuario = usuario.OidUsuario
+                        idNota = dados.IdNota,
+                        oidUsuario = usuario.OidUsuario
                     })
                 });
         }
@@ -61,7 +61,7 @@ public class EventosController : ControllerBase
         Task<IActionResult> task = new Task<IActionResult>(() =>
         {
             var output = new AdicionarEventoEmail().Executar(dados, this.dbContext, transactionContext, new RegistrarEnvioEmailMicroKafka());
-            if (output.Status != StatusOperacao.Sucesso)
+            if (output.Status != StatusOperacao.SUCESSO)
                 return BadRequest(output.Erro);
 
             return Ok(output.Resultado);
@@ -76,7 +76,7 @@ public class EventosController : ControllerBase
         Task<IActionResult> task = new Task<IActionResult>(() =>
         {
             var output = new AdicionarEventoMuWhatsappApi().Executar(dados, usuario.OidUsuario ?? 0, this.dbContext, transactionContext, new RegistrarEnvioWhatsappApiMicroKafka());
-            if (output.Status != StatusOperacao.Sucesso)
+            if (output.Status != StatusOperacao.SUCESSO)
                 return BadRequest(output.Erro);
             return Ok(output.Resultado);
         });
@@ -109,7 +109,7 @@ public class EventosController : ControllerBase
                     IdentificadorTipoMensagem = dados.IdentificadorTipoMensagem
                 };
                 var output = new EnviarMensagemWhatsapp().Executar(input, usuario, null, "SESSAOPADRAO", dbContext, transactionContext);
-                if (output.Status != StatusOperacao.Sucesso)
+                if (output.Status != StatusOperacao.SUCESSO)
                     return BadRequest(output.Erro);
 
                 return Ok(output.Resultado);
@@ -117,7 +117,7 @@ public class EventosController : ControllerBase
             else if (metodoEnvioMensagens == Oid.Categoria.TIPO_ENVIO_MENSAGEM_WHATSAPP_BOT.ToString())
             {
                 var output = new AdicionarEventoWhatsapp().Executar(dados, usuario.OidUsuario ?? 0, dbContext, transactionContext, new RegistrarEnvioWhatsappMicroKafka());
-                if (output.Status != StatusOperacao.Sucesso)
+                if (output.Status != StatusOperacao.SUCESSO)
                     return BadRequest(output.Erro);
 
                 return Ok(output.Resultado);
@@ -141,7 +141,7 @@ public class EventosController : ControllerBase
         Task<IActionResult> task = new Task<IActionResult>(() =>
         {
             var output = new AdicionarEventoCobrancaPIXAPrazo().Executar(dados, this.dbContext, transactionContext, new RegistrarEnvioPixAPrazoMicrokafka());
-            if (output.Status != StatusOperacao.Sucesso)
+            if (output.Status != StatusOperacao.SUCESSO)
                 return BadRequest(output.Erro);
 
             return Ok(output.Resultado);

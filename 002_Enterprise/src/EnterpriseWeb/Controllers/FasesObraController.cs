@@ -4,7 +4,6 @@ using Enterprise.Models;
 using Enterprise.UseCases;
 using Enterprise.UseCases.Empresa;
 using Enterprise.UseCases.FaseObra;
-using Enterprise.UseCases.FaseObra.Contratos;
 using Enterprise.UseCases.Parametro;
 using Enterprise.Utils;
 using Microsoft.AspNetCore.Http;
@@ -53,7 +52,7 @@ public class FasesObraController : BaseCRUDController<FaseObra, int>
         {
             dados.UsuarioOid = usuario.OidUsuario;
             var output = new CadastrarAtualizarFaseObra().Executar(dados, this.dbContext, transactionContext);
-            if (output.Status != StatusOperacao.Sucesso)
+            if (output.Status != StatusOperacao.SUCESSO)
                 return BadRequest(output.Erro);
             return Ok(output.Resultado);
         });
@@ -70,7 +69,7 @@ public class FasesObraController : BaseCRUDController<FaseObra, int>
             dados.UsuarioOid = usuario.OidUsuario;
             dados = dados with { Id = id };
             var output = new CadastrarAtualizarFaseObra().Executar(dados, this.dbContext, transactionContext);
-            if (output.Status != StatusOperacao.Sucesso)
+            if (output.Status != StatusOperacao.SUCESSO)
                 return BadRequest(output.Erro);
             return Ok(output.Resultado);
         });
@@ -85,7 +84,7 @@ public class FasesObraController : BaseCRUDController<FaseObra, int>
         Task<IActionResult> task = new Task<IActionResult>(() =>
         {
             var output = new DeletarFaseObra().Executar(id, this.dbContext, transactionContext);
-            if (output.Status != StatusOperacao.Sucesso)
+            if (output.Status != StatusOperacao.SUCESSO)
                 return BadRequest(output.Erro);
             return Ok(output.Resultado);
         });
@@ -103,7 +102,7 @@ public class FasesObraController : BaseCRUDController<FaseObra, int>
             var obterEmpresaUsuarioLogado = new MemoizeNoArguments<ObterEmpresaUsuarioLogadoOutput>(() =>
             {
                 var resultado = new ObterEmpresaUsuarioLogado().Executar(usuario.OidUsuario, dbContext);
-                if (resultado.Status != StatusOperacao.Sucesso)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                 {
                     return new ObterEmpresaUsuarioLogadoOutput
                     {
@@ -123,7 +122,7 @@ public class FasesObraController : BaseCRUDController<FaseObra, int>
                 Nome = faseObra.Nome,
                 Ativo = !faseObra.Inativo ? "Sim" : "Não",
             });
-            if (outputRelatorio.Status != StatusOperacao.Sucesso)
+            if (outputRelatorio.Status != StatusOperacao.SUCESSO)
                 return BadRequest(outputRelatorio.Erro);
 
             return File(outputRelatorio.Resultado.BytesRelatorio, "application/msword", Path.GetFileName(outputRelatorio.Resultado.EnderecoArquivoDocGerado));
@@ -142,7 +141,7 @@ public class FasesObraController : BaseCRUDController<FaseObra, int>
             var obterEmpresaUsuarioLogado = new MemoizeNoArguments<ObterEmpresaUsuarioLogadoOutput>(() =>
             {
                 var resultado = new ObterEmpresaUsuarioLogado().Executar(usuario.OidUsuario, dbContext);
-                if (resultado.Status != StatusOperacao.Sucesso)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                 {
                     return new ObterEmpresaUsuarioLogadoOutput
                     {
@@ -162,7 +161,7 @@ public class FasesObraController : BaseCRUDController<FaseObra, int>
                 Nome = faseObra.Nome,
                 Ativo = !faseObra.Inativo ? "Sim" : "Não",
             });
-            if (outputRelatorio.Status != StatusOperacao.Sucesso)
+            if (outputRelatorio.Status != StatusOperacao.SUCESSO)
                 return BadRequest(outputRelatorio.Erro);
 
             return File(outputRelatorio.Resultado.BytesRelatorio, "application/pdf", Path.GetFileName(outputRelatorio.Resultado.EnderecoArquivoDocGerado));

@@ -5,7 +5,6 @@ using Enterprise.Models;
 
 namespace Enterprise.Fox.DB
 {
-    using Enterprise.Service.DB;
     using Microsoft.EntityFrameworkCore;
 
     public class InicializarEntityFramework

@@ -1,4 +1,3 @@
-using Galraro.Fiscal;
 
 namespace Enterprise.Validacoes;
 

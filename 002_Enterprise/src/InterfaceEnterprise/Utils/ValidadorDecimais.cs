@@ -5,9 +5,9 @@ namespace Enterprise.Utils
 {
     public class ValidadorDecimais
     {
-        public static bool _(decimal valor, int numeroCasasDecimais = 2)
+        public static bool _(decimal valor, int casasDecimais = 2)
         {
-            return System.BitConverter.GetBytes(Decimal.GetBits(valor)[3])[2] <= numeroCasasDecimais;
+            return System.BitConverter.GetBytes(Decimal.GetBits(valor)[3])[2] <= casasDecimais;
         }
     }
 }

@@ -2,15 +2,8 @@ using System;
 using System.Linq;
 using Enterprise.DB;
 using Enterprise.Utils;
-using Enterprise.DTO.Vendas;
 using Enterprise.UseCases.Tributacao;
-using Enterprise.UseCases.Tributacao.IBS;
-using Enterprise.UseCases.Tributacao.PIS;
-using Enterprise.UseCases.Tributacao.Utils;
-using Enterprise.UseCases.Tributacao.COFINS;
-using Enterprise.UseCases.Parametros.Empresas;
-using Enterprise.Utils.Extensions;
-using Enterprise.UseCases.Tributacao.ICMSFCPST;
+using Enterprise.DB.Utils;
 
 namespace Enterprise.Fox.UseCases.Tributacao
 {
@@ -29,7 +22,7 @@ namespace Enterprise.Fox.UseCases.Tributacao
                     Enterprise.UseCases.Tributacao.BuscarDadosCBSIBS.Input parametros = new Enterprise.UseCases.Tributacao.BuscarDadosCBSIBS.Input
                     {
                         NumeroOrdem = numeroOrdem,
-                        TipoNotaFiscal = tipoNotaFiscal == "E" ? TipoNota.EntradaPropria : tipoNotaFiscal == "S" ? TipoNota.SaidaPropria : 0,
+                        TipoNotaFiscal = tipoNotaFiscal == "E" ? TipoNota.ENTRADA : tipoNotaFiscal == "S" ? TipoNota.SAIDA : 0,
                         UsuarioOid = usuarioOid
                     };
 

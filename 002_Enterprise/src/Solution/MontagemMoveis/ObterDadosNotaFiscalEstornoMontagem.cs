@@ -1,11 +1,10 @@
 using Newtonsoft.Json;
 using Enterprise.DB;
-using Enterprise.DB.Usuario;
-using Enterprise.DB.ConstantesSistema;
 using Enterprise.UseCases.MontagemMoveis;
 using System.Text.Json;
 using System;
 using System.Linq;
+using Enterprise.DB.Utils;
 
 namespace Enterprise.Fox.UseCases.MontagemMoveis
 {
@@ -41,7 +40,7 @@ namespace Enterprise.Fox.UseCases.MontagemMoveis
                         Erro = output.Erro
                     };
 
-                    if (output.Status == Resource.ConstantesSaidaUseCase.StatusSaida.Sucesso)
+                    if (output.Status == StatusOperacao.SUCESSO)
                     {
                         resultado.Resultado = CursorFox.ConverterListaParaCursorFox(output.Resultado.Itens.Take(1).Select(
                             p =>

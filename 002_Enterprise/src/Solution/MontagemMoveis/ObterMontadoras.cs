@@ -2,8 +2,8 @@ using System;
 using System.Linq;
 using System.Text.Json;
 using Enterprise.DB;
-using Enterprise.DB.ConstantesSistema;
 using Enterprise.UseCases.MontagemMoveis;
+using Enterprise.DB.Utils;
 
 namespace Enterprise.Fox.UseCases.MontagemMoveis
 {
@@ -29,7 +29,7 @@ namespace Enterprise.Fox.UseCases.MontagemMoveis
                         Erro = output.Erro
                     };
 
-                    if (output.Status == Resource.ConstantesSaidaUseCase.StatusSaida.Sucesso)
+                    if (output.Status == StatusOperacao.SUCESSO)
                     {
                         resultado.Resultado = CursorFox.ConverterListaParaCursorFox(output.Resultado.Montadoras.Select(
                             p =>

@@ -1,22 +1,22 @@
 using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
 using Enterprise.Logging;
-using Enterprise.Logging.Exceptions;
 using Enterprise.Models;
 using Enterprise.Oids;
-using Enterprise.UseCases.Cep;
 using Enterprise.UseCases.ETL.Contratos;
 using Enterprise.UseCases.Parametro;
 using Enterprise.UseCases.Usuario;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
-using Enterprise.Utils.Parametros.NucleoComum;
-using Enterprise.Utils.Parametros.SistemaVendas;
+using static Enterprise.Utils.Parametros.NucleoComum;
+using static Enterprise.Utils.Parametros.SistemaVendas;
 using Enterprise.UseCases.Erros;
 using Microsoft.Data.SqlClient;
 using Microsoft.EntityFrameworkCore;
+using Enterprise.UseCases.Cep;
 
 namespace Enterprise.UseCases.ETL;
+using Enterprise.Models; // aqui dentro: as entidades vêm antes dos namespaces Enterprise.UseCases.Pessoa, .Produto, .Filial...
 
 public class CadastrarEnderecoETL : ICadastrarEnderecoETL
 {
@@ -108,13 +108,13 @@ public class CadastrarEnderecoETL : ICadastrarEnderecoETL
         {
             var parametroInput = new ObterParametroInput
             {
-                NomeInterno = Filial.OBTER_ENDERECO_PELO_CEP,
+                NomeInterno = Parametros.NucleoComum.Filial.OBTER_ENDERECO_PELO_CEP,
                 OidItem = input.FilialOid,
             };
             return new ObterParametros().Executar(
                 parametroInput,
                 input.DB,
-                eh_util_para_aplicacao: true
+                usarCache: true
             );
         }).Memoize();
 
@@ -137,13 +137,13 @@ public class CadastrarEnderecoETL : ICadastrarEnderecoETL
         {
             var parametroInput = new ObterParametroInput
             {
-                NomeInterno = SistemaVendas.Geral.UTILIZAR_BAIRROS_PRE_CADASTRADOS,
+                NomeInterno = Parametros.SistemaVendas.Geral.UTILIZAR_BAIRROS_PRE_CADASTRADOS,
                 OidItem = Oid.Categoria.GERAL,
             };
             return new ObterParametros().Executar(
                 parametroInput,
                 dbContext,
-                eh_util_para_aplicacao: true
+                usarCache: true
             );
         }).Memoize();
 

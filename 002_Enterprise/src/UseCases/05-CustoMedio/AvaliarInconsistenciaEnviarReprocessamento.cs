@@ -1,9 +1,4 @@
-using Enterprise.DTO;
-using Enterprise.DTO.Output;
-using Enterprise.Extensions;
-using Enterprise.Helpers;
 using Enterprise.Models;
-using Enterprise.Repositories;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using Enterprise.DB;
 using Enterprise.Models;
-using Enterprise.Models.Agregador;
 using Enterprise.UseCases.Erros;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
@@ -43,7 +42,7 @@ namespace Enterprise.UseCases.AtivoFixo
             var centrosControle = dbContext.ControleCreditoIcmsAtivoPermanenteInconsistencias;
             var nti = dbContext.ItensNotasFiscaisEntradas;
             var itens = from a in centrosControle
-                        join b in nti on new { a.NumeroOrdem, a.Item } equals new { NumeroOrdem = (int?)b.NumeroOrdem, b.Item }
+                        join b in nti on new { a.NumeroOrdem, a.Item } equals new { NumeroOrdem = b.NumeroOrdem, b.Item }
                         join c in dbContext.TPOs on b.Nota.TPO equals c.HierarquiaNumero
                         join fornecedor in dbContext.PessoasJuridicas on b.Nota.OidFornecedor equals fornecedor.Oid
                         join t in dbContext.TextosPadrao on b.CodigoProduto equals t.CodigoProduto

@@ -1,5 +1,4 @@
 using Enterprise.DB;
-using Enterprise.Interfaces;
 using Enterprise.Models;
 using Enterprise.UseCases.Erros;
 using Enterprise.Utils;

@@ -2,8 +2,7 @@ using Enterprise.DB.TransactionContext;
 using Enterprise.DB;
 using Enterprise.Models;
 using Enterprise.UseCases.Erros;
-using Enterprise.UseCases.LogOperacao;
-using Enterprise.Utils.Constantes;
+using static Enterprise.Utils.Constantes;
 using Enterprise.Utils;
 using System;
 using Enterprise.Validacoes;
@@ -104,7 +103,7 @@ public class ExcluirClassificacaoTributaria
             return "";
 
         return "Classificação tributária está relacionada no cadastro de alíquota de IPI e/ou cadastro de produtos e não pode ser excluída.";
-    }).Execute();
+    }).Memoize();
 
     private Func<string, EnterpriseDBContext, Models.ClassificacaoTributaria> _ObterRegistroClassificacaoTributaria = new Memoize
         <string, EnterpriseDBContext, Models.ClassificacaoTributaria>((codigo, dbContext) =>
@@ -118,7 +117,7 @@ public class ExcluirClassificacaoTributaria
         return dbContext.ClassificacoesTributarias
             .Where(x => x.Codigo == codigo)
             .SingleOrDefault();
-    }).Execute();
+    }).Memoize();
 
     private Func<string, EnterpriseDBContext, List<ClassificacaoTributariaDetalhe>> _ObterItensClassificacaoTributaria = new Memoize
         <string, EnterpriseDBContext, List<ClassificacaoTributariaDetalhe>>((codigo, dbContext) =>
@@ -126,7 +125,7 @@ public class ExcluirClassificacaoTributaria
         return dbContext.ClassificacaoTributariaDetalhes
             .Where(x => x.Codigo == codigo)
             .ToList();
-    }).Execute();
+    }).Memoize();
 
     private GravarLogOperacaoInput _GerarDadosLog(string codigo, int usuarioOid)
     {

@@ -2,8 +2,7 @@ using Enterprise.DB.TransactionContext;
 using Enterprise.DB;
 using Enterprise.Models;
 using Enterprise.UseCases.Erros;
-using Enterprise.UseCases.LogOperacao;
-using Enterprise.Utils.Constantes;
+using static Enterprise.Utils.Constantes;
 using Enterprise.Utils;
 
 using System;
@@ -87,7 +86,7 @@ public class ExcluirClassificacaoTributariaDetalhe
             .Where(x => x.detalhe.Codigo == input.Codigo && x.classificacao.Codigo == input.Codigo && x.detalhe.Id == input.Id)
             .Select(x => x.detalhe)
             .FirstOrDefault();
-    }).Execute();
+    })._();
 
     private GravarLogOperacaoInput _GerarDadosLog(int id, int oidUsuario)
     {

@@ -3,7 +3,6 @@ using Enterprise.Utils;
 using Enterprise.UseCases.Erros;
 using Microsoft.EntityFrameworkCore;
 using Enterprise.Validacoes;
-using Enterprise.Validacoes.ValidadoresStandard;
 
 namespace Enterprise.UseCases.ClassificacaoTributaria;
  
@@ -72,7 +71,7 @@ public class ListarClassificacaoTributaria : IListarClassificacaoTributaria
                 if(p.AtualizarTabelaClassificacaoTributaria)
                 {
                     var resultado = atualizarTabelaClassificacaoTributaria.Executar(dbContext);
-                    if(resultado != null && resultado.Status == ResultadoAcao.Sucesso)
+                    if(resultado != null && resultado.Status == StatusOperacao.SUCESSO)
                     {
                         return resultado.Resultado?.Atualizou ?? false;
                     }

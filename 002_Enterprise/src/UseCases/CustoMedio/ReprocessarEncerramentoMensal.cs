@@ -4,16 +4,11 @@ using System.Linq;
 using System.Transactions;
 using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
-using Enterprise.Eventos.Producao;
-using Enterprise.Eventos.Producao.Payload;
-using Enterprise.EventosIntegracao.PayLoad;
 using Enterprise.Logging;
 using Enterprise.Models;
-using Enterprise.UseCases.Abstracoes;
 using Enterprise.UseCases.Erros;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
-using Error = Enterprise.Models.Error;
 
 namespace Enterprise.UseCases.CustoMedio
 {

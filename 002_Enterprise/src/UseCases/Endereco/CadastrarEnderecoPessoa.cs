@@ -3,16 +3,15 @@ using Enterprise.DB.TransactionContext;
 using Enterprise.Models;
 using Enterprise.Oids;
 using Enterprise.UseCases.Endereco.Contratos;
-using Enterprise.UseCases.Endereco.Helpers;
-using Enterprise.UseCases.LogOperacao;
 using Enterprise.UseCases.Parametro;
 using Enterprise.UseCases.Erros;
 using Enterprise.Utils;
-using Enterprise.Utils.Parametros;
+using static Enterprise.Utils.Parametros;
 using Enterprise.Validacoes;
 using Microsoft.EntityFrameworkCore;
-
 using static Enterprise.UseCases.Endereco.Conversores.ConversorEnderecoOutput;
+using Enterprise.UseCases.Endereco.Helpers;
+
 
 namespace Enterprise.UseCases.Endereco
 {
@@ -106,7 +105,7 @@ namespace Enterprise.UseCases.Endereco
 
             return new()
             {
-                Resultado = ConverterObjetoEnderecoEmEnderecoOutput(endereco),
+                Resultado = endereco.ConverterObjetoEnderecoEmEnderecoOutput(),
                 Erro = null,
                 Status = StatusOperacao.SUCESSO
             };

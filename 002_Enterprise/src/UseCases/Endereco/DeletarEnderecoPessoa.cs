@@ -2,7 +2,6 @@ using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
 using Enterprise.UseCases.Endereco.Contratos;
 using Enterprise.UseCases.Erros;
-using Enterprise.UseCases.LogOperacao;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
 using Microsoft.EntityFrameworkCore;

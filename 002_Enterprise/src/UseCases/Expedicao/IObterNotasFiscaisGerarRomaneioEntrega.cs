@@ -1,5 +1,4 @@
 using Enterprise.DB;
-using Enterprise.UseCases.Expedicao.Contratos;
 using static Enterprise.UseCases.Expedicao.ObterNotasFiscaisGerarRomaneioEntrega;
 
 namespace Enterprise.UseCases.Expedicao;

@@ -1,6 +1,5 @@
 using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
-using Enterprise.UseCases.Expedicao.Contratos;
 using static Enterprise.UseCases.Expedicao.RegistrarRotaEntrega;
 
 namespace Enterprise.UseCases.Expedicao;

@@ -1,7 +1,6 @@
 using Enterprise.DB;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
-using Enterprise.Logs;
 
 namespace Enterprise.UseCases.Financeiro
 {

@@ -19,7 +19,7 @@ public class AtualizarRetornoRequisicaoInterCompany : BaseCasoUsoIntercompany<At
                 {
                     Resultado = null,
                     Status = StatusOperacao.ERRO,
-                    Erro = new Models.ErroSistema()
+                    Erro = new ErroSistema()
                     {
                         CodigoErro = "E000A",
                         Mensagem = new ObterMensagemErro().Executar("E000A", new Dictionary<string, string>() { 
@@ -61,9 +61,9 @@ public class AtualizarRetornoRequisicaoInterCompany : BaseCasoUsoIntercompany<At
     public ResultadoValidacao<AtualizarRetornoRequisicaoInterCompanyInput> _ExecutarValidacoes(AtualizarRetornoRequisicaoInterCompanyInput dados, DB.EnterpriseDBContext dbContext)
     {
         var pipeline = new PipelineValidacoes<AtualizarRetornoRequisicaoInterCompanyInput>(dados);
-        pipeline.Adicionar(_ => !string.IsNullOrEmpty(dados.RetornoRequisicao) || dados.Status == Models.AgendamentoIntercompanyStatus.RetiradoDaFila, _ => $"RetornoRequisicao não pode ser nulo ou vazio.");
-        pipeline.Adicionar(_ => Enum.IsDefined(typeof(Models.AgendamentoIntercompanyStatus), dados.Status), _ => $"Status inválido.");
-        pipeline.Adicionar(_ => dados.Status != Models.AgendamentoIntercompanyStatus.NaFilaDeProcessamento, _ => $"Não pode alterar para Status 0 - NaFilaDeProcessamento.");
+        pipeline.Adicionar(_ => !string.IsNullOrEmpty(dados.RetornoRequisicao) || dados.Status == AgendamentoIntercompanyStatus.RetiradoDaFila, _ => $"RetornoRequisicao não pode ser nulo ou vazio.");
+        pipeline.Adicionar(_ => Enum.IsDefined(typeof(AgendamentoIntercompanyStatus), dados.Status), _ => $"Status inválido.");
+        pipeline.Adicionar(_ => dados.Status != AgendamentoIntercompanyStatus.NaFilaDeProcessamento, _ => $"Não pode alterar para Status 0 - NaFilaDeProcessamento.");
         pipeline.Adicionar(_ => dbContext.AgendamentosIntercompany.FirstOrDefault(x => x.Uid == dados.Uid) != null, _ => $"UID {dados.Uid} do agendamento não foi encontrado.");
         return pipeline.Executar();
     }

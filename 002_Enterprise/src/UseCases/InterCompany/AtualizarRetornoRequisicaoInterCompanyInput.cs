@@ -10,7 +10,7 @@ public record AtualizarRetornoRequisicaoInterCompanyInput
     {
         get; set;
     }
-    public Models.AgendamentoIntercompanyStatus Status
+    public AgendamentoIntercompanyStatus Status
     {
         get; set;
     }

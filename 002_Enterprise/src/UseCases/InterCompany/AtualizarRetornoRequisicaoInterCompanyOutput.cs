@@ -30,7 +30,7 @@ public record AtualizarRetornoRequisicaoInterCompanyOutput
     {
         get; set;
     }
-    public Models.AgendamentoIntercompanyStatus Status
+    public AgendamentoIntercompanyStatus Status
     {
         get; set;
     }

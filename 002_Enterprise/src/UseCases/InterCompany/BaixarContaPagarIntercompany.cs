@@ -1,7 +1,5 @@
-using Enterprise.DB.Models;
 using Enterprise.UseCases.Tesouraria;
 using Enterprise.UseCases.Tesouraria.Contratos;
-using Enterprise.UseCases.Tesouraria.Varejo;
 
 namespace Enterprise.UseCases.InterCompany;
 

@@ -121,7 +121,7 @@ public class ExecutarComando
     /// </remarks>
     private static void _InjetarVariaveisConexao(ProcessStartInfo startInfo)
     {
-        var variaveis = ConfigEnv.LerVariaveisDoConfigEnv(
+        var variaveis = ConfigEnv.LerVariaveisDoConfigEnv(new[] {
                 "DB_HOST",
                 "DB_INSTANCE",
                 "DB_PORT",
@@ -130,7 +130,7 @@ public class ExecutarComando
                 "MUDBTOOLS_DATA_DIR",
                 "MUDBTOOLS_DATA_DIR_SQL",
                 "MUDBTOOLS_CONFIG_DIR",
-                "MUDBTOOLS_LOG_DIR");
+                "MUDBTOOLS_LOG_DIR" });
 
         if (!string.IsNullOrEmpty(variaveis["DB_HOST"]))
             variaveis["DB_HOST"] = DB.ObterStringConexao._ObterEnderecoServidor(variaveis["DB_HOST"], "1433", variaveis["DB_INSTANCE"]);

@@ -1,8 +1,6 @@
 using System;
 using Enterprise.Utils;
-using Enterprise.Utils.Serializacao;
 using Enterprise.DB;
-using Enterprise.Entities;
 using Enterprise.UseCases.Erros;
 using Enterprise.Validacoes;
 using Enterprise.UseCases.MuWhatsapp.EndPoints;

@@ -1,7 +1,5 @@
 using System;
 using Enterprise.Utils;
-using Enterprise.Entities;
-using Enterprise.Utils.Serializacao;
 using Enterprise.UseCases.Erros;
 using Enterprise.UseCases.MuWhatsapp.EndPoints;
 
@@ -28,7 +26,7 @@ public class ValidarDisponibilidadeMuWhatsapp
             }
 
             // Verifica se a api MuWhatsapp está disponível
-            ResultadoOperacao<Enterprise.UseCases.MuWhatsapp.EndPoints.Contratos.HealthCheckOutput> resultado = new VerificarSaude().Executar();
+            ResultadoOperacao<Enterprise.UseCases.MuWhatsapp.EndPoints.Contratos.HealthCheckOutput> resultado = new VerificarSaude()._();
 
             // Se a API fornecida não estiver respondendo com sucesso, retorna alerta
             if (resultado.Status != StatusOperacao.SUCESSO)

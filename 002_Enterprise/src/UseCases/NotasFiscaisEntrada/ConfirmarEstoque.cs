@@ -8,6 +8,7 @@ using Enterprise.Models;
 using Enterprise.UseCases.TPO;
 using Enterprise.Utils;
 using static Enterprise.Utils.Constantes;
+using LogOperacao = Enterprise.Models.LogOperacao; // a entidade, não Constantes.LogOperacao
 using Enterprise.UseCases.Parametro;
 
 namespace Enterprise.UseCases.NotasFiscaisEntrada

@@ -11,7 +11,7 @@ namespace Enterprise.UseCases.Parametro
         {
             try
             {
-                DadoAdicional dadoAdic = null!;
+                Models.DadoAdicional dadoAdic = null!;
 
                 input ??= new AlterarParametroInput();
 
@@ -36,7 +36,7 @@ namespace Enterprise.UseCases.Parametro
             }
         }
 
-        private ResultadoOperacao<AlterarParametroOutput> _ContinuarAposValidacoes(AlterarParametroInput input, DadoAdicional dadoAdicional, EnterpriseDBContext dbContext)
+        private ResultadoOperacao<AlterarParametroOutput> _ContinuarAposValidacoes(AlterarParametroInput input, Models.DadoAdicional dadoAdicional, EnterpriseDBContext dbContext)
         {
             if (!string.IsNullOrWhiteSpace(input.CodigoFilial))
             {

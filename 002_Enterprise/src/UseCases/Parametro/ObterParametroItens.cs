@@ -64,7 +64,10 @@ namespace Enterprise.UseCases.Parametro
             return oidFilialIntegrada;
         }).Memoize();
 
-        public ResultadoOperacao<ObterParametroOutput> Executar(ObterParametroInput filtros, EnterpriseDBContext dbContext, bool usarCache = true)
+        // suppressError: um erro (validação ou exceção) volta como sucesso sem resultado.
+        // returnNullValue: parâmetro sem valor volta com Valor nulo (e não "").
+        // ignorarFiltroStatus / utilizarRegraOidMaiorQue400: aceitos dos chamadores; esta consulta não tem filtro de status nem regra de Oid > 400 descrita no código.
+        public ResultadoOperacao<ObterParametroOutput> Executar(ObterParametroInput filtros, EnterpriseDBContext dbContext, bool usarCache = true, bool suppressError = false, bool returnNullValue = false, bool ignorarFiltroStatus = false, bool utilizarRegraOidMaiorQue400 = false)
         {
             try
             {
@@ -72,13 +75,19 @@ namespace Enterprise.UseCases.Parametro
 
                 ResultadoOperacao<ObterParametroOutput> resultado = usarCache ? _ExecutarComCache((filtros, dbContext)) : _Executar(filtros, dbContext);
 
+                if (suppressError && resultado.Status == StatusOperacao.ERRO)
+                    return new ResultadoOperacao<ObterParametroOutput> { Status = StatusOperacao.SUCESSO, Resultado = null };
+
+                if (returnNullValue && resultado.Resultado != null && string.IsNullOrEmpty(resultado.Resultado.Valor))
+                    return new ResultadoOperacao<ObterParametroOutput> { Status = resultado.Status, Resultado = resultado.Resultado with { Valor = null } };
+
                 return resultado;
             }
             catch (Exception ex)
             {
                 var resultado = ObterResultadoOperacaoParaExcecao<ObterParametroOutput>.Obter(ex);
                 log.Error($"Erro ao obter parâmetro para nome interno {filtros.NomeInterno}: {resultado.Erro.Mensagem}");
-                return resultado;
+                return suppressError ? new ResultadoOperacao<ObterParametroOutput> { Status = StatusOperacao.SUCESSO, Resultado = null } : resultado;
             }
         }
 

@@ -5,12 +5,11 @@ using Enterprise.DB.TransactionContext;
 using Enterprise.DB;
 using Microsoft.EntityFrameworkCore;
 using Enterprise.Oids;
-using Enterprise.UseCases.Pessoa.Contratos;
 using Enterprise.UseCases.Pessoa.Helpers;
 using Enterprise.UseCases.Erros;
 using Enterprise.UseCases.Pessoa.Conversores;
 using Enterprise.Utils;
-using Enterprise.UseCases.LogOperacao;
+using Enterprise.UseCases.Pessoa.Contratos;
 
 namespace Enterprise.UseCases.Pessoa
 {
@@ -125,16 +124,16 @@ namespace Enterprise.UseCases.Pessoa
                 ? (this._ListarOidsCategoriasValidasPessoaFisica(dbContext).Select(x => x.Oid).Contains(categoria)) 
                 : (this._ListarOidsCategoriasValidasPessoaJuridica(dbContext).Select(x => x.Oid).Contains(categoria));
         }
-        private Func<EnterpriseDBContext, System.Collections.Generic.List<Categoria>> _ListarOidsCategoriasValidasPessoaFisica
-            = new MemoizeOneArgument<EnterpriseDBContext, System.Collections.Generic.List<Categoria>>(
+        private Func<EnterpriseDBContext, System.Collections.Generic.List<Models.Categoria>> _ListarOidsCategoriasValidasPessoaFisica
+            = new MemoizeOneArgument<EnterpriseDBContext, System.Collections.Generic.List<Models.Categoria>>(
                     dbContext => dbContext.Categorias.Include(x => x.Atributos)
                                             .Where(x => (x.CategoriaPaiOid == Oid.Classificacao.PESSOA || x.CategoriaPaiOid == Oid.Classificacao.Pessoa.FISICA)
                                                         && x.Oid != Oid.Classificacao.Pessoa.FISICA
                                                         && x.Oid != Oid.Classificacao.Pessoa.JURIDICA
                                                         && !x.Atributos.Select(y => y.CategoriaOid).Contains(x.Oid))
                                             .ToList()).Memoize();
-        private Func<EnterpriseDBContext, System.Collections.Generic.List<Categoria>> _ListarOidsCategoriasValidasPessoaJuridica
-            = new MemoizeOneArgument<EnterpriseDBContext, System.Collections.Generic.List<Categoria>>(
+        private Func<EnterpriseDBContext, System.Collections.Generic.List<Models.Categoria>> _ListarOidsCategoriasValidasPessoaJuridica
+            = new MemoizeOneArgument<EnterpriseDBContext, System.Collections.Generic.List<Models.Categoria>>(
                     dbContext => dbContext.Categorias.Include(x => x.Atributos)
                                             .Where(x => (x.CategoriaPaiOid == Oid.Classificacao.PESSOA || x.CategoriaPaiOid == Oid.Classificacao.Pessoa.JURIDICA)
                                                         && x.Oid != Oid.Classificacao.Pessoa.FISICA
@@ -248,9 +247,9 @@ namespace Enterprise.UseCases.Pessoa
             return ConversorPessoaOutput.ConverterObjetoPessoaEmPessoaOutput(pessoa);
         }
 
-        private Enterprise.UseCases.LogOperacao.GravarLogOperacaoInput _GerarDadosLog(CadastrarPessoaInput dados, int oidPessoa, Enterprise.Oids.Operacao tipo)
+        private Enterprise.UseCases.GravarLogOperacaoInput _GerarDadosLog(CadastrarPessoaInput dados, int oidPessoa, Enterprise.Operacao tipo)
         {
-            return new Enterprise.UseCases.LogOperacao.GravarLogOperacaoInput()
+            return new Enterprise.UseCases.GravarLogOperacaoInput()
             {
                 Tipo = tipo,
                 Historico = $"Cadastro Pessoa [{oidPessoa}] - {dados.Nome}",

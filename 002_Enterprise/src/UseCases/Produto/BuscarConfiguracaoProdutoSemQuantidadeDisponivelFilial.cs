@@ -1,9 +1,5 @@
-using Enterprise.DTO.Extensoes;
-using Enterprise.DTO.Responses;
 using Enterprise.Models;
 using Enterprise.UseCases.Erros;
-using Enterprise.UseCases.Helpers;
-using Enterprise.UseCases.Extensoes;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
 using Microsoft.EntityFrameworkCore;

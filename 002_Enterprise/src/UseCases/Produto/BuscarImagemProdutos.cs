@@ -1,9 +1,9 @@
 using Enterprise.DB;
 using Enterprise.Models;
 using Enterprise.UseCases.Produto.Contratos;
-using Enterprise.UseCases.Produto.Conversores;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
+using Enterprise.UseCases.Produto.Conversores;
 
 namespace Enterprise.UseCases.Produto {
     public class BuscarImagemProdutos {

@@ -2,8 +2,6 @@ using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
 using Enterprise.Models;
 using Enterprise.Utils;
-using Enterprise.Utils.NucleoComercial;
-using Enterprise.UseCases.Produto.Utils;
 using Enterprise.Validacoes;
 using System;
 using System.Linq;
@@ -11,6 +9,7 @@ using System.Collections.Generic;
 using Enterprise.UseCases.Erros;
 using Enterprise.UseCases.Parametro;
 using Enterprise.UseCases.Usuario;
+using Enterprise.UseCases.Produto.Utils;
 
 namespace Enterprise.UseCases.Produto
 {

@@ -5,9 +5,9 @@ using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
 using Enterprise.Models;
 using Enterprise.UseCases.Produto.Contratos;
-using Enterprise.UseCases.Produto.Utils;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
+using Enterprise.UseCases.Produto.Utils;
 
 namespace Enterprise.UseCases.Produto;
 

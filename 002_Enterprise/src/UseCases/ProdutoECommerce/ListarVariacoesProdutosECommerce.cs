@@ -6,15 +6,15 @@ using Enterprise.Models;
 using Enterprise.Oids;
 using Enterprise.UseCases.Empresa;
 using Enterprise.UseCases.Erros;
-using Enterprise.UseCases.Log;
 using Enterprise.UseCases.Produto;
 using Enterprise.UseCases.ProdutoECommerce.Contratos;
-using Enterprise.UseCases.ProdutoECommerce.Conversores;
 using Enterprise.Validacoes;
 using Enterprise.Utils;
+using Enterprise.UseCases.ProdutoECommerce.Conversores;
 
 namespace Enterprise.UseCases.ProdutoECommerce
 {
+    using Categoria = Enterprise.Models.Categoria;
     public class ListarVariacoesProdutosECommerce
     {
         public ResultadoOperacao<PagedResult<VariacaoProdutoECommerceCompletoOutput>> Executar(ListarVariacoesProdutosECommerceInput filtros, EnterpriseDBContext dbContext)

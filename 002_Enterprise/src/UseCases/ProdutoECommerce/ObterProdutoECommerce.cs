@@ -5,10 +5,9 @@ using Enterprise.UseCases.Empresa;
 using Enterprise.UseCases.Erros;
 using Enterprise.UseCases.Produto;
 using Enterprise.UseCases.ProdutoECommerce.Contratos;
-using Enterprise.UseCases.ProdutoECommerce.Conversores;
-using Enterprise.UseCases.StatusProdutoECommerce;
 using Enterprise.Validacoes;
 using Enterprise.Utils;
+using Enterprise.UseCases.ProdutoECommerce.Conversores;
 
 namespace Enterprise.UseCases.ProdutoECommerce;
 

@@ -1,8 +1,6 @@
 using System.IO.Compression;
 using System.Text;
 using System.Text.RegularExpressions;
-using Aspose.Words;
-using Aspose.Words.Saving;
 using Enterprise.UseCases.Relatorios.Contratos;
 using Enterprise.Utils;
 
@@ -49,7 +47,7 @@ public class GerarRelatorioJasper<T> where T : Datasets.Lib.Dataset
     /// Gera o nome do arquivo a partir da descrição, sem acentos e em CamelCase
     /// </summary>
     public static string GerarNomeArquivoValido(Input input, string codigoRelatorio) {
-        var diretorioDosArquivosJrxml = (input.Ambiente == Ambiente.PRODUCAO) ? "/Relatorios/Indice/" : @"C:\TrabalhoWeb\enterprise\Relatorios\Indice\";
+        var diretorioDosArquivosJrxml = (input.Ambiente == Ambiente.CONTAINER_LINUX) ? "/Relatorios/Indice/" : @"C:\TrabalhoWeb\enterprise\Relatorios\Indice\";
         var caminhoCompletoJrxml = diretorioDosArquivosJrxml + codigoRelatorio;
 
         if (!String.IsNullOrWhiteSpace(input.DiretorioDosModelos)) {
@@ -94,7 +92,7 @@ public class GerarRelatorioJasper<T> where T : Datasets.Lib.Dataset
         //Cria a pastaDeTrabalho temporária onde o relatório será gerado:
         Directory.CreateDirectory(diretorioDoRelatorio);
 
-        var diretorioDosArquivosJrxml = !String.IsNullOrWhiteSpace(input.DiretorioDosModelos) ? input.DiretorioDosModelos : (input.Ambiente == Ambiente.PRODUCAO) ? "/Relatorios/Jasper" : input.ParametrosOpcionaisParaTestes?.DiretorioComArquivosJrxml!;
+        var diretorioDosArquivosJrxml = !String.IsNullOrWhiteSpace(input.DiretorioDosModelos) ? input.DiretorioDosModelos : (input.Ambiente == Ambiente.CONTAINER_LINUX) ? "/Relatorios/Jasper" : input.ParametrosOpcionaisParaTestes?.DiretorioComArquivosJrxml!;
 
         // Copia o .jrxml para o diretório temporário
         var arquivosJrxml = Directory.GetFiles(diretorioDosArquivosJrxml, $"{codigoRelatorio}*.jrxml"); //Isso vai copiar todos os relatórios que tem o código do relatório, mesmo os 'filhos' dos códigos. Ex: copiar o 060 e o 060.1
@@ -170,7 +168,7 @@ public class GerarRelatorioJasper<T> where T : Datasets.Lib.Dataset
             if (!String.IsNullOrWhiteSpace(input.DiretorioDosModelos)) {
                 path = Path.Combine(input.DiretorioDosModelos, codigoRelatorio + ".jrxml");
             }
-            else if (input.Ambiente == Ambiente.PRODUCAO)
+            else if (input.Ambiente == Ambiente.CONTAINER_LINUX)
                 path = "/Relatorios/Jasper/" + codigoRelatorio + ".jrxml";
             else
             {

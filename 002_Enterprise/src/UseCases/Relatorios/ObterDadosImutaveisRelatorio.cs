@@ -19,7 +19,7 @@ public class ObterDadosImutaveisRelatorio
                 var resultado = new Empresa.ObterEmpresaUsuarioLogado()
                     .Executar(input.OidUsuario, dbContext);
 
-                return resultado.Status == StatusResultado.Sucesso
+                return resultado.Status == StatusOperacao.SUCESSO
                     ? resultado.Resultado!
                     : new Empresa.ObterEmpresaUsuarioLogadoOutput { NomeEmpresa = "", OidFilialPadraoUsuario = 0 };
             }).Memoize();

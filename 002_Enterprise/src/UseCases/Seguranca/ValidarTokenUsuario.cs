@@ -93,7 +93,7 @@ namespace Enterprise.UseCases.Seguranca
             if (!retornarErro())
             {
                 ObterDadosDoTokenUsuario obterNomeEstacao = new();
-                ObterDadosDoTokenUsuarioOutput est = obterNomeEstacao.Executar(tokenUsuario.Hash);
+                TokenUsuarioDados est = obterNomeEstacao.Executar(tokenUsuario.Hash);
                 estacao = est.Ip;
 
                 // Versões do Enterprise 7.28p2 em diante guardam o nome da estação.

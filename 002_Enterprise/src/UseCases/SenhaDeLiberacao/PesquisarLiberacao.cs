@@ -5,7 +5,6 @@ using Enterprise.DB;
 using Enterprise.Models;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
-using Enterprise.Session;
 using Enterprise.UseCases.Erros;
 using System.Linq.Expressions;
 

@@ -1,5 +1,4 @@
 using Enterprise.DB;
-using Enterprise.Logger;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
 
@@ -43,7 +42,7 @@ public class ObterIBS_Estadual
                 {
                     Resultado = null,
                     Status = StatusOperacao.ERRO,
-                    Erro = new Enterprise.UseCases.Erros.ErroSistema()
+                    Erro = new ErroSistema()
                     {
                         CodigoErro = "E000A",
                         Mensagem = new Erros.ObterMensagemErro().Executar("E000A", new Dictionary<string, string>() { { "%mensagem", validacoes.Mensagem } })

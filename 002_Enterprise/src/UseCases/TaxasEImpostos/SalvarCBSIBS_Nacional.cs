@@ -2,9 +2,8 @@ using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
 using Enterprise.Models;
 using Enterprise.UseCases.Erros;
-using Enterprise.UseCases.LogOperacao;
 using Enterprise.Utils;
-using Enterprise.Utils.Constantes.LogOperacao;
+using static Enterprise.Utils.Constantes.LogOperacao;
 using Enterprise.Validacoes;
 using Newtonsoft.Json;
 using System;
@@ -148,7 +147,7 @@ namespace Enterprise.UseCases.TaxaseImpostos
             string dadosJSON = JsonConvert.SerializeObject(registro);
             GravarLogOperacaoInput logInput = new()
             {
-                Tipo = alterando ? Operacao.ALTERAR : Operacao.INCLUIR,
+                Tipo = alterando ? Operacao.ATUALIZACAO : Operacao.INCLUSAO,
                 Historico = $"Salvar - {Alterado} Registro ALIQUOTA_CBSIBS_NACIONAL [{registro.Id}].",
                 HistoricoAlteracao = dadosJSON.Length > 254 ? dadosJSON.Substring(0, 254) : dadosJSON,
                 Filial = "",

@@ -1,6 +1,5 @@
 using Enterprise.DB;
 using Enterprise.UseCases.Erros;
-using Enterprise.UseCases.RecebimentoMercadoria;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
 using Microsoft.Data.SqlClient;

@@ -1,4 +1,3 @@
-using Enterprise.Entidades;
 using System.Collections.Generic;
 
 namespace Enterprise.UseCases.Tintometrico

@@ -1,6 +1,5 @@
 using Enterprise.DB;
 using Enterprise.Utils;
-using Enterprise.Infraestructure;
 namespace Enterprise.UseCases.Usuario
 {
 	public record ObterDadosUsuarioPorTokenOutput //DTO

@@ -1,5 +1,4 @@
 using Enterprise.DB;
-using Enterprise.Utils.TagHelpers;
 using Enterprise.Validacoes;
 using Microsoft.EntityFrameworkCore;
 

@@ -5,7 +5,6 @@ using Microsoft.AspNetCore.Mvc;
 using Enterprise.DB;
 using Enterprise.UseCases.Carga;
 using Enterprise.DB.TransactionContext;
-using Enterprise.Extensions;
 using Enterprise.Logging;
 
 namespace Enterprise.Web.Controllers

@@ -4,7 +4,6 @@ using Microsoft.AspNetCore.Mvc;
 using Enterprise.DB;
 using Enterprise.UseCases.Cashback;
 using Enterprise.DB.TransactionContext;
-using Enterprise.Extensions;
 using Enterprise.Logging;
 
 namespace Enterprise.Web.Controllers

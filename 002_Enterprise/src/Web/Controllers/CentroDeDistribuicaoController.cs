@@ -3,7 +3,6 @@ using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
 using Enterprise.Logging;
 using System.Threading.Tasks;
-using Enterprise.UseCases.CentroDeDistribuicao;
 using Enterprise.UseCases.Usuario;
 
 namespace Enterprise.Web.Controllers

@@ -1,33 +1,14 @@
 using Enterprise.DB.TransactionContext;
 using Enterprise.UseCases.NotasFiscaisSaida;
-using Enterprise.UseCases.Produtos.DTO;
 using Enterprise.UseCases.Usuario;
 using Microsoft.AspNetCore.Mvc;
 using Enterprise.DB;
-using Enterprise.DB.DAO.Enum;
-using Enterprise.UseCases.Companies;
 using Microsoft.EntityFrameworkCore;
-using CrossCutting;
-using Enterprise.UseCases.NotasFiscais.Saida;
 using Microsoft.AspNetCore.Mvc.Rendering;
-using Enterprise.Services.Seciometro;
 using System;
 using Newtonsoft.Json;
-using Enterprise.UseCases.NotasFiscais.Saida.Graficos;
-using Enterprise.DB.DAO;
-using Enterprise.UseCases.NotasFiscaisItensSaida.Graficos;
 using Enterprise.DB.Utils;
-using Enterprise.DB.InterfacesDataAccess;
-using Enterprise.Web.Services;
-using Enterprise.Web.Utils;
-using Enterprise.Web.Utils.Filtro;
-using Enterprise.UseCases.Produtos;
-using Enterprise.UseCases.NotasFiscais.Saida.ImpressaoDANFE;
-using Enterprise.UseCases.NotasFiscaisSaida.CrossDocking;
 using System.Threading.Tasks;
-using Enterprise.UseCases.NotasFiscaisSaida.ObterNotasFiscaisCompativeisComCrossDocking;
-using Enterprise.UseCases.NotasFiscaisSaida.CrossDocking.BuscarNotasSaidasCrossDockingParaEnviarWMS.Listar;
-using Enterprise.UseCases.NotasFiscaisSaida.CrossDocking.BuscarNotasSaidasCrossDockingParaEnviarWMS.AssociarNotasEntradasSaidasParaEnviar;
 
 namespace Enterprise.Web.Controllers
 {
@@ -53,7 +34,7 @@ namespace Enterprise.Web.Controllers
                 ResultadoOperacao<PagedResult<BuscarNotasSaidasCrossDockingParaEnviarWMSOutput>> resultado =
                 new BuscarNotasSaidasCrossDockingParaEnviarWMS().Executar(filtros, dbContext);
 
-                if (resultado.Status != ResultadoPadrao.Sucesso)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado);

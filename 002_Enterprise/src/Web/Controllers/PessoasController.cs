@@ -4,16 +4,14 @@ using System.Collections.Immutable;
 using System.Linq;
 using System.Threading.Tasks;
 using Enterprise.DB;
-using Enterprise.DB.Model;
 using Enterprise.DB.TransactionContext;
-using Enterprise.Model.Enum;
 using Enterprise.UseCases.Comunicacao;
 using Enterprise.UseCases.Endereco;
 using Enterprise.UseCases.Endereco.Contratos;
 using Enterprise.UseCases.Pessoa;
-using Enterprise.UseCases.Pessoa.Contratos;
 using Enterprise.UseCases.Produto.Contratos;
 using Microsoft.AspNetCore.Mvc;
+using Enterprise.UseCases.Pessoa.Contratos;
 
 
 namespace Enterprise.Web.Controllers;
@@ -42,7 +40,7 @@ public class PessoasController : ControllerBase
 
             ResultadoOperacao<CadastrarAtualizarPessoaOutput> resultado = new CadastrarAtualizarPessoa().Executar(dados, dbContext, new CadastrarAtualizarEndereco(), transactionContext);
 
-            if (resultado.Status != Status.OK)
+            if (resultado.Status != StatusOperacao.SUCESSO)
                 return BadRequest(resultado.Erro);
 
             return Ok(resultado.Resultado.Pessoa);
@@ -61,7 +59,7 @@ public class PessoasController : ControllerBase
         {
             ResultadoOperacao<PessoaOutput> resultado = new CadastrarPessoa().Executar(dados with { UsuarioOid = usuario.OidUsuario ?? 0 }, dbContext, transactionContext);
 
-            if (resultado.Status != Status.OK)
+            if (resultado.Status != StatusOperacao.SUCESSO)
                 return BadRequest(resultado.Erro);
 
             return Ok(resultado.Resultado);
@@ -84,7 +82,7 @@ public class PessoasController : ControllerBase
                 UsuarioOid = usuario.OidUsuario ?? 0
             }, dbContext, transactionContext);
 
-            if (resultado.Status != Status.OK)
+            if (resultado.Status != StatusOperacao.SUCESSO)
                 return BadRequest(resultado.Erro);
 
             return Ok(resultado.Resultado);
@@ -104,7 +102,7 @@ public class PessoasController : ControllerBase
             ResultadoOperacao<UseCases.Endereco.Contratos.EnderecoOutput> resultado =
                 new CadastrarEnderecoPessoa().Executar(dados with { UsuarioOid = usuario.OidUsuario ?? 0 }, oidPessoa, dbContext, transactionContext);
 
-            if (resultado.Status != Status.OK)
+            if (resultado.Status != StatusOperacao.SUCESSO)
                 return BadRequest(resultado.Erro);
 
             return Ok(resultado.Resultado);
@@ -124,7 +122,7 @@ public class PessoasController : ControllerBase
             ResultadoOperacao<UseCases.Endereco.Contratos.EnderecoOutput> resultado =
                 new EditarEnderecoPessoa().Executar(dados with { Oid = oidEndereco, UsuarioOid = usuario.OidUsuario ?? 0 }, oidPessoa, dbContext, transactionContext);
 
-            if (resultado.Status != Status.OK)
+            if (resultado.Status != StatusOperacao.SUCESSO)
                 return BadRequest(resultado.Erro);
 
             return Ok(resultado.Resultado);
@@ -144,7 +142,7 @@ public class PessoasController : ControllerBase
             ResultadoOperacao<UseCases.Endereco.Contratos.DeletarEnderecoPessoaOutput> resultado =
                 new DeletarEnderecoPessoa().Executar(oidPessoa, oidEndereco, usuario.OidUsuario ?? 0, dbContext, transactionContext);
 
-            if (resultado.Status != Status.OK)
+            if (resultado.Status != StatusOperacao.SUCESSO)
                 return BadRequest(resultado.Erro);
 
             return Ok(resultado.Resultado);
@@ -164,7 +162,7 @@ public class PessoasController : ControllerBase
             ResultadoOperacao<ComunicacaoOutput> resultado =
                 new CadastrarComunicacaoPessoa().Executar(dados with { UsuarioOid = usuario.OidUsuario ?? 0 }, oidPessoa, dbContext, transactionContext);
 
-            if (resultado.Status != Status.OK)
+            if (resultado.Status != StatusOperacao.SUCESSO)
                 return BadRequest(resultado.Erro);
 
             return Ok(resultado.Resultado);
@@ -184,7 +182,7 @@ public class PessoasController : ControllerBase
             ResultadoOperacao<ComunicacaoOutput> resultado =
                 new EditarComunicacaoPessoa().Executar(dados with { Oid = oidComunicacao, UsuarioOid = usuario.OidUsuario ?? 0 }, oidPessoa, dbContext, transactionContext);
 
-            if (resultado.Status != Status.OK)
+            if (resultado.Status != StatusOperacao.SUCESSO)
                 return BadRequest(resultado.Erro);
 
             return Ok(resultado.Resultado);
@@ -204,7 +202,7 @@ public class PessoasController : ControllerBase
             ResultadoOperacao<DeletarComunicacaoPessoaOutput> resultado =
                 new DeletarComunicacaoPessoa().Executar(oidPessoa, oidComunicacao, usuario.OidUsuario ?? 0, dbContext, transactionContext);
 
-            if (resultado.Status != Status.OK)
+            if (resultado.Status != StatusOperacao.SUCESSO)
                 return BadRequest(resultado.Erro);
 
             return Ok(resultado.Resultado);
@@ -224,7 +222,7 @@ public class PessoasController : ControllerBase
             ResultadoOperacao<ComunicacaoOutput> resultado =
                 new ObterComunicacaoPessoa().Executar(oidPessoa, oidComunicacao, dbContext);
 
-            if (resultado.Status != Status.OK)
+            if (resultado.Status != StatusOperacao.SUCESSO)
                 return BadRequest(resultado.Erro);
 
             return Ok(resultado.Resultado);
@@ -244,7 +242,7 @@ public class PessoasController : ControllerBase
             ResultadoOperacao<List<ComunicacaoOutput>> resultado =
                 new ListarComunicacoesPessoa().Executar(oidPessoa, oidsTipoComunicacao, dbContext);
 
-            if (resultado.Status != Status.OK)
+            if (resultado.Status != StatusOperacao.SUCESSO)
                 return BadRequest(resultado.Erro);
 
             return Ok(resultado.Resultado);
@@ -266,7 +264,7 @@ public class PessoasController : ControllerBase
 
             ResultadoOperacao<BuscarClientesOutput> resultado = new BuscarClientes().Executar(filtros, dbContext);
 
-            if (resultado.Status != Status.OK)
+            if (resultado.Status != StatusOperacao.SUCESSO)
                 return BadRequest(resultado.Erro);
 
             return Ok(resultado.Resultado.Clientes);
@@ -286,7 +284,7 @@ public class PessoasController : ControllerBase
             filtros.UsuarioOid = usuario.OidUsuario;
             ResultadoOperacao<BuscarPessoasOutput> resultado = new BuscarPessoas().Executar(filtros, dbContext);
 
-            if (resultado.Status != Status.OK)
+            if (resultado.Status != StatusOperacao.SUCESSO)
                 return BadRequest(resultado.Erro);
 
             return Ok(resultado.Resultado.Pessoas);
@@ -308,7 +306,7 @@ public class PessoasController : ControllerBase
 
             ResultadoOperacao<BuscarPessoasOutput> resultado = new BuscarPessoas().Executar(filtros, dbContext);
 
-            if (resultado.Status != Status.OK)
+            if (resultado.Status != StatusOperacao.SUCESSO)
                 return BadRequest(resultado.Erro);
 
             return Ok(resultado.Resultado.Pessoas.FirstOrDefault());
@@ -329,7 +327,7 @@ public class PessoasController : ControllerBase
 
             ResultadoOperacao<BuscarClientesOutput> resultado = new BuscarClientes().Executar(input, dbContext);
 
-            if (resultado.Status != Status.OK)
+            if (resultado.Status != StatusOperacao.SUCESSO)
                 return BadRequest(resultado.Erro);
 
             return Ok(resultado.Resultado.Clientes[0]);
@@ -354,7 +352,7 @@ public class PessoasController : ControllerBase
             ResultadoOperacao<UseCases.Cashback.AtualizarCadastrarCashbackOutput> resultado =
                 new UseCases.Cashback.AtualizarCadastrarCashback().Executar(filtros, dbContext, transactionContext);
 
-            if (resultado.Status != Status.OK)
+            if (resultado.Status != StatusOperacao.SUCESSO)
                 return BadRequest(resultado.Erro);
 
             return Ok(resultado.Resultado.ControleCashback);
@@ -379,7 +377,7 @@ public class PessoasController : ControllerBase
             ResultadoOperacao<UseCases.Cashback.AtualizarCadastrarCashbackOutput> resultado =
                 new UseCases.Cashback.AtualizarCadastrarCashback().Executar(filtros, dbContext, transactionContext);
 
-            if (resultado.Status != Status.OK)
+            if (resultado.Status != StatusOperacao.SUCESSO)
                 return BadRequest(resultado.Erro);
 
             return Ok(resultado.Resultado.ControleCashback);
@@ -400,7 +398,7 @@ public class PessoasController : ControllerBase
 
             ResultadoOperacao<GenericDeletarOutput> resultado = new UseCases.Cashback.DeletarCashback().Executar(filtros, dbContext, transactionContext);
 
-            if (resultado.Status != Status.OK)
+            if (resultado.Status != StatusOperacao.SUCESSO)
                 return BadRequest(resultado.Erro);
 
             return Ok(resultado.Resultado.Excluido);
@@ -420,7 +418,7 @@ public class PessoasController : ControllerBase
             ResultadoOperacao<UseCases.Cashback.BusacarCashbackOutput> resultado =
                 new UseCases.Cashback.BusacarCashback().Executar(id, dbContext);
 
-            if (resultado.Status != Status.OK)
+            if (resultado.Status != StatusOperacao.SUCESSO)
                 return BadRequest(resultado.Erro);
 
             return Ok(resultado.Resultado.ControleCashback);
@@ -444,7 +442,7 @@ public class PessoasController : ControllerBase
             ResultadoOperacao<UseCases.Cashback.UtilizarCashbackOutput> resultado =
                 new UseCases.Cashback.UtilizarCashback().Executar(filtros, dbContext, transactionContext);
 
-            if (resultado.Status != Status.OK)
+            if (resultado.Status != StatusOperacao.SUCESSO)
                 return BadRequest(resultado.Erro);
 
             return Ok(resultado.Resultado.ControleCashback);
@@ -464,7 +462,7 @@ public class PessoasController : ControllerBase
             ResultadoOperacao<List<ListarCobradoresOutput>> resultado =
                 new ListarCobradores().Executar(filtros, dbContext);
 
-            if (resultado.Status != Status.OK)
+            if (resultado.Status != StatusOperacao.SUCESSO)
                 return BadRequest(resultado.Erro);
 
             return Ok(resultado.Resultado);
@@ -484,7 +482,7 @@ public class PessoasController : ControllerBase
             ResultadoOperacao<DB.Utils.PagedResult<ListarPessoasPorClassificacaoOutput>> resultado =
                 new ListarPessoasPorClassificacao().ExecutarPaginado(filtros, dbContext);
 
-            if (resultado.Status != Status.OK)
+            if (resultado.Status != StatusOperacao.SUCESSO)
                 return BadRequest(resultado.Erro);
 
             return Ok(resultado.Resultado);

@@ -64,7 +64,7 @@ namespace Enterprise.Web.Controllers
 
                 log.Info($"Filtros: {listarProdutosECommerceInput}");
                 var resultado = new ListarProdutosECommerce().Executar(listarProdutosECommerceInput, dbContext);
-                if (resultado.Status != EnumResultadoOperacao.SUCESSO)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado);
@@ -86,7 +86,7 @@ namespace Enterprise.Web.Controllers
                 };
                 var resultado = new ObterProdutoECommerce().Executar(ObterProdutoECommerceInput, dbContext);
 
-                if (resultado.Status != EnumResultadoOperacao.SUCESSO)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado.ProdutoECommerce);
@@ -112,7 +112,7 @@ namespace Enterprise.Web.Controllers
                 log.Info($"Filtros: {obterVariacaoInput}");
                 var resultado = new ObterVariacao().Executar(obterVariacaoInput, dbContext);
 
-                if (resultado.Status != EnumResultadoOperacao.SUCESSO)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado.Variacao);
@@ -140,7 +140,7 @@ namespace Enterprise.Web.Controllers
                 log.Info($"Filtros: {obterVariacaoInput}");
                 var resultado = new ObterVariacao().Executar(obterVariacaoInput, dbContext);
 
-                if (resultado.Status != EnumResultadoOperacao.SUCESSO)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado.Variacao);
@@ -159,7 +159,7 @@ namespace Enterprise.Web.Controllers
             {
                 log.Info($"Dados: {dados}");
                 var resultado = new CadastrarAtualizarProdutoECommerce().Executar(0, dados, dbContext, transactionContext);
-                if (resultado.Status != EnumResultadoOperacao.SUCESSO)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado.ProdutoECommerce);
@@ -180,7 +180,7 @@ namespace Enterprise.Web.Controllers
                 log.Info($"Id: {id}");
                 log.Info($"Dados: {dados}");
                 var resultado = new CadastrarAtualizarProdutoECommerce().Executar(id, dados, dbContext, transactionContext);
-                if (resultado.Status != EnumResultadoOperacao.SUCESSO)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado.ProdutoECommerce);
@@ -197,7 +197,7 @@ namespace Enterprise.Web.Controllers
             var task = new Task<IActionResult>(() =>
             {
                 var resultado = new ConverterEmProdutoECommerceComVariacao().Executar(id, dados, dbContext, transactionContext);
-                if (resultado.Status != EnumResultadoOperacao.SUCESSO)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado.ProdutoECommerce);
@@ -217,7 +217,7 @@ namespace Enterprise.Web.Controllers
             {
                 log.Info($"Dados: {dados}");
                 var resultado = new CadastrarAtualizarVariacao().Executar(id,0, dados, dbContext, transactionContext);
-                if (resultado.Status != EnumResultadoOperacao.SUCESSO)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado.Variacao);
@@ -237,7 +237,7 @@ namespace Enterprise.Web.Controllers
             {
                 log.Info($"Dados: {dados}");
                 var resultado = new CadastrarAtualizarVariacao().Executar(id,idVariacao, dados, dbContext, transactionContext);
-                if (resultado.Status != EnumResultadoOperacao.SUCESSO)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado.Variacao);
@@ -257,7 +257,7 @@ namespace Enterprise.Web.Controllers
             {
                 log.Info($"Dados: {dados}");
                 var resultado = new AlterarReferenciaPrincipal().Executar(usuario.OidUsuario.Value, id, dados, dbContext, transactionContext);
-                if (resultado.Status != EnumResultadoOperacao.SUCESSO)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado.ProdutoECommerce);
@@ -277,7 +277,7 @@ namespace Enterprise.Web.Controllers
             {
                 var resultado = new DeletarProdutoECommerce().Executar(id, dbContext, transactionContext);
 
-                if (resultado.Status != EnumResultadoOperacao.SUCESSO)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado);
@@ -297,7 +297,7 @@ namespace Enterprise.Web.Controllers
             {
                 var resultado = new DeletarVariacao().Executar(new DeletarVariacaoInput() {IdProdutoECommerce = id, IdVaricao = idVariacao}, dbContext, transactionContext);
 
-                if (resultado.Status != EnumResultadoOperacao.SUCESSO)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado);
@@ -343,7 +343,7 @@ namespace Enterprise.Web.Controllers
 
                 log.Info($"Filtros: {input}");
                 var resultado = new ListarVariacoesProdutosECommerce().Executar(input, dbContext);
-                if (resultado.Status != EnumResultadoOperacao.SUCESSO)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
 
@@ -367,7 +367,7 @@ namespace Enterprise.Web.Controllers
                 log.Info($"Filtro: {id}");
                 var resultado = new BuscarImagensProdutoECommerce().Executar(id, dbContext);
 
-                if (resultado.Status != EnumResultadoOperacao.SUCESSO)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado.Imagens);
@@ -391,7 +391,7 @@ namespace Enterprise.Web.Controllers
                 log.Info($"Filtros: {filtro}");
                 var resultado = new BuscarImagensVariacao().Executar(filtro, dbContext);
 
-                if (resultado.Status != EnumResultadoOperacao.SUCESSO)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado.Imagens);
@@ -415,7 +415,7 @@ namespace Enterprise.Web.Controllers
                 var resultado = new DeletarImagemProdutoECommerce().Executar(input, dbContext, transactionContext);
 
 
-                if (resultado.Status != EnumResultadoOperacao.SUCESSO)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado);
@@ -437,7 +437,7 @@ namespace Enterprise.Web.Controllers
                 var resultado = new DeletarImagemVariacao().Executar(input, dbContext, transactionContext);
 
 
-                if (resultado.Status != EnumResultadoOperacao.SUCESSO)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado);
@@ -459,7 +459,7 @@ namespace Enterprise.Web.Controllers
             {
                 log.Info($"Dados: {dados}");
                 var resultado = new CadastrarImagemProdutoECommerce().Executar(id, dados, dbContext, transactionContext);
-                if (resultado.Status != EnumResultadoOperacao.SUCESSO)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado.Imagem);
@@ -480,7 +480,7 @@ namespace Enterprise.Web.Controllers
                 var filtro = new FiltroVariacaoInput() { IdVariacao = idVariacao, IdProdutoECommerce = id };
                 log.Info($"Dados: {dados}");
                 var resultado = new CadastrarImagemVariacao().Executar(filtro, dados, dbContext, transactionContext);
-                if (resultado.Status != EnumResultadoOperacao.SUCESSO)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado.Imagem);

@@ -295,7 +295,7 @@ public class ValidarInclusaoItemCarga : IValidarInclusaoItemCarga
 
         var resultado = obterDadosUsuario.Executar(usuarioOid, dbContext);
 
-        if (resultado.Status == StatusOperacao.Sucesso)
+        if (resultado.Status == StatusOperacao.SUCESSO)
         {
             return resultado.Resultado;
         }

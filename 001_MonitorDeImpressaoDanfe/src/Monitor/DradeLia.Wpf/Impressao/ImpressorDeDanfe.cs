@@ -40,7 +40,7 @@ public sealed class ImpressorDeDanfe : IImpressorDeDanfe
     }
 
     /// <summary>Nome sem barra invertida nem ponto, ou seja, que não é caminho nem compartilhamento.</summary>
-    public static bool NomeSimples(string impressora) => impressora.IndexOfAny(new[] { '\\', '.' }) < 0;
+    public static bool NomeSimples(string impressora) => NomeDeImpressora.Simples(impressora);
 
     public ResultadoDaImpressao Imprimir(byte[] pdf, string impressora, int vias, bool aceitaImpressoraPadrao = true)
     {

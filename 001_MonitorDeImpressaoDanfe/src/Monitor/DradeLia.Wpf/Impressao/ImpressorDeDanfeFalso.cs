@@ -27,7 +27,7 @@ public sealed class ImpressorDeDanfeFalso : IImpressorDeDanfe
         AoImprimir?.Invoke();
         if (SemImpressoraPara?.Invoke(impressora) == true)
         {
-            if (!aceitaImpressoraPadrao || ImpressoraPadrao is null || !ImpressorDeDanfe.NomeSimples(impressora))
+            if (!aceitaImpressoraPadrao || ImpressoraPadrao is null || !NomeDeImpressora.Simples(impressora))
                 return ResultadoDaImpressao.ImpressoraNaoEncontrada(impressora, null);
             lock (_trava) _impressoes.Add((ImpressoraPadrao, vias, pdf.Length));
             return ResultadoDaImpressao.OkNaImpressoraPadrao(impressora, ImpressoraPadrao);

@@ -25,7 +25,7 @@ public sealed class ImpressorRawDeDanfe : IImpressorRawDeDanfe
             return ResultadoDaImpressao.Falha("Impressora não informada.");
         if (vias < 1) vias = 1;
 
-        var nomeDoDocumento = tipo == TipoSaidaDanfe.Simplificado ? "DANFE Simplificado (ZPL)" : "DANFE (texto)";
+        var nomeDoDocumento = tipo == TipoSaidaDanfe.Zpl ? "DANFE Simplificado (ZPL)" : "DANFE (texto)";
 
         for (var via = 1; via <= vias; via++)
         {

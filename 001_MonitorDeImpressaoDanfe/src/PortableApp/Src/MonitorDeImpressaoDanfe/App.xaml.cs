@@ -14,6 +14,7 @@ using DradeLia.Wpf.Relatorios;
 using DradeLia.Wpf.Servicos;
 using DradeLia.Wpf.ViewModels;
 using DradeLia.Wpf.Views;
+using Enterprise.UseCases.Relatorios;
 
 namespace DradeLia.Wpf
 {
@@ -146,7 +147,7 @@ namespace DradeLia.Wpf
             _modelo = new MainViewModel(
                 observador => CriarCiclo(observador, configuracao, servicos, impressor, impressorRaw),
                 configuracao,
-                TituloDaJanela.Montar(configuracao.VariosMonitores, VersaoDoAplicativo.Atual, _inicializacao.Instancia.IndiceNN, DateTime.Today),
+                TituloDaJanela.Montar(configuracao.VariosMonitores, VersaoDoAplicativo.Atual, _inicializacao.Instancia.IndiceNN, DateTime.Today, empresa: ""),
                 acao => Dispatcher.BeginInvoke(acao),
                 _argumentos.CicloUnico,
                 _log);
@@ -359,7 +360,7 @@ namespace DradeLia.Wpf
                 _log.Aviso("Não foi possível montar o diagnóstico: " + ex.Message);
             }
 
-            var janela = new SobreWindow(VersaoDoAplicativo.Atual, diagnostico: diagnostico);
+            var janela = new SobreWindow(VersaoDoAplicativo.Atual, empresa: "", diagnostico: diagnostico);
             if (dono.IsVisible)
             {
                 janela.Owner = dono;

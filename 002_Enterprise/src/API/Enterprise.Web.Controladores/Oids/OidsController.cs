@@ -17,7 +17,7 @@ namespace Enterprise.Web.Controllers
             {
                 ResultadoOperacao<ExecutarScriptShellOutput> retorno = new ExecutarScriptShell().Executar("/executar-gerenciar-reutilizacao-de-oids.sh", usuarioLogado.OidUsuario ?? default, new List<int>(new int[] { 1, 10 }));
 
-                if (retorno.Status != StatusOperacao.OK)
+                if (retorno.Status != StatusOperacao.SUCESSO)
                 {
                     return BadRequest(retorno.Erro);
                 }

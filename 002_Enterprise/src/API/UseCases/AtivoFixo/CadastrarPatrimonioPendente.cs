@@ -85,7 +85,7 @@ public partial class CadastrarPatrimonioPendente : ICadastrarPatrimonioPendente
 
             while (quantidadeRestante > 0)
             {
-                var transactionContext = new TransactionContext.TransactionContext();
+                var transactionContext = new Enterprise.DB.TransactionContext.TransactionContext();
 
                 try
                 {

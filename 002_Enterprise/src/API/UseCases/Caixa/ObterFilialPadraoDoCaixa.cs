@@ -9,6 +9,8 @@ using Microsoft.EntityFrameworkCore;
 
 namespace Enterprise.UseCases.Caixa
 {
+    using Enterprise.Models;
+
 
     public record ObterFiliaPadraoDoCaixaOutPut {
         public int Oid { get; set; }

@@ -8,6 +8,8 @@ using Enterprise.Validacoes;
 
 namespace Enterprise.UseCases.Caixa
 {
+    using Enterprise.Models;
+
     public record ObterStatusCaixaInput {
         public int OidCaixa { get; set; }
         public string CodigoFilial { get; set; } = default!;

@@ -3,17 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.EntityFrameworkCore;
 using Enterprise.DB;
-using Enterprise.EmailService;
-using Enterprise.Extension;
-using Enterprise.Interfaces;
-using Enterprise.Integration1;
-using Enterprise.JSONModels;
-using Enterprise.Log4;
 using Enterprise.Models;
 using System.Transactions;
 
 namespace Enterprise.UseCases.DesdobrarItemPedido
 {
+    using Pedido = Enterprise.Models.Pedido;
     public partial class DesdobrarItemPedido
     {
         private List<ObjetoParaListadeRota> _ObterListaExisteRota(string filialASerConsiderada, int numeroPedido, DateTime? dataPrevista, bool parametroTrabalhaComFretePorFaixaPesoCubagem, bool consultarCapacidadeDeCargaPorDataOuMesEAno, EnterpriseDBContext dbContext)

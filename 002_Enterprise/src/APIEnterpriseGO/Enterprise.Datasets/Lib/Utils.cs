@@ -8,7 +8,7 @@ namespace Enterprise.Datasets.Lib
 {
     public static class Utils
     {
-        public static object CallMethodByName(object obj, string methodName, object[] parameters = null)
+        public static object CallMethodByName(object obj, string methodName, params object[] parameters)
         {
             if (obj == null)
             {

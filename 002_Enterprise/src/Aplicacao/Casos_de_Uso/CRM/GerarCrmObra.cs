@@ -6,15 +6,15 @@ using System.Collections.Generic;
 using Enterprise.Validacoes;
 using Enterprise.Models;
 using Enterprise.Utils;
-using Enterprise.Persistencia;
 using Microsoft.EntityFrameworkCore;
 using Enterprise.Oids;
-using Enterprise.UseCases.Queries;
 using Enterprise.UseCases.Erros;
 using Enterprise.UseCases.Mensageria;
 
 namespace Enterprise.UseCases.CRM
 {
+    using Enterprise.Models;
+
     public class GerarCrmObra
     {
         private Func<int, EnterpriseDBContext, Obra> _ObterObraPorId = new Memoize<int, EnterpriseDBContext, Obra>((int idObra, EnterpriseDBContext dbContext) =>

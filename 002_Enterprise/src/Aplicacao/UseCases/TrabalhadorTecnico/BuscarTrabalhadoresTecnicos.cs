@@ -61,7 +61,7 @@ public class BuscarTrabalhadoresTecnicos
         var classificacoesTrabalhadoresTecnicos = trabalhadorTecnico.Classificacoes
             .Where(x => oidsDescendeciaTrabalhadoresTecnicos.Contains(Convert.ToInt32(x.CategoriaOid))).ToList();
         
-        var categoriasTrabalhadoresTecnicos = new List<Categoria>();
+        var categoriasTrabalhadoresTecnicos = new List<Models.Categoria>();
         classificacoesTrabalhadoresTecnicos?.ForEach(x =>
         {
             categoriasTrabalhadoresTecnicos.Add(x.Categoria);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Enterprise.Repositories;
 using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
 using Microsoft.AspNetCore.Http;
@@ -248,7 +247,7 @@ namespace Enterprise.UseCases.Tributacao
         private Func<int, EnterpriseDBContext, bool> _VerificarNotaExiste = new Memoize<int, EnterpriseDBContext, bool>((numOrd, dbContext) =>
         {
             return ExecutarSQL.ObterColuna<int>("NUMORD", "NFENTRACAD", "NUMORD", numOrd, dbContext) > 0;
-        }).Execute;
+        }).Memoize();
 
         private DadosNotaNFSe ObterDadosNotaNFSeJaGravados(int oidDocDeOrigem, EnterpriseDBContext dbContext)
         {
@@ -269,12 +268,12 @@ namespace Enterprise.UseCases.Tributacao
             WHERE DO.OID = @OID ", dbContext, new List<ParametroSQL> { new ParametroSQL() { Nome = "@OID", Valor = oidDocDeOrigem } });
 
             return dadosServico.FirstOrDefault();
-        }).Execute;
+        }).Memoize();
 
         private Func<string, EnterpriseDBContext, ObterEnderecosPessoaOutput> _BuscarEnderecoFilial = new Memoize<string, EnterpriseDBContext, ObterEnderecosPessoaOutput>((filial, dbContext) =>
         {
             return new ObterEnderecosPessoa().Executar(new ObterEnderecosPessoaInput { CodigoFilial = filial, OidClassificacaoEndereco = new[] { 1068 } /* Endereço Absoluto */ }, dbContext).RBang().FirstOrDefault();
-        }).Execute;
+        }).Memoize();
 
         private Func<int, EnterpriseDBContext, DadosCliente> _BuscarDadosCliente = new Memoize<int, EnterpriseDBContext, DadosCliente>((oidCliente, dbContext) =>
         {
@@ -300,7 +299,7 @@ namespace Enterprise.UseCases.Tributacao
                 dadosCliente.Email = comunicacoes.Where(x => x.CategoriaOid == 1073).FirstOrDefault()?.Valor;
 
             return dadosCliente;
-        }).Execute;
+        }).Memoize();
 
         private Func<int, EnterpriseDBContext, byte> _ObterTipoEntidadeGovernamental = new Memoize<int, EnterpriseDBContext, byte>((oidCliente, dbContext) =>
         {
@@ -321,7 +320,7 @@ namespace Enterprise.UseCases.Tributacao
             }
 
             return tipoEnteGovernamental;
-        }).Execute;
+        }).Memoize();
 
 
     }

@@ -1,4 +1,5 @@
 using Enterprise.Web.Seguranca;
+using Acao = Enterprise.Web.Seguranca.Acao;
 using Microsoft.Extensions.DependencyInjection;
 using System;
 

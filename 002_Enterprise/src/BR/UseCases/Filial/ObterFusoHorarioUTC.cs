@@ -4,7 +4,7 @@ namespace Enterprise.UseCases.Filial
     using System.Linq;
     using Enterprise.DB;
     using Enterprise.Utils;
-    using Enterprise.Utils.Parametros.NucleoComum;
+    using static Enterprise.Utils.Parametros.NucleoComum;
     using Enterprise.Validacoes;
 
     public class ObterFusoHorarioUTC : IObterFusoHorarioUTC
@@ -34,10 +34,10 @@ namespace Enterprise.UseCases.Filial
                 .Adicionar(
                     p => _ValidarPreenchimentoFusoHorarioUTC(
                         _ObterParametroFusoHorarioUTC(
-                            (_ObterDadosFilial(p.CodigoFilial, dbContext).Oid, dbContext)
+                            (_ObterDadosFilial((p.CodigoFilial, dbContext)).Oid, dbContext)
                         )
                     ),
-                    p => $"O parâmetro \"Fuso Horário UTC\" da filial \"{_ObterDadosFilial(p.CodigoFilial, dbContext).Nome}\" possui um valor inválido (\"{_ObterParametroFusoHorarioUTC((_ObterDadosFilial(p.CodigoFilial, dbContext).Oid, dbContext))}\")."
+                    p => $"O parâmetro \"Fuso Horário UTC\" da filial \"{_ObterDadosFilial((p.CodigoFilial, dbContext)).Nome}\" possui um valor inválido (\"{_ObterParametroFusoHorarioUTC((_ObterDadosFilial((p.CodigoFilial, dbContext)).Oid, dbContext))}\")."
                 )
                 .Executar();
 
@@ -60,7 +60,7 @@ namespace Enterprise.UseCases.Filial
         private Output _ContinuarAposValidacoes(Input input, EnterpriseDBContext dbContext)
         {
             var fusoHorariUTC = _ObterParametroFusoHorarioUTC(
-                (_ObterDadosFilial(input.CodigoFilial, dbContext).Oid, dbContext)
+                (_ObterDadosFilial((input.CodigoFilial, dbContext)).Oid, dbContext)
             );
 
             if (string.IsNullOrWhiteSpace(fusoHorariUTC))

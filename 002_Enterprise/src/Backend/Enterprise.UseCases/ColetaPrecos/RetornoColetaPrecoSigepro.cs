@@ -15,6 +15,8 @@ using Microsoft.Data.SqlClient;
 
 namespace Enterprise.UseCases.ColetaPrecos
 {
+    using Endereco = Enterprise.Models.Endereco;
+    using Pessoa = Enterprise.Models.Pessoa;
     public class RetornoColetaPrecoSigepro
     {
         public ResultadoOperacao<bool?> Executar(EnterpriseDBContext dbContext, ITransactionContext transactionContext)

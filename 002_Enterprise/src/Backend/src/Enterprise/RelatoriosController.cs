@@ -27,7 +27,7 @@ namespace Enterprise.Web.Controllers
         [HttpPost("/api/relatorios/R0019")]
         public async Task<IActionResult> GerarRelatorio0019([FromBody] FiltrosRelatorioR0019 filtros, [FromServices] UsuarioLogado usuarioLogado) {
             Task<IActionResult> tarefa = new Task<IActionResult>(() => {
-                var dadosImutaveis = new ObterDadosImutaveisRelatorio().Executar(
+                var dadosImutaveis = new ObterDadosImutaveisRelatorio()._(
                     new () { OidUsuario = usuarioLogado.OidUsuario.GetValueOrDefault() }, 
                     dbContext
                 );
@@ -41,7 +41,7 @@ namespace Enterprise.Web.Controllers
                             TipoDeRelatorio.Emitidas
                         ).Carregar();
                     }).PipeResultado(r => {
-                        return new GerarRelatorioJasper<NotasFiscaisEmitidasResumidoDataSet>().Executar(
+                        return new GerarRelatorioJasper<NotasFiscaisEmitidasResumidoDataSet>()._(
                             new ()
                             {
                                 Dataset = r.Resultado,
@@ -50,7 +50,7 @@ namespace Enterprise.Web.Controllers
                         );
                     });
 
-                if (relatorioOutput.Status == StatusExecucao.Sucesso) return Ok(relatorioOutput.Resultado);
+                if (relatorioOutput.Status == StatusOperacao.SUCESSO) return Ok(relatorioOutput.Resultado);
                 return BadRequest(relatorioOutput.Erro);
             });
             
@@ -64,7 +64,7 @@ namespace Enterprise.Web.Controllers
         [HttpPost("/api/relatorios/R001A")]
         public async Task<IActionResult> GerarRelatorio001A([FromBody] FiltrosRelatorioR001A filtros, [FromServices] UsuarioLogado usuarioLogado) {
             Task<IActionResult> tarefa = new Task<IActionResult>(() => {
-                var dadosImutaveis = new ObterDadosImutaveisRelatorio().Executar(
+                var dadosImutaveis = new ObterDadosImutaveisRelatorio()._(
                     new () { OidUsuario = usuarioLogado.OidUsuario.GetValueOrDefault() }, 
                     dbContext
                 );
@@ -77,7 +77,7 @@ namespace Enterprise.Web.Controllers
                             r.Resultado,
                             TipoDeRelatorio.Emitidas).Carregar();
                     }).PipeResultado(r => {
-                        return new GerarRelatorioJasper<NotasFiscaisEmitidasCompletoDataSet>().Executar(
+                        return new GerarRelatorioJasper<NotasFiscaisEmitidasCompletoDataSet>()._(
                             new ()
                             {
                                 Dataset = r.Resultado,
@@ -86,7 +86,7 @@ namespace Enterprise.Web.Controllers
                         );
                     });
 
-                if (relatorioOutput.Status == StatusExecucao.Sucesso) return Ok(relatorioOutput.Resultado);
+                if (relatorioOutput.Status == StatusOperacao.SUCESSO) return Ok(relatorioOutput.Resultado);
                 return BadRequest(relatorioOutput.Erro);
             });
             
@@ -100,7 +100,7 @@ namespace Enterprise.Web.Controllers
         [HttpPost("/api/relatorios/R001B")]
         public async Task<IActionResult> GerarRelatorio001B([FromBody] FiltrosRelatorioR001B filtros, [FromServices] UsuarioLogado usuarioLogado) {
             Task<IActionResult> tarefa = new Task<IActionResult>(() => {
-                var dadosImutaveis = new ObterDadosImutaveisRelatorio().Executar(
+                var dadosImutaveis = new ObterDadosImutaveisRelatorio()._(
                     new () { OidUsuario = usuarioLogado.OidUsuario.GetValueOrDefault() }, 
                     dbContext
                 );
@@ -113,7 +113,7 @@ namespace Enterprise.Web.Controllers
                             r.Resultado
                         ).Carregar();
                     }).PipeResultado(r => {
-                        return new GerarRelatorioJasper<GiroDeEstoqueModeloUmDataSet>().Executar(
+                        return new GerarRelatorioJasper<GiroDeEstoqueModeloUmDataSet>()._(
                             new ()
                             {
                                 Dataset = r.Resultado,
@@ -122,7 +122,7 @@ namespace Enterprise.Web.Controllers
                         );
                     });
 
-                if (relatorioOutput.Status == StatusExecucao.Sucesso) return Ok(relatorioOutput.Resultado);
+                if (relatorioOutput.Status == StatusOperacao.SUCESSO) return Ok(relatorioOutput.Resultado);
                 return BadRequest(relatorioOutput.Erro);
             });
             
@@ -136,7 +136,7 @@ namespace Enterprise.Web.Controllers
         [HttpPost("/api/relatorios/R000D")]
         public async Task<IActionResult> GerarRelatorio000D([FromBody] FiltrosRelatorioR000D filtros, [FromServices] UsuarioLogado usuarioLogado) {
             Task<IActionResult> tarefa = new Task<IActionResult>(() => {
-                var dadosImutaveis = new ObterDadosImutaveisRelatorio().Executar(
+                var dadosImutaveis = new ObterDadosImutaveisRelatorio()._(
                     new () { OidUsuario = usuarioLogado.OidUsuario.GetValueOrDefault() }, 
                     dbContext
                 );
@@ -149,7 +149,7 @@ namespace Enterprise.Web.Controllers
                             r.Resultado
                         ).Carregar();
                     }).PipeResultado(r => {
-                        return new GerarRelatorioJasper<ComprasPendentesAnaliticoDataSet>().Executar(
+                        return new GerarRelatorioJasper<ComprasPendentesAnaliticoDataSet>()._(
                             new ()
                             {
                                 Dataset = r.Resultado,
@@ -158,7 +158,7 @@ namespace Enterprise.Web.Controllers
                         );
                     });
 
-                if (r.Status == StatusExecucao.Sucesso) return Ok(r.Resultado);
+                if (r.Status == StatusOperacao.SUCESSO) return Ok(r.Resultado);
                 return BadRequest(r.Erro);
             });
             
@@ -172,7 +172,7 @@ namespace Enterprise.Web.Controllers
         [HttpPost("/api/relatorios/R001E")]
         public async Task<IActionResult> GerarRelatorio00E1([FromBody] FiltrosRelatorioR001E filtros, [FromServices] UsuarioLogado usuarioLogado) {
             Task<IActionResult> tarefa = new Task<IActionResult>(() => {
-                var dadosImutaveis = new ObterDadosImutaveisRelatorio().Executar(
+                var dadosImutaveis = new ObterDadosImutaveisRelatorio()._(
                     new () { OidUsuario = usuarioLogado.OidUsuario.GetValueOrDefault() }, 
                     dbContext
                 );
@@ -186,7 +186,7 @@ namespace Enterprise.Web.Controllers
                             PedidosComprasDataSet.EnumTipoDeRelatorioPedidosCompras.Analitico
                         ).Carregar();
                     }).PipeResultado(r => {
-                        return new GerarRelatorioJasper<PedidosComprasDataSet>().Executar(
+                        return new GerarRelatorioJasper<PedidosComprasDataSet>()._(
                             new ()
                             {
                                 Dataset = r.Resultado,
@@ -195,7 +195,7 @@ namespace Enterprise.Web.Controllers
                         );
                     });
 
-                if (relatorioOutput.Status == StatusExecucao.Sucesso) return Ok(relatorioOutput.Resultado);
+                if (relatorioOutput.Status == StatusOperacao.SUCESSO) return Ok(relatorioOutput.Resultado);
                 return BadRequest(relatorioOutput.Erro);
             });
             
@@ -209,7 +209,7 @@ namespace Enterprise.Web.Controllers
         [HttpPost("/api/relatorios/R001F")]
         public async Task<IActionResult> GerarRelatorio001F([FromBody] FiltrosRelatorioR001F filtros, [FromServices] UsuarioLogado usuarioLogado) {
             Task<IActionResult> tarefa = new Task<IActionResult>(() => {
-                var dadosImutaveis = new ObterDadosImutaveisRelatorio().Executar(
+                var dadosImutaveis = new ObterDadosImutaveisRelatorio()._(
                     new () { OidUsuario = usuarioLogado.OidUsuario.GetValueOrDefault() }, 
                     dbContext
                 );
@@ -222,7 +222,7 @@ namespace Enterprise.Web.Controllers
                             r.Resultado
                         ).Carregar();
                     }).PipeResultado(r => {
-                        return new GerarRelatorioJasper<ResumoDeIcmsSaidaModeloUmDataSet>().Executar(
+                        return new GerarRelatorioJasper<ResumoDeIcmsSaidaModeloUmDataSet>()._(
                             new ()
                             {
                                 Dataset = r.Resultado,
@@ -231,7 +231,7 @@ namespace Enterprise.Web.Controllers
                         );
                     });
 
-                if (relatorioOutput.Status == StatusExecucao.Sucesso) return Ok(relatorioOutput.Resultado);
+                if (relatorioOutput.Status == StatusOperacao.SUCESSO) return Ok(relatorioOutput.Resultado);
                 return BadRequest(relatorioOutput.Erro);
             });
             
@@ -245,7 +245,7 @@ namespace Enterprise.Web.Controllers
         [HttpPost("/api/relatorios/R0021")]
         public async Task<IActionResult> GerarRelatorio0021([FromBody] FiltrosRelatorioR0021 filtros, [FromServices] UsuarioLogado usuarioLogado) {
             Task<IActionResult> tarefa = new Task<IActionResult>(() => {
-                var dadosImutaveis = new ObterDadosImutaveisRelatorio().Executar(
+                var dadosImutaveis = new ObterDadosImutaveisRelatorio()._(
                     new () { OidUsuario = usuarioLogado.OidUsuario.GetValueOrDefault() }, 
                     dbContext
                 );
@@ -258,7 +258,7 @@ namespace Enterprise.Web.Controllers
                             r.Resultado
                         ).Carregar();
                     }).PipeResultado(r => {
-                        return new GerarRelatorioJasper<ResumoDeIcmsSaidaModeloDoisDataSet>().Executar(
+                        return new GerarRelatorioJasper<ResumoDeIcmsSaidaModeloDoisDataSet>()._(
                             new ()
                             {
                                 Dataset = r.Resultado,
@@ -267,7 +267,7 @@ namespace Enterprise.Web.Controllers
                         );
                     });
 
-                if (relatorioOutput.Status == StatusExecucao.Sucesso) return Ok(relatorioOutput.Resultado);
+                if (relatorioOutput.Status == StatusOperacao.SUCESSO) return Ok(relatorioOutput.Resultado);
                 return BadRequest(relatorioOutput.Erro);
             });
             
@@ -280,7 +280,7 @@ namespace Enterprise.Web.Controllers
             Task<IActionResult> tarefa = new Task<IActionResult>(() => {
                 var resultado = new EnviarEmailRelatorio().Executar(dados, usuarioLogado, dbContext);
 
-                if (resultado.Status != StatusExecucao.Sucesso) return BadRequest(resultado.Erro);
+                if (resultado.Status != StatusOperacao.SUCESSO) return BadRequest(resultado.Erro);
                 return Ok(resultado.Resultado);
             });
             
@@ -295,7 +295,7 @@ namespace Enterprise.Web.Controllers
         [HttpPost("/api/relatorios/R0024")]
         public async Task<IActionResult> GerarRelatorio0024([FromBody] FiltrosRelatorioR0024 filtros, [FromServices] UsuarioLogado usuarioLogado) {
             Task<IActionResult> tarefa = new Task<IActionResult>(() => {
-                var dadosImutaveis = new ObterDadosImutaveisRelatorio().Executar(
+                var dadosImutaveis = new ObterDadosImutaveisRelatorio()._(
                     new () { OidUsuario = usuarioLogado.OidUsuario.GetValueOrDefault() }, 
                     dbContext
                 );
@@ -308,7 +308,7 @@ namespace Enterprise.Web.Controllers
                             r.Resultado
                         ).Carregar();
                     }).PipeResultado(r => {
-                        return new GerarRelatorioJasper<MapaCargaEnderecoEntregaDataSet>().Executar(
+                        return new GerarRelatorioJasper<MapaCargaEnderecoEntregaDataSet>()._(
                             new ()
                             {
                                 Dataset = r.Resultado,
@@ -317,7 +317,7 @@ namespace Enterprise.Web.Controllers
                         );
                     });
 
-                if (relatorioOutput.Status == StatusExecucao.Sucesso) return Ok(relatorioOutput.Resultado);
+                if (relatorioOutput.Status == StatusOperacao.SUCESSO) return Ok(relatorioOutput.Resultado);
                 return BadRequest(relatorioOutput.Erro);
             });
             

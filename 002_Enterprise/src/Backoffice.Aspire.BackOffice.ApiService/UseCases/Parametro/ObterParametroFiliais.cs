@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Enterprise.DB;
 using Enterprise.Utils;
-using Enterprise.Utils.Parametros.NucleoComercial;
+using static Enterprise.Utils.Parametros.NucleoComercial;
 
 namespace Enterprise.UseCases.Parametro
 {

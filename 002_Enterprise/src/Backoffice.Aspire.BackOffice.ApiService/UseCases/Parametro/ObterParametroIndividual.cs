@@ -4,7 +4,7 @@ using Enterprise.UseCases.Erros;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
 using Enterprise.Logging;
-using Enterprise.Utils.Parametros.NucleoComercial;
+using static Enterprise.Utils.Parametros.NucleoComercial;
 using Enterprise.UseCases.Filial;
 
 namespace Enterprise.UseCases.Parametro

@@ -6,7 +6,7 @@ using Enterprise.Validacoes;
 using System.Collections.Generic;
 using System.Linq;
 using Enterprise.Logging;
-using Enterprise.Utils.Parametros.NucleoComercial;
+using static Enterprise.Utils.Parametros.NucleoComercial;
 using Enterprise.UseCases.Filial;
 
 namespace Enterprise.UseCases.Parametro

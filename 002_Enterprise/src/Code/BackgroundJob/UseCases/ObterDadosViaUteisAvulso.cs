@@ -1,6 +1,5 @@
 namespace Enterprise.UseCases.Expedicao
 {
-    using Enterprise.BackgroundJob;
     using Enterprise.DB;
     using Enterprise.DTOs;
     using Enterprise.UseCases.Erros;

@@ -227,7 +227,7 @@ namespace GalraRo.Core
 
 
 
-        public static T? GetEnumFromStringValue<T>(string value) where T : struct, Enum
+        public static T? GetEnumFromStringValue<T>(this string value) where T : struct, Enum
         {
             if (string.IsNullOrWhiteSpace(value)) return null;
             foreach (T item in Enum.GetValues(typeof(T)))
@@ -244,7 +244,7 @@ namespace GalraRo.Core
 
 
 
-        public static T? GetEnumFromID<T>(int id) where T : struct, Enum
+        public static T? GetEnumFromID<T>(this int id) where T : struct, Enum
         {
             if (Enum.IsDefined(typeof(T), id))
             {
@@ -252,6 +252,11 @@ namespace GalraRo.Core
             }
 
             return null;
+        }
+
+        public static T? GetEnumFromID<T>(this int? id) where T : struct, Enum
+        {
+            return id.HasValue ? GetEnumFromID<T>(id.Value) : null;
         }
 
         public static string GetDescriptionFromValueStringValue<T>(string value) where T : Enum

@@ -6,10 +6,10 @@ using Enterprise.DB.TransactionContext;
 using Enterprise.Models;
 using Enterprise.Utils;
 using Enterprise.UseCases.Erros;
-using Enterprise.UseCases.Produto.Conversores;
-using Enterprise.UseCases.Produto.Utils;
 using Enterprise.Validacoes;
 using Enterprise.UseCases.Usuario;
+using Enterprise.UseCases.Produto.Utils;
+using Enterprise.UseCases.Produto.Conversores;
 
 namespace Enterprise.UseCases.Produto
 {

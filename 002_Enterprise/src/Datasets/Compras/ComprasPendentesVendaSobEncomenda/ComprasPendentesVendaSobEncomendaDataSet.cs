@@ -1,7 +1,5 @@
 using Enterprise.DB;
-using Enterprise.Datasets.CentralDeRelatorios.Lib;
 using Enterprise.Datasets.Lib;
-using Enterprise.ExtensionMethods;
 using Enterprise.UseCases.CentralDeRelatorios.Filtros.Contratos.Inputs;
 using Enterprise.UseCases.Parametro;
 using Enterprise.Utils;

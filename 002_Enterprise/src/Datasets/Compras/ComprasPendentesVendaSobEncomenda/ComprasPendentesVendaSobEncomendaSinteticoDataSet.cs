@@ -1,5 +1,4 @@
 using Enterprise.DB;
-using Enterprise.ExtensionMethods;
 using Enterprise.UseCases.CentralDeRelatorios.Filtros.Contratos.Inputs;
 
 namespace Enterprise.Datasets.Compras.ComprasPendentesVendaSobEncomenda
@@ -10,7 +9,7 @@ namespace Enterprise.Datasets.Compras.ComprasPendentesVendaSobEncomenda
         
         #region Construtor
 
-        public ComprasPendentesVendaSobEncomendaSinteticoDataSet(EnterpriseDBContext dbContext, FiltrosRelatorioR0010 filtros, ParametrosImutaveis parametrosImutaveis) : base(dbContext, filtros, parametrosImutaveis) { }
+        public ComprasPendentesVendaSobEncomendaSinteticoDataSet(EnterpriseDBContext dbContext, FiltrosRelatorioR0010 filtros, Lib.ParametrosImutaveis parametrosImutaveis) : base(dbContext, filtros, parametrosImutaveis) { }
         #endregion
 
         #region Métodos sobrescritos

@@ -1,7 +1,5 @@
 using Enterprise.DB;
-using Enterprise.DB.Enumeradores;
 using Enterprise.Datasets.Lib;
-using Enterprise.DTO;
 using Enterprise.Oids;
 using Enterprise.UseCases.Erros;
 using Enterprise.Validacoes;

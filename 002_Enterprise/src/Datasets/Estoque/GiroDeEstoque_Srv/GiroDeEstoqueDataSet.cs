@@ -1,12 +1,9 @@
 using Enterprise.DB;
 using Enterprise.Datasets.Lib;
-using Enterprise.Representacao;
-using Enterprise.Security;
 using Enterprise.UseCases.Erros;
-using Enterprise.Utils.Parametros;
+using static Enterprise.Utils.Parametros;
 using Enterprise.Validacoes;
 using GalraRo.Core;
-using GalraRo.Core.Collections;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

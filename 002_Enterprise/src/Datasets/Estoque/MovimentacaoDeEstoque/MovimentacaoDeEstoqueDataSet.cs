@@ -1,13 +1,10 @@
 using Enterprise.DB;
-using Enterprise.Datasets.Estoque.MovimentacaoDeEstoque.Templates;
 using Enterprise.Datasets.Lib;
-using Enterprise.Datasets.Utils;
-using Enterprise.Modelos.Produtos;
 using Enterprise.UseCases.CentralDeRelatorios.Filtros.Contratos.Inputs;
 using Enterprise.UseCases.Erros;
 using Enterprise.UseCases.Parametro;
 using Enterprise.Validacoes;
-using Enterprise.Utils.Parametros;
+using static Enterprise.Utils.Parametros;
 using GalraRo.Core;
 using System;
 using System.Collections.Generic;

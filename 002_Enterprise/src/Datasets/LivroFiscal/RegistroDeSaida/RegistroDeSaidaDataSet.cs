@@ -4,7 +4,7 @@ using System.Linq;
 using Enterprise.Datasets.Lib;
 using Enterprise.DB;
 using Enterprise.UseCases.Parametro;
-using Enterprise.Utils.Parametros.ControleDeEstoque;
+using static Enterprise.Utils.Parametros.ControleDeEstoque;
 
 namespace Enterprise.Datasets.LivroFiscal.RegistroDeSaida
 {

@@ -1,8 +1,6 @@
 using System.Text;
 using Enterprise.DB;
-using Enterprise.Datasets.Contratos;
 using Enterprise.Datasets.Lib;
-using Enterprise.Model;
 using Enterprise.UseCases.CentralDeRelatorios.Filtros.Contratos.Inputs;
 using Enterprise.UseCases.Parametro;
 

@@ -5,12 +5,6 @@ namespace Enterprise.Datasets.Venda.ResumoDeSaida;
 
 public partial class ResumoDeSaidaDataSet : Dataset<ResumoDeSaidaDataSet>
 {
-    public Filtro<string> AnaliticoOuSintetico { get; set; }
-    public Filtro<string> AcrescentarClienteDaNfPedido { get; set; }
-
-    private const string MARCADOR_LISTA_IN = "{LISTA_IN}";
-    private const int TAMANHO_LOTE_LISTA_IN = 1000;
-
     private ArquivoTemporario CriarRegistroCancelamento(
         string codigoVendedor,
         string nomeVendedor,

@@ -1,4 +1,3 @@
-using Enterprise.DataAccess.Repositories;
 using Enterprise.DB;
 using Enterprise.Datasets.Lib;
 using Enterprise.Models;

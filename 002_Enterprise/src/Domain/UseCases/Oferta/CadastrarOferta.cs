@@ -1,13 +1,10 @@
 using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
-using Enterprise.Enums;
 using Enterprise.Logging;
 using Enterprise.Models;
 using Enterprise.UseCases.Erros;
-using Enterprise.UseCases.LogOperacao;
 using Enterprise.UseCases.Oferta.Contratos;
 using Enterprise.UseCases.Parametro;
-using Enterprise.UseCases.Promocao;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
 

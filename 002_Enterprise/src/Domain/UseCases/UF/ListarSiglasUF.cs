@@ -1,4 +1,3 @@
-using Enterprise.Domain.UseCases.Common;
 using Enterprise.UseCases.Erros;
 using Enterprise.Utils;
 using System.Collections.Generic;

@@ -19,10 +19,10 @@ namespace Enterprise.UseCases.Usuario
         private static readonly Func<EnterpriseDBContext, string, int, int?> _obterSessaoAplicativoParaTokenValido = EF.CompileQuery(
             (EnterpriseDBContext dbContext, string token, int cacheTtlEmSegundos) =>
                 dbContext.
-                Set<SessaoAplicativo>()
-                .Where(x => x.Token == token)
-                .Where(x => cacheTtlEmSegundos <= 0 || x.DataCriacao.AddSeconds(1) >= DateTime.Now)
-                .Select(x => (int?)x.Oid)
+                Set<TokenUsuario>()
+                .Where(x => x.Hash == token)
+                .Where(x => !x.Expiracao.HasValue || x.Expiracao.Value >= DateTime.Now)
+                .Select(x => (int?)x.SessaoAplicativo)
                 .FirstOrDefault()
         );
 

@@ -7,6 +7,7 @@ using Microsoft.EntityFrameworkCore;
 
 namespace Enterprise.UseCases.Carga
 {
+    using Pedido = Enterprise.Models.Pedido;
     internal static class ValidacoesCargaModalidadeCompleta
     {
         public const string TIPO_FATURAMENTO_DIRETO = "DIRETO";

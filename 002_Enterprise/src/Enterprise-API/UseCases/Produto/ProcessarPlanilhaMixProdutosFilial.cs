@@ -1,8 +1,6 @@
-using Enterprise.Extensions;
 using Enterprise.Models;
 using Enterprise.Utils;
 using Enterprise.UseCases.Erros;
-using Enterprise.UseCases.Produto.Abstractions;
 using Enterprise.Validacoes;
 using NPOI.SS.UserModel;
 using System.Globalization;
@@ -25,7 +23,7 @@ namespace Enterprise.UseCases.Produto
             }
             catch (Exception ex)
             {
-                return Utils.ObterResultadoOperacaoParaExcecao<Output>.Obter(ex);
+                return Enterprise.Utils.ObterResultadoOperacaoParaExcecao<Output>.Obter(ex);
             }
         }
 

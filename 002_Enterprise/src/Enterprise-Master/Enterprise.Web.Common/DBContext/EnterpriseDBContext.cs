@@ -1,4 +1,3 @@
-using Enterprise.Migrations;
 using Enterprise.Models;
 using Enterprise.Models.Configuration;
 using Enterprise.ModelsConfiguration;
@@ -39,12 +38,12 @@ namespace Enterprise.DB
 
             if (enableRetryOnFailure)
             {
-                optionsBuilder.UseSqlServer(stringConexao,
+                optionsBuilder.UsarBancoConfigurado(stringConexao,
                     sqlServerOptions => { sqlServerOptions.EnableRetryOnFailure(); });
             }
             else
             {
-                optionsBuilder.UseSqlServer(stringConexao);
+                optionsBuilder.UsarBancoConfigurado(stringConexao);
             }
 
             var options = optionsBuilder.Options;
@@ -417,7 +416,7 @@ namespace Enterprise.DB
                 optionsBuilder
                     .LogTo(msg =>
                     {
-                        new Logging.Log(tipo: "SQL").Info(msg);
+                        new Logging.Log("SQL").Info(msg);
                     }, new[]
                     {
                         DbLoggerCategory.Query.Name

@@ -1,17 +1,15 @@
 using Enterprise.DB;
 using Enterprise.DB.Utils;
 using Enterprise.Models;
-using Enterprise.Models.Composite;
 using Enterprise.UseCases.Parametro;
 using Enterprise.Utils;
-using Enterprise.Utils.Parametros.Faturamento;
-using Enterprise.Utils.Parametros.SistemaVendas;
+using static Enterprise.Utils.Parametros.Faturamento;
+using static Enterprise.Utils.Parametros.SistemaVendas;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Enterprise.UseCases;
 using Enterprise.Utils.Parametros.Dorrilio.ManutencaoBancoDados;
-using static Enterprise.UseCases.NFSeCidadeService.ConsultarNFSeServicoPrestado;
 
 namespace Enterprise.UseCases.NotaFiscalEletronica {
     public partial class GravarNotaDebitoPagamentoAntecipado : IGravarNotaDebitoPagamentoAntecipado {

@@ -165,7 +165,7 @@ public class ObterNotasFiscais : IObterNotasFiscais
                 ValorTotalIBS = p.DadosNotasTributos!.TotalIBS,
                 ChaveAcesso = p.ComplementoNotaFiscalSaida.ChaveDeAcessoNFe.TrimEnd(),
                 EmissaoPropria = dbContext.ComplementoNotaFiscalFaturamento.Any(q => q.NumeroDeOrdem == p.NotaFiscalSaida.NumeroOrdem),
-                PagamentoAntecipado = p.ComplementoNotaFiscalSaida.FinalidadeNFe == (int)FinalidadeNFe.NotaDebito && p.DadosNotasTributos!.TipoNotaFiscalDebito == "06"
+                PagamentoAntecipado = p.ComplementoNotaFiscalSaida.FinalidadeNFe == FinalidadeNFe.NotaDebito && p.DadosNotasTributos!.TipoNotaFiscalDebito == "06"
             });
 
         return query;

@@ -3,10 +3,10 @@ using Enterprise.DB;
 using Enterprise.UseCases.Erros;
 using Enterprise.UseCases.Filial;
 using Enterprise.UseCases.Parametro;
-using Enterprise.Utils.Parametros;
+using static Enterprise.Utils.Parametros;
 using Enterprise.Validacoes;
 using GalraRo.Core;
-using static Enterprise.Datasets.Estoque.PosicaoFisicaEstoqueDataSet;
+using static Enterprise.Datasets.Estoque.PosicaoFisicaEstoque.PosicaoFisicaEstoqueDataSet;
 
 namespace Enterprise.Datasets.Estoque.PosicaoFisicaEstoque;
 

@@ -155,7 +155,7 @@ public class AtualizarFilialEntradaNoPedidoDeVenda
         new HistoricoPedido.GerarHistoricoPedido().Executar(input);
     }
 
-    public Filial? _ObterFilial(string codigoFilial, EnterpriseDBContext dbContext)
+    public Models.Filial? _ObterFilial(string codigoFilial, EnterpriseDBContext dbContext)
     {
         var filial = dbContext.Filiais.Where(x => x.CodigoFilial == codigoFilial).SingleOrDefault();
         dbContext.DisposeEntity(filial);

@@ -2,6 +2,8 @@ using Enterprise.Models;
 
 namespace Enterprise.UseCases.TipoImovel
 {
+    using Enterprise.Models;
+
     public record BuscarTipoImovelOutput 
     {
         public int? Id { get; set; }

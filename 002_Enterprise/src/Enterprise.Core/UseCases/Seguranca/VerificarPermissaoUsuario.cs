@@ -138,12 +138,14 @@ public class VerificarPermissaoUsuario
             siglaAcao is "EXCLUIR" ? 4 :
             _ObterAcao((siglaAcao, _ObterFuncionalidade((siglaFuncionalidade, dbContext)).Codigo, dbContext)).Codigo;
 
+        // Árvore de expressão não aceita tupla: o código da funcionalidade é obtido antes da consulta
+        var codigoFuncionalidade = _ObterFuncionalidade((siglaFuncionalidade, dbContext)).Codigo;
         var resultado = dbContext.UsuariosFuncionalidadesAcoes
             .Where(
                 x =>
                     x.CodigoUsuario == oidUsuario &&
                     x.CodigoFuncionalidade ==
-                    _ObterFuncionalidade((siglaFuncionalidade, dbContext)).Codigo
+                    codigoFuncionalidade
             );
 		
         resultado = string.IsNullOrWhiteSpace(siglaAcao)

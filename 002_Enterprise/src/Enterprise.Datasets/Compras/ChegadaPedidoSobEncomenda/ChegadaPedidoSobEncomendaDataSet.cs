@@ -1,7 +1,6 @@
 using Enterprise.DB;
 using Enterprise.Datasets.Lib;
 using Enterprise.Models;
-using Enterprise.Tools;
 using Enterprise.UseCases.CentralDeRelatorios.Filtros.Contratos.Inputs;
 using System.Linq.Expressions;
 using System.Text;

@@ -2,9 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Data;
 using System.Linq;
-using Enterprise.Auth;
 using Enterprise.DB;
-using Enterprise.DB.Linq;
 using Enterprise.Datasets.Lib;
 using GalraRo.Core;
 

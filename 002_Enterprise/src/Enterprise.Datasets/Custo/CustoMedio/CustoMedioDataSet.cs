@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Enterprise.DB;
 using Enterprise.Datasets.Lib;
-using Enterprise.Utils.Parametros;
+using static Enterprise.Utils.Parametros;
 using Enterprise.UseCases.Filial;
 using Enterprise.UseCases.Parametro;
 

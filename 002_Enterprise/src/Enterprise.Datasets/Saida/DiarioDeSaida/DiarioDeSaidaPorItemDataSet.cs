@@ -53,7 +53,7 @@ public class DiarioDeSaidaPorItemDataSet : Dataset<DiarioDeSaidaPorItemDataSet>
 
         if (!val.DadosValidos)
         {
-            erroSistema = new() { CodigoErro = "E000A", Mensagem = new ObterMensagemErro().Executar(CodigoErro: "E000A", new Dictionary<string, string>() {{"%mensagem", val.Mensagem}})};
+            erroSistema = new() { CodigoErro = "E000A", Mensagem = new ObterMensagemErro().Executar(codigoErro: "E000A", new Dictionary<string, string>() {{"%mensagem", val.Mensagem}})};
         }
 
         return val.DadosValidos;

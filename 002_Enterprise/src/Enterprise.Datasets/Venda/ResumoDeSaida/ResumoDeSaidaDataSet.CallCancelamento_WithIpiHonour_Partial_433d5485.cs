@@ -136,7 +136,7 @@ namespace Enterprise.Datasets.Venda.ResumoDeSaida
             }
         }
 
-        private static decimal CustoParaMarkup(ArquivoTemporario registro)
+        private decimal CustoParaMarkup(ArquivoTemporario registro)
         {
             return registro.ValorCusto + registro.CustoEstornadoCancelamento;
         }

@@ -1,11 +1,9 @@
 using Enterprise.DB;
-using Enterprise.DB.Entities.Locais;
 using Enterprise.DB.TransactionContext;
-using Enterprise.DB.UseCaseResults;
-using Enterprise.DB.UseCaseResults.Codes;
 using Enterprise.UseCases;
 using Enterprise.UseCases.AtivoFixo;
 using System;
+using Enterprise.DB.Utils;
 
 namespace Enterprise.Fox.UseCases.AtivoFixo
 {
@@ -32,7 +30,7 @@ namespace Enterprise.Fox.UseCases.AtivoFixo
                     {
                         Status = res.Status,
                         Erro = res.Erro,
-                        Resultado = res.Status == StatusResultadoOperacao.SUCESSO && res.Resultado.Estornado
+                        Resultado = res.Status == StatusOperacao.SUCESSO && res.Resultado.Estornado
                     };
                 }
             }

@@ -1,12 +1,10 @@
 using Enterprise.DB;
-using Enterprise.DB.ConsultasSQL.AtivoFixo;
 using Enterprise.DB.TransactionContext;
-using Enterprise.DB.UseCaseResults;
-using Enterprise.DB.UseCaseResults.Codes;
 using Enterprise.UseCases;
 using Enterprise.UseCases.AtivoFixo;
 using System;
 using System.Linq;
+using Enterprise.DB.Utils;
 
 namespace Enterprise.Fox.UseCases.AtivoFixo
 {
@@ -35,7 +33,7 @@ namespace Enterprise.Fox.UseCases.AtivoFixo
                         Erro = res.Erro
                     };
 
-                    if (res.Status == StatusResultadoOperacao.SUCESSO)
+                    if (res.Status == StatusOperacao.SUCESSO)
                     {
                         operacao.Resultado = CursorFox.ConverterListaParaCursorFox<CursorHistorico>(res.Resultado.Historico.Select(p => new CursorHistorico
                         {

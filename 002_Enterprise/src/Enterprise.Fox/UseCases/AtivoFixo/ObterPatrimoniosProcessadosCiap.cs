@@ -4,6 +4,7 @@ using Enterprise.Fox.Base;
 using Enterprise.UseCases.AtivoFixo;
 using System;
 using System.Linq;
+using Enterprise.DB.Utils;
 
 namespace Enterprise.Fox.UseCases.AtivoFixo
 {

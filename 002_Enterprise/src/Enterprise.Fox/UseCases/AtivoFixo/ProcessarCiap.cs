@@ -8,6 +8,7 @@ using Enterprise.UseCases.Calendario;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using Enterprise.DB.Utils;
 
 namespace Enterprise.Fox.UseCases.AtivoFixo
 {

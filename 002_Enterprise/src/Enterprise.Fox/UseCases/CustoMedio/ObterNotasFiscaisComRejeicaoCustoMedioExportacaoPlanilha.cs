@@ -2,6 +2,7 @@ using Enterprise.DB;
 using Enterprise.Fox;
 using System.Linq;
 using Enterprise.UseCases.CustoMedio;
+using Enterprise.DB.Utils;
 
 namespace Enterprise.Fox.UseCases.CustoMedio
 {
@@ -81,7 +82,7 @@ namespace Enterprise.Fox.UseCases.CustoMedio
 
                     var resultadoFox = new ResultadoOperacaoFox {Status = resultado.Status, Erro = resultado.Erro};
 
-                    if (resultado.Status == Enterprise.UseCases.CodigoStatus.Ok){ 
+                    if (resultado.Status == StatusOperacao.SUCESSO){ 
                         resultadoFox.Resultado = CursorFox.ConverterListaParaCursorFox<CursorPlanilha>(
                             resultado.Resultado.Itens.Select(p => new CursorPlanilha {
                                 Filial = p.CodigoFilial ,

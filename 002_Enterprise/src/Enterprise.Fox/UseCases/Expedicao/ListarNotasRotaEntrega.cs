@@ -1,5 +1,5 @@
 using Enterprise.DB;
-using Enterprise.DB.CrossCutting;
+using Enterprise.DB.Utils;
 
 namespace Enterprise.Fox.UseCases.Expedicao;
 
@@ -11,7 +11,7 @@ public class ListarNotasRotaEntrega
     {
         try
         {
-            using var contextoDB = new DB.ObterDBContext().Obter(testeUnitario);
+            using var contextoDB = new Enterprise.DB.ObterDBContext().Obter(testeUnitario);
 
             var uc = new Enterprise.UseCases.Expedicao.ListarNotasRotaEntrega();
             var input = new Enterprise.UseCases.Expedicao.ListarNotasRotaEntrega.Input
@@ -32,7 +32,7 @@ public class ListarNotasRotaEntrega
                 Erro = resultado.Erro,
             };
 
-            if (resultado.Status != StatusRetornoOperacao.Sucesso)
+            if (resultado.Status != StatusOperacao.SUCESSO)
                 return resultadoOperacao;
 
             resultadoOperacao.Resultado = resultado.Resultado.NotasFiscais.Select(p => new CursorNotaFiscal

@@ -1,6 +1,4 @@
 #region Usings
-using Enterprise.Attributes;
-using Enterprise.Models.Interfaces;
 using System;
 
 #endregion

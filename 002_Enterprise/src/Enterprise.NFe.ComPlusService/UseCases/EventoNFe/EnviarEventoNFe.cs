@@ -9,16 +9,10 @@ using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
 using Enterprise.Utils;
 using Enterprise.UseCases.Erros;
-using Enterprise.UseCases.Auditoria;
-using Enterprise.UseCases.EsquemaTributarioNotaFiscalSaida;
-using BeltaNia;
 using Enterprise.Validacoes;
-using Enterprise.Validacoes.Validacoes;
 using System.Security.Cryptography.X509Certificates;
-using Enterprise.UseCases.TerminalUsuario;
 using System.Runtime.InteropServices;
 using Enterprise.UseCases.Filial;
-using static Enterprise.UseCases.Filial.FilialVMNormatizador;
 
 namespace Enterprise.UseCases.EventoNFe {
     public partial class EnviarEventoNFe: IEnviarEventoNFe {

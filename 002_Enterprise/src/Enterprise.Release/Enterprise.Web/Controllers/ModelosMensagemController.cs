@@ -1,11 +1,7 @@
 using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
-using Enterprise.Models.Fatura;
 using Enterprise.UseCases;
-using Enterprise.UseCases.Contratos.Fatura;
-using Enterprise.UseCases.Filiais;
 using Enterprise.UseCases.Mensageria.ModeloMensagem;
-using Enterprise.Web.Models.Fatura;
 using Microsoft.AspNetCore.Mvc;
 
 namespace Enterprise.Web.Controllers

@@ -68,7 +68,7 @@ namespace Enterprise.UseCases.Pessoa
             .AdicionarAndCondicao("A.SVALOR", input.InscricaoEstadual, "=");
 
             if (paginado)
-                sql.AdicionarAndCondicao("C.CRIADOEM", input.DataHoraConsulta, "<=", ignorarSeNulo: true);
+                sql.AdicionarAndCondicao("C.CRIADOEM", input.DataHoraConsulta, "<=", dataFinalSomarMaisUm: false);
 
 
             sql

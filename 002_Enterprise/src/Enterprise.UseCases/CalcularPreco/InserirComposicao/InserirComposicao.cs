@@ -1,10 +1,8 @@
 using Enterprise.DB;
 using Enterprise.Validacoes;
 using Enterprise.Models;
-using Enterprise.Models.Bases;
 using Enterprise.UseCases.Erros;
 using Enterprise.Utils;
-using Enterprise.ValueObjects.CalcularPreco;
 using Enterprise.Oids;
 
 namespace Enterprise.UseCases.CalcularPreco;

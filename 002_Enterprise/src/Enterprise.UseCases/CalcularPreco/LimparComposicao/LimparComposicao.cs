@@ -1,7 +1,6 @@
 using Enterprise.DB;
 using Enterprise.Validacoes;
 using Enterprise.Utils;
-using Enterprise.ValueObjects.CalcularPreco;
 
 namespace Enterprise.UseCases.CalcularPreco;
 

@@ -2,7 +2,6 @@ using Enterprise.DB;
 using Enterprise.Validacoes;
 using Enterprise.UseCases.Erros;
 using Enterprise.Utils;
-using Enterprise.ValueObjects.CalcularPreco;
 using Enterprise.Models;
 
 namespace Enterprise.UseCases.CalcularPreco;

@@ -1,7 +1,7 @@
 using System.Linq;
-using Enterprise.UseCases.Cidade.Contratos;
 using Enterprise.UseCases.ETL.Contratos;
 using Enterprise.Utils;
+using Enterprise.UseCases.Cidade.Contratos;
 
 namespace Enterprise.UseCases.ETL.Conversores
 {

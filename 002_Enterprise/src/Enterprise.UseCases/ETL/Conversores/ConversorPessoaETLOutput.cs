@@ -5,6 +5,7 @@ using System.Linq;
 
 namespace Enterprise.UseCases.ETL.Conversores
 {
+    using Enterprise.Models; // aqui dentro: as entidades vêm antes dos namespaces Enterprise.UseCases.Pessoa, .Produto, .Filial...
     public static class ConversorPessoaETLOutput
     {
         public static PessoaETLOutput ConverterObjetoPessoaEmPessoaOutput(Pessoa cliente)

@@ -5,6 +5,7 @@ using System.Linq;
 
 namespace Enterprise.UseCases.ETL.Conversores
 {
+    using Enterprise.Models; // aqui dentro: as entidades vêm antes dos namespaces Enterprise.UseCases.Pessoa, .Produto, .Filial...
     public class ConversorProdutoETLOutput
     {
         public ProdutoETLOutput ConverterObjetoProdutoEmProdutoETLOutput(Produto produto, CadastrarProdutoETLInput dados, EnterpriseDBContext dbContext)

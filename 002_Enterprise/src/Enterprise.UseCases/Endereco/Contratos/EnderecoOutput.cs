@@ -2,18 +2,12 @@ using Enterprise.DB;
 using Enterprise.Models;
 using Enterprise.Validacoes;
 using Enterprise.Utils;
-using Enterprise.Services.Utils;
-using DevOne.Security.Cryptography.BCrypt;
 using Enterprise.Logging;
 using System.Transactions;
-using Enterprise.ServicesAPI;
-using Enterprise.Services.Contratos;
 using Enterprise.UseCases.Parametro;
 using Microsoft.EntityFrameworkCore;
 using Enterprise.Services;
 using System.Text.Json;
-using Enterprise.App.Utils;
-using Enterprise.UseCases.Cidade;
 using Enterprise.UseCases.Cidade.Contratos;
 
 namespace Enterprise.UseCases.Endereco.Contratos

@@ -5,6 +5,7 @@ using GalraRo.Core;
 
 namespace Enterprise.UseCases.Financeiro.Conversores
 {
+    using Enterprise.Models; // aqui dentro: as entidades vêm antes dos namespaces Enterprise.UseCases.* de mesmo nome
     public static class ConversorContaAReceberOutput
     {
         public static ContaAReceberOutput ConverterObjetoContaAReceberEmContaAReceberOutput(ContaAReceber cr, EnterpriseDBContext dbContext)
@@ -173,7 +174,7 @@ namespace Enterprise.UseCases.Financeiro.Conversores
             retorno += !String.IsNullOrEmpty(endereco.Cidade?.Provincia?.Nome) ? $" - {endereco.Cidade?.Provincia?.Nome?.TrimEnd() ?? ""}" : "";
 
             return retorno;
-        }).Memo();
+        })._();
 
         /// <summary>
         /// Busca a FONTE DE RECEITA
@@ -196,6 +197,6 @@ namespace Enterprise.UseCases.Financeiro.Conversores
             }
 
             return "";
-        }).Memo();
+        })._();
     }
 }

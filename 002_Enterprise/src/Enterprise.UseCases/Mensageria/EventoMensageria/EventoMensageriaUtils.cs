@@ -1,9 +1,8 @@
 using System.Globalization;
 using System.Text;
 using System.Text.RegularExpressions;
-using Enterprise.ENUMS.Logger;
 using Enterprise.Utils;
-using Enterprise.Utils.Constantes.Mensageria;
+using static Enterprise.Utils.Constantes.Mensageria;
 
 namespace Enterprise.UseCases.Mensageria.EventoMensageria;
 

@@ -1,7 +1,4 @@
 using Enterprise.DB;
-using Enterprise.DB.Connection;
-using Enterprise.DB.ORM.SqlKata;
-using Enterprise.ENUMS.Logger;
 using Enterprise.Logging;
 using Enterprise.Models;
 using Enterprise.UseCases.Erros;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Immutable;
-using Enterprise.Resources.PedidoDeCompra;
 
 namespace Enterprise.UseCases.PedidoDeCompra.Contratos {
     public record PedidoDeCompraInput

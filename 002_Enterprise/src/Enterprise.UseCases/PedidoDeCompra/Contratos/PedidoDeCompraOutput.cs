@@ -1,5 +1,4 @@
 using System;
-using Enterprise.Resources.PedidoDeCompra;
 using System.Collections.Immutable;
 
 namespace Enterprise.UseCases.PedidoDeCompra.Contratos {

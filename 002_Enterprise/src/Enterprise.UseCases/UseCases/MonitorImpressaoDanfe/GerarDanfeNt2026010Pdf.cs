@@ -111,7 +111,7 @@ public class GerarDanfeNt2026010Pdf
         DanfeNt2026010DataSetBase dataset, GerarDanfeNt2026010Pdf.Input input, string codigoRelatorio)
     {
         ResultadoOperacao<DanfeNt2026010DataSetBase> resultadoDoCarregamento = dataset.Carregar();
-        if (resultadoDoCarregamento.Status != StatusOperacao.Sucesso)
+        if (resultadoDoCarregamento.Status != StatusOperacao.SUCESSO)
         {
             return ResultadoOperacao<GerarDanfeNt2026010Pdf.Output>.Falha(resultadoDoCarregamento.Erro);
         }
@@ -138,7 +138,7 @@ public class GerarDanfeNt2026010Pdf
         }
 
         ResultadoOperacao<byte[]> resultadoDoPdf = _RenderizarPdf(dataset, input);
-        if (resultadoDoPdf.Status != StatusOperacao.Sucesso)
+        if (resultadoDoPdf.Status != StatusOperacao.SUCESSO)
         {
             return ResultadoOperacao<GerarDanfeNt2026010Pdf.Output>.Falha(resultadoDoPdf.Erro);
         }
@@ -162,7 +162,7 @@ public class GerarDanfeNt2026010Pdf
             DiretorioDosModelos = input.Renderizador.DiretorioDosModelos,
             PastaDeTrabalho = input.Renderizador.PastaDeTrabalho,
         });
-        if (resultadoDaCompilacao.Status != StatusOperacao.Sucesso)
+        if (resultadoDaCompilacao.Status != StatusOperacao.SUCESSO)
         {
             return ResultadoOperacao<byte[]>.Falha(resultadoDaCompilacao.Erro);
         }

@@ -1,10 +1,8 @@
 using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
-using Enterprise.Enumeradores;
 using Enterprise.Models;
 using Enterprise.UseCases.Contratos;
 using Enterprise.UseCases.Evento;
-using Enterprise.UseCases.KafkaMicro.Contratos;
 using Enterprise.UseCases.MuWhatsapp;
 using Enterprise.UseCases.MuWhatsapp.Telemetria;
 using Enterprise.UseCases.MuWhatsapp.Contratos;
@@ -687,7 +685,7 @@ public partial class DispararMensageria
             documento = ObterDocumentoTelemetria(payload)
         };
 
-        ResultadoOperacao<List<EnviarWhatsappOutput>> resultadoEnvioMensagem = new EnviarWhatsapp()._(
+        ResultadoOperacao<List<EnviarWhatsappOutput>> resultadoEnvioMensagem = new EnviarWhatsapp().Execute(
             resolucaoSessao.Sessao,
             entradaMensagem,
             telemetriaWhatsapp
@@ -717,7 +715,7 @@ public partial class DispararMensageria
 
         if (entradaMensagem.Anexos.Any())
         {
-            ResultadoOperacao<List<RespostaEnvioImagemOutput>> resultadoEnvioAnexos = new EnviarArquivo()._(
+            ResultadoOperacao<List<RespostaEnvioImagemOutput>> resultadoEnvioAnexos = new EnviarArquivo().Execute(
                 resolucaoSessao.Sessao,
                 entradaMensagem,
                 telemetriaWhatsapp

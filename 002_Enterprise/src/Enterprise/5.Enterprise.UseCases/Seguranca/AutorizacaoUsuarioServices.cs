@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.CodeAnalysis.CSharp;
-using Enterprise.Framework.Utils.Convert;
 
 namespace Enterprise.UseCases.Seguranca
 {

@@ -9,7 +9,7 @@ using Enterprise.Validacoes;
 using Enterprise.UseCases.Filial;
 using Enterprise.UseCases.DadoAdicional;
 using Enterprise.UseCases.Parametro;
-using Enterprise.Utils.Parametros.NucleoComercial;
+using static Enterprise.Utils.Parametros.NucleoComercial;
 
 namespace Enterprise.Datasets
 {
@@ -927,7 +927,7 @@ namespace Enterprise.Datasets
             var uc = new ObterValorDadoAdicional();
             var resultado = uc.Executar(ucInput, dbContext, validarBlocoEmpresa: true);
 
-            if (resultado.Status == StatusOperacao.Sucesso && resultado.Resultado != null)
+            if (resultado.Status == StatusOperacao.SUCESSO && resultado.Resultado != null)
             {
                 return resultado.Resultado.ValorNumerico.HasValue ? (int?)resultado.Resultado.ValorNumerico.Value : null;
             }
@@ -996,7 +996,7 @@ namespace Enterprise.Datasets
             };
             var resultado = new ObterParametros().Executar(ucInput, dbContext, validarBlocoEmpresa: true);
 
-            if (resultado?.Status != StatusOperacao.Sucesso || resultado?.Resultado == null)
+            if (resultado?.Status != StatusOperacao.SUCESSO || resultado?.Resultado == null)
                 return 0;
 
             if (!int.TryParse(resultado.Resultado.Valor, out int valorInt))

@@ -12,11 +12,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Channels;
 using System.Threading.Tasks;
-using Enterprise.DB.Entities;
-using Enterprise.DB.Entities.Enums;
-using Enterprise.Helpers;
-using Enterprise.Middleware;
-using Enterprise.UseCases.Colaborador.Contratos;
 using Enterprise.UseCases.MuWhatsapp.Contratos;
 using Enterprise.UseCases.MuWhatsapp.EndPoints.Contratos;
 

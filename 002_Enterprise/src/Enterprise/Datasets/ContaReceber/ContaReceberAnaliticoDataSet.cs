@@ -1,7 +1,6 @@
 using Enterprise.Datasets.ContaReceber;
 using Enterprise.DB;
 using Enterprise.Datasets.Lib;
-using Enterprise.Extensions;
 
 namespace Enterprise.Datasets.ContaReceber;
 

@@ -2,30 +2,25 @@ using System;
 using System.Collections.Generic;
 using Enterprise.Datasets.Lib;
 using Enterprise.DB;
-using Enterprise.Datasets.Lib.Graficos;
 using Enterprise.UseCases.Calendario;
 using Enterprise.UseCases.Erros;
 using Enterprise.UseCases.Filial;
 using Enterprise.UseCases.Financeiro;
-using Enterprise.UseCases.ContaContabil;
 using Enterprise.UseCases.Parametro;
-using Enterprise.UseCases.Util;
 using Enterprise.Utils;
 using Enterprise.Utils.Mapper;
 using Enterprise.Validacoes;
 using Enterprise.Oids;
 using System.ComponentModel;
 using System.Text.Json;
-using Enterprise.ProjetoWeb.Core;
 using GalraRo.Core;
 using System.Globalization;
 using System.Linq;
 using Enterprise.UseCases.Pessoa;
-using Enterprise.UseCases.Mapa;
-using Enterprise.UseCases.SerieDocumento;
 using Enterprise.UseCases.Usuario;
 using Enterprise.UseCases.TipoDocumento;
 using Enterprise.UseCases.Boleto;
+using Enterprise.ProjetoWeb.Core;
 
 namespace Enterprise.Datasets.ContaReceber
 {

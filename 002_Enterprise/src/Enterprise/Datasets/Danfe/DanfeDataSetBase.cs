@@ -1,4 +1,3 @@
-using Aspose.Words;
 using DocumentFormat.OpenXml.Wordprocessing;
 using Enterprise.Datasets.Lib;
 using Enterprise.DB;

@@ -1,6 +1,5 @@
 using Enterprise.Datasets.Lib;
 using Enterprise.DB;
-using Enterprise.Errors;
 using Enterprise.UseCases.CentralDeRelatorios.Filtros.Contratos.Inputs;
 using Enterprise.UseCases.Erros;
 using Enterprise.Validacoes;

@@ -1,4 +1,3 @@
-using Aspose.Words.Shapes;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Filters;

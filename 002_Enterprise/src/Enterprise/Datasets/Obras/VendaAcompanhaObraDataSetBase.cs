@@ -1,6 +1,5 @@
 using Enterprise.DB;
 using Enterprise.Datasets.Lib;
-using Enterprise.Extensions;
 using Enterprise.Models;
 using Enterprise.Services;
 using Enterprise.UseCases.Erros;

@@ -2,7 +2,6 @@ using System.Security.Claims;
 using System.Text.Json;
 using Enterprise.Datasets.Lib;
 using Enterprise.DB;
-using Enterprise.GestorAcesso;
 using Microsoft.AspNetCore.Mvc;
 
 namespace Enterprise.Datasets.Obras;

@@ -53,7 +53,7 @@ namespace Enterprise.UseCases.MonitorImpressaoDanfe {
                 var operacaoBanco = _ContinuarAposValidacoes(input, dbContext);
                 // A falha por limite de sessões excedido também é confirmada: a sessão encerrada
                 // gravada como registro da tentativa tem de persistir.
-                if (operacaoBanco.Status == StatusOperacao.Sucesso || operacaoBanco.Erro?.CodigoErro == "E001D") {
+                if (operacaoBanco.Status == StatusOperacao.SUCESSO || operacaoBanco.Erro?.CodigoErro == "E001D") {
                     transacao.Commit();
                 }
                 else {

@@ -1,11 +1,8 @@
-using Enterprise.Datasets.DSRelatorioPersonalizado;
 using Enterprise.DB;
 using Enterprise.Models;
-using Enterprise.Mappers;
 using Enterprise.UseCases.Contratos;
 using Enterprise.UseCases.Erros;
 using Enterprise.UseCases.Parametro;
-using Enterprise.UseCases.Relatorio;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
 using Enterprise.Web;
@@ -14,11 +11,8 @@ using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Enterprise.UseCases.Configuracoes;
-using Enterprise.UseCases.ConfiguracaoTelaRelatorio;
 using Enterprise.Datasets;
 using Enterprise.UseCases.Email;
-using Enterprise.Datasets.DSRelatorioAgendamentos;
 
 namespace Enterprise.UseCases.CentralDeRelatorios;
 
@@ -70,7 +64,7 @@ public class EnviarEmailRelatorio
         }
     }
 
-    public Usuario ObterUsuarioPorOid(int oid, EnterpriseDBContext dbContext)
+    public Models.Usuario ObterUsuarioPorOid(int oid, EnterpriseDBContext dbContext)
     {
         var usuario = dbContext.Usuarios.FirstOrDefault(x => x.Oid == oid);
         return usuario;

@@ -15,7 +15,7 @@ public class ListarNomesRelatorios
         try
         {
             var ambientede = Enterprise.Utils.ObterAmbienteDeExecucao._();
-            var diretorio = ambientede == Enterprise.Utils.Ambiente.Producao ?
+            var diretorio = ambientede == Ambiente.CONTAINER_LINUX ?
                 Path.Combine("/", "Relatorios", "Indice") :
                 Path.Combine("C:", "TrabalhoWeb", "enterprise", "Relatorios", "Indice"); // Caminho para o diretório dos arquivos
 

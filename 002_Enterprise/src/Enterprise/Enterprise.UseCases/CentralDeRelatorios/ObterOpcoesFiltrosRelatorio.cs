@@ -1,7 +1,6 @@
 using Enterprise.DB;
 using Enterprise.Utils;
 using Enterprise.UseCases.CentralDeRelatorios.common;
-using Enterprise.Datasets.Lib.DBConsultas;
 using Enterprise.UseCases.Erros;
 using Enterprise.Validacoes;
 using System;

@@ -1,8 +1,6 @@
-using Enterprise.UseCases.Contract;
 using Enterprise.DB;
 using Enterprise.Models;
 using Enterprise.Oids;
-using Enterprise.Resultados;
 using Enterprise.Utils;
 using System.Globalization;
 using Enterprise.UseCases.ETL.Contratos;
@@ -19,6 +17,7 @@ using Microsoft.EntityFrameworkCore;
 
 namespace Enterprise.UseCases.ETL
 {
+    using Enterprise.Models; // aqui dentro: as entidades vêm antes dos namespaces Enterprise.UseCases.Pessoa, .Produto, .Filial...
     public class CadastrarPessoaETL : ICadastrarPessoaETL
     {
         #region ATRIBUTOS PRIVADOS

@@ -1,7 +1,6 @@
 using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
 using Enterprise.UseCases;
-using Enterprise.UseCases.Contratos.Produto;
 using Microsoft.AspNetCore.Mvc;
 using Enterprise.UseCases.LoteProduto;
 using Enterprise.UseCases.LoteProduto.Contratos;

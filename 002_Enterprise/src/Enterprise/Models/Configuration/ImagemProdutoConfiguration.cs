@@ -22,7 +22,7 @@ namespace Enterprise.Models.Configuration
             builder.Property(e => e.Id).HasColumnName("ID");
 
             builder.Property(e => e.Video)
-                   .HasConversion(
+                   .HasConversion<decimal?>(
                        v => v == true ? 1.0m : 0.0m,
                        v => v.HasValue && v.Value != 0.0m)
                    .HasColumnName("VIDEO");

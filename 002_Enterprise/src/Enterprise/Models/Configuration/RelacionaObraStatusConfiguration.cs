@@ -1,4 +1,3 @@
-using Enterprise.Data;
 using Microsoft.EntityFrameworkCore;
 
 namespace Enterprise.Models.Configuration

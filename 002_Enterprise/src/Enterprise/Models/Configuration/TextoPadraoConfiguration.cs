@@ -1,6 +1,5 @@
 using System;
 using Microsoft.EntityFrameworkCore;
-using software.Models.Entities;
 
 namespace Enterprise.Models.Configuration;
 

@@ -1,5 +1,4 @@
 using Microsoft.EntityFrameworkCore;
-using software.Models.Entities;
 
 namespace Enterprise.Models.Configuration;
 

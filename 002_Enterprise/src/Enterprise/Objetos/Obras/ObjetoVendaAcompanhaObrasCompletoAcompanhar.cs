@@ -1,4 +1,3 @@
-using Enterprise.Biblioteca.Objetos;
 using System;
 
 namespace Enterprise.Datasets.Obras

@@ -12,7 +12,7 @@ namespace Enterprise.UseCases.Pedido
         private Func<int, EnterpriseDBContext, string> _RealizarValidacoes = new Memoize<int, EnterpriseDBContext, string>((numeroPedido, dbContext) => 
         {
 		    return "";
-	    }).Execute();
+	    }).Memoize();
 
         public ResultadoOperacao<VerificarPedidoPodeGerarSimplesFaturamentoManualOutput> Executar(VerificarPedidoPodeGerarSimplesFaturamentoManualInput input, EnterpriseDBContext dbContext)
         {

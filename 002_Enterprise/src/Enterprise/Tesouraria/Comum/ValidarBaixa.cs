@@ -1,7 +1,5 @@
 using Enterprise.DB;
-using Enterprise.Enumeradores;
 using Enterprise.Models;
-using Enterprise.UseCases.Configuracoes.TokenUtil;
 using Enterprise.UseCases.Erros;
 using Enterprise.UseCases.Filial;
 using Enterprise.UseCases.Parametro;
@@ -16,9 +14,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
-using static Enterprise.Utils.ConstantesAPI;
 
 namespace Enterprise.UseCases.Tesouraria.Comum {
+    using Enterprise.Models; // aqui dentro: as entidades vêm antes dos namespaces Enterprise.UseCases.* de mesmo nome
     public abstract class ValidarBaixa<T> where T : DocumentoDeOrigem, new() {
         protected IList<DocumentoDeOrigem> _dadosBaixar;
         protected BaixaInput _Dados;

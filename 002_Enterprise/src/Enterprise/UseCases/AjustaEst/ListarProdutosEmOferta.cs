@@ -1,13 +1,7 @@
 using System.Data;
-using Enterprise.Contratos;
 using Enterprise.DB;
-using Enterprise.Entidades;
-using Enterprise.Entidades.Constantes;
 using Enterprise.UseCases.AjustaEst.Contratos;
-using Enterprise.UseCases.Core;
 using Enterprise.UseCases.Erros;
-using Enterprise.UseCases.Relatorios.Excel;
-using Enterprise.UseCases.Relatorios.Excel.Estruturas;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
 using Microsoft.Data.SqlClient;

@@ -1,4 +1,3 @@
-using Enterprise.Contratos;
 
 namespace Enterprise.UseCases.AjustaEst
 {

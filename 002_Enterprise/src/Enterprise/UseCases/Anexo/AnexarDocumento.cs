@@ -1,7 +1,6 @@
 using System;
 using Enterprise;
 using Enterprise.DB;
-using Enterprise.DB.QueryDefinition;
 using Microsoft.EntityFrameworkCore;
 using System.Linq.Expressions;
 using Enterprise.Models;

@@ -7,11 +7,11 @@ using Enterprise.UseCases.Erros;
 using Enterprise.UseCases.AreasDeVendas.Contratos;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
-using Enterprise.UseCases.LogOperacao;
 using Enterprise.DB.TransactionContext;
 
 namespace Enterprise.UseCases.AreasDeVendas
 {
+    using Produto = Enterprise.Models.Produto;
     public class AlterarProdutoAreaDeVendas
     {
 

@@ -6,6 +6,7 @@ using Enterprise.Utils;
 using Enterprise.Validacoes;
 
 namespace Enterprise.UseCases.AreasDeVendas;
+using Produto = Enterprise.Models.Produto;
 
 public class DeletarProdutoAreaDeVendas
 {
@@ -86,7 +87,7 @@ public class DeletarProdutoAreaDeVendas
         dbContext.Remove(relacaoAreaDeVendaProduto);
         dbContext.SaveChanges();
 
-        var resultadoOperacaoLog = new LogOperacao.GravarLogOperacao()
+        var resultadoOperacaoLog = new GravarLogOperacao()
              .Executar(
                 _GerarDadosLog(codigoProduto, oidAreaVendas, oidUsuario),
                 dbContext,
@@ -100,12 +101,12 @@ public class DeletarProdutoAreaDeVendas
         return resultadoOperacao;
     }
 
-    private LogOperacao.GravarLogOperacaoInput _GerarDadosLog(
+    private GravarLogOperacaoInput _GerarDadosLog(
         string codigoProduto,
         int oidAreaVendas,
         int oidUsuario)
     {
-        return new LogOperacao.GravarLogOperacaoInput
+        return new GravarLogOperacaoInput
         {
             Tipo = Operacao.EXCLUSAO,
             Historico = $"Exclusão - Produto [{codigoProduto}] AreaVenda [{oidAreaVendas}]",

@@ -7,6 +7,7 @@ using Enterprise.Utils;
 using Enterprise.Validacoes;
 
 namespace Enterprise.UseCases.AreasDeVendas;
+using Produto = Enterprise.Models.Produto;
 
 public class ListarAreasDeVendaProduto
 {

@@ -1,39 +1,4 @@
-using Aspose.Words;
-using Enterprise.Core.Uteis;
 using Enterprise.DB;
-using Enterprise.DTO.AtivoFixo;
-using Enterprise.DTO.Compras;
-using Enterprise.DTO.Faturamento;
-using Enterprise.UseCases.Alocacao;
-using Enterprise.UseCases.Alocacao.INT;
-using Enterprise.UseCases.AtivoFixo.ART;
-using Enterprise.UseCases.AtivoFixo.Espelho;
-using Enterprise.UseCases.AtivoFixo.Nimbi;
-using Enterprise.UseCases.AtivoFixo.PSM;
-using Enterprise.UseCases.AtivoFixo.TAF;
-using Enterprise.UseCases.AtivoFixo.TSC;
-using Enterprise.UseCases.Auditoria;
-using Enterprise.UseCases.CentroCusto;
-using Enterprise.UseCases.CentroCustoPatrimonioHist;
-using Enterprise.UseCases.Compra;
-using Enterprise.UseCases.Compra.FOR;
-using Enterprise.UseCases.Compra.ORC;
-using Enterprise.UseCases.Faturamento;
-using Enterprise.UseCases.FreelockFiscal.NF;
-using Enterprise.UseCases.GrupoPatrimonio;
-using Enterprise.UseCases.Interface;
-using Enterprise.UseCases.LI;
-using Enterprise.UseCases.PatrimonioBoo;
-using Enterprise.UseCases.PatrimonioDsint;
-using Enterprise.UseCases.PatrimonioHist;
-using Enterprise.UseCases.PatrimonioHist.AUX;
-using Enterprise.UseCases.PatrimonioLocalFisico;
-using Enterprise.UseCases.PatrimonioMovimento;
-using Enterprise.UseCases.PatrimonioTipo;
-using Enterprise.UseCases.PatrimonioVei;
-using Enterprise.UseCases.PatrimonioVeiHist;
-using Enterprise.UseCases.Pessoa.CPFCNPJ;
-using Enterprise.UseCases.Pessoa.INT;
 using Enterprise.UseCases.TPO;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
@@ -45,7 +10,6 @@ using System.Data.Common;
 using System.Linq;
 using System.Reflection.Metadata;
 using System.Text.Json;
-using static Enterprise.UseCases.AtivoFixo.ART.CadastrarPatrimonioPendenteArt;
 
 namespace Enterprise.UseCases.AtivoFixo
 {
@@ -68,7 +32,8 @@ namespace Enterprise.UseCases.AtivoFixo
             public decimal QuantidadeRestante { get; set; }
         }
 
-        private static readonly Func<(int TpOOid, EnterpriseDBContext dBContext), ResultadoOperacao<Dictionary<CodigosTpoIntegracao, string>>> _ObterIntegracoesTpo = (p) =>
+        // Consulta sem cache; _ObterIntegracoesTpo (em CadastrarPatrimonioPendente.cs) é a versão memoizada desta.
+        private static ResultadoOperacao<Dictionary<CodigosTpoIntegracao, string>> _ConsultarIntegracoesTpo((int TpOOid, EnterpriseDBContext dBContext) p)
         {
             var (tpOOid, dbContext) = p;
             ObterValorIntegracoesTpO obterValorIntegracoesTpO = new();
@@ -78,15 +43,17 @@ namespace Enterprise.UseCases.AtivoFixo
                 TpOOid = tpOOid,
                 TpOIntegracaoOid = new[]
                 {
-                     (int)CodigosTpoIntegracao.ATIVO_FIXO_PATRIMONIO_RECIBO_PATRIMONIO_CONCLUIDA,
-                     (int)CodigosTpoIntegracao.ATIVO_FIXO_PATRIMONIO_RECIBO_FORMA_ENTREGA,
-                     (int)CodigosTpoIntegracao.ATIVO_FIXO_PATRIMONIO_RECIBO_PATRIMONIO_EM_PROCESSO_CADASTRO,
-                     (int)CodigosTpoIntegracao.ATIVO_FIXO_PATRIMONIO_RECIBO_PATRIMONIO_EM_OPERACAO,
-                     (int)CodigosTpoIntegracao.ATIVO_FIXO_PATRIMONIO_RECIBO_FILTRAR_GRUPO_USUARIO_LOGADO,
-                     (int)CodigosTpoIntegracao.ATIVO_FIXO_PATRIMONIO_RECIBO_ASSINATURA_NAVE,
-                     (int)CodigosTpoIntegracao.ATIVO_FIXO_PATRIMONIO_RECIBO_PATRIMONIO_EM_CADASTROS_COMPLEMENTARES,
-                     (int)CodigosTpoIntegracao.ATIVO_FIXO_PATRIMONIO_RECIBO_PATRIMONIO_EM_CADASTRO_PATRIMONIO,
-                     (int)CodigosTpoIntegracao.ATIVO_FIXO_PATRIMONIO_RECIBO_RELATORIO_BEM_DEFINIDO,
+                     // Integrações do recibo de patrimônio: não existem em CodigosTpoIntegracao (OIDs desconhecidos)
+                     // e ninguém as lê aqui; só ATIVO_FIXO_CADASTRO_PATRIMONIO_POR_UNIDADE é usada.
+                     // (int)CodigosTpoIntegracao.ATIVO_FIXO_PATRIMONIO_RECIBO_PATRIMONIO_CONCLUIDA,
+                     // (int)CodigosTpoIntegracao.ATIVO_FIXO_PATRIMONIO_RECIBO_FORMA_ENTREGA,
+                     // (int)CodigosTpoIntegracao.ATIVO_FIXO_PATRIMONIO_RECIBO_PATRIMONIO_EM_PROCESSO_CADASTRO,
+                     // (int)CodigosTpoIntegracao.ATIVO_FIXO_PATRIMONIO_RECIBO_PATRIMONIO_EM_OPERACAO,
+                     // (int)CodigosTpoIntegracao.ATIVO_FIXO_PATRIMONIO_RECIBO_FILTRAR_GRUPO_USUARIO_LOGADO,
+                     // (int)CodigosTpoIntegracao.ATIVO_FIXO_PATRIMONIO_RECIBO_ASSINATURA_NAVE,
+                     // (int)CodigosTpoIntegracao.ATIVO_FIXO_PATRIMONIO_RECIBO_PATRIMONIO_EM_CADASTROS_COMPLEMENTARES,
+                     // (int)CodigosTpoIntegracao.ATIVO_FIXO_PATRIMONIO_RECIBO_PATRIMONIO_EM_CADASTRO_PATRIMONIO,
+                     // (int)CodigosTpoIntegracao.ATIVO_FIXO_PATRIMONIO_RECIBO_RELATORIO_BEM_DEFINIDO,
                      (int)CodigosTpoIntegracao.ATIVO_FIXO_CADASTRO_PATRIMONIO_POR_UNIDADE
                 }
             }, dbContext, true);
@@ -95,8 +62,8 @@ namespace Enterprise.UseCases.AtivoFixo
             {
                 Status = resultado.Status,
                 Erro = resultado.Erro,
-                Resultado = resultado.Status == EnumStatus.Sucesso ? resultado.Resultado.ToDictionary(p => (CodigosTpoIntegracao)p.TpOIntegracaoOid, p => p.Valor.Trim()) : null,
+                Resultado = resultado.Status == StatusOperacao.SUCESSO ? resultado.Resultado.ToDictionary(p => (CodigosTpoIntegracao)p.TpOIntegracaoOid, p => p.Valor.Trim()) : null,
             };
-        };
+        }
     }
 }

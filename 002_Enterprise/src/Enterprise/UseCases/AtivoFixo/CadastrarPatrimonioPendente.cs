@@ -1,7 +1,6 @@
 using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
 using Enterprise.Models;
-using Enterprise.Repositories;
 using Enterprise.Services;
 using Enterprise.UseCases.Parametro;
 using Enterprise.Utils;

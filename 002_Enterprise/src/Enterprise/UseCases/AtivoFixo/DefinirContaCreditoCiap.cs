@@ -1,4 +1,3 @@
-using Enterprise.Commands.TPO;
 using Enterprise.DB;
 using Enterprise.Models;
 using Enterprise.UseCases.Erros;

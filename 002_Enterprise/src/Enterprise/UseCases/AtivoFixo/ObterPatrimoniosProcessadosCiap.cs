@@ -6,7 +6,6 @@ using System.Linq;
 using System.Collections.Generic;
 using Enterprise.UseCases.Erros;
 using Enterprise.Validacoes;
-using Enterprise.UseCases.Responses;
 
 namespace Enterprise.UseCases.AtivoFixo;
 

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
-using Enterprise.Messages;
-using Enterprise.Messages.Combinators;
 using Enterprise.Models;
 using Enterprise.Utils;
 using Enterprise.Validacoes;

@@ -9,7 +9,6 @@ using Enterprise.Utils;
 using Enterprise.Validacoes;
 using Enterprise.DB;
 using Enterprise.Models;
-using Enterprise.UseCases.Auxiliares.BuscarValorComposicao;
 
 namespace Enterprise.UseCases.CalcularPreco
 {

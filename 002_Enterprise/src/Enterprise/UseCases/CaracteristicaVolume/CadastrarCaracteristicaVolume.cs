@@ -1,20 +1,18 @@
 using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
 using Enterprise.Models;
-using Enterprise.Models.Estados;
 using Enterprise.UseCases.Contratos;
 using Enterprise.UseCases.Erros;
 using Enterprise.UseCases.Historico;
 using Enterprise.UseCases.CaracteristicaVolume.Contratos;
-using Enterprise.UseCases.Pedidos;
-using Enterprise.UseCases.Transportes.Contratos;
 using Enterprise.UseCases.Sistema;
-using Enterprise.UseCases.Sistema.Contratos;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
 using Microsoft.EntityFrameworkCore;
 
 namespace Enterprise.UseCases.CaracteristicaVolume;
+
+using Enterprise.Models;
 
 public class CadastrarCaracteristicaVolume
 {
@@ -93,7 +91,7 @@ public class CadastrarCaracteristicaVolume
         ITransactionContext transactionContext)
     {
         var output = _CadastraCaracteristicaVolume(numeroPedido, dados, dbContext, transactionContext);
-        _GerarHistoricoPedido(numeroPedido, $"Característica de volume cadastrada  -  {output.QuantidadeVolume} volumes - API Enterprise| [POST /CaracteristicaVolume] - versão{ObterVersao.Obter()}", oidUsuario, dbContext);
+        _GerarHistoricoPedido(numeroPedido, $"Característica de volume cadastrada  -  {output.QuantidadeVolume} volumes - API Enterprise| [POST /CaracteristicaVolume] - versão{ObterVersao._()}", oidUsuario, dbContext);
         return new()
         {
             Resultado = output,

@@ -12,7 +12,6 @@ using Microsoft.EntityFrameworkCore;
 using static Enterprise.Utils.Constantes;
 using NucleoComercial = Enterprise.Utils.Parametros.NucleoComercial;
 using SistemaVendas = Enterprise.Utils.Parametros.SistemaVendas;
-using static Enterprise.Validacoes.ValidacoesComuns;
 
 namespace Enterprise.UseCases.Carga
 {

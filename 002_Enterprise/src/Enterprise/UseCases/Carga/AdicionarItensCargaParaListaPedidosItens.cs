@@ -5,16 +5,15 @@ using Enterprise.Models;
 using Enterprise.Validacoes;
 using Enterprise.Utils;
 using Enterprise.UseCases.Parametro;
-using Enterprise.Utils.Extensions;
 using Enterprise.UseCases.HistoricoPedido;
 using Microsoft.EntityFrameworkCore;
-using Enterprise.UseCases.Infraestrutura.Operacao;
 using Enterprise.Web;
 using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
 
 namespace Enterprise.UseCases.Carga
 {
+    using Pedido = Enterprise.Models.Pedido;
     public class AdicionarItensCargaParaListaPedidosItens
     {
         Func<(string nomeInterno, int OidItem, EnterpriseDBContext dbContext), ResultadoOperacao<ObterParametroOutput>> _BuscarParametro = new MemoizeOneArgument<(string nomeInterno, int OidItem, EnterpriseDBContext dbContext), ResultadoOperacao<ObterParametroOutput>>(input =>

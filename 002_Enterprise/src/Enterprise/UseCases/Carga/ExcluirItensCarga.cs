@@ -1,12 +1,8 @@
 using Enterprise.DB;
-using Enterprise.DB.ModelBinding;
 using Enterprise.Models;
-using Enterprise.UseCases.Dimensao;
 using Enterprise.UseCases.HistoricoPedido;
-using Enterprise.UseCases.NotaFiscalSaida;
 using Enterprise.UseCases.Parametro;
 using Enterprise.Utils;
-using Enterprise.Utils.Logs;
 using Enterprise.Validacoes;
 using Enterprise.DB.TransactionContext;
 using Enterprise.UseCases.Erros;
@@ -14,6 +10,8 @@ using Microsoft.EntityFrameworkCore;
 
 namespace Enterprise.UseCases.Carga
 {
+    using Filial = Enterprise.Models.Filial;
+    using Pedido = Enterprise.Models.Pedido;
     public class ExcluirItensCarga
     {
         public List<ItemFaturado> _ObterItensFaturadosASeremExcluidos(

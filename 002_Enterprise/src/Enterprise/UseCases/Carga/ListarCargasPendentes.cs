@@ -1,5 +1,4 @@
 using Enterprise.DB;
-using Enterprise.Models.Extensions;
 using Enterprise.Utils;
 
 namespace Enterprise.UseCases.Carga;

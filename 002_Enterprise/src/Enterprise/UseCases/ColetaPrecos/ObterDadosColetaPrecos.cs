@@ -4,14 +4,13 @@ using Enterprise.DB;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
 using Enterprise.Models;
-using Enterprise.UseCases.Excecoes;
 using Enterprise.UseCases.Erros;
 using Enterprise.UseCases.ColetaPrecos.Contratos;
-using Enterprise.UseCases.AutenticacaoLogin.Contratos;
 using Microsoft.Data.SqlClient;
 
 namespace Enterprise.UseCases.ColetaPrecos
 {
+    using Endereco = Enterprise.Models.Endereco;
     public class ObterDadosColetaPrecos
     {
         public ResultadoOperacao<ObterDadosColetaPrecosOutput> Executar(string IdentificadorAcessoExterno, EnterpriseDBContext dbContext)
@@ -29,7 +28,7 @@ namespace Enterprise.UseCases.ColetaPrecos
                         Erro = new ErroSistema()
                         {
                             CodigoErro = "E000A",
-                            Mensagem = new ObterMensagemErro().Executar(CodigoErro: "E000A", ParSubstituicoes: new Dictionary<string, string>() {
+                            Mensagem = new ObterMensagemErro().Executar(codigoErro: "E000A", parametros: new Dictionary<string, string>() {
                                 { "%mensagem", passoValidacoes.Mensagem }
                             })
                         }

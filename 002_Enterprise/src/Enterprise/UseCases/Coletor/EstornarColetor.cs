@@ -2,7 +2,6 @@ using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
 using Enterprise.Models;
 using Enterprise.Utils;
-using Enterprise.Utils.Deposito;
 using Enterprise.Validacoes;
 using Microsoft.EntityFrameworkCore;
 

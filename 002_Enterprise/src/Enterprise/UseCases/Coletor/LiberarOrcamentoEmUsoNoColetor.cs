@@ -5,6 +5,8 @@ using Enterprise.Utils;
 using Enterprise.Validacoes;
 
 namespace Enterprise.UseCases.Coletor;
+using Carga = Enterprise.Models.Carga;
+using Pedido = Enterprise.Models.Pedido;
 
 public class LiberarOrcamentoEmUsoNoColetor
 {
@@ -85,7 +87,7 @@ public class LiberarOrcamentoEmUsoNoColetor
         return validacoes.Executar();
     }
 
-    public ResultadoOperacao<LiberarOrcamentoEmUsoNoColetorOutput> Executar(int numeroPedido, int numeroCarga, EnterpriseDBContext dbContext, TransactionContext.ITransactionContext transactionContext)
+    public ResultadoOperacao<LiberarOrcamentoEmUsoNoColetorOutput> Executar(int numeroPedido, int numeroCarga, EnterpriseDBContext dbContext, ITransactionContext transactionContext)
     {
         try
         {

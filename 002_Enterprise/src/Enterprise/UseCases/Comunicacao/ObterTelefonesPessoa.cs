@@ -3,7 +3,7 @@ using Enterprise.UseCases.Erros;
 using Enterprise.UseCases.Parametro;
 using Enterprise.UseCases.Usuario;
 using Enterprise.Utils;
-using Enterprise.Utils.Parametros.NucleoComum;
+using static Enterprise.Utils.Parametros.NucleoComum;
 using Enterprise.Validacoes;
 using Microsoft.EntityFrameworkCore;
 using System.Linq.Expressions;

@@ -5,14 +5,14 @@ using Enterprise.Models;
 using Enterprise.Utils;
 using Enterprise.UseCases.Erros;
 using Enterprise.UseCases.Parametro;
-using Enterprise.UseCases.Aditivos;
 using Enterprise.Validacoes;
-using static Enterprise.Helpers.NullCheck;
 using System.Linq.Expressions;
 using NucleoComercial = Enterprise.Utils.Parametros.NucleoComercial;
 
 namespace Enterprise.UseCases.CondicoesDePagamento
 {
+    using Enterprise.Models;
+
     public class ListarCondicoesDePagamento
     {
 

@@ -172,7 +172,7 @@ public class LiberarEntregaPedidosAposBaixaCr
                 RItem = tipoDocumentoOid
             }, dbContext, true);
 
-        if (resultado.Status != StatusResultadoOperacao.Sucesso)
+        if (resultado.Status != StatusOperacao.SUCESSO)
         {
             return false;
         }
@@ -193,7 +193,7 @@ public class LiberarEntregaPedidosAposBaixaCr
                 CodigoFilial = codigoFilial
             }, dbContext, true);
 
-        if (resultado.Status != StatusResultadoOperacao.Sucesso)
+        if (resultado.Status != StatusOperacao.SUCESSO)
         {
             return false;
         }
@@ -269,7 +269,7 @@ public class LiberarEntregaPedidosAposBaixaCr
                 DbContext = dbContext
             });
 
-        if (geracaoHistorico.Status != StatusResultadoOperacao.Sucesso)
+        if (geracaoHistorico.Status != StatusOperacao.SUCESSO)
         {
             dbContext.DisposeEntity(novaLiberacao);
             throw new Exception($"Falha ao gravar o historico do pedido [{numeroPedido}]: " +

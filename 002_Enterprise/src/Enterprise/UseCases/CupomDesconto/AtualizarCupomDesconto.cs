@@ -1,9 +1,7 @@
 using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
 using Enterprise.Models;
-using Enterprise.Resources;
 using Enterprise.UseCases.Erros;
-using Enterprise.UseCases.LogOperacao;
 using Enterprise.UseCases.CupomDesconto.Contratos;
 using Enterprise.Utils;
 using Enterprise.Validacoes;

@@ -9,7 +9,6 @@ using Enterprise.UseCases.Erros;
 using Enterprise.UseCases.CupomDesconto.Contratos;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
-using Enterprise.UseCases.LogOperacao;
 
 namespace Enterprise.UseCases.CupomDesconto
 {

@@ -6,7 +6,6 @@ using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
 using Enterprise.Models;
 using Enterprise.UseCases.Erros;
-using Enterprise.UseCases.LogOperacao;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
 using static Enterprise.Utils.ObterResultadoOperacaoParaExcecao<bool>;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Enterprise.DB;
-using Enterprise.Enums;
 using Enterprise.Logging;
 using Enterprise.Models;
 using Enterprise.Oids;
@@ -12,6 +11,7 @@ using Microsoft.EntityFrameworkCore;
 
 namespace Enterprise.UseCases.CupomDesconto
 {
+    using Pessoa = Enterprise.Models.Pessoa;
     public class ListarCuponsDescontoPorCpfCnpj
     {
         public ResultadoOperacao<ListarCuponsDescontoPorCpfCnpjOutput> Executar(string cpfCnpj,

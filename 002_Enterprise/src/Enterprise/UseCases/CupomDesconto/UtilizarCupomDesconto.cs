@@ -12,8 +12,8 @@ using Microsoft.EntityFrameworkCore;
 
 namespace Enterprise.UseCases.CupomDesconto
 {
+    using Pessoa = Enterprise.Models.Pessoa;
     using CupomDesconto = Enterprise.Models.CupomDesconto;
-
     /// <summary>
     /// Responsável pela utilização de cupom de processo online.
     /// </summary>
@@ -88,7 +88,7 @@ namespace Enterprise.UseCases.CupomDesconto
                     (_) => $"CNPJ [{dados.CpfCnpj}] inválido."
                 )
                 .Adicionar(
-                    (_) => _ObterTipoPessoa(dados.CpfCnpj) != TipoPessoa.NATURAL || Validadores.ValidarCpf(dados.CpfCnpj),
+                    (_) => _ObterTipoPessoa(dados.CpfCnpj) != TipoPessoa.FISICA || Validadores.ValidarCpf(dados.CpfCnpj),
                     (_) => $"CPF [{dados.CpfCnpj}] inválido."
                 )
                 .Adicionar(
@@ -190,7 +190,7 @@ namespace Enterprise.UseCases.CupomDesconto
         private string FormatarCpfCnpj(string cpfCnpj)
         {
             string cpfCnpj_ = cpfCnpj.Replace(".", "").Replace("-", "").Replace("/", "");
-            return  (_ObterTipoPessoa(cpfCnpj_) != TipoPessoa.NATURAL)
+            return  (_ObterTipoPessoa(cpfCnpj_) != TipoPessoa.FISICA)
                 ? (new FormatarCpfCnpj()).FormatarCNPJ(cpfCnpj_)
                 : (new FormatarCpfCnpj()).FormatarCPF(cpfCnpj_);
         }

@@ -1,7 +1,5 @@
 using Enterprise.DB;
 using Enterprise.Models;
-using Framework.Utils;
-using Security.Utils;
 using System.Collections.Generic;
 using System.Linq;
 

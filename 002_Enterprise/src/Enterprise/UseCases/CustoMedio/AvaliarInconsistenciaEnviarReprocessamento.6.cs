@@ -2,12 +2,7 @@ using Microsoft.EntityFrameworkCore;
 using System.Collections.Generic;
 using System.Linq;
 using Enterprise.Models;
-using Enterprise.Framework.Context;
-using Enterprise.Framework.Repository.CustoMedio;
-using Enterprise.Framework.Repository.NotaFiscalSaida;
-using Enterprise.ObjectValues.Transferencia;
 using Enterprise.DB;
-using Enterprise.UseCases.Connections;
 
 namespace Enterprise.UseCases.CustoMedio;
 

@@ -16,7 +16,7 @@ namespace Enterprise.UseCases.CustoMedio
 				join c in dbContext.ItensFiliaisEstoque on new { b.CodigoFilial, b.CodigoProduto } equals new { c.CodigoFilial, c.CodigoProduto }
 				where a.Tipo == "S"
 				where a.NumeroOrdem == numeroOrdem
-				where a.Situacao == (int?)situacao
+				where (int?)a.Situacao == (int?)situacao
 				where a.CodigoMotivo == 10
 				where b.Quantidade > c.SaldoEstoque
 				select new OutputInconsistenciaItem

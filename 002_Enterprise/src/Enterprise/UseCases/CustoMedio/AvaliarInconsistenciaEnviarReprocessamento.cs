@@ -1,17 +1,7 @@
 using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
-using Enterprise.Decode;
-using Enterprise.Errors;
 using Enterprise.Services;
-using Enterprise.Specifics.Adapters;
-using Enterprise.SQLGenerator;
-using Enterprise.UseCases.CustoMedio.Error;
 using Enterprise.UseCases.Erros;
-using Enterprise.UseCases.GestaoCustosIndiretos.Mapper;
-using Enterprise.UseCases.Kafka;
-using Enterprise.UseCases.Parametros;
-using Enterprise.UseCases.PreProcessamentoEstoque.ReprocessamentoHistorico;
-using Enterprise.UseCases.Processes;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
 using Newtonsoft.Json;

@@ -5,7 +5,7 @@ using Enterprise.DB;
 using Enterprise.UseCases.Erros;
 using Enterprise.Validacoes;
 using static Enterprise.DB.ExecutarSQL;
-using static Enterprise.Utils;
+using Enterprise.Utils;
 
 namespace Enterprise.UseCases.DadoAdicional;
 

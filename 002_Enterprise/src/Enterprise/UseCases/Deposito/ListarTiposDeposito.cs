@@ -6,7 +6,7 @@ using Enterprise.DB;
 using Enterprise.Models;
 using Enterprise.UseCases.Erros;
 using Enterprise.Validacoes;
-using static Enterprise.Utils;
+using Enterprise.Utils;
 
 namespace Enterprise.UseCases.Deposito;
 

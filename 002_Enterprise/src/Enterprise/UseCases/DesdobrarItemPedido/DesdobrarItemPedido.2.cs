@@ -6,18 +6,10 @@ using Microsoft.EntityFrameworkCore.ChangeTracking;
 using Microsoft.EntityFrameworkCore;
 using Enterprise.Models;
 using Enterprise.Services;
-using static Enterprise.Services.TaxaDeAcrescimoService;
-using Enterprise.Helper;
 using Enterprise.UseCases.Pedido;
 using Enterprise.UseCases.Parametro;
-using Enterprise.UseCases.Filiais.Pesquisa;
-using Enterprise.UseCases.Nfce.DevolucaoNfce;
-using Enterprise.UseCases.Faturamento.PedidosWMS.Desdobrar;
-using Enterprise.UseCases.Financeiro.PedidosWMS.Interface;
-using Enterprise.UseCases.Devolucao.Inserir;
 using System.Runtime.CompilerServices;
 using static Enterprise.UseCases.Pedido.InserirItemPedidoVendaManual;
-using Enterprise.Util;
 using System.Text.Json;
 
 namespace Enterprise.UseCases.DesdobrarItemPedido

@@ -4,14 +4,12 @@ using Enterprise.DB;
 using Enterprise.Models;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
-using Enterprise.Warnings;
 
 namespace Enterprise.UseCases.DesdobrarItemPedido
 {
-    public class DesdobrarItemPedido
+    using HistoricoPedidoCompra = Enterprise.Models.HistoricoPedidoCompra;
+    public partial class DesdobrarItemPedido
     {
-        static Func<(int oidFilial, EnterpriseDBContext dbContext), int> _ObterOidFilial;
-        static Func<(int oidFilial, EnterpriseDBContext dbContext), bool> _ParametroRelacionaPedidoCompraOrcamentoSobEncomenda;
 
 
         public void _GravarRelacionaPedidoCompraOrcamento(int numeroPedido, int item, decimal quantidade, string codigoProduto, string filial, EnterpriseDBContext dbContext)

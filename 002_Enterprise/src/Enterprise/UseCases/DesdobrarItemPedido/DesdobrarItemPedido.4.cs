@@ -3,10 +3,11 @@ using Enterprise.Models;
 using Enterprise.UseCases.DesdobrarItemPedido.Contratos;
 using Enterprise.UseCases.HistoricoPedido;
 using GalraRo.Core;
-using GalraRo.Core.Enterprise.UseCases;
 using Microsoft.EntityFrameworkCore;
 
 namespace Enterprise.UseCases.DesdobrarItemPedido;
+
+using LoteProduto = Enterprise.Models.LoteProduto;
 
 public partial class DesdobrarItemPedido 
 {

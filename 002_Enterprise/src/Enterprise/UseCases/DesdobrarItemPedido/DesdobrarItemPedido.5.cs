@@ -4,12 +4,9 @@ using System.Linq;
 using Enterprise.Models;
 using Microsoft.EntityFrameworkCore;
 using Enterprise.DB;
-using Enterprise.UseCases.CalcularCusto;
-using Enterprise.Repositories.EFCore;
 using Microsoft.AspNetCore.Mvc.RazorPages;
 using System.Linq.Expressions;
 using System.Data.SqlClient;
-using Enterprise.EnterpriseServices;
 
 namespace Enterprise.UseCases.DesdobrarItemPedido
 {

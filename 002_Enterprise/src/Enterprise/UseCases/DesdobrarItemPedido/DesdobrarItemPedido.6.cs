@@ -1,18 +1,13 @@
 using Enterprise.DB;
-using Enterprise.Gatilhos.Pedido;
-using Enterprise.Gerenciadores.Pedido;
 using Enterprise.Models;
 using Enterprise.Oids;
 using Enterprise.UseCases.DesdobrarItemPedido.Contratos;
 using Enterprise.UseCases.Parametro;
 using Enterprise.Utils;
-using Enterprise.Utils.Extensoes;
-using Enterprise.Utils.Objetos;
 using System;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Text.Json;
-using static Enterprise.UseCases.DesdobrarItemPedido.Contratos.NomesValidacoesErrosDesdobrarItemPedido;
 
 namespace Enterprise.UseCases.DesdobrarItemPedido
 {

@@ -6,7 +6,6 @@ using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
 using Enterprise.Logging;
 using Enterprise.Models;
-using Enterprise.UseCases.Agenda.PlanejadorFrota;
 using Enterprise.UseCases.Parametro;
 using Enterprise.Utils;
 using Enterprise.Validacoes;

@@ -1,4 +1,3 @@
-using Enterprise.Globals;
 using Enterprise.UseCases.ETL.Contratos;
 
 namespace Enterprise.UseCases.ETL;

@@ -11,10 +11,10 @@ using Enterprise.UseCases.Erros;
 using Enterprise.UseCases.Parametro;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
-using Enterprise.Utils.Extensions;
 
 namespace Enterprise.UseCases.ETL
 {
+    using Enterprise.Models; // aqui dentro: as entidades vêm antes dos namespaces Enterprise.UseCases.Pessoa, .Produto, .Filial...
     public class CadastrarContaAReceberETL
     {
         private const int TamanhoMaximoTextoItem = 254;
@@ -115,7 +115,7 @@ namespace Enterprise.UseCases.ETL
 
             var contaAReceber = new ContaAReceber
             {
-                Oid = new GerarOid().Executar<Item>(dbContext: dbContext),
+                Oid = new GerarOid().Executar<Item>(dbContext),
                 EscopoOid = 7,
                 CriadoPorOid = oidUsuario,
                 AtualizadoPorOid = oidUsuario,
@@ -206,7 +206,7 @@ namespace Enterprise.UseCases.ETL
                                                                                                                  on tipoDocumento.Oid equals descendencia.OidCategoriaInferior
                                                                                                                where tipoDocumento.Oid == tipoDocumentoOid
                                                                                                                   && !tipoDocumento.Excluido
-                                                                                                                  && descendencia.OidCategoriaSuperior == (int)Oid.TB_TipoDeDocumento.COMPORMISSO
+                                                                                                                  && descendencia.OidCategoriaSuperior == Oid.Categoria.TipoDocumento.COMPROMISSO
                                                                                                               select tipoDocumento.Oid).Any();
 
         private bool _ValidarLocalPortador(int localPortadorOid, EnterpriseDBContext dbContext)

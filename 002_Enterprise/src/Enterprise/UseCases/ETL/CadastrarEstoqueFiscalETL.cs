@@ -16,6 +16,7 @@ using System.Linq;
 
 namespace Enterprise.UseCases.ETL
 {
+    using Enterprise.Models; // aqui dentro: as entidades vêm antes dos namespaces Enterprise.UseCases.Pessoa, .Produto, .Filial...
     public class CadastrarEstoqueFiscalETL
     {
         public ResultadoOperacao<CadastrarEstoqueFiscalETLOutput> Executar(CadastrarEstoqueFiscalETLInput dados, EnterpriseDBContext dbContext, ITransactionContext transactionContext, bool dryRun = false)

@@ -6,17 +6,16 @@ using Enterprise.UseCases.ETL.Contratos;
 using Enterprise.DB;
 using Enterprise.Utils;
 using Enterprise.Oids;
-using Enterprise.UseCases.Unidade;
 using Enterprise.UseCases.Usuario;
 using Microsoft.Extensions.Primitives;
 using Enterprise.DB.TransactionContext;
 using Enterprise.UseCases.Erros;
-using Enterprise.Models.T1REST;
 using Microsoft.VisualBasic;
 using System.Collections.Immutable;
 
 namespace Enterprise.UseCases.ETL
 {
+    using Enterprise.Models; // aqui dentro: as entidades vêm antes dos namespaces Enterprise.UseCases.Pessoa, .Produto, .Filial...
     public class CadastrarProdutoETL
     {
         private const int QuantidadeOidsFixosProduto = 1;
@@ -80,109 +79,109 @@ namespace Enterprise.UseCases.ETL
         {
             return new PipelineValidacoes<CadastrarProdutoETLInput>(dados)
                 .Adicionar(dados => _ValidarListaOidsUnicos(dados),
-                    mensagemErro: "A ListaOids deve conter apenas OIDs únicos.")
+                    "A ListaOids deve conter apenas OIDs únicos.")
                 .Adicionar(dados => _ValidarQuantidadeListaOids(dados),
-                    mensagemErro: _ => $"Foram informados [{dados.ListaOids?.Count ?? 0}] OIDs em ListaOids, mas são necessários no mínimo [{_ObterQuantidadeOidsNecessarios(dados)}] para este payload.")
+                    _ => $"Foram informados [{dados.ListaOids?.Count ?? 0}] OIDs em ListaOids, mas são necessários no mínimo [{_ObterQuantidadeOidsNecessarios(dados)}] para este payload.")
                 .Adicionar(dados => !String.IsNullOrEmpty(dados.ClasseProduto),
-                    mensagemErro: "Classe do Produto é obrigatória.")
+                    "Classe do Produto é obrigatória.")
                 .Adicionar(dados => dados.OidFornecedor.GetValueOrDefault() > 7,
-                    mensagemErro: "Oid do Fornecedor é obrigatório.")
+                    "Oid do Fornecedor é obrigatório.")
                 .Adicionar(dados => !String.IsNullOrEmpty(dados.DescricaoCurta),
-                    mensagemErro: "Descrição Curta é obrigatória.")
+                    "Descrição Curta é obrigatória.")
                 .Adicionar(dados => !String.IsNullOrEmpty(dados.DescricaoLonga),
-                    mensagemErro: "Descrição Longa é obrigatória.")
+                    "Descrição Longa é obrigatória.")
                 .Adicionar(dados => !String.IsNullOrEmpty(dados.CodigoProdutoNoFabricante),
-                    mensagemErro: "Código do Produto no Fabricante é obrigatório.")
+                    "Código do Produto no Fabricante é obrigatório.")
                 .Adicionar(dados => !String.IsNullOrEmpty(dados.Modelo),
-                    mensagemErro: "Modelo é obrigatório.")
+                    "Modelo é obrigatório.")
                 .Adicionar(dados => !String.IsNullOrEmpty(dados.Unidade1),
-                    mensagemErro: "Unidade1 é obrigatória.")
+                    "Unidade1 é obrigatória.")
                 .Adicionar(dados => !String.IsNullOrEmpty(dados.CodigoMensagem),
-                    mensagemErro: "Código da Mensagem é obrigatório.")
+                    "Código da Mensagem é obrigatório.")
                 .Adicionar(dados => !String.IsNullOrEmpty(dados.CodigoClassificacaoFiscal),
-                    mensagemErro: "Código da Classificação Fiscal é obrigatória.")
+                    "Código da Classificação Fiscal é obrigatória.")
                 .Adicionar(dados => !String.IsNullOrEmpty(dados.Origem),
-                    mensagemErro: "Origem é obrigatória.")
+                    "Origem é obrigatória.")
                 .Adicionar(dados => !String.IsNullOrEmpty(dados.CodigoComprador),
-                    mensagemErro: "Código Comprador é obrigatório.")
+                    "Código Comprador é obrigatório.")
                 .Adicionar(dados => !String.IsNullOrEmpty(dados.TipoEntrega),
-                    mensagemErro: "Tipo de Entrega é obrigatória.")
+                    "Tipo de Entrega é obrigatória.")
                 .Adicionar(dados => dados.OidDisponibilidade.GetValueOrDefault() > 7,
-                    mensagemErro: "Oid Disponibilidade é obrigatório.")
+                    "Oid Disponibilidade é obrigatório.")
                 .Adicionar(dados => dados.PrecoVenda.GetValueOrDefault() > 0,
-                    mensagemErro: "Preço de Venda deve ser maior que 0.")
+                    "Preço de Venda deve ser maior que 0.")
                 .Adicionar(dados => dados.PesoUnitario.GetValueOrDefault() > 0,
-                    mensagemErro: "Peso Unitário deve ser maior que 0.")
+                    "Peso Unitário deve ser maior que 0.")
                 .Adicionar(dados => dados.PesoBruto.GetValueOrDefault() > 0,
-                    mensagemErro: "Peso Bruto deve ser maior que 0.")
+                    "Peso Bruto deve ser maior que 0.")
                 .Adicionar(dados => dados.TipoEtiqueta.GetValueOrDefault() > 0,
-                    mensagemErro: "Tipo de Etiqueta deve ser maior que 0.")
+                    "Tipo de Etiqueta deve ser maior que 0.")
                 .Adicionar(dados => dados.MargemLucro is null or <= 0 or <= 99.999M,
-                    mensagemErro: "Margem de Lucro deve ser menor que 99.999.")
+                    "Margem de Lucro deve ser menor que 99.999.")
                 .Adicionar(dados => dados.AliquotaPis is null or <= 0 or <= 999.99M,
-                    mensagemErro: "Aliquota do PIS deve ser menor que 999.99.")
+                    "Aliquota do PIS deve ser menor que 999.99.")
                 .Adicionar(dados => dados.AliquotaCofins is null or <= 0 or <= 999.99M,
-                    mensagemErro: "Aliquota do COFINS deve ser menor que 999.99.")
+                    "Aliquota do COFINS deve ser menor que 999.99.")
                 .Adicionar(dados => String.IsNullOrEmpty(dados.UnidadePreferencialCompra) || dados.UnidadePreferencialCompra == dados.Unidade1 || dados.UnidadePreferencialCompra == dados.Unidade2 || dados.UnidadePreferencialCompra == dados.Unidade3,
-                    mensagemErro: _ => $"A Unidade Preferêncial de Compra ({dados.UnidadePreferencialCompra}) deve ser igual a Unidade1 ou Unidade2 ou Unidade3.")
+                    _ => $"A Unidade Preferêncial de Compra ({dados.UnidadePreferencialCompra}) deve ser igual a Unidade1 ou Unidade2 ou Unidade3.")
                 .Adicionar(dados => String.IsNullOrEmpty(dados.Unidade2) || dados.FatorConversao.GetValueOrDefault() > 0,
-                    mensagemErro: "Fator de Conversão deve ser maior que 0 quando a Unidade2 é informada.")
+                    "Fator de Conversão deve ser maior que 0 quando a Unidade2 é informada.")
                 .Adicionar(dados => String.IsNullOrEmpty(dados.Unidade3) || dados.FatorConversao3.GetValueOrDefault() > 0,
-                    mensagemErro: "Fator de Conversão3 deve ser maior que 0 quando a Unidade3 é informada.")
+                    "Fator de Conversão3 deve ser maior que 0 quando a Unidade3 é informada.")
                 .Adicionar(dados => dados.OidFornecedor.GetValueOrDefault() <= 7 || _ValidarFornecedor(dados.OidFornecedor!.Value, dbContext),
-                    mensagemErro: _ => $"Fornecedor [{dados.OidFornecedor}] não encontrado.")
+                    _ => $"Fornecedor [{dados.OidFornecedor}] não encontrado.")
                 .Adicionar(dados => String.IsNullOrWhiteSpace(dados.CodigoMensagem) || _ValidarCodigoMensagem(dados.CodigoMensagem, dbContext),
-                    mensagemErro: _ => $"Código da Mensagem [{dados.CodigoMensagem}] não encontrado.")
+                    _ => $"Código da Mensagem [{dados.CodigoMensagem}] não encontrado.")
                 .Adicionar(dados => String.IsNullOrWhiteSpace(dados.CodigoClassificacaoFiscal) || _ObterClassificacaoFiscal((dados.CodigoClassificacaoFiscal, dbContext)) != null,
-                    mensagemErro: _ => $"Código da Classificação Fiscal [{dados.CodigoClassificacaoFiscal}] não encontrado.")
+                    _ => $"Código da Classificação Fiscal [{dados.CodigoClassificacaoFiscal}] não encontrado.")
                 .Adicionar(dados => String.IsNullOrWhiteSpace(dados.Origem) || _ValidarCodigoOrigemProduto(dados.Origem, dbContext),
-                    mensagemErro: _ => $"Origem [{dados.Origem}] não encontrado.")
+                    _ => $"Origem [{dados.Origem}] não encontrado.")
                 .Adicionar(dados => String.IsNullOrWhiteSpace(dados.CodigoCEST) || _ValidarCodigoCEST(dados.CodigoCEST, dbContext),
-                    mensagemErro: _ => $"Código CEST [{dados.CodigoCEST}] não encontrado.")
+                    _ => $"Código CEST [{dados.CodigoCEST}] não encontrado.")
                 .Adicionar(dados => String.IsNullOrWhiteSpace(dados.CodigoComprador) || _ValidarCodigoComprador(dados.CodigoComprador, dbContext),
-                    mensagemErro: _ => $"Código do Comprador [{dados.CodigoComprador}] não encontrado.")
+                    _ => $"Código do Comprador [{dados.CodigoComprador}] não encontrado.")
                 .Adicionar(dados => String.IsNullOrWhiteSpace(dados.CodigoFilialRetiradaPreferencial) || _ObterFilial((dados.CodigoFilialRetiradaPreferencial, dbContext)) != null,
-                    mensagemErro: _ => $"Código Filial Retirada Preferência [{dados.CodigoFilialRetiradaPreferencial}] não encontrado.")
+                    _ => $"Código Filial Retirada Preferência [{dados.CodigoFilialRetiradaPreferencial}] não encontrado.")
                 .Adicionar(dados => String.IsNullOrWhiteSpace(dados.CodigoFilialRetiraDefault) || _ObterFilial((dados.CodigoFilialRetiraDefault, dbContext)) != null,
-                    mensagemErro: _ => $"Código Filial Retirada Default [{dados.CodigoFilialRetiraDefault}] não encontrado.")
+                    _ => $"Código Filial Retirada Default [{dados.CodigoFilialRetiraDefault}] não encontrado.")
                 .Adicionar(dados => String.IsNullOrWhiteSpace(dados.TipoEntrega) || _ValidarTipoEntrega(dados.TipoEntrega),
-                    mensagemErro: _ => "O Tipo de Entrega deve possuir um ou mais valores desta lista: CA, EL, EO, FL, FO (caixa, expedição local, expedição outro local, futura local, futura outro local respectivamente), separados por vírgula.")
+                    _ => "O Tipo de Entrega deve possuir um ou mais valores desta lista: CA, EL, EO, FL, FO (caixa, expedição local, expedição outro local, futura local, futura outro local respectivamente), separados por vírgula.")
                 .Adicionar(dados => !dados.DigitarQuantidadeItensNoCaixa.HasValue || _ValidarDigitarQuantidadeItensNoCaixa(dados.DigitarQuantidadeItensNoCaixa.Value),
-                    mensagemErro: "Valor do campo 'DigitarQuantidadeItensNoCaixa' inválido. Valores aceitos (0, 1 ou 2).")
+                    "Valor do campo 'DigitarQuantidadeItensNoCaixa' inválido. Valores aceitos (0, 1 ou 2).")
                 .Adicionar(dados => String.IsNullOrWhiteSpace(dados.Status) || _ValidarStatus(dados.Status, dbContext),
-                    mensagemErro: _ => $"Status [{dados.Status}] Inválido.")
+                    _ => $"Status [{dados.Status}] Inválido.")
                 .Adicionar(dados => String.IsNullOrWhiteSpace(dados.Status2) || _ValidarStatus(dados.Status2, dbContext),
-                    mensagemErro: _ => $"Status2 [{dados.Status2}] Inválido.")
+                    _ => $"Status2 [{dados.Status2}] Inválido.")
                 .Adicionar(dados => String.IsNullOrWhiteSpace(dados.Status3) || _ValidarStatus(dados.Status3, dbContext),
-                    mensagemErro: _ => $"Status3 [{dados.Status3}] Inválido.")
+                    _ => $"Status3 [{dados.Status3}] Inválido.")
                 .Adicionar(dados => String.IsNullOrWhiteSpace(dados.Status4) || _ValidarStatus(dados.Status4, dbContext),
-                    mensagemErro: _ => $"Status4 [{dados.Status4}] Inválido.")
+                    _ => $"Status4 [{dados.Status4}] Inválido.")
                 .Adicionar(dados => String.IsNullOrWhiteSpace(dados.Status5) || _ValidarStatus(dados.Status5, dbContext),
-                    mensagemErro: _ => $"Status5 [{dados.Status5}] Inválido.")
+                    _ => $"Status5 [{dados.Status5}] Inválido.")
                 .Adicionar(dados => String.IsNullOrWhiteSpace(dados.ClasseProduto) || _ValidarClasseProduto(dados.ClasseProduto, dbContext),
-                    mensagemErro: _ => $"Classe do Produto [{dados.ClasseProduto}] Inválida.")
+                    _ => $"Classe do Produto [{dados.ClasseProduto}] Inválida.")
                 .Adicionar(dados => _ValidarObrigatoriedadeReferencia(oidUsuario, dbContext) ? !String.IsNullOrWhiteSpace(dados.Referencia) : true,
-                    mensagemErro: "O campo 'Referência' é obrigatório.")
+                    "O campo 'Referência' é obrigatório.")
                 .Adicionar(dados => String.IsNullOrWhiteSpace(dados.Referencia) || _ValidarReferenciaValida(dados, dbContext),
-                    mensagemErro: _ => $"Referência [{dados.Referencia}] já existe para outro produto.")
+                    _ => $"Referência [{dados.Referencia}] já existe para outro produto.")
                 .Adicionar(dados => dados.OidDisponibilidade == null || _ValidarOidDisponibilidade(dados.OidDisponibilidade.Value, dbContext),
-                    mensagemErro: _ => $"Oid Disponibilidade [{dados.OidDisponibilidade}] Inválido.")
+                    _ => $"Oid Disponibilidade [{dados.OidDisponibilidade}] Inválido.")
                 .Adicionar(dados => dados.BloqueiaCadastroECommerce.HasValue,
-                    mensagemErro: "Bloqueia Cadastro Ecommerce é obrigatório para inclusão de produtos.")
+                    "Bloqueia Cadastro Ecommerce é obrigatório para inclusão de produtos.")
                 .Adicionar(dados => String.IsNullOrEmpty(dados.Unidade1) || _ValidarUnidade(dados.Unidade1, dbContext),
-                    mensagemErro: _ => $"Unidade1 [{dados.Unidade1}] não encontrada.")
+                    _ => $"Unidade1 [{dados.Unidade1}] não encontrada.")
                 .Adicionar(dados => String.IsNullOrEmpty(dados.Unidade2) || _ValidarUnidade(dados.Unidade2, dbContext),
-                    mensagemErro: _ => $"Unidade2 [{dados.Unidade2}] não encontrada.")
+                    _ => $"Unidade2 [{dados.Unidade2}] não encontrada.")
                 .Adicionar(dados => String.IsNullOrEmpty(dados.Unidade3) || _ValidarUnidade(dados.Unidade3, dbContext),
-                    mensagemErro: _ => $"Unidade3 [{dados.Unidade3}] não encontrada.")
+                    _ => $"Unidade3 [{dados.Unidade3}] não encontrada.")
                 .Adicionar(dados => _ValidarUnidadesIguais(dados.Unidade1, dados.Unidade2, dados.Unidade3),
-                    mensagemErro: "As unidades informadas devem ser diferentes.")
+                    "As unidades informadas devem ser diferentes.")
                 .Adicionar(dados => string.IsNullOrEmpty(dados.Unidade2) ? dados.FatorConversao.GetValueOrDefault() == 0 : dados.FatorConversao!.Value > 0,
-                    mensagemErro: "O FatorConversao deve ser maior que zero, se houver Unidade2 informada ou zero caso a a Unidade2 não seja informada.")
+                    "O FatorConversao deve ser maior que zero, se houver Unidade2 informada ou zero caso a a Unidade2 não seja informada.")
                 .Adicionar(dados => string.IsNullOrEmpty(dados.Unidade3) ? dados.FatorConversao3.GetValueOrDefault() == 0 : dados.FatorConversao3!.Value > 0,
-                    mensagemErro: "O FatorConversao3 deve ser maior que zero, se houver Unidade3 informada ou zero caso a a Unidade3 não seja informada.")
+                    "O FatorConversao3 deve ser maior que zero, se houver Unidade3 informada ou zero caso a a Unidade3 não seja informada.")
                 .Adicionar(dados => _ValidarMetodoCalculoFrete(dados.MetodoCalculoFrete, oidUsuario, dbContext),
-                    mensagemErro: _ => "Valores do campo MetodoCalculoFrete inválidos.")
+                    _ => "Valores do campo MetodoCalculoFrete inválidos.")
                 .Executar();
         }
         private bool _ValidarListaOidsUnicos(CadastrarProdutoETLInput dados)

@@ -7,7 +7,6 @@ using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
 using Enterprise.Models;
 using Enterprise.Logging;
-using Enterprise.Logging.Erros;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
 using Enterprise.UseCases.Contratos;
@@ -23,7 +22,7 @@ namespace Enterprise.UseCases.Evento
     public class AdicionarEventoEmail
     {
         Log log = new Log("EventoEmail"); 
-        Func<(int OidEmpresa, EnterpriseDBContext dbContext), ResultadoOperacao<ObterParametroOutput>> _BuscarParametroTaxaEmail = new MemoizeOneArgument<(int, EnterpriseDBContext), ResultadoOperacao<ObterParametroOutput>>
+        Func<(int OidEmpresa, EnterpriseDBContext dbContext), ResultadoOperacao<ObterParametroOutput>> _BuscarParametroTaxaEmail = new MemoizeOneArgument<(int OidEmpresa, EnterpriseDBContext dbContext), ResultadoOperacao<ObterParametroOutput>>
             (input => { 
                 var parametroInput = 
                 new ObterParametroInput

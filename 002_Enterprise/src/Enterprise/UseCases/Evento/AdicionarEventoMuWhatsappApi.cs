@@ -57,7 +57,7 @@ namespace Enterprise.UseCases.Evento
 
             public string Mensagem { get; set; }
 
-            public List<Contratos.AnexoWhatsappInput> Anexos { get; set; }
+            public List<UseCases.Contratos.AnexoWhatsappInput> Anexos { get; set; }
             public string TipoMensagem { get; set; }
 			public int IdentificadorTipoMensagem { get; set; }
 

@@ -2,7 +2,6 @@ using Enterprise.DB;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
 using GalraRo.Core;
-using GalraRo.Log;
 
 namespace Enterprise.UseCases.EventoNFe;
 

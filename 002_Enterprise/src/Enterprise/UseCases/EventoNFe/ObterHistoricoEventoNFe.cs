@@ -26,7 +26,7 @@ namespace Enterprise.UseCases.EventoNFe
             public string DescricaoEvento { get; set; }
             public OperacaoEventoNFe? Operacao { get; set; }
             public string Historico { get; set; }
-            public DateTime DataHoraProcessamento { get; set; }
+            public DateTime? DataHoraProcessamento { get; set; }
             public string Usuario { get; set; }
             public int UsuarioOid { get; set; }
             public string CodigoStatus { get; set; }
@@ -79,11 +79,11 @@ namespace Enterprise.UseCases.EventoNFe
             var query = (from a in dbContext.HistoricosEventoNotaFiscalEletronica
                          join b in dbContext.Usuarios on a.UsuarioOid equals b.Oid
                          join e in dbContext.EventosNotaFiscalEletronica on
-                            a.HistoricoEvento.IdEventoNotaFiscalEletronica equals e.Id into eventos
+                            a.IdEventoNotaFiscalEletronica equals e.Id into eventos
                          from evento in eventos.DefaultIfEmpty()
                          join c in dbContext.Categorias on (int)evento.EventoOid equals c.Oid into categorias
                          from categoria in categorias.DefaultIfEmpty()
-                         where a.HistoricoEvento.NumeroOrdem == input.NumeroOrdem
+                         where a.NumeroOrdem == input.NumeroOrdem
                          select new { HistoricoEvento = a, Usuario = b, Evento = evento, Categoria = categoria });
 
             if (input.EventoId.HasValue)

@@ -25,8 +25,8 @@ namespace Enterprise.UseCases.EventoNFe
         static bool _ExecutarValidacoes(Input input, out ErroSistema erroSistema)
         {
             var resultadoValidacoes = new Validacoes.PipelineValidacoes<Input>(input)
-                 .Adicionar(predicate: p => p != null, "Dados de entrada inválidos.")
-                 .Adicionar(predicate: p => Enum.IsDefined(p.EventoOid), p => $"Campo \"{nameof(ObterDetalhesEventoNFe.Input.EventoOid)}\" com valor inválido.")
+                 .Adicionar(validacaoFn: p => p != null, "Dados de entrada inválidos.")
+                 .Adicionar(validacaoFn: p => Enum.IsDefined(p.EventoOid), p => $"Campo \"{nameof(ObterDetalhesEventoNFe.Input.EventoOid)}\" com valor inválido.")
             .Executar();
 
             if (!resultadoValidacoes.DadosValidos)

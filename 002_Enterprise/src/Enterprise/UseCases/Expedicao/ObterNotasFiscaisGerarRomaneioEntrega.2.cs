@@ -1,4 +1,3 @@
-using Enterprise.Interfaces;
 
 namespace Enterprise.UseCases.Expedicao
 {

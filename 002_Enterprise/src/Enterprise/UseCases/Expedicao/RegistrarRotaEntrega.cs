@@ -1,7 +1,6 @@
 using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
 using Enterprise.Models;
-using Enterprise.Models.Entidades;
 using Enterprise.UseCases.Erros;
 using Enterprise.UseCases.Mensageria;
 using Enterprise.Utils;

@@ -1,4 +1,3 @@
-using Enterprise.DB.Model;
 using System.ComponentModel.DataAnnotations;
 
 namespace Enterprise.UseCases.Filial

@@ -1,15 +1,10 @@
-using Enterprise.Db.ValueObjects;
 using Enterprise.Validacoes;
 using Enterprise.DB;
-using Enterprise.UseCases.Dtos;
 using Enterprise.UseCases.Erros;
 using Microsoft.Data.SqlClient;
 using Microsoft.EntityFrameworkCore;
 using Npgsql.PostgresTypes;
 using Enterprise.Utils;
-using Enterprise.UseCases.Fiscal.Contratos;
-using Enterprise.Db.ValueObjects.Fiscal.Interpretadores;
-using Enterprise.Db.Entities.Fiscal;
 using System.Collections.Generic;
 
 namespace Enterprise.UseCases.Fiscal

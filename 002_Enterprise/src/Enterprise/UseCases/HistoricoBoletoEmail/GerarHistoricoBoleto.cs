@@ -2,7 +2,6 @@ using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
 using Enterprise.Logging;
 using Enterprise.Models;
-using Enterprise.UseCases.Configuracoes;
 using Enterprise.UseCases.Erros;
 using Enterprise.Utils;
 using Enterprise.Validacoes;

@@ -1,7 +1,6 @@
 using Enterprise.DB;
 using Enterprise.Logging;
 using Enterprise.Models;
-using Enterprise.UseCases.Configuracoes;
 
 namespace Enterprise.UseCases.HistoricoPedido
 {

@@ -1,4 +1,3 @@
-using Enterprise.DB.Context;
 using Enterprise.Models;
 using Enterprise.UseCases.InterCompany.Contratos;
 using Enterprise.Utils;

@@ -13,6 +13,7 @@ using Enterprise.UseCases.Empresa;
 
 namespace Enterprise.UseCases.InterCompany
 {
+    using CaixaBancaria = Enterprise.Models.CaixaBancaria;
     public class ValidarConfiguracaoInterCompany
     {
         public ResultadoOperacao<bool> Executar(ConfiguracaoInterCompanyInput filtros, UsuarioLogado usuario, EnterpriseDBContext dbContext)
@@ -315,8 +316,8 @@ namespace Enterprise.UseCases.InterCompany
 
             var caixaBancaria = queryCaixaBancaria
                 .Where(cx => (cx.Tipo > 0) &&
-                             ((cx.Tipo == 1) ||
-                             (cx.Tipo == 2 && dbContext.CaixaBancaria.Count(xx => xx.EscopoOid == cx.Oid && xx.Oid > 7) == 0)))
+                             (((int)cx.Tipo == 1) ||
+                             ((int)cx.Tipo == 2 && dbContext.CaixaBancaria.Count(xx => xx.EscopoOid == cx.Oid && xx.Oid > 7) == 0)))
                 .Take(1)
                 .AsNoTracking()
                 .FirstOrDefault();

@@ -4,13 +4,13 @@ using Enterprise.Logging;
 using Enterprise.Models;
 using Enterprise.UseCases;
 using Enterprise.UseCases.Erros;
-using Enterprise.UseCases.LGPD.Contratos;
 using Enterprise.UseCases.Parametro;
 using Enterprise.UseCases.Seguranca;
 using Enterprise.Utils;
-using Enterprise.Utils.Parametros.NucleoComum;
+using static Enterprise.Utils.Parametros.NucleoComum;
 using Enterprise.Validacoes;
 using Microsoft.EntityFrameworkCore;
+using Enterprise.UseCases.LGPD.Contratos;
 
 namespace Enterprise.UseCases.LGPD
 {

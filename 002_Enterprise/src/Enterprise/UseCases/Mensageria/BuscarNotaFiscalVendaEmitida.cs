@@ -72,7 +72,7 @@ namespace Enterprise.UseCases.Mensageria
                             { "%mensagem", $"Nota {numOrd} não encontrada ou não atende aos critérios" }
                         })
                     },
-                    Status = nota != null ? StatusOperacao.Sucesso : StatusOperacao.Erro
+                    Status = nota != null ? StatusOperacao.SUCESSO : StatusOperacao.ERRO
                 };
 
             } catch(Exception ex)

@@ -28,7 +28,7 @@ public class VerificarLeiturasWhatsappMensageria
         {
             if (!string.IsNullOrWhiteSpace(request.Sessao))
             {
-                var respostaStatusMensagem = new ConsultarStatusMensagem()._(request.Sessao.Trim(), request.IdMensagemWhatsapp);
+                var respostaStatusMensagem = new ConsultarStatusMensagem().Execute(request.Sessao.Trim(), request.IdMensagemWhatsapp);
 
                 if (respostaStatusMensagem.Status == Status.OK && respostaStatusMensagem.Resultado != null)
                 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Enterprise.Validacoes;
 using Enterprise.UseCases.Erros;
-using Enterprise.UseCases.Erros.Models;
 using Microsoft.EntityFrameworkCore;
 using Enterprise.Models;
 using Enterprise.DB;

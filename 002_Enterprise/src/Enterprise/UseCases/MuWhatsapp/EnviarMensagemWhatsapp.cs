@@ -305,9 +305,9 @@ namespace Enterprise.UseCases.MuWhatsapp
                         string telefoneFormatado = Validadores.FormatarTelefoneWhatsappParaEnvio(telefone);
                         ResultadoOperacao<StatusNumeroInfo> consulta =
                             statusSessaoUsuario.StatusSessao == "CONFIGURADO" ?
-                                new ConsultarNumeroTelefone().Executar(sessao, telefoneFormatado) :
+                                new ConsultarNumeroTelefone().Execute(sessao, telefoneFormatado) :
                                 statusSessaoPadrao?.StatusSessao == "CONFIGURADO" ?
-                                    new ConsultarNumeroTelefone().Executar("SessaoPadrao", telefoneFormatado) :
+                                    new ConsultarNumeroTelefone().Execute("SessaoPadrao", telefoneFormatado) :
                                     new ResultadoOperacao<StatusNumeroInfo> { Status = StatusOperacao.SUCESSO, Resultado = new StatusNumeroInfo { canReceiveMessage = true, isBusiness = true, numberExists = true } }
                         ;
                         resultadoVerificacaoTelefones[telefone] = consulta?.Resultado;
@@ -432,7 +432,7 @@ namespace Enterprise.UseCases.MuWhatsapp
                 return ResultadoOperacao<EnviarMensagemWhatsappOutput>.Falha(sessaoPronta.Erro);
             }
 
-            ResultadoOperacao<List<EnviarWhatsappOutput>> resultadoMensagem = new EnviarWhatsapp().Executar(sessaoEnvio, dadosTratado, new TelemetriaWhatsappContexto
+            ResultadoOperacao<List<EnviarWhatsappOutput>> resultadoMensagem = new EnviarWhatsapp().Execute(sessaoEnvio, dadosTratado, new TelemetriaWhatsappContexto
             {
                 origem = "ENVIO_DIRETO",
                 documento = ObterDocumentoTelemetria(dadosTratado)
@@ -448,7 +448,7 @@ namespace Enterprise.UseCases.MuWhatsapp
                     ResultadoOperacao<bool> sessaoProntaReabertura = GarantirSessaoProntaParaEnvio(sessaoEnvio);
                     if (sessaoProntaReabertura.Status == StatusOperacao.SUCESSO)
                     {
-                        resultadoMensagem = new EnviarWhatsapp().Executar(sessaoEnvio, dadosTratado, new TelemetriaWhatsappContexto
+                        resultadoMensagem = new EnviarWhatsapp().Execute(sessaoEnvio, dadosTratado, new TelemetriaWhatsappContexto
                         {
                             origem = "ENVIO_DIRETO",
                             documento = ObterDocumentoTelemetria(dadosTratado)
@@ -475,7 +475,7 @@ namespace Enterprise.UseCases.MuWhatsapp
             List<RespostaEnvioImagemOutput> resultadoAnexoLista = new List<RespostaEnvioImagemOutput>();
             if (dados.Anexos != null && dados.Anexos.Count > 0)
             {
-                ResultadoOperacao<List<RespostaEnvioImagemOutput>> resultadoAnexo = new EnviarArquivo().Executar(sessaoEnvio, dadosTratado, new TelemetriaWhatsappContexto
+                ResultadoOperacao<List<RespostaEnvioImagemOutput>> resultadoAnexo = new EnviarArquivo().Execute(sessaoEnvio, dadosTratado, new TelemetriaWhatsappContexto
                 {
                     origem = "ENVIO_DIRETO",
                     documento = ObterDocumentoTelemetria(dadosTratado)
@@ -546,14 +546,14 @@ namespace Enterprise.UseCases.MuWhatsapp
                         };
 
                         // Envia a mensagem com o anexo
-                        ResultadoOperacao<List<EnviarWhatsappOutput>> _resultadoMensagemGerente = new EnviarWhatsapp().Executar(sessaoEnvio, _dadosGerente, new TelemetriaWhatsappContexto
+                        ResultadoOperacao<List<EnviarWhatsappOutput>> _resultadoMensagemGerente = new EnviarWhatsapp().Execute(sessaoEnvio, _dadosGerente, new TelemetriaWhatsappContexto
                         {
                             origem = "ENVIO_DIRETO_GERENTE",
                             documento = ObterDocumentoTelemetria(_dadosGerente)
                         });
 
                         // Envia os Anexos, caso haja
-                        ResultadoOperacao<List<RespostaEnvioImagemOutput>> _resultadoAnexoGerente = new EnviarArquivo().Executar(sessaoEnvio, _dadosGerente, new TelemetriaWhatsappContexto
+                        ResultadoOperacao<List<RespostaEnvioImagemOutput>> _resultadoAnexoGerente = new EnviarArquivo().Execute(sessaoEnvio, _dadosGerente, new TelemetriaWhatsappContexto
                         {
                             origem = "ENVIO_DIRETO_GERENTE",
                             documento = ObterDocumentoTelemetria(_dadosGerente)

@@ -1,7 +1,6 @@
 using Enterprise.DB;
 using Enterprise.Models;
 using Enterprise.UseCases.TPO;
-using Enterprise.UseCases.TPO.Validacoes;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,11 +1,6 @@
-using Enterprise.Contracts;
-using Enterprise.Dtos.Nexaas.NotaFiscalEletronica;
-using Enterprise.Model;
 using Enterprise.Utils;
-using Enterprise.Utils.Xml;
 using Microsoft.EntityFrameworkCore;
 using System.Dynamic;
-using static Enterprise.Model.Enumeradores;
 
 namespace Enterprise.UseCases.NotaFiscalEletronica
 {

@@ -1,11 +1,10 @@
-using Enterprise.Authentication;
 using Enterprise.DB;
 using Enterprise.Models;
 using Enterprise.UseCases.CRM;
 using Enterprise.UseCases.Parametro;
 using Enterprise.UseCases.TPO;
 using Enterprise.Utils;
-using Enterprise.Utils.Parametros.NucleoComercial;
+using static Enterprise.Utils.Parametros.NucleoComercial;
 using Enterprise.Web;
 using Microsoft.AspNetCore.Http;
 using Microsoft.VisualBasic;

@@ -2,7 +2,7 @@ using Enterprise.DB;
 using Enterprise.DB.Utils;
 using Enterprise.Models;
 using Enterprise.Utils;
-using Enterprise.Utils.Constantes;
+using static Enterprise.Utils.Constantes;
 using Microsoft.EntityFrameworkCore;
 using System.Collections.Generic;
 using System.Linq;

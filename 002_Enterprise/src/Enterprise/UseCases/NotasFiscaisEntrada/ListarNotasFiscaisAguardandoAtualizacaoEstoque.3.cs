@@ -2,16 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq.Expressions;
 using Enterprise.DB;
-using Enterprise.DB.NucleoComercial;
 using Enterprise.Utils;
 using Microsoft.EntityFrameworkCore;
-using Common.DB;
-using Common.Utils;
-using Enterprise.Utils.NFe;
 using Enterprise.UseCases.Parametro;
-using Enterprise.Utils.NucleoComercial;
-using static Enterprise.DB.Sistema.Controle;
-using static Enterprise.Utils.Fiscal.Enumeracao;
 
 namespace Enterprise.UseCases.NotasFiscaisEntrada
 {

@@ -2,8 +2,6 @@ using Enterprise.DB;
 using Enterprise.Models;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
-using Enterprise.UseCases.Configuracoes;
-using Enterprise.Enums;
 using System.Text.Json;
 using Microsoft.EntityFrameworkCore;
 

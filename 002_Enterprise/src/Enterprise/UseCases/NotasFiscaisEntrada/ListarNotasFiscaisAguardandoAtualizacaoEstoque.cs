@@ -41,8 +41,8 @@ namespace Enterprise.UseCases.NotasFiscaisEntrada
                     CodigoErro = "E000A",
                     Mensagem = new UseCases.Erros.ObterMensagemErro().Executar
                         (
-                            codigoMensagem: "E000A",
-                            dadosJson: new Dictionary<string, string>
+                            codigoErro: "E000A",
+                            parametros: new Dictionary<string, string>
                             {
                                 ["%mensagem"] = resultadoValidacao.Mensagem
                             }

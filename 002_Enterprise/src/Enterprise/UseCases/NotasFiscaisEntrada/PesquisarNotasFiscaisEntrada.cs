@@ -1,5 +1,4 @@
 using Enterprise.DB;
-using Enterprise.Enums;
 using Enterprise.Models;
 using Enterprise.UseCases.Erros;
 using Enterprise.Utils;

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.EntityFrameworkCore;
-using Enterprise.Enumeracoes;
-using Enterprise.Interfaces;
 using Enterprise.Logging;
 using Enterprise.Models;
 using Enterprise.UseCases.Erros;
@@ -15,6 +13,8 @@ using Enterprise.UseCases.Usuario;
 
 namespace Enterprise.UseCases.Obra
 {
+    using Enterprise.Models;
+
     public class BuscarVendaAcompanhamentoObra
     {
         public ResultadoOperacao<List<BuscarVendaAcompanhamentoObraOutput>> Executar(BuscarVendaAcompanhamentoObraInput filtros, EnterpriseDBContext dbContext)

@@ -5,15 +5,12 @@ using Enterprise.Utils;
 using Enterprise.DB.Utils;
 using Enterprise.Logging;
 using System.Linq.Expressions;
-using Enterprise.UseCases.LogOperacao;
 using Enterprise.Validacoes;
 using Enterprise.UseCases.Erros;
 using Microsoft.EntityFrameworkCore;
 using System.Text.Json.Serialization;
 using Enterprise.DB.TransactionContext;
 using Enterprise.UseCases.Parametro;
-using Enterprise.UseCases.CaixaRapido;
-using Enterprise.Database.Sqlserver;
 
 namespace Enterprise.UseCases.Oferta
 {

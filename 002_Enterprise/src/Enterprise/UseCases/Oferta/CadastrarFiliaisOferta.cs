@@ -5,7 +5,6 @@ using Enterprise.DB.Utils;
 using Enterprise.Logging;
 using Enterprise.Models;
 using Enterprise.UseCases.Erros;
-using Enterprise.UseCases.LogOperacao;
 using Enterprise.UseCases.Parametro;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
@@ -150,7 +149,7 @@ public class CadastrarFiliaisOferta : ICadastrarFiliaisOferta
                        new GravarLogOperacaoInput
                        {
                            Tipo = Operacao.ATUALIZACAO,
-                           Historico = $"Alteração [{nomeOfertaGravar}] - {promocao.Inicio:dd/MM/yyyy} {promocao.HorarioInicio} a {promocao.Termino:dd/MM/yyyy} {promocao.HorarioTermino} V:{ObterVersao.Executar()}",
+                           Historico = $"Alteração [{nomeOfertaGravar}] - {promocao.Inicio:dd/MM/yyyy} {promocao.HorarioInicio} a {promocao.Termino:dd/MM/yyyy} {promocao.HorarioTermino} V:{ObterVersao._()}",
                            HistoricoAlteracao = $"Inclusão das filiais [{string.Join(", ", dados.Filiais)}]",
                            Filial = dbContext.Filiais.Find(dados.OidFilialUsuario)?.CodigoFilial,
                            UsuarioOid = dados.OidUsuario,

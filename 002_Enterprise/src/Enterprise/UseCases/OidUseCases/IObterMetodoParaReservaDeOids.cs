@@ -19,5 +19,5 @@ public interface IObterMetodoParaReservaDeOids
         REUTILIZACAO
     }
 
-    ResultadoOperacao<Output> _(EnterpriseDBContext dbContext);
+    ResultadoOperacao<Output> Executar(EnterpriseDBContext dbContext);
 }

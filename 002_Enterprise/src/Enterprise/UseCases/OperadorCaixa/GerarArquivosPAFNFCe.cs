@@ -13,9 +13,11 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
-using static Enterprise.Utils.FormatarTexto;
+using Enterprise.Fox;
 namespace Enterprise.UseCases.OperadorCaixa
 {
+    using Enterprise.Models;
+
     public class GerarArquivosPAFNFCe
     {
 
@@ -77,7 +79,7 @@ namespace Enterprise.UseCases.OperadorCaixa
                     }
                     catch (Exception)
                     {
-                        return ResultadoOperacao<bool>.Sucesso(retorno: false);
+                        return ResultadoOperacao<bool>.Sucesso(false);
                     }
 
                 }
@@ -110,7 +112,7 @@ namespace Enterprise.UseCases.OperadorCaixa
                     }
                     catch (Exception)
                     {
-                        return ResultadoOperacao<bool>.Sucesso(retorno: false);
+                        return ResultadoOperacao<bool>.Sucesso(false);
                     }
 
                 }
@@ -143,7 +145,7 @@ namespace Enterprise.UseCases.OperadorCaixa
                     }
                     catch (Exception)
                     {
-                        return ResultadoOperacao<bool>.Sucesso(retorno: false);
+                        return ResultadoOperacao<bool>.Sucesso(false);
                     }
 
                 }
@@ -176,7 +178,7 @@ namespace Enterprise.UseCases.OperadorCaixa
                     }
                     catch (Exception)
                     {
-                        return ResultadoOperacao<bool>.Sucesso(retorno: false);
+                        return ResultadoOperacao<bool>.Sucesso(false);
                     }
 
                 }

@@ -6,6 +6,8 @@ using Enterprise.Utils;
 
 namespace Enterprise.UseCases.OrdemProducao;
 
+using Enterprise.Models;
+
 public class RegistrarTrocaFilialRetiradaDeItemComOrdemDeProducao
 {
     public ResultadoOperacao<Output?> _(Input input, EnterpriseDBContext dbContext, ITransactionContext transactionContext)

@@ -8,6 +8,8 @@ using OrdemProducaoEntity = Enterprise.Models.OrdemProducao;
 
 namespace Enterprise.UseCases.OrdemProducao;
 
+using Enterprise.Models;
+
 public class ReplicarDesdobramentoDoItemParaOrdemDeProducao
 {
     public ResultadoOperacao<Output> _(Input input, EnterpriseDBContext dbContext, ITransactionContext transactionContext)

@@ -7,7 +7,7 @@ using Enterprise.Logging;
 using Enterprise.UseCases.Erros;
 using Enterprise.UseCases.Filial;
 using Enterprise.Utils;
-using Enterprise.Utils.Parametros;
+using static Enterprise.Utils.Parametros;
 using Enterprise.Validacoes;
 
 namespace Enterprise.UseCases.Parametro

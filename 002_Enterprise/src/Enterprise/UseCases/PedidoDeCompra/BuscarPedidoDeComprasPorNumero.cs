@@ -18,14 +18,14 @@ namespace Enterprise.UseCases.PedidoDeCompra
             {
                 var resultadoDaBusca = _ObterNoBanco(numeroPedido, dbContext);
 
-                return resultadoDaBusca.Status == StatusOperacao.OK ? resultadoDaBusca : new ResultadoOperacao<PedidoDeCompraOutput>()
+                return resultadoDaBusca.Status == StatusOperacao.SUCESSO ? resultadoDaBusca : new ResultadoOperacao<PedidoDeCompraOutput>()
                 {
                     Resultado = default,
                     Status = StatusOperacao.ERRO,
                     Erro = new ErroSistema
                     {
-                        CodigoErro = nameof(ErrosCode.E000B),
-                        Mensagem = new ObterMensagemErro().Executar(nameof(ErrosCode.E000B), new Dictionary<string, string>
+                        CodigoErro = "E000B",
+                        Mensagem = new ObterMensagemErro().Executar("E000B", new Dictionary<string, string>
                         {
                             { "%mensagem", resultadoDaBusca.Erro.Mensagem }
                         })
@@ -57,7 +57,7 @@ namespace Enterprise.UseCases.PedidoDeCompra
                 }
             };
 
-            result.Status = pedidoDeCompra != null ? StatusOperacao.OK : StatusOperacao.NAO_ENCONTRADO;
+            result.Status = pedidoDeCompra != null ? StatusOperacao.SUCESSO : StatusOperacao.ERRO;
 
             return result;
         }

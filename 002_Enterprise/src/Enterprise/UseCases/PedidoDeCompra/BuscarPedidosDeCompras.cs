@@ -18,14 +18,14 @@ namespace Enterprise.UseCases.PedidoDeCompra
             {
                 var resultadoDaBusca = _ObterNoBanco(filtros, dbContext);
 
-                return resultadoDaBusca.Status == StatusOperacao.OK ? resultadoDaBusca : new ResultadoOperacao<PagedResult<PedidoDeCompraOutput>>()
+                return resultadoDaBusca.Status == StatusOperacao.SUCESSO ? resultadoDaBusca : new ResultadoOperacao<PagedResult<PedidoDeCompraOutput>>()
                 {
                     Resultado = default,
                     Status = StatusOperacao.ERRO,
                     Erro = new ErroSistema
                     {
-                        CodigoErro = nameof(ErrosCode.E000B),
-                        Mensagem = new ObterMensagemErro().Executar(nameof(ErrosCode.E000B), new Dictionary<string, string>
+                        CodigoErro = "E000B",
+                        Mensagem = new ObterMensagemErro().Executar("E000B", new Dictionary<string, string>
                         {
                             { "%mensagem", resultadoDaBusca.Erro.Mensagem }
                         })
@@ -102,7 +102,7 @@ namespace Enterprise.UseCases.PedidoDeCompra
                 }
             };
 
-            result.Status = temRetornoDaPesquisa ? StatusOperacao.OK : StatusOperacao.NAO_ENCONTRADO;
+            result.Status = temRetornoDaPesquisa ? StatusOperacao.SUCESSO : StatusOperacao.ERRO;
 
             return result;
         }

@@ -21,6 +21,10 @@ using System.Reflection;
 
 namespace Enterprise.UseCases.PedidoDeCompra
 {
+    using Endereco = Enterprise.Models.Endereco;
+    using Filial = Enterprise.Models.Filial;
+    using HistoricoPedidoCompra = Enterprise.Models.HistoricoPedidoCompra;
+    using Pessoa = Enterprise.Models.Pessoa;
     /// <summary>
     /// Classe de aplicação para cadastrar um pedido de compra,
     /// contêm todo o processo de validação e implementação do DB
@@ -561,7 +565,7 @@ namespace Enterprise.UseCases.PedidoDeCompra
             var historicoPedidoCompra = new HistoricoPedidoCompra()
             {
                 OidUsuario = oidUsuario ?? 7,
-                Historico = "Pedido criado via API Enterprise - Versão " + Utils.ObterVersao.Versao(),
+                Historico = "Pedido criado via API Enterprise - Versão " + Utils.ObterVersao._(),
                 NumeroPedido = pedidoFornecedor.NumeroPedido,
                 Data = new ObterDataHoraBD().Executar(dbContext),
                 CodigoFilial = pedidoFornecedor.CodigoFilial,
@@ -929,7 +933,7 @@ namespace Enterprise.UseCases.PedidoDeCompra
             };
 
             var uc = new Enterprise.UseCases.Parametro.ObterParametros();
-            var resultado = uc.Executar(obterParametroInput, dbContext, caching: true);
+            var resultado = uc.Executar(obterParametroInput, dbContext, usarCache: true);
 
             var obterParametroOutput = resultado.RBang();
 

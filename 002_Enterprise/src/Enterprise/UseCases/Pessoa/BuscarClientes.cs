@@ -1,11 +1,11 @@
 using Enterprise.DB;
 using Enterprise.Models;
 using Enterprise.Oids;
-using Enterprise.UseCases.Pessoa.Contratos;
 using Enterprise.UseCases.Pessoa.Conversores;
 using Enterprise.Utils;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 using Microsoft.EntityFrameworkCore;
+using Enterprise.UseCases.Pessoa.Contratos;
 
 namespace Enterprise.UseCases.Pessoa
 {

@@ -1,6 +1,5 @@
 using Enterprise.DB;
 using Enterprise.DB.Utils;
-using Enterprise.UseCases.Pessoa.Base;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
 using Microsoft.EntityFrameworkCore;

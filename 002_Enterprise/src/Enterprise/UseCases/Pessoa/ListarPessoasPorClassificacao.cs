@@ -1,5 +1,4 @@
 using Enterprise.DB;
-using Enterprise.UseCases.Pessoa.Base;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
 using GalraRo.Core;

@@ -8,10 +8,10 @@ using Enterprise.Utils;
 using Enterprise.Validacoes;
 using Enterprise.UseCases.Erros;
 using Enterprise.UseCases.Produto.Contratos;
-using Enterprise.UseCases.Produto.Conversores;
-using Enterprise.UseCases.Produto.Utils;
 using Enterprise.UseCases.Usuario;
 using Newtonsoft.Json;
+using Enterprise.UseCases.Produto.Utils;
+using Enterprise.UseCases.Produto.Conversores;
 
 namespace Enterprise.UseCases.Produto
 {

@@ -5,11 +5,11 @@ using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
 using Enterprise.Validacoes;
 using Enterprise.UseCases.Produto.Contratos;
-using Enterprise.UseCases.Produto.Utils;
 using Enterprise.UseCases.Parametro;
-using Enterprise.UseCases.Produto.Conversores;
 using Enterprise.UseCases.Usuario;
 using Enterprise.UseCases.Erros;
+using Enterprise.UseCases.Produto.Utils;
+using Enterprise.UseCases.Produto.Conversores;
 
 namespace Enterprise.UseCases.Produto
 {

@@ -135,7 +135,7 @@ namespace Enterprise.UseCases.Produto
                 return ordem <= 0 ? 1 : ordem + 1;
             };
 
-            var controleExclusividadeProduto = new Produto.Utils.ControleDeExclusividadeProduto();
+            var controleExclusividadeProduto = new Utils.ControleDeExclusividadeProduto();
 
             //PEGAR CONTROLE DE EXCLUSIVIDADE.
             controleExclusividadeProduto.GerarControleExclusividade(dados.CodigoProduto, dados.OidUsuario, dbContext, transactionContext);

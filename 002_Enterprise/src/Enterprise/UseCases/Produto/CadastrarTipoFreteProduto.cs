@@ -112,7 +112,7 @@ namespace Enterprise.UseCases.Produto
                                                   EnterpriseDBContext dbContext,
                                                   Enterprise.DB.TransactionContext.ITransactionContext transactionContext)
         {
-            var controleExclusividadeProduto = new Produto.Utils.ControleDeExclusividadeProduto();
+            var controleExclusividadeProduto = new Utils.ControleDeExclusividadeProduto();
 
             //PEGAR CONTROLE DE EXCLUSIVIDADE.
             controleExclusividadeProduto.GerarControleExclusividade(dados.CodigoProduto, dados.OidUsuario, dbContext, transactionContext);

@@ -6,6 +6,7 @@ using Enterprise.Utils;
 
 namespace Enterprise.UseCases.Produto
 {
+    using Categoria = Enterprise.Models.Categoria;
     public class ListarDisponibilidadesProduto
     {
         public ResultadoOperacao<List<Output>> Executar(string nomeDisponibilidadesProduto, bool removerNaoDisponivelParaVenda, EnterpriseDBContext dbContext)

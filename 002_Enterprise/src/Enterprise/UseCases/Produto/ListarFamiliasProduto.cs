@@ -6,6 +6,7 @@ using Enterprise.Utils;
 
 namespace Enterprise.UseCases.Produto
 {
+    using Categoria = Enterprise.Models.Categoria;
     public class ListarFamiliasProduto
     {
         public ResultadoOperacao<List<Output>> Executar(string nomeFamiliaProduto, EnterpriseDBContext dbContext)

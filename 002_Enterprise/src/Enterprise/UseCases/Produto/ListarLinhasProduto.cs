@@ -6,6 +6,7 @@ using Enterprise.Utils;
 
 namespace Enterprise.UseCases.Produto
 {
+    using Categoria = Enterprise.Models.Categoria;
     public class ListarLinhasProduto
     {
         public ResultadoOperacao<List<Output>> Executar(string nomeLinhaProduto, EnterpriseDBContext dbContext)

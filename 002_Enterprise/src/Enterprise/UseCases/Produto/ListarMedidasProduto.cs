@@ -6,6 +6,7 @@ using Enterprise.Utils;
 
 namespace Enterprise.UseCases.Produto
 {
+    using Categoria = Enterprise.Models.Categoria;
     public class ListarMedidasProduto
     {
         public ResultadoOperacao<List<Output>> Executar(string nomeMedidaProduto, EnterpriseDBContext dbContext)

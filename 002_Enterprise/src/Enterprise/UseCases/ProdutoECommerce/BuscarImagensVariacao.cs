@@ -1,11 +1,11 @@
 using Enterprise.DB;
 using Enterprise.Models;
-using Enterprise.UseCases.ProdutoECommerce.Conversores;
 using Enterprise.UseCases.Erros;
 using Enterprise.Utils;
 using System.Linq.Expressions;
 using Enterprise.Validacoes;
 using Enterprise.UseCases.ProdutoECommerce.Contratos;
+using Enterprise.UseCases.ProdutoECommerce.Conversores;
 
 namespace Enterprise.UseCases.ProdutoECommerce
 {

@@ -5,7 +5,7 @@ using Enterprise.Models;
 using Enterprise.Oids;
 using Enterprise.Utils;
 using Enterprise.UseCases.ProdutoECommerce.Contratos;
-using Enterprise.Utils.Parametros;
+using static Enterprise.Utils.Parametros;
 using Enterprise.UseCases.Erros;
 using Enterprise.Validacoes;
 using Enterprise.UseCases.Semente;
@@ -13,6 +13,7 @@ using Enterprise.UseCases.Parametro;
 
 namespace Enterprise.UseCases.ProdutoECommerce
 {
+    using Produto = Enterprise.Models.Produto;
     public class CadastrarAtualizarVariacao
     {
         public ResultadoOperacao<CadastrarAtualizarVariacaoOutput> Executar(int idProdutoECommerce, int idVariacao, CadastrarAtualizarVariacaoInput dados, EnterpriseDBContext dbContext, ITransactionContext transactionContext)

@@ -5,11 +5,11 @@ using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
 using Enterprise.Models;
 using Enterprise.Oids;
-using Enterprise.UseCases.ProdutoECommerce.Conversores;
 using Enterprise.UseCases.ProdutoECommerce.Contratos;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
 using Microsoft.EntityFrameworkCore;
+using Enterprise.UseCases.ProdutoECommerce.Conversores;
 
 namespace Enterprise.UseCases.ProdutoECommerce
 {

@@ -1,4 +1,3 @@
-using Enterprise.Contracts;
 using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
 using Enterprise.Models;

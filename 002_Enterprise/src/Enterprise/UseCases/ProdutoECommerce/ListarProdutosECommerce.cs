@@ -2,10 +2,10 @@ using Enterprise.DB;
 using Enterprise.DB.Utils;
 using Enterprise.Models;
 using Enterprise.UseCases.ProdutoECommerce.Contratos;
-using Enterprise.UseCases.ProdutoECommerce.Conversores;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
 using Microsoft.EntityFrameworkCore;
+using Enterprise.UseCases.ProdutoECommerce.Conversores;
 
 namespace Enterprise.UseCases.ProdutoECommerce
 {

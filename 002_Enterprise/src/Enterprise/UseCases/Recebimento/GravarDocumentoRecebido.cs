@@ -1,17 +1,17 @@
 using Enterprise.DB.TransactionContext;
 using Enterprise.Models;
 using Enterprise.Oids;
-using Enterprise.Oids.Oid;
+using static Enterprise.Oids.Oid;
 using Enterprise.UseCases.Parametro;
 using Enterprise.UseCases.Sistema;
-using Enterprise.UseCases.TipoDocumento.Utils;
 using Enterprise.UseCases.TPO;
 using Enterprise.UseCases.Usuario;
 using Enterprise.Utils;
-using Enterprise.Utils.Parametros.NucleoComercial;
+using static Enterprise.Utils.Parametros.NucleoComercial;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Enterprise.UseCases.TipoDocumento.Utils;
 
 namespace Enterprise.UseCases.Recebimento
 {

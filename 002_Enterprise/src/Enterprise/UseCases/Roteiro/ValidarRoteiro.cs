@@ -8,7 +8,7 @@ using Enterprise.Oids;
 using Enterprise.UseCases.Parametro;
 using Enterprise.UseCases.Usuario;
 using Enterprise.Utils;
-using Enterprise.Utils.Parametros.SistemaVendas;
+using static Enterprise.Utils.Parametros.SistemaVendas;
 using Enterprise.Validacoes;
 using Pipeline = Enterprise.Validacoes.PipelineValidacoes<Enterprise.UseCases.Roteiro.ValidarRoteiroInput>;
 
@@ -105,7 +105,7 @@ namespace Enterprise.UseCases.Roteiro
 				var resultado = new ResultadoOperacao<bool>
 				{
 					Resultado = resultadoValidacao.DadosValidos ? true : false,
-					Status = resultadoValidacao.DadosValidos ? StatusOperacao.Ok : StatusOperacao.ErroProcessamento,
+					Status = resultadoValidacao.DadosValidos ? StatusOperacao.SUCESSO : StatusOperacao.ErroProcessamento,
 					Erro = !resultadoValidacao.DadosValidos
 						? new()
 						{

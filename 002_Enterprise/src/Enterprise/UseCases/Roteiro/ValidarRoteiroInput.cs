@@ -2,6 +2,7 @@ using Enterprise.Models;
 
 namespace Enterprise.UseCases.Roteiro
 {
+    using Endereco = Enterprise.Models.Endereco;
     public record ValidarRoteiroInput
     {
         public string CodigoRoteiro { get; set; }

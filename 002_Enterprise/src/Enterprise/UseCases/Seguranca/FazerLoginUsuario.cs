@@ -9,7 +9,7 @@ using Enterprise.DB.TransactionContext;
 using Enterprise.Models;
 using Enterprise.UseCases.Seguranca.Common;
 using Enterprise.Validacoes;
-using Enterprise.Utils.Parametros.NucleoComum;
+using static Enterprise.Utils.Parametros.NucleoComum;
 using Microsoft.EntityFrameworkCore;
 using Enterprise.UseCases.Parametro;
 using Enterprise.UseCases.Erros;
@@ -335,7 +335,7 @@ public partial class FazerLoginUsuario : IFazerLoginUsuario
 
     #region MEMOIZE
 
-    private Func<(string, DB.EnterpriseDBContext), Usuario> _CarregarUsuario = new MemoizeOneArgument<(string, DB.EnterpriseDBContext), Models.Usuario>(input => input.Item2.Usuarios.Where(u => u.Nome == input.Item1).SingleOrDefault()).Memoize();
+    private Func<(string, DB.EnterpriseDBContext), Models.Usuario> _CarregarUsuario = new MemoizeOneArgument<(string, DB.EnterpriseDBContext), Models.Usuario>(input => input.Item2.Usuarios.Where(u => u.Nome == input.Item1).SingleOrDefault()).Memoize();
 
 
     private Func<(int, Enterprise.DB.EnterpriseDBContext), Models.Aplicativo> CarregarAplicativo = new MemoizeOneArgument<(int, Enterprise.DB.EnterpriseDBContext), Models.Aplicativo>(input => input.Item2.Aplicativos.Where(u => u.Oid == input.Item1 && input.Item1 > 7).SingleOrDefault()).Memoize();

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
-using Enterprise.Entity;
 using Microsoft.EntityFrameworkCore;
 using Enterprise.Validacoes;
 using GalraRo.Core;

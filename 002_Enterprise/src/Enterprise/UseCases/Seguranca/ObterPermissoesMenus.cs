@@ -1,5 +1,4 @@
 using Enterprise.DB;
-using Enterprise.Parser;
 using Enterprise.UseCases.Erros;
 using Enterprise.Utils;
 using Enterprise.Validacoes;

@@ -1,6 +1,5 @@
 using Enterprise.DB;
 using System;
-using Enterprise.TypesDTO.DTO;
 using System.Linq;
 using Enterprise.Utils;
 using Enterprise.UseCases.Erros;

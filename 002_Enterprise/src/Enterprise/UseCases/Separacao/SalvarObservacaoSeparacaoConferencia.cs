@@ -7,6 +7,7 @@ using System.Linq;
 
 namespace Enterprise.UseCases.Separacao
 {
+    using HistoricoPedido = Enterprise.Models.HistoricoPedido;
     /// <summary>
     /// Use case para salvar a observação da Separação e Conferência.
     /// </summary>

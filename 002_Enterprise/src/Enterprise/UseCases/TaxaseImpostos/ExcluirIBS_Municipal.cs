@@ -1,9 +1,8 @@
 using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
 using Enterprise.Models;
-using Enterprise.UseCases.LogOperacao;
 using Enterprise.Utils;
-using Enterprise.Utils.Constantes.LogOperacao;
+using static Enterprise.Utils.Constantes.LogOperacao;
 using Enterprise.Validacoes;
 using System;
 using System.Linq;
@@ -75,7 +74,7 @@ namespace Enterprise.UseCases.TaxaseImpostos
             Opcao = "Alíquotas - CBSIBS - Exclusão",
             Arquivo = "IBS_MUNICIPAL",
             UsuarioOid = oidUsuario,
-            Sistema = Sistema.ENTERPRISE_API
+            Sistema = Constantes.LogOperacao.Sistema.ENTERPRISE_API
         };
 
         private Func<int, EnterpriseDBContext, IBS_Municipal> _ObterRegistroIBS_Municipal = new Memoize<int, EnterpriseDBContext, IBS_Municipal>((impostoOID, dbContext) =>
@@ -86,6 +85,6 @@ namespace Enterprise.UseCases.TaxaseImpostos
 
             return registroBanco;
 
-        }).Executar();
+        }).Memoize();
     }
 }

@@ -3,7 +3,6 @@ using Enterprise.Validacoes;
 using Enterprise.Utils;
 using Enterprise.UseCases.Erros;
 using Enterprise.Models;
-using Enterprise.UseCases.UsuarioProjeto;
 
 namespace Enterprise.UseCases.TaxaseImpostos;
 

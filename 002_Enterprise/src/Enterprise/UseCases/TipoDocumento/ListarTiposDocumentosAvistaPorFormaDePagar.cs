@@ -1,5 +1,4 @@
 using Enterprise.DB;
-using Enterprise.Errors;
 using Enterprise.Models;
 using Enterprise.Oids;
 using Enterprise.UseCases.Erros;
@@ -58,7 +57,7 @@ public class ListarTiposDocumentosAvistaPorFormaDePagar
 
     public ResultadoValidacao<string> _ExecutarValidacoes(int formaDePagarOid, EnterpriseDBContext dbContext)
     {
-        return new PipelineValidacoes<string>(parametroFicticio: null)
+        return new PipelineValidacoes<string>(null)
             .Adicionar(prmentro => formaDePagarOid > 0,
                     mensagem: $"Oid FormaDePagar precisar ser maior que zero"
                     )

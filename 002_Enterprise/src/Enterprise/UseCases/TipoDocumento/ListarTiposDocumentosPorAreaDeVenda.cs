@@ -1,5 +1,4 @@
 using Enterprise.DB;
-using Enterprise.Errors;
 using Enterprise.Models;
 using Enterprise.Oids;
 using Enterprise.UseCases.Erros;
@@ -55,18 +54,18 @@ public class ListarTiposDocumentosPorAreaDeVenda
 	}
 	public ResultadoValidacao<string> _ExecutarValidacoes(ListarTiposDocumentosPorAreaDeVendaInput filtros, EnterpriseDBContext dbContext)
 	{
-		return new PipelineValidacoes<string>(parametroFicticio: null)
+		return new PipelineValidacoes<string>(null)
 			.Adicionar(prmentro => filtros.AreaDeVendasOid > 0,
 					mensagem: $"Oid Area de vendas precisar ser maior que zero"
 					)
 				.Adicionar(prmentro => _ObterAreaDeVendas((filtros.AreaDeVendasOid, dbContext)) != null,
-					mensagem: prmentro => $"Área de vendas [{filtros.AreaDeVendasOid}] não cadastrada."
+					mensagemFn: prmentro => $"Área de vendas [{filtros.AreaDeVendasOid}] não cadastrada."
 					)
 				.Adicionar(prmentro => filtros.FilialOid > 0,
 					mensagem: $"Oid Filial precisar ser maior que zero"
 					)
 				.Adicionar(prmentro => _ObterFilial(filtros.FilialOid, dbContext) != null,
-					mensagem: prmentro => $"Filial [{filtros.FilialOid}] não cadastrada."
+					mensagemFn: prmentro => $"Filial [{filtros.FilialOid}] não cadastrada."
 					)
 				.Executar();
 	}
@@ -161,11 +160,11 @@ public class ListarTiposDocumentosPorAreaDeVenda
                         ";
 	}
 
-	private Func<int, EnterpriseDBContext, Filial> _ObterFilial =
-		new Memoize<int, EnterpriseDBContext, Filial>(
+	private Func<int, EnterpriseDBContext, Models.Filial> _ObterFilial =
+		new Memoize<int, EnterpriseDBContext, Models.Filial>(
 			(FilialOid, dbContext) =>
 			{
-				var filial = dbContext.Filiais.Where(x => x.Oid == FilialOid).SingleOrDefault<Filial>();
+				var filial = dbContext.Filiais.Where(x => x.Oid == FilialOid).SingleOrDefault<Models.Filial>();
 				dbContext.DisposeEntity(filial);
 				return filial;
 			})._();

@@ -1,5 +1,4 @@
 using Enterprise.DB;
-using Enterprise.Errors;
 using Enterprise.Models;
 using Enterprise.UseCases.Erros;
 using Enterprise.UseCases.Parametro;

@@ -2,9 +2,9 @@
 using Enterprise.DB;
 using Enterprise.Models;
 using Enterprise.Oids;
-using Enterprise.UseCases.TipoDocumento.Utils;
 using Enterprise.Utils;
 using Microsoft.EntityFrameworkCore;
+using Enterprise.UseCases.TipoDocumento.Utils;
 
 namespace Enterprise.UseCases.TipoDocumento;
 

@@ -1,4 +1,5 @@
 #nullable enable
+using Enterprise.UseCases.TipoDocumento.Utils;
 namespace Enterprise.UseCases.TipoDocumento;
 
 public record ObterTiposDocumentosParaRecebimentoOutput

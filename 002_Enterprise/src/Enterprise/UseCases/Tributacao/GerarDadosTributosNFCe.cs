@@ -9,7 +9,6 @@ using Enterprise.UseCases.NotaFiscalEletronica;
 using Enterprise.UseCases.Parametro;
 using Enterprise.UseCases.TPO;
 using Enterprise.Utils;
-using Enterprise.Utils.FilterExpression;
 using Enterprise.Validacoes;
 using GalraRo.Core;
 using Microsoft.EntityFrameworkCore;

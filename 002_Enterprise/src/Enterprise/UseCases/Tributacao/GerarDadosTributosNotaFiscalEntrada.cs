@@ -20,7 +20,7 @@ public class GerarDadosTributosNotaFiscalEntrada : IGerarDadosTributosNotaFiscal
 {
     private readonly Func<int, EnterpriseDBContext, bool> _VerificarNotaExiste = new Memoize<int, EnterpriseDBContext, bool>(
         (int numOrd, EnterpriseDBContext dbContext) =>
-            ExecutarSQL.ObterColuna<int>("NUMORD", "NFENTRACAD", "NUMORD", numOrd, dbContext) > 0).Memoizar();
+            ExecutarSQL.ObterColuna<int>("NUMORD", "NFENTRACAD", "NUMORD", numOrd, dbContext) > 0).Memoize();
     private readonly Func<int, int, EnterpriseDBContext, bool> _VerificarItemNotaExiste
         = new Memoize<int, int, EnterpriseDBContext, bool>(
             (int numOrd, int nItem, EnterpriseDBContext dbContext) =>
@@ -32,7 +32,7 @@ public class GerarDadosTributosNotaFiscalEntrada : IGerarDadosTributosNotaFiscal
                 };
                 return ExecutarSQL.VerificarExisteRegistro(@"SELECT 1 FROM ITNFENTCAD WHERE NUMORD = @NUMORD AND ITEM = @ITEM", dbContext,
                     parametros);
-            }).Memoizar();
+            }).Memoize();
 
     private readonly Func<int, EnterpriseDBContext, DadosNota> _BuscarDadosDaNota =
         new Memoize<int, EnterpriseDBContext, DadosNota>((numeroOrdem, dbContext) =>
@@ -52,7 +52,7 @@ public class GerarDadosTributosNotaFiscalEntrada : IGerarDadosTributosNotaFiscal
                     DataEmissao = p.DataEmissao,
                     FinalidadeNFe = p.ComplementoNotaFiscalEntrada.FinalidadeNFe,
                     TipoNotaFiscalCredito = p.ComplementoNotaFiscalEntrada.TipoNotaFiscalCredito
-                }).FirstOrDefault()).Memoizar();
+                }).FirstOrDefault()).Memoize();
 
     private readonly Func<string, EnterpriseDBContext, ObterEnderecosPessoaOutput> _BuscarEnderecoFilial =
         new Memoize<string, EnterpriseDBContext, ObterEnderecosPessoaOutput>((filial, dbContext) =>
@@ -71,7 +71,7 @@ public class GerarDadosTributosNotaFiscalEntrada : IGerarDadosTributosNotaFiscal
     private readonly Func<int, EnterpriseDBContext, string> _BuscarChaveDeAcessoNotaDevolvida =
         (new Memoize<int, EnterpriseDBContext, string>(
             (numOrd, dbContext) => ExecutarSQL.ObterColuna<string>("CHAVEDEACESSONFE",
-                "COMPLEMENTONFSAIDA", "NUMORD", numOrd, dbContext))).Memoizar();
+                "COMPLEMENTONFSAIDA", "NUMORD", numOrd, dbContext))).Memoize();
 
     private readonly Func<string, EnterpriseDBContext, bool> _ObterParametroUtilizarUnidade3UnidadeComercialExportacao
         = (new Memoize<string, EnterpriseDBContext, bool>((codigoFilial, dbContext) =>
@@ -83,7 +83,7 @@ public class GerarDadosTributosNotaFiscalEntrada : IGerarDadosTributosNotaFiscal
             };
             var output = new ObterParametros().Executar(useCaseInput, dbContext).RBang();
             return (output.Valor?.ToUpper() ?? "") == "S";
-        }).Memoizar());
+        }).Memoize());
 
     public ResultadoOperacao<bool> Executar(GerarDadosTributosNotaFiscalEntradaInput input,
         EnterpriseDBContext dbContext, ISalvarDadosNotaTributos salvarDadosNotaTributos)

@@ -34,8 +34,8 @@ namespace Enterprise.UseCases.Tributacao
         private const int DECIMAIS_ALIQUOTAS = 4;
         private const int DECIMAIS_VALORES = 2;
 
-        private readonly Func<int, EnterpriseDBContext, NotaFiscalSaida> _ObterNotaFiscalSaida = new Memoize<int, EnterpriseDBContext, NotaFiscalSaida>((numeroOrdem, dbContext) => dbContext.NotasFiscaisSaidas.FirstOrDefault(x => x.NumeroOrdem == numeroOrdem)).Memoizar();
-        private readonly Func<int, EnterpriseDBContext, DadosNotaNfe> _ObterDadosNotaNFE = new Memoize<int, EnterpriseDBContext, DadosNotaNfe>((numeroOrdem, dbContext) => dbContext.DadosNotaNfe.FirstOrDefault(x => x.NumeroDeOrdem == numeroOrdem)).Memoizar();
+        private readonly Func<int, EnterpriseDBContext, NotaFiscalSaida> _ObterNotaFiscalSaida = new Memoize<int, EnterpriseDBContext, NotaFiscalSaida>((numeroOrdem, dbContext) => dbContext.NotasFiscaisSaidas.FirstOrDefault(x => x.NumeroOrdem == numeroOrdem)).Memoize();
+        private readonly Func<int, EnterpriseDBContext, DadosNotaNfe> _ObterDadosNotaNFE = new Memoize<int, EnterpriseDBContext, DadosNotaNfe>((numeroOrdem, dbContext) => dbContext.DadosNotaNfe.FirstOrDefault(x => x.NumeroDeOrdem == numeroOrdem)).Memoize();
         private readonly Func<int, EnterpriseDBContext, EnderecoParaTributos> _ObterDadosEnderecoParaTributacao = new Memoize<int, EnterpriseDBContext, EnderecoParaTributos>((numeroOrdem, dbContext) =>
             {
                 var enderecoEntrega = dbContext.DadosLocaisNFe.Where(x => x.NumeroDeOrdem == numeroOrdem).Select(p => new { p.TipoLocal, p.Uf, p.Municipio }).FirstOrDefault();
@@ -77,12 +77,12 @@ namespace Enterprise.UseCases.Tributacao
                         return dbContext.Cidades.Where(x => x.Nome == nomeCidade).Where(x => x.Provincia.Sigla == siglaEstado).Select(x => x.Oid).FirstOrDefault();
                     return default;
                 }
-            }).Memoizar();
+            })._();
 
         private readonly Func<int, EnterpriseDBContext, TipoEnteGovernamental> _ObterTipoEntidadeGovernamental = new Memoize<int, EnterpriseDBContext, TipoEnteGovernamental>((int oidCliente, EnterpriseDBContext dbContext) =>
         {
             return TipoEnteGovernamental.Nenhum;
-        }).Memoizar();
+        }).Memoize();
 
         private static readonly Func<int, EnterpriseDBContext, DadosComplementoNotaFiscalSaida> _ObterDadosComplementoNotaFiscalSaida = new Memoize<int, EnterpriseDBContext, DadosComplementoNotaFiscalSaida>((numeroOrdem, dbContext) => dbContext.ComplementosNotaFiscalSaida
         .Where(p => p.NumeroOrdem == numeroOrdem)
@@ -90,7 +90,7 @@ namespace Enterprise.UseCases.Tributacao
         {
             FinalidadeNFe = p.FinalidadeNFe,
             TipoNotaFiscalDebito = p.TipoNotaFiscalDebito
-        }).FirstOrDefault()).Memoizar();
+        }).FirstOrDefault()).Memoize();
 
         public ResultadoOperacao<GerarDadosTributosNotaFiscalSaidaOutput> Executar(
         GerarDadosTributosNotaFiscalSaidaInput input,

@@ -3,7 +3,6 @@ using Enterprise.Datasets.Lib;
 using Enterprise.DB.Utils;
 using System;
 using System.Linq;
-using Enterprise.Extensions;
 using Enterprise.Datasets;
 
 namespace Enterprise.DB
@@ -20,7 +19,7 @@ namespace Enterprise.DB
             get
             {
                 if (_ParametrosSql?.Count > 0)
-                    return Extensions.ExecutarSQLExtensions.MontarDeclaracaoParametros(_ParametrosSql);
+                    return ExecutarSQLExtensions.MontarDeclaracaoParametros(_ParametrosSql);
 
                 return "";
             }
@@ -196,40 +195,40 @@ namespace Enterprise.DB
         public List<T> BuscarDados<T>(EnterpriseDBContext dbContext, bool usarConexaoTransacao = false, bool aplicarTrimEmStrings = false)
             where T : class, new()
         {
-            var result = Enterprise.DB.Extensions.ExecutarSQL.ReadAsObject<T>(this.ToString(), dbContext, this._ParametrosSql, usarConexaoTransacao, aplicarTrimEmStrings);
+            var result = ExecutarSQL.ReadAsObject<T>(this.ToString(), dbContext, this._ParametrosSql, usarConexaoTransacao, aplicarTrimEmStrings);
             return result;
         }
 
         public List<dynamic> BuscarDadosDinamicos(EnterpriseDBContext dbContext, bool usarConexaoTransacao = false, bool aplicarTrimEmStrings = false)
         {
-            var result = Enterprise.DB.Extensions.ExecutarSQL.ReadAsDynamic(this.ToString(), dbContext, this._ParametrosSql, usarConexaoTransacao, aplicarTrimEmStrings);
+            var result = ExecutarSQL.ReadAsDynamic(this.ToString(), dbContext, this._ParametrosSql, usarConexaoTransacao, aplicarTrimEmStrings);
             return result;
         }
 
         public PagedResult<T> BuscarDadosPaginados<T>(int numeroPagina, int tamanhoPagina, EnterpriseDBContext dbContext, bool usarConexaoTransacao = false, bool aplicarTrimEmStrings = false)
             where T : class, new()
         {
-            var result = Enterprise.DB.Extensions.ExecutarSQL.RetornarPaginado<T>(this.ToString(), numeroPagina, tamanhoPagina, dbContext, this._ParametrosSql, usarConexaoTransacao, aplicarTrimEmStrings);
+            var result = ExecutarSQL.RetornarPaginado<T>(this.ToString(), numeroPagina, tamanhoPagina, dbContext, this._ParametrosSql, usarConexaoTransacao, aplicarTrimEmStrings);
             return result;
         }
 
         public void Executar(EnterpriseDBContext dbContext)
         {
-            Enterprise.DB.Extensions.ExecutarSQL.Executar(dbContext, this.ToString(), this._ParametrosSql);
+            ExecutarSQL.Executar(dbContext, this.ToString(), this._ParametrosSql);
         }
 
         public DataReaderMU BuscarDadosDataReaderMU(EnterpriseDBContext dbContext, bool usarConexaoTransacao = false)
         {
-            var result = Enterprise.DB.Extensions.ExecutarSQL.RetornarDataReaderMU(this.ToString(), dbContext, this._ParametrosSql, usarConexaoTransacao);
+            var result = ExecutarSQL.RetornarDataReaderMU(this.ToString(), dbContext, this._ParametrosSql, usarConexaoTransacao);
             return result;
         }
 
         public System.Data.Common.DbDataReader BuscarDadosDataReader(EnterpriseDBContext dbContext, bool usarConexaoTransacao = false)
         {
             if (usarConexaoTransacao)
-                return Enterprise.DB.Extensions.ExecutarSQL.RetornarDataReaderViaTransacao(this.ToString(), dbContext, this._ParametrosSql);
+                return ExecutarSQL.RetornarDataReaderViaTransacao(this.ToString(), dbContext, this._ParametrosSql);
 
-            return Enterprise.DB.Extensions.ExecutarSQL.RetornarDataReader(this.ToString(), dbContext, this._ParametrosSql);
+            return ExecutarSQL.RetornarDataReader(this.ToString(), dbContext, this._ParametrosSql);
         }
 
 

@@ -28,7 +28,7 @@ namespace Enterprise.Web.Controllers
             var task = new Task<IActionResult>(() =>
             {
                 var resultado = new ObterBairrosCadastrados().Executar(nomeBairro, dbContext);
-                if (resultado.Status != Status.Ok)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
                 return Ok(resultado.Resultado.Bairros);
             }); task.Start(); await task; return task.Result;
@@ -40,7 +40,7 @@ namespace Enterprise.Web.Controllers
             var task = new Task<IActionResult>(() =>
             {
                 var resultado = new CadastrarBairro().Executar(nomeBairro, usuario.OidUsuario.GetValueOrDefault(), dbContext, transactionContext);
-                if (resultado.Status != Status.Ok)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
                 return Ok(resultado.Resultado);
             }); task.Start(); await task; return task.Result;

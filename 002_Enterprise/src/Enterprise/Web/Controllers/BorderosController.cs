@@ -1,7 +1,6 @@
 using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
 using Enterprise.UseCases.Bordero;
-using Enterprise.UseCases.Bordero.Contratos;
 using Enterprise.UseCases.Seguranca;
 using Enterprise.Web.Controllers;
 using Microsoft.AspNetCore.Authorization;
@@ -25,7 +24,7 @@ namespace Enterprise.Web.Controllers
             var task = new Task<IActionResult>(() =>
             {
                 var resultado = new ListarBorderosAPagar(new AutorizacaoUsuarioServices(usuario)).ExecutarPaginado(filtros, this._dbContext);
-                if (resultado.Status != Status.Ok)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
                 return Ok(resultado.Resultado);
             }); task.Start(); await task; return task.Result;
@@ -38,7 +37,7 @@ namespace Enterprise.Web.Controllers
             var task = new Task<IActionResult>(() =>
             {
                 var resultado = new ListarBorderosAReceber(new AutorizacaoUsuarioServices(usuario)).ExecutarPaginado(filtros, this._dbContext);
-                if (resultado.Status != Status.Ok)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
                 return Ok(resultado.Resultado);
             }); task.Start(); await task; return task.Result;

@@ -1,7 +1,6 @@
 using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
 using Enterprise.UseCases.Bordero;
-using Enterprise.UseCases.Bordero.Contratos;
 using Enterprise.UseCases.CaixaBancaria;
 using Enterprise.UseCases.Seguranca;
 using Enterprise.Web.Controllers;
@@ -28,7 +27,7 @@ namespace Enterprise.Web.Controllers
         public IActionResult Listar([FromQuery] ListarCaixasBancariasInput filtros)
         {
             var resultado = new ListarCaixasBancarias().Executar(filtros, this._dbContext);
-            if (resultado.Status != Status.Ok)
+            if (resultado.Status != StatusOperacao.SUCESSO)
                 return BadRequest(resultado.Erro);
             return Ok(resultado.Resultado.CaixaBancaria);
         }
@@ -40,7 +39,7 @@ namespace Enterprise.Web.Controllers
             var task = new Task<IActionResult>(() =>
             {
                 var resultado = new ListarContasCorrentesECaixas(new AutorizacaoUsuarioServices(usuario)).ExecutarPaginado(filtros, this._dbContext);
-                if (resultado.Status != Status.Ok)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
                 return Ok(resultado.Resultado);
             }); task.Start(); await task; return task.Result;

@@ -37,7 +37,7 @@ namespace Enterprise.Web.Controllers
 
                 var resultado = new ListarCaracteristicasECommerce().Executar(inputCaracteristicas, dbContext);
 
-                if (resultado.Status != Status.Ok)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
                 return Ok(resultado.Resultado);
             }); task.Start(); await task; return task.Result;
@@ -52,7 +52,7 @@ namespace Enterprise.Web.Controllers
                 _log.Info($"Dados: {dados}");
 
                 var resultado = new CadastrarAtualizarCaracteristicaECommerce().Executar(0, dados, dbContext, transactionContext);
-                if (resultado.Status != Status.Ok)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
                 return Ok(resultado.Resultado.CaracteristicaECommerce);
             }); task.Start(); await task; return task.Result;
@@ -68,7 +68,7 @@ namespace Enterprise.Web.Controllers
                 _log.Info($"Dados: {dados}");
 
                 var resultado = new CadastrarAtualizarCaracteristicaECommerce().Executar(id, dados, dbContext, transactionContext);
-                if (resultado.Status != Status.Ok)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
                 return Ok(resultado.Resultado.CaracteristicaECommerce);
             }); task.Start(); await task; return task.Result;

@@ -57,7 +57,7 @@ namespace Enterprise.Web.Controllers
                 dados.UsuarioOid = usuario.OidUsuario;
                 var xdocCadastrarAtualizarDestinoImovel = new CadastrarAtualizarDestinoImovel();
                 var resultadoOperacao = xdocCadastrarAtualizarDestinoImovel.Executar(dados, dbContext, transactionContext);
-                if (resultadoOperacao.Status != EnumStatusRetornoOperacao.Ok)
+                if (resultadoOperacao.Status != StatusOperacao.SUCESSO)
                 {
                     return BadRequest(resultadoOperacao.Erro);
                 }
@@ -77,7 +77,7 @@ namespace Enterprise.Web.Controllers
             {
                 var listarContratos = new ListarDestinoImovel();
                 var resultadoOperacao = listarContratos.Executar(dados, dbContext);
-                if (resultadoOperacao.Status != EnumStatusRetornoOperacao.Ok)
+                if (resultadoOperacao.Status != StatusOperacao.SUCESSO)
                 {
                     return BadRequest(resultadoOperacao.Erro);
                 }
@@ -98,7 +98,7 @@ namespace Enterprise.Web.Controllers
             {
                 var xdocCadastrarAtualizarDestinoImovel = new CadastrarAtualizarDestinoImovel();
                 var resultadoOperacao = xdocCadastrarAtualizarDestinoImovel.Executar(dados with { Id = id }, dbContext, transactionContext);
-                if (resultadoOperacao.Status != EnumStatusRetornoOperacao.Ok)
+                if (resultadoOperacao.Status != StatusOperacao.SUCESSO)
                 {
                     return BadRequest(resultadoOperacao.Erro);
                 }
@@ -117,7 +117,7 @@ namespace Enterprise.Web.Controllers
             {
                 var xdocDeletarDestinoImovel = new DeletarDestinoImovel();
                 var resultadoOperacao = xdocDeletarDestinoImovel.Executar(id, dbContext, transactionContext);
-                if (resultadoOperacao.Status != EnumStatusRetornoOperacao.Ok)
+                if (resultadoOperacao.Status != StatusOperacao.SUCESSO)
                 {
                     return BadRequest(resultadoOperacao.Erro);
                 }
@@ -140,7 +140,7 @@ namespace Enterprise.Web.Controllers
                 Func<ObterEmpresaUsuarioLogadoOutput> obterEmpresaUsuarioLogado = new Utils.MemoizeNoArguments<ObterEmpresaUsuarioLogadoOutput>(() =>
                 {
                     var resultadoOperacao = new ObterEmpresaUsuarioLogado().Executar(usuario.OidUsuario, dbContext);
-                    if (resultadoOperacao.Status != EnumStatusRetornoOperacao.Ok)
+                    if (resultadoOperacao.Status != StatusOperacao.SUCESSO)
                     {
                         return new ObterEmpresaUsuarioLogadoOutput()
                         {
@@ -163,7 +163,7 @@ namespace Enterprise.Web.Controllers
                     Ativo = !destinoImovel.Inativo ? "Sim" : "Não"
                 });
 
-                if (resultadoOperacao.Status != EnumStatusRetornoOperacao.Ok)
+                if (resultadoOperacao.Status != StatusOperacao.SUCESSO)
                 {
                     return BadRequest(resultadoOperacao.Erro);
                 }
@@ -187,7 +187,7 @@ namespace Enterprise.Web.Controllers
                 Func<ObterEmpresaUsuarioLogadoOutput> obterEmpresaUsuarioLogado = new Utils.MemoizeNoArguments<ObterEmpresaUsuarioLogadoOutput>(() =>
                 {
                     var resultadoOperacao = new ObterEmpresaUsuarioLogado().Executar(usuario.OidUsuario, dbContext);
-                    if (resultadoOperacao.Status != EnumStatusRetornoOperacao.Ok)
+                    if (resultadoOperacao.Status != StatusOperacao.SUCESSO)
                     {
                         return new ObterEmpresaUsuarioLogadoOutput()
                         {
@@ -210,7 +210,7 @@ namespace Enterprise.Web.Controllers
                     Ativo = !destinoImovel.Inativo ? "Sim" : "Não"
                 });
 
-                if (resultadoOperacao.Status != EnumStatusRetornoOperacao.Ok)
+                if (resultadoOperacao.Status != StatusOperacao.SUCESSO)
                 {
                     return BadRequest(resultadoOperacao.Erro);
                 }

@@ -32,9 +32,9 @@ namespace Enterprise.Web.Controllers
                 var inputDocumentoDeOrigemPagarInput = new BuscarDocumentoDeOrigemPagarInput() { Oid = oid };
                 var resultado =
                     new BuscarDocumentoDeOrigemPagar().Executar(inputDocumentoDeOrigemPagarInput, null, null, usuarioLogado, _dbContext);
-                if (resultado.Status == EnumStatusRetornoOperacao.Ok && resultado.Resultado.DocumentoDeOrigemPagar.Count == 0)
+                if (resultado.Status == StatusOperacao.SUCESSO && resultado.Resultado.DocumentoDeOrigemPagar.Count == 0)
                 { return NotFound(); }
-                if (resultado.Status == EnumStatusRetornoOperacao.Ok && resultado.Resultado.DocumentoDeOrigemPagar.Count == 1)
+                if (resultado.Status == StatusOperacao.SUCESSO && resultado.Resultado.DocumentoDeOrigemPagar.Count == 1)
                 { return Ok(resultado.Resultado.DocumentoDeOrigemPagar[0]); }
                 return BadRequest(resultado.Erro);
             });
@@ -53,7 +53,7 @@ namespace Enterprise.Web.Controllers
             var task = new Task<IActionResult>(() =>
             {
                 var resultado = new BuscarListaDocumentosDoDocumentoDeOrigem().Executar(oid, ClassesMasterEn.ContaAPagar, usuarioLogado, _dbContext);
-                if (resultado.Status != EnumStatusRetornoOperacao.Ok) { return BadRequest(resultado.Erro); }
+                if (resultado.Status != StatusOperacao.SUCESSO) { return BadRequest(resultado.Erro); }
                 return Ok(resultado.Resultado);
             });
 
@@ -71,7 +71,7 @@ namespace Enterprise.Web.Controllers
             var task = new Task<IActionResult>(() =>
             {
                 var resultado = new BuscarDetalhesDeNotaDocumentosDoDocumentoDeOrigem().Executar(oid, ClassesMasterEn.DocumentoOrigemPagar, usuarioLogado, _dbContext);
-                if (resultado.Status != EnumStatusRetornoOperacao.Ok) { return BadRequest(resultado.Erro); }
+                if (resultado.Status != StatusOperacao.SUCESSO) { return BadRequest(resultado.Erro); }
                 return Ok(resultado.Resultado);
             });
 

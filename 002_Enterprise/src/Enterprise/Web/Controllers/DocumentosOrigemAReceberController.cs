@@ -31,9 +31,9 @@ namespace Enterprise.Web.Controllers
                 var inputDocumentoDeOrigemReceberInput = new BuscarDocumentoDeOrigemReceberInput() { Oid = oid };
                 var resultado =
                     new BuscarDocumentoDeOrigemReceber().Executar(inputDocumentoDeOrigemReceberInput, null, null, usuarioLogado, _dbContext);
-                if (resultado.Status == EnumStatusRetornoOperacao.Ok && resultado.Resultado.DocumentoDeOrigemReceber.Count == 0)
+                if (resultado.Status == StatusOperacao.SUCESSO && resultado.Resultado.DocumentoDeOrigemReceber.Count == 0)
                 { return NotFound(); }
-                if (resultado.Status == EnumStatusRetornoOperacao.Ok && resultado.Resultado.DocumentoDeOrigemReceber.Count == 1)
+                if (resultado.Status == StatusOperacao.SUCESSO && resultado.Resultado.DocumentoDeOrigemReceber.Count == 1)
                 { return Ok(resultado.Resultado.DocumentoDeOrigemReceber[0]); }
                 return BadRequest(resultado.Erro);
             });
@@ -52,7 +52,7 @@ namespace Enterprise.Web.Controllers
             var task = new Task<IActionResult>(() =>
             {
                 var resultado = new BuscarListaDocumentosDoDocumentoDeOrigem().Executar(oid, ClassesMasterEn.ContaAReceber, usuarioLogado, _dbContext);
-                if (resultado.Status != EnumStatusRetornoOperacao.Ok) { return BadRequest(resultado.Erro); }
+                if (resultado.Status != StatusOperacao.SUCESSO) { return BadRequest(resultado.Erro); }
                 return Ok(resultado.Resultado);
             });
 
@@ -70,7 +70,7 @@ namespace Enterprise.Web.Controllers
             var task = new Task<IActionResult>(() =>
             {
                 var resultado = new BuscarDetalhesDeNotaDocumentosDoDocumentoDeOrigem().Executar(oid, ClassesMasterEn.DocumentoOrigemAReceber, usuarioLogado, _dbContext);
-                if (resultado.Status != EnumStatusRetornoOperacao.Ok) { return BadRequest(resultado.Erro); }
+                if (resultado.Status != StatusOperacao.SUCESSO) { return BadRequest(resultado.Erro); }
                 return Ok(resultado.Resultado);
             });
 

@@ -1,21 +1,19 @@
 using Enterprise.DB;
+using Enterprise.Application.ContextoETL;
 using Enterprise.DB.TransactionContext;
 using Enterprise.UseCases;
-using Enterprise.UseCases.Cep;
 using Enterprise.UseCases.ETL;
 using Enterprise.UseCases.ETL.Contratos;
 using Enterprise.UseCases.Usuario;
 using Enterprise.Utils;
-using Enterprise.Web.Extensions;
-using Enterprise.Web.Models;
 using Enterprise.Web.Seguranca;
-using Enterprise.Web.Utils;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Storage;
 using Swashbuckle.AspNetCore.Annotations;
 using System.Collections.Immutable;
 using System.Reflection;
+using Enterprise.UseCases.Cep;
 
 namespace Enterprise.Web.Controllers;
 
@@ -338,7 +336,7 @@ public class ETLController : ControllerBase
 
             // Nova conexão dedicada isolada
             ResultadoOperacao<CadastrarPessoaETLOutput> resultado;
-            using (var newDbNoStrategy = _dbContext.ObterNovo(forTransaction: true))
+            using (var newDbNoStrategy = _dbContext.ObterNovo(enableRetryOnFailure: true))
             {
                 IExecutionStrategy strategy = newDbNoStrategy.Database.CreateExecutionStrategy();
 
@@ -347,7 +345,7 @@ public class ETLController : ControllerBase
                     resultado = strategy.Execute(() =>
                     {
                         // Instancia a conexão dentro da Strategy para garantir que a falha em nível de BD sobre retry na transação
-                        using var newDb = _dbContext.ObterNovo(forTransaction: true);
+                        using var newDb = _dbContext.ObterNovo(enableRetryOnFailure: true);
 
                         return new CadastrarPessoaETL().Executar(
                             dados!,

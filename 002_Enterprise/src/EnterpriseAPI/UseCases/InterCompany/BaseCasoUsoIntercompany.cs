@@ -2,6 +2,7 @@ using Enterprise.DB;
 using Enterprise.Models;
 using Enterprise.Utils;
 using Enterprise.Web;
+using Enterprise.Services;
 using Enterprise.UseCases.Usuario;
 using Enterprise.UseCases.Filial;
 using System;

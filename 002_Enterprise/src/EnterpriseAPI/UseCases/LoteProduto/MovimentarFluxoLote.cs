@@ -1,5 +1,4 @@
 using Enterprise.DB.TransactionContext;
-using Enterprise.Constantes;
 using Enterprise.DB;
 using Enterprise.DB.Utils;
 using Enterprise.Logging;
@@ -11,14 +10,12 @@ using Enterprise.UseCases.Parametro;
 using Enterprise.UseCases.Usuario;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
-using Enterprise.Validacoes.RegrasPadrao;
 using Microsoft.EntityFrameworkCore;
 using System.Globalization;
 
 namespace Enterprise.UseCases.LoteProduto;
 
 using LoteProduto = Enterprise.Models.LoteProduto;
-
 public class MovimentarFluxoLote
 {
     public ResultadoOperacao<LotesProdutoNotaEntradaOutput> Executar(int numeroOrdem, MovimentarFluxoLoteInput dados, int oidUsuario, EnterpriseDBContext dbContext, ITransactionContext transactionContext)

@@ -3,10 +3,7 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using Enterprise.Validacoes;
-using Enterprise.UseCases.Unidade;
 using Enterprise.Models;
-using Enterprise.UseCases.ClassificacaoFiscal;
-using Enterprise.UseCases.Mensagem;
 using Enterprise.UseCases.Parametro;
 using Enterprise.Utils;
 using Microsoft.EntityFrameworkCore;
@@ -124,7 +121,7 @@ namespace Enterprise.UseCases.Produto {
 
             return new PipelineValidacoes<CadastrarAtualizarProdutoInput>(dados)
                 .Adicionar(
-                	a => _ObterTipoOpercao.Invoke(codigoProduto) == Operacao.ATUALIZACAO ? new Produto.Utils.ControleDeExclusividadeProduto().VerificarControleExclusividade(codigoProduto, dbContext) : true, 
+                	a => _ObterTipoOpercao.Invoke(codigoProduto) == Operacao.ATUALIZACAO ? new Utils.ControleDeExclusividadeProduto().VerificarControleExclusividade(codigoProduto, dbContext) : true, 
                 	a => $"Produto [{codigoProduto}] está em uso.")
                 .Adicionar(
                 	a => _ObterTipoOpercao.Invoke(codigoProduto) != Operacao.ATUALIZACAO ? true : !dados.DataCadastro.HasValue, 

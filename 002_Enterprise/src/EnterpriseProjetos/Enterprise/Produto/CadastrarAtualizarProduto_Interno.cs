@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Enterprise.Models;
-using Enterprise.UseCases.ClassificacaoFiscal;
 using Enterprise.UseCases.Filial;
 using Enterprise.UseCases.Parametro;
 using Enterprise.Utils;
@@ -128,7 +127,7 @@ namespace Enterprise.UseCases.Produto {
 
             codigoProduto = _RetornarCodigoProduto(ultimoCodigo, dbContext);
 
-            var control = new Produto.Utils.ControleDeExclusividadeProduto();
+            var control = new Utils.ControleDeExclusividadeProduto();
 
             control.GerarControleExclusividade(
                 codigoProduto,
@@ -220,7 +219,7 @@ namespace Enterprise.UseCases.Produto {
 
         public Models.Produto _AtualizarProduto(string codigoProduto, int oidUsuario, CadastrarAtualizarProdutoInput dados, DB.EnterpriseDBContext dbContext, ITransactionContext transactionContext) {
 
-            var control = new Produto.Utils.ControleDeExclusividadeProduto();
+            var control = new Utils.ControleDeExclusividadeProduto();
 
             control.GerarControleExclusividade(codigoProduto, oidUsuario, dbContext, transactionContext);
 
@@ -463,7 +462,7 @@ namespace Enterprise.UseCases.Produto {
             ResultadoOperacao<string> erro = null;
             foreach (var key in dict.Keys) {
 
-                var obter = new Produto.Utils.ObterCodigoProdutoDisponivel();
+                var obter = new Utils.ObterCodigoProdutoDisponivel();
 
                 var resultado = obter._(key, dict[key].ToArray());
 

@@ -1,9 +1,8 @@
 using Enterprise.DB;
 using Enterprise.Models;
-using Enterprise.UseCases.Enums;
 using Enterprise.UseCases.Erros;
-using Enterprise.UseCases.LoteProduto.Conversores;
 using Enterprise.UseCases.LoteProduto.Contratos;
+using Enterprise.UseCases.LoteProduto.Conversores;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
 using Microsoft.EntityFrameworkCore;

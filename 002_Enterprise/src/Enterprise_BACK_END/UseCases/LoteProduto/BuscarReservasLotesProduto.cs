@@ -1,14 +1,14 @@
 using Enterprise.DB;
 using Enterprise.Models;
-using Enterprise.UseCases.Enums;
 using Enterprise.UseCases.Erros;
-using Enterprise.UseCases.LoteProduto.Conversores;
 using Enterprise.UseCases.LoteProduto.Contratos;
+using Enterprise.UseCases.LoteProduto.Conversores;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
 using Microsoft.EntityFrameworkCore;
 
 namespace Enterprise.UseCases.LoteProduto;
+using Pedido = Enterprise.Models.Pedido;
 
 public class BuscarReservasLotesProduto
 {

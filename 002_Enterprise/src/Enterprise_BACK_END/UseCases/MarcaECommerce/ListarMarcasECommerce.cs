@@ -1,6 +1,5 @@
 using Enterprise.DB;
 using Enterprise.Models;
-using Enterprise.UseCases.Enums;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
 

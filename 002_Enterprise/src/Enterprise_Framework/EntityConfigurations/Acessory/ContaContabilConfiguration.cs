@@ -95,7 +95,7 @@ public class ContaContabilConfiguration : IEntityTypeConfiguration<ContaContabil
 
         builder.Property(p => p.NaturezaSpedOid)
                .HasColumnName("RNATUREZASPED")
-               .HasDefaultValue(NaturezaContaContabilSped.N)
+               .HasDefaultValue(NaturezaContaContabilSped.Outras) // o enum não tem "N": Outras é a natureza genérica
                .HasConversion(
                 to => (int)to,
                 from => (NaturezaContaContabilSped)from

@@ -1,4 +1,3 @@
-using Enterprise.ProjetoWeb.Core;
 
 namespace Enterprise
 {

@@ -1,7 +1,7 @@
-using Enterprise.DB.Enums;
 using Enterprise.DB;
 using Enterprise.UseCases.AtivoFixo;
 using System.Text.Json.Serialization;
+using Enterprise.DB.Utils;
 
 namespace Enterprise.Fox.UseCases.AtivoFixo
 {

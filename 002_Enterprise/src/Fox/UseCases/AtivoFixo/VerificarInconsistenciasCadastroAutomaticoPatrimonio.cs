@@ -1,10 +1,10 @@
 using Enterprise.UseCases.AtivoFixo;
 using Enterprise.UseCases;
 using System.Text.Json.Serialization;
-using Enterprise.DB.Enums;
 using Enterprise.DB;
 using Microsoft.EntityFrameworkCore;
 using Enterprise.DB.TransactionContext;
+using Enterprise.DB.Utils;
 
 namespace Enterprise.Fox.UseCases.AtivoFixo
 {
@@ -36,7 +36,7 @@ namespace Enterprise.Fox.UseCases.AtivoFixo
                     var definirContaPlanoContaGerencial = new DefinirContaPlanoContaGerencial();
                     var definirContaCreditoCiap = new DefinirContaCreditoCiap();
                     var definirContaDebitoCiap = new DefinirContaDebitoCiap();
-                    var buscarInconsistenciasCiap = new BuscarInconsistenciasCiap();
+                    var buscarInconsistenciasCiap = new Enterprise.UseCases.AtivoFixo.BuscarInconsistenciasCiap();
 
                     var resultadoOperacao = caso.Executar(input, context, transactionContext, dataHoraBD, definirPlanoContaContabil, definirContaPlanoContaContabil, definirPlanoContaGerencial, definirContaPlanoContaGerencial, definirContaCreditoCiap, definirContaDebitoCiap, buscarInconsistenciasCiap);
 

@@ -1,8 +1,8 @@
-using Enterprise.DB.Enums;
 using Enterprise.DB;
 using Enterprise.Fox.UseCases;
 using Enterprise.UseCases.AtivoFixo;
 using System.Text.Json.Serialization;
+using Enterprise.DB.Utils;
 
 namespace Enterprise.Fox.UseCases.AtivoFixo
 {

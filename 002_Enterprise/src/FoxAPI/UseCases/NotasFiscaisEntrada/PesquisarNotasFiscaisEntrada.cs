@@ -1,5 +1,6 @@
 using Enterprise.DB;
 using Enterprise.UseCases.NotasFiscaisEntrada;
+using Enterprise.DB.Utils;
 
 namespace Enterprise.Fox.UseCases.NotasFiscaisEntrada;
 
@@ -33,7 +34,7 @@ public class PesquisarNotasFiscaisEntrada
                 Erro = resultadoUseCase.Erro
             };
 
-            if (resultadoUseCase.Status == Enterprise.UseCases.EnumStatusResultadoOperacao.Sucesso)
+            if (resultadoUseCase.Status == StatusOperacao.SUCESSO)
             {
                 resultado.Resultado = CursorFox.ConverterListaParaCursorFox(resultadoUseCase.Resultado.Itens.Select(p =>
                     new CursorNotaEntrada()

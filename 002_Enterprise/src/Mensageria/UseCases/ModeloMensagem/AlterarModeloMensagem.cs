@@ -1,6 +1,5 @@
 using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
-using Enterprise.Extensions;
 using Enterprise.Models;
 using Enterprise.UseCases.Erros;
 using Enterprise.Utils;
@@ -164,7 +163,7 @@ namespace Enterprise.UseCases.Mensageria.ModeloMensagem
             modelo.DataAtualizacao = dataHoraBD;
         }
 
-        private static EventoMensageria? _ObterEventoDoModelo(Models.ModeloMensagem modelo, EnterpriseDBContext dbContext)
+        private static Models.EventoMensageria? _ObterEventoDoModelo(Models.ModeloMensagem modelo, EnterpriseDBContext dbContext)
         {
             if (modelo == null)
                 return null;

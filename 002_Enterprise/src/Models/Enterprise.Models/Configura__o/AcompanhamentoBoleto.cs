@@ -1,5 +1,4 @@
 using Enterprise.DB;
-using Enterprise.DBQuery;
 using Enterprise.Web;
 using GalraRo.Core;
 

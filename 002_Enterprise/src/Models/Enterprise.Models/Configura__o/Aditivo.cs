@@ -1,5 +1,3 @@
-using Enterprise.Helpers;
-using Enterprise.Repositorios;
 
 namespace Enterprise.Models
 {

@@ -1,4 +1,3 @@
-using Enterprise.Helpers;
 
 namespace Enterprise.Models
 {

@@ -10,6 +10,6 @@ namespace Enterprise.Models
         public string Dominio { get; set; }
         public int? OidCliente { get; set; }
 
-        protected override void DefinirClasseOid() => ClasseOid = (int)EClasse.Aplicativo;
+        protected override void DefinirClasseOid() => ClasseOid = (int)ClassesMasterEn.Aplicativo;
     }
 }

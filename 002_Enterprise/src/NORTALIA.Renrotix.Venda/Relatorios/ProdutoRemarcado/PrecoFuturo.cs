@@ -7,9 +7,8 @@ using Enterprise.UseCases.CentralDeRelatorios.Filtros.Contratos.Inputs;
 using Microsoft.EntityFrameworkCore;
 using GalraRo.Core;
 using Enterprise.UseCases.Parametro;
-using Enterprise.Utils.Parametros;
+using static Enterprise.Utils.Parametros;
 using System.ComponentModel;
-using Enterprise.Datasets.Administrativo.Usuario;
 namespace Enterprise.Datasets.Venda.ProdutosRemarcados
 {
     [Relatorio("R002F")]

@@ -1,9 +1,5 @@
 using System.Collections.Concurrent;
 using System.Text.Json;
-using Enterprise.Dominio.Entides.NucleoAdministrativo;
-using Enterprise.Dominio.Entities.AcessoDados;
-using Enterprise.Dominio.Entities.Logistica;
-using Enterprise.Orm.MODELOESTRUTURA;
 using Microsoft.Extensions.Caching.Memory;
 using static Enterprise.Utils.Parametros;
 

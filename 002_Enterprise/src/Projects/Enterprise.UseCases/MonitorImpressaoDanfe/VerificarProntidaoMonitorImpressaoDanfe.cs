@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Enterprise.DB;
-using Enterprise.EnterpriseMVC;
 using Enterprise.Utils;
 
 namespace Enterprise.UseCases.MonitorImpressaoDanfe;

@@ -6,6 +6,7 @@ using Enterprise.Utils;
 using Enterprise.Validacoes;
 
 namespace Enterprise.UseCases.PedidoDeCompra;
+using HistoricoPedido = Enterprise.Models.HistoricoPedido;
 
 public class DesfazerEncomendaExpressa : IDesfazerEncomendaExpressa
 {

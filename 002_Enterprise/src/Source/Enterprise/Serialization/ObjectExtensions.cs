@@ -143,6 +143,17 @@ namespace GalraRo.Core
             return result;
         }
 
+        /// <summary>
+        /// Converte para decimal. Nulo vira 0.
+        /// </summary>
+        public static decimal ToDecimal(this object value)
+        {
+            if (value == null)
+                return 0;
+
+            return Convert.ToDecimal(value);
+        }
+
         public static float ToFloat(this object value)
         {
             return Convert.ToSingle(value);

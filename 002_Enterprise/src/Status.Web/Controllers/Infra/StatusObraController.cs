@@ -55,7 +55,7 @@ namespace Enterprise.Web.Controllers
 
 				var result = new CadastrarAtualizarStatusObra().Executar(dados, this.dbContext, this.transactionContext);
 
-				if (result.Status != Enums.RetornoStatus.Sucesso)
+				if (result.Status != StatusOperacao.SUCESSO)
 					return BadRequest(result.Erro);
 
 				return Ok(result.Resultado);
@@ -74,7 +74,7 @@ namespace Enterprise.Web.Controllers
 
 				var result = new CadastrarAtualizarStatusObra().Executar(dados with { Id = id }, this.dbContext, this.transactionContext);
 
-				if (result.Status != Enums.RetornoStatus.Sucesso)
+				if (result.Status != StatusOperacao.SUCESSO)
 					return BadRequest(result.Erro);
 
 				return Ok(result.Resultado);
@@ -91,7 +91,7 @@ namespace Enterprise.Web.Controllers
 			{
 				var result = new DeletarStatusObra().Executar(id, this.dbContext, this.transactionContext);
 
-				if (result.Status != Enums.RetornoStatus.Sucesso)
+				if (result.Status != StatusOperacao.SUCESSO)
 					return BadRequest(result.Erro);
 
 				return Ok(result.Resultado);
@@ -111,7 +111,7 @@ namespace Enterprise.Web.Controllers
 				var obterEmpresaUsuarioLogado = new MemoizeNoArguments<ObterEmpresaUsuarioLogadoOutput>(() =>
 				{
 					var resultadoEmpresaLogada = new ObterEmpresaUsuarioLogado().Executar(usuario.OidUsuario, dbContext);
-					if (resultadoEmpresaLogada.Status != Enums.RetornoStatus.Sucesso)
+					if (resultadoEmpresaLogada.Status != StatusOperacao.SUCESSO)
 					{
 						return new ObterEmpresaUsuarioLogadoOutput()
 						{
@@ -137,7 +137,7 @@ namespace Enterprise.Web.Controllers
 
 				});
 
-				if (resultadoRelatorio.Status != Enums.RetornoStatus.Sucesso)
+				if (resultadoRelatorio.Status != StatusOperacao.SUCESSO)
 					return BadRequest(resultadoRelatorio.Erro);
 
 				var mimeType = "application/msword";
@@ -160,7 +160,7 @@ namespace Enterprise.Web.Controllers
 				var obterEmpresaUsuarioLogado = new MemoizeNoArguments<ObterEmpresaUsuarioLogadoOutput>(() =>
 				{
 					var resultadoEmpresaLogada = new ObterEmpresaUsuarioLogado().Executar(usuario.OidUsuario, dbContext);
-					if (resultadoEmpresaLogada.Status != Enums.RetornoStatus.Sucesso)
+					if (resultadoEmpresaLogada.Status != StatusOperacao.SUCESSO)
 					{
 						return new ObterEmpresaUsuarioLogadoOutput()
 						{
@@ -186,7 +186,7 @@ namespace Enterprise.Web.Controllers
 
 				});
 
-				if (resultadoRelatorioPDF.Status != Enums.RetornoStatus.Sucesso)
+				if (resultadoRelatorioPDF.Status != StatusOperacao.SUCESSO)
 					return BadRequest(resultadoRelatorioPDF.Erro);
 
 				var mimeType = "application/pdf";

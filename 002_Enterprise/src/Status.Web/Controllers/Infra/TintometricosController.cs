@@ -52,7 +52,7 @@ namespace Enterprise.Web.Controllers
 
                 var result = sincronizarSuvinilAPI.Executar(null, this.dbContext, cancellationTokenSource.Token);
 
-                if (result.Status != Enums.RetornoStatus.Sucesso)
+                if (result.Status != StatusOperacao.SUCESSO)
                     return BadRequest(result.Erro);
 
                 return Ok(result.Resultado);

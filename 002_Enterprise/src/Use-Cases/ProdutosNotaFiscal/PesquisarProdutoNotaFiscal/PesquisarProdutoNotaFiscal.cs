@@ -33,7 +33,7 @@ namespace Enterprise.UseCases.EventoNFe
             var validacoes =
                 new PipelineValidacoes<Input>(input)
                     .Adicionar(p => p != null, "Dados de entrada inválidos.")
-                    .Adicionar(p => Enum.IsDefined(typeof(Models.TipoNota), p.TipoNotaFiscal),
+                    .Adicionar(p => Enum.IsDefined(typeof(TipoNota), p.TipoNotaFiscal),
                                p => "Campo \"TipoNotaFiscal\" com valor inválido.")
                     .Adicionar(p => !string.IsNullOrWhiteSpace(p.CodigoProduto),
                                p => "Campo \"CodigoProduto\" é obrigatório.")

@@ -3,7 +3,6 @@ using Enterprise.DB.TransactionContext;
 using Enterprise.Models;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
-using Enterprise.UseCases.ClasseBase;
 using Enterprise.UseCases.Erros;
 using Enterprise.UseCases.CentralDeRelatorios.Filtros.Contratos;
 using Enterprise.UseCases.CentralDeRelatorios.common;
@@ -50,9 +49,9 @@ public class SalvarFiltroRelatorio
         }
     }
 
-    public Usuario ObterUsuarioPorOid(int oid, EnterpriseDBContext dbContext)
+    public Models.Usuario ObterUsuarioPorOid(int oid, EnterpriseDBContext dbContext)
     {
-        Usuario usuario = dbContext.Usuarios.FirstOrDefault(x => x.Oid == oid);
+        Models.Usuario usuario = dbContext.Usuarios.FirstOrDefault(x => x.Oid == oid);
 
         return usuario;
     }

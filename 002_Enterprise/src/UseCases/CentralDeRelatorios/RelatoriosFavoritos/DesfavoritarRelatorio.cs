@@ -1,5 +1,6 @@
 using Enterprise.Utils;
 using Microsoft.EntityFrameworkCore;
+using Enterprise.UseCases.Erros;
 using static Enterprise.UseCases.Erros.ObterMensagemErro;
 using Enterprise.DB;
 using Enterprise.Validacoes;

@@ -2,6 +2,7 @@ using Enterprise.Models;
 using Enterprise.Utils;
 using Enterprise.DB;
 using Enterprise.Validacoes;
+using Enterprise.UseCases.Erros;
 using static Enterprise.UseCases.Erros.ObterMensagemErro;
 using Enterprise.UseCases.CentralDeRelatorios.common;
 using Enterprise.DB.TransactionContext;
@@ -48,7 +49,7 @@ public class FavoritarRelatorio
         return dbContext.RelatoriosFavoritos.Any(x => x.CodigoRelatorio == codigoRelatorio && x.OidUsuario == oidUsuario);
     }
 
-    public Usuario ObterUsuarioPorOid(int oid, EnterpriseDBContext dbContext)
+    public Models.Usuario ObterUsuarioPorOid(int oid, EnterpriseDBContext dbContext)
     {
         var usuario = dbContext.Usuarios.FirstOrDefault(x => x.Oid == oid);
         return usuario;

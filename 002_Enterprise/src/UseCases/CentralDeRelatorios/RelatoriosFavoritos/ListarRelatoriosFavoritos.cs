@@ -2,6 +2,7 @@ using Enterprise.Models;
 using Enterprise.Utils;
 using Enterprise.DB;
 using Enterprise.Validacoes;
+using Enterprise.UseCases.Erros;
 using static Enterprise.UseCases.Erros.ObterMensagemErro;
 using Enterprise.UseCases.CentralDeRelatorios.RelatoriosFavoritos.Contratos;
 using Enterprise.UseCases.CentralDeRelatorios.common;
@@ -38,7 +39,7 @@ public class ListarRelatoriosFavoritos
             return exception;
         }
     }
-    public Usuario ObterUsuarioPorOid(int oid, EnterpriseDBContext dbContext)
+    public Models.Usuario ObterUsuarioPorOid(int oid, EnterpriseDBContext dbContext)
     {
         var usuario = dbContext.Usuarios.FirstOrDefault(x => x.Oid == oid);
         return usuario;

@@ -4,7 +4,6 @@ using Enterprise.Models;
 using Enterprise.UseCases.Filial;
 using Enterprise.UseCases.Financeiro.Contratos;
 using Enterprise.UseCases.Parametro;
-using Enterprise.Utilitarios;
 using Enterprise.Utils;
 using Enterprise.Web;
 using Microsoft.Extensions.Caching.Memory;

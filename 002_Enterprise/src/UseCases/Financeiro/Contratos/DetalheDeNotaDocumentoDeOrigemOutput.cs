@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Enterprise.UseCases.Cadastros;
 using Newtonsoft.Json;
 
 namespace Enterprise.UseCases.Financeiro.Contratos;

@@ -1,7 +1,6 @@
 using Enterprise.DB;
 using Enterprise.Models;
 using Enterprise.UseCases.Calendario;
-using Enterprise.UseCases.Financeiro.Calculos;
 using Enterprise.UseCases.Seguranca;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
@@ -49,7 +48,7 @@ namespace Enterprise.UseCases.Financeiro.Pagar
         protected DateTime _dataAtual;
 
         private Func<int, EnterpriseDBContext, string> _ObterNome = new Memoize<int, EnterpriseDBContext, string>(
-            (oid, dbContext) => ExecutarSQL.ObterNome(oid, dbContext)).Apply();
+            (oid, dbContext) => ExecutarSQL.ObterNome(oid, dbContext))._();
 
         public ConsultarSaldosDeFornecedores(IAutorizacaoUsuarioServices autorizacaoUsuarioServices)
         {

@@ -2,7 +2,6 @@ using Enterprise.DB;
 using Enterprise.Datasets.Lib;
 using Enterprise.Models;
 using Enterprise.UseCases.Calendario;
-using Enterprise.UseCases.Calendario.Services;
 using Enterprise.UseCases.Seguranca;
 using Enterprise.Utils;
 using Enterprise.Validacoes;

@@ -1,10 +1,10 @@
 using Enterprise.DB;
 using Enterprise.DB.Utils;
 using Enterprise.UseCases.Erros;
-using Enterprise.UseCases.Pessoa.Contratos;
 using Enterprise.UseCases.Pessoa.Conversores;
 using Enterprise.Validacoes;
 using Microsoft.EntityFrameworkCore;
+using Enterprise.UseCases.Pessoa.Contratos;
 
 namespace Enterprise.UseCases.NotasFiscaisSaida;
 

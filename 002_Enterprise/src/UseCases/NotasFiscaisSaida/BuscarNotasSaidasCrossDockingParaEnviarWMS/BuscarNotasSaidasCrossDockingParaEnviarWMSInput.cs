@@ -1,4 +1,3 @@
-using Enterprise.Enumeradores;
 using System.Diagnostics.CodeAnalysis;
 
 namespace Enterprise.UseCases.NotasFiscaisSaida;

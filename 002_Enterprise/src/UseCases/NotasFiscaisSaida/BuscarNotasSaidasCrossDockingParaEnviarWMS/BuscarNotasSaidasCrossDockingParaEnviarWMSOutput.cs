@@ -1,5 +1,5 @@
-using Enterprise.UseCases.Pessoa.Contratos;
 using System.Diagnostics.CodeAnalysis;
+using Enterprise.UseCases.Pessoa.Contratos;
 
 namespace Enterprise.UseCases.NotasFiscaisSaida;
 

@@ -1,6 +1,6 @@
+using Enterprise.UseCases.Pessoa.Contratos;
 namespace Enterprise.UseCases.Pessoa;
 
-using Enterprise.UseCases.Pessoa.Contratos;
 
 public record CadastrarAtualizarPessoaOutput
 {

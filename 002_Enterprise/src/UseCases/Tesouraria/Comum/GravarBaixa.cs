@@ -4,7 +4,6 @@ using Enterprise.DB.TransactionContext;
 using Enterprise.Models;
 using Enterprise.Utils;
 using Enterprise.UseCases.Tesouraria.Contratos;
-using Common.Protocols;
 using Microsoft.EntityFrameworkCore;
 
 namespace Enterprise.UseCases.Tesouraria.Comum

@@ -1,4 +1,3 @@
-using Enterprise.Contratos;
 using Enterprise.UseCases.Erros;
 using Enterprise.UseCases.Tintometrico.Contratos;
 using Enterprise.Utils;

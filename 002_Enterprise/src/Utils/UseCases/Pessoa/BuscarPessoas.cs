@@ -1,12 +1,9 @@
 using Enterprise.DB;
-using Enterprise.Enums;
-using Enterprise.Samples.Caracteristicas;
 using Enterprise.Utils;
-using Enterprise.UseCases.Pessoa.Contratos;
 using Enterprise.UseCases.Pessoa.Conversores;
 using System.Text.Json;
 using Microsoft.EntityFrameworkCore;
-using ModelsPS = Enterprise.Models.PreferenciasDeSeguranca;
+using Enterprise.UseCases.Pessoa.Contratos;
 
 namespace Enterprise.UseCases.Pessoa
 {

@@ -7,6 +7,7 @@ using Enterprise.Datasets.Estoque.PosicaoFisicaEstoque;
 using Enterprise.Datasets.Estoque.PosicaoFisicaEstoque.PorData;
 using Enterprise.Datasets.Lib;
 using Enterprise.UseCases.CentralDeRelatorios;
+using Enterprise.UseCases.CentralDeRelatorios.Filtros;
 using Enterprise.UseCases.CentralDeRelatorios.Filtros.Contratos;
 using Enterprise.UseCases.CentralDeRelatorios.Filtros.Contratos.Inputs;
 using Enterprise.UseCases.CentralDeRelatorios.RelatoriosFavoritos;
@@ -48,7 +49,7 @@ namespace Enterprise.Web.Controllers
                     OidUsuario = usuarioLogado.OidUsuario ?? 0
                 }, dbContext);
 
-                if (resultado.Status != StatusOperacao.AOK) return BadRequest(resultado.Erro);
+                if (resultado.Status != StatusOperacao.SUCESSO) return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado);
             });
@@ -68,7 +69,7 @@ namespace Enterprise.Web.Controllers
             {
                 var operacao = new FavoritarRelatorio().Executar(codigoRelatorio, usuarioLogado.OidUsuario ?? 0, input.OidUsuario, dbContext, transactionContext);
 
-                if (operacao.Status != StatusOperacao.AOK) return BadRequest(operacao.Erro);
+                if (operacao.Status != StatusOperacao.SUCESSO) return BadRequest(operacao.Erro);
 
                 return Ok(operacao.Resultado);
             });
@@ -91,7 +92,7 @@ namespace Enterprise.Web.Controllers
             {
                 var operacao = new DesfavoritarRelatorio().Executar(idFavorito, codigoRelatorio, usuarioLogado.OidUsuario ?? 0, dbContext, transactionContext);
 
-                if (operacao.Status != StatusOperacao.AOK) return BadRequest(operacao.Erro);
+                if (operacao.Status != StatusOperacao.SUCESSO) return BadRequest(operacao.Erro);
 
                 return Ok(operacao.Resultado);
             });
@@ -114,14 +115,10 @@ namespace Enterprise.Web.Controllers
         {
             var task = new Task<IActionResult>(() =>
             {
-                var relatoriosFavoritos = new ListarRelatoriosFavoritos().Executar(new ListarRelatoriosFavoritosInput
-                {
-                    CodigoRelatorio = codigoRelatorio,
-                    OidUsuario = oidUsuario ?? usuarioLogado.OidUsuario ?? 0
-                }, dbContext);
+                var relatoriosFavoritos = new ListarRelatoriosFavoritos().Executar(codigoRelatorio, usuarioLogado.OidUsuario ?? 0, oidUsuario ?? usuarioLogado.OidUsuario ?? 0, dbContext);
 
 
-                if (relatoriosFavoritos.Status != StatusOperacao.AOK) return BadRequest(relatoriosFavoritos.Erro);
+                if (relatoriosFavoritos.Status != StatusOperacao.SUCESSO) return BadRequest(relatoriosFavoritos.Erro);
 
                 return Ok(relatoriosFavoritos.Resultado);
             });
@@ -140,7 +137,7 @@ namespace Enterprise.Web.Controllers
             {
                 var operacao = new ListarNomesRelatorios().Executar();
 
-                if (operacao.Status != StatusOperacao.AOK) return BadRequest(operacao.Erro);
+                if (operacao.Status != StatusOperacao.SUCESSO) return BadRequest(operacao.Erro);
 
                 return Ok(operacao.Resultado?.Relatorios);
             });
@@ -159,7 +156,7 @@ namespace Enterprise.Web.Controllers
             {
                 var operacao = new SalvarFiltroRelatorio().Executar(dados, codigoRelatorio, usuarioLogado.OidUsuario ?? 0, dbContext, transactionContext);
 
-                if (operacao.Status != StatusOperacao.AOK) return BadRequest(operacao.Erro);
+                if (operacao.Status != StatusOperacao.SUCESSO) return BadRequest(operacao.Erro);
 
                 return Ok(operacao.Resultado);
             });
@@ -178,7 +175,7 @@ namespace Enterprise.Web.Controllers
             {
                 var operacao = new ExcluirFiltroRelatorio().Executar(idFiltro, codigoRelatorio, usuarioLogado.OidUsuario ?? 0, dbContext, transactionContext);
 
-                if (operacao.Status != StatusOperacao.AOK) return BadRequest(operacao.Erro);
+                if (operacao.Status != StatusOperacao.SUCESSO) return BadRequest(operacao.Erro);
 
                 return Ok(operacao.Resultado);
             });
@@ -197,7 +194,7 @@ namespace Enterprise.Web.Controllers
             {
                 var operacao = new AlterarFiltroRelatorio().Executar(idFiltro, dados, codigoRelatorio, usuarioLogado.OidUsuario ?? 0, dbContext, transactionContext);
 
-                if (operacao.Status != StatusOperacao.AOK) return BadRequest(operacao.Erro);
+                if (operacao.Status != StatusOperacao.SUCESSO) return BadRequest(operacao.Erro);
 
                 return Ok(operacao.Resultado);
             });
@@ -214,11 +211,11 @@ namespace Enterprise.Web.Controllers
         {
             var task = new Task<IActionResult>(() =>
             {
-                var operacao = new ObterFiltroRelatorio().Executar(idFiltro, codigoRelatorio, dbContext);
+                var operacao = new ListarFiltrosRelatorio().Executar(idFiltro, codigoRelatorio, usuarioLogado.OidUsuario ?? 0, usuarioLogado.OidUsuario ?? 0, dbContext);
 
-                if (operacao.Status != StatusOperacao.AOK) return BadRequest(operacao.Erro);
+                if (operacao.Status != StatusOperacao.SUCESSO) return BadRequest(operacao.Erro);
 
-                return Ok(operacao.Resultado);
+                return Ok(operacao.Resultado?.FirstOrDefault());
             });
             
             task.Start();
@@ -233,9 +230,9 @@ namespace Enterprise.Web.Controllers
         {
             var task = new Task<IActionResult>(() =>
             {
-                var operacao = new ListarFiltroRelatorio().Executar(codigoRelatorio, oidUsuario ?? usuarioLogado.OidUsuario ?? 0, dbContext);
+                var operacao = new ListarFiltrosRelatorio().Executar(null, codigoRelatorio, oidUsuario ?? usuarioLogado.OidUsuario ?? 0, usuarioLogado.OidUsuario ?? 0, dbContext);
 
-                if (operacao.Status != StatusOperacao.AOK) return BadRequest(operacao.Erro);
+                if (operacao.Status != StatusOperacao.SUCESSO) return BadRequest(operacao.Erro);
 
                 return Ok(operacao.Resultado);
             });
@@ -254,7 +251,7 @@ namespace Enterprise.Web.Controllers
             {
                 var operacao = new ObterOpcoesFiltrosRelatorio().Executar(codigoRelatorio, dbContext);
 
-                if (operacao.Status != StatusOperacao.AOK) return BadRequest(operacao.Erro);
+                if (operacao.Status != StatusOperacao.SUCESSO) return BadRequest(operacao.Erro);
 
                 return Ok(operacao.Resultado);
             });
@@ -274,7 +271,7 @@ namespace Enterprise.Web.Controllers
             {
                 var operacao = new ListarOpcoesOrdenacaoRelatorio().Executar(codigoRelatorio, dbContext);
 
-                if (operacao.Status != StatusOperacao.AOK) return BadRequest(operacao.Erro);
+                if (operacao.Status != StatusOperacao.SUCESSO) return BadRequest(operacao.Erro);
 
                 return Ok(operacao.Resultado);
             });
@@ -293,7 +290,7 @@ namespace Enterprise.Web.Controllers
             {
                 var operacao = new ExecutarScriptShell().Executar("/executar-limpeza-relatorios.sh", usuarioLogado.OidUsuario ?? 0, new List<int>(){1, 10});
 
-                if (operacao.Status != StatusOperacao.AOK) return BadRequest(operacao.Erro);
+                if (operacao.Status != StatusOperacao.SUCESSO) return BadRequest(operacao.Erro);
 
                 return Ok(operacao.Resultado);
             });
@@ -324,9 +321,9 @@ namespace Enterprise.Web.Controllers
 
                 var output = new DanfeSimplificadoDataSet(dbContext, numeroOrdem, filialOid, numeroCasasDecimaisQuantidade, arquivoLogotipoBytes)
                             .Carregar()
-                            .PipeResultado(r =>  new GerarRelatorioJasper<DanfeSimplificadoDataSet>().Executar(new GerarRelatorioJasper<DanfeSimplificadoDataSet>.Input { Dataset = r.Resultado, Ambiente = Ambiente.CONTAINER_LINUX }));
+                            .PipeResultado(r =>  new GerarRelatorioJasper<DanfeSimplificadoDataSet>()._(new GerarRelatorioJasper<DanfeSimplificadoDataSet>.Input { Dataset = r.Resultado, Ambiente = Ambiente.CONTAINER_LINUX }));
 
-                if (output.Status == StatusOperacao.AOK)
+                if (output.Status == StatusOperacao.SUCESSO)
                 {
                     Response.Headers.Add("Content-Type", "text/plain"); // this should indicate guid string to the client
                     Response.Headers.Add("Cache-Control", "no-cache");
@@ -350,13 +347,13 @@ namespace Enterprise.Web.Controllers
             var task = new Task<IActionResult>(() =>
             {
 
-                var outputObterDados = new ObterDadosImutaveisRelatorio().Executar(new ObterDadosImutaveisRelatorio.Input { OidUsuario = usuarioLogado.OidUsuario ?? 0 }, dbContext);
+                var outputObterDados = new ObterDadosImutaveisRelatorio()._(new ObterDadosImutaveisRelatorio.Input { OidUsuario = usuarioLogado.OidUsuario ?? 0 }, dbContext);
 
                 var output = outputObterDados
                             .PipeResultado(r =>  new PosicaoFisicaEstoquePorDataModeloUmDataSet(dbContext, filtros, r.Resultado, PosicaoFisicaEstoqueDataSet.TipoDeRelatorio.PorData).Carregar())
-                            .PipeResultado(r => new GerarRelatorioJasper<PosicaoFisicaEstoquePorDataModeloUmDataSet>().Executar(new GerarRelatorioJasper<PosicaoFisicaEstoquePorDataModeloUmDataSet>.Input { Dataset = r.Resultado, Ambiente = Ambiente.CONTAINER_LINUX}));
+                            .PipeResultado(r => new GerarRelatorioJasper<PosicaoFisicaEstoquePorDataModeloUmDataSet>()._(new GerarRelatorioJasper<PosicaoFisicaEstoquePorDataModeloUmDataSet>.Input { Dataset = r.Resultado, Ambiente = Ambiente.CONTAINER_LINUX}));
 
-                if (output.Status == StatusOperacao.AOK)
+                if (output.Status == StatusOperacao.SUCESSO)
                 {
                     return Ok(output.Resultado);
                 }
@@ -377,13 +374,13 @@ namespace Enterprise.Web.Controllers
             var task = new Task<IActionResult>(() =>
             {
 
-                var outputObterDados = new ObterDadosImutaveisRelatorio().Executar(new ObterDadosImutaveisRelatorio.Input { OidUsuario = usuarioLogado.OidUsuario ?? 0 }, dbContext);
+                var outputObterDados = new ObterDadosImutaveisRelatorio()._(new ObterDadosImutaveisRelatorio.Input { OidUsuario = usuarioLogado.OidUsuario ?? 0 }, dbContext);
 
                 var output = outputObterDados
                             .PipeResultado(r =>  new RegistroDeInventarioDataSet(dbContext, filtros, r.Resultado).Carregar())
-                            .PipeResultado(r => new GerarRelatorioJasper<RegistroDeInventarioDataSet>().Executar(new GerarRelatorioJasper<RegistroDeInventarioDataSet>.Input { Dataset = r.Resultado, Ambiente = Ambiente.CONTAINER_LINUX}));
+                            .PipeResultado(r => new GerarRelatorioJasper<RegistroDeInventarioDataSet>()._(new GerarRelatorioJasper<RegistroDeInventarioDataSet>.Input { Dataset = r.Resultado, Ambiente = Ambiente.CONTAINER_LINUX}));
 
-                if (output.Status == StatusOperacao.AOK)
+                if (output.Status == StatusOperacao.SUCESSO)
                 {
                     return Ok(output.Resultado);
                 }
@@ -404,13 +401,13 @@ namespace Enterprise.Web.Controllers
             var task = new Task<IActionResult>(() =>
             {
 
-                var outputObterDados = new ObterDadosImutaveisRelatorio().Executar(new ObterDadosImutaveisRelatorio.Input { OidUsuario = usuarioLogado.OidUsuario ?? 0 }, dbContext);
+                var outputObterDados = new ObterDadosImutaveisRelatorio()._(new ObterDadosImutaveisRelatorio.Input { OidUsuario = usuarioLogado.OidUsuario ?? 0 }, dbContext);
 
                 var output = outputObterDados
                             .PipeResultado(r =>  new CustoMedioDataSet(dbContext, filtros, r.Resultado).Carregar())
-                            .PipeResultado(r => new GerarRelatorioJasper<CustoMedioDataSet>().Executar(new GerarRelatorioJasper<CustoMedioDataSet>.Input { Dataset = r.Resultado, Ambiente = Ambiente.CONTAINER_LINUX}));
+                            .PipeResultado(r => new GerarRelatorioJasper<CustoMedioDataSet>()._(new GerarRelatorioJasper<CustoMedioDataSet>.Input { Dataset = r.Resultado, Ambiente = Ambiente.CONTAINER_LINUX}));
 
-                if (output.Status == StatusOperacao.AOK)
+                if (output.Status == StatusOperacao.SUCESSO)
                 {
                     return Ok(output.Resultado);
                 }

@@ -4,6 +4,7 @@ using System.Linq;
 using Enterprise.DB;
 using Enterprise.UseCases;
 using Enterprise.UseCases.MontagemMoveis;
+using Enterprise.DB.Utils;
 
 namespace Enterprise.Fox.UseCases.MontagemMoveis
 {
@@ -63,7 +64,7 @@ namespace Enterprise.Fox.UseCases.MontagemMoveis
                     Erro = output.Erro
                 };
 
-                if (output.Status == StatusOperacao.Ok)
+                if (output.Status == StatusOperacao.SUCESSO)
                 {
                     result.Resultado = CursorFox.ConverterListaParaCursorFox(
                         output.Resultado.Montagens.Select(p =>

@@ -5,6 +5,7 @@ using Enterprise.DB;
 using Enterprise.UseCases;
 using Enterprise.UseCases.MontagemMoveis;
 using Enterprise.UseCases.Usuario;
+using Enterprise.DB.Utils;
 
 namespace Enterprise.Fox.UseCases.MontagemMoveis
 {
@@ -68,7 +69,7 @@ namespace Enterprise.Fox.UseCases.MontagemMoveis
                     Erro = output.Erro
                 };
 
-                if (output.Status == StatusOperacao.Ok)
+                if (output.Status == StatusOperacao.SUCESSO)
                 {
                     result.Resultado = CursorFox.ConverterListaParaCursorFox(
                         output.Resultado.Montagens.Select(p =>

@@ -7,29 +7,21 @@ using System;
 // na próxima compilação.
 // </auto-generated>
 
-using Enterprise.Client.Http;
 
-using Enterprise.Controls;
 
 using Enterprise.DB;
 
 using Enterprise.DB.TransactionContext;
 
-using Enterprise.Dto;
 
-using Enterprise.Log;
 
 using Enterprise.Models;
 
-using Enterprise.Reports;
 
-using Enterprise.Server;
 
-using Enterprise.Utils.Json;
 
 using Enterprise.Utils;
 
-using Enterprise.ObterDataHoraBD;
 
 using Enterprise.UseCases.Erros;
 

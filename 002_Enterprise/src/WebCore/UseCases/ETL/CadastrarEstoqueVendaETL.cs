@@ -1,14 +1,9 @@
 using System.Collections.Immutable;
-using Enterprise.Configuracoes.Constantes;
-using Enterprise.DTOs.DTOs.Condicoes;
-using Enterprise.Etl.Abstracoes;
-using Enterprise.Etl.Contratos;
 using Enterprise.Models;
-using Enterprise.Servicos.Abstracoes;
-using Enterprise.Servicos.Classes;
 using Enterprise.UseCases.ETL.Contratos;
 
 namespace Enterprise.UseCases.ETL;
+using Enterprise.Models; // aqui dentro: as entidades vêm antes dos namespaces Enterprise.UseCases.Pessoa, .Produto, .Filial...
 
 public record CadastrarEstoqueVendaETLOutput
 {

@@ -39,7 +39,7 @@ public class EncerrarSessaoWhatsapp
 
             var resultadoOperacao = new EndPoints.FecharSessao().Executar(sessionName);
 
-            if (resultadoOperacao.Status == StatusOperacao.Sucesso && resultadoOperacao.Resultado != null)
+            if (resultadoOperacao.Status == StatusOperacao.SUCESSO && resultadoOperacao.Resultado != null)
             {
                 // Log apenas encerramento manual.
                 if (resultadoOperacao.Resultado.status)

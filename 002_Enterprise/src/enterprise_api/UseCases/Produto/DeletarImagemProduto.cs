@@ -1,4 +1,3 @@
-using Enterprise.BancoDados.Operations;
 using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
 using Enterprise.Models;
@@ -59,7 +58,7 @@ namespace Enterprise.UseCases.Produto
             var rnValidacoes = new Validacoes.PipelineValidacoes<DeletarImagemProdutoInput>(dados)
                 .Adicionar(x => validarExistenciaProduto != null && validarExistenciaProduto.Status == StatusOperacao.SUCESSO && validarExistenciaProduto.Resultado,
                     "Produto não encontrado para o codigo (" + dados.CodigoProduto + ") informado.")
-                .Adicionar(x => new Produto.Utils.ControleDeExclusividadeProduto().VerificarControleExclusividade(dados.CodigoProduto, dbContext),
+                .Adicionar(x => new Utils.ControleDeExclusividadeProduto().VerificarControleExclusividade(dados.CodigoProduto, dbContext),
                     x => "Produto [" + dados.CodigoProduto + "] está em uso.")
                 .Adicionar(x => _ObterImagem((dados.CodigoProduto, dados.Id, dbContext)) != null,
                     x => $"Imagem de Id [{dados.Id}] não encontrada para o produto [{dados.CodigoProduto}].")
@@ -69,7 +68,7 @@ namespace Enterprise.UseCases.Produto
 
         public ResultadoOperacao<GenericDeletarOutput> _ContinuarAposValidacoes(DeletarImagemProdutoInput dados, EnterpriseDBContext dbContext, ITransactionContext transactionContext)
         {
-            var controleDeExclusao = new Produto.Utils.ControleDeExclusividadeProduto();
+            var controleDeExclusao = new Utils.ControleDeExclusividadeProduto();
             controleDeExclusao.GerarControleExclusividade(dados.CodigoProduto, dados.OidUsuario, dbContext, transactionContext);
 
             var imagem = _ObterImagem((dados.CodigoProduto, dados.Id, dbContext));

@@ -182,7 +182,7 @@ namespace Enterprise.UseCases.MonitorImpressaoDanfe
                                                                       },
                                                                   dbContext);
 
-            if (resultado.Status != EnumStatusOperacao.Sucesso)
+            if (resultado.Status != EnumStatusOperacao.SUCESSO)
             {
                 return ResultadoOperacao<Output>.Falha(resultado.Erro);
             }
@@ -222,7 +222,7 @@ namespace Enterprise.UseCases.MonitorImpressaoDanfe
         {
             var carregamento = dataset.Carregar();
 
-            if (carregamento.Status != EnumStatusOperacao.Sucesso)
+            if (carregamento.Status != EnumStatusOperacao.SUCESSO)
             {
                 return ResultadoOperacao<Output>.Falha(carregamento.Erro);
             }
@@ -252,7 +252,7 @@ namespace Enterprise.UseCases.MonitorImpressaoDanfe
 
             var render = _RenderizarPdf(dataset, input);
 
-            if (render.Status != EnumStatusOperacao.Sucesso)
+            if (render.Status != EnumStatusOperacao.SUCESSO)
             {
                 return ResultadoOperacao<Output>.Falha(render.Erro);
             }
@@ -277,7 +277,7 @@ namespace Enterprise.UseCases.MonitorImpressaoDanfe
                                         PastaDeTrabalho = input.Renderizador.PastaDeTrabalho
                                     });
 
-            if (preenchimento.Status != EnumStatusOperacao.Sucesso)
+            if (preenchimento.Status != EnumStatusOperacao.SUCESSO)
             {
                 return ResultadoOperacao<byte[]>.Falha(preenchimento.Erro);
             }
@@ -295,7 +295,7 @@ namespace Enterprise.UseCases.MonitorImpressaoDanfe
                 input.CasasDecimaisQuantidade,
                 input.Logotipo).Carregar();
 
-            if (carregamento.Status != EnumStatusOperacao.Sucesso)
+            if (carregamento.Status != EnumStatusOperacao.SUCESSO)
             {
                 return ResultadoOperacao<Output>.Falha(carregamento.Erro);
             }
@@ -309,7 +309,7 @@ namespace Enterprise.UseCases.MonitorImpressaoDanfe
 
             var render = _RenderizarPdf(carregamento.Resultado, input);
 
-            if (render.Status != EnumStatusOperacao.Sucesso)
+            if (render.Status != EnumStatusOperacao.SUCESSO)
             {
                 return ResultadoOperacao<Output>.Falha(render.Erro);
             }

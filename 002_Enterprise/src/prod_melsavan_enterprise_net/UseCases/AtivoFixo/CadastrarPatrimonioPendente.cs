@@ -1,18 +1,8 @@
-using Enterprise.Cache;
-using Enterprise.DataBases.UtilitariosMigracoes;
 using Enterprise.DB;
-using Enterprise.DB.BD_Enterprise;
-using Enterprise.DB.BD_Enterprise_Extensoes;
-using Enterprise.SharedModels.Gerais;
-using Enterprise.UseCases.Gerais.Models;
 using Enterprise.UseCases.Erros;
-using Enterprise.UseCases.Gerais;
 using Enterprise.UseCases.Progresso;
-using Enterprise.UseCases.ElementosOrcamento.Gerais;
-using Enterprise.UseCases.ImportarContasPagar;
 using Enterprise.Validacoes;
 using Microsoft.EntityFrameworkCore;
-using CodigosModeloDocumento = Enterprise.Constantes.BD.CodigosModeloDocumento;
 using System;
 using System.Collections.Generic;
 
@@ -26,14 +16,14 @@ namespace Enterprise.UseCases.AtivoFixo
             Input input,
             EnterpriseDBContext dbContext,
             IMonitorProgresso monitorProgresso,
-            UseCases.Gerais.IObterDataHoraBD obterDataHoraBD,
-            UseCases.ImportarContasPagar.IDefinirPlanoContaContabil definirPlanoContaContabil,
-            UseCases.ImportarContasPagar.IDefinirContaPlanoContaContabil definirContaPlanoContaContabil,
-            UseCases.ImportarContasPagar.IDefinirPlanoContaGerencial definirPlanoContaGerencial,
-            UseCases.ImportarContasPagar.IDefinirContaPlanoContaGerencial definirContaPlanoContaGerencial,
-            UseCases.ImportarContasPagar.IDefinirContaCreditoCiap definirContaCreditoCiap,
-            UseCases.ImportarContasPagar.IDefinirContaDebitoCiap definirContaDebitoCiap,
-            UseCases.Gerais.IVerificarInconsistenciasCadastroAutomaticoPatrimonio verificarInconsistenciasCadastroAutomaticoPatrimonio
+            IObterDataHoraBD obterDataHoraBD,
+            IDefinirPlanoContaContabil definirPlanoContaContabil,
+            IDefinirContaPlanoContaContabil definirContaPlanoContaContabil,
+            IDefinirPlanoContaGerencial definirPlanoContaGerencial,
+            IDefinirContaPlanoContaGerencial definirContaPlanoContaGerencial,
+            IDefinirContaCreditoCiap definirContaCreditoCiap,
+            IDefinirContaDebitoCiap definirContaDebitoCiap,
+            IVerificarInconsistenciasCadastroAutomaticoPatrimonio verificarInconsistenciasCadastroAutomaticoPatrimonio
         )
         {
             try

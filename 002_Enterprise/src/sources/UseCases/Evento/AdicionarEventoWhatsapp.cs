@@ -2,17 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Enterprise.DB;
-using Enterprise.DB.SQL.Sql.Pessoa;
 using Enterprise.DB.TransactionContext;
-using Enterprise.Loader.Handlers.Exceptions;
 using Enterprise.Logging;
 using Enterprise.UseCases.Contratos;
 using Enterprise.UseCases.Erros;
 using Enterprise.UseCases.HistoricoPedido;
 using Enterprise.UseCases.Mensageria;
-using Enterprise.UseCases.Mensageria.Whatsapp;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
+using Enterprise.UseCases.Mensageria.Whatsapp;
 
 namespace Enterprise.UseCases.Evento
 {

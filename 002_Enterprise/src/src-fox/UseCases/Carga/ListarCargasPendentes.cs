@@ -1,5 +1,6 @@
 using Enterprise.DB;
 using Enterprise.Utils;
+using Enterprise.DB.Utils;
 
 namespace Enterprise.Fox.UseCases.Carga;
 

@@ -29,7 +29,7 @@ namespace Enterprise.Fox.UseCases.ClassificacaoTributaria
 
                 var input = new SalvarClassificacaoTributariaInput
                 {
-                    Operacao = operacao == "I" ? Operacao.Insercao : Operacao.Alteracao,
+                    Operacao = operacao == "I" ? Operacao.INCLUSAO : Operacao.ATUALIZACAO,
                     Codigo = codigo,
                     CodigoSituacaoTributaria = codigoSituacaoTributaria,
                     Nome = nome,

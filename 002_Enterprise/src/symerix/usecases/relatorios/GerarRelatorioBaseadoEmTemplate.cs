@@ -3,6 +3,7 @@ using System.IO;
 using Enterprise.UseCases.Erros;
 using Enterprise.Validacoes;
 using GalraRo.OpenXml;
+using Enterprise.Utils;
 
 namespace Enterprise.UseCases.Relatorios
 {

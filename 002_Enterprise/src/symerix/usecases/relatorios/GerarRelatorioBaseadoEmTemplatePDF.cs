@@ -1,9 +1,9 @@
 using System;
 using System.IO;
-using Enterprise.RestLegado;
 using Enterprise.UseCases.Erros;
 using Enterprise.Validacoes;
 using GalraRo.OpenXml;
+using Enterprise.Utils;
 
 namespace Enterprise.UseCases.Relatorios
 {

@@ -5,6 +5,7 @@ using Enterprise.UseCases;
 using Enterprise.UseCases.Produto;
 using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
+using Enterprise.DB.Utils;
 
 
 namespace Enterprise.Fox.UseCases.Produto
@@ -39,7 +40,7 @@ namespace Enterprise.Fox.UseCases.Produto
                     {
                         Status = res.Status,
                         Erro = res.Erro,
-                        Resultado = (res.Status == StatusOperacao.Ok) && res.Resultado.Gravou
+                        Resultado = (res.Status == StatusOperacao.SUCESSO) && res.Resultado.Gravou
                     };
                 }
             }

@@ -4,6 +4,7 @@ using Enterprise.UseCases;
 using Enterprise.UseCases.Produto;
 using Enterprise.DB;
 using Enterprise.Fox.UseCases;
+using Enterprise.DB.Utils;
 
 
 namespace Enterprise.Fox.UseCases.Produto
@@ -60,7 +61,7 @@ namespace Enterprise.Fox.UseCases.Produto
                         Erro = res.Erro
                     };
 
-                    if (res.Status == StatusOperacao.Ok)
+                    if (res.Status == StatusOperacao.SUCESSO)
                     {
                         var inconsistencias = res.Resultado.Itens.Where(p => (p.ResultadoValidacao == Enterprise.UseCases.Produto.ValidarExclusaoFilialProduto.ResultadoValidacao.ProdutoSemConfiguracaoFilial)
                                                                             || (p.ResultadoValidacao == Enterprise.UseCases.Produto.ValidarExclusaoFilialProduto.ResultadoValidacao.ProdutoRelacionadoAOutraFilial));

@@ -3,7 +3,6 @@ using Enterprise.DB.TransactionContext;
 using Enterprise.Models;
 using Enterprise.UseCases.Erros;
 using Enterprise.UseCases.PixAPrazo.Contratos;
-using Enterprise.UseCases.PixAPrazo.ContratosHistorico;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
 using Enterprise.Web;

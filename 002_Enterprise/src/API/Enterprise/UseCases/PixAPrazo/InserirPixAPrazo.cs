@@ -1,10 +1,8 @@
 using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
-using Enterprise.Integracoes.TEF.Contratos;
 using Enterprise.Models;
 using Enterprise.UseCases.Erros;
 using Enterprise.UseCases.PixAPrazo.Contratos;
-using Enterprise.UseCases.TituloReceber;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
 using Enterprise.Web;
@@ -13,7 +11,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json;
-using static Enterprise.CommandLineInterface.Commands.RecriaContasAReceberBaixa;
 
 namespace Enterprise.UseCases.PixAPrazo
 {

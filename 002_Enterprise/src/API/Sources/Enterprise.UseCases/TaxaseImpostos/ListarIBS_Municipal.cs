@@ -9,6 +9,8 @@ using System.Linq;
 
 namespace Enterprise.UseCases.TaxaseImpostos
 {
+    using Enterprise.Models;
+
     public class ListarIBS_Municipal
     {
         #region Varíaveis Globais

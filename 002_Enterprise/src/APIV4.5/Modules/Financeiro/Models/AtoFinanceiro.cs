@@ -14,7 +14,7 @@ namespace Enterprise.Models
 
         protected override void DefinirClasseOid()
         {
-            ClasseOid = (int)Classe.AtoFinanceiro;
+            ClasseOid = (int)ClassesMasterEn.AtoFinanceiro;
         }
         protected override void DefinirValoresPadrao(UsuarioLogado usuario, EnterpriseDBContext dbContext = null)
         {

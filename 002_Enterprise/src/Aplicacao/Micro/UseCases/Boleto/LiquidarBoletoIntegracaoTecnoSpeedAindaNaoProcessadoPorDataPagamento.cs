@@ -84,7 +84,7 @@ namespace Enterprise.UseCases.Boleto
 
             using (var httpClient = new HttpClient())
             {
-                httpClient.DefaultRequestHeaders.UserAgent.ParseAdd($"ApiEnterpriseGalraRo/{ObterVersao.Metodo()}");
+                httpClient.DefaultRequestHeaders.UserAgent.ParseAdd($"ApiEnterpriseGalraRo/{ObterVersao._()}");
 
                 foreach (var header in headers)
                 {

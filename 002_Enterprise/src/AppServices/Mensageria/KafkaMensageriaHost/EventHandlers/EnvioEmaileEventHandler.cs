@@ -1,6 +1,6 @@
 using Confluent.Kafka;
 using Enterprise.DB;
-using Enterprise.Utils.Parametros;
+using static Enterprise.Utils.Parametros;
 using Enterprise.UseCases.Contratos;
 using Enterprise.UseCases.Parametro;
 using Enterprise.UseCases;
@@ -45,7 +45,7 @@ namespace Enterprise.Mensageria.EventHandlers
                 var config = new ConsumerConfig
                 {
                     GroupId = "EnvioEmail-ConsumerGroup",
-                    BootstrapServers = ObterEnderecoMicroKafka.Obter(),
+                    BootstrapServers = ObterEnderecoMicroKafka._(),
                     MessageMaxBytes = 31457280
                 };
 
@@ -81,14 +81,14 @@ namespace Enterprise.Mensageria.EventHandlers
         public ProcessarMensagemEnvioEmailResultado ProcessarMensagemEnvioEmail(IConsumer<Ignore, string> consumer, EnterpriseDBContext dbContext)
         {
             var consumeResult = consumer.Consume(1000);
-            string? payload = TryOrGet.Obter(() => consumeResult?.Message?.Value);
+            string? payload = TryOrGet._(() => consumeResult?.Message?.Value, null);
             if (payload == null)
                 return null;
 
             var dados = JsonConvert.DeserializeObject<EventoEmailInput>(payload);
 
             log.Info("Enviando e-mail: " + dados.Assunto);
-            var resultado = new EnviarEmail().Executar(dados);
+            var resultado = new EnviarEmail()._(dados);
             log.Info(_ProcessarRetornoEnvioEmail(resultado, dados, dbContext));
             return new ProcessarMensagemEnvioEmailResultado() { ResultadoEnvio = resultado, Dados = dados };
         }
@@ -105,8 +105,8 @@ namespace Enterprise.Mensageria.EventHandlers
         public string _ObterMensagemHistorico(ResultadoOperacao<bool> resultadoEnvioEmail)
         {
             return resultadoEnvioEmail.Resultado
-                ? "Email enviado com sucesso" + " | EnvioEmailEventHandler" + $" API Enterprise - versão {ObterVersao.Obter()}."
-                : $"Falha no envio do email [{resultadoEnvioEmail.Erro.Mensagem}] | EnvioEmailEventHandler" + $" API Enterprise - versão {ObterVersao.Obter()}.";
+                ? "Email enviado com sucesso" + " | EnvioEmailEventHandler" + $" API Enterprise - versão {ObterVersao._()}."
+                : $"Falha no envio do email [{resultadoEnvioEmail.Erro.Mensagem}] | EnvioEmailEventHandler" + $" API Enterprise - versão {ObterVersao._()}.";
         }
 
         public ResultadoOperacao<bool> _IncluirHistoricos(ResultadoOperacao<bool> resultadoEnvioEmail, EventoEmailInput? dados, EnterpriseDBContext dbContext, Enterprise.DB.TransactionContext.ITransactionContext transactionContext)
@@ -207,8 +207,8 @@ namespace Enterprise.Mensageria.EventHandlers
             });
 
             var observacao = resultadoEnvioEmail.Resultado
-                    ? $"E-mail processado com sucesso" + $" {{EnvioEmailEventHandler API Enterprise - versão {ObterVersao.Obter()}}}."
-                    : $"Falha no envio do e-mail [{resultadoEnvioEmail.Erro?.Mensagem}] {{EnvioEmailEventHandler" + $" API Enterprise - versão {ObterVersao.Obter()}}}.";
+                    ? $"E-mail processado com sucesso" + $" {{EnvioEmailEventHandler API Enterprise - versão {ObterVersao._()}}}."
+                    : $"Falha no envio do e-mail [{resultadoEnvioEmail.Erro?.Mensagem}] {{EnvioEmailEventHandler" + $" API Enterprise - versão {ObterVersao._()}}}.";
 
             ResultadoOperacao<List<AtualizarStatusMensageriaOutput>> respAtualizarContextIntegracao = new AtualizarStatusMensageria().Executar(new List<AtualizarStatusMensageriaInput>()
             {

@@ -18,7 +18,7 @@ namespace Enterprise.Mensageria.EventHandlers
                 var configConsumer = new ConsumerConfig
                 {
                     GroupId = "NotaFiscalVendaEmitida-Nivel1-ConsumerGroup",
-                    BootstrapServers = ObterEnderecoMicroKafka.Obter()
+                    BootstrapServers = ObterEnderecoMicroKafka._()
                 };
 
                 using (var consumer = new ConsumerBuilder<Ignore, string>(configConsumer).Build())
@@ -31,7 +31,7 @@ namespace Enterprise.Mensageria.EventHandlers
                         {
                             var consumeResult = consumer.Consume(1000);
 
-                            string? payload = TryOrGet.Obter(() => consumeResult?.Message?.Value);
+                            string? payload = TryOrGet._(() => consumeResult?.Message?.Value, null);
                             if (payload == null)
                                 continue;
                             int idNotaOriginal = System.Text.Json.JsonSerializer.Deserialize<DadosNota>(payload).idNota;
@@ -45,7 +45,7 @@ namespace Enterprise.Mensageria.EventHandlers
                                 getDbContext()
                             );
 
-                            var config = new ProducerConfig { BootstrapServers = ObterEnderecoMicroKafka.Obter() };
+                            var config = new ProducerConfig { BootstrapServers = ObterEnderecoMicroKafka._() };
                             using (var producer = new ProducerBuilder<Null, string>(config).Build())
                             {
                                 producer.ProduceAsync("NotaFiscalVendaEmitida", new Message<Null, string> { Value = System.Text.Json.JsonSerializer.Serialize(dadosNota) }).Wait();
@@ -53,7 +53,7 @@ namespace Enterprise.Mensageria.EventHandlers
 
                                 var notaSalva = getDbContext().ComplementosNotaFiscalSaida
                                     .Find(Convert.ToInt32(idNotaOriginal));
-                                if (notaSalva != null && dadosNota?.Status == UseCases.Resultado.Status.SUCESSO)
+                                if (notaSalva != null && dadosNota?.Status == StatusOperacao.SUCESSO)
                                 {
                                     notaSalva.EnviadoMensagem = 1;
                                     getDbContext().Update(notaSalva);
@@ -61,8 +61,8 @@ namespace Enterprise.Mensageria.EventHandlers
                                 }
 
                                 // registra histórico no pedido da nota de saída
-                                var versao = Enterprise.Utils.ObterVersao.Obter();
-                                ResultadoOperacao<Enterprise.Models.HistoricoPedido>? respHistoricoPedido = dadosNota?.Status == UseCases.Resultado.Status.SUCESSO
+                                var versao = Enterprise.Utils.ObterVersao._();
+                                ResultadoOperacao<Enterprise.Models.HistoricoPedido>? respHistoricoPedido = dadosNota?.Status == StatusOperacao.SUCESSO
                                     ? new Enterprise.UseCases.HistoricoPedido.GerarHistoricoPedido().Executar(
                                     new Enterprise.UseCases.HistoricoPedido.GerarHistoricoPedidoInput()
                                     {

@@ -6,7 +6,6 @@ using Enterprise.Models;
 using Enterprise.UseCases.InterCompany;
 using Enterprise.UseCases.InterCompany.Contratos;
 using Enterprise.UseCases.Mensageria;
-using Enterprise.UseCases.Resultado;
 using Enterprise.UseCases.Usuario;
 using Enterprise.Utils;
 using Enterprise.Web;
@@ -28,8 +27,8 @@ namespace Enterprise.Mensageria.EventHandlers
             UseCases.Usuario.ObterDadosUsuarioPorTokenOutput? dadosUsuarioPorToken = useCaseObterDadosUsuarioPorToken.Executar(token, dbContext, obterDadosUsuario)?.Resultado;
             UseCases.Usuario.ObterDadosUsuarioOutput? dadosUsuario = new UseCases.Usuario.ObterDadosUsuario().Executar(
                 dadosUsuarioPorToken?.OidUsuario, dbContext)?.Resultado;
-            int[]? filiais = new UseCases.Filial.ListarFiliaisAutorizadasPorUsuario()
-                .Executar(dadosUsuarioPorToken?.OidUsuario.Value, dbContext, 0)?.Resultado?.Filiais;
+            var filiais = new UseCases.Filial.ListarFiliaisAutorizadasPorUsuario()
+                .Executar((int)dadosUsuarioPorToken?.OidUsuario, dbContext, 0)?.Resultado?.Filiais;
 
             return new UsuarioLogado()
             {
@@ -55,7 +54,7 @@ namespace Enterprise.Mensageria.EventHandlers
                 var config = new ConsumerConfig
                 {
                     GroupId = "AgendamentoInterCompany-ConsumerGroup",
-                    BootstrapServers = ObterEnderecoMicroKafka.Obter(),
+                    BootstrapServers = ObterEnderecoMicroKafka._(),
                     MessageMaxBytes = 31457280
                 };
 
@@ -69,7 +68,7 @@ namespace Enterprise.Mensageria.EventHandlers
                         {
                             var consumeResult = consumer.Consume(1000);
 
-                            string? payload = TryOrGet.Obter(() => consumeResult?.Message?.Value);
+                            string? payload = TryOrGet._(() => consumeResult?.Message?.Value, null);
                             if (payload == null)
                                 continue;
 
@@ -92,10 +91,10 @@ namespace Enterprise.Mensageria.EventHandlers
                                 new AtualizarRetornoRequisicaoInterCompanyInput()
                                 {
                                     Uid = dados.Uid,
-                                    Status = resposta.Status == Status.SUCESSO ?
-                                                    AgendamentoIntercompanyStatus.PROCESSADO_SUCESSO
-                                                    : AgendamentoIntercompanyStatus.PROCESSADO_ERRO,
-                                    RetornoRequisicao = resposta.Status == Status.SUCESSO ?
+                                    Status = resposta.Status == StatusOperacao.SUCESSO ?
+                                                    AgendamentoIntercompanyStatus.ProcessadoComSucesso
+                                                    : AgendamentoIntercompanyStatus.ProcessadoComErro,
+                                    RetornoRequisicao = resposta.Status == StatusOperacao.SUCESSO ?
                                                             "Agendamento processado com sucesso."
                                                             : resposta.Erro.Mensagem
                                 },

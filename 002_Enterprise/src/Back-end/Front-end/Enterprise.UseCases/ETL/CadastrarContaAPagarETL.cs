@@ -1,26 +1,25 @@
 using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
-using Enterprise.GeradorOid;
 using Enterprise.Models;
 using Enterprise.UseCases.ETL.Contratos;
 using Enterprise.UseCases.Erros;
 using Enterprise.UseCases.Parametro;
-using Enterprise.UseCases.Parametro.Contratos;
 using Enterprise.Utils;
-using Enterprise.Utils.Parametros;
+using static Enterprise.Utils.Parametros;
 using Enterprise.Validacoes;
 using Microsoft.EntityFrameworkCore;
 using System.Linq;
 
 namespace Enterprise.UseCases.ETL
 {
+    using Enterprise.Models; // aqui dentro: as entidades vêm antes dos namespaces Enterprise.UseCases.Pessoa, .Produto, .Filial...
     public class CadastrarContaAPagarETL
     {
         private readonly Func<(int FornecedorOid, EnterpriseDBContext DbContext), Pessoa?> _ObterFornecedor =
             new MemoizeOneArgument<(int FornecedorOid, EnterpriseDBContext DbContext), Pessoa?>(
                 input => input.DbContext.Pessoas
                     .Where(p => p.Oid == input.FornecedorOid)
-                    .Where(p => p.Classificacoes is not null && p.Classificacoes.Any(c => c.Oid == 7 || c.CategoriaOid == Oids.Oid.Classificacao.FORNECEDOR))
+                    .Where(p => p.Classificacoes != null && p.Classificacoes.Any(c => c.Oid == 7 || c.CategoriaOid == Oids.Oid.Classificacao.FORNECEDOR))
                     .SingleOrDefault()
             ).Memoize();
 

@@ -28,7 +28,7 @@ namespace Enterprise.UseCases.OidUseCases
                 ObterParametroOutput metodoParametro = resultado.RBang();
                 return ResultadoOperacao<IObterMetodoParaReservaDeOids.Output>.Sucesso(new()
                 {
-                    Metodo = metodoParametro.ValorTexto?.ToUpper()?.Trim() == "S" ? IObterMetodoParaReservaDeOids.Metodo.REAPROVEITAMENTO : IObterMetodoParaReservaDeOids.Metodo.INCREMENTO
+                    Metodo = metodoParametro.ValorTexto?.ToUpper()?.Trim() == "S" ? IObterMetodoParaReservaDeOids.Metodo.REUTILIZACAO : IObterMetodoParaReservaDeOids.Metodo.INCREMENTO
                 });
             }
             catch (Exception e)

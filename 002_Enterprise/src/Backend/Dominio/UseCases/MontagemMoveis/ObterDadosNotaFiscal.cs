@@ -6,7 +6,7 @@ using Enterprise.UseCases.Erros;
 using Enterprise.UseCases.Parametro;
 using Enterprise.UseCases.Usuario;
 using Enterprise.Utils;
-using Enterprise.Utils.Parametros.NucleoComercial;
+using static Enterprise.Utils.Parametros.NucleoComercial;
 using Enterprise.Validacoes;
 using Microsoft.EntityFrameworkCore;
 
@@ -178,17 +178,17 @@ public class ObterDadosNotaFiscal : IObterDadosImpressaoOrdemMontagem
         ResultadoValidacao<Input> resultadoValidacao =
             new PipelineValidacoes<Input>(input)
                 .Adicionar(
-                    valorParaValidar: (p => p is not null),
+                    validacaoFn: (p => p is not null),
                     mensagem: "Dados de entrada inválidos.")
                 .Adicionar(
-                    valorParaValidar: (p => p.NumeroOrdem > 7),
-                    mensagem: (p => $@"Campo ""{nameof(input.NumeroOrdem)}"" deve ser maior que {7}."))
+                    validacaoFn: (p => p.NumeroOrdem > 7),
+                    mensagemFn: (p => $@"Campo ""{nameof(input.NumeroOrdem)}"" deve ser maior que {7}."))
                 .Adicionar(
-                    valorParaValidar: (p => p.UsuarioOid > 7 || p.UsuarioOid == 1),
-                    mensagem: (p => $"ID [{p.UsuarioOid}] do usuário é inválido."))
+                    validacaoFn: (p => p.UsuarioOid > 7 || p.UsuarioOid == 1),
+                    mensagemFn: (p => $"ID [{p.UsuarioOid}] do usuário é inválido."))
                 .Adicionar(
-                    valorParaValidar: (p => _ObterDadosNotaFiscal(( p.NumeroOrdem, dbContext)) is not null),
-                    mensagem: (p => $"Nota fiscal [{p.NumeroOrdem}] não encontrada."))
+                    validacaoFn: (p => _ObterDadosNotaFiscal(( p.NumeroOrdem, dbContext)) is not null),
+                    mensagemFn: (p => $"Nota fiscal [{p.NumeroOrdem}] não encontrada."))
                 .Executar();
         
         if (!resultadoValidacao.DadosValidos)
@@ -538,7 +538,7 @@ public class ObterDadosNotaFiscal : IObterDadosImpressaoOrdemMontagem
     {
         var input = new ObterParametroInput
         {
-            NomeInterno = Empresa.UTILIZAR_DESCRICAO_LONGA_PRODUTOS,
+            NomeInterno = Enterprise.Utils.Parametros.NucleoComercial.Empresa.UTILIZAR_DESCRICAO_LONGA_PRODUTOS,
             OidItem = empresaOid
         };
             

@@ -10,7 +10,7 @@ namespace Enterprise.Datasets.Danfe
     using Enterprise.DB;
     using Enterprise.Datasets.Lib;
     using Enterprise.Models;
-    using Enterprise.Utils.Parametros.SistemaVendas;
+    using static Enterprise.Utils.Parametros.SistemaVendas;
     using Microsoft.EntityFrameworkCore;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;

@@ -1,9 +1,9 @@
 using Enterprise.DB;
 using Enterprise.UseCases.CentralDeRelatorios.Filtros.Contratos.Inputs;
 using Enterprise.UseCases.Parametro;
-using Enterprise.Utils.Parametros.ControleDeEstoque;
+using static Enterprise.Utils.Parametros.ControleDeEstoque;
 using System.Text;
-using Enterprise.Utils.Parametros;
+using static Enterprise.Utils.Parametros;
 using System.Linq;
 using Enterprise.UseCases.Filial;
 using Enterprise.UseCases;

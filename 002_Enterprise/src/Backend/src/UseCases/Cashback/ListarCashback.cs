@@ -1,5 +1,4 @@
 using Enterprise.DB;
-using Enterprise.DB.Models;
 using Enterprise.DB.Utils;
 using Enterprise.Models;
 using Enterprise.UseCases.Erros;

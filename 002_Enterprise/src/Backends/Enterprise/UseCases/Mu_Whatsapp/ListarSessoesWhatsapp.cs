@@ -18,7 +18,7 @@ public class ListarSessoesWhatsapp
                     Erro = new ErroSistema
                     {
                         CodigoErro = "E000A",
-                        Mensagem = new Erros.ObterMensagemErro().Executar(codigo: "E000A", parametros: new Dictionary<string, string> { { "%mensagem", resultadoValidacao.Mensagem } })
+                        Mensagem = new Erros.ObterMensagemErro().Executar(codigoErro: "E000A", parametros: new Dictionary<string, string> { { "%mensagem", resultadoValidacao.Mensagem } })
                     }
                 };
         }

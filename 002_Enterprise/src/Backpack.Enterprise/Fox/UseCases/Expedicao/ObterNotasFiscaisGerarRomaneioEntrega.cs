@@ -1,10 +1,9 @@
 using Enterprise.DB;
-using Enterprise.Extensions;
-using Enterprise.Models.Expedicao;
 using Enterprise.UseCases;
 using Enterprise.UseCases.Expedicao;
 using System;
 using System.Linq;
+using Enterprise.DB.Utils;
 
 namespace Enterprise.Fox.UseCases.Expedicao
 {
@@ -113,7 +112,7 @@ namespace Enterprise.Fox.UseCases.Expedicao
                     Erro = resultadoUseCase.Erro,
                 };
 
-                if (resultadoUseCase.Status == StatusRetorno.OK)
+                if (resultadoUseCase.Status == StatusOperacao.SUCESSO)
                 {
                     resultado.Resultado = CursorFox.ConverterListaParaCursorFox(resultadoUseCase.Resultado.NotasFiscais.Select(p => new CursorNotaFiscal
                     {

@@ -1,6 +1,6 @@
 using Enterprise.DB;
-using Enterprise.UseCases.CargaDescarga.RelatorioAnaliticoPercursoCarga;
 using Enterprise.UseCases.MontagemMoveis;
+using Enterprise.DB.Utils;
 
 namespace Enterprise.Fox.UseCases.MontagemMoveis
 {
@@ -31,7 +31,7 @@ namespace Enterprise.Fox.UseCases.MontagemMoveis
                         Erro = resultado.Erro
                     };
 
-                    if (resultado.Status == StatusOperacao.OperacaoRealizadaComSucesso)
+                    if (resultado.Status == StatusOperacao.SUCESSO)
                         resultadoOperacao.Resultado = CursorFox.ConverterListaParaCursorFox(resultado.Resultado.NotasFiscais.Select(p => new CursorNotas
                         {
                             NumeroOrdem = p.NumeroOrdem,

@@ -1,6 +1,5 @@
 using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
-using Enterprise.Security;
 using Enterprise.UseCases.ProfissionalIndicador;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
@@ -32,7 +31,7 @@ namespace Enterprise.Web.Controllers
 
                 var resultado = new BuscarProfissionaisIndicadores().Executar(filtros, dbContext);
 
-                if (resultado.Status != StatusOperacao.Sucesso)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado.ProfissionaisIndicadores);
@@ -50,7 +49,7 @@ namespace Enterprise.Web.Controllers
 
                 var resultado = new BuscarProfissionaisIndicadores().Executar(filtros, dbContext);
 
-                if (resultado.Status != StatusOperacao.Sucesso)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado.ProfissionaisIndicadores[0]);

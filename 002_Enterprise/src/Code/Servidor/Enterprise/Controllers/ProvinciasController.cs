@@ -24,7 +24,7 @@ namespace Enterprise.Web.Controllers
             {
                 var result = new ListarSiglasUF().Executar(dbContext);
 
-                if (result.Status != StatusOperacao.Sucesso)
+                if (result.Status != StatusOperacao.SUCESSO)
                     return BadRequest(result.Erro);
 
 

@@ -1,6 +1,5 @@
 using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
-using Enterprise.Security;
 using Enterprise.UseCases.Regional;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
@@ -30,7 +29,7 @@ namespace Enterprise.Web.Controllers
             {
                 var resultado = new ListarRegionais().Executar(filtros, dbContext);
 
-                if (resultado.Status != StatusOperacao.Sucesso)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado.Regionais);

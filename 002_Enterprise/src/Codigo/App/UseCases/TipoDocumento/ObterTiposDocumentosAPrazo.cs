@@ -1,6 +1,7 @@
 using Enterprise.Models;
 using Enterprise.Utils;
 using Microsoft.EntityFrameworkCore;
+using Enterprise.UseCases.TipoDocumento.Utils;
 
 namespace Enterprise.UseCases.TipoDocumento
 {

@@ -9,7 +9,7 @@ using Enterprise.UseCases;
 using Enterprise.UseCases.Contratos;
 using Enterprise.UseCases.Parametro;
 using Enterprise.Utils;
-using Enterprise.Utils.Parametros.NucleoComercial;
+using static Enterprise.Utils.Parametros.NucleoComercial;
 using Enterprise.Validacoes;
 using Enterprise.Web;
 using Microsoft.EntityFrameworkCore;
@@ -46,8 +46,8 @@ namespace Enterprise.UseCases.Mensageria
 
         private class ContextoEventoProcessado
         {
-            public EventoMensageria Evento { get; set; }
-            public ModeloMensagem ModeloMensagem { get; set; }
+            public Models.EventoMensageria Evento { get; set; }
+            public Enterprise.Models.ModeloMensagem ModeloMensagem { get; set; }
             public int OidUsuario { get; set; }
             public int OidPessoa { get; set; }
             public int? NumeroOrdem { get; set; }
@@ -827,7 +827,7 @@ namespace Enterprise.UseCases.Mensageria
         }
 
         private string _ObterMensagemSemCanalValido(
-            EventoMensageria evento,
+            Models.EventoMensageria evento,
             ContextoEventoProcessado contexto,
             bool autorizadoEmail,
             bool autorizadoWhatsapp,
@@ -862,7 +862,7 @@ namespace Enterprise.UseCases.Mensageria
         }
 
         private List<(string Canal, string Mensagem)> _ObterCanaisComErroPorCanalConfigurado(
-            EventoMensageria evento,
+            Models.EventoMensageria evento,
             ContextoEventoProcessado contexto,
             List<CanalPreparado> canaisComErro
         )

@@ -8,12 +8,11 @@ using Enterprise.Logging;
 using Enterprise.Models;
 using Enterprise.Validacoes;
 using Enterprise.Utils;
-using Enterprise.UseCases.Crypto;
 using Enterprise.Oids;
 using Enterprise.UseCases.Erros;
 using Enterprise.UseCases.Parametro;
-using Enterprise.UseCases.Cep;
 using Enterprise.UseCases.Usuario;
+using Enterprise.UseCases.Cep;
 
 namespace Enterprise.UseCases.Endereco
 {
@@ -170,7 +169,7 @@ namespace Enterprise.UseCases.Endereco
 
         public ResultadoValidacao<CadastrarAtualizarEnderecoInput> _ExecutarValidacoes(CadastrarAtualizarEnderecoInput dados, EnterpriseDBContext dbContext)
         {
-            List<Categoria> categoriasPermitidasEndereco = dbContext
+            List<Models.Categoria> categoriasPermitidasEndereco = dbContext
                 .Categorias
                 .Where(x => x.CategoriaPaiOid == Oid.Categoria.ENDERECO)
                 .ToList();

@@ -1,6 +1,4 @@
 using Enterprise.DB;
-using Enterprise.Entidades;
-using Enterprise.Entidades.Contabilidade;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
 

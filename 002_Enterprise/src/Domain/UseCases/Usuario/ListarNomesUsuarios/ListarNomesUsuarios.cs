@@ -1,6 +1,5 @@
 using Enterprise.DB;
 using Enterprise.Utils;
-using Enterprise.UseCases.Common;
 using Enterprise.UseCases.Erros;
 using Enterprise.UseCases.Usuario;
 using Microsoft.Data.SqlClient;

@@ -2,9 +2,8 @@ using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
 using Enterprise.Models;
 using Enterprise.UseCases.Erros;
-using Enterprise.UseCases.LogOperacao;
 using Enterprise.Utils;
-using Enterprise.Utils.Constantes.LogOperacao;
+using static Enterprise.Utils.Constantes.LogOperacao;
 using Enterprise.Validacoes;
 using Microsoft.Data.SqlClient;
 using Newtonsoft.Json;
@@ -35,7 +34,7 @@ public class SalvarIBS_Estadual
             }
         }
         return "";
-    }).Executar;
+    }).Memoize();
 
     Func<SalvarIBS_EstadualInput, EnterpriseDBContext, String> _ValidarSeJaExisteRegistroVigente = new Memoize<SalvarIBS_EstadualInput, EnterpriseDBContext, String>((SalvarIBS_EstadualInput input, EnterpriseDBContext dbContext) =>
     {
@@ -50,7 +49,7 @@ public class SalvarIBS_Estadual
             return $"Existe registro com vigência conflitante com a vigência informada";
         }
         return "";
-    }).Executar;
+    }).Memoize();
 
     Func<int, ObterIBS_Estadual, EnterpriseDBContext, SalvarIBS_EstadualOutput?> _ObterRegistroIBS_Estadual = new Memoize<int, ObterIBS_Estadual, EnterpriseDBContext, SalvarIBS_EstadualOutput?>((int impostoOID, ObterIBS_Estadual obterIBS_Estadual, EnterpriseDBContext dbContext) =>
     {
@@ -87,7 +86,7 @@ public class SalvarIBS_Estadual
         }
 
         return null;
-    }).Executar;
+    }).Memoize();
 
     public ResultadoOperacao<SalvarIBS_EstadualOutput> Executar(SalvarIBS_EstadualInput input, ObterIBS_Estadual obterIBS_Estadual, EnterpriseDBContext dbContext, ITransactionContext transactionContext)
     {
@@ -264,7 +263,7 @@ public class SalvarIBS_Estadual
 
         return new GravarLogOperacaoInput()
         {
-            Tipo = (alterando ? Operacao.ALTERACAO : Operacao.INCLUSAO),
+            Tipo = (alterando ? Operacao.ATUALIZACAO : Operacao.INCLUSAO),
             Historico = $"Salvar - {descricaoOperacao} Registro ALIQUOTA_IBS_ESTADUAL [{registro.Id}].",
             HistoricoAlteracao = (conteudo.Length > 254) ? conteudo.Substring(0, 254) : conteudo,
             Filial = string.Empty,

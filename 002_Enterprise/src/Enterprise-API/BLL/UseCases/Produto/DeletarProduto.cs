@@ -5,8 +5,8 @@ using Enterprise.UseCases.Produto.Contratos;
 using Enterprise.UseCases.Usuario;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
-using Enterprise.UseCases.Produto.Utils;
 using Enterprise.UseCases.Erros;
+using Enterprise.UseCases.Produto.Utils;
 
 namespace Enterprise.UseCases.Produto
 {

@@ -1,4 +1,3 @@
-using Enterprise.UseCases.Entidades;
 using Enterprise.UseCases.Relatorios;
 using Enterprise.Utils;
 

@@ -1,8 +1,6 @@
 using Microsoft.AspNetCore.Mvc;
 
-using Enterprise.UseCases.Entidades;
 using Enterprise.UseCases.Relatorios;
-using GalraRo.OpenXml.Word;
 using Enterprise.Utils;
 
 

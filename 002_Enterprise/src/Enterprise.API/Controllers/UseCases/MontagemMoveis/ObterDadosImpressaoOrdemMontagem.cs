@@ -1,20 +1,11 @@
 using Enterprise.DB;
-using Enterprise.UseCases.Cliente;
 using Enterprise.UseCases.Comunicacao;
-using Enterprise.UseCases.ConfiguracaoProjeto;
 using Enterprise.UseCases.Endereco;
-using Enterprise.UseCases.Extensions;
 using Enterprise.UseCases.MontagemMoveis;
-using Enterprise.UseCases.Parametros;
-using Enterprise.UseCases.Pedidos;
-using Enterprise.UseCases.PedidoVenda;
-using Enterprise.UseCases.Vendazul;
-using Enterprise.UseCases.Vendazul.Dtos.Ligacao;
-using Enterprise.UseCases.Webhook;
 using System;
 using System.Linq;
 using Enterprise.UseCases.Usuario;
-using Enterprise.Fox.UseCases.MontagemMoveis.Dtos;
+using Enterprise.DB.Utils;
 
 namespace Enterprise.Fox.UseCases.MontagemMoveis
 {
@@ -43,7 +34,7 @@ namespace Enterprise.Fox.UseCases.MontagemMoveis
                         Erro = output.Erro
                     };
 
-                    if (output.Status == Status.Sucesso)
+                    if (output.Status == StatusOperacao.SUCESSO)
                     {
                         resultado.Resultado = output.Resultado.Itens
                             .Select(p => new CursorOrdemMontagem

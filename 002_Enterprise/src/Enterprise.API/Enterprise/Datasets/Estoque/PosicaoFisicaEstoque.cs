@@ -1,5 +1,4 @@
 using Microsoft.EntityFrameworkCore;
-using RT.Comum;
 using System.Linq.Expressions;
 
 using Enterprise.DB;

@@ -44,7 +44,7 @@ namespace Enterprise.UseCases.CentralDeRelatorios.Filtros
                        return ObterResultadoOperacaoParaExcecao<List<ObterFiltrosOutput>>.Obter(ex);
             }
         }
-        public Usuario ObterUsuarioPorOid(int oid, EnterpriseDBContext dbContext)
+        public Models.Usuario ObterUsuarioPorOid(int oid, EnterpriseDBContext dbContext)
         {
 
             var usuario = dbContext.Usuarios.Where(x => x.Oid == oid).FirstOrDefault();

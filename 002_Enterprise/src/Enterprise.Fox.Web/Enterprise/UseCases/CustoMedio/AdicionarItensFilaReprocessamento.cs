@@ -1,6 +1,7 @@
 using Enterprise.DB;
 using Enterprise.UseCases;
 using Enterprise.UseCases.CustoMedio;
+using Enterprise.DB.Utils;
 
 namespace Enterprise.Fox.UseCases.CustoMedio {
     public class AdicionarItensFilaReprocessamento

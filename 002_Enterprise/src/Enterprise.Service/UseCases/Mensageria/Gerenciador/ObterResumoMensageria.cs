@@ -2,7 +2,6 @@ using Enterprise.DB;
 using Enterprise.Models;
 using Enterprise.Validacoes;
 using Microsoft.EntityFrameworkCore;
-using Enterprise.UseCases.Enums;
 using Enterprise.UseCases.Mensageria.EventoMensageria;
 
 namespace Enterprise.UseCases.Mensageria.Gerenciador;

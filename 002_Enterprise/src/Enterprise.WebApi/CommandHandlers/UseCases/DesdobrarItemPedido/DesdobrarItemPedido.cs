@@ -5,7 +5,6 @@ using Enterprise.Validacoes;
 using Enterprise.UseCases.DesdobrarItemPedido.Contratos;
 using Enterprise.DB;
 using Enterprise.Models;
-using Extensions;
 
 namespace Enterprise.UseCases.DesdobrarItemPedido
 {

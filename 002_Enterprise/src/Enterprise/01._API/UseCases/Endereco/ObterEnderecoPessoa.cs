@@ -4,11 +4,10 @@ using Microsoft.EntityFrameworkCore;
 using Enterprise.DB;
 using Enterprise.Models;
 using Enterprise.Utils;
-using Enterprise.Constantes;
 using Enterprise.Validacoes;
 using Enterprise.UseCases.Erros;
-using Enterprise.UseCases.Endereco.Conversores;
 using Enterprise.UseCases.Endereco.Contratos;
+using Enterprise.UseCases.Endereco.Conversores;
 
 namespace Enterprise.UseCases.Endereco
 {

@@ -5,9 +5,9 @@ using Enterprise.DB.TransactionContext;
 using Enterprise.Models;
 using Enterprise.Utils;
 using Enterprise.UseCases.ProdutoECommerce.Contratos;
-using Enterprise.UseCases.ProdutoECommerce.Conversores;
 using Enterprise.Validacoes;
 using Microsoft.EntityFrameworkCore;
+using Enterprise.UseCases.ProdutoECommerce.Conversores;
 
 namespace Enterprise.UseCases.ProdutoECommerce
 {

@@ -2,8 +2,8 @@ using Enterprise.UseCases.ProdutoECommerce.Contratos;
 using Enterprise.DB;
 using Enterprise.Models;
 using Enterprise.Validacoes;
-using Enterprise.UseCases.ProdutoECommerce.Conversores;
 using Enterprise.Utils;
+using Enterprise.UseCases.ProdutoECommerce.Conversores;
 
 namespace Enterprise.UseCases.ProdutoECommerce
 {

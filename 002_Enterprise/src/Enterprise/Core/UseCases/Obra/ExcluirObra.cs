@@ -3,7 +3,8 @@ using Enterprise.DB.TransactionContext;
 using Enterprise.Models;
 using Enterprise.UseCases.Erros;
 using Enterprise.Utils;
-using Enterprise.Utils.Constantes;
+using static Enterprise.Utils.Constantes;
+using LogOperacao = Enterprise.Models.LogOperacao; // a entidade, não Constantes.LogOperacao
 using Enterprise.Validacoes;
 using System;
 using System.Collections.Generic;
@@ -17,9 +18,9 @@ namespace Enterprise.UseCases.Obra
     /// </summary>
     public class ExcluirObra
     {
-        private Func<(int idObra, EnterpriseDBContext dbContext), Models.Obra> _ObterObraPorId = new MemoizeOneArgument<(int, EnterpriseDBContext), Models.Obra>(input => input.dbContext.Obras.SingleOrDefault(o => o.Id == input.idObra)).Memoize();
+        private Func<(int idObra, EnterpriseDBContext dbContext), Models.Obra> _ObterObraPorId = new MemoizeOneArgument<(int idObra, EnterpriseDBContext dbContext), Models.Obra>(input => input.dbContext.Obras.SingleOrDefault(o => o.Id == input.idObra)).Memoize();
 
-        private Func<(int idObra, EnterpriseDBContext dbContext), ComplementoPedidoVenda> _ObterPedidoVendaComObraVinculada = new MemoizeOneArgument<(int, EnterpriseDBContext), ComplementoPedidoVenda>(input => input.dbContext.ComplementosPedidosVendas.Where(o => o.IdObra == input.idObra).FirstOrDefault()).Memoize();
+        private Func<(int idObra, EnterpriseDBContext dbContext), ComplementoPedidoVenda> _ObterPedidoVendaComObraVinculada = new MemoizeOneArgument<(int idObra, EnterpriseDBContext dbContext), ComplementoPedidoVenda>(input => input.dbContext.ComplementosPedidosVendas.Where(o => o.IdObra == input.idObra).FirstOrDefault()).Memoize();
 
 
         #region IExcluirObra
@@ -40,7 +41,7 @@ namespace Enterprise.UseCases.Obra
                         Erro = new ErroSistema
                         {
                             CodigoErro = "E000A",
-                            Mensagem = new ObterMensagemErro().Executar(codigoErro: "E000A", dicionarioDados: new Dictionary<string, string>
+                            Mensagem = new ObterMensagemErro().Executar(codigoErro: "E000A", parametros: new Dictionary<string, string>
                             {
                                 { "%mensagem", resultadoValidacoes.Mensagem}
                             })
@@ -65,10 +66,10 @@ namespace Enterprise.UseCases.Obra
 
         private ResultadoValidacao<int> _ExecutarValidacoes(int idObra, EnterpriseDBContext dbContext)
             => new PipelineValidacoes<int>(idObra)
-            .Adicionar(regra: (int _) => _ObterObraPorId((idObra, dbContext)) != null,
-                       mensagem: (int _) => $"Obra de ID ({idObra}) não encontrada.")
-            .Adicionar(regra: (int _) => _ObterPedidoVendaComObraVinculada((idObra, dbContext)) == null,
-                       mensagem: (int _) => $"A obra de ID ({idObra}) está vinculada ao pedido ({_ObterPedidoVendaComObraVinculada((idObra, dbContext)).NumeroPedido}).")
+            .Adicionar(validacaoFn: (int _) => _ObterObraPorId((idObra, dbContext)) != null,
+                       mensagemFn: (int _) => $"Obra de ID ({idObra}) não encontrada.")
+            .Adicionar(validacaoFn: (int _) => _ObterPedidoVendaComObraVinculada((idObra, dbContext)) == null,
+                       mensagemFn: (int _) => $"A obra de ID ({idObra}) está vinculada ao pedido ({_ObterPedidoVendaComObraVinculada((idObra, dbContext)).NumeroPedido}).")
             .Executar();
 
         private ResultadoOperacao<bool> _ContinuarAposValidacoes(int idObra, int? oidUsuario, EnterpriseDBContext dbContext)
@@ -152,7 +153,7 @@ namespace Enterprise.UseCases.Obra
             var novoRegistro = new Excluido
             {
                 Oid = crmPosNegocio.Oid,
-                ClasseOid = crmPosNegocio.ClasseOid,
+                ClasseOid = crmPosNegocio.ClasseOid.Value,
                 ExcluidoPor = oidUsuario,
                 ExcluidoEm = new ObterDataHoraBD().Executar(dbContext),
                 Nome = crmPosNegocio.Nome,

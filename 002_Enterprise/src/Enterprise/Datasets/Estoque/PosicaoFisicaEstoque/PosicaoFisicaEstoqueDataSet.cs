@@ -5,13 +5,10 @@ using System.Linq;
 using System;
 using Enterprise.DB;
 using Enterprise.Datasets.Lib;
-using Enterprise.Datasets.Lib.Relatorio;
-using Enterprise.Sistema;
 using Enterprise.UseCases.Filial;
 using Enterprise.UseCases.Parametro;
 using Enterprise.UseCases.Erros;
 using Enterprise.Utils;
-using Enterprise.UseCases.Diagnostico;
 using Enterprise.Validacoes;
 
 namespace Enterprise.Datasets.Estoque.PosicaoFisicaEstoque

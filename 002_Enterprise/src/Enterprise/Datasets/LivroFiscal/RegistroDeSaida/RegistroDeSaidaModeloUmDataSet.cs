@@ -1,9 +1,7 @@
 using Enterprise.DB;
 using Enterprise.UseCases.CentralDeRelatorios.Filtros.Contratos.Inputs;
 using Enterprise.Datasets.LivroFiscal.RegistroDeEntrada;
-using Enterprise.Helpers;
 using Enterprise.Datasets.Lib;
-using Enterprise.Datasets.RelatorioFiscal;
 
 namespace Enterprise.Datasets.LivroFiscal.RegistroDeSaida;
 

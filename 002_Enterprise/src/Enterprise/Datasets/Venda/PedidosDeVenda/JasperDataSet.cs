@@ -1,6 +1,5 @@
 using Enterprise.DB;
 using Enterprise.Datasets.Lib;
-using Enterprise.Infrastructure;
 
 namespace Enterprise.Datasets.Venda.PedidosDeVenda;
 

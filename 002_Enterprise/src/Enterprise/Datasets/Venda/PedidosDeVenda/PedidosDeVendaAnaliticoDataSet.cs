@@ -1,7 +1,6 @@
 using System.Data;
 using Enterprise.DB;
 using Enterprise.Datasets.Lib;
-using Enterprise.Datasets.Utilidades;
 using Enterprise.Validacoes;
 
 namespace Enterprise.Datasets.Venda.PedidosDeVenda;

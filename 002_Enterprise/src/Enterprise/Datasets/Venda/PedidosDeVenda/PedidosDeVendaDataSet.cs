@@ -1,7 +1,6 @@
 using System.Data;
 using Enterprise.DB;
 using Enterprise.Datasets.Lib;
-using Enterprise.Datasets.Utilidades;
 using Enterprise.Validacoes;
 
 namespace Enterprise.Datasets.Venda.PedidosDeVenda;
@@ -80,16 +79,16 @@ public abstract class PedidosDeVendaDataSet : Dataset<PedidosDeVendaDataSet>
         var resultadoValidacao = new PipelineValidacoes<FiltrosPedidosDeVenda>(filtros)
             .Adicionar(
                 p => p is not null,
-                mensagemFalha: "Filtros de entrada inválidos."
+                mensagem: "Filtros de entrada inválidos."
             )
             .Adicionar(
                 p => Validadores.ValidarDataObrigatoria(p.DataInicialPedido),
-                mensagemFalha: "Informe a Data Inicial."
+                mensagem: "Informe a Data Inicial."
             )
 
             .Adicionar(
                 p => Validadores.ValidarDataObrigatoria(p.DataFinalPedido),
-                mensagemFalha: "Informe a Data Final."
+                mensagem: "Informe a Data Final."
             )
 
             .Adicionar(
@@ -98,7 +97,7 @@ public abstract class PedidosDeVendaDataSet : Dataset<PedidosDeVendaDataSet>
                     p.DataFinalPedido,
                     exigirPeriodoCompleto: false
                 ),
-                mensagemFalha: "Data de Período inválido."
+                mensagem: "Data de Período inválido."
             )
             .Executar();
         if (!resultadoValidacao.DadosValidos)

@@ -2,9 +2,6 @@ using System.ComponentModel;
 using System.Data;
 using Enterprise.DB;
 using Enterprise.Datasets.Lib;
-using Enterprise.DTOs.CentralDeRelatorios;
-using Enterprise.Infrastructure;
-using Enterprise.Security;
 using Enterprise.UseCases.CentralDeRelatorios.Filtros.Contratos.Inputs;
 using GalraRo.Core;
 

@@ -1,43 +1,16 @@
-using Aspose.Words;
 using DocumentFormat.OpenXml.Spreadsheet;
 using DocumentFormat.OpenXml.Vml;
 using Enterprise.Datasets.Lib;
 using Enterprise.DB;
-using Enterprise.Model.Cadastros;
-using Enterprise.Model.Cadastros.TelefoneNamespace;
-using Enterprise.Model.Venda;
 using Enterprise.UseCases;
-using Enterprise.UseCases.ApuracaoVendaProvisoria;
-using Enterprise.UseCases.CalculaIcmsST;
-using Enterprise.UseCases.Cliente;
-using Enterprise.UseCases.Comissoes;
-using Enterprise.UseCases.ContasReceber;
-using Enterprise.UseCases.DadosPessoa;
-using Enterprise.UseCases.Faturamento;
 using Enterprise.UseCases.Filial;
-using Enterprise.UseCases.IndexadorPreco;
-using Enterprise.UseCases.NavegadorNotaFiscal;
-using Enterprise.UseCases.NavegadorOrcamento;
-using Enterprise.UseCases.NavegadorPedidoVenda;
 using Enterprise.UseCases.Pedido;
 using Enterprise.UseCases.Produto;
-using Enterprise.UseCases.RelatorioHistoricoEntregaNf;
-using Enterprise.UseCases.RelatorioPedidosPendentes;
-using Enterprise.UseCases.RelatorioPendenciaEntrega;
-using Enterprise.UseCases.RelatorioPendenciaFaturamento;
-using Enterprise.UseCases.RotaEntrega;
-using Enterprise.UseCases.UnidadeEmpresa;
 using Enterprise.UseCases.Usuario;
-using Enterprise.UseCases.Venda;
-using Enterprise.ViewModel.Cadastros.Item;
-using Enterprise.ViewModel.Comissao;
-using Enterprise.ViewModel.Venda;
 using NPOI.SS.UserModel;
 using NPOI.XSSF.Streaming.Values;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
-using Document = Aspose.Words.Document;
-using Filial = Enterprise.UseCases.Filial.Filial;
 
 namespace Enterprise.Datasets.Venda.ResumoDeSaida
 {

@@ -1,17 +1,9 @@
 using Enterprise.DB;
 using Enterprise.Datasets.Lib;
-using Enterprise.Managers.Venda.ResumoSaida;
-using OpenXmlPowerTools;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Enterprise.UseCases.Filial;
-using Enterprise.UseCases.Orcamento.GerarTelaOrcamento;
-using Enterprise.UseCases.Venda.AjustarNFsPedidosSemItem;
-using Enterprise.UseCases.Venda.GetDevolucaoMercadoria;
-using Enterprise.UseCases.Venda.ObterResumoDeSaida;
-using Enterprise.Services.LogVenda;
-using Enterprise.Services.Tributacao;
 
 namespace Enterprise.Datasets.Venda.ResumoDeSaida;
 

@@ -58,8 +58,8 @@ public class ObterItensNotaFiscalComRejeicaoCustoMedio : IObterItensNotaFiscalCo
             {
                 CodigoErro = "E000A",
                 Mensagem = new ObterMensagemErro().Executar(
-                    codigoDeErro: "E000A",
-                    substituicoes: new Dictionary<string, string>
+                    codigoErro: "E000A",
+                    parametros: new Dictionary<string, string>
                     {
                         { "%mensagem", resultadoValidacoes.Mensagem! }
                     })
@@ -80,7 +80,7 @@ public class ObterItensNotaFiscalComRejeicaoCustoMedio : IObterItensNotaFiscalCo
     {
         var rejeicao = dbContext.RejeicoesCustoOnline
             .Where(p => p.NumeroOrdem == input.NumeroOrdem)
-            .Where(p => p.Situacao == (int)input.Situacao && p.CodigoMotivo == (int)input.CodigoMotivo)
+            .Where(p => (int?)p.Situacao == (int)input.Situacao && p.CodigoMotivo == (int)input.CodigoMotivo)
             .Select(p => p.Item)
             .Distinct();
 

@@ -2,7 +2,6 @@ using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
 using Enterprise.Exceptions;
 using Enterprise.Models;
-using Enterprise.Repository;
 using Enterprise.Services;
 using Enterprise.UseCases.Filial;
 using Enterprise.UseCases.Tesouraria.Comum;

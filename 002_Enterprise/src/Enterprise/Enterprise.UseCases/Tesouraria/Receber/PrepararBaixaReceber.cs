@@ -1,5 +1,4 @@
 using Enterprise.DB;
-using Enterprise.Extensions;
 using Enterprise.Models;
 using Enterprise.Services;
 using Enterprise.UseCases.Filial;
@@ -7,22 +6,16 @@ using Enterprise.UseCases.Historico;
 using Enterprise.UseCases.Tesouraria.Comum;
 using Enterprise.UseCases.Tesouraria.Contratos;
 using Enterprise.UseCases.Produto;
-using Enterprise.UseCases.Colecao;
 using Enterprise.Utils;
-using Enterprise.UseCases.PreferenciaDaEmpresa;
 using Enterprise.UseCases.Parametro;
 using Enterprise.Web;
-using Enterprise.Repository;
 using GalraRo.Core;
 using Enterprise.DB.TransactionContext;
 using Enterprise.Exceptions;
 using Newtonsoft.Json;
-using Enterprise.UseCases.Lotacao;
-using Enterprise.UseCases.Margem;
-using static Enterprise.Enums.AtoFinanceiro.Enums;
-using ParametroServices = Enterprise.UseCases.Parametro.ParametroServices;
 
 namespace Enterprise.UseCases.Tesouraria.Receber;
+using PessoaBancaria = Enterprise.Models.PessoaBancaria;
 public class PrepararBaixaReceber : ValidarBaixaReceber
 {
     public new ResultadoOperacao<PrepararBaixaOutput> Executar(BaixaInput dados, EnterpriseDBContext dbContext)
@@ -83,12 +76,12 @@ public class PrepararBaixaReceber : ValidarBaixaReceber
             }
             if (cr.CreditoAcumulado >= cr.ValorNaMoeda1)
             {
-                cr.SituacaoOid = (int)SituacaoCR.Liquidada;
+                cr.SituacaoOid = (int)SituacaoContasReceberPagar.Pago;
                 cr.Pagamento = _Dados.DataPagamento.Date;
             }
             var acaoFinanceiraCreditoApurada = GerarAcaoFinanceira(cr.Oid, atoFinanceiro.Oid, _Dados.Usuario);
             var pgRecebimentoTitulo = GerarPagamento(cr.Oid, acaoFinanceiraCreditoApurada.Oid,
-                (cr.SituacaoOid == (int)SituacaoCR.Liquidada) ? TipoPagamentoRecebimento.Total : TipoPagamentoRecebimento.Parcial, _MoedaOidPadrao, _Dados.DataPagamento, _Dados.Usuario, valorTotalCreditoDaParcela);
+                (cr.SituacaoOid == (int)SituacaoContasReceberPagar.Pago) ? TipoPagamentoRecebimento.RECEBER_Principal : TipoPagamentoRecebimento.RECEBER_Credito, _MoedaOidPadrao, _Dados.DataPagamento, _Dados.Usuario, valorTotalCreditoDaParcela);
             historicoServices.Propriedades.Adicionar("DOCUMENTO", cr.Codigo);
             historicoServices.Propriedades.Adicionar("DataVencimento", cr.Vencimento);
             historicoServices.Propriedades.Adicionar("DescricaoDoDocumento", documentoBaixar.Nome);

@@ -1,13 +1,11 @@
 using Enterprise.DB;
-using Enterprise.Enums.Parametros;
 using Enterprise.Models;
 using Enterprise.UseCases.Filial;
 using Enterprise.UseCases.Parametro;
 using Enterprise.UseCases.Tesouraria.Comum;
 using Enterprise.UseCases.Tesouraria.Contratos;
-using Enterprise.Utils.Parametros.NucleoComercial;
+using static Enterprise.Utils.Parametros.NucleoComercial;
 using GalraRo.Core;
-using static Enterprise.Enums.AtoFinanceiro.Enums;
 
 namespace Enterprise.UseCases.Tesouraria.Receber;
 
@@ -54,16 +52,16 @@ public class ValidarBaixaReceber : BaseBaixa<ContaAReceber>
             var emAberto = (cp as ContaAReceber).ValorNaMoeda1.Value - (cp as ContaAReceber).CreditoAcumulado.Value;
             totalEmAberto += emAberto;
             var msgContaAtual = "";
-            if ((cp as ContaAReceber).SituacaoOid != (int)SituacaoCR.EmAberto)
+            if ((cp as ContaAReceber).SituacaoOid != (int)SituacaoContasReceberPagar.EmAberto)
                 msgContaAtual += "\n-Situação diferente de \"Em Aberto\";";
             if (intercompany)
             {
                 if ((cp as ContaAReceber).BorderoReceberOid > 7)
                     msgContaAtual += "\n-Pertence a um borderô;";
             }
-            if ((cp as ContaAReceber).TipoOid == (int)TipoDeContaAReceber.Adiantamento)
+            if ((cp as ContaAReceber).TipoOid == (int)CodigosTipoCompromisso.Adiantamento)
                 msgContaAtual += "\n-É do tipo \"Adiantamento\";";
-            if ((cp as ContaAReceber).SituacaoPrevisao <= SituacaoPrevisao.Baixado)
+            if ((cp as ContaAReceber).SituacaoPrevisao <= SituacaoPrevisao.Consolidado)
                 msgContaAtual += $"\n-Situação previsão inválida [{(cp as ContaAReceber).SituacaoPrevisao}];";
             if (parametroPagarSomenteAutorizados && !(cp as ContaAReceber).Autorizado.ToBoolean())
                 msgContaAtual += "\n-Não Autorizado;";

@@ -25,7 +25,7 @@ namespace Enterprise.Web.Controllers
             {
                 var resultado = new ListarTPOs().Executar(filtros, dbContext);
 
-                if (resultado.Status != Models.StatusResultadoOperacao.SUCESSO)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
                 return Ok(resultado.Resultado.TPOs);
             });

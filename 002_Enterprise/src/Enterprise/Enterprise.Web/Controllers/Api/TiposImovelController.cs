@@ -35,7 +35,7 @@ namespace Enterprise.Web.Controllers
             {
                 var resultado = new BuscarTipoImovel().Executar(id, dbContext);
 
-                if (resultado.Status != Models.StatusResultadoOperacao.SUCESSO)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
                 return Ok(resultado.Resultado);
             });
@@ -83,7 +83,7 @@ namespace Enterprise.Web.Controllers
 
                 var resultado = new CadastrarAtualizarTipoImovel().Executar(dados, dbContext, transactionContext);
 
-                if (resultado.Status != Models.StatusResultadoOperacao.SUCESSO)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
                 return Ok(resultado.Resultado);
             });
@@ -105,7 +105,7 @@ namespace Enterprise.Web.Controllers
 
                 var resultado = new CadastrarAtualizarTipoImovel().Executar(dados, dbContext, transactionContext);
 
-                if (resultado.Status != Models.StatusResultadoOperacao.SUCESSO)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
                 return Ok(resultado.Resultado);
             });
@@ -124,7 +124,7 @@ namespace Enterprise.Web.Controllers
             {
                 var resultado = new DeletarTipoImovel().Executar(id, dbContext, transactionContext);
 
-                if (resultado.Status != Models.StatusResultadoOperacao.SUCESSO)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
                 return Ok(resultado.Resultado);
             });
@@ -147,7 +147,7 @@ namespace Enterprise.Web.Controllers
                         () =>
                         {
                             var empresaUsuarioLogado = new ObterEmpresaUsuarioLogado().Executar(usuario.OidUsuario, dbContext);
-                            if (empresaUsuarioLogado.Status != Models.StatusResultadoOperacao.SUCESSO)
+                            if (empresaUsuarioLogado.Status != StatusOperacao.SUCESSO)
                             {
                                 return new ObterEmpresaUsuarioLogadoOutput { NomeEmpresa = "", OidFilialPadraoUsuario = 0 };
                             }
@@ -170,7 +170,7 @@ namespace Enterprise.Web.Controllers
                                                 .SingleOrDefault()?.Nome,                    
                 });
 
-                if (resultado.Status != Models.StatusResultadoOperacao.SUCESSO)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);                                                  
 
                 return File(resultado.Resultado.BytesRelatorio, "application/msword", Path.GetFileName(resultado.Resultado.EnderecoArquivoDocGerado));
@@ -195,7 +195,7 @@ namespace Enterprise.Web.Controllers
                         () =>
                         {
                             var empresaUsuarioLogado = new ObterEmpresaUsuarioLogado().Executar(usuario.OidUsuario, dbContext);
-                            if (empresaUsuarioLogado.Status != Models.StatusResultadoOperacao.SUCESSO)
+                            if (empresaUsuarioLogado.Status != StatusOperacao.SUCESSO)
                             {
                                 return new ObterEmpresaUsuarioLogadoOutput { NomeEmpresa = "", OidFilialPadraoUsuario = 0 };
                             }
@@ -216,7 +216,7 @@ namespace Enterprise.Web.Controllers
                     Ativo = !tipoImovel.Inativo ? "Sim" : "Não",
                 });
 
-                if (resultado.Status != Models.StatusResultadoOperacao.SUCESSO)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
                 return File(resultado.Resultado.BytesRelatorio, "application/pdf", Path.GetFileName(resultado.Resultado.EnderecoArquivoDocGerado));
             });

@@ -27,7 +27,7 @@ namespace Enterprise.Web.Controllers
                 filtros.UsuarioOid = usuario.OidUsuario;
                 var resultado = new BuscarTrabalhadoresTecnicos().Executar(filtros, dbContext);
 
-                if (resultado.Status != Models.StatusResultadoOperacao.SUCESSO)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
                 return Ok(resultado.Resultado.TrabalhadoresTecnicos);
             });
@@ -50,7 +50,7 @@ namespace Enterprise.Web.Controllers
                 };
                 var resultado = new BuscarTrabalhadoresTecnicos().Executar(filtros, dbContext);
 
-                if (resultado.Status != Models.StatusResultadoOperacao.SUCESSO)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
                 return Ok(resultado.Resultado.TrabalhadoresTecnicos[0]);
             });

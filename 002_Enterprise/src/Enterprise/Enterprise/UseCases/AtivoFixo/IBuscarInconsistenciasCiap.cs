@@ -1,5 +1,4 @@
 using Microsoft.EntityFrameworkCore;
-using Enterprise.DB.Enumeradores;
 
 #nullable disable
 

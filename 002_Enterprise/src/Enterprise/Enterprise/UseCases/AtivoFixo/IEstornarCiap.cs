@@ -1,5 +1,4 @@
 using Enterprise.DB.TransactionContext;
-using Enterprise.DB.Enumeradores;
 
 #nullable disable
 

@@ -1,4 +1,3 @@
-using Enterprise.DB.Enumeradores;
 using Microsoft.EntityFrameworkCore;
 
 #nullable disable

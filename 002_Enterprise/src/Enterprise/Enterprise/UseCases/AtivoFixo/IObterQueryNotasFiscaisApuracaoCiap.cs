@@ -1,4 +1,3 @@
-using Enterprise.DB.Enumeradores;
 using System.Linq;
 
 #nullable disable

@@ -1,6 +1,5 @@
 using Enterprise.DB.TransactionContext;
 using Enterprise.UseCases.Comunicacao;
-using Enterprise.DB.Enumeradores;
 
 
 #nullable disable

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Enterprise.DB.Enumeradores;
 
 namespace Enterprise.UseCases.Comunicacao
 {

@@ -1,5 +1,4 @@
 using Enterprise.UseCases.Comunicacao;
-using Enterprise.DB.Enumeradores;
 
 #nullable disable
 

@@ -1,4 +1,3 @@
-using Enterprise.DB.Enumeradores;
 
 namespace Enterprise.UseCases.CustoMedio
 {

@@ -1,4 +1,3 @@
-using Enterprise.DB.Enumeradores;
 using Enterprise.UseCases.Usuario;
 
 namespace Enterprise.UseCases.CustoMedio

@@ -1,10 +1,5 @@
-using Enterprise.Auditoria;
-using Enterprise.Auditoria.Util;
-using Enterprise.Controllers;
 using Enterprise.DB;
-using Enterprise.DB.Models;
 using Enterprise.UseCases.Erros;
-using Enterprise.UseCases.Global.Notificacao;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
 using Microsoft.EntityFrameworkCore;
@@ -155,7 +150,7 @@ namespace Enterprise.UseCases.Endereco
 				}
 			}
 
-			var resultadoSQL = ExecutarSQL.ReadAsDynamic(sql, dbContext, parametros, vazioQuandoNulo: false, lancarExcecao: false);
+			var resultadoSQL = ExecutarSQL.ReadAsDynamic(sql, dbContext, parametros);
 
 			foreach (dynamic objeto in resultadoSQL)
 			{

@@ -1,4 +1,3 @@
-using Enterprise.DB.Enumeradores;
 using Enterprise.DB.TransactionContext;
 
 #nullable disable

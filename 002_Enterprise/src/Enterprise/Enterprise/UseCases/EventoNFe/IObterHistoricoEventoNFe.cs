@@ -1,4 +1,3 @@
-using Enterprise.DB.Enumeradores;
 
 #nullable disable
 

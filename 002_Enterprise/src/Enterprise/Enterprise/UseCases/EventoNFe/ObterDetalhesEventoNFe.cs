@@ -1,7 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 
 using Enterprise.DB;
-using Enterprise.Utils.DomainNotification;
 using Enterprise.UseCases.Parametro;
 
 namespace Enterprise.UseCases.EventoNFe

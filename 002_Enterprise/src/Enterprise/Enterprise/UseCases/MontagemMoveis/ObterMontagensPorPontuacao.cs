@@ -77,7 +77,7 @@ public class ObterMontagensPorPontuacao
         {
             (int usuarioOid, EnterpriseDBContext dbContext, IObterDadosUsuario obterDadosUsuario) = p;
 
-            return obterDadosUsuario.Executar(usuarioOid: usuarioOid, dbContext).RBang()!;
+            return obterDadosUsuario.Executar(oidUsuario: usuarioOid, dbContext).RBang()!;
         }).Memoize();
 
     /// <summary>
@@ -96,7 +96,7 @@ public class ObterMontagensPorPontuacao
                 OidItem = idEmpresa
             };
 
-            ObterParametroOutput parametroEmpresa = new ObterParametros().Executar(obterParametroInput, dbContext, somenteAtivo: true).RBang();
+            ObterParametroOutput parametroEmpresa = new ObterParametros().Executar(obterParametroInput, dbContext, usarCache: true).RBang();
 
             string valorParametro = parametroEmpresa?.Valor;
 

@@ -10,10 +10,10 @@ using Enterprise.UseCases.Oferta;
 using Enterprise.DB;
 using Enterprise.DB.Utils;
 using Enterprise.DB.TransactionContext;
-using Enterprise.UseCases.LogOperacao;
 using Enterprise.UseCases.Parametro;
 using Enterprise.Validacoes;
 using Enterprise.UseCases.Erros;
+using Enterprise.Application.ContextoOferta.Inputs;
 
 namespace Enterprise.UseCases.Oferta
 {    

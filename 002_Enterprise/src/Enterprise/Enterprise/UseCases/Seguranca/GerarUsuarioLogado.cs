@@ -1,5 +1,6 @@
 using System.Linq;
 using Enterprise.DB;
+using Enterprise.Services;
 using Enterprise.UseCases.Filial;
 using Enterprise.Web;
 

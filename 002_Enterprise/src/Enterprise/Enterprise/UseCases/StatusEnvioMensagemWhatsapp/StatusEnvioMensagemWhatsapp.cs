@@ -15,7 +15,6 @@ using Enterprise.Logging;
 using Microsoft.Data.SqlClient;
 using Enterprise.DB;
 using Enterprise.UseCases.Contratos;
-using Enterprise.UseCases.OSMs;
 using Enterprise.UseCases.HistoricoPedido;
 
 namespace Enterprise.UseCases.StatusEnvioMensagemWhatsapp

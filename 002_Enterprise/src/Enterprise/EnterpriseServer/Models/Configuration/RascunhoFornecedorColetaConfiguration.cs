@@ -1,4 +1,3 @@
-using Enterprise.Models.ModelosDominio;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 

@@ -1,6 +1,5 @@
-using DbCrudApp.Common.UtilFox;
-
 using Enterprise.DB;
+using Enterprise.DB.Utils;
 
 namespace Enterprise.Fox.UseCases.CustoMedio;
 
@@ -22,7 +21,7 @@ public class ObterListaMotivoRejeicao {
                 Erro = operacao.Erro
             };
 
-            if(operacao.Status == ResultadoOperacaoStatus.Sucesso) {
+            if(operacao.Status == StatusOperacao.SUCESSO) {
                 resultado.Resultado = CursorFox.ConverterListaParaCursorFox(operacao.Resultado.Motivos.Select(p =>
                     new CursorMotivo {
                         Id = p.Id,

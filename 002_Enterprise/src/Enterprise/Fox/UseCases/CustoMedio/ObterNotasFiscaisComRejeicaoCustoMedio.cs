@@ -1,7 +1,6 @@
-using DbCrudApp.Common.UtilFox;
-
 using Enterprise.DB;
 using Enterprise.UseCases.CustoMedio;
+using Enterprise.DB.Utils;
 
 namespace Enterprise.Fox.UseCases.CustoMedio;
 
@@ -51,7 +50,7 @@ public class ObterNotasFiscaisComRejeicaoCustoMedio {
                 Erro = operacao.Erro
             };
 
-            if(operacao.Status == ResultadoOperacaoStatus.Sucesso) {
+            if(operacao.Status == StatusOperacao.SUCESSO) {
                 resultado.Resultado = CursorFox.ConverterListaParaCursorFox(operacao.Resultado.Itens.Select(p =>
                     new CursorRejeicao {
                         Filial = p.CodigoFilial,

@@ -1,4 +1,5 @@
 using Enterprise.DB;
+using Enterprise.DB.Utils;
 
 namespace Enterprise.Fox.UseCases.MontagemMoveis
 {
@@ -16,7 +17,7 @@ namespace Enterprise.Fox.UseCases.MontagemMoveis
                     new Enterprise.UseCases.Usuario.ObterDadosUsuario(), new Enterprise.UseCases.Endereco.ObterEnderecosPessoa(),
                     new Enterprise.UseCases.Comunicacao.ObterTelefonesPessoa());
                 resultado = new ResultadoOperacaoFox() { Status = resultadoOperacao.Status, Erro = resultadoOperacao.Erro};
-                if (resultadoOperacao.Status == Enterprise.Enumeradores.OperacaoStatus.Ok)
+                if (resultadoOperacao.Status == StatusOperacao.SUCESSO)
                 {
                     resultado.Resultado = CursorFox.ConverterListaParaCursorFox(resultadoOperacao.Resultado.Itens.Select(p =>
                     new CursorDadosNotaFiscal()

@@ -1,4 +1,3 @@
-using Enterprise.Models.Entities.ContabilizacaoFaturamento;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 using Microsoft.EntityFrameworkCore;
 

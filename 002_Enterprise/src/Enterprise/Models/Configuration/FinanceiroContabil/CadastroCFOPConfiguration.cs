@@ -1,4 +1,3 @@
-using Enterprise.Models.Entities.FinanceiroContabil;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 

@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
-using static Enterprise.Utils.ObterAmbienteDeExecucao;
+using Enterprise.Utils;
 
 namespace Enterprise.UseCases.Erros;
 
@@ -57,7 +57,7 @@ public class ObterMensagemErro
             return null;
         };
 
-        var ambiente = ExecucaoEm();
+        var ambiente = ObterAmbienteDeExecucao._();
 
         string caminhoBase = ambiente switch
         {

@@ -1,7 +1,6 @@
 namespace Enterprise.UseCases.ETL.Contratos;
 
 using System.Collections.Generic;
-using Enterprise.Infra.ETL.Contratos;
 using Enterprise.Utils;
 
 public class ObterContratoEntradaETL : IObterContratoEntradaETL

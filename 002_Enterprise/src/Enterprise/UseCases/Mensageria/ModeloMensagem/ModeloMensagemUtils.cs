@@ -3,7 +3,7 @@ using Enterprise.DB;
 using Enterprise.Models;
 using Enterprise.UseCases.Filial;
 using Enterprise.Utils;
-using Enterprise.Utils.Constantes.Mensageria;
+using static Enterprise.Utils.Constantes.Mensageria;
 using Enterprise.Web;
 
 namespace Enterprise.UseCases.Mensageria.ModeloMensagem;
@@ -13,7 +13,7 @@ internal static class ModeloMensagemUtils {
 		@"\{\{(?<mask>[^{}]+)\}\}|\{(?<mask2>[^{}]+)\}",
 		RegexOptions.Compiled);
 
-	internal static EventoMensageria? ObterEventoPorId(
+	internal static Models.EventoMensageria? ObterEventoPorId(
 		int? idEvento,
 		EnterpriseDBContext dbContext) {
 		if (idEvento == null || idEvento <= 0) {

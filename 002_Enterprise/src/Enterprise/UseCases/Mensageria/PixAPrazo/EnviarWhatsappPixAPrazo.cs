@@ -207,13 +207,13 @@ namespace Enterprise.UseCases.Mensageria.PixAPrazo
 		protected virtual ResultadoOperacao<List<EnviarWhatsappOutput>> _EnviarTexto(string sessao, EnviarMensagemWhatsappInput dadosEnvio)
 		{
 			EnviarWhatsapp enviarWhatsapp = new EnviarWhatsapp();
-			return enviarWhatsapp._(sessao, dadosEnvio, null);
+			return enviarWhatsapp.Execute(sessao, dadosEnvio, null);
 		}
 
 		protected virtual ResultadoOperacao<List<RespostaEnvioImagemOutput>> _EnviarArquivo(string sessao, EnviarMensagemWhatsappInput dadosEnvio)
 		{
 			EnviarArquivo enviarArquivo = new EnviarArquivo();
-			return enviarArquivo._(sessao, dadosEnvio, null);
+			return enviarArquivo.Execute(sessao, dadosEnvio, null);
 		}
 
 		protected virtual ResultadoOperacao<InicioSessaoOutput> _IniciarSessao(string sessao)

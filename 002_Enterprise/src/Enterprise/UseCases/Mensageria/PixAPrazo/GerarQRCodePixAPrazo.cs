@@ -858,7 +858,7 @@ namespace Enterprise.UseCases.Mensageria.PixAPrazo
 
             var observacao = $"Enviado via WhatsApp cobrança PIX a Prazo. Vencimento: {dataFormatada}," +
                              $" Valor: R$ {valorTexto}, Número: [{dadosEnvio.Telefone}]" +
-                             $" - Versão: {Enterprise.Utils.ObterVersao.Get()} - Sistema do usuário.";
+                             $" - Versão: {Enterprise.Utils.ObterVersao._()} - Sistema do usuário.";
 
             return new Enterprise.UseCases.HistoricoPedido.GerarHistoricoPedido().Executar(
                 new Enterprise.UseCases.HistoricoPedido.GerarHistoricoPedidoInput
@@ -894,7 +894,7 @@ namespace Enterprise.UseCases.Mensageria.PixAPrazo
         private string _ObterObservacaoHistoricoPedido(PixAPrazoInput dadosEventoCobrancaPix, string pixCopiaECola, Enterprise.Web.UsuarioLogado usuario, Enterprise.DB.EnterpriseDBContext dbContext)
         {
             var observacao = string.Empty;
-            var versao = Enterprise.Utils.ObterVersao.Get();
+            var versao = Enterprise.Utils.ObterVersao._();
             var paramUrlApiEnterprise = _ObterValorParametro((Utils.Parametros.NucleoComum.Filial.WEBSERVICE_URL_API_ENTERPRISE, usuario.OidFilial ?? 0, dbContext));
             var paramUrlIntegracao = _ObterValorParametro(("URL_INTEGRACAO_PIX_PRAZO", dadosEventoCobrancaPix.OIDBanco, dbContext));
             var valor = dadosEventoCobrancaPix.Valor.ToString("C", new System.Globalization.CultureInfo("pt-BR"));

@@ -34,7 +34,7 @@ namespace Enterprise.UseCases.MuWhatsapp
                 }
 
                 ResultadoOperacao<DiagnosticoWhatsappOutput> diagnostico = new ObterDiagnosticoWhatsapp().Executar(usuario, dbContext);
-                if (diagnostico.Status != ResultadoOperacao.StatusOperacao.Sucesso || diagnostico.Resultado?.muWhatsapp?.respondeu != true)
+                if (diagnostico.Status != ResultadoOperacao.StatusOperacao.SUCESSO || diagnostico.Resultado?.muWhatsapp?.respondeu != true)
                 {
                     return Registrar(output, diagnostico.Erro?.Mensagem ?? diagnostico.Resultado?.muWhatsapp?.erro ?? "MuWhatsapp nao respondeu ao diagnostico.");
                 }
@@ -47,7 +47,7 @@ namespace Enterprise.UseCases.MuWhatsapp
                     if (excluirSessao)
                     {
                         var apagar = new ApagarSessaoWhatsapp().ExcluirInterno(sessao.sessao);
-                        if (apagar.Status == ResultadoOperacao.StatusOperacao.Sucesso && apagar.Resultado)
+                        if (apagar.Status == ResultadoOperacao.StatusOperacao.SUCESSO && apagar.Resultado)
                         {
                             HistoricoEventos.Salvar(sessao.sessao, sessao.tipoSessao, "EXCLUIDA", MotivoEncerramento(config, sessao));
                             output.excluidas += 1;
@@ -62,7 +62,7 @@ namespace Enterprise.UseCases.MuWhatsapp
                     }
 
                     var encerrar = new EndPoints.FecharSessao().Executar(sessao.sessao, 20);
-                    if (encerrar.Status == ResultadoOperacao.StatusOperacao.Sucesso
+                    if (encerrar.Status == ResultadoOperacao.StatusOperacao.SUCESSO
                         && encerrar.Resultado?.status == true)
                     {
                         HistoricoEventos.Salvar(sessao.sessao, sessao.tipoSessao, "ENCERRADA", MotivoEncerramento(config, sessao));
@@ -454,7 +454,7 @@ namespace Enterprise.UseCases.MuWhatsapp
         {
             foreach (string nome in nomes)
             {
-                string valor = Env.Ler(nome) ?? ConfigEnv.LerVariavelDoConfigEnv(nome);
+                string valor = Env._(nome) ?? ConfigEnv.LerVariavelDoConfigEnv(nome);
                 if (!string.IsNullOrWhiteSpace(valor))
                 {
                     return valor;
@@ -466,7 +466,7 @@ namespace Enterprise.UseCases.MuWhatsapp
 
         private static int ObterInt(string nome, int padrao, int minimo)
         {
-            string valor = Env.Ler(nome) ?? ConfigEnv.LerVariavelDoConfigEnv(nome);
+            string valor = Env._(nome) ?? ConfigEnv.LerVariavelDoConfigEnv(nome);
             return int.TryParse(valor, out int valorInt) && valorInt >= minimo
                 ? valorInt
                 : padrao;

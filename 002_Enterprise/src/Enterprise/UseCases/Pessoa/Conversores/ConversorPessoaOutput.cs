@@ -2,8 +2,8 @@ using System.Collections.Immutable;
 using System.Linq;
 using Enterprise.Models;
 using Enterprise.Oids;
-using Enterprise.UseCases.Endereco.Conversores;
 using Enterprise.UseCases.Pessoa.Contratos;
+using Enterprise.UseCases.Endereco.Conversores;
 
 namespace Enterprise.UseCases.Pessoa.Conversores
 {

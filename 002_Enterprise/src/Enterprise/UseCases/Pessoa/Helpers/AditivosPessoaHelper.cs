@@ -1,9 +1,9 @@
 using Enterprise.DB;
 using Enterprise.Models;
 using Enterprise.Oids;
-using Enterprise.UseCases.Pessoa.Contratos;
 using System.Collections.Generic;
 using System.Linq;
+using Enterprise.UseCases.Pessoa.Contratos;
 
 namespace Enterprise.UseCases.Pessoa.Helpers
 {

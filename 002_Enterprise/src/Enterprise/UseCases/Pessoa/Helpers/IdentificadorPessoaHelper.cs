@@ -1,7 +1,7 @@
 using System;
 using System.Text.RegularExpressions;
-using Enterprise.UseCases.Pessoa.Contratos;
 using Enterprise.Validacoes;
+using Enterprise.UseCases.Pessoa.Contratos;
 
 namespace Enterprise.UseCases.Pessoa.Helpers
 {

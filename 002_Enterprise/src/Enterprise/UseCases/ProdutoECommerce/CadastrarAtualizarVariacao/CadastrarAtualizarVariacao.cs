@@ -1,9 +1,9 @@
 using Enterprise.Models;
 using Enterprise.UseCases.Erros;
 using Enterprise.UseCases.ProdutoECommerce.Contratos;
-using Enterprise.UseCases.ProdutoECommerce.Conversores;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
+using Enterprise.UseCases.ProdutoECommerce.Conversores;
 
 namespace Enterprise.UseCases.ProdutoECommerce
 {

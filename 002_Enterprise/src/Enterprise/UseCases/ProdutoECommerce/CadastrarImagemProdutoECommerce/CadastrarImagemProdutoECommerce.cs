@@ -3,10 +3,10 @@ using Enterprise.DB.TransactionContext;
 using Enterprise.Models;
 using Enterprise.UseCases.Erros;
 using Enterprise.UseCases.ProdutoECommerce.Contratos;
-using Enterprise.UseCases.ProdutoECommerce.Conversores;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
 using Microsoft.EntityFrameworkCore;
+using Enterprise.UseCases.ProdutoECommerce.Conversores;
 
 namespace Enterprise.UseCases.ProdutoECommerce
 {

@@ -1,4 +1,3 @@
-using Enterprise.UseCases.Oauth;
 using Enterprise.Utils;
 
 namespace Enterprise.UseCases.Seguranca.Common

@@ -98,7 +98,7 @@ public class DefinirPlanoContaGerencial : IDefinirPlanoContaGerencial
         var obterParametroOutput = new ObterParametros().Executar(
             obterParametroInput,
             dbContext,
-            parametroDeEmpresa: true
+            true
         )
         .RBang();
 

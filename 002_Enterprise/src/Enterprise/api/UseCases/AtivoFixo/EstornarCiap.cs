@@ -1,10 +1,8 @@
 using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
-using Enterprise.DB.TransactionContext.Scope;
 using Enterprise.Exceptions;
 using Enterprise.Models;
 using Enterprise.UseCases.Erros;
-using Enterprise.UseCases.UsuarioUseCase;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
 using System;

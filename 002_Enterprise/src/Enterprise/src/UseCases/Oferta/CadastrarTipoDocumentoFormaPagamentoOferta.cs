@@ -1,7 +1,6 @@
 using Enterprise.DB;
 using Enterprise.DB.Utils;
 using Enterprise.Models;
-using Enterprise.UseCases.LogOperacao;
 using Enterprise.UseCases.Oferta.Contratos;
 using Enterprise.UseCases.Erros;
 using Enterprise.Utils;

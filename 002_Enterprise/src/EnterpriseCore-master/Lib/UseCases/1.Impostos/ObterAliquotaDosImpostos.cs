@@ -1,13 +1,7 @@
-using Enterprise.Business;
-using Enterprise.Serializacao;
 using Enterprise.DB;
-using Enterprise.Transforms;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
-using EnterpriseWindsorHandler;
 using System.Transactions;
-using Sistema = Enterprise.Business.Sistema;
-using Excecao = Enterprise.Utils.Excecao;
 using Microsoft.Data.SqlClient;
 using Microsoft.EntityFrameworkCore;
 

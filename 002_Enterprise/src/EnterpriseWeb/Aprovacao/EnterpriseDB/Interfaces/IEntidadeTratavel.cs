@@ -1,4 +1,3 @@
-using Enterprise.ProjetoWeb.Core;
 using Enterprise.Web;
 
 namespace Enterprise.DB

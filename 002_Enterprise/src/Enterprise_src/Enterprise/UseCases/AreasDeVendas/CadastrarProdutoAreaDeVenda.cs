@@ -1,14 +1,13 @@
 using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
-using Enterprise.DB.Validador;
 using Enterprise.Models;
 using Enterprise.UseCases.AreasDeVendas.Contratos;
 using Enterprise.UseCases.Erros;
-using Enterprise.UseCases.LogOperacao;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
 
 namespace Enterprise.UseCases.AreasDeVendas;
+using Produto = Enterprise.Models.Produto;
 
 public class CadastrarProdutoAreaDeVenda
 {
@@ -216,7 +215,7 @@ public class CadastrarProdutoAreaDeVenda
         return new ResultadoOperacao<RelacionaAreasDeVendasProdutosOutput>
         {
             Resultado =
-                resultadoGravarLog.Status == StatusOperacao.OK ?
+                resultadoGravarLog.Status == StatusOperacao.SUCESSO ?
                 _ConverterEmAreasDeVendasProdutoOutput (relacionaAreaDeVendasProduto, dbContext)
                 : null,
             Erro = resultadoGravarLog.Erro,

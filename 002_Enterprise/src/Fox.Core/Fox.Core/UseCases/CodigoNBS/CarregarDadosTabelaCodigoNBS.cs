@@ -1,9 +1,6 @@
 using System;
-using Enterprise.CRUD;
 using Enterprise.DB;
-using Enterprise.Fox.ApiExternas.Sefaz;
 using Enterprise.Logging;
-using static Enterprise.Fox.API.Sefaz.Constants.ConstantsSefaz;
 
 namespace Enterprise.Fox.UseCases.CodigoNBS
 {

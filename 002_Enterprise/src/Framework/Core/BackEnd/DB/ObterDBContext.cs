@@ -5,12 +5,13 @@ using System.Collections.Generic;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using DocumentFormat.OpenXml.Vml.Office;
-using Enterprise.DomainObjects;
 using Enterprise.UseCases.Seguranca;
 using Enterprise.Utils;
 using Enterprise.Web;
 using Enterprise.Fox.UseCases;
 using Enterprise.DB.Utils;
+using Enterprise.Fox;
+using Enterprise.Services;
 using Microsoft.Data.SqlClient;
 
 
@@ -25,7 +26,7 @@ public class ObterDBContext
     {
         Ambiente ambiente = ObterAmbienteDeExecucao._();
 
-        if (ambiente != Ambiente.CONTAINER_LINUX_64_5_0 &&
+        if (ambiente != Ambiente.CONTAINER_LINUX &&
             ambiente != Ambiente.CONTAINER_WINDOWS_10_2019 &&
             ambiente != Ambiente.CONTAINER_WINDOWS_2016)
         {
@@ -40,7 +41,7 @@ public class ObterDBContext
         var dbContext =
             new EnterpriseDBContext(
                 new DbContextOptionsBuilder<EnterpriseDBContext>()
-                    .UseSqlServer(stringConexao).EnableDetailedErrors().EnableSensitiveDataLogging().Options)
+                    .UsarBancoConfigurado(stringConexao).EnableDetailedErrors().EnableSensitiveDataLogging().Options)
                     .SetarStringConexao(stringConexao);
         return dbContext;
     }
@@ -50,7 +51,7 @@ public class ObterDBContext
         string stringConexao = ObterStringConexao.Obter(host, usuario, senha, porta, nomeBanco, instancia);
         var dbContext =
             new EnterpriseDBContext(
-                new DbContextOptionsBuilder<EnterpriseDBContext>().UseSqlServer(stringConexao).EnableDetailedErrors()
+                new DbContextOptionsBuilder<EnterpriseDBContext>().UsarBancoConfigurado(stringConexao).EnableDetailedErrors()
                     .EnableSensitiveDataLogging().Options).SetarStringConexao(stringConexao);
         return dbContext;
     }
@@ -122,7 +123,7 @@ public class ObterDBContext
         string stringConexao = ObterStringConexao.Obter(nomeServidor, nomeUsuario, senha, porta, nomeBanco, instanciaBanco);
         var dbContext = new EnterpriseDBContext(
             new DbContextOptionsBuilder<EnterpriseDBContext>()
-                .UseSqlServer(stringConexao)
+                .UsarBancoConfigurado(stringConexao)
                 .EnableDetailedErrors()
                 .EnableSensitiveDataLogging()
                 .Options
@@ -162,7 +163,7 @@ public class ObterDBContext
         string stringConexao = ObterStringConexao.Obter(Env._("DB_HOST"), Env._("DB_USER"), Env._("DB_PASSWORD"),
             Env._("DB_PORT"), Env._("DB_NAME"), Env._("DB_INSTANCE"));
         var contextBuilder = new DbContextOptionsBuilder<EnterpriseDBContext>()
-            .UseSqlServer(stringConexao).EnableDetailedErrors()
+            .UsarBancoConfigurado(stringConexao).EnableDetailedErrors()
             .EnableSensitiveDataLogging();
 
         if (Env._("USANDO_SQLSERVER_2008")?.ToLower() == "true")
@@ -189,7 +190,7 @@ public class ObterDBContext
             dadosBanco.Senha, "1433", dadosBanco.Banco);
         var dbContext =
             new EnterpriseDBContext(
-                new DbContextOptionsBuilder<EnterpriseDBContext>().UseSqlServer(stringConexao).EnableDetailedErrors()
+                new DbContextOptionsBuilder<EnterpriseDBContext>().UsarBancoConfigurado(stringConexao).EnableDetailedErrors()
                     .EnableSensitiveDataLogging().Options).SetarStringConexao(stringConexao)
                     .SetarUsuarioLogadoAccessor(new UsuarioLogadoAccessorFixo(new ControleDadosFox().ObterUsuarioLogado()));
 

@@ -16,7 +16,7 @@ namespace Enterprise.Mensageria.EventHandlers;
 
 public class CobrancaPixAPrazoEventHandler
 {
-    private readonly Log log = new Log(nomeArquivoLogger: nameof(CobrancaPixAPrazoEventHandler), visualizarPrompt: true);
+    private readonly Log log = new Log(nameof(CobrancaPixAPrazoEventHandler), enviarParaSaidaPadrao: true);
 
     public void Iniciar(IServiceScopeFactory scopeFactory)
     {
@@ -27,7 +27,7 @@ public class CobrancaPixAPrazoEventHandler
             var config = new ConsumerConfig
             {
                 GroupId = "CobrancaPIXAPRAZO-ConsumerGroup",
-                BootstrapServers = ObterEnderecoMicroKafka.Obter(),
+                BootstrapServers = ObterEnderecoMicroKafka._(),
                 MessageMaxBytes = 31457280
             };
 
@@ -39,7 +39,7 @@ public class CobrancaPixAPrazoEventHandler
                 try
                 {
                     var consumeResult = consumer.Consume(1000);
-                    var json = TryOrGet.Obter(() => consumeResult?.Message?.Value);
+                    var json = TryOrGet._(() => consumeResult?.Message?.Value, null);
 
                     if (json == null)
                         continue;

@@ -3,7 +3,6 @@ using Enterprise.Logging;
 using Enterprise.Models;
 using Enterprise.UseCases.Erros;
 using Enterprise.Utils;
-using Enterprise.Utils.Contratos;
 using Enterprise.Validacoes;
 using System;
 using System.Collections.Generic;
@@ -34,7 +33,7 @@ namespace Enterprise.UseCases.CanalVenda
                     {
                         Resultado = null,
                         Status = StatusOperacao.ERRO,
-                        Erro = new Enterprise.Models.Dependencias.ErroSistema()
+                        Erro = new ErroSistema()
                         {
                             CodigoErro = "E000A",
                             Mensagem = new ObterMensagemErro().Executar("E000A", new Dictionary<string, string>()
@@ -67,7 +66,7 @@ namespace Enterprise.UseCases.CanalVenda
         private ResultadoOperacao<ListarCanaisVendaOutput> _ContinuarAposValidacoes(ListarCanaisVendaInput filtros,
                                                                                     EnterpriseDBContext dbContext)
         {
-            Log log = new Log("ListarCanaisVendas", idEvento: null, comLock: false);
+            Log log = new Log("ListarCanaisVendas");
             var query = dbContext.CanaisVenda.Select(x => x);
 
             query = query.Where(x => filtros.Id > 0 ? x.Id == filtros.Id : x.Id > 0);

@@ -1,7 +1,6 @@
 using Enterprise.Models;
 using Enterprise.UseCases.Erros;
 using Enterprise.Utils;
-using Enterprise.Utils.Contratos;
 using Enterprise.Validacoes;
 using System;
 using System.Collections.Generic;
@@ -34,7 +33,7 @@ namespace Enterprise.UseCases.CanalVenda
                     {
                         Resultado = null,
                         Status = StatusOperacao.ERRO,
-                        Erro = new Enterprise.Models.Dependencias.ErroSistema()
+                        Erro = new ErroSistema()
                         {
                             CodigoErro = "E000A",
                             Mensagem = new ObterMensagemErro().Executar("E000A", new Dictionary<string, string>()

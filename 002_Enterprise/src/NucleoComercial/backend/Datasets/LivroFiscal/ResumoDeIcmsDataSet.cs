@@ -4,11 +4,6 @@ using System.Linq;
 using Enterprise.UseCases.Parametro;
 using Enterprise.DB;
 using Enterprise.Datasets.Lib;
-using Enterprise.Enums;
-using Enterprise.Exceptions.Project;
-using Enterprise.Metadata;
-using Enterprise.Extensions;
-using Enterprise.Datasets.Lib.Attributes;
 using Enterprise.UseCases.Filial;
 using Enterprise.Utils;
 

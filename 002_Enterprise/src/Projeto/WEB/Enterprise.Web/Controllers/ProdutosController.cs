@@ -1,10 +1,7 @@
-using Enterprise.BO.Enum.Account;
-using Enterprise.BO.Services.Produto;
 using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
 using Enterprise.DB.Utils;
 using Enterprise.Models;
-using Enterprise.UseCases.Account.RequestEmailAccess;
 using Enterprise.UseCases.Produto;
 using Enterprise.UseCases.Produto.Contratos;
 using Enterprise.UseCases.Usuario;
@@ -29,12 +26,12 @@ namespace Enterprise.Web.Controllers
         [HttpPost]
         public async Task<IActionResult> Inserir([FromBody] CadastrarAtualizarProdutoInput dados, [FromServices] UsuarioLogado usuario)
         {
-            return await Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew<IActionResult>(() =>
             {
                 var useCase = new CadastrarAtualizarProduto();
                 var resultado = useCase.Executar(null, usuario.OidUsuario.Value, dados, dbContext, transactionContext);
 
-                if (resultado.Status != EnumStatusExecucao.Sucesso)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado.Produto);
@@ -44,12 +41,12 @@ namespace Enterprise.Web.Controllers
         [HttpPatch("{CodigoProduto}")]
         public async Task<IActionResult> Alterar([FromBody] CadastrarAtualizarProdutoInput dados, [FromRoute] string CodigoProduto, [FromServices] UsuarioLogado usuario)
         {
-            return await Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew<IActionResult>(() =>
             {
                 var useCase = new CadastrarAtualizarProduto();
                 var resultado = useCase.Executar(CodigoProduto, usuario.OidUsuario.Value, dados, dbContext, transactionContext);
 
-                if (resultado.Status != EnumStatusExecucao.Sucesso)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado.Produto);
@@ -63,12 +60,12 @@ namespace Enterprise.Web.Controllers
             dados.OidUsuario = usuario.OidUsuario.Value;
             dados.CodigoProduto = CodigoProduto;
   
-            return await Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew<IActionResult>(() =>
             {
                 var useCase = new DeletarProduto();
                 var resultado = useCase.Executar(dados, dbContext, transactionContext);
 
-                if (resultado.Status != EnumStatusExecucao.Sucesso)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado);
@@ -78,12 +75,12 @@ namespace Enterprise.Web.Controllers
         [HttpGet("{CodigoProduto}")]
         public async Task<IActionResult> Get(string CodigoProduto)
         {
-            return await Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew<IActionResult>(() =>
             {
                 var useCase = new BuscarProdutoPorCodigo();
                 var resultado = useCase.Executar(CodigoProduto, dbContext);
 
-                if (resultado.Status != EnumStatusExecucao.Sucesso)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado.Produto);
@@ -100,12 +97,12 @@ namespace Enterprise.Web.Controllers
                 OidsFornecedores = oidsFornecedores
             };
 
-            return await Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew<IActionResult>(() =>
             {
                 var useCase = new ListarProdutos();
                 var resultado = useCase.Executar(filtros, dbContext);
 
-                if (resultado.Status != EnumStatusExecucao.Sucesso)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado.Produtos);
@@ -116,7 +113,7 @@ namespace Enterprise.Web.Controllers
         [HttpPost("{CodigoProduto}/Imagem")]
         public async Task<IActionResult> InserirImagem(string CodigoProduto, [FromBody] CadastrarImagemProdutoInput dados, [FromServices] UsuarioLogado usuario)
         {
-            return await Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew<IActionResult>(() =>
             {
                 dados.OidUsuario = usuario.OidUsuario.Value;
                 dados.CodigoProduto = CodigoProduto;
@@ -124,7 +121,7 @@ namespace Enterprise.Web.Controllers
                 var useCase = new CadastrarImagemProduto();
                 var resultado = useCase.Executar(dados, dbContext, transactionContext);
 
-                if (resultado.Status != EnumStatusExecucao.Sucesso)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado.ImagemProduto);
@@ -140,12 +137,12 @@ namespace Enterprise.Web.Controllers
             dados.CodigoProduto = CodigoProduto;
             dados.Id = IDImagem;
 
-            return await Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew<IActionResult>(() =>
             {
                 var useCase = new DeletarImagemProduto();
                 var resultado = useCase.Executar(dados, dbContext, transactionContext);
 
-                if (resultado.Status != EnumStatusExecucao.Sucesso)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado);
@@ -155,12 +152,12 @@ namespace Enterprise.Web.Controllers
         [HttpGet("{CodigoProduto}/Imagens")]
         public async Task<IActionResult> GetImagem(string CodigoProduto)
         {
-            return await Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew<IActionResult>(() =>
             {
                 var useCase = new BuscarImagemProdutos();
                 var resultado = useCase.Executar(CodigoProduto, dbContext);
 
-                if (resultado.Status != EnumStatusExecucao.Sucesso || resultado.Resultado.ImagemProdutos.Count() <= 0)
+                if (resultado.Status != StatusOperacao.SUCESSO || resultado.Resultado.ImagemProdutos.Count() <= 0)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado.ImagemProdutos);
@@ -173,7 +170,7 @@ namespace Enterprise.Web.Controllers
         [HttpPost("{CodigoProduto}/Video")]
         public async Task<IActionResult> InserirVideo(string CodigoProduto, [FromBody] CadastrarVideoProdutoInput dados, [FromServices] UsuarioLogado usuario)
         {
-            return await Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew<IActionResult>(() =>
             {
                 dados.OidUsuario = usuario.OidUsuario.Value;
                 dados.CodigoProduto = CodigoProduto;
@@ -181,7 +178,7 @@ namespace Enterprise.Web.Controllers
                 var useCase = new CadastrarVideoProduto();
                 var resultado = useCase.Executar(dados, dbContext, transactionContext);
 
-                if (resultado.Status != EnumStatusExecucao.Sucesso)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado.VideoProduto);
@@ -197,12 +194,12 @@ namespace Enterprise.Web.Controllers
             dados.CodigoProduto = CodigoProduto;
             dados.IdVideo = IdVideo;
 
-            return await Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew<IActionResult>(() =>
             {
                 var useCase = new DeletarVideoProduto();
                 var resultado = useCase.Executar(dados, dbContext, transactionContext);
 
-                if (resultado.Status != EnumStatusExecucao.Sucesso)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado);
@@ -212,12 +209,12 @@ namespace Enterprise.Web.Controllers
         [HttpGet("{CodigoProduto}/Videos")]
         public async Task<IActionResult> GetVideo(string CodigoProduto)
         {
-            return await Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew<IActionResult>(() =>
             {
                 var useCase = new BuscarVideoProdutos();
                 var resultado = useCase.Executar(CodigoProduto, dbContext);
 
-                if (resultado.Status != EnumStatusExecucao.Sucesso || resultado.Resultado.VideoProdutos.Count() <= 0)
+                if (resultado.Status != StatusOperacao.SUCESSO || resultado.Resultado.VideoProdutos.Count() <= 0)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado.VideoProdutos);
@@ -229,7 +226,7 @@ namespace Enterprise.Web.Controllers
         [HttpPost("{CodigoProduto}/Embalagem")]
         public async Task<IActionResult> InserirEmbalagemProduto(string CodigoProduto, [FromBody] CadastrarEmbalagemProdutoInput dados, [FromServices] UsuarioLogado usuario)
         {
-            return await Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew<IActionResult>(() =>
             {
                 dados.OidUsuario = usuario.OidUsuario.Value;
                 dados.CodigoProduto = CodigoProduto;
@@ -237,7 +234,7 @@ namespace Enterprise.Web.Controllers
                 var useCase = new CadastrarEmbalagemProduto();
                 var resultado = useCase.Executar(dados, dbContext, transactionContext);
 
-                if (resultado.Status != EnumStatusExecucao.Sucesso)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado.VolumeProduto);
@@ -253,12 +250,12 @@ namespace Enterprise.Web.Controllers
             dados.CodigoProduto = CodigoProduto;
             dados.CodigoDeBarras = CodigoBarras;
 
-            return await Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew<IActionResult>(() =>
             {
                 var useCase = new DeletarEmbalagemProduto();
                 var resultado = useCase.Executar(dados, dbContext, transactionContext);
 
-                if (resultado.Status != EnumStatusExecucao.Sucesso)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado);
@@ -268,12 +265,12 @@ namespace Enterprise.Web.Controllers
         [HttpGet("{CodigoProduto}/Embalagens")]
         public async Task<IActionResult> GetEmbalagemProduto(string CodigoProduto)
         {
-            return await Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew<IActionResult>(() =>
             {
                 var useCase = new BuscarEmbalagensProduto();
                 var resultado = useCase.Executar(CodigoProduto, dbContext);
 
-                if (resultado.Status != EnumStatusExecucao.Sucesso || resultado.Resultado.VolumeProdutos.Count() <= 0)
+                if (resultado.Status != StatusOperacao.SUCESSO || resultado.Resultado.VolumeProdutos.Count() <= 0)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado.VolumeProdutos);
@@ -287,7 +284,7 @@ namespace Enterprise.Web.Controllers
         [HttpPost("{CodigoProduto}/Filial")]
         public async Task<IActionResult> InserirFilialProduto(string codigoProduto, [FromBody] CadastrarFilialProdutoInput dados, [FromServices] UsuarioLogado usuario)
         {
-            return await Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew<IActionResult>(() =>
             {
                 dados.OidUsuario = usuario.OidUsuario.Value;
                 dados.CodigoProduto = codigoProduto;
@@ -295,7 +292,7 @@ namespace Enterprise.Web.Controllers
                 var useCase = new CadastrarFilialProduto();
                 var resultado = useCase.Executar(dados, dbContext, transactionContext);
 
-                if (resultado.Status != EnumStatusExecucao.Sucesso)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado.FilialProduto);
@@ -305,7 +302,7 @@ namespace Enterprise.Web.Controllers
         [HttpPatch("{codigoProduto}/Filial/{codigoFilial}")]
         public async Task<IActionResult> AlterarFilialProduto([FromBody] AtualizarFilialProdutoInput dados, string codigoProduto, string codigoFilial, [FromServices] UsuarioLogado usuario)
         {
-            return await Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew<IActionResult>(() =>
             {
                 dados.OidUsuario = usuario.OidUsuario.Value;
                 dados.CodigoProduto = codigoProduto;
@@ -314,7 +311,7 @@ namespace Enterprise.Web.Controllers
                 var useCase = new AtualizarFilialProduto();
                 var resultado = useCase.Executar(dados, dbContext, transactionContext);
 
-                if (resultado.Status != EnumStatusExecucao.Sucesso)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado.FilialProduto);
@@ -330,12 +327,12 @@ namespace Enterprise.Web.Controllers
             dados.CodigoProduto = CodigoProduto;
             dados.CodigoFilial = CodigoFilial;
 
-            return await Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew<IActionResult>(() =>
             {
                 var useCase = new DeletarFilialProduto();
                 var resultado = useCase.Executar(dados, dbContext, transactionContext);
 
-                if (resultado.Status != EnumStatusExecucao.Sucesso)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado);
@@ -345,12 +342,12 @@ namespace Enterprise.Web.Controllers
         [HttpGet("{CodigoProduto}/Filiais")]
         public async Task<IActionResult> GetFilialProduto(string CodigoProduto)
         {
-            return await Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew<IActionResult>(() =>
             {
                 var useCase = new BuscarFilialProdutos();
                 var resultado = useCase.Executar(CodigoProduto, dbContext);
 
-                if (resultado.Status != EnumStatusExecucao.Sucesso || resultado.Resultado.FilialProdutos.Count() <= 0)
+                if (resultado.Status != StatusOperacao.SUCESSO || resultado.Resultado.FilialProdutos.Count() <= 0)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado.FilialProdutos);
@@ -362,12 +359,12 @@ namespace Enterprise.Web.Controllers
         [HttpGet("Classificacoes/listar")]
         public async Task<IActionResult> ListarClassificacoes(string codigoNome)
         {
-            return await Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew<IActionResult>(() =>
             {
                 var useCase = new ListarClassificacoesProduto();
                 var resultado = useCase.Executar(codigoNome, dbContext);
 
-                if (resultado.Status != EnumStatusExecucao.Sucesso)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado.Classificacoes);
@@ -380,7 +377,7 @@ namespace Enterprise.Web.Controllers
         {
             dados = dados ?? new CadastrarTipoFreteProdutoInput();
 
-            return await Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew<IActionResult>(() =>
             {
                 dados.CodigoProduto = CodigoProduto;
                 dados.OidUsuario = usuario.OidUsuario.Value;
@@ -388,7 +385,7 @@ namespace Enterprise.Web.Controllers
                 var useCase = new CadastrarTipoFreteProduto();
                 var resultado = useCase.Executar(dados, dbContext, transactionContext);
 
-                if (resultado.Status != EnumStatusExecucao.Sucesso)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado);
@@ -399,12 +396,12 @@ namespace Enterprise.Web.Controllers
         [HttpDelete("{CodigoProduto}/TipoDeFrete/{IDTipoFrete}")]
         public async Task<IActionResult> DeletarTipoDeFreteProduto([FromRoute] string CodigoProduto, [FromRoute] int IDTipoFrete, [FromServices] UsuarioLogado usuario)
         {
-            return await Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew<IActionResult>(() =>
             {
                 var useCase = new DeletarTipoFreteProduto();
                 var resultado = useCase.Executar(CodigoProduto, IDTipoFrete, usuario.OidUsuario.Value, dbContext, transactionContext);
 
-                if (resultado.Status != EnumStatusExecucao.Sucesso)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado);
@@ -414,12 +411,12 @@ namespace Enterprise.Web.Controllers
         [HttpGet("{CodigoProduto}/TipoDeFrete")]
         public async Task<IActionResult> GetTiposDeFreteProduto(string CodigoProduto)
         {
-            return await Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew<IActionResult>(() =>
             {
                 var useCase = new BuscarTipoFreteProdutos();
                 var resultado = useCase.Executar(CodigoProduto, dbContext);
 
-                if (resultado.Status != EnumStatusExecucao.Sucesso || resultado.Resultado.TiposFreteProdutos.Count() <= 0)
+                if (resultado.Status != StatusOperacao.SUCESSO || resultado.Resultado.TiposFreteProdutos.Count() <= 0)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado.TiposFreteProdutos);
@@ -430,12 +427,12 @@ namespace Enterprise.Web.Controllers
         [HttpGet("{CodigoProduto}/Similares")]
         public async Task<IActionResult> GetProdutosSimilares(string CodigoProduto)
         {
-            return await Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew<IActionResult>(() =>
             {
                 var useCase = new BuscarProdutoSimilar();
                 var resultado = useCase.Executar(CodigoProduto, dbContext);
 
-                if (resultado.Status != EnumStatusExecucao.Sucesso)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado);
@@ -455,12 +452,12 @@ namespace Enterprise.Web.Controllers
                 NumeroPagina = NumeroPagina,
             };
 
-            return await Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew<IActionResult>(() =>
             {
                 var useCase = new ListarProdutosInventariados();
                 var resultado = useCase.Executar(filtros, dbContext);
 
-                if (resultado.Status != EnumStatusExecucao.Sucesso)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado.Entities);
@@ -470,12 +467,12 @@ namespace Enterprise.Web.Controllers
         [HttpGet("listarStatusProduto")]
         public async Task<IActionResult> ListarStatusProduto()
         {
-            return await Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew<IActionResult>(() =>
             {
                 var useCase = new ListarStatusProduto();
                 var resultado = useCase.Executar(dbContext);
 
-                if (resultado.Status != EnumStatusExecucao.Sucesso)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado);
@@ -485,12 +482,12 @@ namespace Enterprise.Web.Controllers
         [HttpGet("listarFamiliasProduto")]
         public async Task<IActionResult> ListarFamiliasProduto(string nomeFamiliaProduto)
         {
-            return await Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew<IActionResult>(() =>
             {
                 var useCase = new ListarFamiliasProduto();
                 var resultado = useCase.Executar(nomeFamiliaProduto, dbContext);
 
-                if (resultado.Status != EnumStatusExecucao.Sucesso)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado);
@@ -500,12 +497,12 @@ namespace Enterprise.Web.Controllers
         [HttpGet("listarLinhasProduto")]
         public async Task<IActionResult> ListarLinhasProduto(string nomeLinhaProduto)
         {
-            return await Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew<IActionResult>(() =>
             {
                 var useCase = new ListarLinhasProduto();
                 var resultado = useCase.Executar(nomeLinhaProduto, dbContext);
 
-                if (resultado.Status != EnumStatusExecucao.Sucesso)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado);
@@ -515,12 +512,12 @@ namespace Enterprise.Web.Controllers
         [HttpGet("listarMedidasProduto")]
         public async Task<IActionResult> ListarMedidasProduto(string nomeMedidaProduto)
         {
-            return await Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew<IActionResult>(() =>
             {
                 var useCase = new ListarMedidasProduto();
                 var resultado = useCase.Executar(nomeMedidaProduto, dbContext);
 
-                if (resultado.Status != EnumStatusExecucao.Sucesso)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado);
@@ -530,12 +527,12 @@ namespace Enterprise.Web.Controllers
         [HttpGet("listarDisponibilidadesProduto")]
         public async Task<IActionResult> ListarDisponibilidadesProduto(string nomeDisponibilidadeProduto, bool removerNaoDisponivelParaVenda)
         {
-            return await Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew<IActionResult>(() =>
             {
                 var useCase = new ListarDisponibilidadesProduto();
                 var resultado = useCase.Executar(nomeDisponibilidadeProduto, removerNaoDisponivelParaVenda, dbContext);
 
-                if (resultado.Status != EnumStatusExecucao.Sucesso)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado);
@@ -545,12 +542,12 @@ namespace Enterprise.Web.Controllers
         [HttpGet("listarNaturezasProduto")]
         public async Task<IActionResult> ListarNaturezasProduto()
         {
-            return await Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew<IActionResult>(() =>
             {
                 var useCase = new ListarNaturezasProduto();
                 var resultado = useCase.Executar(dbContext);
 
-                if (resultado.Status != EnumStatusExecucao.Sucesso)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado);
@@ -566,12 +563,12 @@ namespace Enterprise.Web.Controllers
                 Assinatura = A
             };
 
-            return await Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew<IActionResult>(() =>
             {
                 var useCase = new PesquisaProduto();
                 var resultado = useCase.Executar(input, dbContext);
 
-                if (resultado.Status != EnumStatusExecucao.Sucesso)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado);
@@ -588,12 +585,12 @@ namespace Enterprise.Web.Controllers
                 AreaVenda = areavenda
             };
 
-            return await Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew<IActionResult>(() =>
             {
                 var useCase = new PesquisaProdutoGerarLink();
                 var resultado = useCase.Executar(input, dbContext);
 
-                if (resultado.Status != EnumStatusExecucao.Sucesso)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado);

@@ -12,26 +12,17 @@ using Microsoft.AspNetCore.Hosting;
 using Enterprise.Utils;
 
 
-using Enterprise.Contracts.Dto;
-using static Enterprise.Contracts.Dto.Operacoes;
-using static Enterprise.Contracts.Dto.OrderBy;
-using Enterprise.Core.Database;
 
 using Microsoft.EntityFrameworkCore;
 
-using GalraRo.Business;
 
 
 using Enterprise.Models;
-using Enterprise.Models.Dominio;
-using Enterprise.Infra.RelatorioCustomizado;
-using Enterprise.Infra.Reporting;
 using Enterprise.UseCases.Relatorios;
 using Enterprise.UseCases.FaseObra;
 
 using GalraRo.OpenXml;
 using DocumentFormat.OpenXml.Office2016.Drawing.ChartDrawing;
-using Aspose.Words.Rendering;
 
 namespace Enterprise.UseCases.FaseObra;
 public record GerarRelatorioFaseObraInput() {

@@ -40,9 +40,9 @@ namespace Enterprise.UseCases.Tributacao
             return !string.IsNullOrEmpty(ExecutarSQL.ObterColuna<string>("CODPRO", TabelaProduto, "CODPRO", codigoProduto, dbContext));
         }))._();
 
-        private static System.Func<string, string, string, EnterpriseDBContext, ClassificacaoTributaria> _BuscarClassificacaoTributariaOperacao = new Memoize<string, string, string, EnterpriseDBContext, ClassificacaoTributaria>(new System.Func<string, string, string, EnterpriseDBContext, ClassificacaoTributaria>((string tpo, string codigoProduto, string codigoClassificacaoTributaria, EnterpriseDBContext dbContext) =>
+        private static System.Func<string, string, string, EnterpriseDBContext, Models.ClassificacaoTributaria> _BuscarClassificacaoTributariaOperacao = new Memoize<string, string, string, EnterpriseDBContext, Models.ClassificacaoTributaria>(new System.Func<string, string, string, EnterpriseDBContext, Models.ClassificacaoTributaria>((string tpo, string codigoProduto, string codigoClassificacaoTributaria, EnterpriseDBContext dbContext) =>
         {
-            ClassificacaoTributaria classificacaoTributaria;
+            Models.ClassificacaoTributaria classificacaoTributaria;
 
             if (string.IsNullOrWhiteSpace(codigoClassificacaoTributaria))
             {
@@ -88,7 +88,7 @@ namespace Enterprise.UseCases.Tributacao
 
             if (classificacaoTributaria == null)
             {
-                classificacaoTributaria = new ClassificacaoTributaria
+                classificacaoTributaria = new Models.ClassificacaoTributaria
                 {
                     Codigo = codigoClassificacaoTributaria ?? "",
                     CodigoSituacaoTributaria = ""

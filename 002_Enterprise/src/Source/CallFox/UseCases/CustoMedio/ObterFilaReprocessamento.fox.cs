@@ -1,5 +1,6 @@
 using Enterprise.DB;
 using Enterprise.UseCases.CustoMedio;
+using Enterprise.DB.Utils;
 
 namespace Enterprise.Fox.UseCases.CustoMedio;
 
@@ -40,7 +41,7 @@ public class ObterFilaReprocessamento
         {
             using var db = new ObterDBContext().Obter(testeUnitario);
 
-            var useCase = new UseCases.CustoMedio.ObterFilaReprocessamento();
+            var useCase = new Enterprise.UseCases.CustoMedio.ObterFilaReprocessamento();
             var resultado = useCase.Executar(db);
 
             var resultadoFox = new ResultadoOperacaoFox()
@@ -49,7 +50,7 @@ public class ObterFilaReprocessamento
                 Erro = resultado.Erro
             };
 
-            if (resultado.Status == ECustomResultStatus.Completed)
+            if (resultado.Status == StatusOperacao.SUCESSO)
             {
                 resultadoFox.Resultado = resultado.Resultado.Itens.Select(p => new CursorFila()
                 {

@@ -1,5 +1,6 @@
 using Enterprise.DB;
 using Enterprise.UseCases.CustoMedio;
+using Enterprise.DB.Utils;
 
 namespace Enterprise.Fox.UseCases.CustoMedio;
 
@@ -20,8 +21,8 @@ public class ObterHistoricosRejeicaoCustoMedio
         {
             using var db = new ObterDBContext().Obter(testeUnitario);
 
-            var useCase = new UseCases.CustoMedio.ObterHistoricosRejeicaoCustoMedio();
-            var input = new UseCases.CustoMedio.ObterHistoricosRejeicaoCustoMedio.Input()
+            var useCase = new Enterprise.UseCases.CustoMedio.ObterHistoricosRejeicaoCustoMedio();
+            var input = new Enterprise.UseCases.CustoMedio.ObterHistoricosRejeicaoCustoMedio.Input()
             {
                 NumeroOrdem = numeroOrdem
             };
@@ -33,7 +34,7 @@ public class ObterHistoricosRejeicaoCustoMedio
                 Erro = resultado.Erro
             };
 
-            if (resultado.Status == ECustomResultStatus.Completed)
+            if (resultado.Status == StatusOperacao.SUCESSO)
             {
                 resultadoFox.Resultado = resultado.Resultado.Historico.Select(p => new CursorHistorico()
                 {

@@ -1,6 +1,7 @@
 using Microsoft.EntityFrameworkCore;
 using Enterprise.DB;
 using Enterprise.UseCases.CustoMedio;
+using Enterprise.DB.Utils;
 
 namespace Enterprise.Fox.UseCases.CustoMedio;
 
@@ -35,8 +36,8 @@ public class ObterItensNotaFiscalComRejeicaoCustoMedio
         {
             using var db = new ObterDBContext().Obter(testeUnitario);
 
-            var useCase = new UseCases.CustoMedio.ObterItensNotaFiscalComRejeicaoCustoMedio();
-            var input = new UseCases.CustoMedio.ObterItensNotaFiscalComRejeicaoCustoMedio.Input()
+            var useCase = new Enterprise.UseCases.CustoMedio.ObterItensNotaFiscalComRejeicaoCustoMedio();
+            var input = new Enterprise.UseCases.CustoMedio.ObterItensNotaFiscalComRejeicaoCustoMedio.Input()
             {
                 NumeroOrdem = numeroOrdem,
                 TipoNotaFiscal = tipoNotaFiscal,
@@ -51,7 +52,7 @@ public class ObterItensNotaFiscalComRejeicaoCustoMedio
                 Erro = resultado.Erro
             };
 
-            if (resultado.Status == ECustomResultStatus.Completed)
+            if (resultado.Status == StatusOperacao.SUCESSO)
             {
                 resultadoFox.Resultado = resultado.Resultado.Itens.Select(p => new CursorItemRejeicaoNotaFiscal()
                 {

@@ -6,7 +6,7 @@ using Enterprise.DB;
 using Enterprise.Datasets.Lib;
 using Enterprise.UseCases.Erros;
 using Enterprise.UseCases.Parametro;
-using Enterprise.Utils.Parametros.ControleDeEstoque;
+using static Enterprise.Utils.Parametros.ControleDeEstoque;
 using Enterprise.Validacoes;
 
 namespace Enterprise.Datasets.Compras.ComprasPendentes;
@@ -363,7 +363,7 @@ public abstract class ComprasPendentesDataSet : Dataset<ComprasPendentesDataSet>
     {
         var input = new ObterParametroInput
         {
-            NomeInterno = Empresa.CHAVE_MOVIMENTACAO_ESTOQUE,
+            NomeInterno = Enterprise.Utils.Parametros.ControleDeEstoque.Empresa.CHAVE_MOVIMENTACAO_ESTOQUE,
             OidItem = ParametrosImutaveis.OidEmpresa
         };
 

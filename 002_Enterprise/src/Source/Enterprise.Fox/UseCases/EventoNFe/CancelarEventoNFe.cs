@@ -5,6 +5,7 @@ using Enterprise.UseCases.EventoNFe;
 using Enterprise.UseCases.Filial;
 using System;
 using System.Runtime.Versioning;
+using Enterprise.DB.Utils;
 #endregion
 
 namespace Enterprise.Fox.UseCases.EventoNFe
@@ -56,7 +57,7 @@ namespace Enterprise.Fox.UseCases.EventoNFe
 
                     var retorno = new ResultadoOperacaoFox { Status = resultadoOperacao.Status, Erro = resultadoOperacao.Erro };
 
-                    if (resultadoOperacao.Status == StatusOperacao.OPERACAO_REALIZADA)
+                    if (resultadoOperacao.Status == StatusOperacao.SUCESSO)
                     {
                         retorno.Resultado = new ResultadoCancelamentoEventoNFe()
                         {

@@ -5,6 +5,7 @@ using Enterprise.UseCases.EventoNFe;
 using Enterprise.UseCases.Filial;
 using System;
 using System.Runtime.Versioning;
+using Enterprise.DB.Utils;
 #endregion
 
 namespace Enterprise.Fox.UseCases.EventoNFe
@@ -40,7 +41,7 @@ namespace Enterprise.Fox.UseCases.EventoNFe
                     var retorno = new ResultadoOperacaoFox { 
                         Status = resultadoOperacao.Status,
                         Erro = resultadoOperacao.Erro, 
-                        Resultado = (resultadoOperacao.Status == StatusOperacao.OPERACAO_REALIZADA && resultadoOperacao.Resultado.Descartou)
+                        Resultado = (resultadoOperacao.Status == StatusOperacao.SUCESSO && resultadoOperacao.Resultado.Descartou)
                     };                   
 
                     return retorno;

@@ -4,6 +4,7 @@ using Enterprise.DB.TransactionContext;
 using Enterprise.UseCases.EventoNFe;
 using System;
 using System.Runtime.Versioning;
+using Enterprise.DB.Utils;
 #endregion
 
 namespace Enterprise.Fox.UseCases.EventoNFe
@@ -43,7 +44,7 @@ namespace Enterprise.Fox.UseCases.EventoNFe
                     var retorno = new ResultadoOperacaoFox { 
                         Status = resultadoOperacao.Status,
                         Erro = resultadoOperacao.Erro, 
-                        Resultado = (resultadoOperacao.Status == StatusOperacao.OPERACAO_REALIZADA && resultadoOperacao.Resultado.Excluiu)
+                        Resultado = (resultadoOperacao.Status == StatusOperacao.SUCESSO && resultadoOperacao.Resultado.Excluiu)
                     }; 
 
                     return retorno;

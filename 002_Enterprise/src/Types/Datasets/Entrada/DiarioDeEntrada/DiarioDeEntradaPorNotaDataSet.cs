@@ -1,5 +1,4 @@
 using Enterprise.DB;
-using Enterprise.Datasets.Entrada.RelacaoDePedidos;
 using Enterprise.Datasets.Lib;
 using Enterprise.UseCases.CentralDeRelatorios.Filtros.Contratos.Inputs;
 using Enterprise.UseCases.Erros;

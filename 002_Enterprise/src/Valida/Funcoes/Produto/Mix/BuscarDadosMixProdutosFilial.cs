@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Enterprise.DB;
 using Enterprise.UseCases.Produto;
-using Enterprise.Domain.Entity.Core.Enum.Cliente;
-using Enterprise.Domain.Entity.Core.Enum.Produto;
-using Enterprise.Domain.Entity.Core.Struct;
+using Enterprise.DB.Utils;
 
 namespace Enterprise.Fox.UseCases.Produto
 {
@@ -38,7 +36,7 @@ namespace Enterprise.Fox.UseCases.Produto
                         Erro = saida.Erro
                     };
 
-                    if (saida.Status.Equals(StatusOperacao.Ok))
+                    if (saida.Status.Equals(StatusOperacao.SUCESSO))
                     {
                         resultado.Resultado = saida.Resultado.Produtos.Select(p =>
                               new CursorProduto

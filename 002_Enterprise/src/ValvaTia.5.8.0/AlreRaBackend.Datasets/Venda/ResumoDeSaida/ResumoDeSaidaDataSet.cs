@@ -1,6 +1,4 @@
-using Enterprise.Core;
 using Enterprise.DB;
-using Enterprise.DB.Lib;
 using Enterprise.Datasets.Lib;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using Enterprise;
 using Enterprise.DB;
 using Enterprise.Exceptions;
-using Enterprise.UseCases.Skyrim;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using Enterprise.DB;
-using Enterprise.UseCases.Skyrim;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
 using System.Collections.Generic;

@@ -2,12 +2,8 @@ using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
 using Enterprise.Models;
 using Enterprise.Oids;
-using Enterprise.UseCases.AtualizarSinc;
 using Enterprise.UseCases.Erros;
 using Enterprise.UseCases.InscricaoEstadual;
-using Enterprise.UseCases.LogOperacao;
-using Enterprise.UseCases.LogOperacao.Interfaces;
-using Enterprise.UseCases.Pessoa.Contratos;
 using Enterprise.UseCases.Pessoa.Conversores;
 using Enterprise.UseCases.Pessoa.Helpers;
 using Enterprise.Utils;
@@ -17,6 +13,7 @@ using Microsoft.EntityFrameworkCore.Query;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Enterprise.UseCases.Pessoa.Contratos;
 
 namespace Enterprise.UseCases.Pessoa
 {
@@ -60,8 +57,8 @@ namespace Enterprise.UseCases.Pessoa
             }
         }
 
-        private readonly Func<EnterpriseDBContext, List<Categoria>> _ListarOidsCategoriasValidasPessoaFisica =
-            new MemoizeOneArgument<EnterpriseDBContext, List<Categoria>>(dbContext =>
+        private readonly Func<EnterpriseDBContext, List<Models.Categoria>> _ListarOidsCategoriasValidasPessoaFisica =
+            new MemoizeOneArgument<EnterpriseDBContext, List<Models.Categoria>>(dbContext =>
                 dbContext.Categorias
                 .Include(x => x.Atributos)
                 .Where(x => 
@@ -72,8 +69,8 @@ namespace Enterprise.UseCases.Pessoa
                 .ToList()
             ).Memoize();
 
-        private readonly Func<EnterpriseDBContext, List<Categoria>> _ListarOidsCategoriasValidasPessoaJuridica =
-            new MemoizeOneArgument<EnterpriseDBContext, List<Categoria>>(dbContext =>
+        private readonly Func<EnterpriseDBContext, List<Models.Categoria>> _ListarOidsCategoriasValidasPessoaJuridica =
+            new MemoizeOneArgument<EnterpriseDBContext, List<Models.Categoria>>(dbContext =>
                 dbContext.Categorias
                 .Include(x => x.Atributos)
                 .Where(x => 
@@ -106,14 +103,14 @@ namespace Enterprise.UseCases.Pessoa
                 .Adicionar(_ =>
                     dados.RazaoSocial is null ||
                     !string.IsNullOrEmpty(dados.RazaoSocial),
-                    mensagemErro: "Não é permitido apagar a Razão Social de uma pessoa jurídica.")
+                    "Não é permitido apagar a Razão Social de uma pessoa jurídica.")
                 ;
 
             var pessoaExistente = dbContext.Pessoas.Where(p => p.Oid == dados.Oid).FirstOrDefault();
             string tipoPessoa = pessoaExistente?.ClasseOid == Oid.Classificacao.Pessoa.JURIDICA ? "PJ" : "PF";
 
             pipelineValidacoes.Adicionar(_ => tipoPessoa == "PF" ? !dados.Contribuinte.HasValue || !dados.Contribuinte.Value : true,
-                    mensagemErro: "Uma pessoa FÍSICA não pode ser contribuinte.");
+                    "Uma pessoa FÍSICA não pode ser contribuinte.");
 
             // CpfCnpj
             if (!string.IsNullOrWhiteSpace(dados.CpfCnpj))
@@ -131,7 +128,7 @@ namespace Enterprise.UseCases.Pessoa
             if (dados.DataNascimento.HasValue)
             {
                 pipelineValidacoes.Adicionar(_ => _ValidarDataValida(dados.DataNascimento!.Value.ToString(System.Globalization.CultureInfo.InvariantCulture)),
-                    mensagemErro: _ => $"A Data de Nascimento informada [{dados.DataNascimento}] é inválida.");
+                    _ => $"A Data de Nascimento informada [{dados.DataNascimento}] é inválida.");
             }
 
             // Inscrição Estadual, validada pela UF do endereço comercial.
@@ -144,9 +141,9 @@ namespace Enterprise.UseCases.Pessoa
                     var resultadoValidacaoIE = useCaseIE.Executar(
                         new ValidarInscricaoEstadual.Input { InscricaoEstadual = dados.InscricaoEstadual!, UF = ufEnderecoComercial });
                     pipelineValidacoes.Adicionar(_ => resultadoValidacaoIE.Status == StatusOperacao.SUCESSO,
-                        mensagemErro: _ => resultadoValidacaoIE.Erro?.Mensagem ?? "Erro ao validar Inscrição Estadual.");
+                        _ => resultadoValidacaoIE.Erro?.Mensagem ?? "Erro ao validar Inscrição Estadual.");
                     pipelineValidacoes.Adicionar(_ => resultadoValidacaoIE.Resultado?.InscricaoEstadualValida == true,
-                        mensagemErro: _ => $"Inscrição Estadual [{dados.InscricaoEstadual}] da UF [{ufEnderecoComercial}] inválida.");
+                        _ => $"Inscrição Estadual [{dados.InscricaoEstadual}] da UF [{ufEnderecoComercial}] inválida.");
                 }
             }
 
@@ -155,7 +152,7 @@ namespace Enterprise.UseCases.Pessoa
             {
                 foreach (var classificacao in dados.Classificacoes)
                 {
-                    pipelineValidacoes.Adicionar(_ => ValidarOidCategoriaValido(tipoPessoa, classificacao, dbContext), mensagemErro: 
+                    pipelineValidacoes.Adicionar(_ => ValidarOidCategoriaValido(tipoPessoa, classificacao, dbContext), 
                         _ => $"A classificação informada para o cadastro/atualização de pessoa [{_ObterNomeClassificacao(tipoPessoa, classificacao, dbContext)}] informado não é uma categoria válida para Pessoa {(tipoPessoa == "PF" ? "Física" : "Jurídica")}.");
 
 
@@ -297,7 +294,7 @@ namespace Enterprise.UseCases.Pessoa
 
         public PessoaOutput _ObterPessoaSalva(int oidPessoa, EnterpriseDBContext dbContext)
         {
-            IIncludableQueryable<Models.Pessoa, Categoria?> pessoas = dbContext.Pessoas
+            IIncludableQueryable<Models.Pessoa, Models.Categoria?> pessoas = dbContext.Pessoas
                 .Select(c => c).Include(x => x.Enderecos).ThenInclude(x => x.Cidade).ThenInclude(x => x.Provincia)
                 .Include(x => x.Enderecos).ThenInclude(x => x.Classificacoes).ThenInclude(x => x.Categoria)
                 .Include(x => x.Aditivos).ThenInclude(x => x.DadoAdicional)

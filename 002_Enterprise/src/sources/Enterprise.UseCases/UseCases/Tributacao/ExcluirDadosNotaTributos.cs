@@ -2,7 +2,6 @@ using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
 using Enterprise.Models;
 using Enterprise.UseCases.Erros;
-using Enterprise.UseCases.Operacoes;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
 

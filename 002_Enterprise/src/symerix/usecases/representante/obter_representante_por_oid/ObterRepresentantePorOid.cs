@@ -4,7 +4,6 @@ using Enterprise.DB;
 using Enterprise.Utils;
 using Enterprise.UseCases.Erros;
 using Enterprise.Validacoes;
-using Enterprise.Log;
 using Microsoft.EntityFrameworkCore;
 
 namespace Enterprise.UseCases.Representante

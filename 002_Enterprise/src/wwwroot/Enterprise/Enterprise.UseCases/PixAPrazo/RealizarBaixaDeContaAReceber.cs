@@ -14,7 +14,7 @@ using Enterprise.UseCases.Tesouraria.Contratos;
 using Enterprise.UseCases.Tesouraria.Receber;
 using Enterprise.UseCases.Usuario;
 using Enterprise.Utils;
-using Enterprise.Utils.Parametros.NucleoComum;
+using static Enterprise.Utils.Parametros.NucleoComum;
 using Enterprise.Web;
 using Microsoft.EntityFrameworkCore;
 using static System.String;

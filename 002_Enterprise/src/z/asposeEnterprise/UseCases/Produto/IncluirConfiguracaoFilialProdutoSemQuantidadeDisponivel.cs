@@ -1,6 +1,7 @@
 using Enterprise.DB;
 using Enterprise.UseCases.Produto;
 using Microsoft.EntityFrameworkCore;
+using Enterprise.DB.Utils;
 
 namespace Enterprise.Fox.UseCases.Produto
 {
@@ -24,7 +25,7 @@ namespace Enterprise.Fox.UseCases.Produto
                         Status = resultado.Status,
                         Erro = resultado.Erro
                     };
-                    if (resultado.Status == Enterprise.UseCases.StatusOperacao.Sucesso)
+                    if (resultado.Status == StatusOperacao.SUCESSO)
                     {
                         resultadoOperacaoFox.Resultado = new Cursores
                         {

@@ -166,7 +166,7 @@ public sealed class ServicosDoMonitorEnterprise : IServicosDoMonitor
                o => o.Encerrada);
 
     public ResultadoServico<IReadOnlyList<ItemDaFila>> ListarFila(ConsultaDaFila consulta) =>
-        Chamar(contexto => new UcListarFila().Executar(
+        Chamar<UcListarFila.Output, IReadOnlyList<ItemDaFila>>(contexto => new UcListarFila().Executar(
                    new UcListarFila.Input
                    {
                        Filiais = [.. consulta.Filiais],
@@ -251,7 +251,7 @@ public sealed class ServicosDoMonitorEnterprise : IServicosDoMonitor
                     RegistrarHistoricoImpressaoDanfe.EventoDeImpressao.Concluida,
                 EventoDoHistoricoDeImpressao.FilaInacessivel =>
                     RegistrarHistoricoImpressaoDanfe.EventoDeImpressao.FilaInacessivel,
-                _ => RegistrarHistoricoImpressaoDanfe.EventoDeImpressao.FlagAvulsa
+                _ => RegistrarHistoricoImpressaoDanfe.EventoDeImpressao.Falha
             },
             Impressora = pedido.Impressora,
             EtiquetaZebra = pedido.EtiquetaZebra,

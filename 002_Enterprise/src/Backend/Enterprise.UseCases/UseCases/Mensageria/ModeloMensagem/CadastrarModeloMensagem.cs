@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
 using Enterprise.Models;
-using Enterprise.UseCases.Commom;
 using Enterprise.UseCases.Erros;
 using Enterprise.Validacoes;
 using Enterprise.Web;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Enterprise.DB;
 using Enterprise.Models;
-using Enterprise.UseCases.Commom;
 using Enterprise.UseCases.Erros;
 using Enterprise.UseCases.Mensageria.EventoMensageria;
 using Enterprise.Utils;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Enterprise.DB;
-using Enterprise.UseCases.Commom;
 using Enterprise.UseCases.Erros;
 using Enterprise.Utils;
 using Microsoft.EntityFrameworkCore;

@@ -2,6 +2,7 @@ using Enterprise.DB;
 using Enterprise.Models;
 using Enterprise.Oids;
 using Microsoft.EntityFrameworkCore;
+using Enterprise.UseCases.TipoDocumento.Utils;
 
 namespace Enterprise.UseCases.TipoDocumento
 {

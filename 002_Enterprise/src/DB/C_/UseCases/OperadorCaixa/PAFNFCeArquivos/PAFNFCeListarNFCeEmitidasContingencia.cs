@@ -1,7 +1,6 @@
 using Enterprise.DB;
-using Enterprise.DTOs.OperadorCaixa;
 using System.Globalization;
-using static Enterprise.Utils;
+using Enterprise.Utils;
 
 namespace Enterprise.UseCases.OperadorCaixa;
 

@@ -1,14 +1,12 @@
 using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
 using Enterprise.Models;
-using Enterprise.UseCases.LogOperacao;
 using Enterprise.UseCases.Oferta.Contratos;
 using Enterprise.UseCases.Erros;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
 using Microsoft.EntityFrameworkCore;
 using System.Reflection;
-using Enterprise.UseCases.Comum.ChaveUnica;
 
 namespace Enterprise.UseCases.Oferta
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Text.Json.Nodes;
-using Enterprise.UseCases.Classes.ClassesMaster;
 using Newtonsoft.Json;
 
 namespace Enterprise.UseCases.Financeiro.Contratos

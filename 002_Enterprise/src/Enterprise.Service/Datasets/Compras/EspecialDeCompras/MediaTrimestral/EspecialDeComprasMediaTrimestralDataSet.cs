@@ -6,9 +6,7 @@ using Enterprise.Datasets.Lib;
 using Enterprise.Models;
 using Enterprise.UseCases.CentralDeRelatorios.Filtros.Contratos.Inputs;
 using Enterprise.UseCases.Erros;
-using Enterprise.UseCases.Erros.DTOs;
 using Enterprise.UseCases.Filial;
-using Enterprise.UseCases.Transacao.Contratos;
 using Enterprise.Validacoes;
 
 namespace Enterprise.Datasets.Compras.EspecialDeCompras.MediaTrimestral;

@@ -1,10 +1,8 @@
 using System;
 using Enterprise.DB;
-using Enterprise.Filters;
 using Enterprise.Models;
 using Enterprise.UseCases.Relatorios;
 using Enterprise.Utils;
-using GalraRo.Common.Translator;
 using GalraRo.OpenXml;
 
 namespace Enterprise.UseCases.TipoImovel

@@ -5,7 +5,6 @@ using Enterprise.Datasets.Lib;
 using Enterprise.DB;
 using Enterprise.UseCases.CentralDeRelatorios.Filtros.Contratos.Inputs;
 using Enterprise.Utils;
-using ErroSistema = Enterprise.DB.ErroSistema;
 
 namespace Enterprise.Datasets.Comissao.Porfaturamento;
 

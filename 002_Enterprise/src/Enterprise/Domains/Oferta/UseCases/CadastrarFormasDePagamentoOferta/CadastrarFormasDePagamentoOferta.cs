@@ -1,6 +1,5 @@
 namespace Enterprise.UseCases.Oferta;
 using Models;
-using Services.Models;
 using System.Text.Json.Serialization;
 
 public class CadastrarFormasDePagamentoOferta : ICadastrarFormasDePagamentoOferta
@@ -114,10 +113,10 @@ public class CadastrarFormasDePagamentoOferta : ICadastrarFormasDePagamentoOfert
 
             string nomeDaPromocao = promocao.Nome.Length > 100 ? promocao.Nome.Substring(0, 100) : promocao.Nome;
 
-            var operacao = new LogOperacao.GravarLogOperacao().Executar(new LogOperacao.GravarLogOperacaoInput
+            var operacao = new GravarLogOperacao().Executar(new GravarLogOperacaoInput
             {
                 Tipo = Operacao.ATUALIZACAO,
-                Historico = $"Alteração [{nomeDaPromocao}] - {promocao.Inicio:dd/MM/yyyy} {promocao.HorarioInicio} a {promocao.Termino:dd/MM/yyyy} {promocao.HorarioTermino} V:{Utils.ObterVersao.Recuperar()}",
+                Historico = $"Alteração [{nomeDaPromocao}] - {promocao.Inicio:dd/MM/yyyy} {promocao.HorarioInicio} a {promocao.Termino:dd/MM/yyyy} {promocao.HorarioTermino} V:{Utils.ObterVersao._()}",
                 HistoricoAlteracao = $"Inclusão das formas de pagamento [{String.Join(", ", dados.FormasPagamento)}]",
                 Filial = dbContext.Filiais.Find(dados.OidFilialUsuario).CodigoFilial,
                 UsuarioOid = dados.OidUsuario,

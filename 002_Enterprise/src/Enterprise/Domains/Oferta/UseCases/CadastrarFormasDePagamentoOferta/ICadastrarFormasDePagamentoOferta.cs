@@ -1,5 +1,4 @@
 namespace Enterprise.UseCases.Oferta;
-using Services.Models;
 using System.Diagnostics.CodeAnalysis;
 using DB;
 using DB.TransactionContext;

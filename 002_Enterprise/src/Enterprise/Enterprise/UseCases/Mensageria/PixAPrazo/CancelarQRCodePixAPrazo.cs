@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Linq;
 
 using Enterprise.DB;
-using Enterprise.DB.Transacao;
 using Enterprise.DB.TransactionContext;
 using Enterprise.Models;
 using Enterprise.UseCases.Anexo;
@@ -17,7 +16,7 @@ using Enterprise.UseCases.PixAPrazo.Contratos;
 using Enterprise.UseCases.PixAPrazo.Contratos.Api;
 using Enterprise.UseCases.Usuario;
 using Enterprise.Utils;
-using Enterprise.Utils.Parametros.NucleoComum;
+using static Enterprise.Utils.Parametros.NucleoComum;
 using Enterprise.Web;
 
 using Microsoft.EntityFrameworkCore;

@@ -4,13 +4,12 @@ using Enterprise.DB;
 using Enterprise.Models;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.AspNetCore.Http;
-using Enterprise.UseCases.Oauth;
 using Enterprise.Utils;
 
 namespace Enterprise.UseCases.Seguranca.Common
 {
   public class CriarTokenUsuario{
-    public TokenUsuario Executar(FazerLoginUsuarioInput dadosUsuarioInput, Usuario usuario, string ip, int sessaoAplicativo, EnterpriseDBContext dbContext)
+    public TokenUsuario Executar(FazerLoginUsuarioInput dadosUsuarioInput, Models.Usuario usuario, string ip, int sessaoAplicativo, EnterpriseDBContext dbContext)
     {
       var tokenUsuario = new TokenUsuario()
       {

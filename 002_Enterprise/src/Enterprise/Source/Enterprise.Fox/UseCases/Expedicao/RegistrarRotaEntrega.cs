@@ -3,6 +3,7 @@ using Enterprise.DB.TransactionContext;
 using Enterprise.UseCases.Expedicao;
 using System;
 using System.Linq;
+using Enterprise.DB.Utils;
 
 namespace Enterprise.Fox.UseCases.Expedicao
 {

@@ -2,10 +2,7 @@ using Enterprise.DB;
 using Enterprise.Models;
 using Enterprise.UseCases.Tesouraria.Comum;
 using Enterprise.UseCases.Tesouraria.Contratos;
-using Enterprise.UseCases.Tesouraria.Extensions;
 using Enterprise.UseCases.Tesouraria.Receber;
-using Enterprise.UseCases.Tesouraria.Validadores;
-using Enterprise.UseCases.Receber;
 using Enterprise.Utils;
 using GalraRo.Core;
 using Microsoft.EntityFrameworkCore;
@@ -14,6 +11,9 @@ using System.Linq;
 
 namespace Enterprise.UseCases.Tesouraria.Pagar
 {
+    using PessoaBancaria = Enterprise.Models.PessoaBancaria;
+    using CaixaBancaria = Enterprise.Models.CaixaBancaria;
+    using Categoria = Enterprise.Models.Categoria;
     public class PrepararBaixaPagar : ValidarBaixaPagar
     {
         public ResultadoOperacao<PrepararBaixaOutput> Executar(BaixaInput dados,
@@ -107,7 +107,7 @@ namespace Enterprise.UseCases.Tesouraria.Pagar
 
                 Pagamento pagamento = GerarPagamento(cp.Oid,
                    acaoFinanceira.Oid,
-                   cp.SituacaoOid == 2346 ? TipoPagamentoRecebimento.Total : TipoPagamentoRecebimento.Parcial,
+                   cp.SituacaoOid == 2346 ? TipoPagamentoRecebimento.PAGAR_Principal : TipoPagamentoRecebimento.PAGAR_Credito,
                    _MoedaOidPadrao, _Dados.DataPagamento,
                    _Dados.Usuario, totalPago);
 

@@ -5,7 +5,6 @@ using System.Linq;
 using Enterprise.DB;
 using Enterprise.Datasets.Lib;
 using Enterprise.Logging;
-using OneDocNet;
 
 namespace Enterprise.Datasets;
 

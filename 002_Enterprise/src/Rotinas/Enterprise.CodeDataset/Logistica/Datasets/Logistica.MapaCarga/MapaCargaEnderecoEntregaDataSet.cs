@@ -1,9 +1,7 @@
-using Enterprise.CodeDataset.Utils;
 using Enterprise.DB;
 using Enterprise.Datasets.Lib;
 using Enterprise.UseCases.CentralDeRelatorios.Filtros.Contratos.Inputs;
 using Enterprise.UseCases.Parametro;
-using Enterprise.Utils.Data;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

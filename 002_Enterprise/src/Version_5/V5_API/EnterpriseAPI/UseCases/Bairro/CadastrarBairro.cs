@@ -1,5 +1,7 @@
 using Enterprise.UseCases.Bairro.Contratos;
 using Enterprise.UseCases.Erros;
+using Enterprise.Utils;
+using Enterprise.Validacoes;
 
 namespace Enterprise.UseCases.Bairro
 {
@@ -58,7 +60,7 @@ namespace Enterprise.UseCases.Bairro
                         input => $"Usuario Nao Encontrado.")
 
                 .Adicionar(
-                        input => !nomeBairro.IsNullOrEmpty() && _ObterBairroNoBanco((nomeBairro, dbContext)).Count == 0,
+                        input => !string.IsNullOrEmpty(nomeBairro) && _ObterBairroNoBanco((nomeBairro, dbContext)).Count == 0,
                         input => $"Bairro [{nomeBairro}] já cadastrado.");
 
             return pipe.Executar();
@@ -69,11 +71,11 @@ namespace Enterprise.UseCases.Bairro
             var usuarioLogado = _ObterUsuarioPorOid((oidUsuario, dbContext));
             var dataHoraBaseDados = new ObterDataHoraBD().Executar(dbContext);
 
-            int oidNumeracaoSequencialLinha = new GerarOid().Executar<Categoria>(dbContext);
+            int oidNumeracaoSequencialLinha = new GerarOid().Executar<Models.Categoria>(dbContext);
 
             var categoriaAux = dbContext.Categorias.Where(c => c.Oid == Oids.Oid.Categoria.BAIRRO).SingleOrDefault();
 
-            var categoriaNova = new Categoria
+            var categoriaNova = new Models.Categoria
             {
                 Oid = oidNumeracaoSequencialLinha,
                 Nome = nomeBairro,
@@ -116,7 +118,7 @@ namespace Enterprise.UseCases.Bairro
             };
         }
 
-        private void cadastrarDescendenciasRecursivamente(Categoria novaCategoria, int oidCategoriaSuperior, EnterpriseDBContext dbContext)
+        private void cadastrarDescendenciasRecursivamente(Models.Categoria novaCategoria, int oidCategoriaSuperior, EnterpriseDBContext dbContext)
         {
             var categoriaSuperior = _ObterCategoriaPorOid((oidCategoriaSuperior, dbContext));
 
@@ -153,8 +155,8 @@ namespace Enterprise.UseCases.Bairro
             };
         }
 
-        Func<(string, EnterpriseDBContext), List<Categoria>> _ObterBairroNoBanco =
-            new MemoizeOneArgument<(string, EnterpriseDBContext), List<Categoria>>(
+        Func<(string, EnterpriseDBContext), List<Models.Categoria>> _ObterBairroNoBanco =
+            new MemoizeOneArgument<(string, EnterpriseDBContext), List<Models.Categoria>>(
                 (input) =>
                 {
 
@@ -169,8 +171,8 @@ namespace Enterprise.UseCases.Bairro
                 })
                 .Memoize();
 
-        Func<(int, EnterpriseDBContext), Usuario> _ObterUsuarioPorOid =
-            new MemoizeOneArgument<(int, EnterpriseDBContext), Usuario>(
+        Func<(int, EnterpriseDBContext), Models.Usuario> _ObterUsuarioPorOid =
+            new MemoizeOneArgument<(int, EnterpriseDBContext), Models.Usuario>(
                 (input) =>
                 {
                     var usuarioLogado = input.Item2.Usuarios.Where(u => u.Oid == input.Item1)
@@ -180,8 +182,8 @@ namespace Enterprise.UseCases.Bairro
                 })
                 .Memoize();
 
-        Func<(int, EnterpriseDBContext), Categoria> _ObterCategoriaPorOid =
-            new MemoizeOneArgument<(int, EnterpriseDBContext), Categoria>(
+        Func<(int, EnterpriseDBContext), Models.Categoria> _ObterCategoriaPorOid =
+            new MemoizeOneArgument<(int, EnterpriseDBContext), Models.Categoria>(
                 (input) =>
                 {
                     var categoria = input.Item2.Categorias

@@ -1,4 +1,5 @@
 using Enterprise.UseCases.Erros;
+using Enterprise.Utils;
 
 namespace Enterprise.UseCases.Bairro
 {
@@ -38,7 +39,7 @@ namespace Enterprise.UseCases.Bairro
             };
         }
 
-        private BairroCadastradoOutput _ConverterCategoriaBairroParaBairroOutput(Categoria categoriaBairro)
+        private BairroCadastradoOutput _ConverterCategoriaBairroParaBairroOutput(Models.Categoria categoriaBairro)
         {
             return new BairroCadastradoOutput
             {

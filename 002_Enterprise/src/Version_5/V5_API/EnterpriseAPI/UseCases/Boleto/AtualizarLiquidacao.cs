@@ -1,7 +1,8 @@
 using Newtonsoft.Json;
-using Enterprise.Integracao.FortBrasil.Contratos;
-using Enterprise.Models.Enums;
 using Enterprise.UseCases.Erros;
+using Enterprise.Web;
+using Enterprise.Validacoes;
+using Enterprise.Utils;
 
 namespace Enterprise.UseCases.Boleto
 {

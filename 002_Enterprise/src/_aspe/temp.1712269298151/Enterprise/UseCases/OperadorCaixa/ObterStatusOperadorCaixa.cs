@@ -1,6 +1,5 @@
 using Enterprise.DB;
 using Enterprise.Models;
-using Enterprise.UseCases.Attributes;
 using Enterprise.UseCases.Erros;
 using Enterprise.UseCases.OperadorCaixa;
 using Enterprise.Utils;
@@ -10,6 +9,8 @@ using System.Linq.Expressions;
 
 namespace Enterprise.UseCases.OperadorCaixa
 {
+    using Enterprise.Models;
+
     public record ObterStatusOperadorCaixaInput
     {
         public int OidCaixa { get; set; }

@@ -18,7 +18,7 @@ namespace Enterprise.Fox.UseCases.Produto
                     {
                         Status = resultado.Status,
                         Erro = resultado.Erro,
-                        Resultado = resultado.Status == Enterprise.UseCases.StatusOperacao.Sucesso ? resultado.Resultado : string.Empty
+                        Resultado = resultado.Status == StatusOperacao.SUCESSO ? resultado.Resultado : string.Empty
                     };
                 }
             }

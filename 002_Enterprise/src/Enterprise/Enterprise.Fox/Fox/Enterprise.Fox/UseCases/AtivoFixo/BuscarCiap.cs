@@ -7,7 +7,7 @@ public class BuscarCiap
     {
         try
         {
-            using Enterprise.DB.EnterpriseDBContext? dbContext = Enterprise.DB.ObterDBContextExtensions.Obter(new Enterprise.DB.ObterDBContext(), testeUnitario);
+            using Enterprise.DB.EnterpriseDBContext? dbContext = Enterprise.DB.Utils.ObterDBContextExtensions.Obter(new Enterprise.DB.ObterDBContext(), testeUnitario);
             Enterprise.UseCases.AtivoFixo.BuscarCiap? useCase = new Enterprise.UseCases.AtivoFixo.BuscarCiap();
 
             Enterprise.UseCases.AtivoFixo.BuscarCiap.Input? input = new Enterprise.UseCases.AtivoFixo.BuscarCiap.Input()

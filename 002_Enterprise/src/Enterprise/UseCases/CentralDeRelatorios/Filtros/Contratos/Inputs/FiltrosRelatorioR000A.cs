@@ -1,4 +1,3 @@
-using Enterprise.Datasets.Base;
 using Enterprise.Datasets.Compras;
 using Enterprise.Datasets.LivroFiscal.RegistroDeEntrada;
 

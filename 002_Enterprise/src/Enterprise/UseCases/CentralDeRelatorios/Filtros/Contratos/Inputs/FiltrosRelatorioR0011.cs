@@ -1,4 +1,3 @@
-using Enterprise.Datasets.Base;
 using Enterprise.Datasets.Logistica;
 
 namespace Enterprise.UseCases.CentralDeRelatorios.Filtros.Contratos.Inputs;

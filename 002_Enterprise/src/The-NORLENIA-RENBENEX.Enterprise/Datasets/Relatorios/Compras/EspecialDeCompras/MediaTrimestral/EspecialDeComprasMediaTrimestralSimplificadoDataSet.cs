@@ -4,9 +4,8 @@ using System.Linq;
 using Enterprise.DB;
 using Enterprise.Models;
 using Enterprise.Datasets.Lib;
-using Enterprise.Utils.Parametros.SistemaVendas;
+using static Enterprise.Utils.Parametros.SistemaVendas;
 using Enterprise.UseCases.Erros;
-using Enterprise.UseCases.Fornecedores;
 using Enterprise.UseCases.Parametro;
 using Enterprise.UseCases.CentralDeRelatorios.Filtros.Contratos.Inputs;
 using Enterprise.Validacoes;
@@ -73,8 +72,8 @@ namespace Enterprise.Datasets.Compras.EspecialDeCompras.MediaTrimestral
             var filtros = (FiltrosRelatorioR0035)Filtros;
             var validacao = new PipelineValidacoes<FiltrosRelatorioR0035>(filtros)
                 .Adicionar(
-                    condicaoErro: (p) => p.CodigoFilial != null,
-                    mensagemErro: "Informe uma filial"
+                    validacaoFn: (p) => p.CodigoFilial != null,
+                    mensagem: "Informe uma filial"
                 )
                 .Executar();
 

@@ -1,4 +1,3 @@
-using Enterprise.Datasets.Estoque.ValorTotalDoEstoque;
 namespace Enterprise.UseCases.CentralDeRelatorios.Filtros.Contratos.Inputs
 {
     public class FiltrosRelatorioR0029

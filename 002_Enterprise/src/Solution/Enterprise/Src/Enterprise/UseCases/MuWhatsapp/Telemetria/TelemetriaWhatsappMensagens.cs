@@ -1,6 +1,7 @@
 using System.Collections.Concurrent;
 using System.Text.RegularExpressions;
 using Enterprise.Logging;
+using MongoDB.Driver;
 
 namespace Enterprise.UseCases.MuWhatsapp.Telemetria;
 

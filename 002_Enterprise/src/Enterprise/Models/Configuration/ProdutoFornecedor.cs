@@ -1,0 +1,14 @@
+using System;
+using System.Collections.Generic;
+
+namespace Enterprise.Models
+{
+    public class ProdutoFornecedor
+    {
+        public string CodigoFornecedor { get; set; }
+        public string CodigoInterno { get; set; }
+        public string CodigoProduto { get; set; }
+        public string DescricaoFornecedor { get; set; }
+        public string DigitoVerificador { get; set; }
+    }
+}

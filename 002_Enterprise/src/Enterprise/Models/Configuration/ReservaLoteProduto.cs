@@ -1,0 +1,23 @@
+using System;
+
+namespace Enterprise.Models
+{
+    public class ReservaLoteProduto
+    {
+        public string CodigoFilial { get; set; }
+        public int NumeroPedido { get; set; }
+        public int NumeroOrdem { get; set; }
+        public string CodigoProduto { get; set; }
+        public int Item { get; set; }
+        public string LoteInterno { get; set; }
+        public string ReservadoPor { get; set; }
+        public decimal? Quantidade { get; set; }
+        public string LoteInternoAnterior { get; set; }
+        public DateTime DataReserva { get; set; }
+        public short ReservouSaldoFinal { get; set; }
+        public decimal? QuantidadeConferido { get; set; }
+        public string CodigoDeposito { get; set; }
+        public bool? ReservaAutomatica { get; set; }
+        public Filial Filial { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace Enterprise.Models
+{
+    public class SenhaDeLiberacao
+    {
+        public string CodigoSenha { get; set; }
+        public string NomeAutorizado { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace Enterprise.Models
+{
+    public class UsuarioGrupo
+    {
+        public int UsuarioOid { get; set; }
+        public string GrupoUsuario { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Enterprise.Models
+{
+    public class ConferePedidoItemLote
+    {
+        public int NumeroOrdem { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Enterprise.Models
+{
+    public class FonteReceita
+    {
+        public int Id { get; set; }
+    }
+}
