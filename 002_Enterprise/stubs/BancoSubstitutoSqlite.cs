@@ -2,7 +2,8 @@
 // onde não há SQL Server. Só age com DB_PROVIDER=sqlite (DB_NAME = caminho do arquivo); sem essa
 // configuração tudo continua em UseSqlServer, como no código original.
 // Um arquivo novo recebe o esquema do modelo do EF (EnsureCreated). O que o SQLite não tem do SQL Server
-// e o modelo/código usa é suprido aqui: GETDATE(), dbo.valida_ean e o procedimento dbo.atualoid; e o modelo
+// e o modelo/código usa é suprido aqui: GETDATE() (também "SET @p = GETDATE()" com SqlParameter de saída),
+// dbo.valida_ean e o procedimento dbo.atualoid; e o modelo
 // é ajustado só para o SQLite (AjustadorDeModeloSqlite): sem esquemas msg/rel/web, sem tipos de coluna do
 // SQL Server (varchar(max)...) e com o padrão GETDATE() traduzido.
 using System.Collections.Concurrent;
@@ -36,20 +37,13 @@ public static class BancoSubstitutoSqlite
         }
 
         string arquivo = Env._("DB_NAME");
-        builder.UseSqlite($"Data Source={arquivo}")
-            .ReplaceService<IModelCustomizer, AjustadorDeModeloSqlite>()
-            .AddInterceptors(new InterceptadorSqlite())
-            .ConfigureWarnings(w => w.Ignore(Microsoft.EntityFrameworkCore.Diagnostics.SqliteEventId.SchemaConfiguredWarning));
+        // As relações do modelo servem à navegação do EF; as tabelas legadas não impõem chaves estrangeiras.
+        string conexao = $"Data Source={arquivo};Foreign Keys=False";
+        ConfigurarSqlite(builder, conexao);
 
         _esquemasCriados.GetOrAdd(arquivo, _ =>
         {
-            var opcoes = new DbContextOptionsBuilder<EnterpriseDBContext>()
-                .UseSqlite($"Data Source={arquivo}")
-                .ReplaceService<IModelCustomizer, AjustadorDeModeloSqlite>()
-                .AddInterceptors(new InterceptadorSqlite())
-                .ConfigureWarnings(w => w.Ignore(Microsoft.EntityFrameworkCore.Diagnostics.SqliteEventId.SchemaConfiguredWarning))
-                .Options;
-            using var dbContext = new EnterpriseDBContext(opcoes);
+            using var dbContext = new EnterpriseDBContext(ConfigurarSqlite(new DbContextOptionsBuilder<EnterpriseDBContext>(), conexao).Options);
             if (dbContext.Database.EnsureCreated())
             {
                 // Tabela de controle de OIDs (fora do modelo do EF), usada por ReservarFaixaDeOids e dbo.atualoid.
@@ -154,6 +148,12 @@ public static class BancoSubstitutoSqlite
             entidade.GetProperties().Select(p => p.GetColumnName()).Where(c => c != null).ToList();
     }
 
+    private static DbContextOptionsBuilder ConfigurarSqlite(DbContextOptionsBuilder builder, string conexao) =>
+        builder.UseSqlite(conexao)
+            .ReplaceService<IModelCustomizer, AjustadorDeModeloSqlite>()
+            .AddInterceptors(new InterceptadorSqlite())
+            .ConfigureWarnings(w => w.Ignore(Microsoft.EntityFrameworkCore.Diagnostics.SqliteEventId.SchemaConfiguredWarning));
+
     /// <summary>
     /// Registra em cada conexão as funções do SQL Server que o modelo e o código usam e traduz os comandos
     /// T-SQL que o SQLite não entende.
@@ -175,8 +175,22 @@ public static class BancoSubstitutoSqlite
             sqlite.CreateFunction("valida_ean", (string codigo) => EanValido(codigo) ? 1 : 0);
         }
 
+        // Comandos aceitam parâmetros do SQL Server (SqlParameter) passados ao ExecuteSqlRaw.
+        public override DbCommand CommandCreated(CommandEndEventData eventData, DbCommand result)
+            => result is SqliteCommand original and not ComandoSqlite
+                ? new ComandoSqlite { Connection = original.Connection, Transaction = original.Transaction, CommandTimeout = original.CommandTimeout }
+                : result;
+
         public override InterceptionResult<int> NonQueryExecuting(DbCommand command, CommandEventData eventData, InterceptionResult<int> result)
         {
+            // "SET @dataHora = GETDATE()" (ObterDataHoraBD): devolve a hora no parâmetro de saída.
+            var setGetDate = System.Text.RegularExpressions.Regex.Match(command.CommandText, @"^\s*SET\s+(@\w+)\s*=\s*GETDATE\(\)\s*;?\s*$", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            if (setGetDate.Success)
+            {
+                command.Parameters[setGetDate.Groups[1].Value].Value = DateTime.Now;
+                return InterceptionResult<int>.SuppressWithResult(1);
+            }
+
             if (!command.CommandText.TrimStart().StartsWith("EXEC dbo.atualoid", StringComparison.OrdinalIgnoreCase))
             {
                 command.CommandText = Traduzir(command.CommandText);
@@ -206,6 +220,56 @@ public static class BancoSubstitutoSqlite
         }
 
         private static string Traduzir(string sql) => sql.Replace("dbo.valida_ean(", "valida_ean(", StringComparison.OrdinalIgnoreCase);
+    }
+
+    /// <summary>
+    /// Comando do SQLite que aceita parâmetros de outro provedor (o SqlParameter que o código passa ao
+    /// ExecuteSqlRaw): cada um entra no comando como SqliteParameter, e a busca por nome devolve o original,
+    /// para que o interceptador preencha os parâmetros de saída que o código lê depois.
+    /// </summary>
+    private sealed class ComandoSqlite : SqliteCommand
+    {
+        private ParametrosTolerantes _parametros;
+
+        protected override DbParameterCollection DbParameterCollection => _parametros ??= new ParametrosTolerantes(Parameters);
+    }
+
+    private sealed class ParametrosTolerantes : DbParameterCollection
+    {
+        private readonly SqliteParameterCollection _sqlite;
+        private readonly Dictionary<string, DbParameter> _originais = new(StringComparer.OrdinalIgnoreCase);
+
+        public ParametrosTolerantes(SqliteParameterCollection sqlite) => _sqlite = sqlite;
+
+        public override int Add(object value)
+        {
+            if (value is DbParameter parametro and not SqliteParameter)
+            {
+                _originais[parametro.ParameterName] = parametro;
+                value = new SqliteParameter(parametro.ParameterName, parametro.Direction == ParameterDirection.Output ? DBNull.Value : parametro.Value ?? DBNull.Value);
+            }
+            return _sqlite.Add(value);
+        }
+
+        public override void AddRange(Array values) { foreach (var v in values) Add(v); }
+        public override void Clear() { _originais.Clear(); _sqlite.Clear(); }
+        public override bool Contains(object value) => _sqlite.Contains(value);
+        public override bool Contains(string value) => _sqlite.Contains(value);
+        public override void CopyTo(Array array, int index) => _sqlite.CopyTo(array, index);
+        public override int Count => _sqlite.Count;
+        public override System.Collections.IEnumerator GetEnumerator() => _sqlite.GetEnumerator();
+        public override int IndexOf(object value) => _sqlite.IndexOf(value);
+        public override int IndexOf(string parameterName) => _sqlite.IndexOf(parameterName);
+        public override void Insert(int index, object value) => _sqlite.Insert(index, value);
+        public override void Remove(object value) => _sqlite.Remove(value);
+        public override void RemoveAt(int index) => _sqlite.RemoveAt(index);
+        public override void RemoveAt(string parameterName) => _sqlite.RemoveAt(parameterName);
+        public override object SyncRoot => _sqlite.SyncRoot;
+        protected override DbParameter GetParameter(int index) => _sqlite[index];
+        protected override DbParameter GetParameter(string parameterName)
+            => _originais.TryGetValue(parameterName, out var original) ? original : _sqlite[parameterName];
+        protected override void SetParameter(int index, DbParameter value) => _sqlite[index] = (SqliteParameter)value;
+        protected override void SetParameter(string parameterName, DbParameter value) => _sqlite[parameterName] = (SqliteParameter)value;
     }
 
     /// <summary>

@@ -97,7 +97,7 @@ namespace Enterprise.UseCases.Produto
 
             Filial[] filiais = new Enterprise.REST.Comum.JsonHttpClient().Get<Filial[]>(uriFilial).Data;
 
-            BuscarLogotipoOutput logoFilial = new BuscarLogotipo().Executar(payload.Filial, dbContext).Resultado;
+            Enterprise.UseCases.Filial.BuscarLogotipoOutput logoFilial = new Enterprise.UseCases.Filial.BuscarLogotipo().Executar(payload.Filial, dbContext).Resultado;
 
             var uri = new Uri($"{RestLegadoUrl.Host()}/api/produto/listar?token={Uri.EscapeDataString(token)}" +
                               $"&codigo={payload.CodigoProduto}&codigoFilial={payload.Filial}" +

@@ -37,17 +37,17 @@ public class GerarDanfePaisagemNt2026010Pdf
   {
     return new Validacoes.PipelineValidacoes<GerarDanfeNt2026010Pdf.Input>(input)
       .Adicionar(
-        condicaoValidacao: p => p is not null,
-        mensagemFalhaValidacao: ErrosMonitorImpressaoDanfe.DadosDeEntradaNaoInformados)
+        validacaoFn: p => p is not null,
+        mensagem: ErrosMonitorImpressaoDanfe.DadosDeEntradaNaoInformados)
       .Adicionar(
-        condicaoValidacao: p => p.Renderizador is not null,
-        mensagemFalhaValidacao: ErrosMonitorImpressaoDanfe.RenderizadorNaoInformado)
+        validacaoFn: p => p.Renderizador is not null,
+        mensagem: ErrosMonitorImpressaoDanfe.RenderizadorNaoInformado)
       .Adicionar(
-        condicaoValidacao: p => p.NumOrd > 0,
-        mensagemFalhaValidacao: ErrosMonitorImpressaoDanfe.NumOrdInvalido)
+        validacaoFn: p => p.NumOrd > 0,
+        mensagem: ErrosMonitorImpressaoDanfe.NumOrdInvalido)
       .Adicionar(
-        condicaoValidacao: p => p.Modelo == ModeloDanfe.PaisagemNt2026010,
-        mensagemFalhaValidacao: p => ErrosMonitorImpressaoDanfe.Mensagem("E0022",
+        validacaoFn: p => p.Modelo == ModeloDanfe.PaisagemNt2026010,
+        mensagemFn: p => ErrosMonitorImpressaoDanfe.Mensagem("E0022",
           ("%mensagem", $"O layout {p.Modelo} do DANFE não é gerado pelo UC-12N (paisagem da NT 2026.010).")),
         "E0022")
       .Executar();

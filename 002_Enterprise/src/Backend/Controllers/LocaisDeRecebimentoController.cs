@@ -22,9 +22,9 @@ namespace Enterprise.Web.Controllers
             var task = new Task<IActionResult>(delegate
             {
                 ResultadoOperacao<ListarLocalDeRecebimentoOutput> output = new ListarLocalDeRecebimento().Executar(usuarioLogado, _dbContext);
-                if (output.Status == StatusResultadoOperacao.OK && output.Resultado.LocalDeRecebimento.Count == 0)
+                if (output.Status == StatusOperacao.SUCESSO && output.Resultado.LocalDeRecebimento.Count == 0)
                     return NotFound();
-                else if (output.Status == StatusResultadoOperacao.OK && output.Resultado.LocalDeRecebimento.Count > 0)
+                else if (output.Status == StatusOperacao.SUCESSO && output.Resultado.LocalDeRecebimento.Count > 0)
                     return Ok(output.Resultado.LocalDeRecebimento);
                 return BadRequest(output.Erro);
             });

@@ -40,7 +40,7 @@ public class MensageriaController : ControllerBase
             ResultadoOperacao<List<ListarEventosMensageriaOutput>> ret =
                 new ListarEventosMensageria().Executar(nome, dbContext);
 
-            if (ret.Status != StatusResultadoOperacao.OK)
+            if (ret.Status != StatusOperacao.SUCESSO)
                 return BadRequest(ret.Erro);
 
             return Ok(ret.Resultado);
@@ -65,7 +65,7 @@ public class MensageriaController : ControllerBase
             ResultadoOperacao<DispararMensageriaOutput> ret =
                 new DispararMensageria().Executar(dbContext, transactionContext);
 
-            if (ret.Status != StatusResultadoOperacao.OK)
+            if (ret.Status != StatusOperacao.SUCESSO)
                 return BadRequest(ret.Erro);
 
             return Ok(ret.Resultado);
@@ -91,7 +91,7 @@ public class MensageriaController : ControllerBase
             ResultadoOperacao<EnfileirarAniversariantesDoDiaOutput> ret =
                 new EnfileirarAniversariantesDoDia(null).Executar(dbContext, transactionContext, usuario);
 
-            if (ret.Status != StatusResultadoOperacao.OK)
+            if (ret.Status != StatusOperacao.SUCESSO)
                 return BadRequest(ret.Erro);
 
             return Ok(ret.Resultado);
@@ -118,7 +118,7 @@ public class MensageriaController : ControllerBase
             ResultadoOperacao<VerificarLeiturasWhatsappMensageriaOutput> ret =
                 new VerificarLeiturasWhatsappMensageria().Executar(dbContext, transactionContext, dados);
 
-            if (ret.Status != StatusResultadoOperacao.OK)
+            if (ret.Status != StatusOperacao.SUCESSO)
                 return BadRequest(ret.Erro);
 
             return Ok(ret.Resultado);
@@ -140,7 +140,7 @@ public class MensageriaController : ControllerBase
             ResultadoOperacao<CadastrarEventoMensageriaOutput> ret =
                 new CadastrarEventoMensageria().Executar(dados, usuario, dbContext, transactionContext);
 
-            if (ret.Status != StatusResultadoOperacao.OK)
+            if (ret.Status != StatusOperacao.SUCESSO)
                 return BadRequest(ret.Erro);
 
             return Ok(ret.Resultado);
@@ -162,7 +162,7 @@ public class MensageriaController : ControllerBase
             ResultadoOperacao<AlterarEventoMensageriaOutput> ret =
                 new AlterarEventoMensageria().Executar(id, dados, dbContext, transactionContext);
 
-            if (ret.Status != StatusResultadoOperacao.OK)
+            if (ret.Status != StatusOperacao.SUCESSO)
                 return BadRequest(ret.Erro);
 
             return Ok(ret.Resultado);
@@ -183,7 +183,7 @@ public class MensageriaController : ControllerBase
             ResultadoOperacao<DeletarEventoMensageriaOutput> ret =
                 new DeletarEventoMensageria().Executar(id, dbContext, transactionContext);
 
-            if (ret.Status != StatusResultadoOperacao.OK)
+            if (ret.Status != StatusOperacao.SUCESSO)
                 return BadRequest(ret.Erro);
 
             return Ok(ret.Resultado);
@@ -205,7 +205,7 @@ public class MensageriaController : ControllerBase
             ResultadoOperacao<EnfileirarMensagensOutput> ret =
                 new EnfileirarMensagens().Executar(dados, usuario, dbContext, transactionContext);
 
-            if (ret.Status != StatusResultadoOperacao.OK)
+            if (ret.Status != StatusOperacao.SUCESSO)
                 return BadRequest(ret.Erro);
 
             return Ok(ret.Resultado);
@@ -224,7 +224,7 @@ public class MensageriaController : ControllerBase
             ResultadoOperacao<ResumoMensageriaOutput> ret =
                 new ObterResumoMensageria().Executar(dbContext);
 
-            if (ret.Status != StatusResultadoOperacao.OK)
+            if (ret.Status != StatusOperacao.SUCESSO)
                 return BadRequest(ret.Erro);
 
             return Ok(ret.Resultado);
@@ -248,7 +248,7 @@ public class MensageriaController : ControllerBase
             ResultadoOperacao<List<ListarControlesMensageriaOutput>> ret =
                 new ListarControlesMensageria().Executar(canais, status, eventos, criadoDe, criadoAte, dbContext);
 
-            if (ret.Status != StatusResultadoOperacao.OK)
+            if (ret.Status != StatusOperacao.SUCESSO)
                 return BadRequest(ret.Erro);
 
             return Ok(ret.Resultado);
@@ -268,7 +268,7 @@ public class MensageriaController : ControllerBase
             ResultadoOperacao<DetalheControleMensageriaOutput> ret =
                 new ObterDetalheControleMensageria().Executar(id, dbContext);
 
-            if (ret.Status != StatusResultadoOperacao.OK)
+            if (ret.Status != StatusOperacao.SUCESSO)
                 return BadRequest(ret.Erro);
 
             return Ok(ret.Resultado);
@@ -289,7 +289,7 @@ public class MensageriaController : ControllerBase
             ResultadoOperacao<List<AtualizarStatusMensageriaOutput>> ret =
                 new AtualizarStatusMensageria().Executar(dados, usuario?.OidUsuario ?? 0, dbContext, transactionContext);
 
-            if (ret.Status != StatusResultadoOperacao.OK)
+            if (ret.Status != StatusOperacao.SUCESSO)
                 return BadRequest(ret.Erro);
 
             return Ok(ret.Resultado);

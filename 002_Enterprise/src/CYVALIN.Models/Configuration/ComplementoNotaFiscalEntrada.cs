@@ -14,7 +14,7 @@ namespace Enterprise.Models
         public FlagCriacaoNotaFiscal FlagCriacao { get; set; }
         public string SituacaoNFe { get; set; }
         public FinalidadeNFe? FinalidadeNFe { get; set; }
-        public string FlagPisCofins { get; set; }
+        public byte? FlagPisCofins { get; set; }
         public string DeclaracaoImportacao { get; set; }
         public string TipoNotaFiscalCredito { get; set; }
         public decimal ValorFornecido { get; set; }

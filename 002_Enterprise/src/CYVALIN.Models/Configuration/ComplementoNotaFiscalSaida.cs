@@ -18,6 +18,6 @@ namespace Enterprise.Models
         public FlagCriacaoNotaFiscal? FlagCriacao { get; set; }
         public int Itinerario { get; set; }
         public string TipoNotaFiscalDebito { get; set; }
-        public string FlagPisCofins { get; set; }
+        public byte? FlagPisCofins { get; set; }
     }
 }

@@ -5,6 +5,7 @@ using Microsoft.EntityFrameworkCore;
 
 namespace Enterprise.UseCases.CustoMedio
 {
+    using Enterprise.Models; // aqui dentro: a entidade Produto vem antes do namespace Enterprise.UseCases.Produto
     public class BuscarProdutosParaCalculoCustoMedio
     {
         public record Input

@@ -52,7 +52,7 @@ public class DanfeSimplificadoDataSet : Dataset<DanfeSimplificadoDataSet>
         int numeroOrdem,
         int filialOid,
         int numeroCasasDecimaisQuantidade,
-        byte[] logotipo) : base(dbContext: dbContext)
+        byte[] logotipo) : base(dbContext, null, null, null)
     {
         this.dbContext = dbContext;
         this.numeroOrdem = numeroOrdem;
@@ -111,7 +111,7 @@ public class DanfeSimplificadoDataSet : Dataset<DanfeSimplificadoDataSet>
             WHERE n.NumOrd = @numOrd
             ORDER BY {_DefinirColunaOrdenacao(filialOid, dbContext)}";
         bool destacarProdutos = _ObterParametroDanfeSimplificadoDestacarProdutos(filialOid, dbContext);
-        List<Dictionary<string, object>> registros = sql.DictAsObject(dbContext, ConsultasDanfe.ParametrosDaNota(numeroOrdem));
+        List<Dictionary<string, object>> registros = ExecutarSQL.DictAsObject(sql, dbContext, ConsultasDanfe.ParametrosDaNota(numeroOrdem));
 
         if (registros.Count > 0)
         {

@@ -35,7 +35,7 @@ namespace Enterprise.Web.Controllers
                     dados.UsuarioOid = usuario.OidUsuario;
                 ResultadoOperacao<CadastrarPedidoDeCompraOutput> resultado = new CadastrarPedidoDeCompra().Executar(dados, dbContext, transactionContext, new CalcularCustos());
 
-                if (resultado.Status != TiposResultadoOperacao.Sucesso) return BadRequest(resultado.Erro);
+                if (resultado.Status != StatusOperacao.SUCESSO) return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado.PedidoDeCompra);
             });
@@ -60,7 +60,7 @@ namespace Enterprise.Web.Controllers
 
                 ResultadoOperacao<DB.Utils.PagedResult<PedidoDeCompraOutput>> resultado = new BuscarPedidosDeCompras().Executar(filtros, dbContext);
 
-                if (resultado.Status != TiposResultadoOperacao.Sucesso) return BadRequest(resultado.Erro);
+                if (resultado.Status != StatusOperacao.SUCESSO) return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado);
             });
@@ -75,7 +75,7 @@ namespace Enterprise.Web.Controllers
             {
                 ResultadoOperacao<PedidoDeCompraOutput> resultado = new BuscarPedidoDeComprasPorNumero().Executar(numero, dbContext);
 
-                if (resultado.Status != TiposResultadoOperacao.Sucesso) return BadRequest(resultado.Erro);
+                if (resultado.Status != StatusOperacao.SUCESSO) return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado);
             });

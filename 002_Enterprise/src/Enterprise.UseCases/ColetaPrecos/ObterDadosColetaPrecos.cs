@@ -7,8 +7,8 @@ namespace Enterprise.UseCases.ColetaPrecos;
 
 public record ObterDadosColetaPrecosOutput
 {
-    public required HistoricoRecadoOutput HistoricoRecado { get; set; }
-    public required DadosDoFornecedorColetaOutput DadosDoFornecedorColeta { get; set; }
-    public required ProdutosColetaERascunhoOutput ProdutosColetaERascunho { get; set; }
+    public HistoricoRecadoOutput HistoricoRecado { get; set; }
+    public DadosDoFornecedorColetaOutput DadosDoFornecedorColeta { get; set; }
+    public ProdutosColetaERascunhoOutput ProdutosColetaERascunho { get; set; }
     public required string Contato { get; set; }
 }

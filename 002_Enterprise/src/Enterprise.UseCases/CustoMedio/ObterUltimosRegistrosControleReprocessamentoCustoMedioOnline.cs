@@ -56,10 +56,10 @@ namespace Enterprise.UseCases.CustoMedio
                     Id = p.Id,
                     DataEncerramento = p.DataEncerramento,
                     Situacao = (SituacaoReprocessamentoCustoMedio)p.Situacao,
-                    SituacaoDescricao = p.Situacao == (int)SituacaoReprocessamentoCustoMedio.APIIniciada ? "Iniciado"
-                                      : p.Situacao == (int)SituacaoReprocessamentoCustoMedio.APIFinalizadaSucesso ? "Finalizado com sucesso"
-                                      : p.Situacao == (int)SituacaoReprocessamentoCustoMedio.APIFinalizadaErro ? "Finalizado com erro"
-                                      : p.Situacao == (int)SituacaoReprocessamentoCustoMedio.ReprocessamentoBloqueioLiberado ? "Liberado bloqueio notas"
+                    SituacaoDescricao = p.Situacao == (int)SituacaoReprocessamentoCustoMedio.INICIADO ? "Iniciado"
+                                      : p.Situacao == (int)SituacaoReprocessamentoCustoMedio.CONCLUIDO_COM_SUCESSO ? "Finalizado com sucesso"
+                                      : p.Situacao == (int)SituacaoReprocessamentoCustoMedio.CONCLUIDO_COM_ERRO ? "Finalizado com erro"
+                                      : p.Situacao == (int)SituacaoReprocessamentoCustoMedio.LIBERADO_BLOQUEIO_NOTAS ? "Liberado bloqueio notas"
                                       : string.Empty,
                     DataSituacao = p.DataSituacao,
                     Mensagem = p.MensagemErro
@@ -77,7 +77,7 @@ namespace Enterprise.UseCases.CustoMedio
 
         private static bool _VerificarApiEmProcessamento(SituacaoReprocessamentoCustoMedio situacao)
         {
-            if (situacao == SituacaoReprocessamentoCustoMedio.APIIniciada)
+            if (situacao == SituacaoReprocessamentoCustoMedio.INICIADO)
             {
                 return true;
             }

@@ -177,7 +177,7 @@ namespace Enterprise.UseCases.CustoMedio
         {
             var inputParametro = new ObterParametroInput()
             {
-                NomeInterno = Geral.EMPRESA_PADRAO_CUSTO_MEDIO_ONLINE,
+                NomeInterno = Parametros.NucleoComum.Geral.EMPRESA_PADRAO_CUSTO_MEDIO_ONLINE,
                 OidItem = 1,
             };
 

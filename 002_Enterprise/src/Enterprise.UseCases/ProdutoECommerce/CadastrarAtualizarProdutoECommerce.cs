@@ -386,7 +386,7 @@ public class CadastrarAtualizarProdutoECommerce
 
         ProdutoECommerce _ProdutoECommerce = new()
         {
-            Id = _ObterNovoId(dbContext, transactionContext, Semente.PRODUTO_ECOMMERCE),
+            Id = _ObterNovoId(dbContext, transactionContext, Constantes.Semente.PRODUTO_ECOMMERCE),
             PlataformaECommerceOid = dados.OidPlataforma!.Value,
             Codigo = (dados.Codigo.GetValueOrDefault() <= 0 ? 0 : dados.Codigo!.Value),
             Nome = dados.Nome!.Trim(),
@@ -451,7 +451,7 @@ public class CadastrarAtualizarProdutoECommerce
     {
         SkuProdutoECommerce _SkuProdutoECommerce = new SkuProdutoECommerce()
         {
-            Id = _ObterNovoId(dbContext, transactionContext, Semente.SKU_PRODUTO_ECOMMERCE),
+            Id = _ObterNovoId(dbContext, transactionContext, Constantes.Semente.SKU_PRODUTO_ECOMMERCE),
             PlataformaECommerceOid = produtoECommerce.PlataformaECommerceOid,
             CodigoProduto = codigoProduto,
             Referencia = referencia,

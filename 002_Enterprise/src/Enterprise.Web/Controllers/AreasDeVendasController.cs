@@ -26,7 +26,7 @@ namespace Enterprise.Web.Controllers
             {
                 var resultado = new CadastrarProdutoAreaDeVenda().Executar(dados, CodigoProduto, 1, this.dbContext, this.transactionContext);
 
-                if (resultado.Status != ResultadoOperacao.StatusOperacaoUsecase.OK) return BadRequest(resultado.Erro);
+                if (resultado.Status != StatusOperacao.SUCESSO) return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado);
             });
@@ -42,7 +42,7 @@ namespace Enterprise.Web.Controllers
             {
                 var resultado = new AlterarProdutoAreaDeVendas().Executar(dados, OidAreaVendas, CodigoProduto, usuario.OidUsuario.GetValueOrDefault(), this.dbContext, this.transactionContext);
 
-                if (resultado.Status != ResultadoOperacao.StatusOperacaoUsecase.OK) return BadRequest(resultado.Erro);
+                if (resultado.Status != StatusOperacao.SUCESSO) return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado);
             });
@@ -58,7 +58,7 @@ namespace Enterprise.Web.Controllers
             {
                 var resultado = new DeletarProdutoAreaDeVendas().Executar(CodigoProduto, OidAreaVendas, usuario.OidUsuario.GetValueOrDefault(), this.dbContext, this.transactionContext);
 
-                if (resultado.Status != ResultadoOperacao.StatusOperacaoUsecase.OK) return BadRequest(resultado.Erro);
+                if (resultado.Status != StatusOperacao.SUCESSO) return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado);
             });
@@ -74,7 +74,7 @@ namespace Enterprise.Web.Controllers
             {
                 var resultado = new ListarAreasDeVendaProduto().Executar(CodigoProduto, null, usuario.OidUsuario.GetValueOrDefault(), this.dbContext, this.transactionContext);
 
-                if (resultado.Status != ResultadoOperacao.StatusOperacaoUsecase.OK) return BadRequest(resultado.Erro);
+                if (resultado.Status != StatusOperacao.SUCESSO) return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado);
             });
@@ -90,7 +90,7 @@ namespace Enterprise.Web.Controllers
             {
                 var resultado = new ListarAreasDeVendaProduto().Executar(CodigoProduto, OidAreaVendas, usuario.OidUsuario.GetValueOrDefault(), this.dbContext, this.transactionContext);
 
-                if (resultado.Status != ResultadoOperacao.StatusOperacaoUsecase.OK) return BadRequest(resultado.Erro);
+                if (resultado.Status != StatusOperacao.SUCESSO) return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado[0]);
             });
@@ -107,7 +107,7 @@ namespace Enterprise.Web.Controllers
             var run = new Task<IActionResult>(() =>
             {
                 var resultado = new ListarTodosProdutosAreaVendas().Executar(OidAreaVendas, numeroPagina, tamanhoPagina, usuario.OidUsuario.GetValueOrDefault(), this.dbContext, this.transactionContext);
-                if (resultado.Status != ResultadoOperacao.StatusOperacaoUsecase.OK) return BadRequest(resultado.Erro);
+                if (resultado.Status != StatusOperacao.SUCESSO) return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado);
             });
@@ -122,7 +122,7 @@ namespace Enterprise.Web.Controllers
             var run = new Task<IActionResult>(() =>
             {
                 var resultado = new ListarAreasDeVendas().Executar(this.dbContext);
-                if (resultado.Status != ResultadoOperacao.StatusOperacaoUsecase.OK) return BadRequest(resultado.Erro);
+                if (resultado.Status != StatusOperacao.SUCESSO) return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado);
             });

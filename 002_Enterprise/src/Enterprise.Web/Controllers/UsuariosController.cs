@@ -41,7 +41,7 @@ public class UsuariosController : BaseCRUDController<Usuario, int>
 
             var result = FazerLoginUsuario.Executar(dados, base.dbContext, new Enterprise.DB.TransactionContext.TransactionContext(), ipv4);
 
-            if (result.Status != StatusResultadoOperacao.Sucesso)
+            if (result.Status != StatusOperacao.SUCESSO)
                 return BadRequest(result.Erro);
 
             return Ok(result.Resultado);
@@ -76,7 +76,7 @@ public class UsuariosController : BaseCRUDController<Usuario, int>
 
             var result = new ListarNomesUsuarios().Executar(dbContext, usuario.OidUsuario.GetValueOrDefault(), null);
             
-            if (result.Status != StatusResultadoOperacao.Sucesso)
+            if (result.Status != StatusOperacao.SUCESSO)
                 return BadRequest(result.Erro);
 
             return Ok(result.Resultado.Usuarios);
@@ -95,7 +95,7 @@ public class UsuariosController : BaseCRUDController<Usuario, int>
         {
             var result = new ListarNomesUsuarios().Executar(dbContext, usuario.OidUsuario.GetValueOrDefault(), codigoFilial);
 
-            if (result.Status != StatusResultadoOperacao.Sucesso)
+            if (result.Status != StatusOperacao.SUCESSO)
                 return BadRequest(result.Erro);
 
             return Ok(result.Resultado.Usuarios);
@@ -115,7 +115,7 @@ public class UsuariosController : BaseCRUDController<Usuario, int>
             var usecase = new PesquisarNomesUsuarios();
             var result = usecase.Executar(input, dbContext);
 
-            if (result.Status != StatusResultadoOperacao.Sucesso)
+            if (result.Status != StatusOperacao.SUCESSO)
                 return BadRequest(result.Erro);
 
             return Ok(result.Resultado);
@@ -134,7 +134,7 @@ public class UsuariosController : BaseCRUDController<Usuario, int>
         {
             var result = new RemoverSessaoAplicativo().Executar(dados, base.dbContext, new Enterprise.DB.TransactionContext.TransactionContext(), tracker);
 
-            if (result.Status != StatusResultadoOperacao.Sucesso)
+            if (result.Status != StatusOperacao.SUCESSO)
                 return BadRequest(result.Erro);
 
             return Ok(result.Resultado);
@@ -154,7 +154,7 @@ public class UsuariosController : BaseCRUDController<Usuario, int>
             var input = new EncerrarSessoesAplicativoZumbisInput();
             var result = useCase.Executar(input, dbContext, transactionContext, tracker);
 
-            if (result.Status != StatusResultadoOperacao.Sucesso)
+            if (result.Status != StatusOperacao.SUCESSO)
                 return BadRequest(result.Erro);
 
             return Ok(result.Resultado);
@@ -174,7 +174,7 @@ public class UsuariosController : BaseCRUDController<Usuario, int>
         var input = new EncerrarSessoesAplicativoZumbisInput();
         var result = useCase.Executar(input, dbContext, transactionContext, tracker);
 
-        if (result.Status != StatusResultadoOperacao.Sucesso)
+        if (result.Status != StatusOperacao.SUCESSO)
             return BadRequest(result.Erro);
 
         return Ok(result.Resultado);
@@ -187,7 +187,7 @@ public class UsuariosController : BaseCRUDController<Usuario, int>
         {
             var result = new ListarSessoes().Executar(new ListarSessoesInput(), dbContext, new Enterprise.DB.TransactionContext.TransactionContext(), tracker);
 
-            if (result.Status != StatusResultadoOperacao.Sucesso)
+            if (result.Status != StatusOperacao.SUCESSO)
                 return BadRequest(result.Erro);
 
             return Ok(result.Resultado);
@@ -211,7 +211,7 @@ public class UsuariosController : BaseCRUDController<Usuario, int>
         {
             var result = new ValidarTokenLicenciamento().Executar(input, dbContext, new Enterprise.DB.TransactionContext.TransactionContext());
 
-            if (result.Status != StatusResultadoOperacao.Sucesso)
+            if (result.Status != StatusOperacao.SUCESSO)
                 return BadRequest(result.Erro);
 
             return Ok(result.Resultado);

@@ -37,17 +37,17 @@ public class GerarDanfePaisagemPdf
   {
     return new Validacoes.PipelineValidacoes<GerarDanfePdf.Input>(input)
       .Adicionar(
-        condicaoValidacao: p => p is not null,
-        mensagemFalhaValidacao: ErrosMonitorImpressaoDanfe.DadosDeEntradaNaoInformados)
+        validacaoFn: p => p is not null,
+        mensagem: ErrosMonitorImpressaoDanfe.DadosDeEntradaNaoInformados)
       .Adicionar(
-        condicaoValidacao: p => p.Renderizador is not null,
-        mensagemFalhaValidacao: ErrosMonitorImpressaoDanfe.RenderizadorNaoInformado)
+        validacaoFn: p => p.Renderizador is not null,
+        mensagem: ErrosMonitorImpressaoDanfe.RenderizadorNaoInformado)
       .Adicionar(
-        condicaoValidacao: p => p.NumOrd > 0,
-        mensagemFalhaValidacao: ErrosMonitorImpressaoDanfe.NumOrdInvalido)
+        validacaoFn: p => p.NumOrd > 0,
+        mensagem: ErrosMonitorImpressaoDanfe.NumOrdInvalido)
       .Adicionar(
-        condicaoValidacao: p => p.Modelo == ModeloDanfe.Paisagem,
-        mensagemFalhaValidacao: p => ErrosMonitorImpressaoDanfe.Mensagem("E0022",
+        validacaoFn: p => p.Modelo == ModeloDanfe.Paisagem,
+        mensagemFn: p => ErrosMonitorImpressaoDanfe.Mensagem("E0022",
           ("%mensagem", $"O layout {p.Modelo} do DANFE não é gerado pelo UC-12 (paisagem).")),
         "E0022")
       .Executar();

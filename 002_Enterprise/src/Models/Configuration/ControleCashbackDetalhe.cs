@@ -9,7 +9,7 @@ namespace Enterprise.Models
         public int IdentificadorOperacao { get; set; }
         public decimal Valor { get; set; }
         public string Observacao { get; set; }
-        public DateTime? CriadoEm { get; set; }
+        public DateTime CriadoEm { get; set; }
         public int OidUsuario { get; set; }
         public byte Tipo { get; set; }
     }

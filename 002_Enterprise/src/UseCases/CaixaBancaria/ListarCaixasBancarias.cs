@@ -87,7 +87,7 @@ public class ListarCaixasBancarias
         query = query.Where(x => x.Oid != 7 
         && x.Excluido == false 
         && filiais.Select(x => x.Oid).Contains(x.ItemOid)
-        && (filtros.Tipo == 0 || filtros.Tipo == x.Tipo));
+        && (filtros.Tipo == 0 || (TipoDeCaixaBancaria)filtros.Tipo == x.Tipo));
 
         if (filtros.Autorizados)
         {

@@ -48,7 +48,7 @@ namespace Enterprise.UseCases.Financeiro
       }
       bd.Adicionar("ORDER BY F.NOME");
 
-      var dados = bd.BuscarDados<ListarFormasDePagamentoOutput>(_dbContext, logarConsulta: false, criarConnection: false);
+      var dados = bd.BuscarDados<ListarFormasDePagamentoOutput>(_dbContext);
       return dados;
     }
 

@@ -50,7 +50,7 @@ namespace Enterprise.UseCases.Financeiro
       bd.Adicionar("WHERE C.OID > 7 AND C.TIPO = 2");
       bd.AdicionarAndCondicaoIn("C.RITEM", filiais);
       bd.Adicionar("ORDER BY Nome");
-      var dados = bd.BuscarDados<ListarLocaisPortadoresOutput>(_dbContext, logarConsulta: false, criarConnection: false);
+      var dados = bd.BuscarDados<ListarLocaisPortadoresOutput>(_dbContext);
       return dados;
     }
   }

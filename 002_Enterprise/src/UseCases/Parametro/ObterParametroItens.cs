@@ -67,7 +67,9 @@ namespace Enterprise.UseCases.Parametro
         // suppressError: um erro (validação ou exceção) volta como sucesso sem resultado.
         // returnNullValue: parâmetro sem valor volta com Valor nulo (e não "").
         // ignorarFiltroStatus / utilizarRegraOidMaiorQue400: aceitos dos chamadores; esta consulta não tem filtro de status nem regra de Oid > 400 descrita no código.
-        public ResultadoOperacao<ObterParametroOutput> Executar(ObterParametroInput filtros, EnterpriseDBContext dbContext, bool usarCache = true, bool suppressError = false, bool returnNullValue = false, bool ignorarFiltroStatus = false, bool utilizarRegraOidMaiorQue400 = false)
+        // _naoAplicarRegraSeguranca: aceito dos chamadores (liquidação de boleto pelo webhook, sem usuário); esta consulta não aplica regra de segurança.
+        // considerarMasterLogin: aceito dos chamadores (NeoCredit); a consulta já lê o parâmetro do item informado.
+        public ResultadoOperacao<ObterParametroOutput> Executar(ObterParametroInput filtros, EnterpriseDBContext dbContext, bool usarCache = true, bool suppressError = false, bool returnNullValue = false, bool ignorarFiltroStatus = false, bool utilizarRegraOidMaiorQue400 = false, bool _naoAplicarRegraSeguranca = false, bool considerarMasterLogin = false)
         {
             try
             {

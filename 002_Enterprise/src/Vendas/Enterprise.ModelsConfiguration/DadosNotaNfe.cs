@@ -29,8 +29,8 @@ namespace Enterprise.Models
         public DateTime? HoraSaida { get; set; }
         public decimal? TipoEmissao { get; set; }
         public DateTime? DataEmissao { get; set; }
-        public string Nnf { get; set; }
-        public string Serie { get; set; }
+        public decimal? Nnf { get; set; }
+        public decimal? Serie { get; set; }
         public decimal ValorBaseCalculoPIS { get; set; }
         public decimal AliquotaPIS { get; set; }
         public decimal ValorPIS { get; set; }

@@ -40,7 +40,7 @@ public class BuscarTrabalhadoresTecnicos
         result = (!string.IsNullOrEmpty(filtros.Cpf)) ? result.Where(p => p.Identificador == filtros.Cpf) : result;
         result = result.Where(p => p.Classificacoes != null &&
                              oidsDescendeciaTrabalhadoresTecnicos != null &&
-                             p.Classificacoes.Where(y => oidsDescendeciaTrabalhadoresTecnicos.Contains((int)y.CategoriaOid)).ToList().Count > 0);
+                             p.Classificacoes.Where(y => oidsDescendeciaTrabalhadoresTecnicos.Contains((int)y.CategoriaOid)).Count() > 0);
         result = result.Include(p => p.Classificacoes).ThenInclude(x => x.Categoria);
 
         var listaBase = result.ToList();

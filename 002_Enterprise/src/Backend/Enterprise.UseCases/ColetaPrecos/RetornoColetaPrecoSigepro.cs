@@ -344,7 +344,7 @@ namespace Enterprise.UseCases.ColetaPrecos
             fornecedorColeta.ValorInicial = rascunhoFornecedorColeta.PrecoUnitario;
             decimal totalUnitarioItem = _CalcularCustosItemPedido(rascunhoFornecedorColeta, codigoFilial, filialOid, codigoProduto, dbContext, composicoes, new CalcularCustos()).PrecoCusto;
             fornecedorColeta.ValorFinal = totalUnitarioItem;
-            fornecedorColeta.DefinirDadosPadraoParaGravar(dbContext: dbContext);
+            fornecedorColeta.DefinirDadosPadraoParaGravar(usuario: null, dbContext: dbContext);
             dbContext.Update(fornecedorColeta);
             dbContext.SaveChanges();
         }
@@ -353,7 +353,7 @@ namespace Enterprise.UseCases.ColetaPrecos
         {
             foreach (Composicao composicao in composicoes)
             {
-                composicao.DefinirDadosPadraoParaGravar(dbContext: dbContext);
+                composicao.DefinirDadosPadraoParaGravar(usuario: null, dbContext: dbContext);
                 dbContext.Add(composicao);
                 dbContext.SaveChanges();
             }
@@ -370,6 +370,7 @@ namespace Enterprise.UseCases.ColetaPrecos
                 CodigoFilial = codigoFilial,
                 EstadoFornecedor = ufFornecedor,
                 EstadoFilial = ufFilial,
+                Tpo = "NORMAL",
                 CodigoProduto = codigoProduto,
                 Quantidade = rascunhoFornecedorColeta.Quantidade ?? 0,
                 Composicoes = new List<ComposicaoInput>()

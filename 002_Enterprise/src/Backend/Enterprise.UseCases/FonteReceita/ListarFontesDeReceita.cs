@@ -49,7 +49,7 @@ namespace Enterprise.UseCases.FonteReceita
 
             builder.Adicionar("ORDER BY F.Nome, F.Codigo ");
 
-            var retorno = builder.BuscarDados<ListarFontesDeReceitaOutput>(_dbContext, considerarConfigInclude: false);
+            var retorno = builder.BuscarDados<ListarFontesDeReceitaOutput>(_dbContext);
 
             return retorno;
         }

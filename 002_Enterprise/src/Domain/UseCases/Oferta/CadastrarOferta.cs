@@ -7,6 +7,7 @@ using Enterprise.UseCases.Oferta.Contratos;
 using Enterprise.UseCases.Parametro;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
+using Microsoft.EntityFrameworkCore;
 
 namespace Enterprise.UseCases.Oferta;
 public interface ICadastrarOferta

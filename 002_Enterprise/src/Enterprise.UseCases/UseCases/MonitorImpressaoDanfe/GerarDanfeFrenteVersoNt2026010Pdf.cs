@@ -43,7 +43,7 @@ public class GerarDanfeFrenteVersoNt2026010Pdf
                 ErrosMonitorImpressaoDanfe.DoCatalogoComDetalhe<GerarDanfeNt2026010Pdf.Input>(
                     "E0022",
                     "Frente/verso sem a imagem do verso (parâmetro CAMINHO_ARQ_INFO_VERSO_DANFE): o legado imprime o modelo normal."),
-                erroTecnico: "E0022")
+                codigoErro: "E0022")
             .Executar();
     }
 

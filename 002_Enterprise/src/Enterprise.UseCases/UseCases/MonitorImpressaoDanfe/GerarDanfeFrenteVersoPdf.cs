@@ -43,7 +43,7 @@ public class GerarDanfeFrenteVersoPdf
                 ErrosMonitorImpressaoDanfe.DoCatalogoComDetalhe<GerarDanfePdf.Input>(
                     "E0022",
                     "Frente/verso sem a imagem do verso (parâmetro CAMINHO_ARQ_INFO_VERSO_DANFE): o legado imprime o modelo normal."),
-                erroTecnico: "E0022")
+                codigoErro: "E0022")
             .Executar();
     }
 

@@ -53,18 +53,18 @@ public class GerarDanfeNt2026010Pdf
                 p => ErrosMonitorImpressaoDanfe.Mensagem(
                     "E0022",
                     ("%mensagem", $"O layout {p.Modelo} do DANFE não é gerado em PDF por este UseCase (leiaute da NT 2026.010) ou ainda não é suportado.")),
-                erroTecnico: "E0022")
+                codigoErro: "E0022")
             .Adicionar(
                 p => ConsultasDanfeNt2026010.NotaExiste(dbContext, p.NumOrd),
                 p => ErrosMonitorImpressaoDanfe.Mensagem("E0020", ("%mensagem", ErrosMonitorImpressaoDanfe.NotaNaoExisteEmSaidaNemEntrada(p.NumOrd))),
-                erroTecnico: "E0020")
+                codigoErro: "E0020")
             // Frente/Verso exige a imagem do verso. [E0022]
             .Adicionar(
                 p => p.Modelo != ModeloDanfe.FrenteVersoNt2026010 || (!string.IsNullOrWhiteSpace(p.CaminhoImagemVerso) && File.Exists(p.CaminhoImagemVerso)),
                 ErrosMonitorImpressaoDanfe.DoCatalogoComDetalhe<GerarDanfeNt2026010Pdf.Input>(
                     "E0022",
                     "Frente/verso (FrenteVersoNt2026010) sem a imagem do verso (parâmetro CAMINHO_ARQ_INFO_VERSO_DANFE): o legado imprime o modelo normal."),
-                erroTecnico: "E0022")
+                codigoErro: "E0022")
             .Executar();
     }
 

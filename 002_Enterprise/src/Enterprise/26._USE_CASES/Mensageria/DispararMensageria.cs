@@ -182,7 +182,7 @@ public partial class DispararMensageria
                     return _RegistrarErroAplicacao(pendencia, "Payload de e-mail inválido para processamento.", dbContext, transactionContext);
                 }
 
-                eventoEmailInput.TipoEmail = Enterprise.Enumeradores.TipoEmail.MENSAGERIA.ToString();
+                eventoEmailInput.TipoEmail = Enterprise.TipoEmail.MENSAGERIA.ToString();
                 eventoEmailInput.IdentificadorTipoEmail = pendencia.Id;
                 DispararMensageriaCanalResultado resultadoEmailCanal = DispararEmailFn(eventoEmailInput, dbContext);
                 return _ConsolidarResultadoCanal(pendencia, resultadoEmailCanal, dbContext, transactionContext);

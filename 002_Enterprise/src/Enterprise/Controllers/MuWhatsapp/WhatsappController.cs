@@ -38,7 +38,7 @@ namespace Enterprise.Web.Controllers
             var task = new Task<IActionResult>(() =>
             {
                 ResultadoOperacao<bool> resultado = new ValidarDisponibilidadeMuWhatsapp().Executar();
-                if (resultado.Status != StatusResultadoOperacao.SUCESSO)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado);
@@ -56,7 +56,7 @@ namespace Enterprise.Web.Controllers
             var task = new Task<IActionResult>(() =>
             {
                 ResultadoOperacao<ListarSessoesWhatsappOutput> resultado = new ListarSessoesWhatsapp().Executar(usuario.OidUsuario.GetValueOrDefault());
-                if (resultado.Status != StatusResultadoOperacao.SUCESSO)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado);
@@ -79,7 +79,7 @@ namespace Enterprise.Web.Controllers
             {
                 ResultadoOperacao<Enterprise.UseCases.MuWhatsapp.ObterLogMuWhatsapp.LogMuWhatsappOutput> resultado =
                     new Enterprise.UseCases.MuWhatsapp.ObterLogMuWhatsapp().Executar(linhas, filtro, arquivo);
-                if (resultado.Status != StatusResultadoOperacao.SUCESSO)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 if (string.Equals(formato, "texto", StringComparison.OrdinalIgnoreCase))
@@ -110,7 +110,7 @@ namespace Enterprise.Web.Controllers
             var task = new Task<IActionResult>(() =>
             {
                 ResultadoOperacao<EnviarMensagemWhatsappOutput> resultado = new EnviarMensagemWhatsapp().Executar(dados, usuario, codigo, tipo, dbContext, this.transactionContext);
-                if (resultado.Status != StatusResultadoOperacao.SUCESSO)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado);
@@ -128,7 +128,7 @@ namespace Enterprise.Web.Controllers
             var task = new Task<IActionResult>(() =>
             {
                 ResultadoOperacao<InicioSessaoOutput> resultado = new ConfigurarWhatsapp().Executar(usuario.OidUsuario.GetValueOrDefault(), codigo, tipo, dbContext);
-                if (resultado.Status != StatusResultadoOperacao.SUCESSO)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado);
@@ -146,7 +146,7 @@ namespace Enterprise.Web.Controllers
             var task = new Task<IActionResult>(() =>
             {
                 ResultadoOperacao<string> resultado = new ObterQrCodeWhatsapp().Executar(usuario.OidUsuario.GetValueOrDefault(), codigo, tipo, dbContext);
-                if (resultado.Status != StatusResultadoOperacao.SUCESSO)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado);
@@ -163,7 +163,7 @@ namespace Enterprise.Web.Controllers
             var task = new Task<IActionResult>(() =>
             {
                 ResultadoOperacao<bool> resultado = new ApagarSessaoWhatsapp().Executar(usuario.OidUsuario.GetValueOrDefault(), codigo, tipo, dbContext);
-                if (resultado.Status != StatusResultadoOperacao.SUCESSO)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado);
@@ -181,7 +181,7 @@ namespace Enterprise.Web.Controllers
             var task = new Task<IActionResult>(() =>
             {
                 ResultadoOperacao<string> resultado = new ObterNumeroConfiguradoWhatsapp().Executar(usuario.OidUsuario.GetValueOrDefault(), codigo, tipo, dbContext);
-                if (resultado.Status != StatusResultadoOperacao.SUCESSO)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado);
@@ -199,7 +199,7 @@ namespace Enterprise.Web.Controllers
             var task = new Task<IActionResult>(() =>
             {
                 ResultadoOperacao<DB.Utils.PagedResult<ObterListaNumeroWhatsapp.DadosNumeroWhatsapp>> resultado = new ObterListaNumeroWhatsapp().Executar(usuario.OidUsuario.GetValueOrDefault(), tipo, busca, dbContext, numeroPagina, tamanhoPagina, filtrarSessaoAtiva);
-                if (resultado.Status != StatusResultadoOperacao.SUCESSO)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado);
@@ -217,7 +217,7 @@ namespace Enterprise.Web.Controllers
             var task = new Task<IActionResult>(() =>
             {
                 ResultadoOperacao<string> resultado = new TirarPrintWhatsapp().Executar(usuario.OidUsuario.GetValueOrDefault(), codigo, tipo, dbContext);
-                if (resultado.Status != StatusResultadoOperacao.SUCESSO)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado);
@@ -235,7 +235,7 @@ namespace Enterprise.Web.Controllers
             var task = new Task<IActionResult>(() =>
             {
                 ResultadoOperacao<ConsultarNumeroWhatsappOutput> resultado = new ConsultarNumeroWhatsapp().Executar(usuario.OidUsuario.GetValueOrDefault(), telefone, codigo, tipo, dbContext);
-                if (resultado.Status != StatusResultadoOperacao.SUCESSO)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado);
@@ -253,7 +253,7 @@ namespace Enterprise.Web.Controllers
             var task = new Task<IActionResult>(() =>
             {
                 ResultadoOperacao<ConsultarStatusMensagemWhatsappOutput> resultado = new ConsultarStatusMensagemWhatsapp().Executar(usuario.OidUsuario.GetValueOrDefault(), messageId, codigo, tipo, dbContext);
-                if (resultado.Status != StatusResultadoOperacao.SUCESSO)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado);
@@ -270,7 +270,7 @@ namespace Enterprise.Web.Controllers
             var task = new Task<IActionResult>(() =>
             {
                 ResultadoOperacao<StatusSessaoWhatsappOutput> resultado = new StatusSessaoWhatsapp().Executar(usuario.OidUsuario.GetValueOrDefault(), codigo, tipo, dbContext);
-                if (resultado.Status != StatusResultadoOperacao.SUCESSO)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado);
@@ -287,7 +287,7 @@ namespace Enterprise.Web.Controllers
             var task = new Task<IActionResult>(() =>
             {
                 ResultadoOperacao<DiagnosticoWhatsappOutput> resultado = new ObterDiagnosticoWhatsapp().Executar(usuario, dbContext);
-                if (resultado.Status != StatusResultadoOperacao.SUCESSO)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado);
@@ -305,7 +305,7 @@ namespace Enterprise.Web.Controllers
             {
                 ResultadoOperacao<EncerrarSessaoWhatsappOutput> resultado =
                     new EncerrarSessaoWhatsapp().Executar(dados?.codigo, dados?.tipo, dbContext, usuario);
-                if (resultado.Status != StatusResultadoOperacao.SUCESSO)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado);
@@ -322,7 +322,7 @@ namespace Enterprise.Web.Controllers
             var task = new Task<IActionResult>(() =>
             {
                 ResultadoOperacao<EncerrarOrfaosWhatsappOutput> resultado = new EncerrarOrfaosWhatsapp().Executar();
-                if (resultado.Status != StatusResultadoOperacao.SUCESSO)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado);
@@ -358,7 +358,7 @@ namespace Enterprise.Web.Controllers
             {
                 ResultadoOperacao<ConfiguracaoEncerramentoWhatsapp> resultado =
                     new AlterarConfiguracaoEncerramentoWhatsapp().Executar(dados, usuario, dbContext);
-                if (resultado.Status != StatusResultadoOperacao.SUCESSO)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(new
@@ -380,8 +380,8 @@ namespace Enterprise.Web.Controllers
             var task = new Task<IActionResult>(() =>
             {
                 ResultadoOperacao<ExecutarJobEncerramentoWhatsappOutput> resultado =
-                    new ExecutarJobEncerramentoWhatsapp().Executar(dbContext: dbContext);
-                if (resultado.Status != StatusResultadoOperacao.SUCESSO)
+                    new ExecutarJobEncerramentoWhatsapp().Executar(usuario: null, dbContext: dbContext);
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado);

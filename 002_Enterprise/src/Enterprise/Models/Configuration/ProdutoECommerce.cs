@@ -12,10 +12,10 @@ namespace Enterprise.Models
         public int? Codigo { get; set; }
         public string CodigoAlternativo { get; set; }
         public int? CodigoCatalogo { get; set; }
-        public DateTime DataAtualizacaoCadastro { get; set; }
+        public DateTime? DataAtualizacaoCadastro { get; set; }
         public DepartamentoECommerce DepartamentoECommerce { get; set; }
         public int DepartamentoECommerceId { get; set; }
-        public bool Desativado { get; set; }
+        public bool? Desativado { get; set; }
         public string Descricao { get; set; }
         public string DescricaoCurta { get; set; }
         public string DescricaoMetaTag { get; set; }
@@ -24,7 +24,7 @@ namespace Enterprise.Models
         public int? IdCaracteristicaVariacaoDois { get; set; }
         public int? IdCaracteristicaVariacaoUm { get; set; }
         public string Informacoes { get; set; }
-        public bool IntegradoSite { get; set; }
+        public bool? IntegradoSite { get; set; }
         public string Link { get; set; }
         public string LinkVideo { get; set; }
         public MarcaECommerce MarcaECommerce { get; set; }

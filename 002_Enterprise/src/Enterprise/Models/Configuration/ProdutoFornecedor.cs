@@ -5,7 +5,7 @@ namespace Enterprise.Models
 {
     public class ProdutoFornecedor
     {
-        public string CodigoFornecedor { get; set; }
+        public int CodigoFornecedor { get; set; }
         public string CodigoInterno { get; set; }
         public string CodigoProduto { get; set; }
         public string DescricaoFornecedor { get; set; }

@@ -8,8 +8,6 @@ namespace Enterprise.Models
         public int NumeroSemente { get; set; }
         public int Ocorrencia { get; set; }
         public int OidGrupo { get; set; }
-        public string PRODUTO_ECOMMERCE { get; set; }
-        public string SKU_PRODUTO_ECOMMERCE { get; set; }
         public string Tipo { get; set; }
     }
 }

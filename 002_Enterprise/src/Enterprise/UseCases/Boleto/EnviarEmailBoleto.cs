@@ -118,7 +118,7 @@ namespace Enterprise.UseCases.Boleto
 
         public ResultadoOperacao<IFazerRequisicaoDeEnvioDeEmailParaApiEnterprise.Output> _Enviar(Input input, IFazerRequisicaoDeEnvioDeEmailParaApiEnterprise fazerRequisicaoDeEnvioDeEmailParaApiEnterprise, EnterpriseDBContext dbContext)
         {
-            var resultadoEnvioEmailTask = fazerRequisicaoDeEnvioDeEmailParaApiEnterprise.Executar(new IFazerRequisicaoDeEnvioDeEmailParaApiEnterprise.Input
+            var resultadoEnvioEmailTask = fazerRequisicaoDeEnvioDeEmailParaApiEnterprise._(new IFazerRequisicaoDeEnvioDeEmailParaApiEnterprise.Input
             {
                 TipoEmail = input.TipoEmail,
                 IdentificadorTipoEmail = input.IdentificadorTipoEmail,

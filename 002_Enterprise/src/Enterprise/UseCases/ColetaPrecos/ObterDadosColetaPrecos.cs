@@ -258,7 +258,8 @@ namespace Enterprise.UseCases.ColetaPrecos
                 {
                     DadosProdutosColeta= produtos,
                     RascunhoFornecedorColeta= rascunhoProduto,
-                }
+                },
+                Contato = contatoRepre?.Contato
             };
 
             return result;

@@ -260,7 +260,7 @@ namespace Enterprise.UseCases.Comunicacao
 
             ObterParametroInput inputParametro = new ObterParametroInput
             {
-                NomeInterno = Filial.INCLUIR_DDD_DO_ENDERECO_NO_TELEFONE,
+                NomeInterno = Enterprise.Utils.Parametros.NucleoComum.Filial.INCLUIR_DDD_DO_ENDERECO_NO_TELEFONE,
                 OidItem = oidFilial
             };
 

@@ -12,7 +12,7 @@ namespace Enterprise.UseCases.CupomDesconto
 {
     public class AtualizarCupomDesconto
     {
-        public ResultadoOperacao<CupomDescontoOutput> Executar(
+        public ResultadoOperacao<Contratos.CupomDescontoOutput> Executar(
             int idCupom,
             CupomDescontoInput dados,
             int oidUsuario,
@@ -29,9 +29,9 @@ namespace Enterprise.UseCases.CupomDesconto
 
                 ResultadoValidacao<CupomDescontoInput> resultadoValidacao = _ExecutarValidacoes(idCupom, dados, dBContext);
 
-                ResultadoOperacao<CupomDescontoOutput> resultadoSalvarNoBanco = resultadoValidacao.DadosValidos
+                ResultadoOperacao<Contratos.CupomDescontoOutput> resultadoSalvarNoBanco = resultadoValidacao.DadosValidos
                     ? _SalvarNoBanco(idCupom, dados, oidUsuario, dBContext, transactionContext)
-                    : new ResultadoOperacao<CupomDescontoOutput>()
+                    : new ResultadoOperacao<Contratos.CupomDescontoOutput>()
                     {
                         Resultado = null,
                         Status = StatusOperacao.ERRO,
@@ -55,7 +55,7 @@ namespace Enterprise.UseCases.CupomDesconto
                 //Desfaz a transação no banco de dados.
                 transactionContext.Rollback();
 
-                return ObterResultadoOperacaoParaExcecao<CupomDescontoOutput>.Obter(error);
+                return ObterResultadoOperacaoParaExcecao<Contratos.CupomDescontoOutput>.Obter(error);
             }
         }
 
@@ -285,8 +285,8 @@ namespace Enterprise.UseCases.CupomDesconto
                 .Where(x => x.ValidadeInicial <= validadeInicial
                     && x.ValidadeFinal >= validadeFinal
                     && (x.ClienteMais.Trim() == clienteMais || x.ClienteMais.Trim() == "A")
-                    && x.FilaisCupom.Where(f1 => filiais.Any(f2 => f1.CodigoFilial == f2)).FirstOrDefault() is not null
-                    && x.ProdutosCupom.Where(p1 => produtos.Any(p2 => p1.CodigoProduto == p2)).FirstOrDefault() is not null)
+                    && x.FilaisCupom.Where(f1 => filiais.Any(f2 => f1.CodigoFilial == f2)).FirstOrDefault() != null
+                    && x.ProdutosCupom.Where(p1 => produtos.Any(p2 => p1.CodigoProduto == p2)).FirstOrDefault() != null)
                 .FirstOrDefault() == null;
         }
 
@@ -344,7 +344,7 @@ namespace Enterprise.UseCases.CupomDesconto
             dbContext.SaveChanges();
         }
 
-        public ResultadoOperacao<CupomDescontoOutput> _SalvarNoBanco(int idCupom, CupomDescontoInput dados, int oidUsuario, EnterpriseDBContext dbContext, ITransactionContext transactionContext)
+        public ResultadoOperacao<Contratos.CupomDescontoOutput> _SalvarNoBanco(int idCupom, CupomDescontoInput dados, int oidUsuario, EnterpriseDBContext dbContext, ITransactionContext transactionContext)
         {
             DateTime dataAtual = new ObterDataHoraBD().Executar(dbContext);
 
@@ -382,9 +382,9 @@ namespace Enterprise.UseCases.CupomDesconto
                 transactionContext
             );
 
-            return new ResultadoOperacao<CupomDescontoOutput>()
+            return new ResultadoOperacao<Contratos.CupomDescontoOutput>()
             {
-                Resultado = resultadoLogOperacao.Status == StatusOperacao.SUCESSO ? new CupomDescontoOutput()
+                Resultado = resultadoLogOperacao.Status == StatusOperacao.SUCESSO ? new Contratos.CupomDescontoOutput()
                 {
                     Cupom = cupom
                 } : null,

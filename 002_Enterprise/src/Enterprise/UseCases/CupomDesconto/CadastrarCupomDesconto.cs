@@ -14,7 +14,7 @@ namespace Enterprise.UseCases.CupomDesconto
 {
     public class CadastrarCupomDesconto
     {
-        public ResultadoOperacao<CupomDescontoOutput> Executar(CupomDescontoInput dados, int oidUsuario,
+        public ResultadoOperacao<Contratos.CupomDescontoOutput> Executar(CupomDescontoInput dados, int oidUsuario,
             EnterpriseDBContext dBContext, ITransactionContext transactionContext)
         {
             try
@@ -25,7 +25,7 @@ namespace Enterprise.UseCases.CupomDesconto
 
                 var validacao = _ExecutarValidacoes(dados, dBContext);
                 var retorno = validacao.DadosValidos ? _SalvarNoBanco(dados, oidUsuario, dBContext, transactionContext) :
-                    new ResultadoOperacao<CupomDescontoOutput>()
+                    new ResultadoOperacao<Contratos.CupomDescontoOutput>()
                     {
                         Resultado = null,
                         Status = StatusOperacao.ERRO,
@@ -46,7 +46,7 @@ namespace Enterprise.UseCases.CupomDesconto
             catch (Exception e)
             {
                 transactionContext.Rollback();
-                return ObterResultadoOperacaoParaExcecao<CupomDescontoOutput>.Obter(e);
+                return ObterResultadoOperacaoParaExcecao<Contratos.CupomDescontoOutput>.Obter(e);
             }
         }
 
@@ -146,7 +146,7 @@ namespace Enterprise.UseCases.CupomDesconto
             dbContext.SaveChanges();
         }
 
-        public ResultadoOperacao<CupomDescontoOutput> _SalvarNoBanco(CupomDescontoInput dados, int oidUsuario,
+        public ResultadoOperacao<Contratos.CupomDescontoOutput> _SalvarNoBanco(CupomDescontoInput dados, int oidUsuario,
             EnterpriseDBContext dbContext, ITransactionContext transactionContext)
         {
             var dhAtual = new ObterDataHoraBD().Executar(dbContext);
@@ -177,10 +177,10 @@ namespace Enterprise.UseCases.CupomDesconto
             var resultadoLog = new GravarLogOperacao()
                 .Executar(_GerarDadosLog(cupom, oidUsuario), dbContext, transactionContext);
 
-            return new ResultadoOperacao<CupomDescontoOutput>()
+            return new ResultadoOperacao<Contratos.CupomDescontoOutput>()
             {
                 Resultado = resultadoLog.Status != StatusOperacao.SUCESSO ? null :
-                    new CupomDescontoOutput() { Cupom = cupom },
+                    new Contratos.CupomDescontoOutput() { Cupom = cupom },
                 Erro = resultadoLog.Erro,
                 Status = resultadoLog.Status
             };

@@ -201,7 +201,7 @@ namespace Enterprise.UseCases.CupomDesconto
         }
             
 
-        private readonly System.Func<(string cpfCnpj, EnterpriseDBContext dbContext), List<Pessoa>?> _ObterCliente = new MemoizeOneArgument<(string, EnterpriseDBContext), List<Pessoa>?>(
+        private readonly System.Func<(string cpfCnpj, EnterpriseDBContext dbContext), List<Pessoa>?> _ObterCliente = new MemoizeOneArgument<(string cpfCnpj, EnterpriseDBContext dbContext), List<Pessoa>?>(
             input =>
             {
                 var listaPessoa = input.dbContext.Pessoas

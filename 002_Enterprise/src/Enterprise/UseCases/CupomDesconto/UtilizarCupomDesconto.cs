@@ -101,11 +101,11 @@ namespace Enterprise.UseCases.CupomDesconto
                     )
                 )
                 .Adicionar(
-                    (_) => _ObterCupom(dados.IdCupomDesconto, dbContext) != null,
+                    (_) => _ObterCupom((dados.IdCupomDesconto, dbContext)) != null,
                     (_) => $"Cupom não encontrado para o IdCupomDesconto [{dados.IdCupomDesconto}] informado."
                 )
                 .Adicionar(
-                    (_) => _ValidarValidadeCupom(cupomDesconto: _ObterCupom(dados.IdCupomDesconto, dbContext)),
+                    (_) => _ValidarValidadeCupom(cupomDesconto: _ObterCupom((dados.IdCupomDesconto, dbContext))),
                     (_) => $"O cupom de IdCupomDesconto [{dados.IdCupomDesconto}] não está ativo."
                 )
                 .Adicionar(
@@ -127,10 +127,10 @@ namespace Enterprise.UseCases.CupomDesconto
                 .Adicionar(
                     (_) =>
                     (
-                        ((_ObterCupom(dados.IdCupomDesconto, dbContext).ValorMinimoVenda ?? 0.00m) <= 0.00m)
+                        ((_ObterCupom((dados.IdCupomDesconto, dbContext)).ValorMinimoVenda ?? 0.00m) <= 0.00m)
                         ||
-                        ((_ObterCupom(dados.IdCupomDesconto, dbContext).ValorMinimoVenda ?? 0.00m) > 0.00m
-                            && dados.TotalMercadorias >= (_ObterCupom(dados.IdCupomDesconto, dbContext).ValorMinimoVenda ?? 0.00m))
+                        ((_ObterCupom((dados.IdCupomDesconto, dbContext)).ValorMinimoVenda ?? 0.00m) > 0.00m
+                            && dados.TotalMercadorias >= (_ObterCupom((dados.IdCupomDesconto, dbContext)).ValorMinimoVenda ?? 0.00m))
                     ),
                     (_) => $"O TotalMercadorias deve ser maior que ou igual à venda mínima do cupom."
                 )
@@ -142,18 +142,18 @@ namespace Enterprise.UseCases.CupomDesconto
 
         private bool _ValidarFilialCupom(UtilizarCupomDescontoInput dados, EnterpriseDBContext dbContext)
         {
-            return _ObterCupom(dados.IdCupomDesconto, dbContext).FilaisCupom.Where(x => x.CodigoFilial == dados.CodigoFilialVenda).FirstOrDefault() is not null;
+            return _ObterCupom((dados.IdCupomDesconto, dbContext)).FilaisCupom.Where(x => x.CodigoFilial == dados.CodigoFilialVenda).FirstOrDefault() is not null;
         }
 
         private bool _ValidarProdutosCupom(UtilizarCupomDescontoInput dados, EnterpriseDBContext dbContext)
         {
-            return _ObterCupom(dados.IdCupomDesconto, dbContext).ProdutosCupom.Where(x => dados.ReferenciasProdutos.Contains(x.Produto.Referencia.Trim())).FirstOrDefault() is not null;
+            return _ObterCupom((dados.IdCupomDesconto, dbContext)).ProdutosCupom.Where(x => dados.ReferenciasProdutos.Contains(x.Produto.Referencia.Trim())).FirstOrDefault() is not null;
         }
 
         private bool _ValidarMaximoUtilizacaoCupom(UtilizarCupomDescontoInput dados, EnterpriseDBContext dbContext)
         {
             int oidCliente = _ObterCliente((FormatarCpfCnpj(dados.CpfCnpj), dbContext)).First().Oid;
-            CupomDesconto cupom = _ObterCupom(dados.IdCupomDesconto, dbContext);
+            CupomDesconto cupom = _ObterCupom((dados.IdCupomDesconto, dbContext));
             List<CupomDescontoControle> controlesCupom = dbContext
                 .ControlesCuponsDesconto
                 .Include(x => x.Pedido)
@@ -183,7 +183,7 @@ namespace Enterprise.UseCases.CupomDesconto
         {
             int oidCliente = _ObterCliente((FormatarCpfCnpj(dados.CpfCnpj), dbContext)).First().Oid;
             string dadoAdicionalClienteMais = _ObterDadosClienteMais(oidCliente, dbContext);
-            CupomDesconto cupomDesconto = _ObterCupom(dados.IdCupomDesconto, dbContext);
+            CupomDesconto cupomDesconto = _ObterCupom((dados.IdCupomDesconto, dbContext));
             return cupomDesconto.ClienteMais.Trim() == "A" || cupomDesconto.ClienteMais.Trim() == dadoAdicionalClienteMais.Trim();
         }
 
@@ -233,7 +233,7 @@ namespace Enterprise.UseCases.CupomDesconto
             List<Pessoa> pessoas = input.dbContext.Pessoas.Where(x => x.Identificador.Trim() == input.cpfCnpj).ToList();
             pessoas?.ForEach((cliente) =>
             {
-                input.dbContext.DisposeEntity(entity: cliente);
+                input.dbContext.DisposeEntity(cliente);
             });
             return pessoas;
         }).Memoize();

@@ -11,7 +11,7 @@ using System.Linq;
 
 namespace Enterprise.UseCases.InterCompany
 {
-    public class ObterTitulosEmAbertoIntercompany : BaseCasoUsoIntercompany<IList<TituloEmAbertoIntercompanyOutput>>
+    public partial class ObterTitulosEmAbertoIntercompany : BaseCasoUsoIntercompany<IList<TituloEmAbertoIntercompanyOutput>>
     {
         protected ObterTitulosEmAbertoIntercompanyInput _filtros;
 
@@ -21,7 +21,7 @@ namespace Enterprise.UseCases.InterCompany
             {
                 _filtros = filtros;
 
-                ResultadoOperacao<DB.Utils.PagedResult<TituloEmAbertoIntercompanyOutput>> ret = new ResultadoOperacao<DB.Utils.PagedResult<TituloEmAbertoIntercompanyOutput>>() { Erro = null, Resultado = null, Status = Models.StatusOperacao.ERRO };
+                ResultadoOperacao<DB.Utils.PagedResult<TituloEmAbertoIntercompanyOutput>> ret = new ResultadoOperacao<DB.Utils.PagedResult<TituloEmAbertoIntercompanyOutput>>() { Erro = null, Resultado = null, Status = StatusOperacao.ERRO };
 
                 var resultadoBase = this._ExecutarBase(usuario, dbContext);
                 if (resultadoBase.Status == StatusOperacao.ERRO)

@@ -30,7 +30,7 @@ public class VerificarLeiturasWhatsappMensageria
             {
                 var respostaStatusMensagem = new ConsultarStatusMensagem().Execute(request.Sessao.Trim(), request.IdMensagemWhatsapp);
 
-                if (respostaStatusMensagem.Status == Status.OK && respostaStatusMensagem.Resultado != null)
+                if (respostaStatusMensagem.Status == StatusOperacao.SUCESSO && respostaStatusMensagem.Resultado != null)
                 {
                     return ResultadoOperacao<ConsultarStatusMensagemWhatsappOutput>.Sucesso(
                         ConsultarStatusMensagemWhatsapp.MapearStatusMensagem(respostaStatusMensagem.Resultado));
@@ -196,7 +196,7 @@ public class VerificarLeiturasWhatsappMensageria
             DbContext = dbContext
         });
 
-        if (respostaStatusMensagem.Status != Status.OK || respostaStatusMensagem.Resultado == null)
+        if (respostaStatusMensagem.Status != StatusOperacao.SUCESSO || respostaStatusMensagem.Resultado == null)
         {
             var mensagemErro = respostaStatusMensagem.Erro?.Mensagem ?? "Nao foi possivel consultar o status da mensagem no MuWhatsapp.";
             erros.Add($"Controle [{candidato.Id}] mensagem [{candidato.IdMensagemWhatsapp}] - {mensagemErro}");

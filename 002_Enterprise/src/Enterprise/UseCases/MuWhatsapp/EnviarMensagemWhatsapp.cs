@@ -21,6 +21,7 @@ using Microsoft.EntityFrameworkCore;
 
 namespace Enterprise.UseCases.MuWhatsapp
 {
+    using Enterprise.Models;
     /// <summary>
     /// Envia mensagem para a API MuWhatsapp usando os dados no Token
     /// </summary>

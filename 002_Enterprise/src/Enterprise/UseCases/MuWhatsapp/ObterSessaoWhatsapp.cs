@@ -4,6 +4,9 @@ namespace Enterprise.UseCases.MuWhatsapp
 {
     public class ObterSessaoWhatsapp
     {
+        // Mesmo caso de uso, na forma Executar(...) que os chamadores usam.
+        public String Executar(string codigo, string tipo) => _(codigo, tipo);
+
         public String _(string codigo, string tipo)
             {
                 // Gerar sessão baseado no tipo

@@ -5,8 +5,12 @@ using System.Linq;
 
 namespace Enterprise.UseCases.MuWhatsapp
 {
+    using Enterprise.Models;
     public class ValidarCodigoFilial
     {
+        // Mesmo caso de uso, na forma Executar(...) que os chamadores usam.
+        public bool Executar(string CodigoFilial, EnterpriseDBContext dBContext) => _(CodigoFilial, dBContext);
+
         public bool _(string CodigoFilial, EnterpriseDBContext dBContext)
         {
 

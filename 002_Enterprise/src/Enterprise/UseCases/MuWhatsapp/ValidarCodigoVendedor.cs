@@ -5,8 +5,12 @@ using System.Linq;
 
 namespace Enterprise.UseCases.MuWhatsapp
 {
+    using Enterprise.Models;
     public class ValidarCodigoVendedor
     {
+        // Mesmo caso de uso, na forma Executar(...) que os chamadores usam.
+        public bool Executar(string codigoVendedor, EnterpriseDBContext dBContext) => _(codigoVendedor, dBContext);
+
         public bool _(string codigoVendedor, EnterpriseDBContext dBContext)
         {
             if (string.IsNullOrEmpty(codigoVendedor))

@@ -190,7 +190,7 @@ namespace Enterprise.UseCases.Produto
             return true;
         }
 
-        public Func<(int oidUsuario, EnterpriseDBContext dbContext), ResultadoOperacao<UseCases.Usuario.ObterDadosUsuarioOutput>> _ObterDadosUsuario = new Enterprise.Utils.MemoizeOneArgument<(int, EnterpriseDBContext), ResultadoOperacao<UseCases.Usuario.ObterDadosUsuarioOutput>>(
+        public Func<(int oidUsuario, EnterpriseDBContext dbContext), ResultadoOperacao<UseCases.Usuario.ObterDadosUsuarioOutput>> _ObterDadosUsuario = new Enterprise.Utils.MemoizeOneArgument<(int oidUsuario, EnterpriseDBContext dbContext), ResultadoOperacao<UseCases.Usuario.ObterDadosUsuarioOutput>>(
     (input) => new UseCases.Usuario.ObterDadosUsuario().Executar(input.oidUsuario, input.dbContext)).Memoize();
     }
 }

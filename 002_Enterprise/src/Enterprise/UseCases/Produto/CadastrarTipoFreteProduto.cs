@@ -165,7 +165,7 @@ namespace Enterprise.UseCases.Produto
 
         }
 
-        private Func<(string d1, int d2, EnterpriseDBContext dbContext), string> _ObterValorParametro = new Enterprise.Utils.MemoizeOneArgument<(string, int, EnterpriseDBContext), string>(
+        private Func<(string d1, int d2, EnterpriseDBContext dbContext), string> _ObterValorParametro = new Enterprise.Utils.MemoizeOneArgument<(string d1, int d2, EnterpriseDBContext dbContext), string>(
            (input) =>
            {
                var dadosEntrada = new Parametro.ObterParametroInput()
@@ -181,7 +181,7 @@ namespace Enterprise.UseCases.Produto
 
            }).Memoize();
 
-        public Func<(int Oid, EnterpriseDBContext dbContext), ResultadoOperacao<UseCases.Usuario.ObterDadosUsuarioOutput>> _ObterDadosUsuario = new Enterprise.Utils.MemoizeOneArgument<(int, EnterpriseDBContext), ResultadoOperacao<UseCases.Usuario.ObterDadosUsuarioOutput>>(
+        public Func<(int Oid, EnterpriseDBContext dbContext), ResultadoOperacao<UseCases.Usuario.ObterDadosUsuarioOutput>> _ObterDadosUsuario = new Enterprise.Utils.MemoizeOneArgument<(int Oid, EnterpriseDBContext dbContext), ResultadoOperacao<UseCases.Usuario.ObterDadosUsuarioOutput>>(
           (input) => new UseCases.Usuario.ObterDadosUsuario().Executar(input.Oid, input.dbContext)).Memoize();
     }
 }

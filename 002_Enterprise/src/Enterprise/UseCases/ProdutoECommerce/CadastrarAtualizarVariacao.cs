@@ -203,7 +203,7 @@ namespace Enterprise.UseCases.ProdutoECommerce
                                             Variacao2 = dados.Variacao2,
                                             Referencia = _ObterPlataformaECommerce((dados.OidPlataforma!.Value, dbContext)).ChaveReferenciaProduto.Trim().ToUpper().Equals("C") ? (!string.IsNullOrWhiteSpace(dados.CodigoProduto) ? dados.CodigoProduto : _ObterProdutoPorReferencia((dados.Referencia, dbContext)).Codigo.Trim())
                                                                                                                                                                           : (!string.IsNullOrWhiteSpace(dados.Referencia) ? dados.Referencia : _ObterProdutoPorCodigo((dados.CodigoProduto, dbContext)).Referencia.Trim()),
-                                            MultiplicadorUnidade = !string.IsNullOrWhiteSpace(dados.CodigoProduto) ? _ObterProdutoPorCodigo((dados.CodigoProduto, dbContext)).Complemento.VendaMinima : _ObterProdutoPorReferencia((dados.Referencia, dbContext)).Complemento.VendaMinima
+                                            MultiplicadorUnidade = (!string.IsNullOrWhiteSpace(dados.CodigoProduto) ? _ObterProdutoPorCodigo((dados.CodigoProduto, dbContext)).Complemento.VendaMinima : _ObterProdutoPorReferencia((dados.Referencia, dbContext)).Complemento.VendaMinima).GetValueOrDefault()
                                         }).Entity;
             return variacao;
         }

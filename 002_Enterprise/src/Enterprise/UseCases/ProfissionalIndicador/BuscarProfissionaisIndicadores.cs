@@ -57,8 +57,8 @@ public class BuscarProfissionaisIndicadores
         query = query.Where(x => !string.IsNullOrEmpty(filtros.RazaoSocial) ? x.RazaoSocial.Contains(filtros.RazaoSocial) : true);
         query = query.Where(x => !string.IsNullOrEmpty(filtros.CpfCnpj) ? x.Identificador == filtros.CpfCnpj : !string.IsNullOrEmpty(x.Identificador));
         query = query.Where(x => (x.Classificacoes != null) && 
-                                 (x.Classificacoes.Where(y => y.CategoriaOid == Oid.Categoria.PROFISSIONAL_INDICADOR).ToList().Count > 0 || 
-                                  (oidsComissoesProfissionais != null && x.Classificacoes.Where(y => oidsComissoesProfissionais.Contains((int)y.CategoriaOid)).ToList().Count > 0)));
+                                 (x.Classificacoes.Where(y => y.CategoriaOid == Oid.Categoria.PROFISSIONAL_INDICADOR).Count() > 0 || 
+                                  (oidsComissoesProfissionais != null && x.Classificacoes.Where(y => oidsComissoesProfissionais.Contains((int)y.CategoriaOid)).Count() > 0)));
 
         query = query
             .Include(x => x.Classificacoes)

@@ -1,4 +1,5 @@
 using Enterprise.DB;
+using Enterprise.Datasets.Lib;
 using Enterprise.Models;
 using Enterprise.UseCases.Calendario;
 using Enterprise.UseCases.Seguranca;

@@ -11,6 +11,9 @@ namespace Enterprise.UseCases.MuWhatsapp.EndPoints;
 
 public class FecharSessao
 {
+    // Mesmo caso de uso, na forma Executar(...) que os chamadores usam.
+    public ResultadoOperacao<FecharSessaoOutput> Executar(string sessao, int? timeoutSegundos = null) => _(sessao, timeoutSegundos);
+
     public ResultadoOperacao<FecharSessaoOutput> _(string sessao, int? timeoutSegundos = null)
     {
         var uri = new Uri($"{ConstantesMuWhatsapp.GetUrlApiMuWhatsapp()}/api/{sessao}/close-session");

@@ -7,6 +7,9 @@ namespace Enterprise.UseCases.MuWhatsapp.EndPoints;
 
 public class IniciarSessao
 {
+    // Mesmo caso de uso, na forma Executar(...) que os chamadores usam.
+    public ResultadoOperacao<InicioSessaoOutput> Executar(string sessao, bool waitQrCode = true) => _(sessao, waitQrCode);
+
     public ResultadoOperacao<InicioSessaoOutput> _(string sessao, bool waitQrCode = true)
     {
         var url = ConstantesMuWhatsapp.GetUrlApiMuWhatsapp() + "/api/" + sessao + "/start-session";

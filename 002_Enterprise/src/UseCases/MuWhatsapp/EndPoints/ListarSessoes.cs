@@ -7,6 +7,9 @@ namespace Enterprise.UseCases.MuWhatsapp.EndPoints;
 
 public class ListarSessoes
 {
+    // Mesmo caso de uso, na forma Executar(...) que os chamadores usam.
+    public ResultadoOperacao<List<string>> Executar(string secreteKey) => _(secreteKey);
+
     public ResultadoOperacao<List<string>> _(string secreteKey)
     {
         var url = ConstantesMuWhatsapp.GetUrlApiMuWhatsapp() + "/api/" + secreteKey + "/show-all-sessions";

@@ -8,6 +8,9 @@ namespace Enterprise.UseCases.MuWhatsapp.EndPoints;
 
 public class ObterNumeroTelefoneDaSessao
 {
+    // Mesmo caso de uso, na forma Executar(...) que os chamadores usam.
+    public ResultadoOperacao<string> Executar(string sessao) => _(sessao);
+
     public ResultadoOperacao<string> _(string sessao)
     {
         var url = ConstantesMuWhatsapp.GetUrlApiMuWhatsapp() + "/api/" + sessao + "/get-phone-number";

@@ -8,6 +8,9 @@ namespace Enterprise.UseCases.MuWhatsapp.EndPoints;
 
 public class ObterQrCodeSessao
 {
+    // Mesmo caso de uso, na forma Executar(...) que os chamadores usam.
+    public ResultadoOperacao<byte[]> Executar(string sessao) => _(sessao);
+
     public ResultadoOperacao<byte[]> _(string sessao)
     {
         var url = ConstantesMuWhatsapp.GetUrlApiMuWhatsapp() + "/api/" + sessao + "/qrcode-session";

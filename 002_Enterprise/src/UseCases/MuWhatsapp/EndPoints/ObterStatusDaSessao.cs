@@ -7,6 +7,9 @@ namespace Enterprise.UseCases.MuWhatsapp.EndPoints;
 
 public class ObterStatusDaSessao
 {
+    // Mesmo caso de uso, na forma Executar(...) que os chamadores usam.
+    public ResultadoOperacao<StatusSessaoDetalhadoOutput> Executar(string sessao) => _(sessao);
+
     public ResultadoOperacao<StatusSessaoDetalhadoOutput> _(string sessao)
     {
         var url = ConstantesMuWhatsapp.GetUrlApiMuWhatsapp() + "/api/" + sessao + "/status-session";

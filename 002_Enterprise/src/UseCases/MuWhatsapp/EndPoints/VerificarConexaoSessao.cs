@@ -7,6 +7,9 @@ namespace Enterprise.UseCases.MuWhatsapp.EndPoints;
 
 public class VerificarConexaoSessao
 {
+    // Mesmo caso de uso, na forma Executar(...) que os chamadores usam.
+    public ResultadoOperacao<bool> Executar(string sessao) => _(sessao);
+
     public ResultadoOperacao<bool> _(string sessao)
     {
         var url = ConstantesMuWhatsapp.GetUrlApiMuWhatsapp() + "/api/" + sessao + "/check-connection-session";

@@ -36,7 +36,7 @@ namespace Enterprise.UseCases.CategoriaECommerce {
     }
 
     public ResultadoValidacao<AtualizarCategoriaECommerceInput> _ExecutarValidacoes(int id, AtualizarCategoriaECommerceInput dados, EnterpriseDBContext dbContext) {
-      Func<PlataformaECommerce?> ObterPlataformaECommerce = new Memoize<PlataformaECommerce?>(() => dbContext.PlataformasECommerce.Where(x => x.Oid == dados.OidPlataforma).SingleOrDefault()).Call();
+      Func<PlataformaECommerce?> ObterPlataformaECommerce = new MemoizeNoArguments<PlataformaECommerce?>(() => dbContext.PlataformasECommerce.Where(x => x.Oid == dados.OidPlataforma).SingleOrDefault()).Memoize();
 
       return new PipelineValidacoes<AtualizarCategoriaECommerceInput>(dados)
       .Adicionar(_ => id > 0, "O ID deve ser maior 0.")
@@ -51,7 +51,7 @@ namespace Enterprise.UseCases.CategoriaECommerce {
       .Executar();
     }
 
-    Func<int, EnterpriseDBContext, Enterprise.Models.CategoriaECommerce?> _ObterCategoria = new Memoize<int, EnterpriseDBContext, Enterprise.Models.CategoriaECommerce?>((int id, EnterpriseDBContext dbContext) => dbContext.CategoriasECommerce.Where(x => x.Id == id).SingleOrDefault()).Call();
+    Func<int, EnterpriseDBContext, Enterprise.Models.CategoriaECommerce?> _ObterCategoria = new Memoize<int, EnterpriseDBContext, Enterprise.Models.CategoriaECommerce?>((int id, EnterpriseDBContext dbContext) => dbContext.CategoriasECommerce.Where(x => x.Id == id).SingleOrDefault()).Memoize();
 
     private ResultadoOperacao<AtualizarCategoriaECommerceOutput> _ContinuarAposValidacoes(int id, AtualizarCategoriaECommerceInput dados, EnterpriseDBContext dbContext) {
       var categoriaECommerce = _ObterCategoria(id, dbContext)!;

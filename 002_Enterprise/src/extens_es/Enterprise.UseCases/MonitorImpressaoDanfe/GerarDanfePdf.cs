@@ -58,13 +58,12 @@ namespace Enterprise.UseCases.MonitorImpressaoDanfe
         // Modelos que este UseCase sabe gerar em PDF.
         public static bool ModeloEhSuportado(ModeloDanfe modelo)
         {
-            return modelo == ModeloDanfe.Normal
+            // O simplificado (R0002) sai pelo ramo padrão; os modelos da NT 2026.010 são delegados.
+            return modelo == ModeloDanfe.Simplificado
                    || modelo == ModeloDanfe.Retrato
                    || modelo == ModeloDanfe.Paisagem
                    || modelo == ModeloDanfe.FrenteVerso
-                   || modelo == ModeloDanfe.TesteNfe
-                   || modelo == ModeloDanfe.Testenfce
-                   || modelo == ModeloDanfe.Testenfcer;
+                   || GerarDanfeNt2026010Pdf.ModeloEhSuportado(modelo);
         }
 
         public ResultadoOperacao<Output> Executar(Input input, DB.EnterpriseDBContext dbContext)
@@ -182,7 +181,7 @@ namespace Enterprise.UseCases.MonitorImpressaoDanfe
                                                                       },
                                                                   dbContext);
 
-            if (resultado.Status != EnumStatusOperacao.SUCESSO)
+            if (resultado.Status != StatusOperacao.SUCESSO)
             {
                 return ResultadoOperacao<Output>.Falha(resultado.Erro);
             }
@@ -222,7 +221,7 @@ namespace Enterprise.UseCases.MonitorImpressaoDanfe
         {
             var carregamento = dataset.Carregar();
 
-            if (carregamento.Status != EnumStatusOperacao.SUCESSO)
+            if (carregamento.Status != StatusOperacao.SUCESSO)
             {
                 return ResultadoOperacao<Output>.Falha(carregamento.Erro);
             }
@@ -252,7 +251,7 @@ namespace Enterprise.UseCases.MonitorImpressaoDanfe
 
             var render = _RenderizarPdf(dataset, input);
 
-            if (render.Status != EnumStatusOperacao.SUCESSO)
+            if (render.Status != StatusOperacao.SUCESSO)
             {
                 return ResultadoOperacao<Output>.Falha(render.Erro);
             }
@@ -277,7 +276,7 @@ namespace Enterprise.UseCases.MonitorImpressaoDanfe
                                         PastaDeTrabalho = input.Renderizador.PastaDeTrabalho
                                     });
 
-            if (preenchimento.Status != EnumStatusOperacao.SUCESSO)
+            if (preenchimento.Status != StatusOperacao.SUCESSO)
             {
                 return ResultadoOperacao<byte[]>.Falha(preenchimento.Erro);
             }
@@ -295,7 +294,7 @@ namespace Enterprise.UseCases.MonitorImpressaoDanfe
                 input.CasasDecimaisQuantidade,
                 input.Logotipo).Carregar();
 
-            if (carregamento.Status != EnumStatusOperacao.SUCESSO)
+            if (carregamento.Status != StatusOperacao.SUCESSO)
             {
                 return ResultadoOperacao<Output>.Falha(carregamento.Erro);
             }
@@ -309,7 +308,7 @@ namespace Enterprise.UseCases.MonitorImpressaoDanfe
 
             var render = _RenderizarPdf(carregamento.Resultado, input);
 
-            if (render.Status != EnumStatusOperacao.SUCESSO)
+            if (render.Status != StatusOperacao.SUCESSO)
             {
                 return ResultadoOperacao<Output>.Falha(render.Erro);
             }

@@ -140,7 +140,7 @@ namespace Enterprise.UseCases.Evento
                 anexo => pipeline
             .           Adicionar
                         (
-                            (_) => anexo != null && anexo.Anexo.IsBase64String()
+                            (_) => anexo != null && Validadores.IsBase64String(anexo.Anexo)
                             , _ => 
                                 $"Anexo [{anexo.NomeArquivo}] não está em um formato válido (Base64)."
                         )               

@@ -30,7 +30,7 @@ namespace Enterprise.UseCases.Boleto
                             }
                         };
 
-                        var resultado = new LiquidarBoletoIntegracaoTecnoSpeed().Executar(boleto, string.Empty, dbContext, transactionContext, forcarLiquidacao: true, usuario);
+                        var resultado = new LiquidarBoletoIntegracaoTecnoSpeed().Executar(boleto, string.Empty, dbContext, transactionContext, ignorarToken: true, usuario);
 
                         if (resultado.Status == StatusOperacao.SUCESSO)
                         {

@@ -417,7 +417,7 @@ public static class FormatadoresDanfe
     }
 
     /// <summary>Formata um número para exibição no DANFE com a quantidade de casas decimais pedida e separador pt-BR.</summary>
-    public static string FormatarNumero(object? valor, int casas)
+    public static string FormatarNumero(object? valor, int casas = 2)
     {
         var decimalNullable = DecimalOuNulo(valor);
         return decimalNullable is not null ? decimalNullable.Value.ToString("N" + casas, PtBr) : string.Empty;

@@ -38,7 +38,7 @@ public class ListarSessoesWhatsapp
             return new ResultadoValidacao<object>() { DadosValidos = false, Mensagem = muWhatsappEstaDisponivel.Erro?.Mensagem ?? "API MuWhatsapp não está disponível." };
         }
 
-        List<string>? sessoesAtivas = new MuWhatsapp.EndPoints.ListarSessoes()._(nomeMicrosservico: "galraRoMuWhatsapp").Resultado;
+        List<string>? sessoesAtivas = new MuWhatsapp.EndPoints.ListarSessoes()._("galraRoMuWhatsapp").Resultado;
 
         PipelineValidacoes<object> validacoes = new PipelineValidacoes<object>()
         .Adicionar(_ => OidUsuario > 0, _ => $"Não foi possível obter o OidUsuario através do Token.")
@@ -49,7 +49,7 @@ public class ListarSessoesWhatsapp
 
     public ResultadoOperacao<ListarSessoesWhatsappOutput> _ContinuarAposValidacao(int oidUsuario)
     {
-        ResultadoOperacao<List<string>> resultadoObterSessoesAtivas = new MuWhatsapp.EndPoints.ListarSessoes()._(nomeMicrosservico: "galraRoMuWhatsapp");
+        ResultadoOperacao<List<string>> resultadoObterSessoesAtivas = new MuWhatsapp.EndPoints.ListarSessoes()._("galraRoMuWhatsapp");
 
         if (resultadoObterSessoesAtivas.Status is not StatusOperacao.SUCESSO || resultadoObterSessoesAtivas.Resultado is null)
             return new ResultadoOperacao<ListarSessoesWhatsappOutput>

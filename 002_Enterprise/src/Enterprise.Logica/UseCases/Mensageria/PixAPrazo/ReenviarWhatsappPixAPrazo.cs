@@ -12,6 +12,7 @@ using Enterprise.Web;
 using Microsoft.EntityFrameworkCore;
 
 namespace Enterprise.UseCases.Mensageria.PixAPrazo;
+using Enterprise.Models;
 
 /// <summary>
 /// Caso de uso que reenvia por WhatsApp a cobrança PIX a Prazo de um pedido

@@ -17,17 +17,17 @@ namespace Enterprise.UseCases.Tesouraria.Pagar
             {
 
                 var resultadoPreparo = Executar(dados, dbContext);
-                if (resultadoPreparo.Status == Contratos.StatusOperacao.ERRO)
+                if (resultadoPreparo.Status == StatusOperacao.ERRO)
                 {
-                    resultado.Status = Contratos.StatusOperacao.ERRO;
+                    resultado.Status = StatusOperacao.ERRO;
                     resultado.Erro = resultadoPreparo.Erro;
                     return resultado;
                 }
 
                 var resultadoGravacao = new GravarBaixaPagar().Executar(resultadoPreparo.Resultado.AtoFinanceiro, dbContext, transactionContext);
-                if (resultadoGravacao.Status == Contratos.StatusOperacao.ERRO)
+                if (resultadoGravacao.Status == StatusOperacao.ERRO)
                 {
-                    resultado.Status = Contratos.StatusOperacao.ERRO;
+                    resultado.Status = StatusOperacao.ERRO;
                     resultado.Erro = resultadoGravacao.Erro;
                     return resultado;
                 }

@@ -26,7 +26,7 @@ namespace Enterprise.Web.Controllers
             {
                 var resultado = new ListarTransportadora().Executar(codigoTransportadora, _dbContext);
 
-                if (resultado.Status != Models.StatusResultadoOperacao.SUCESSO)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
                 return Ok(resultado.Resultado.Transportadoras);
             });
@@ -44,7 +44,7 @@ namespace Enterprise.Web.Controllers
             {
                 var resultado = new ListarTransportadora().Executar(null, _dbContext);
 
-                if (resultado.Status != Models.StatusResultadoOperacao.SUCESSO)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
                 return Ok(resultado.Resultado.Transportadoras);
             });
@@ -61,7 +61,7 @@ namespace Enterprise.Web.Controllers
             var task = new Task<IActionResult>(() =>
             {
                 var resultado = new BuscarTransportadora().Executar(filtros, _dbContext);
-                if (resultado.Status != Models.StatusResultadoOperacao.SUCESSO)
+                if (resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado.Transportadoras);

@@ -85,7 +85,7 @@ namespace Enterprise.UseCases.MonitorImpressaoDanfe
                 input.FilialOid,
                 input.CasasDecimaisQuantidade,
                 null).Carregar();
-            if (dsRes.Status != StatusRetornoOperacao.Sucesso)
+            if (dsRes.Status != StatusOperacao.SUCESSO)
             {
                 return ResultadoOperacao<Output>.Falha(dsRes.Erro);
             }

@@ -480,7 +480,7 @@ namespace Enterprise.UseCases.Oferta
             }
             finally
             {
-                using (EnterpriseDBContext contextLiberaChave = dbContext.ObterNovo(distribuirNaSessao: false))
+                using (EnterpriseDBContext contextLiberaChave = dbContext.ObterNovo(false))
                 {
                     chaveUnicaBusca = (from i in contextLiberaChave.ChavesUnicas
                         where (i.Descricao == $"##OFERTA##{input.OidOferta}")

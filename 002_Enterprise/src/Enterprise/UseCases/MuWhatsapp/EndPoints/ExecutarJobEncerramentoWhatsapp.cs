@@ -34,7 +34,7 @@ namespace Enterprise.UseCases.MuWhatsapp
                 }
 
                 ResultadoOperacao<DiagnosticoWhatsappOutput> diagnostico = new ObterDiagnosticoWhatsapp().Executar(usuario, dbContext);
-                if (diagnostico.Status != ResultadoOperacao.StatusOperacao.SUCESSO || diagnostico.Resultado?.muWhatsapp?.respondeu != true)
+                if (diagnostico.Status != StatusOperacao.SUCESSO || diagnostico.Resultado?.muWhatsapp?.respondeu != true)
                 {
                     return Registrar(output, diagnostico.Erro?.Mensagem ?? diagnostico.Resultado?.muWhatsapp?.erro ?? "MuWhatsapp nao respondeu ao diagnostico.");
                 }
@@ -47,7 +47,7 @@ namespace Enterprise.UseCases.MuWhatsapp
                     if (excluirSessao)
                     {
                         var apagar = new ApagarSessaoWhatsapp().ExcluirInterno(sessao.sessao);
-                        if (apagar.Status == ResultadoOperacao.StatusOperacao.SUCESSO && apagar.Resultado)
+                        if (apagar.Status == StatusOperacao.SUCESSO && apagar.Resultado)
                         {
                             HistoricoEventos.Salvar(sessao.sessao, sessao.tipoSessao, "EXCLUIDA", MotivoEncerramento(config, sessao));
                             output.excluidas += 1;
@@ -62,7 +62,7 @@ namespace Enterprise.UseCases.MuWhatsapp
                     }
 
                     var encerrar = new EndPoints.FecharSessao().Executar(sessao.sessao, 20);
-                    if (encerrar.Status == ResultadoOperacao.StatusOperacao.SUCESSO
+                    if (encerrar.Status == StatusOperacao.SUCESSO
                         && encerrar.Resultado?.status == true)
                     {
                         HistoricoEventos.Salvar(sessao.sessao, sessao.tipoSessao, "ENCERRADA", MotivoEncerramento(config, sessao));

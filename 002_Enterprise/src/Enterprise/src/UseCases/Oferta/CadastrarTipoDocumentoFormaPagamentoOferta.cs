@@ -5,6 +5,7 @@ using Enterprise.UseCases.Oferta.Contratos;
 using Enterprise.UseCases.Erros;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
+using Microsoft.EntityFrameworkCore;
 
 namespace Enterprise.UseCases.Oferta
 {
@@ -119,7 +120,7 @@ namespace Enterprise.UseCases.Oferta
 
                 ResultadoOperacao<bool> resultadoGravarLog = new GravarLogOperacao().Executar(new GravarLogOperacaoInput
                 {
-                    Tipo = Contratos.Operacao.ATUALIZACAO,
+                    Tipo = Operacao.ATUALIZACAO,
                     Historico = $"Alteração [{nomePromocao}] - {promocao.Inicio:dd/MM/yyyy} {promocao.HorarioInicio} a {promocao.Termino:dd/MM/yyyy} {promocao.HorarioTermino} V:{ObterVersao._()}",
                     HistoricoAlteracao = "Inclusão dos tipos de documento [" + string.Join(",", input.TiposDeDocumento) + "]",
                     Filial = dbContext.Filiais.Find(input.OidFilialUsuario).CodigoFilial,

@@ -590,7 +590,7 @@ namespace Enterprise.UseCases.CustoMedio
                     .OrderByDescending(x => x.DataEncerramento)
                     .FirstOrDefault();
 
-                dataAnterior = ultimoMesEncerrado != null ? ultimoMesEncerrado.DataEncerramento : Enterprise.Utils.Datas.ObterUltimoDiaMesAnteriorAData(data);
+                dataAnterior = ultimoMesEncerrado != null ? ultimoMesEncerrado.DataEncerramento.Value : Enterprise.Utils.Datas.ObterUltimoDiaMesAnteriorAData(data);
                 mesAnterior = ultimoMesEncerrado == null;
 
                 tabelaTemporaria

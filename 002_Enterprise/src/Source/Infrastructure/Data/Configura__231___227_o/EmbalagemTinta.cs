@@ -10,6 +10,6 @@ namespace Enterprise.Models
         public int? CodigoEmbalagem { get; set; }
         public string CodigoEmbalagemExterno { get; set; }
         public string NomeEmbalagem { get; set; }
-        public string SistemaTintometrico { get; set; }
+        public int SistemaTintometrico { get; set; }
     }
 }

@@ -38,7 +38,7 @@ namespace Enterprise.UseCases.PessoaBancaria
             IQueryable<Models.PessoaBancaria> pessoasBancarias = dbContext.PessoasBancarias.Where(b => b.Oid > 7 && b.Excluido == false && b.EscopoOid == 7 && b.Tipo == 1);
 
             IQueryable<ItemLocalDeRecebimentoOutput> itensPessoaBancariaLocalDeRecebimento = pessoasBancarias.Where(b =>
-                dbContext.CaixaBancaria.Where(c => c.Oid > 7 && filialAutorizada.Contains(c.ItemOid) && c.Tipo == TipoDeCaixaBancaria.Conta && dbContext.PessoasBancarias.Any(pb2 => pb2.Tipo == 2 && pb2.EscopoOid == b.Oid && pb2.Oid == c.EscopoOid)).Any())
+                dbContext.CaixaBancaria.Where(c => c.Oid > 7 && filialAutorizada.Contains(c.ItemOid) && c.Tipo == TipoDeCaixaBancaria.ContaCorrente && dbContext.PessoasBancarias.Any(pb2 => pb2.Tipo == 2 && pb2.EscopoOid == b.Oid && pb2.Oid == c.EscopoOid)).Any())
                 .Select(b => new ItemLocalDeRecebimentoOutput
                 {
                     Oid = b.Oid,
@@ -70,7 +70,7 @@ namespace Enterprise.UseCases.PessoaBancaria
             IQueryable<Models.PessoaBancaria> nivel2AgenciaOut = dbContext.PessoasBancarias.Where(b => b.Oid > 7 && b.Excluido == false).Where(b => b.Tipo == 2);
 
             List<ItemLocalDeRecebimentoOutput> itensPessoaBancariaLocalDeRecebimentoAgencia = nivel2AgenciaOut.Where(b =>
-                    dbContext.CaixaBancaria.Where(c => c.Oid > 7 && filialAutorizada.Contains(c.ItemOid) && c.Tipo == TipoDeCaixaBancaria.Conta && c.EscopoOid == b.Oid).Any())
+                    dbContext.CaixaBancaria.Where(c => c.Oid > 7 && filialAutorizada.Contains(c.ItemOid) && c.Tipo == TipoDeCaixaBancaria.ContaCorrente && c.EscopoOid == b.Oid).Any())
                 .Select(b => new ItemLocalDeRecebimentoOutput
                 {
                     Oid = b.Oid,
@@ -90,7 +90,7 @@ namespace Enterprise.UseCases.PessoaBancaria
                     Nome = c.Nome,
                     Codigo = c.Codigo,
                     Tipo = (byte)c.Tipo,
-                    TipoDescricao = c.Tipo == TipoDeCaixaBancaria.Conta ? "Conta" : "Caixa",
+                    TipoDescricao = c.Tipo == TipoDeCaixaBancaria.ContaCorrente ? "Conta" : "Caixa",
                     EscopoOid = (int)c.EscopoOid,
                     UltimoNivel = true,
                 }).AsNoTracking().ToList();

@@ -20,6 +20,20 @@ public sealed class ServicosDoMonitorFalso : IServicosDoMonitor
     /// <summary>A fila; o modo de teste começa com três itens.</summary>
     public List<ItemDaFila> Fila { get; } = new();
 
+    /// <summary>
+    /// O modo de teste do programa: três itens da filial 01 na fila (NumOrd 1001 a 1003, notas
+    /// 501 a 503), sem impressora de destino — vale a da configuração.
+    /// </summary>
+    public static ServicosDoMonitorFalso ComTresItensNaFila()
+    {
+        var falsos = new ServicosDoMonitorFalso();
+        for (int c = 1; c <= 3; c++)
+        {
+            falsos.Fila.Add(new ItemDaFila("01", 1000 + c, "1", "", "M", (500 + c).ToString(), "1", "Retrato", "Monitor"));
+        }
+        return falsos;
+    }
+
     /// <summary>O que o ciclo gravou no histórico.</summary>
     public IReadOnlyList<PedidoDeHistoricoDeImpressao> Historico
     {

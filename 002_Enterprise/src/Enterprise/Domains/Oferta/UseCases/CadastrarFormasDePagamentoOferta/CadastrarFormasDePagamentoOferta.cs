@@ -1,5 +1,6 @@
 namespace Enterprise.UseCases.Oferta;
 using Models;
+using Microsoft.EntityFrameworkCore;
 using System.Text.Json.Serialization;
 
 public class CadastrarFormasDePagamentoOferta : ICadastrarFormasDePagamentoOferta
@@ -90,7 +91,7 @@ public class CadastrarFormasDePagamentoOferta : ICadastrarFormasDePagamentoOfert
 
         if (chaveUnica != null)
         {
-            return new Services.Models.ResultadoOperacao<CadastrarFormasDePagamentoOfertaOutput>
+            return new ResultadoOperacao<CadastrarFormasDePagamentoOfertaOutput>
             {
                 Resultado = null,
                 Erro = new ErroSistema()
@@ -124,12 +125,12 @@ public class CadastrarFormasDePagamentoOferta : ICadastrarFormasDePagamentoOfert
                 Arquivo = "PROMOCAOPLA"
             }, dbContext, transactionContext);
 
-            return new Services.Models.ResultadoOperacao<CadastrarFormasDePagamentoOfertaOutput>
+            return new ResultadoOperacao<CadastrarFormasDePagamentoOfertaOutput>
             {
-                Resultado = operacao.Status == Services.Models.StatusOperacao.SUCESSO ? new CadastrarFormasDePagamentoOfertaOutput()
+                Resultado = operacao.Status == StatusOperacao.SUCESSO ? new CadastrarFormasDePagamentoOfertaOutput()
                 {
                     Promocao = promocao,
-                    PromocoesPlano = promocoesPlano.Select(p => new Models.PromocaoPlanoOutput
+                    PromocoesPlano = promocoesPlano.Select(p => new PromocaoPlanoOutput
                     {
                         Oid = p.Oid,
                         CodigoPlanoPagamento = p.OidPlanoPagamento,
@@ -176,7 +177,7 @@ public class CadastrarFormasDePagamentoOferta : ICadastrarFormasDePagamentoOfert
         {
             var promocaoPlano = new Models.PromocaoPlano
             {
-                Oid = new Procedures.GerarOidAtualOidProcedure().Executar(dbContext),
+                Oid = new GerarOidAtualOidProcedure().Executar(dbContext),
                 OidPlanoPagamento = codigoPagamento,
                 OidPromocao = dados.OidOferta,
                 OidTipoDocumento = 7,

@@ -76,7 +76,7 @@ namespace Enterprise.UseCases.MuWhatsapp
 
             var tokenExiste = TokenStorageWhatsapp.TokenExists(sessao);
 
-            var resultadoStatus = new ObterStatusDaSessao().Executar(sessao);
+            var resultadoStatus = new ObterStatusDaSessao()._(sessao);
 
             var estado = new MapearStatusSessao().Executar(resultadoStatus?.Resultado?.status, sessoesAtivas.Contains(sessao), tokenExiste);
 

@@ -104,7 +104,7 @@ namespace Enterprise.UseCases.Boleto
 
             var input = JsonConvert.DeserializeObject<BoletoLiquidadoSimplificadoInput>(controle.JSON);
 
-            var resultadoLiquidacao = liquidarBoletoIntegracaoTecnoSpeed.Executar(input, string.Empty, dbContext, transactionContext, usuario: usuario, reprocessamento: true);
+            var resultadoLiquidacao = liquidarBoletoIntegracaoTecnoSpeed.Executar(input, string.Empty, dbContext, transactionContext, ignorarToken: true, usuarioLogado: usuario);
 
             if(resultadoLiquidacao.Status == StatusOperacao.ERRO)
             {

@@ -4,6 +4,9 @@ namespace Enterprise.UseCases.MuWhatsapp.EndPoints;
 
 public class CapturarScreenshot
 {
+    // Mesmo caso de uso, na forma Executar(...) que os chamadores usam.
+    public ResultadoOperacao<string> Executar(string sessao) => _(sessao);
+
     public ResultadoOperacao<string> _(string sessao)
     {
         var url = new Uri(ConstantesMuWhatsapp.GetUrlApiMuWhatsapp() + $"/api/{sessao}/take-screenshot");

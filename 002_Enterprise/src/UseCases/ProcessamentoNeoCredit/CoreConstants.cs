@@ -1,0 +1,19 @@
+namespace Enterprise.Utils
+{
+    /// <summary>
+    /// Constantes do núcleo usadas pelos casos de uso: códigos de erro na forma enumerada
+    /// (CoreConstants.CodigoErro.E000E.ToString() == "E000E"), os mesmos dos arquivos de mensagem em Erros/.
+    /// </summary>
+    public static class CoreConstants
+    {
+        public enum CodigoErro
+        {
+            E0000,
+            E000A,
+            E000B,
+            E000C,
+            E000D,
+            E000E
+        }
+    }
+}

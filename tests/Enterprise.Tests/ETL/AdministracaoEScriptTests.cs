@@ -1,0 +1,75 @@
+using System.Diagnostics;
+using Enterprise.DB.TransactionContext;
+using Enterprise.UseCases.Sistema;
+using Enterprise.Web;
+using Enterprise.Web.Controllers;
+using Microsoft.AspNetCore.Mvc;
+
+namespace Enterprise.Tests.ETL;
+
+/// <summary>Rotas de administração (scripts shell, MuDllRest) e o modo --executarScript do servidor.</summary>
+[Collection("ambiente")]
+public class AdministracaoEScriptTests
+{
+    [Fact]
+    public async Task GerenciarReutilizacaoDeOidsRodaOScriptDoServidorSoParaUsuariosPermitidos()
+    {
+        // O script fica em /executar-gerenciar-reutilizacao-de-oids.sh no servidor; aqui ele não existe.
+        var negado = await new OidsController().ExecutarGerenciamentoReutilizacao(new UsuarioLogado { OidUsuario = 55 });
+        var semScript = await new OidsController().ExecutarGerenciamentoReutilizacao(new UsuarioLogado { OidUsuario = 10 });
+
+        Assert.Contains("Usuário não autorizado", ((ErroSistema)Assert.IsType<BadRequestObjectResult>(negado).Value).Mensagem);
+        Assert.Contains("Script não encontrado", ((ErroSistema)Assert.IsType<BadRequestObjectResult>(semScript).Value).Mensagem);
+    }
+
+    [Theory]
+    [InlineData("echo limpo; exit 0", true, "limpo")]
+    [InlineData("echo falhou >&2; exit 3", false, "falhou")]
+    public void ScriptShellDevolveSaidaECodigo(string conteudo, bool sucesso, string saida)
+    {
+        string script = Path.Combine(Path.GetTempPath(), $"admin-{Guid.NewGuid():N}.sh");
+        File.WriteAllText(script, conteudo + "\n");
+
+        var resultado = new ExecutarScriptShell().Executar(script, 1, new List<int> { 1, 10 });
+
+        Assert.Equal(sucesso ? StatusOperacao.SUCESSO : StatusOperacao.ERRO, resultado.Status);
+        Assert.Contains(saida, resultado.Resultado.SaidaPadrao + resultado.Resultado.SaidaErro);
+    }
+
+    [Fact]
+    public async Task MuDllRestSemEnderecoConfiguradoNaoEstaDisponivel()
+    {
+        Environment.SetEnvironmentVariable("MU_DLL_REST_API_ADDRESS", null);
+        AmbienteDeTeste.NovoBancoSqlite();
+        using var db = new ObterDBContext().Obter();
+
+        var resposta = await new MuDllRestController(db, new TransactionContext()).ValidarDisponibilidadeMuDllRest();
+
+        Assert.Contains("não configurados", ((ErroSistema)Assert.IsType<BadRequestObjectResult>(resposta).Value).Mensagem);
+    }
+
+    [Fact]
+    public void ExecutarScriptRodaCodigoCSharpComAsDllsDaPastaDoPrograma()
+    {
+        string saida = Path.Combine(Path.GetTempPath(), $"script-{Guid.NewGuid():N}.txt");
+        string script = Path.Combine(Path.GetTempPath(), $"script-{Guid.NewGuid():N}.csx");
+        File.WriteAllText(script, $$"""
+            // dll Enterprise.dll
+            var assinatura = Enterprise.Web.Seguranca.EtlAssinaturaHeadersFactory.CalcularAssinatura("segredo", "POST", "/api/ETL/pessoa", "", "corpo", "1700000000", "n1", "empresa");
+            System.IO.File.WriteAllText(@"{{saida}}", assinatura);
+            """);
+
+        // O modo --executarScript do programa, como o README o chama.
+        var inicio = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
+        foreach (var arg in new[] { Path.Combine(AppContext.BaseDirectory, "Enterprise.dll"), "--executarScript", script }) inicio.ArgumentList.Add(arg);
+        using var processo = Process.Start(inicio)!;
+        string mensagens = processo.StandardError.ReadToEnd() + processo.StandardOutput.ReadToEnd();
+        Assert.True(processo.WaitForExit(120_000));
+
+        Assert.True(processo.ExitCode == 0, mensagens);
+        Assert.Contains("carregando DLL Enterprise.dll", mensagens);
+        Assert.Equal(
+            Enterprise.Web.Seguranca.EtlAssinaturaHeadersFactory.CalcularAssinatura("segredo", "POST", "/api/ETL/pessoa", "", "corpo", "1700000000", "n1", "empresa"),
+            File.ReadAllText(saida));
+    }
+}

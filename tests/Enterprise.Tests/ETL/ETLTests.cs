@@ -1,0 +1,182 @@
+using System.Text;
+using Enterprise.Application.ContextoETL;
+using Enterprise.DB.TransactionContext;
+using Enterprise.UseCases.ETL.Contratos;
+using Enterprise.UseCases.Usuario;
+using Enterprise.Web.Controllers;
+using Enterprise.Web.Middleware;
+using Enterprise.Web.Seguranca;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Mvc;
+
+namespace Enterprise.Tests.ETL;
+
+/// <summary>
+/// /api/ETL: sessão (GerenciadorSessaoETL, singleton no Startup), contratos de entrada, as portas de cada
+/// carga (chave da sessão, carga ativa, corpo, usuário) e a assinatura HMAC (EtlAssinaturaMiddleware).
+/// As cargas em si gravam por GerarOid/ExecutarSQL (T-SQL, SqlConnection): só no SQL Server.
+/// </summary>
+[Collection("ambiente")]
+public class ETLTests
+{
+    private const string Hash = "0123456789abcdef0123456789abcdef";
+
+    private static ETLController NovoController(EnterpriseDBContext db, GerenciadorSessaoETL sessao)
+        => new(db, new TransactionContext(), new ObterDadosUsuario(), new ObterContratoEntradaETL(), sessao);
+
+    private static string Chave(IActionResult resposta)
+        => (string)Assert.IsType<OkObjectResult>(resposta).Value!.GetType().GetProperty("chave")!.GetValue(((OkObjectResult)resposta).Value);
+
+    [Fact]
+    public async Task SessaoECargaAbremEFecham()
+    {
+        AmbienteDeTeste.NovoBancoSqlite();
+        using var db = new ObterDBContext().Obter();
+        var sessao = new GerenciadorSessaoETL();
+
+        string chave = Chave(await NovoController(db, sessao).IniciarSessao(Hash));
+        Assert.IsType<ConflictObjectResult>(await NovoController(db, sessao).IniciarSessao(Hash));
+        Assert.IsType<OkObjectResult>(await NovoController(db, sessao).IniciarCarga(chave));
+        Assert.True(sessao.CargaAtiva);
+        Assert.IsType<OkObjectResult>(await NovoController(db, sessao).FinalizarCarga(chave));
+        Assert.IsType<OkObjectResult>(await NovoController(db, sessao).FinalizarSessao(chave));
+
+        Assert.False(sessao.SessaoAtiva);
+        Assert.IsType<UnauthorizedObjectResult>(await NovoController(db, sessao).IniciarCarga(chave));
+    }
+
+    [Fact]
+    public async Task ContratosDeEntradaFormamOCatalogo()
+    {
+        AmbienteDeTeste.NovoBancoSqlite();
+        using var db = new ObterDBContext().Obter();
+        var controller = NovoController(db, new GerenciadorSessaoETL());
+
+        var pessoa = (ContratoEntradaETLOutput)Assert.IsType<OkObjectResult>(await controller.ObterContratoPessoa()).Value;
+        var catalogo = Assert.IsType<CatalogoContratosETL>(Assert.IsType<OkObjectResult>(await controller.ObterTodosContratos()).Value);
+
+        Assert.NotEmpty(pessoa.Campos);
+        Assert.True(catalogo.ContainsKey("Pessoa") && catalogo.ContainsKey("Produto") && catalogo.ContainsKey("Estoque Fiscal"));
+    }
+
+    [Theory]
+    [InlineData("sem-chave")]
+    [InlineData("sem-carga")]
+    [InlineData("corpo-vazio")]
+    [InlineData("sem-usuario")]
+    public async Task CargasDePessoaProdutoEEstoqueExigemSessaoCargaCorpoEUsuario(string caso)
+    {
+        AmbienteDeTeste.NovoBancoSqlite();
+        using var db = new ObterDBContext().Obter();
+        var sessao = new GerenciadorSessaoETL();
+        var controller = NovoController(db, sessao);
+        string chave = Chave(await controller.IniciarSessao(Hash));
+        if (caso != "sem-carga") await controller.IniciarCarga(chave);
+
+        switch (caso)
+        {
+            case "sem-chave":
+                Assert.IsType<UnauthorizedObjectResult>(await controller.IncluirEstoqueFiscal(null, new CadastrarEstoqueFiscalETLInput { UsuarioOid = 1 }));
+                break;
+            case "sem-carga":
+                Assert.IsType<UnauthorizedObjectResult>(await controller.IncluirProduto(chave, new CadastrarProdutoETLInput { UsuarioOid = 1 }));
+                break;
+            case "corpo-vazio":
+                var vazio = Assert.IsType<BadRequestObjectResult>(await controller.IncluirProduto(chave, null));
+                Assert.Equal("Dados de entrada inválidos.", ((ErroSistema)vazio.Value).Mensagem);
+                break;
+            case "sem-usuario":
+                var semUsuario = Assert.IsType<BadRequestObjectResult>(await controller.IncluirPessoa(chave, new CadastrarPessoaETLInput()));
+                Assert.Contains("UsuarioOid", ((ErroSistema)semUsuario.Value).Mensagem);
+                break;
+        }
+    }
+
+    [Theory]
+    [InlineData("", "Hash de sessão inválido")]
+    [InlineData("nao-e-md5", "Hash de sessão inválido")]
+    public void SessaoSoAbreComHashMd5(string hash, string mensagem)
+    {
+        var (sucesso, texto) = new GerenciadorSessaoETL().IniciarSessao(hash);
+
+        Assert.False(sucesso);
+        Assert.Contains(mensagem, texto);
+    }
+
+    private static async Task<(int status, bool passou)> ChamarComAssinatura(string metodo, string path, string corpo, Action<HeaderDictionaryAlterar> alterar = null)
+    {
+        var contexto = new DefaultHttpContext();
+        contexto.Request.Method = metodo;
+        contexto.Request.Path = path;
+        var bytes = Encoding.UTF8.GetBytes(corpo);
+        contexto.Request.Body = new MemoryStream(bytes);
+        var headers = EtlAssinaturaHeadersFactory.Criar("empresa-teste", "segredo-teste", metodo, path, "", bytes);
+        alterar?.Invoke(new HeaderDictionaryAlterar(headers));
+        foreach (var (nome, valor) in headers) contexto.Request.Headers[nome] = valor;
+
+        bool passou = false;
+        await new EtlAssinaturaMiddleware(_ => { passou = true; return Task.CompletedTask; }).Invoke(contexto);
+        return (contexto.Response.StatusCode, passou);
+    }
+
+    public record HeaderDictionaryAlterar(Dictionary<string, string> Headers);
+
+    [Theory]
+    [InlineData("valida", true)]
+    [InlineData("sem-headers", false)]
+    [InlineData("assinatura-errada", false)]
+    [InlineData("keyid-desconhecido", false)]
+    [InlineData("timestamp-expirado", false)]
+    public async Task AssinaturaHmacDasChamadasETL(string caso, bool passa)
+    {
+        Environment.SetEnvironmentVariable(EtlAssinaturaConfiguracao.NOME_VARIAVEL_CHAVES, "empresa-teste=segredo-teste");
+        try
+        {
+            var (status, passou) = await ChamarComAssinatura("POST", "/api/ETL/pessoa", "{\"Nome\":\"MARIA\"}", a =>
+            {
+                switch (caso)
+                {
+                    case "sem-headers": a.Headers.Clear(); break;
+                    case "assinatura-errada": a.Headers[ApiAssinaturaHeaders.Signature] = "AAAA"; break;
+                    case "keyid-desconhecido": a.Headers[ApiAssinaturaHeaders.KeyId] = "outra"; break;
+                    case "timestamp-expirado": a.Headers[ApiAssinaturaHeaders.Timestamp] = DateTimeOffset.UtcNow.AddHours(-1).ToUnixTimeSeconds().ToString(); break;
+                }
+            });
+
+            Assert.Equal(passa, passou);
+            Assert.Equal(passa ? 200 : 401, status);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable(EtlAssinaturaConfiguracao.NOME_VARIAVEL_CHAVES, null);
+        }
+    }
+
+    [Fact]
+    public async Task NonceNaoPodeSerReutilizadoEContratoDispensaAssinatura()
+    {
+        Environment.SetEnvironmentVariable(EtlAssinaturaConfiguracao.NOME_VARIAVEL_CHAVES, "empresa-teste=segredo-teste");
+        try
+        {
+            string nonce = Guid.NewGuid().ToString("N");
+            var primeira = await ChamarComAssinatura("POST", "/api/ETL/produto", "{}", a => Refazer(a, "/api/ETL/produto", nonce));
+            var repetida = await ChamarComAssinatura("POST", "/api/ETL/produto", "{}", a => Refazer(a, "/api/ETL/produto", nonce));
+            var contrato = await ChamarComAssinatura("GET", "/api/ETL/pessoa/contrato", "", a => a.Headers.Clear());
+
+            Assert.True(primeira.passou);
+            Assert.False(repetida.passou);
+            Assert.True(contrato.passou);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable(EtlAssinaturaConfiguracao.NOME_VARIAVEL_CHAVES, null);
+        }
+
+        static void Refazer(HeaderDictionaryAlterar a, string path, string nonce)
+        {
+            var novos = EtlAssinaturaHeadersFactory.Criar("empresa-teste", "segredo-teste", "POST", path, "", Encoding.UTF8.GetBytes("{}"), nonce: nonce);
+            a.Headers.Clear();
+            foreach (var (k, v) in novos) a.Headers[k] = v;
+        }
+    }
+}

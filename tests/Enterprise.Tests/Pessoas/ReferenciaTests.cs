@@ -1,0 +1,71 @@
+using Enterprise.DB.TransactionContext;
+using Enterprise.UseCases.ProfissionalIndicador;
+using Enterprise.UseCases.TrabalhadorTecnico;
+using Enterprise.Web;
+using Enterprise.Web.Controllers;
+using Microsoft.AspNetCore.Mvc;
+using Newtonsoft.Json;
+
+namespace Enterprise.Tests.Pessoas;
+
+/// <summary>Fornecedores, vendedores, técnicos e indicadores; CEP e bairros; LGPD.</summary>
+[Collection("ambiente")]
+public class ReferenciaTests
+{
+    private static readonly UsuarioLogado Usuario = new() { OidUsuario = 1 };
+
+    private static string Erro(IActionResult resposta)
+        => Assert.IsType<ErroSistema>(Assert.IsType<BadRequestObjectResult>(resposta).Value).Mensagem;
+
+    private static string Json(IActionResult resposta) => JsonConvert.SerializeObject(Assert.IsType<OkObjectResult>(resposta).Value);
+
+    [Fact]
+    public async Task FornecedoresVendedoresTecnicosEIndicadoresListamEConsultam()
+    {
+        AmbienteDeTeste.NovoBancoSqlite();
+        using var db = DadosDeReferencia.NovoContexto();
+        var tx = new TransactionContext();
+
+        Assert.Equal("[]", Json(await new FornecedoresController(db, tx).ListarTodos(null, null, null)));
+        Assert.Contains("Fornecedor 123 não encontrado", Erro(await new FornecedoresController(db, tx).Obter(123, Usuario)));
+        Assert.Equal("[]", Json(await new TrabalhadoresTecnicosController(db, tx).Buscar(new BuscarTrabalhadoresTecnicosInput { Nome = "JOSE" }, Usuario)));
+        Assert.Equal("[]", Json(await new ProfissionaisIndicadoresController(db, tx).Buscar(new BuscarProfissionaisIndicadoresInput { Nome = "ANA" }, Usuario)));
+    }
+
+    [Theory]
+    [InlineData("123", "CEP [123] inválido")]
+    [InlineData("8002031A", "CEP [8002031A] inválido")]
+    public async Task CepExigeOitoDigitos(string cep, string mensagem)
+    {
+        AmbienteDeTeste.NovoBancoSqlite();
+        using var db = DadosDeReferencia.NovoContexto();
+
+        Assert.Contains(mensagem, Erro(await new CepController(db, new TransactionContext()).Buscar(cep, Usuario)));
+    }
+
+    [Fact]
+    public async Task LgpdConsultaPorCpfERelatorio()
+    {
+        AmbienteDeTeste.NovoBancoSqlite();
+        using var db = DadosDeReferencia.NovoContexto();
+        DadosDeReferencia.CriarPessoaFisica(db, 5001, "MARIA DA SILVA", "529.982.247-25");
+        var controller = new ConsultasLGPDController(db, new TransactionContext());
+
+        Assert.Contains("MARIA DA SILVA", Json(await controller.Buscar("529.982.247-25", Usuario)));
+        var relatorio = await controller.GerarRelatorio("529.982.247-25", Usuario);
+        Assert.IsAssignableFrom<FileResult>(relatorio);
+    }
+
+    [Theory]
+    [InlineData("123", 1, "CPF informado inválido")]
+    [InlineData("52998224725", 0, "OidUsuario é obrigatório")]
+    public async Task LgpdAnonimizarValidaCpfEUsuario(string cpf, int oidUsuario, string mensagem)
+    {
+        AmbienteDeTeste.NovoBancoSqlite();
+        using var db = DadosDeReferencia.NovoContexto();
+
+        var resposta = await new ConsultasLGPDController(db, new TransactionContext()).Anonimizar(cpf, new UsuarioLogado { OidUsuario = oidUsuario });
+
+        Assert.Contains(mensagem, Erro(resposta));
+    }
+}

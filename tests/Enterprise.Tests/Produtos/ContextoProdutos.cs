@@ -1,0 +1,20 @@
+using Enterprise.Web;
+
+namespace Enterprise.Tests.Produtos;
+
+/// <summary>
+/// Contexto do SQLite com o usuário logado que a API daria (os cadastros gravam auditoria com ele).
+/// </summary>
+internal static class ContextoProdutos
+{
+    private sealed class Usuario : IUsuarioLogadoAccessor
+    {
+        public UsuarioLogado UsuarioLogado { get; } = new() { OidUsuario = 10, Nome = "TESTE", Logado = true, OidEmpresa = 100, OidFilial = 101 };
+    }
+
+    public static EnterpriseDBContext Novo()
+    {
+        AmbienteDeTeste.NovoBancoSqlite();
+        return new ObterDBContext().Obter().SetarUsuarioLogadoAccessor(new Usuario());
+    }
+}

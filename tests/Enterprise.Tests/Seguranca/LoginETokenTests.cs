@@ -1,0 +1,124 @@
+using System.Net;
+using System.Net.Http.Json;
+using Newtonsoft.Json.Linq;
+
+namespace Enterprise.Tests.Seguranca;
+
+/// <summary>
+/// Login (POST /api/Usuarios/login) e dados pelo token (GET obterDadosPorToken, validarToken) em cada forma
+/// que AUTENTICACAO_USUARIO escolhe, pela API como o --executarApi a liga.
+/// </summary>
+[Collection("ambiente")]
+public class LoginETokenTests
+{
+    [Fact]
+    public async Task LoginEnterprise_UsuarioGravadoComSenhaCerta_ChegaNaLicencaQueRecusaSemAbrirSessao()
+    {
+        AmbienteDeTeste.NovoBancoSqlite();
+        Environment.SetEnvironmentVariable("AUTENTICACAO_USUARIO", "ENTERPRISE");
+        using (var db = DadosDeTeste.Contexto())
+            DadosDeTeste.GravarUsuario(db, 1001, "MARIA", "segredo");
+
+        using var servidor = new ServidorDeTeste();
+        var resposta = await servidor.Cliente.PostAsJsonAsync("/api/Usuarios/login", new { usuario = "MARIA", senha = "segredo" });
+
+        // Sem aplicativo licenciado na base o login é recusado: nenhuma sessão nem token são criados
+        Assert.Equal(HttpStatusCode.BadRequest, resposta.StatusCode);
+        Assert.Contains("Aplicativo sem autorização de uso.", await resposta.Content.ReadAsStringAsync());
+        using var depois = new ObterDBContext().Obter();
+        Assert.Empty(depois.SessoesAplicativo.ToList());
+        Assert.Empty(depois.TokenUsuario.ToList());
+    }
+
+    [Fact]
+    public async Task LoginNenhum_AutenticacaoDesativada_RespondeSemTokenESemGravar()
+    {
+        AmbienteDeTeste.NovoBancoSqlite();
+
+        using var servidor = new ServidorDeTeste();
+        var resposta = await servidor.Cliente.PostAsJsonAsync("/api/Usuarios/login", new { usuario = "QUALQUER", senha = "x" });
+
+        Assert.True(resposta.IsSuccessStatusCode);
+        Assert.Equal("", await resposta.Content.ReadAsStringAsync());
+        using var db = new ObterDBContext().Obter();
+        Assert.Empty(db.TokenUsuario.ToList());
+    }
+
+    [Fact]
+    public async Task LoginRestLegado_SemOHostExterno_DevolveAFalhaDeAcessoAoRestLegado()
+    {
+        AmbienteDeTeste.NovoBancoSqlite();
+        Environment.SetEnvironmentVariable("AUTENTICACAO_USUARIO", "REST_LEGADO");
+        // Porta livre: nada escuta ali, como quando o REST legado está fora do ar
+        Environment.SetEnvironmentVariable("REST_LEGADO_URL", $"http://127.0.0.1:{AmbienteDeTeste.PortaLivre()}");
+        try
+        {
+            using var servidor = new ServidorDeTeste();
+            var resposta = await servidor.Cliente.PostAsJsonAsync("/api/Usuarios/login", new { usuario = "MARIA", senha = "segredo" });
+
+            Assert.Equal(HttpStatusCode.BadRequest, resposta.StatusCode);
+            Assert.Contains("Falha ao acessar o REST legado", await resposta.Content.ReadAsStringAsync());
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("REST_LEGADO_URL", null);
+        }
+    }
+
+    [Fact]
+    public async Task ObterDadosPorTokenEnterprise_TokenGravado_DevolveOUsuarioDoToken()
+    {
+        AmbienteDeTeste.NovoBancoSqlite();
+        Environment.SetEnvironmentVariable("AUTENTICACAO_USUARIO", "ENTERPRISE");
+        string hash = Guid.NewGuid().ToString("N");
+        using (var db = DadosDeTeste.Contexto())
+        {
+            DadosDeTeste.GravarUsuario(db, 1001, "MARIA", "segredo");
+            DadosDeTeste.GravarToken(db, 1, 1001, hash, 2001, DateTime.Now.AddHours(1));
+        }
+
+        using var servidor = new ServidorDeTeste();
+        var resposta = await servidor.Cliente.GetAsync($"/api/Usuarios/obterDadosPorToken?token={hash}");
+
+        Assert.Equal(HttpStatusCode.OK, resposta.StatusCode);
+        var dados = JObject.Parse(await resposta.Content.ReadAsStringAsync());
+        Assert.Equal(1001, (int)dados["oidUsuario"]);
+    }
+
+    [Theory]
+    [InlineData("NENHUM")]
+    [InlineData("REST_LEGADO")]
+    public async Task ObterDadosPorToken_SemBaseDeUsuarios_RespondeSemDados(string autenticacao)
+    {
+        AmbienteDeTeste.NovoBancoSqlite();
+        Environment.SetEnvironmentVariable("AUTENTICACAO_USUARIO", autenticacao);
+        Environment.SetEnvironmentVariable("REST_LEGADO_URL", $"http://127.0.0.1:{AmbienteDeTeste.PortaLivre()}");
+        try
+        {
+            using var servidor = new ServidorDeTeste();
+            var resposta = await servidor.Cliente.GetAsync("/api/Usuarios/obterDadosPorToken?token=abc");
+
+            // NENHUM não consulta nada; REST_LEGADO para no host externo ausente
+            Assert.True(resposta.IsSuccessStatusCode);
+            Assert.Equal("", await resposta.Content.ReadAsStringAsync());
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("REST_LEGADO_URL", null);
+        }
+    }
+
+    [Fact]
+    public async Task ValidarToken_ChegaNaConsultaTSqlDoTokenUsuario_QueSoORealSqlServerAtende()
+    {
+        AmbienteDeTeste.NovoBancoSqlite();
+
+        using var servidor = new ServidorDeTeste();
+        var resposta = await servidor.Cliente.GetAsync("/api/Usuarios/validarToken?token=abc");
+
+        // O caso de uso consulta web.TokenUsuario com SELECT TOP 1 por uma SqlConnection (T-SQL): sem SQL Server
+        // a conexão falha e o erro de exceção (E0000) volta ao chamador
+        Assert.Equal(HttpStatusCode.BadRequest, resposta.StatusCode);
+        Assert.Equal("E0000", (string)JObject.Parse(await resposta.Content.ReadAsStringAsync())["codigoErro"]);
+    }
+}
