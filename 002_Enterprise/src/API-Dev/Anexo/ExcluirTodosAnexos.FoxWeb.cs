@@ -1,6 +1,7 @@
 using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
 using Enterprise.UseCases.Anexo;
+using ExcluirTodosAnexosFunc = Enterprise.UseCases.Anexo.ExcluirTodosAnexos;
 using Enterprise.Utils;
 using Newtonsoft.Json;
 

@@ -32,9 +32,9 @@ public class ObterDadosImutaveisRelatorio
             ).Memoize();
             
             var buscarImagemCliente = () =>
-                new Logotipo.BuscarLogotipo()
+                new Filial.BuscarLogotipo()
                     .Executar(empresaUsuarioLogado().CodigoFilialPadraoUsuario, dbContext)
-                    .Resultado?.ImagemCodificada;
+                    .Resultado?.LogotipoBase64;
 
             var output = new Datasets.Lib.ParametrosImutaveis
             {

@@ -480,9 +480,9 @@ namespace Enterprise.Datasets.Estoque.GiroDeEstoque
             TabelaTempProduto = new Utils.TabelaTemporaria();
 
             TabelaTempProduto.CriarTabela(
-                nome: "PRODUTOGIROEST",
-                campos: "CODPRO CHAR(5), DV CHAR(1), UNIDADE CHAR(3), FATORCONVERSAO DECIMAL(15,8), QUANTPERIODO1 DECIMAL(18,3), QUANTPERIODO2 DECIMAL(18,3), QUANTPERIODO3 DECIMAL(18,3)",
-                chave: "CODPRO, DV",
+                nomeDesejado: "PRODUTOGIROEST",
+                corpoCreate: "CODPRO CHAR(5), DV CHAR(1), UNIDADE CHAR(3), FATORCONVERSAO DECIMAL(15,8), QUANTPERIODO1 DECIMAL(18,3), QUANTPERIODO2 DECIMAL(18,3), QUANTPERIODO3 DECIMAL(18,3)",
+                chavePrimaria: "CODPRO, DV",
                 dbContext
             );
 

@@ -785,7 +785,7 @@ namespace Enterprise.Datasets.Estoque.MovimentacaoDeEstoque
                    AND NF.ATUALIZ = 1
                    AND NF.DTCANCEL IS NULL
                    AND NF.EST IN ('1','3')
-                   AND NF.DTCHEG < {SqlHelper.FormatarValorSql(DataInicial.Valor, isCaracter: false)}
+                   AND NF.DTCHEG < {SqlHelper.FormatarValorSql(DataInicial.Valor)}
                    AND ASCII(NF.FILTRANSF) < 65
                GROUP BY 
                    FL.FILIAL, PRD.CODPRO, PRD.DESCR, PRD.CLASPROD, COMP.DESCRICAOLONGA,
@@ -820,7 +820,7 @@ namespace Enterprise.Datasets.Estoque.MovimentacaoDeEstoque
                    AND CNF.NUMEROPROTOCOLOINUTILIZACAO = 0
                    AND CNF.SITUACAONFE <> ' '
                    AND ASCII(NF.FILTRANSF) < 65
-                   AND NF.DTCHEG < {SqlHelper.FormatarValorSql(DataInicial.Valor, isCaracter: false)}
+                   AND NF.DTCHEG < {SqlHelper.FormatarValorSql(DataInicial.Valor)}
                GROUP BY 
                    FL.FILIAL, PRD.CODPRO, PRD.DESCR, PRD.CLASPROD, COMP.DESCRICAOLONGA,
                    PRD.MODELO, PRD.CODINTERNO, COMP.CODPROFABRICANTE
@@ -848,7 +848,7 @@ namespace Enterprise.Datasets.Estoque.MovimentacaoDeEstoque
                    AND NF.DTCANCEL IS NULL
                    AND NF.EST IN ('1','3')
                    AND ASCII(NF.FILTRANSF) < 65
-                   AND NF.DTEMIS < {SqlHelper.FormatarValorSql(DataInicial.Valor, isCaracter: false)}
+                   AND NF.DTEMIS < {SqlHelper.FormatarValorSql(DataInicial.Valor)}
                GROUP BY 
                    FL.FILIAL, PRD.CODPRO, PRD.DESCR, PRD.CLASPROD, COMP.DESCRICAOLONGA,
                    PRD.MODELO, PRD.CODINTERNO, COMP.CODPROFABRICANTE
@@ -881,7 +881,7 @@ namespace Enterprise.Datasets.Estoque.MovimentacaoDeEstoque
                    AND ASCII(NF.FILTRANSF) < 65
                    AND CNF.SITUACAONFE <> ' '
                    AND CNF.NUMEROPROTOCOLOINUTILIZACAO = 0
-                   AND NF.DTEMIS < {SqlHelper.FormatarValorSql(DataInicial.Valor, isCaracter: false)}
+                   AND NF.DTEMIS < {SqlHelper.FormatarValorSql(DataInicial.Valor)}
                GROUP BY 
                    FL.FILIAL, PRD.CODPRO, PRD.DESCR, PRD.CLASPROD, COMP.DESCRICAOLONGA,
                    PRD.MODELO, PRD.CODINTERNO, COMP.CODPROFABRICANTE
@@ -916,7 +916,7 @@ namespace Enterprise.Datasets.Estoque.MovimentacaoDeEstoque
                    FROM RENTABIEST
                    WHERE FILIAL = FL.FILIAL
                    AND CODPRO = FL.CODPRO
-                   AND DATAPROC <{SqlHelper.FormatarValorSql(DataInicial.Valor, isCaracter: false)}
+                   AND DATAPROC <{SqlHelper.FormatarValorSql(DataInicial.Valor)}
                )
                ORDER BY FL.DATAPROC DESC";
 

@@ -1024,7 +1024,7 @@ namespace Enterprise.Datasets.LivroFiscal.RegistroDeSaida
         {
             var input = new ObterParametroInput
             {
-                NomeInterno = Filial.LIVRO_ATUAL_REGISTRO_INVENTARIO,
+                NomeInterno = Enterprise.Utils.Parametros.ControleDeEstoque.Filial.LIVRO_ATUAL_REGISTRO_INVENTARIO,
                 OidItem = oidFilial
             };
 

@@ -140,7 +140,7 @@ namespace Enterprise.Datasets.Obras
                 this.ParametroFilial = "Não";
             }
 
-            this.ParametroListaFiliais = this._MontarParametroString(MontarListaFiltro.NomesFiliais(this.dbContext, this.ListaFiliais, apenasAtivas: false), "Não");
+            this.ParametroListaFiliais = this._MontarParametroString(MontarListaFiltro.NomesFiliais(this.dbContext, this.ListaFiliais), "Não");
             this.ParametroListaVendedores = this._MontarParametroString(MontarListaFiltro.NomesPessoas(this.dbContext, this.ListaVendedores), "Não");
             this.ParametroListaClientes = this._MontarParametroString(MontarListaFiltro.NomesPessoas(this.dbContext, this.ListaClientes), "Não");
             this.ParametroListaStatusObra = this._MontarParametroString(this.MontarListaNomesStatusObra(), "Não");

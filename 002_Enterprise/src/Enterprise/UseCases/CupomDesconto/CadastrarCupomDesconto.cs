@@ -107,7 +107,7 @@ namespace Enterprise.UseCases.CupomDesconto
                             x.ValidadeFinal >= dados.ValidadeFinal!.Value &&
                             (x.ClienteMais.Trim() == dados.ClienteMais || x.ClienteMais.Trim() == "A") &&
                             x.FilaisCupom.Where(f1 => dados.Filiais.Any(f2 => f1.CodigoFilial == f2)).FirstOrDefault() != null &&
-                            x.ProdutosCupom.Where(p1 => dados.Produtos.Any(p2 => p1.CodigoProduto == p2)).FirstOrDefault() != null
+                            x.ProdutosCupom.Where(p1 => p1.CodigoProduto == codigoProduto).FirstOrDefault() != null
                 )
                 .FirstOrDefault();
 

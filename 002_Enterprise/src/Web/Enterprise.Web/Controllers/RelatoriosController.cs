@@ -154,7 +154,7 @@ namespace Enterprise.Web.Controllers
         {
             var task = new Task<IActionResult>(() =>
             {
-                var operacao = new SalvarFiltroRelatorio().Executar(dados, codigoRelatorio, usuarioLogado.OidUsuario ?? 0, dbContext, transactionContext);
+                var operacao = new SalvarFiltroRelatorio().Executar(dados.nome, codigoRelatorio, dados.filtro, dados.oidUsuario, usuarioLogado.OidUsuario ?? 0, dbContext, transactionContext);
 
                 if (operacao.Status != StatusOperacao.SUCESSO) return BadRequest(operacao.Erro);
 
@@ -192,7 +192,7 @@ namespace Enterprise.Web.Controllers
         {
             var task = new Task<IActionResult>(() =>
             {
-                var operacao = new AlterarFiltroRelatorio().Executar(idFiltro, dados, codigoRelatorio, usuarioLogado.OidUsuario ?? 0, dbContext, transactionContext);
+                var operacao = new AlterarFiltroRelatorio().Executar(idFiltro, codigoRelatorio, dados.nome, dados.filtro, usuarioLogado.OidUsuario ?? 0, dbContext, transactionContext);
 
                 if (operacao.Status != StatusOperacao.SUCESSO) return BadRequest(operacao.Erro);
 

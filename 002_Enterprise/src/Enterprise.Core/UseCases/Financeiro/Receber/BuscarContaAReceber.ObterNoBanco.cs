@@ -14,22 +14,6 @@ public partial class BuscarContaAReceber
     private ResultadoOperacao<BuscarContaAReceberOutput> _ObterNoBanco(BuscarContaAReceberInput filtros, int? pagina, int? tamanhoPagina, Web.UsuarioLogado usuario, EnterpriseDBContext dbContext)
     {
         IQueryable<ContaAReceber> query = dbContext.ContasAReceber
-            .Include(p => p.DocumentoDeOrigemAReceber)
-            .Include(p => p.Tpo)
-            .Include(p => p.FormaDePagar)
-            .Include(p => p.Emitente)
-            .Include(p => p.Cliente)
-            .Include(p => p.Destinatario)
-            .Include(p => p.Representante)
-            .Include(p => p.Tipo)
-            .Include(p => p.BorderoReceber)
-            .Include(p => p.ContaDeCobranca)
-            .Include(p => p.TipoDeCobranca)
-            .Include(p => p.TipoDeVencimento)
-            .Include(p => p.Portador)
-            .Include(p => p.Situacao)
-            .Include(p => p.Moeda1)
-            .Include(p => p.Moeda2)
             .AsNoTracking()
             .Where(p => p.Oid > 7);
 
@@ -56,9 +40,31 @@ public partial class BuscarContaAReceber
             query = query.Skip((Math.Max(pagina.Value, 1) - 1) * tamanhoPagina.Value).Take(tamanhoPagina.Value);
         }
 
-        var contas = query.ToList()
-            .Select(cr => ConversorContaAReceberOutput.ConverterObjetoContaAReceberEmContaAReceberOutput(cr, dbContext))
-            .ToList();
+        var entidades = query.ToList();
+        var tpos = NomesDeItens.ObterTpos(entidades.Select(cr => cr.TpoOid), dbContext);
+        entidades.ForEach(cr => cr.Tpo = tpos.GetValueOrDefault(cr.TpoOid));
+
+        var nomes = NomesDeItens.Obter(entidades.SelectMany(cr => new[] { cr.DocumentoDeOrigemAReceberOid, cr.FormaDePagarOid, cr.EmitenteOid, cr.ClienteOid,
+            cr.DestinatarioOid, cr.RepresentanteOid, cr.TipoOid, cr.BorderoReceberOid, cr.ContaDeCobrancaOid, cr.TipoDeCobrancaOid,
+            cr.TipoDeVencimentoOid, cr.PortadorOid, cr.SituacaoOid, cr.Moeda1Oid, cr.Moeda2Oid }), dbContext);
+
+        var contas = entidades.Select(cr =>
+        {
+            var output = ConversorContaAReceberOutput.ConverterObjetoContaAReceberEmContaAReceberOutput(cr, dbContext);
+            output.DocumentoDeOrigemAReceber = nomes.Codigo(cr.DocumentoDeOrigemAReceberOid);
+            output.FormaDePagar = nomes.Nome(cr.FormaDePagarOid);
+            output.Filial = output.Emitente = nomes.Nome(cr.EmitenteOid);
+            output.Cliente = nomes.Nome(cr.ClienteOid);
+            output.Destinatario = nomes.Nome(cr.DestinatarioOid);
+            output.Tipo = nomes.Nome(cr.TipoOid);
+            output.BorderoReceber = nomes.Nome(cr.BorderoReceberOid);
+            output.ContaDeCobranca = nomes.Nome(cr.ContaDeCobrancaOid);
+            output.TipoDeCobranca = nomes.Nome(cr.TipoDeCobrancaOid);
+            output.Situacao = nomes.Nome(cr.SituacaoOid);
+            output.Moeda1 = nomes.Nome(cr.Moeda1Oid);
+            output.Moeda2 = nomes.Nome(cr.Moeda2Oid);
+            return output;
+        }).ToList();
 
         return new ResultadoOperacao<BuscarContaAReceberOutput>
         {

@@ -15,15 +15,6 @@ public partial class BuscarDocumentoDeOrigemReceber
     private ResultadoOperacao<BuscarDocumentoDeOrigemReceberOutput> _ObterNoBanco(BuscarDocumentoDeOrigemReceberInput filtros, int? pagina, int? tamanhoPagina, Web.UsuarioLogado usuario, EnterpriseDBContext dbContext)
     {
         IQueryable<DocumentoDeOrigem> query = dbContext.DocumentosDeOrigem
-            .Include(p => p.Tpo)
-            .Include(p => p.FormaDePagar)
-            .Include(p => p.Destinatario)
-            .Include(p => p.Emitente)
-            .Include(p => p.Cliente)
-            .Include(p => p.Tipo)
-            .Include(p => p.Situacao)
-            .Include(p => p.Moeda1)
-            .Include(p => p.Moeda2)
             .AsNoTracking()
             .Where(p => p.Oid > 7);
 
@@ -44,7 +35,13 @@ public partial class BuscarDocumentoDeOrigemReceber
             query = query.Skip((Math.Max(pagina.Value, 1) - 1) * tamanhoPagina.Value).Take(tamanhoPagina.Value);
         }
 
-        var documentos = query.ToList().Select(d => new DocumentoDeOrigemReceberOutput
+        var entidades = query.ToList();
+        var tpos = NomesDeItens.ObterTpos(entidades.Select(d => d.TpoOid), dbContext);
+        var nomes = NomesDeItens.Obter(entidades.SelectMany(d => new[] { d.FormaDePagarOid, d.DestinatarioOid, d.EmitenteOid, d.FornecedorOid,
+            d.RepresentanteOid, d.ClienteOid, d.TipoOid, d.SituacaoOid, d.Moeda1Oid, d.Moeda2Oid }), dbContext);
+        entidades.ForEach(d => d.Tpo = tpos.GetValueOrDefault(d.TpoOid));
+
+        var documentos = entidades.Select(d => new DocumentoDeOrigemReceberOutput
         {
             Oid = d.Oid,
             Numero = d.Codigo?.TrimEnd(),
@@ -61,28 +58,28 @@ public partial class BuscarDocumentoDeOrigemReceber
             TpoHierarquiaNumero = d.Tpo?.HierarquiaNumero?.TrimEnd(),
             TpoCodigoReduzido = d.Tpo?.Codigo?.TrimEnd(),
             FilialOid = d.EmitenteOid,
-            Filial = d.Emitente?.Nome?.TrimEnd(),
+            Filial = nomes.Nome(d.EmitenteOid),
             TipoOid = d.TipoOid,
-            Tipo = d.Tipo?.Nome?.TrimEnd(),
+            Tipo = nomes.Nome(d.TipoOid),
             Formula = d.Formula?.TrimEnd(),
             CodigoBarra = d.CodigoBarra?.TrimEnd(),
             NotaFiscalEletronica = d.NotaFiscalEletronica?.TrimEnd(),
             SituacaoOid = d.SituacaoOid,
-            Situacao = d.Situacao?.Nome?.TrimEnd(),
+            Situacao = nomes.Nome(d.SituacaoOid),
             Moeda1Oid = d.Moeda1Oid,
-            Moeda1 = d.Moeda1?.Nome?.TrimEnd(),
+            Moeda1 = nomes.Nome(d.Moeda1Oid),
             Moeda2Oid = d.Moeda2Oid,
-            Moeda2 = d.Moeda2?.Nome?.TrimEnd(),
+            Moeda2 = nomes.Nome(d.Moeda2Oid),
             EnderecoOid = d.EnderecoOid,
             Endereco = ConversorContaAReceberOutput._ObterEndereco(d.EnderecoOid, dbContext),
             EmitenteOid = d.EmitenteOid,
-            Emitente = d.Emitente?.Nome?.TrimEnd(),
+            Emitente = nomes.Nome(d.EmitenteOid),
             ClienteOid = d.ClienteOid,
-            Cliente = d.Cliente?.Nome?.TrimEnd(),
+            Cliente = nomes.Nome(d.ClienteOid),
             DestinatarioOid = d.DestinatarioOid,
-            Destinatario = d.Destinatario?.Nome?.TrimEnd(),
+            Destinatario = nomes.Nome(d.DestinatarioOid),
             FormaDePagarOid = d.FormaDePagarOid,
-            FormaDePagar = d.FormaDePagar?.Nome?.TrimEnd()
+            FormaDePagar = nomes.Nome(d.FormaDePagarOid)
         }).ToList();
 
         return new ResultadoOperacao<BuscarDocumentoDeOrigemReceberOutput>

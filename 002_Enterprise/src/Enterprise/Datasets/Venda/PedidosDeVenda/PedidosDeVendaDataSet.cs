@@ -95,7 +95,7 @@ public abstract class PedidosDeVendaDataSet : Dataset<PedidosDeVendaDataSet>
                 p => Validadores.ValidarPeriodo(
                     p.DataInicialPedido,
                     p.DataFinalPedido,
-                    exigirPeriodoCompleto: false
+                    obrigatorio: false
                 ),
                 mensagem: "Data de Período inválido."
             )

@@ -31,7 +31,7 @@ namespace Enterprise.Web.Controllers
             {
                 var result = new ListarTiposTributacao().Executar(dbContext);
 
-                if (result.Status != Models.StatusResultadoOperacao.SUCESSO)
+                if (result.Status != StatusOperacao.SUCESSO)
                 {
                     return BadRequest(result.Erro);
                 }

@@ -471,7 +471,7 @@ namespace Enterprise.Datasets.LivroFiscal
             if (!string.IsNullOrEmpty(codigoFilial))
             {
                 var resultado = new ListarFiliaisIntegradasEstoque().Executar(new ListarFiliaisIntegradasEstoqueInput { FilialCodigo = codigoFilial }, dbContext)
-                .RBang<ListarFiliaisIntegradasEstoqueOutput>();
+                .RBang();
                 foreach (var filial in resultado.Filiais)
                 {
                     tpoFiliais = tpoFiliais + ",'" + filial.Codigo + "'";

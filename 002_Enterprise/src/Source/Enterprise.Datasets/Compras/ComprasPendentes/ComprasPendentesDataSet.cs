@@ -73,9 +73,9 @@ public abstract class ComprasPendentesDataSet : Dataset<ComprasPendentesDataSet>
             .Adicionar(p => p != null, "Filtros de entrada inválidos.")
             .Adicionar(p => Validadores.ValidarDataObrigatoria(p.DataInicial), "Informe a Data Inicial.")
             .Adicionar(p => Validadores.ValidarDataObrigatoria(p.DataFinal), "Informe a Data Final.")
-            .Adicionar(p => Validadores.ValidarPeriodo(p.DataInicial, p.DataFinal), "Data de Período inválido.");
+            .Adicionar(p => Validadores.ValidarPeriodo(p.DataInicial, p.DataFinal), "Data de Período inválido.")
 
-        validacao.Executar();
+            .Executar();
 
         if (!validacao.DadosValidos)
         {

@@ -17,21 +17,6 @@ public partial class BuscarContaAPagar {
         Enterprise.Web.UsuarioLogado usuario,
         DB.EnterpriseDBContext dbContext) {
         IQueryable<ContaAPagar> query = dbContext.ContasAPagar
-            .Include(p => p.DocumentoDeOrigemAPagar)
-            .Include(p => p.Tpo)
-            .Include(p => p.FormaDePagar)
-            .Include(p => p.Destinatario)
-            .Include(p => p.Emitente)
-            .Include(p => p.Fornecedor)
-            .Include(p => p.Representante)
-            .Include(p => p.Tipo)
-            .Include(p => p.GrupoDeBordero)
-            .Include(p => p.TipoDeVencimento)
-            .Include(p => p.Portador)
-            .Include(p => p.Favorecido)
-            .Include(p => p.Situacao)
-            .Include(p => p.Moeda1)
-            .Include(p => p.Moeda2)
             .AsNoTracking()
             .Where(p => p.Oid > 7);
 
@@ -54,9 +39,32 @@ public partial class BuscarContaAPagar {
             query = query.Skip((Math.Max(pagina.Value, 1) - 1) * tamanhoPagina.Value).Take(tamanhoPagina.Value);
         }
 
-        var contas = query.ToList()
-            .Select(cp => ConversorContaAPagarOutput.ConverterObjetoContaAPagarEmContaAPagarOutput(cp, dbContext))
-            .ToList();
+        var entidades = query.ToList();
+        var tpos = NomesDeItens.ObterTpos(entidades.Select(cp => cp.TpoOid), dbContext);
+        entidades.ForEach(cp => cp.Tpo = tpos.GetValueOrDefault(cp.TpoOid));
+
+        var nomes = NomesDeItens.Obter(entidades.SelectMany(cp => new[] { cp.DocumentoDeOrigemAPagarOid, cp.FormaDePagarOid, cp.DestinatarioOid, cp.TipoOid,
+            cp.GrupoDeBorderoOid, cp.TipoDeVencimentoOid, cp.PortadorOid, cp.FavorecidoOid, cp.SituacaoOid, cp.Moeda1Oid, cp.Moeda2Oid,
+            cp.EmitenteOid, cp.FornecedorOid, cp.RepresentanteOid }), dbContext);
+
+        var contas = entidades.Select(cp => {
+            var output = ConversorContaAPagarOutput.ConverterObjetoContaAPagarEmContaAPagarOutput(cp, dbContext);
+            output.DocumentoDeOrigemAPagar = nomes.Codigo(cp.DocumentoDeOrigemAPagarOid);
+            output.FormaDePagar = nomes.Nome(cp.FormaDePagarOid);
+            output.Filial = output.Destinatario = nomes.Nome(cp.DestinatarioOid);
+            output.Tipo = nomes.Nome(cp.TipoOid);
+            output.GrupoDeBordero = nomes.Nome(cp.GrupoDeBorderoOid);
+            output.TipoDeVencimento = nomes.Nome(cp.TipoDeVencimentoOid);
+            output.Portador = nomes.Nome(cp.PortadorOid);
+            output.Favorecido = nomes.Nome(cp.FavorecidoOid);
+            output.Situacao = nomes.Nome(cp.SituacaoOid);
+            output.Moeda1 = nomes.Nome(cp.Moeda1Oid);
+            output.Moeda2 = nomes.Nome(cp.Moeda2Oid);
+            output.Emitente = nomes.Nome(cp.EmitenteOid);
+            output.Fornecedor = nomes.Nome(cp.FornecedorOid);
+            output.Representante = nomes.Nome(cp.RepresentanteOid);
+            return output;
+        }).ToList();
 
         return new ResultadoOperacao<BuscarContaAPagarOutput> {
             Status = StatusOperacao.SUCESSO,

@@ -1,4 +1,5 @@
 using Enterprise.UseCases.Financeiro.Contratos;
+using Enterprise.UseCases.Financeiro.Conversores;
 using Microsoft.EntityFrameworkCore;
 
 namespace Enterprise.UseCases.Financeiro.Pagar;
@@ -17,16 +18,6 @@ public partial class BuscarDocumentoDeOrigemPagar {
         Enterprise.Web.UsuarioLogado usuario,
         DB.EnterpriseDBContext dbContext) {
         IQueryable<DocumentoDeOrigem> query = dbContext.DocumentosDeOrigem
-            .Include(p => p.Tpo)
-            .Include(p => p.FormaDePagar)
-            .Include(p => p.Destinatario)
-            .Include(p => p.Emitente)
-            .Include(p => p.Fornecedor)
-            .Include(p => p.Representante)
-            .Include(p => p.Tipo)
-            .Include(p => p.Situacao)
-            .Include(p => p.Moeda1)
-            .Include(p => p.Moeda2)
             .AsNoTracking()
             .Where(p => p.Oid > 7);
 
@@ -44,7 +35,13 @@ public partial class BuscarDocumentoDeOrigemPagar {
             query = query.Skip((Math.Max(pagina.Value, 1) - 1) * tamanhoPagina.Value).Take(tamanhoPagina.Value);
         }
 
-        var documentos = query.ToList().Select(d => new DocumentoDeOrigemPagarOutput {
+        var entidades = query.ToList();
+        var tpos = NomesDeItens.ObterTpos(entidades.Select(d => d.TpoOid), dbContext);
+        var nomes = NomesDeItens.Obter(entidades.SelectMany(d => new[] { d.FormaDePagarOid, d.DestinatarioOid, d.EmitenteOid, d.FornecedorOid,
+            d.RepresentanteOid, d.ClienteOid, d.TipoOid, d.SituacaoOid, d.Moeda1Oid, d.Moeda2Oid }), dbContext);
+        entidades.ForEach(d => d.Tpo = tpos.GetValueOrDefault(d.TpoOid));
+
+        var documentos = entidades.Select(d => new DocumentoDeOrigemPagarOutput {
             Oid = d.Oid,
             Numero = d.Codigo?.TrimEnd(),
             Serie = d.Serie?.TrimEnd(),
@@ -60,29 +57,29 @@ public partial class BuscarDocumentoDeOrigemPagar {
             TpoHierarquiaNumero = d.Tpo?.HierarquiaNumero?.TrimEnd(),
             TpoCodigoReduzido = d.Tpo?.Codigo?.TrimEnd(),
             FilialOid = d.DestinatarioOid,
-            Filial = d.Destinatario?.Nome?.TrimEnd(),
+            Filial = nomes.Nome(d.DestinatarioOid),
             TipoOid = d.TipoOid,
-            Tipo = d.Tipo?.Nome?.TrimEnd(),
+            Tipo = nomes.Nome(d.TipoOid),
             Formula = d.Formula?.TrimEnd(),
             CodigoBarra = d.CodigoBarra?.TrimEnd(),
             NotaFiscalEletronica = d.NotaFiscalEletronica?.TrimEnd(),
             SituacaoOid = d.SituacaoOid,
-            Situacao = d.Situacao?.Nome?.TrimEnd(),
+            Situacao = nomes.Nome(d.SituacaoOid),
             Moeda1Oid = d.Moeda1Oid,
-            Moeda1 = d.Moeda1?.Nome?.TrimEnd(),
+            Moeda1 = nomes.Nome(d.Moeda1Oid),
             Moeda2Oid = d.Moeda2Oid,
-            Moeda2 = d.Moeda2?.Nome?.TrimEnd(),
+            Moeda2 = nomes.Nome(d.Moeda2Oid),
             EnderecoOid = d.EnderecoOid,
             DestinatarioOid = d.DestinatarioOid,
-            Destinatario = d.Destinatario?.Nome?.TrimEnd(),
+            Destinatario = nomes.Nome(d.DestinatarioOid),
             EmitenteOid = d.EmitenteOid,
-            Emitente = d.Emitente?.Nome?.TrimEnd(),
+            Emitente = nomes.Nome(d.EmitenteOid),
             FornecedorOid = d.FornecedorOid,
-            Fornecedor = d.Fornecedor?.Nome?.TrimEnd(),
+            Fornecedor = nomes.Nome(d.FornecedorOid),
             RepresentanteOid = d.RepresentanteOid,
-            Representante = d.Representante?.Nome?.TrimEnd(),
+            Representante = nomes.Nome(d.RepresentanteOid),
             FormaDePagarOid = d.FormaDePagarOid,
-            FormaDePagar = d.FormaDePagar?.Nome?.TrimEnd()
+            FormaDePagar = nomes.Nome(d.FormaDePagarOid)
         }).ToList();
 
         return new ResultadoOperacao<BuscarDocumentoDeOrigemPagarOutput> {

@@ -1,0 +1,8 @@
+namespace Enterprise.UseCases.Tributacao
+{
+    public record GerarDadosTributosNotaFiscalServicoInput
+    {
+        /// <summary>OID do documento de origem (DOCDEORIGEM) da nota de serviço.</summary>
+        public int OidDocDeorigem { get; set; }
+    }
+}
