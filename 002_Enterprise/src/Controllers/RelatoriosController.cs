@@ -1,6 +1,7 @@
 using Enterprise.Datasets;
 using Enterprise.Datasets.Compras.PedidosCompras;
 using Enterprise.Datasets.Estoque.MovimentacaoDeEstoque;
+using Enterprise.Datasets.Estoque.ValorTotalDoEstoque;
 using Enterprise.Datasets.Logs;
 using Enterprise.Datasets.Venda.PedidosDeVenda;
 using Enterprise.UseCases.CentralDeRelatorios.Filtros.Contratos.Inputs;

@@ -10,6 +10,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Oidb = Enterprise.Oids.Oid;
+using Enterprise.Utils;
 
 namespace Enterprise.UseCases.DesdobrarItemPedido
 {

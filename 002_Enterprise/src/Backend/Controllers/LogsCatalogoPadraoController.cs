@@ -51,7 +51,7 @@ namespace Enterprise.Web.Controllers
 
                 var output = executarCatalogoPadrao.Executar(dados, dbContext, transactionContext);
 
-                if (output.Status != StatusResultadoOperacao.OK) { return BadRequest(output.Erro); }
+                if (output.Status != StatusOperacao.SUCESSO) { return BadRequest(output.Erro); }
 
                 return Ok(output.Resultado.Log);
             });

@@ -10,10 +10,11 @@ using GalraRo.Core;
 using System.ComponentModel;
 using Enterprise.UseCases.Parametro;
 using Enterprise.UseCases.Erros;
-using Enterprise.ProjetoWeb.Core;
 
 namespace Enterprise.Datasets.ContaPagar
 {
+    using Enterprise.ProjetoWeb.Core;
+
     public abstract class ContaPagarDataSetBase : Dataset<ContaPagarDataSetBase>
     {
         public ContaPagarDataSetBase(EnterpriseDBContext dbContext, FiltrosAnaliticoSinteticoContaPagar filtros, ParametrosImutaveis parametrosImutaveis) : base(dbContext, filtros, parametrosImutaveis)

@@ -17,7 +17,7 @@ using Enterprise.DB;
 namespace Enterprise.Datasets.Estoque
 {
     [Relatorio("R0006")]
-    public class RegistroDeInventarioDataSet : Dataset<RegistroDeInventarioDataSet>
+    public partial class RegistroDeInventarioDataSet : Dataset<RegistroDeInventarioDataSet>
     {
         public RegistroDeInventarioDataSet(EnterpriseDBContext dbContext, FiltrosRelatorioR0006 filtros, ParametrosImutaveis parametrosImutaveis)
             :base(dbContext, filtros, parametrosImutaveis, null)

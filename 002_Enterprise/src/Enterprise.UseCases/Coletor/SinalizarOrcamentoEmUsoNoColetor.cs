@@ -8,6 +8,7 @@ using System.Text;
 using static Enterprise.Utils.Constantes;
 using Enterprise.UseCases.Coletor;
 using Microsoft.AspNetCore.SignalR;
+using Microsoft.EntityFrameworkCore;
 
 namespace Enterprise.UseCases.Coletor
 {

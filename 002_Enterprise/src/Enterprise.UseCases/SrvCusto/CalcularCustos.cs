@@ -55,7 +55,7 @@ public class CalcularCustos : ICalcularCustos
     {
         var oidEmpresa = dbContext.Filiais
             .Where(f => f.CodigoFilial == dados.CodigoFilial)
-            .Select(f => f.EmpresaOid)
+            .Select(f => (int?)f.EmpresaOid)
             .FirstOrDefault() ?? 7;
 
         var composicoes = (dados.Composicoes ?? new List<ComposicaoInput>())

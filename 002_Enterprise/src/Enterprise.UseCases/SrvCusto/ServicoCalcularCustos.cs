@@ -17,6 +17,9 @@ public record CalcularCustosInput
 
     public bool TransportadorSimplesNacional { get; set; }
 
+    // Tipo de substituição tributária (TipoMargemSt); vazio = "A"
+    public string? TipoSubstituicao { get; set; }
+
     // Deduções que podem ser aplicadas no cálculo (descontos ramo atividade, redução ICMS base, etc)
     public List<ComposicaoInput> Composicoes { get; set; }
 

@@ -19,7 +19,7 @@ namespace Enterprise.Web.Controllers
             Task<IActionResult> tarefa = new(() =>
             {
                 ResultadoOperacao<List<ListarTiposDeposito.DepositoOutput>> resultado = new ListarTiposDeposito().Executar(codigoDeposito, _dbContext);
-                if(resultado.Status != UseCases.Utils.StatusOperacao.SUCESSO)
+                if(resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado);
@@ -36,7 +36,7 @@ namespace Enterprise.Web.Controllers
             Task<IActionResult> tarefa = new(() =>
             {
                 ResultadoOperacao<List<ListarTiposDeposito.DepositoOutput>> resultado = new ListarTiposDeposito().Executar(string.Empty, _dbContext);
-                if(resultado.Status != UseCases.Utils.StatusOperacao.SUCESSO)
+                if(resultado.Status != StatusOperacao.SUCESSO)
                     return BadRequest(resultado.Erro);
 
                 return Ok(resultado.Resultado);

@@ -313,13 +313,13 @@ namespace Enterprise.UseCases.NotasFiscaisEntrada
                         .Produtos
                         .First(p => p.Codigo == item.CodigoProduto);
 
-                    produto.QuantidadeUltimaCompra = (double)quantidadeConvertida;
+                    produto.QuantidadeUltimaCompra = quantidadeConvertida;
                     produto.DataUltimaCompra = item.DataChegada;
-                    produto.IcmsUltimaCompra = (double)(valorIcms / quantidadeConvertida);
+                    produto.IcmsUltimaCompra = valorIcms / quantidadeConvertida;
 
                     if (item.CustoVenda > 0m)
                     {
-                        produto.PrecoUnitarioUltimaCompra = (double)item.CustoVenda.Value;
+                        produto.PrecoUnitarioUltimaCompra = item.CustoVenda.Value;
                     }
 
                     var itemFilialEstoque = dbContext
@@ -414,7 +414,7 @@ namespace Enterprise.UseCases.NotasFiscaisEntrada
                 OidTpoIntegracao = 16099    //TPOINTEGRACAO - ControlaEstoque
             };
 
-            var obterValorIntegracaoTpOOutput = new ObterValorIntegracaoTpO().Executar(obterValorIntegracaoTpOInput, dbContext, ignorarParametrosDeOrdenacaoEPaginacao: true).RBang();
+            var obterValorIntegracaoTpOOutput = new ObterValorIntegracaoTpO().Executar(obterValorIntegracaoTpOInput, dbContext, true).RBang();
 
             var valor = obterValorIntegracaoTpOOutput?.Valor;
 
@@ -434,7 +434,7 @@ namespace Enterprise.UseCases.NotasFiscaisEntrada
                 OidTpoIntegracao = 15884    //TPOINTEGRACAO - Atualiza Estoque
             };
 
-            var obterValorIntegracaoTpOOutput = new ObterValorIntegracaoTpO().Executar(obterValorIntegracaoTpOInput, dbContext, ignorarParametrosDeOrdenacaoEPaginacao: true).RBang();
+            var obterValorIntegracaoTpOOutput = new ObterValorIntegracaoTpO().Executar(obterValorIntegracaoTpOInput, dbContext, true).RBang();
 
             var valor = obterValorIntegracaoTpOOutput?.Valor;
 
@@ -454,7 +454,7 @@ namespace Enterprise.UseCases.NotasFiscaisEntrada
                 OidTpoIntegracao = 15887     //TPOINTEGRACAO - Atualiza Acumuladores Estoque p/ Compras
             };
 
-            var obterValorIntegracaoTpOOutput = new ObterValorIntegracaoTpO().Executar(obterValorIntegracaoTpOInput, dbContext, ignorarParametrosDeOrdenacaoEPaginacao: true).RBang();
+            var obterValorIntegracaoTpOOutput = new ObterValorIntegracaoTpO().Executar(obterValorIntegracaoTpOInput, dbContext, true).RBang();
 
             var valor = obterValorIntegracaoTpOOutput?.Valor;
 
@@ -494,7 +494,7 @@ namespace Enterprise.UseCases.NotasFiscaisEntrada
                 OidItem = _ObterFilialOid((codigoFilial, dbContext))
             };
 
-            var parametroOutput = new ObterParametros().Executar(input, dbContext, ignorarParametrosDeOrdenacaoEPaginacao: true).RBang();
+            var parametroOutput = new ObterParametros().Executar(input, dbContext, true).RBang();
 
             var valor = parametroOutput?.Valor;
 
@@ -514,7 +514,7 @@ namespace Enterprise.UseCases.NotasFiscaisEntrada
                 OidItem = _ObterFilialOid((codigoFilial, dbContext))
             };
 
-            var parametroOutput = new ObterParametros().Executar(input, dbContext, ignorarParametrosDeOrdenacaoEPaginacao: true).RBang();
+            var parametroOutput = new ObterParametros().Executar(input, dbContext, true).RBang();
 
             var valor = parametroOutput?.Valor;
 
@@ -534,7 +534,7 @@ namespace Enterprise.UseCases.NotasFiscaisEntrada
                 OidItem = _ObterFilialOid((codigoFilial, dbContext))
             };
 
-            var parametroOutput = new ObterParametros().Executar(input, dbContext, ignorarParametrosDeOrdenacaoEPaginacao: true).RBang();
+            var parametroOutput = new ObterParametros().Executar(input, dbContext, true).RBang();
 
             var valor = parametroOutput?.Valor;
 

@@ -4,6 +4,7 @@ using Enterprise.DB.TransactionContext;
 using Enterprise.Logging;
 using System.Threading.Tasks;
 using Enterprise.UseCases.Usuario;
+using Enterprise.UseCases.CentroDeDistribuicao;
 
 namespace Enterprise.Web.Controllers
 {

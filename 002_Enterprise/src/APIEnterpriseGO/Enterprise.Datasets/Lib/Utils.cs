@@ -219,6 +219,26 @@ namespace Enterprise.Datasets.Lib
             if (tipo == null)
                 return null;
 
+            // Datasets cujo construtor pede mais argumentos que os informados (ex.: o tipo do relatório):
+            // os que faltam vão com o valor padrão do parâmetro
+            if (args != null && !tipo.GetConstructors().Any(c => c.GetParameters().Length == args.Length))
+            {
+                var construtor = tipo.GetConstructors()
+                    .Where(c => c.GetParameters().Length > args.Length)
+                    .OrderBy(c => c.GetParameters().Length)
+                    .FirstOrDefault();
+
+                if (construtor != null)
+                {
+                    var argumentos = construtor.GetParameters()
+                        .Select((p, i) => i < args.Length ? args[i]
+                            : p.HasDefaultValue ? p.DefaultValue
+                            : p.ParameterType.IsValueType ? Activator.CreateInstance(p.ParameterType) : null)
+                        .ToArray();
+                    return construtor.Invoke(argumentos);
+                }
+            }
+
             // Cria uma instância do objeto usando Activator
             return Activator.CreateInstance(tipo, args);
         }

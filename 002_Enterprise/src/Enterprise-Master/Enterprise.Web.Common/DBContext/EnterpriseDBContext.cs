@@ -97,6 +97,7 @@ namespace Enterprise.DB
             new VendedorConfiguration().Configure(modelBuilder.Entity<Vendedor>());
             new DescendenciaConfiguration().Configure(modelBuilder.Entity<Descendencia>());
             new CompradorConfiguration().Configure(modelBuilder.Entity<Comprador>());
+            new RepresentanteConfiguration().Configure(modelBuilder.Entity<Representante>());
             new TpoConfiguration().Configure(modelBuilder.Entity<TPO>());
             new TpoIntegracaoConfiguration().Configure(modelBuilder.Entity<TpoIntegracao>());
             new TpoInterferenciaConfiguration().Configure(modelBuilder.Entity<TpoInterferencia>());
@@ -506,6 +507,7 @@ namespace Enterprise.DB
         public DbSet<Vendedor> Vendedores { get; set; }
         public DbSet<Descendencia> Descendencias { get; set; }
         public DbSet<Comprador> Compradores { get; set; }
+        public DbSet<Representante> Representantes { get; set; }
         public DbSet<TPO> TPOs { get; set; }
         public DbSet<TpoIntegracao> TpoIntegracoes { get; set; }
         public DbSet<TpoInterferencia> TpoInterferencias { get; set; }

@@ -9,7 +9,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Enterprise.UseCases;
-using Enterprise.Utils.Parametros.Dorrilio.ManutencaoBancoDados;
 
 namespace Enterprise.UseCases.NotaFiscalEletronica {
     public partial class GravarNotaDebitoPagamentoAntecipado : IGravarNotaDebitoPagamentoAntecipado {
@@ -53,7 +52,7 @@ namespace Enterprise.UseCases.NotaFiscalEletronica {
                     CodigoFilial = dadosPedido.Filial.Codigo,
                     CondicaoPagamentoOid = dadosPedido.CondicaoPagamentoOid,
                     Estado = dadosPedido.Cliente.Estado,
-                    Cfop = integracoesTpo[dadosPedido.Filial.Estado == dadosPedido.Cliente.Estado ? CodigosTpoIntegracao.CFOP_REMESSA_CONTA_ORDEM_INSUMOS_ESTADO_EMISSOR : CodigosTpoIntegracao.CFOP_REMESSA_CONTA_ORDEM_INSUMOS_OUTRO_ESTADO],
+                    Cfop = integracoesTpo[dadosPedido.Filial.Estado == dadosPedido.Cliente.Estado ? CodigosTpoIntegracao.CFO_TPO : CodigosTpoIntegracao.CFO_TPO_CONS_FORAEST],
                     TPO = parametroTpoNotaDebitoPagamentoAntecipadoEntregaFutura.HierarquiaNumero,
                     CodigoNaturezaOperacao = int.Parse(integracoesTpo[CodigosTpoIntegracao.TPO_NATUREZA_DA_OPERACAO].Trim()),
                     ModeloNF = "55",
@@ -238,13 +237,13 @@ namespace Enterprise.UseCases.NotaFiscalEletronica {
                 OidItem = oid,
             };
             var filialParametroOutput = new ObterParametros().Executar(filialParametro, dbContext, true).RBang();
-            return new Tpo(filialParametroOutput.Valor);
+            return _LocalizarTpo(filialParametroOutput?.Valor, dbContext);
         }).Memoize();
 
         private readonly Func<(int, EnterpriseDBContext), string> _ObterParametroSerieSaidaNFe = new MemoizeOneArgument<(int, EnterpriseDBContext), string>(p => {
             var (oid, dbContext) = p;
             var filialParametro = new ObterParametroInput {
-                NomeInterno = Filial.SERIE_NF_SAIDA_ELETRONICA,
+                NomeInterno = global::Enterprise.Utils.Parametros.Faturamento.Filial.SERIE_NF_SAIDA_ELETRONICA,
                 OidItem = oid,
             };
             var filialParametroOutput = new ObterParametros().Executar(filialParametro, dbContext, true).RBang();
@@ -252,230 +251,19 @@ namespace Enterprise.UseCases.NotaFiscalEletronica {
             return filialParametroValor ?? string.Empty;
         }).Memoize();
 
-        private readonly Func<(int, EnterpriseDBContext), DadosPedido> _ObterDadosPedido = new MemoizeOneArgument<(int, EnterpriseDBContext), DadosPedido>(dto => {
-            var (numeroPedido, dbContext) = dto;
-            var result = dbContext.Representantes.AsNoTracking().Join(
-                                            dbContext.PedidosVenda.AsNoTracking(),
-                                            representante => representante.Codigo,
-                                            pedido => pedido.CodigoRepresentante,
-                                            (representante, pedido) => new {
-                                                representante.Tpo,
-                                                pedido.NumeroOrdemVenda,
-                                                pedido.NumeroPedido,
-                                                pedido.CodigoFilial,
-                                                pedido.CodigoCliente,
-                                                pedido.CodigoCondicaoPagamento,
-                                                pedido.Simples
-                                            }
-                                        )
-                                       .Join(
-                                           dbContext.Filiais.AsNoTracking(),
-                                            last => last.CodigoFilial,
-                                            filial => filial.Codigo,
-                                            (last, filial) => new {
-                                                last.Tpo,
-                                                last.NumeroOrdemVenda,
-                                                last.NumeroPedido,
-                                                last.CodigoFilial,
-                                                last.CodigoCliente,
-                                                last.CodigoCondicaoPagamento,
-                                                last.Simples,
-                                                filial.Oid,
-                                                filial.Estado,
-                                                filial.EmpresaOid,
-                                                filial.Codigo
-                                            }
-                                       )
-                                       .Join(
-                                            dbContext.Clientes.AsNoTracking(),
-                                            last => last.CodigoCliente,
-                                            cliente => cliente.Codigo,
-                                            (last, cliente) => new {
-                                                last.Tpo,
-                                                last.NumeroOrdemVenda,
-                                                last.NumeroPedido,
-                                                last.CodigoFilial,
-                                                last.CodigoCliente,
-                                                last.CodigoCondicaoPagamento,
-                                                last.Simples,
-                                                FilialOid = last.Oid,
-                                                FilialEstado = last.Estado,
-                                                last.EmpresaOid,
-                                                last.Codigo,
-                                                cliente.RazaoSocial,
-                                                cliente.CpfCnpj,
-                                                cliente.InscricaoEstadual,
-                                                cliente.Endereco,
-                                                cliente.Numero,
-                                                cliente.Bairro,
-                                                cliente.Cidade,
-                                                cliente.Estado,
-                                                cliente.Cep,
-                                                cliente.Complemento,
-                                                cliente.TipoPessoa,
-                                                ClienteOid = cliente.Oid
-                                            }
-                                       )
-                                       .First(last => last.NumeroPedido == numeroPedido);
+        // Dados do pedido, itens de entrega futura e totais por tipo de entrega: consultas sobre o modelo do
+        // EnterpriseDBContext (ObterPedido, CarregarItemPedido e DefinirTotalPorTipoEntrega), memoizadas.
+        private readonly Func<(int, EnterpriseDBContext), DadosPedido> _ObterDadosPedido;
 
-            return new DadosPedido {
-                Tpo = result.Tpo,
-                NumeroOrdemVenda = result.NumeroOrdemVenda,
-                NumeroPedido = result.NumeroPedido,
-                Filial = new Filial { Oid = result.FilialOid, Estado = result.FilialEstado, EmpresaOid = result.EmpresaOid, Codigo = result.Codigo},
-                CodigoCliente = result.CodigoCliente,
-                CondicaoPagamentoOid = result.CodigoCondicaoPagamento,
-                Cliente = new Cliente {
-                    Oid = result.ClienteOid,
-                    RazaoSocial = result.RazaoSocial,
-                    CpfCnpj = result.CpfCnpj,
-                    InscricaoEstadual = result.InscricaoEstadual,
-                    Endereco = result.Endereco,
-                    Numero = result.Numero,
-                    Bairro = result.Bairro,
-                    Cidade = result.Cidade,
-                    Estado = result.Estado,
-                    Cep = result.Cep,
-                    Complemento = result.Complemento,
-                    TipoPessoa = result.TipoPessoa,
-                    Codigo = result.CodigoCliente
-                },
-                SimplesFaturamento = result.Simples == "S",
-                EnderecoEntrega = dbContext.PedidosVenda.AsNoTracking().Join(
-                                                dbContext.OrdemVendas.AsNoTracking(),
-                                                pedidoVenda => pedidoVenda.NumeroOrdemVenda,
-                                                ordemVenda => ordemVenda.NumeroOrdemVenda,
-                                                (pedidoVenda, ordemVenda) => new { pedidoVenda.NumeroPedido, ordemVenda.CodigoEnderecoEntrega}
-                                            ).Join(
-                                                dbContext.EnderecoEntrega.AsNoTracking(),
-                                                last => last.CodigoEnderecoEntrega,
-                                                enderecoEntrega => enderecoEntrega.EnderecoCodigo,
-                                                (last, enderecoEntrega) => new { last.NumeroPedido, EnderecoEntrega = enderecoEntrega }
-                                            ).Where(
-                                                p => p.NumeroPedido == numeroPedido
-                                            )
-                                            .Select(q => q.EnderecoEntrega)
-                                            .FirstOrDefault()
-            };
-        }).Memoize();
+        private readonly Func<(int, EnterpriseDBContext), List<ItemPedido>> _ObterItensEntregaFuturaPedido;
 
-        private readonly Func<(int, EnterpriseDBContext), List<ItemPedido>> _ObterItensEntregaFuturaPedido = new MemoizeOneArgument<(int, EnterpriseDBContext), List<ItemPedido>>(dto => {
-            var (numeroPedido, dbContext) = dto;
-            var customizedPacks = dbContext.ComplementosItemPedido.Select(p => new { p.NumeroPedido, p.Item, p.CustomizedPacking, p.NumeroReferencia }).Where(p => p.CustomizedPacking!.StartsWith('[') && p.CustomizedPacking!.EndsWith(']'));
+        private readonly Func<(int, EnterpriseDBContext), TotalTipoEntrega> _ObterTotalTipoEntrega;
 
-            var result = dbContext.ItensPedidoVenda.AsNoTracking().Join(
-                                              dbContext.PedidosVenda.AsNoTracking(),
-                                              itemPedidoVenda => itemPedidoVenda.NumeroPedido,
-                                              pedidoVenda => pedidoVenda.NumeroPedido,
-                                              (itemPedidoVenda, pedidoVenda) => new { pedidoVenda.NumeroOrdemVenda, pedidoVenda.CodigoFilial, itemPedidoVenda.CodigoProduto, itemPedidoVenda.Custo, itemPedidoVenda.NumeroPedido, itemPedidoVenda.PrecoVenda, itemPedidoVenda.Quantidade, itemPedidoVenda.Unidade, itemPedidoVenda.NumeroItem, itemPedidoVenda.DataRevisao, itemPedidoVenda.ItemOrigem, itemPedidoVenda.Device, pedidoVenda.CodigoCliente }
-                                          )
-                                          .Join(
-                                              dbContext.OrdemVendas.AsNoTracking(),
-                                              last => last.NumeroOrdemVenda,
-                                              ordemVenda => ordemVenda.NumeroOrdemVenda,
-                                              (last, ordemVenda) => new { last.CodigoFilial, last.CodigoProduto, last.Custo, last.NumeroPedido, last.PrecoVenda, last.Quantidade, last.Unidade, last.NumeroItem, OrdemVendaCodigoEnderecoEntrega = ordemVenda.CodigoEnderecoEntrega, last.DataRevisao, last.ItemOrigem, last.Device, last.CodigoCliente }
-                                          )
-                                          .Join(
-                                              dbContext.Produtos.AsNoTracking(),
-                                              last => last.CodigoProduto,
-                                              produto => produto.Codigo,
-                                              (last, produto) => new { last.CodigoFilial, last.CodigoProduto, last.Custo, last.NumeroPedido, last.PrecoVenda, last.Quantidade, last.Unidade, last.NumeroItem, last.OrdemVendaCodigoEnderecoEntrega, produto.DigitoVerificador, produto.CodigoClassificacaoFiscal, produto.Origem, last.DataRevisao, last.ItemOrigem, last.Device, last.CodigoCliente }
-                                          )
-                                          .GroupJoin(
-                                              dbContext.ClienteProduto.AsNoTracking(),
-                                              last => new { Codigo1 = last.CodigoCliente, Filial = last.CodigoFilial, Codigo2 = last.CodigoProduto },
-                                              clienteProduto => new { Codigo1 = clienteProduto.CodigoCliente, Filial = clienteProduto.CodigoFilial, Codigo2 = clienteProduto.CodigoProduto },
-                                              (last, clienteProduto) => new { last.CodigoFilial, last.CodigoProduto, last.Custo, last.NumeroPedido, last.PrecoVenda, last.Quantidade, last.Unidade, last.NumeroItem, last.OrdemVendaCodigoEnderecoEntrega, last.DigitoVerificador, last.CodigoClassificacaoFiscal, last.Origem, clienteProduto, last.DataRevisao, last.ItemOrigem, last.Device }
-                                          ).SelectMany(p => p.clienteProduto.DefaultIfEmpty(), (parent, child) => new { parent.CodigoFilial, parent.CodigoProduto, parent.Custo, parent.NumeroPedido, parent.PrecoVenda, parent.Quantidade, parent.Unidade, parent.NumeroItem, parent.OrdemVendaCodigoEnderecoEntrega, parent.DigitoVerificador, parent.CodigoClassificacaoFiscal, parent.Origem, ClienteProdutoPrecoVenda = child == null ? (decimal?)null : child.PrecoVenda, parent.DataRevisao, parent.ItemOrigem, parent.Device }
-                                          )
-                                          .GroupJoin(
-                                              customizedPacks,
-                                              last => new { Codigo1 = last.NumeroPedido, Codigo2 = last.NumeroItem },
-                                              customizedPack => new { Codigo1 = customizedPack.NumeroPedido, Codigo2 = customizedPack.Item },
-                                              (x, xs) => new { last = x, customizedPacks = xs }
-                                          )
-                                          .SelectMany(
-                                              x => x.customizedPacks.DefaultIfEmpty(),
-                                              (x, xs) => new { last2 = x.last, customizedPack = xs }
-                                          )
-                                          .Where(p => p.last2.NumeroPedido == numeroPedido)
-                                          .Where(
-                                            p => (p.last2.Origem == "3" || p.last2.Origem == "4" || p.last2.Origem == "5" || p.last2.Origem == "8") && p.last2.DataRevisao != null && p.last2.ItemOrigem == "000"
-                                          ).Select(
-                                            p => new {
-                                                p.last2.CodigoFilial,
-                                                p.last2.CodigoProduto,
-                                                p.last2.Custo,
-                                                p.last2.NumeroPedido,
-                                                p.last2.PrecoVenda,
-                                                p.last2.Quantidade,
-                                                p.last2.Unidade,
-                                                p.last2.NumeroItem,
-                                                p.last2.OrdemVendaCodigoEnderecoEntrega,
-                                                p.last2.DigitoVerificador,
-                                                p.last2.CodigoClassificacaoFiscal,
-                                                p.last2.Origem,
-                                                p.last2.ClienteProdutoPrecoVenda,
-                                                CustomizedPacking = p.customizedPack == null ? null : p.customizedPack.CustomizedPacking!.TrimEnd(']').TrimStart('['),
-                                                NumeroReferencia = p.customizedPack == null ? 0 : string.IsNullOrWhiteSpace(p.customizedPack.NumeroReferencia) ? 1 : int.Parse(p.customizedPack.NumeroReferencia)
-                                            }
-                                          ).ToList();
-
-            return result.Select(
-                p => new ItemPedido {
-                    CodigoFilial = p.CodigoFilial,
-                    Produto = new Produto {
-                        Codigo = p.CodigoProduto,
-                        DigitoVerificador = p.DigitoVerificador,
-                        CodigoClassificacaoFiscal = p.CodigoClassificacaoFiscal,
-                        Origem = p.Origem
-                    },
-                    Custo = p.Custo,
-                    NumeroPedido = p.NumeroPedido,
-                    Preco = p.ClienteProdutoPrecoVenda ?? p.PrecoVenda,
-                    Quantidade = p.Quantidade,
-                    Unidade = p.Unidade,
-                    NumeroItem = p.NumeroItem,
-                    OrdemVendaCodigoEnderecoEntrega = p.OrdemVendaCodigoEnderecoEntrega,
-                    CustomizedPacking = p.CustomizedPacking,
-                    NumeroReferencia = p.NumeroReferencia
-                }
-            ).ToList();
-        }).Memoize();
-
-        private readonly Func<(int, EnterpriseDBContext), TotalTipoEntrega> _ObterTotalTipoEntrega = new MemoizeOneArgument<(int, EnterpriseDBContext), TotalTipoEntrega>(dto => {
-            var (numeroPedido, dbContext) = dto;
-            var result = dbContext.PedidosVenda.Join(
-                                               dbContext.OrdemVendas,
-                                               pedidoVenda => pedidoVenda.NumeroOrdemVenda,
-                                               ordemVenda => ordemVenda.NumeroOrdemVenda,
-                                               (pedidoVenda, ordemVenda) => new { pedidoVenda.NumeroPedido, ordemVenda.TipoEntrega }
-                                           )
-                                           .Where(p => p.NumeroPedido == numeroPedido)
-                                           .GroupBy(p => 0)
-                                           .Select(
-                                               p => new {
-                                                   EntregaCaixa = p.Sum(q => q.TipoEntrega == "C" ? 1 : 0),
-                                                   EntregaExpedicao = p.Sum(q => q.TipoEntrega == "E" ? 1 : 0),
-                                                   EntregaFutura = p.Sum(q => q.TipoEntrega == "F" ? 1 : 0)
-                                               }
-                                           )
-                                           .FirstOrDefault();
-
-            if (result == null) {
-                return new TotalTipoEntrega {
-                    EntregaCaixa = 0M,
-                    EntregaExpedicao = 0M,
-                    EntregaFutura = 0M
-                };
-            }
-
-            return new TotalTipoEntrega {
-                EntregaCaixa = result.EntregaCaixa,
-                EntregaExpedicao = result.EntregaExpedicao,
-                EntregaFutura = result.EntregaFutura
-            };
-        }).Memoize();
+        public GravarNotaDebitoPagamentoAntecipado() {
+            _ObterDadosPedido = new MemoizeOneArgument<(int, EnterpriseDBContext), DadosPedido>(dto => ObterPedido(dto.Item1, dto.Item2)).Memoize();
+            _ObterItensEntregaFuturaPedido = new MemoizeOneArgument<(int, EnterpriseDBContext), List<ItemPedido>>(dto => CarregarItemPedido(dto)).Memoize();
+            _ObterTotalTipoEntrega = new MemoizeOneArgument<(int, EnterpriseDBContext), TotalTipoEntrega>(dto => DefinirTotalPorTipoEntrega(dto)).Memoize();
+        }
 
         private readonly Func<(EnterpriseDBContext, IObterNovoNumeroOrdem, IAlterarChaveUnica), ResultadoOperacao<ObterNovoNumeroOrdem.Output>> _ObterNovoNumeroOrdem = new MemoizeOneArgument<(EnterpriseDBContext, IObterNovoNumeroOrdem, IAlterarChaveUnica), ResultadoOperacao<ObterNovoNumeroOrdem.Output>>(
             p => {
@@ -491,7 +279,7 @@ namespace Enterprise.UseCases.NotaFiscalEletronica {
         private readonly Func<(int, EnterpriseDBContext), int> _ObterParametroNumeroCasasDecimaisPrecoVenda = new MemoizeOneArgument<(int, EnterpriseDBContext), int>(p => {
             var (oid, dbContext) = p;
             var parametro = new ObterParametroInput {
-                NomeInterno = Empresa.CASAS_DECIMAIS_PRECO_VENDA,
+                NomeInterno = global::Enterprise.Utils.Parametros.SistemaVendas.Empresa.CASAS_DECIMAIS_PRECO_VENDA,
                 OidItem = oid,
             };
             var parametroOutput = new ObterParametros().Executar(parametro, dbContext, true).RBang();

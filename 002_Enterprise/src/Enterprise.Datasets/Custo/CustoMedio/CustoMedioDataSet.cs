@@ -772,7 +772,7 @@ namespace Enterprise.Datasets.Custo.CustoMedio
                 LEFT JOIN ITEM C ON NF.CODFOR = C.OID
                 LEFT JOIN COMPLEMENTONFENTRA CNE ON NF.NUMORD = CNE.NUMORD{depositoJoins}
             WHERE {string.Join(" AND ", where)}
-            ORDER BY NF.NUMNOTA, NF.SERIE, NF.DTCHEG, FILIAL, NF.NUMORD, ITNF.CODPRO, ITNF.ITEM", dbContext, includeTotalCount: false);
+            ORDER BY NF.NUMNOTA, NF.SERIE, NF.DTCHEG, FILIAL, NF.NUMORD, ITNF.CODPRO, ITNF.ITEM", dbContext);
         }
 
         public List<NotaFiscalSaida> ObterNotasSaidas(bool usarFilialPai, int[] oidsFiliais)
@@ -817,7 +817,7 @@ namespace Enterprise.Datasets.Custo.CustoMedio
                 LEFT JOIN ITEM C ON NF.CODCLIE = C.OID
                 LEFT JOIN COMPLEMENTONFSAIDA CNS ON NF.NUMORD = CNS.NUMORD{depositoJoins}
             WHERE {string.Join(" AND ", where)}
-            ORDER BY NF.NUMNOTA, NF.SERIE, NF.DTEMIS, FILIAL, NF.NUMORD, ITNF.CODPRO, ITNF.ITEM", dbContext, includeTotalCount: false);
+            ORDER BY NF.NUMNOTA, NF.SERIE, NF.DTEMIS, FILIAL, NF.NUMORD, ITNF.CODPRO, ITNF.ITEM", dbContext);
         }
 
         private void AdicionarFiltroFilial(List<string> where, bool usarFilialPai, int[] oidsFiliais)
@@ -859,7 +859,7 @@ namespace Enterprise.Datasets.Custo.CustoMedio
                 F.OID AS OIDFILIAL, P.UNID2, P.UNID3, P.FACONV3, ISNULL(CP.DESCRICAOLONGA, '') AS DESCRICAOLONGA
             FROM PRODUTOCAD P INNER JOIN ITEMFILEST I ON P.CODPRO = I.CODPRO INNER JOIN FILIALCAD F ON I.FILIAL = F.FILIAL
                 LEFT JOIN COMPLEMENTOPRODUTO CP ON P.CODPRO = CP.CODPRO
-            WHERE {string.Join(" AND ", where)} ORDER BY P.CODPRO", dbContext, includeTotalCount: false);
+            WHERE {string.Join(" AND ", where)} ORDER BY P.CODPRO", dbContext);
         }
 
         private List<ItFilCMEst> ObterCustoMedioPorMes(int[] oidsFiliais)
@@ -972,7 +972,7 @@ namespace Enterprise.Datasets.Custo.CustoMedio
             {
                 NomeInterno = ControleDeEstoque.Filial.ULTIMO_MES_CUSTO_MEDIO,
                 OidItem = oidFilial
-            }, dbContext, exibirMensagens: true);
+            }, dbContext);
 
             var valor = int.TryParse(resultado?.Resultado?.Valor, out var parsed) ? parsed : 0;
             _cacheUltimoMesCustoMedio[oidFilial] = valor;
@@ -997,7 +997,7 @@ namespace Enterprise.Datasets.Custo.CustoMedio
             {
                 NomeInterno = ControleDeEstoque.Filial.DATA_ATUALIZACAO_CUSTO,
                 OidItem = oidFilial
-            }, dbContext, exibirMensagens: true);
+            }, dbContext);
             var valor = resultado?.Resultado?.Valor;
             return DateTime.TryParse(valor, out var dt) && dt.Year > 1 ? dt : null;
         }
@@ -1008,7 +1008,7 @@ namespace Enterprise.Datasets.Custo.CustoMedio
             {
                 NomeInterno = SistemaVendas.Empresa.UTILIZA_CALCULO_CUSTO_MEDIO_ONLINE,
                 OidItem = ParametrosImutaveis.OidEmpresa
-            }, dbContext, exibirMensagens: true);
+            }, dbContext);
             var valor1 = resultado1?.Resultado?.Valor;
 
             if (valor1 != "S") return false;
@@ -1017,7 +1017,7 @@ namespace Enterprise.Datasets.Custo.CustoMedio
             {
                 NomeInterno = NucleoComum.Geral.EMPRESA_PADRAO_CUSTO_MEDIO_ONLINE,
                 OidItem = 1
-            }, dbContext, exibirMensagens: true);
+            }, dbContext);
             var valor2 = resultado2?.Resultado?.Valor;
 
             return int.TryParse(valor2, out var oidEmpresa) && oidEmpresa == ParametrosImutaveis.OidEmpresa;
@@ -1029,7 +1029,7 @@ namespace Enterprise.Datasets.Custo.CustoMedio
             {
                 NomeInterno = ControleDeEstoque.Empresa.TRIBUTACAO_ANTECIPADA_CUSTO_MEDIO,
                 OidItem = ParametrosImutaveis.OidEmpresa
-            }, dbContext, exibirMensagens: true);
+            }, dbContext);
 
             return resultado?.Resultado?.Valor == "S";
         }
@@ -1040,7 +1040,7 @@ namespace Enterprise.Datasets.Custo.CustoMedio
             {
                 NomeInterno = NucleoComercial.Empresa.UTILIZA_FILIAL_ASSOCIADA_DEPOSITO_CUSTO_MEDIO,
                 OidItem = ParametrosImutaveis.OidEmpresa
-            }, dbContext, exibirMensagens: true);
+            }, dbContext);
 
             return resultado?.Resultado?.Valor == "S";
         }
@@ -1051,7 +1051,7 @@ namespace Enterprise.Datasets.Custo.CustoMedio
             {
                 NomeInterno = ControleDeEstoque.Empresa.DATA_VIRADA_FILIAL_PAI_CUSTO_MEDIO,
                 OidItem = ParametrosImutaveis.OidEmpresa
-            }, dbContext, exibirMensagens: true);
+            }, dbContext);
 
             var valor = resultado?.Resultado?.Valor;
             return DateTime.TryParse(valor, out var dt) ? dt : null;
@@ -1063,7 +1063,7 @@ namespace Enterprise.Datasets.Custo.CustoMedio
             {
                 NomeInterno = ControleDeEstoque.Empresa.CHAVE_MOVIMENTACAO_ESTOQUE,
                 OidItem = ParametrosImutaveis.OidEmpresa
-            }, dbContext, exibirMensagens: true);
+            }, dbContext);
             return resultado?.Resultado?.Valor;
         }
 
@@ -1074,7 +1074,7 @@ namespace Enterprise.Datasets.Custo.CustoMedio
             {
                 NomeInterno = ControleDeEstoque.Filial.ANOPROC,
                 OidItem = ParametrosImutaveis.OidFilial
-            }, dbContext, exibirMensagens: true);
+            }, dbContext);
             return int.TryParse(resultado?.Resultado?.Valor, out var ano) ? ano : 0;
         }
 

@@ -107,13 +107,13 @@ namespace Enterprise.Datasets.Venda.ResumoDeSaida
                 if (isSintetico)
                 {
                     registro = listaArquivoTemporario.FirstOrDefault(r =>
-                        r.GrupoDistribuicao.CodigoVendedor == codigoVendedor);
+                        r.Codigo == codigoVendedor);
                 }
                 else
                 {
                     registro = listaArquivoTemporario.FirstOrDefault(r =>
-                        r.GrupoDistribuicao.CodigoVendedor == codigoVendedor &&
-                        r.GrupoDistribuicao.CodigoProduto == item.CodPro);
+                        r.Codigo == codigoVendedor &&
+                        r.NumeroPedido == item.NumPed);
                 }
 
                 if (registro == null)

@@ -925,7 +925,7 @@ namespace Enterprise.Datasets
                 TipoDado = "N"
             };
             var uc = new ObterValorDadoAdicional();
-            var resultado = uc.Executar(ucInput, dbContext, validarBlocoEmpresa: true);
+            var resultado = uc.Executar(ucInput, dbContext);
 
             if (resultado.Status == StatusOperacao.SUCESSO && resultado.Resultado != null)
             {
@@ -947,7 +947,7 @@ namespace Enterprise.Datasets
                 OidItem = oidFilial,
             };
 
-            var resultado = new ObterParametros().Executar(ucInput, dbContext, validarBlocoEmpresa: true);
+            var resultado = new ObterParametros().Executar(ucInput, dbContext);
 
             return resultado?.Resultado?.Valor == "S";
         }
@@ -994,7 +994,7 @@ namespace Enterprise.Datasets
                 NomeInterno = Enterprise.Utils.Parametros.NucleoComercial.Empresa.PRAZO_PARA_INADIMPLENCIA_DOCUMENTO,
                 OidItem = ParametrosImutaveis.OidEmpresa
             };
-            var resultado = new ObterParametros().Executar(ucInput, dbContext, validarBlocoEmpresa: true);
+            var resultado = new ObterParametros().Executar(ucInput, dbContext);
 
             if (resultado?.Status != StatusOperacao.SUCESSO || resultado?.Resultado == null)
                 return 0;

@@ -8,6 +8,9 @@ namespace Enterprise.DB.Utils;
 
 public class GerarChaveUnica
 {
+    // Prefixo das chaves únicas dos números de pedido de compra (CadastrarPedidoDeCompra)
+    public const string PREFIXO_CHAVE_PEDIDO_COMPRA = "##PF##";
+
     public T Executar<T>(T valorBase, string prefixo, EnterpriseDBContext ctx , Func<T, int , T> fnIncremento)
     {
         Log log = new ("GERAR_CHAVE_UNICA");

@@ -20,10 +20,11 @@ using Enterprise.UseCases.Pessoa;
 using Enterprise.UseCases.Usuario;
 using Enterprise.UseCases.TipoDocumento;
 using Enterprise.UseCases.Boleto;
-using Enterprise.ProjetoWeb.Core;
 
 namespace Enterprise.Datasets.ContaReceber
 {
+    using Enterprise.ProjetoWeb.Core;
+
     public abstract class ContaReceberDataSetBase : Dataset<ContaReceberDataSetBase>
     {
         public enum OrdenacaoRelatorioContaReceber
@@ -352,14 +353,14 @@ namespace Enterprise.Datasets.ContaReceber
             PeriodoProgramacao = new(filtro.DataProgramacaoInicial, filtro.DataProgramacaoFinal);
             LocalPortador = new(filtro.LocalPortador);
             Situacao = new(filtro.Situacao);
-            SituacaoCartorio = filtro.SituacaoCartorio.GetEnumFromID<OpcoesSituacaoCartorio>() ?? OpcoesSituacaoCartorio.NaoSeAplica;
+            SituacaoCartorio = ((int)filtro.SituacaoCartorio).GetEnumFromID<OpcoesSituacaoCartorio>() ?? OpcoesSituacaoCartorio.NaoSeAplica;
             PeriodoCartorio = new(filtro.DataCartorioInicial, filtro.DataCartorioFinal);
             TipoDeCobranca = new(filtro.TipoDeCobranca);
             ListaTiposDeDocumento = new(filtro.ListaTiposDeDocumento, dbContext);
             ListaClassificacoesClientes = new(filtro.ListaClassificacoesClientes, dbContext);
             TipoDeVencimento = new(filtro.TipoDeVencimento);
             FormaDePagamento = new(filtro.FormaDePagamento);
-            SituacaoPrevisao = filtro.SituacaoPrevisao.GetEnumFromID<OpcoesSituacaoPrevisao>() ?? OpcoesSituacaoPrevisao.TodosMenosConsolidado;
+            SituacaoPrevisao = ((int)filtro.SituacaoPrevisao).GetEnumFromID<OpcoesSituacaoPrevisao>() ?? OpcoesSituacaoPrevisao.TodosMenosConsolidado;
             ListaBorderos = new(filtro.ListaBorderos, dbContext);
             VendedorRelacionadoCliente = new(filtro.VendedorRelacionadoCliente);
             MovimentacaoMinimaCliente = new(filtro.MovimentacaoMinimaCliente);

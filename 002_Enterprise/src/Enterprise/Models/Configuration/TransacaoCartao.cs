@@ -4,7 +4,7 @@ namespace Enterprise.Models
 {
     public class TransacaoCartao
     {
-        public string Item { get; set; }
+        public int Item { get; set; }
         public int NumeroOrdem { get; set; }
         public DateTime? Data { get; set; }
         public int NumeroParcelas { get; set; }
@@ -13,7 +13,7 @@ namespace Enterprise.Models
         public int Ativa { get; set; }
         public string Estabelecimento { get; set; }
         public int OidPrevisaoPedido { get; set; }
-        public string RItemPrevCliConf { get; set; }
+        public int RItemPrevCliConf { get; set; }
         public decimal PercentualComissaoAdministradora { get; set; }
         public string Filial { get; set; }
         public int Caixa { get; set; }

@@ -1,5 +1,6 @@
 using Enterprise.DB;
 using Enterprise.Utils;
+using Enterprise.Models.Extensions;
 
 namespace Enterprise.UseCases.Carga;
 

@@ -270,7 +270,7 @@ namespace Enterprise.UseCases.Carga
          var (usuarioOid, dbContext, obterDadosUsuario) = input;
 
          var resultado = obterDadosUsuario.Executar(usuarioOid, dbContext);
-         if (resultado.Status == ResultadoOperacao<Usuario.ObterDadosUsuarioOutput>.EStatus.Sucesso)
+         if (resultado.Status == StatusOperacao.SUCESSO)
          {
             return resultado.Resultado;
          }

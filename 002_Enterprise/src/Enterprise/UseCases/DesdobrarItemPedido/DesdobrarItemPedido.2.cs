@@ -63,7 +63,7 @@ namespace Enterprise.UseCases.DesdobrarItemPedido
                 int numeroItemSalvo = dbContext.ItensPedidos.Where(p => p.NumeroPedido == objetoDesdobrado.NumeroPedido).Max(p => p.NumeroItem);
 
                 var itensPedidosComplemento = dbContext.ItensPedidosComplemento.Where(p => p.NumeroItemPedido == numeroItemSalvo).FirstOrDefault();
-                itensPedidosComplemento.OidModalidadeEntrega = OidModalidadeEntrega;
+                itensPedidosComplemento.OidModalidadeEntrega = OidModalidadeEntrega.GetValueOrDefault();
                 dbContext.Update(itensPedidosComplemento);
                 dbContext.SaveChanges();
             }

@@ -17,7 +17,7 @@ namespace Enterprise.UseCases.DesdobrarItemPedido
         {
             int oidLiberaCarga = 39421;
 
-            bool desconsiderarItensSemReserva = _ParametroCapacidadeCargaDesconsiderarItensSemReserva(_ObterOidFilial(numeroPedido, dbContext), dbContext);
+            bool desconsiderarItensSemReserva = _ParametroCapacidadeCargaDesconsiderarItensSemReserva((_ObterOidFilial((numeroPedido, dbContext)), dbContext));
 
             var joinPedidosItens = (from pedido in dbContext.Pedidos.AsNoTracking()
                                     where pedido.SituacaoVenda != "3"

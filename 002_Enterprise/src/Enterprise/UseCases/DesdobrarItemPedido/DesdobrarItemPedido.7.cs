@@ -3,11 +3,13 @@ using Enterprise.UseCases.DesdobrarItemPedido.Contratos;
 
 namespace Enterprise.UseCases.DesdobrarItemPedido
 {
+    using Enterprise.Models;
+
     public partial class DesdobrarItemPedido
     {
         private void ValidarItemPedidoSelecionado(DesdobrarItemPedidoInput input, ItemADesdobrarInput itemDesdobrar, DateTime dataAtual)
         {
-            foreach (var quantidadeDesdobrar in input.ItensDesdobrar.SelectMany(p => p.Quantidades).ToList())
+            foreach (var quantidadeDesdobrar in input.ItensDesdobrar.SelectMany(p => p.QuantidadesDesdobrar).ToList())
             {
                 itensPedido.ForEach(item =>
                 {

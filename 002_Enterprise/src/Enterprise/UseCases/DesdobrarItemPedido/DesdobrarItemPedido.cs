@@ -16,7 +16,7 @@ namespace Enterprise.UseCases.DesdobrarItemPedido
     public partial class DesdobrarItemPedido
     {
         public ResultadoOperacao<Contratos.DesdobrarItemPedidoOutput> Executar(int numeroPedido, Contratos.DesdobrarItemPedidoInput dados, int oidUsuario, EnterpriseDBContext dbContext, ITransactionContext transactionContext) {
-            var log = new Log("DesdobrarItemPedido", " Executar ");
+            var log = new Log("DesdobrarItemPedido", metodo: " Executar ");
 
             try {
                 dbContext.Database.SetCommandTimeout(TimeSpan.FromMinutes(5));
@@ -52,6 +52,9 @@ namespace Enterprise.UseCases.DesdobrarItemPedido
             }
         }
 
+#if CONTRATO_ANTIGO_DESDOBRAMENTO
+        // Validações do contrato antigo (ItemADesdobrarInput plano: Item, ItemOriginal, QuantidadeDesdobrada, TipoEntrega, NumeroPedido),
+        // fora da compilação: o contrato atual é validado em DesdobrarItemPedido.Validacoes.cs.
         public ResultadoValidacao<Contratos.DesdobrarItemPedidoInput> _ExecutarValidacoes(int numeroPedido, Contratos.DesdobrarItemPedidoInput input, int OidUsuario, EnterpriseDBContext dbContext)
         {
             var pipelineValidacoes = new PipelineValidacoes<Contratos.DesdobrarItemPedidoInput>(input)
@@ -194,6 +197,7 @@ namespace Enterprise.UseCases.DesdobrarItemPedido
 
             return pipelineValidacoes.Executar();
         }
+#endif
 
         private static int filialDoPedido(int numeroPedido, EnterpriseDBContext dbContext)
         {

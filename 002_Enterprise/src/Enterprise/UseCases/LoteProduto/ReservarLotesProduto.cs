@@ -482,12 +482,12 @@ namespace Enterprise.UseCases.LoteProduto
 
         public bool _ValidarQuatidadeMinimaAmostra(int numeroPedido, string codigoProduto, decimal quantidadePrimeiraUnidade, EnterpriseDBContext dbContext)
         {
-            if (!(_ObterItensFiliaisEstoqueControlamLotePedido((_ObterPedido((numeroPedido, dbContext)), dbContext)).Where(x => x.CodigoProduto == codigoProduto).SingleOrDefault().Produto.Complemento.QuantidadeMinimaAmostra.GetValueOrDefault() > 0))
+            if (!(_ObterItensFiliaisEstoqueControlamLotePedido((_ObterPedido((numeroPedido, dbContext)), dbContext)).Where(x => x.CodigoProduto == codigoProduto).SingleOrDefault().Produto.Complemento.QuantidadeMinimaAmostra > 0))
             {
                 return true;
             }
 
-            return _ValidarValorMultiplo(quantidadePrimeiraUnidade, _ObterItensFiliaisEstoqueControlamLotePedido((_ObterPedido((numeroPedido, dbContext)), dbContext)).Where(x => x.CodigoProduto == codigoProduto).SingleOrDefault().Produto.Complemento.QuantidadeMinimaAmostra.Value);
+            return _ValidarValorMultiplo(quantidadePrimeiraUnidade, _ObterItensFiliaisEstoqueControlamLotePedido((_ObterPedido((numeroPedido, dbContext)), dbContext)).Where(x => x.CodigoProduto == codigoProduto).SingleOrDefault().Produto.Complemento.QuantidadeMinimaAmostra);
         }
 
         public bool _ValidarQuatidadeMinimaDiferenteMesmoProduto(int numeroPedido, string codigoProduto, EnterpriseDBContext dbContext)

@@ -52,7 +52,7 @@ namespace Enterprise.UseCases.NotaFiscalEletronica
 			};
 		}
 
-		private ResultadoOperacao<Dictionary<CodigosTpoIntegracao, string>> CarregarNaturezaOperacao((Tpo Tpo, EnterpriseDBContext contextoDB) dto)
+		private static ResultadoOperacao<Dictionary<CodigosTpoIntegracao, string>> CarregarNaturezaOperacao((Tpo Tpo, EnterpriseDBContext contextoDB) dto)
 		{
 			EnterpriseDBContext db = dto.contextoDB;
 			ObterValorIntegracoesTpO eo = new ObterValorIntegracoesTpO();
@@ -64,22 +64,25 @@ namespace Enterprise.UseCases.NotaFiscalEletronica
 						TpOOid = dto.Tpo.Oid,
 						TpOIntegracaoOid = new int[]
 						{
-							(int)CodigosTpoIntegracao.CFOP_1602_1556,
-							(int)CodigosTpoIntegracao.CFOP_1603_1409,
-							(int)CodigosTpoIntegracao.CFOP_1604_1411,
-							(int)CodigosTpoIntegracao.TextoCliente,
-							(int)CodigosTpoIntegracao.TextoAplicacao,
-							(int)CodigosTpoIntegracao.TextoAprovacao,
-							(int)CodigosTpoIntegracao.ConformeRequisicao,
-							(int)CodigosTpoIntegracao.ContaCreditoTrocaGarantiaRevenda
+							// Integrações que a nota de débito lê (validações e gravação). As da versão anterior
+							// (CFOP_1602_1556, CFOP_1603_1409, CFOP_1604_1411, TextoCliente, TextoAplicacao, TextoAprovacao,
+							// ConformeRequisicao, ContaCreditoTrocaGarantiaRevenda) não existem em CodigosTpoIntegracao.
+							(int)CodigosTpoIntegracao.CFO_TPO,
+							(int)CodigosTpoIntegracao.CFO_TPO_CONS_FORAEST,
+							(int)CodigosTpoIntegracao.TPO_NATUREZA_DA_OPERACAO,
+							(int)CodigosTpoIntegracao.FINALIDADE_NFE,
+							(int)CodigosTpoIntegracao.INTEGRA_FAT,
+							(int)CodigosTpoIntegracao.INTEGRA_REC,
+							(int)CodigosTpoIntegracao.INTEGRA_CTB,
+							(int)CodigosTpoIntegracao.INTEGRA_LIF
 						}
-					}, contextoDB: db, true);
+					}, dbContext: db, true);
 
 			return new ResultadoOperacao<Dictionary<CodigosTpoIntegracao, string>>
 			{
 				Status = res.Status,
 				Erro = res.Erro,
-				Resultado = res.Status == OperacaoStatus.Sucesso ?
+				Resultado = res.Status == StatusOperacao.SUCESSO ?
 					res.Resultado.ToDictionary(g => (CodigosTpoIntegracao)g.TpOIntegracaoOid, h => h.Valor) : null
 			};
 		}

@@ -18,7 +18,7 @@ namespace Enterprise.UseCases.OperadorCaixa
 {
     using Enterprise.Models;
 
-    public class GerarArquivosPAFNFCe
+    public partial class GerarArquivosPAFNFCe
     {
 
         public bool ObterValorParametroUtilizaDescricaoLongaProdutos(int oidFilial, EnterpriseDBContext dbContext)
@@ -970,7 +970,7 @@ namespace Enterprise.UseCases.OperadorCaixa
 
         private int GerarRegistros_W4(PAFNFCe ParametroPAFNFCe, StreamWriter sw, EnterpriseDBContext dbContext)
         {
-            var requisicoesExternasRegistradas = new PAFNFCeListarIdentificacaoRE().Executar(ParametroPAFNFCe.CodigoFilialPAFNFCe, ParametroPAFNFCe.CnpjArquivoPAFNFCe, ParametroPAFNFCe.DataInicialPAFNFCe, ParametroPAFNFCe.DataFinalPAFNFCe, dbContext);
+            var requisicoesExternasRegistradas = new PAFNFCeListarIdentificacaoRE().Executar(ParametroPAFNFCe.OidFilialPAFNFCe, ParametroPAFNFCe.CodigoFilialPAFNFCe, ParametroPAFNFCe.DataInicialPAFNFCe, ParametroPAFNFCe.DataFinalPAFNFCe, dbContext);
 
             var retorno = 0;
 

@@ -616,7 +616,7 @@ namespace Enterprise.UseCases.PedidoDeCompra
                     TPO = pedidoFornecedor.TPO,
                     OidTpoIntegracao = oidTpoIntegracao
                 };
-                var result = tpoIntegracao.Executar(input, dbContext, false, true);
+                var result = tpoIntegracao.Executar(input, dbContext, true);
                 var value = result.Resultado?.Valor ?? 0.ToString();
 
                 bool ConverterParaInt(string v) => int.TryParse(v, out _);

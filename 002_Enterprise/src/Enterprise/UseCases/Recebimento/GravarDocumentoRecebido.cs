@@ -15,7 +15,7 @@ using Enterprise.UseCases.TipoDocumento.Utils;
 
 namespace Enterprise.UseCases.Recebimento
 {
-    public class GravarDocumentoRecebido
+    public partial class GravarDocumentoRecebido
     {
         public ResultadoOperacao<GravarDocumentoRecebidoOutput> Executar(GravarDocumentoRecebidoInput input, DB.EnterpriseDBContext dbContext, ITransactionContext transactionContext)
         {
@@ -54,7 +54,7 @@ namespace Enterprise.UseCases.Recebimento
                 {
                     if (recebeAVista.Manual == 1 || recebeAVista.Manual == 0 && recebeAVista.Valor >= recebeAVista.ValorCheques || input.Devolucao)
                     {
-                        if (recebeAVista.Tipo != Tipo.DOCUMENTO_APOIO || input.Devolucao)
+                        if (recebeAVista.Tipo != _ObterOidCategoria(DOCUMENTO_APOIO, dbContext) || input.Devolucao)
                         {
                             decimal valor = recebeAVista.Valor;
 
@@ -62,7 +62,7 @@ namespace Enterprise.UseCases.Recebimento
                             {
                                 if (recebeAVista.Manual == 0)
                                 {
-                                    if (recebeAVista.Oid == Tipo.CHEQUE_PRE || recebeAVista.Oid == Tipo.CHEQUE)
+                                    if (recebeAVista.Oid == Oid.Categoria.TipoDocumento.Compromisso.CHEQUE_PRE_DATADO || recebeAVista.Oid == Oid.Categoria.TipoDocumento.PagamentoRecebimento.CHEQUE)
                                     {
                                         if (recebeAVista.Valor >= recebeAVista.ValorCheques)
                                         {
@@ -83,8 +83,8 @@ namespace Enterprise.UseCases.Recebimento
                                 {
                                     NumeroOrdem = input.NumeroOrdem,
                                     OidCaixa = input.OidCaixa,
-                                    OidContaContabil = UnidadeUsuario.NP,
-                                    OidDocumento = valor > decimal.Zero ? recebeAVista.Oid : Tipo.TROCO_DEVEDOR,
+                                    OidContaContabil = INDETERMINADO,
+                                    OidDocumento = valor > decimal.Zero ? recebeAVista.Oid : _ObterOidCategoria(TROCO_DEVEDOR, dbContext),
                                     NumeroDocumentoPagamento = recebeAVista.NumeroDocumento,
                                     Historico = _ObterMensagemHistorico(valor, input.NumeroRecibo),
                                     IntegracaoCentroCusto = "0",
@@ -109,7 +109,7 @@ namespace Enterprise.UseCases.Recebimento
                                     Atualizado = false,
                                     NumeroOrdemRegistroFilial = string.Empty,
                                     ImpoGer = 0m,
-                                    NumeroPedido = PedidoUsuario.NP,
+                                    NumeroPedido = INDETERMINADO,
                                     QuantidadeParcelas = recebeAVista.NumeroParcelas,
                                     CodUtil = string.Empty,
                                 };
@@ -118,10 +118,10 @@ namespace Enterprise.UseCases.Recebimento
                                 dbContext.SaveChanges();
                             }
 
-                            if (_ObterParametroUtilizaFechamentoAutomaticoCartoes(input.OidUsuario, dbContext) && recebeAVista.Tipo == Categoria.ADMINISTRADORA_CARTOES)
+                            if (_ObterParametroUtilizaFechamentoAutomaticoCartoes(input.OidUsuario, dbContext) && recebeAVista.Tipo == Oid.Categoria.ADMINISTRADORA_CARTOES)
                             {
                                 var aditivo = dbContext.Aditivos
-                                    .Where(p => p.DadoAdicionalOid == DadoAdicional.ADMINISTRADORA_TEM_INTEGRACAO_MUNDIDE)
+                                    .Where(p => p.DadoAdicional.Categoria.NomeInterno == ADMINISTRADORA_TEM_INTEGRACAO_MUNDIDE)
                                     .Where(p => p.Item.Oid == recebeAVista.Oid)
                                     .FirstOrDefault();
 
@@ -162,8 +162,8 @@ namespace Enterprise.UseCases.Recebimento
                 {
                     NumeroOrdem = input.NumeroOrdem,
                     OidCaixa = input.OidCaixa,
-                    OidContaContabil = UnidadeUsuario.NP,
-                    OidDocumento = recebeAVistaCheque.Valor > decimal.Zero ? recebeAVistaCheque.Tipo : Tipo.TROCO_DEVEDOR,
+                    OidContaContabil = INDETERMINADO,
+                    OidDocumento = recebeAVistaCheque.Valor > decimal.Zero ? recebeAVistaCheque.Tipo : _ObterOidCategoria(TROCO_DEVEDOR, dbContext),
                     NumeroDocumentoPagamento = string.Empty,
                     Historico = _ObterMensagemHistorico(recebeAVistaCheque.Valor, input.NumeroRecibo),
                     IntegracaoCentroCusto = "0",
@@ -188,7 +188,7 @@ namespace Enterprise.UseCases.Recebimento
                     Atualizado = false,
                     NumeroOrdemRegistroFilial = string.Empty,
                     ImpoGer = 0m,
-                    NumeroPedido = PedidoUsuario.NP,
+                    NumeroPedido = INDETERMINADO,
                     QuantidadeParcelas = 1,
                     CodUtil = string.Empty,
                 };
@@ -213,8 +213,8 @@ namespace Enterprise.UseCases.Recebimento
                 Ativa = 1,
                 PercentualComissaoAdministradora = 0,
                 Estabelecimento = input.Filial.PadLeft(8, '0'),
-                OidPrevisaoPedido = PedidoUsuario.NP,
-                RItemPrevCliConf = UnidadeUsuario.NP,
+                OidPrevisaoPedido = INDETERMINADO,
+                RItemPrevCliConf = INDETERMINADO,
                 Filial = input.Filial,
                 Caixa = input.OidCaixa,
                 AtualizadoEm = data,
@@ -261,8 +261,8 @@ namespace Enterprise.UseCases.Recebimento
                         {
                             NumeroOrdem = input.NumeroOrdem,
                             OidCaixa = input.OidCaixa,
-                            OidContaContabil = UnidadeUsuario.NP,
-                            OidDocumento = Tipo.TROCO_DEVEDOR,
+                            OidContaContabil = INDETERMINADO,
+                            OidDocumento = _ObterOidCategoria(TROCO_DEVEDOR, dbContext),
                             NumeroDocumentoPagamento = string.Empty,
                             Historico = _ObterMensagemHistorico(valorTroco, input.NumeroRecibo),
                             IntegracaoCentroCusto = "0",
@@ -280,7 +280,7 @@ namespace Enterprise.UseCases.Recebimento
                             Atualizado = false,
                             NumeroOrdemRegistroFilial = string.Empty,
                             ImpoGer = 0m,
-                            NumeroPedido = PedidoUsuario.NP,
+                            NumeroPedido = INDETERMINADO,
                             QuantidadeParcelas = 1,
                             CodUtil = string.Empty,
                         };
@@ -294,7 +294,7 @@ namespace Enterprise.UseCases.Recebimento
 
         private void _GravarFatoFinanceiro(GravarDocumentoRecebidoInput input, DB.EnterpriseDBContext dbContext)
         {
-            if (input.OidAtoFinanceiro <= Genericos.NP)
+            if (input.OidAtoFinanceiro <= INDETERMINADO)
             {
                 return;
             }
@@ -307,19 +307,19 @@ namespace Enterprise.UseCases.Recebimento
 
             foreach (var recebeAVista in input.RecebeAVista)
             {
-                if (recebeAVista.Valor == decimal.Zero || recebeAVista.Tipo == Tipo.DOCUMENTO_APOIO)
+                if (recebeAVista.Valor == decimal.Zero || recebeAVista.Tipo == _ObterOidCategoria(DOCUMENTO_APOIO, dbContext))
                 {
                     continue;
                 }
 
-                var fontePagadoraOid = recebeAVista.Tipo == Categoria.ADMINISTRADORA_CARTOES || _ConsiderarLocalPortadorMemoize((recebeAVista.Oid, dbContext))
+                var fontePagadoraOid = recebeAVista.Tipo == Oid.Categoria.ADMINISTRADORA_CARTOES || _ConsiderarLocalPortadorMemoize((recebeAVista.Oid, dbContext))
                     ? _ObterLocalPortadorMemoize((input.OidFilial, recebeAVista.Oid, dbContext))
                     : _ObterOidContaAdministrativaMemoize((input.OidUsuario, input.OidFilial, dbContext));
 
                 var fatoFinanceiro = new FatoFinanceiro
                 {
                     Oid = new GerarOid().Executar<FatoFinanceiro>(dbContext),
-                    EscopoOid = Genericos.NP,
+                    EscopoOid = INDETERMINADO,
                     CriadoPorOid = input.OidUsuario,
                     AtualizadoPorOid = input.OidUsuario,
                     Codigo = recebeAVista.NumeroDocumento,
@@ -333,7 +333,7 @@ namespace Enterprise.UseCases.Recebimento
                     TipoOid = existeDocumentoAux || recebeAVista.Oid == Tipo.RECIBO ? recebeAVista.Oid : recebeAVista.Tipo,
                     FontePagadoraOid = fontePagadoraOid,
                     AtoFinanceiroOid = input.OidAtoFinanceiro,
-                    FatoFinanceiroOid = UnidadeUsuario.NP,
+                    FatoFinanceiroOid = INDETERMINADO,
                     Valor = recebeAVista.Valor,
                     StatusEmissao = StatusDeEmissaoDocOrigem.EmitidoManualmente,
                     Disponibilidade = input.DataProcessamento,
@@ -355,7 +355,7 @@ namespace Enterprise.UseCases.Recebimento
                     Oid = new GerarOid().Executar<Utilizacao>(dbContext),
                     ItemOid = fatoFinanceiro.Oid,
                     UtilizadoOid = input.OidFilial,
-                    UnidadeOid = UnidadeUsuario.NP
+                    UnidadeOid = INDETERMINADO
                 };
 
                 dbContext.Utilizacoes.Add(utilizacao);
@@ -399,7 +399,7 @@ namespace Enterprise.UseCases.Recebimento
             var input = new ObterValorIntegracaoTpOInput
             {
                 TPO = tpo,
-                OidTpoIntegracao = TpoIntegracao.HISTORICO_TESOURARIA
+                OidTpoIntegracao = Oid.TpoIntegracao.HISTORICO_TESOURARIA
             };
 
             var output = new ObterValorIntegracaoTpO().Executar(input, dbContext, true).Resultado;
@@ -411,7 +411,7 @@ namespace Enterprise.UseCases.Recebimento
                 return oid;
             }
 
-            return Genericos.NP;
+            return INDETERMINADO;
         }
 
         private static bool _ObterParametroUtilizaFechamentoAutomaticoCartoes(int oidUsuario, DB.EnterpriseDBContext dbContext)
@@ -436,7 +436,7 @@ namespace Enterprise.UseCases.Recebimento
             {
                 var request = new ObterParametroInput
                 {
-                    NomeInterno = Filial.UTILIZA_FECHAMENTO_CAIXA_AUTOMATICO_CARTOES,
+                    NomeInterno = Enterprise.Utils.Parametros.NucleoComercial.Filial.UTILIZA_FECHAMENTO_CAIXA_AUTOMATICO_CARTOES,
                     OidItem = input.oidFilial
                 };
 
@@ -491,7 +491,7 @@ namespace Enterprise.UseCases.Recebimento
         {
             var input = new ObterParametroInput
             {
-                NomeInterno = Filial.CAIXA_ADM_RECEBIMENTO,
+                NomeInterno = Enterprise.Utils.Parametros.NucleoComercial.Filial.CAIXA_ADM_RECEBIMENTO,
                 OidItem = oidFilial
             };
 
@@ -537,7 +537,7 @@ namespace Enterprise.UseCases.Recebimento
             {
                 oid = _ObterParametroCaixaAdministrativoRecebimentoUsuario(oidUsuario, dbContext);
 
-                if (oid <= Genericos.NP)
+                if (oid <= INDETERMINADO)
                 {
                     oid = _ObterParametroCaixaAdministrativoRecebimento(oidFilial, dbContext);
                 }
@@ -546,17 +546,17 @@ namespace Enterprise.UseCases.Recebimento
             {
                 oid = _ObterParametroCaixaAdministrativoRecebimento(oidFilial, dbContext);
 
-                if (oid <= Genericos.NP)
+                if (oid <= INDETERMINADO)
                 {
                     oid = _ObterParametroCaixaAdministrativoRecebimentoUsuario(oidUsuario, dbContext);
                 }
 
-                if (oid <= Genericos.NP)
+                if (oid <= INDETERMINADO)
                 {
-                    oid = (int)(dbContext.Aditivos.Where(p => p.DadoAdicionalOid == DadoAdicional.CAIXA_ADMINISTRATIVO_RECEBIMENTOS_USUARIO)
+                    oid = (int)(dbContext.Aditivos.Where(p => p.DadoAdicional.Categoria.NomeInterno == Enterprise.Utils.Parametros.NucleoComercial.Usuario.CAIXA_ADMINISTRATIVO_RECEBIMENTOS_USUARIO)
                                                   .Where(p => p.Item.Oid == oidUsuario)
                                                   .Select(p => p.ValorNumerico)
-                                                  .FirstOrDefault() ?? Genericos.NP);
+                                                  .FirstOrDefault() ?? INDETERMINADO);
                 }
             }
 
@@ -571,7 +571,7 @@ namespace Enterprise.UseCases.Recebimento
             var fontePagadoraOid = dbContext.AditivosFaixas
                 .Where(p => p.OidFilial == filialOid)
                 .Where(p => p.OidItem == itemOid)
-                .Where(p => p.OidTipo == Categoria.LOCAL_PORTADOR)
+                .Where(p => p.OidTipo == Oid.Categoria.LOCAL_PORTADOR)
                 .Select(p => p.OidPessoa)
                 .FirstOrDefault();
 
@@ -584,7 +584,7 @@ namespace Enterprise.UseCases.Recebimento
         private static bool _ConsiderarLocalPortador(int itemOid, DB.EnterpriseDBContext dbContext)
         {
             var utilizaLocalPortador = dbContext.Aditivos
-                .Where(p => p.DadoAdicionalOid == DadoAdicional.CONSIDERAR_LOCAL_PORTADOR_ADMINSTRADORA_MUNDIDE)
+                .Where(p => p.DadoAdicional.Categoria.NomeInterno == CONSIDERAR_LOCAL_PORTADOR_ADMINSTRADORA_MUNDIDE)
                 .Where(p => p.Item.Oid == itemOid)
                 .Where(p => p.ValorTexto == "S")
                 .Any();

@@ -105,7 +105,7 @@ namespace Enterprise.UseCases.Roteiro
 				var resultado = new ResultadoOperacao<bool>
 				{
 					Resultado = resultadoValidacao.DadosValidos ? true : false,
-					Status = resultadoValidacao.DadosValidos ? StatusOperacao.SUCESSO : StatusOperacao.ErroProcessamento,
+					Status = resultadoValidacao.DadosValidos ? StatusOperacao.SUCESSO : StatusOperacao.ERRO,
 					Erro = !resultadoValidacao.DadosValidos
 						? new()
 						{
@@ -147,7 +147,7 @@ namespace Enterprise.UseCases.Roteiro
 				return new ObterParametros().Executar(
 					dados,
 					dbContext,
-					apenasRegistroAtivo: true
+					ignorarFiltroStatus: false // apenas registro ativo (filtro de status padrão)
 				);
 			}
 		).Memoize();
@@ -196,7 +196,7 @@ namespace Enterprise.UseCases.Roteiro
 				return new ObterParametros().Executar(
 					dados,
 					input.Conexao,
-					apenasRegistroAtivo: true
+					ignorarFiltroStatus: false // apenas registro ativo (filtro de status padrão)
 				);
 			}
 		).Memoize();
@@ -219,7 +219,7 @@ namespace Enterprise.UseCases.Roteiro
 				return new ObterParametros().Executar(
 					dados,
 					input.Conexao,
-					apenasRegistroAtivo: true
+					ignorarFiltroStatus: false // apenas registro ativo (filtro de status padrão)
 				);
 			}
 		).Memoize();

@@ -61,12 +61,12 @@ public class GerarDadosTributosNotaFiscalEntrada : IGerarDadosTributosNotaFiscal
             ObterEnderecosPessoaInput useCaseInput = new()
             {
                 CodigoFilial = filial,
-                OidClassificacaoEndereco = new[] { OIDDominios.ClassificacaoEndereco.SEDE }
+                OidClassificacaoEndereco = new[] { global::Enterprise.Oids.Oid.Classificacao.Endereco.COMERCIAL }
             };
             ObterEnderecosPessoaOutput enderecoFilial =
                 useCase.Executar(useCaseInput, dbContext).RBang().FirstOrDefault();
             return enderecoFilial;
-        }).Memoizar();
+        }).Memoize();
 
     private readonly Func<int, EnterpriseDBContext, string> _BuscarChaveDeAcessoNotaDevolvida =
         (new Memoize<int, EnterpriseDBContext, string>(
@@ -573,7 +573,7 @@ public class GerarDadosTributosNotaFiscalEntrada : IGerarDadosTributosNotaFiscal
                     AND NITEM = 0 AND EXISTS(SELECT 1 FROM ITNFENTCAD I WHERE I.NUMORD = DADOSITEMTRIBUTOS.NUMORD)", numeroOrdem);
                 }
 
-                SalvarDadosNotaTributosInput salvarDadosNotaTributosInput = transactionContext.ReadAsObject<SalvarDadosNotaTributosInput>(
+                SalvarDadosNotaTributosInput salvarDadosNotaTributosInput = ExecutarSQL.ReadAsObject<SalvarDadosNotaTributosInput>(
                         $@"SELECT NumOrd NumeroDeOrdem, SUM(ISNULL(vIS,0)) TotalImpostoSeletivo, SUM(ISNULL(vBCCBSIBS,0)) TotalBaseCalculoIBSCBS, SUM(ISNULL(vDifUF,0)) TotalDiferimentoEstado, 
                     SUM(ISNULL(vIBSUF,0)) TotalIBSEstado, SUM(ISNULL(vDifMun,0)) TotalDiferimentoMunicipio, SUM(ISNULL(vIBSMun,0)) TotalIBSMunicipio, 
                     (SUM(ISNULL(vIBS,0))) TotalIBS, SUM(ISNULL(vDifCBS,0)) TotalDiferimentoCBS, SUM(ISNULL(vCBS,0)) TotalCBS, 
@@ -581,7 +581,7 @@ public class GerarDadosTributosNotaFiscalEntrada : IGerarDadosTributosNotaFiscal
                     SUM(ISNULL(vCBSMono,0)) TotalCBSMonofasica, SUM(ISNULL(vIBSMonoDif,0)), SUM(ISNULL(vItem,0)) TotalNotaFiscal
                     FROM DADOSITEMTRIBUTOS
                     WHERE NumOrd = {numeroOrdem}
-                    GROUP BY NumOrd").Single();
+                    GROUP BY NumOrd", dbContext, usarConexaoTransacao: true).Single();
 
                 salvarDadosNotaTributosInput.TipoNota = TipoNota.ENTRADA;
                 salvarDadosNotaTributosInput.TipoEnteGovernamental = tipoEnteGovernamentalDevolucao;

@@ -371,7 +371,7 @@ namespace Enterprise.Datasets.Tesouraria
                 OidItem = ParametrosImutaveis.OidEmpresa
             };
 
-            return new ObterParametros().Executar(inputParametro, dbContext: dbContext, redutorConsultaUsuario: true).RBang().Valor;
+            return new ObterParametros().Executar(inputParametro, dbContext: dbContext).RBang().Valor;
         }
 
         protected string ValidarPermissaoCaixasParaPipeline(int[] oidCaixa)

@@ -131,7 +131,7 @@ namespace Enterprise.UseCases.Expedicao
                 ClienteOid = p.NotaFiscalSaida.CodigoCliente,
                 NomeCliente = dbContext.Pessoas.Where(pe => pe.Oid == p.NotaFiscalSaida.CodigoCliente).Select(pe => pe.Nome).FirstOrDefault(),
                 NumeroCarga = dbContext.ItensFaturados.Where(ifa => ifa.NumeroPedido == p.NotaFiscalSaida.NumeroPedido)
-                    .Max(ifa => ifa.NumeroCarga) ?? 0
+                    .Max(ifa => (int?)ifa.NumeroCarga) ?? 0
             }).Distinct().OrderBy(p => p.NumeroOrdem).ToList();
             
             Output output = new ()

@@ -43,7 +43,7 @@ namespace Enterprise.UseCases.PedidoDeCompra
             {
                 NomeInterno = Enterprise.Utils.Parametros.NucleoComercial.Filial.PEDIDO_COMPRA_DIAS_ENTREGA,
                 OidItem = filialOid,
-            }, dbContext, throwExceptionCasoNaoEncontrado: true).RBang();
+            }, dbContext, suppressError: false).RBang();
 
             var valorString = parametro?.Valor;
 
@@ -63,7 +63,7 @@ namespace Enterprise.UseCases.PedidoDeCompra
             {
                 NomeInterno = Enterprise.Utils.Parametros.NucleoComercial.Filial.RELACIONA_PEDIDO_COMPRA_ORCAMENTO_SOB_ENCOMENDA,
                 OidItem = filialOid,
-            }, dbContext, throwExceptionCasoNaoEncontrado: true).RBang();
+            }, dbContext, suppressError: false).RBang();
 
             var valor = parametro?.Valor;
 
@@ -83,7 +83,7 @@ namespace Enterprise.UseCases.PedidoDeCompra
             {
                 NomeInterno = Enterprise.Utils.Parametros.NucleoComercial.Filial.PEDIDO_COMPRA_TPO_PEDIDO_AUTOMATICO,
                 OidItem = filialOid,
-            }, dbContext, throwExceptionCasoNaoEncontrado: true).RBang();
+            }, dbContext, suppressError: false).RBang();
 
             var valorString = parametro?.Valor;
 
@@ -322,9 +322,9 @@ namespace Enterprise.UseCases.PedidoDeCompra
 
             var parametro = new ObterParametros().Executar(new()
             {
-                NomeInterno = Fornecedor.FORMADEPAGAMENTO_FORNECEDOR,
+                NomeInterno = Parametros.NucleoComum.Fornecedor.FORMADEPAGAMENTO_FORNECEDOR,
                 OidItem = fornecedorOid,
-            }, dbContext, throwExceptionCasoNaoEncontrado: true).RBang();
+            }, dbContext, suppressError: false).RBang();
 
             var valorString = parametro?.Valor;
 
@@ -379,9 +379,9 @@ namespace Enterprise.UseCases.PedidoDeCompra
 
             var parametro = new ObterParametros().Executar(new()
             {
-                NomeInterno = Empresa.PERMITE_RATEIO_COMPOSICAO_POR_PESO_ENTRADA,
+                NomeInterno = Parametros.NucleoComercial.Empresa.PERMITE_RATEIO_COMPOSICAO_POR_PESO_ENTRADA,
                 OidItem = empresaOid,
-            }, dbContext, throwExceptionCasoNaoEncontrado: true).RBang();
+            }, dbContext, suppressError: false).RBang();
 
             var valor = parametro?.Valor;
 
@@ -395,7 +395,7 @@ namespace Enterprise.UseCases.PedidoDeCompra
 
         public ResultadoOperacao<Output> Executar(Input input, EnterpriseDBContext dbContext, ITransactionContext transactionContext, ICadastrarPedidoDeCompra cadastrarPedidoDeCompra, ICalcularCustos calcularCustos, IObterDataHoraBD obterDataHoraBD, IObterProximoDiaUtil obterProximoDiaUtil, IDesfazerEncomendaExpressa desfazerEncomendaExpressa)
         {
-            var log = new Log(nameof(CadastrarPedidoDeCompraEncomendaExpressa), nameof(Executar));
+            var log = new Log(nameof(CadastrarPedidoDeCompraEncomendaExpressa), metodo: nameof(Executar));
 
             log.Info("Iniciando gravação pedido de compras. Dados de entrada:");
             log.Info(JsonConvert.SerializeObject(input) ?? "");

@@ -32,6 +32,10 @@ public class FilialConfiguration : IEntityTypeConfiguration<Filial>
         builder.Property(f=> f.EmpresaOid)
         .HasColumnName("OIDEMPRESA");
 
+        // Nome de parâmetro (NucleoComum.Filial.OBTER_ENDERECO_PELO_CEP), não coluna de FILIALCAD:
+        // as consultas FromSql de FILIALCAD trazem só as seis colunas acima.
+        builder.Ignore(f=> f.OBTER_ENDERECO_PELO_CEP);
+
         builder.HasOne(c=> c.Empresa)
                 .WithMany()
                 .HasForeignKey(c=> c.EmpresaOid);

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Enterprise.Application.ContextoRepresentante.Inputs;
 using Enterprise.DB;
 using Enterprise.Utils;
 using Enterprise.UseCases.Erros;

@@ -1,4 +1,5 @@
 using System;
+using Enterprise.Application.ContextoRepresentante.Inputs;
 using Enterprise.DB;
 using Enterprise.Utils;
 using Enterprise.UseCases.Erros;

@@ -27,7 +27,7 @@ public class PedidoLiberadoDataSet : Datasets.Lib.Dataset<PedidoLiberadoDataSet>
             EnterpriseDBContext dbContext = null,
             DateTime? dataInicial = null,
             DateTime? dataFinal = null
-        ) : base(dbContext)
+        ) : base(dbContext, null, null)
     {
         DataInicial = dataInicial;
         DataFinal = dataFinal;
@@ -109,7 +109,7 @@ public class PedidoLiberadoDataSet : Datasets.Lib.Dataset<PedidoLiberadoDataSet>
             
         foreach (var cursor in result)
         {
-            Adicionar(dados: new Dictionary<string, object>
+            Adicionar(valores: new Dictionary<string, object>
             {
                 { "Vendedor", cursor["Vendedor"]?.Trim()},
                 { "NumeroPedido", int.Parse(cursor["numped"])},

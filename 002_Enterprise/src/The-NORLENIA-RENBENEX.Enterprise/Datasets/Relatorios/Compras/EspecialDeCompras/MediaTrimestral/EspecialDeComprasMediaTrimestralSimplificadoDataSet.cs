@@ -489,7 +489,7 @@ namespace Enterprise.Datasets.Compras.EspecialDeCompras.MediaTrimestral
                 NomeInterno = Enterprise.Utils.Parametros.SistemaVendas.Empresa.TPOVAREJO,
                 OidItem = oidEmpresa
             };
-            var resultado = new ObterParametros().Executar(input, dbContext, isAdmin: true).Resultado;
+            var resultado = new ObterParametros().Executar(input, dbContext).Resultado;
             if (resultado == null)
             {
                 return string.Empty;

@@ -1,3 +1,4 @@
+using Enterprise.Datasets.Estoque.ValorTotalDoEstoque;
 namespace Enterprise.UseCases.CentralDeRelatorios.Filtros.Contratos.Inputs
 {
     public class FiltrosRelatorioR0029

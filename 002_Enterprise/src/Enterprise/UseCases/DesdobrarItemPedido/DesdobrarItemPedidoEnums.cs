@@ -1,0 +1,21 @@
+namespace Enterprise.UseCases.DesdobrarItemPedido
+{
+    // Formulário que gravou a reserva de lote (RESERVALOTEPRODUTO.ReservadoPor). ReservarLotesProduto grava "1";
+    // o código do desdobramento de item não aparece em outro lugar do repositório.
+    public enum FormulariosIgnorarReservas
+    {
+        RESERVAR_LOTES_PRODUTO = 1,
+        DESDOBRAR_ITEM_PEDIDO = 2
+    }
+
+    // Modalidade de entrega do item (ITEMCLICOMP.RMODALIDADEENTREGA): Comum = sem modalidade específica (OID 0);
+    // as demais são as categorias filhas de 39665 (Enterprise.ModalidadeEntrega).
+    public enum EModalidadeEntrega
+    {
+        Comum = 0,
+        EntregaAoCliente = 39666,
+        CorreioTransportadora = 39667,
+        RetiradaLoja = 39668,
+        RetiradaPontoRetirada = 39669
+    }
+}

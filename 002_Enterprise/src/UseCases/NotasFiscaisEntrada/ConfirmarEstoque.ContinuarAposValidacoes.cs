@@ -1,0 +1,33 @@
+using Enterprise.DB;
+
+namespace Enterprise.UseCases.NotasFiscaisEntrada
+{
+    public partial class ConfirmarEstoque
+    {
+        // Situação "Conferido e confirmado" (Enterprise.SituacaoConferencia.ConferidoEConfirmado) gravada no log da nota
+        private const string SITUACAO_CONFERIDA_E_CONFIRMADA = "E";
+
+        // Confirma a entrada da nota: atualiza o estoque dos itens pendentes, libera as contas a pagar e seus fatos financeiros,
+        // grava a data de chegada, os acumuladores de compra, a nova situação da nota e o log da operação.
+        private Output _ContinuarAposValidacoes(Input input, EnterpriseDBContext dbContext)
+        {
+            var dataHora = new ObterDataHoraBD().Executar(dbContext);
+
+            _AtualizarDataChegada(input.NumeroOrdem, dataHora, dbContext);
+
+            _AtualizarAcumuladoreEstoqueParaCompras(input.NumeroOrdem, dbContext);
+
+            _AtualizarItens(input.NumeroOrdem, dbContext);
+
+            _AtualizarContasAPagar(input.NumeroOrdem, dbContext);
+
+            _AtualizarSituacaoNotaFiscal(input.NumeroOrdem, input.UsuarioOid, dataHora, SITUACAO_CONFERIDA_E_CONFIRMADA, dbContext);
+
+            _GravarLogOperacao(input.NumeroOrdem, input.UsuarioOid, dataHora, dbContext);
+
+            dbContext.SaveChanges();
+
+            return new Output { Sucesso = true };
+        }
+    }
+}

@@ -1,0 +1,84 @@
+using Enterprise.DB.TransactionContext;
+using Enterprise.UseCases.Recebimento;
+using Enterprise.Web;
+using Microsoft.EntityFrameworkCore;
+
+namespace Enterprise.Tests.Financeiro;
+
+/// <summary>
+/// Gravação do documento recebido (recebimento à vista do checkout), chamada pública da biblioteca do servidor.
+/// Os parâmetros da filial (fechamento automático de cartões, troco) vêm por T-SQL (ObterParametros): no SQLite
+/// ficam como não configurados.
+/// </summary>
+[Collection("ambiente")]
+public class RecebimentoTests
+{
+    private static EnterpriseDBContext NovoBanco()
+    {
+        AmbienteDeTeste.NovoBancoSqlite();
+        var db = new ObterDBContext().Obter();
+        db.Database.OpenConnection();
+        db.Database.ExecuteSqlRaw("PRAGMA foreign_keys = OFF;");
+        db.SetarUsuarioLogadoAccessor(new Enterprise.Services.UsuarioLogadoAccessorFixo(new UsuarioLogado { OidUsuario = 1, Logado = true }));
+        return db;
+    }
+
+    private static GravarDocumentoRecebidoInput Entrada(bool devolucao, params GravarDocumentoRecebidoInputRecebeAVista[] valores) => new()
+    {
+        Devolucao = devolucao, NumeroOrdem = 9100, NumeroRecibo = "R-1", OidAtoFinanceiro = 7, Tpo = "01", OidCliente = 5001,
+        Filial = "01", OidCaixa = 3001, OidUsuario = 10, OidFilial = 101, DataProcessamento = new DateTime(2026, 3, 10), TotalReceber = 100m,
+        RecebeAVista = valores.ToList(),
+        RecebeAVistaCheque = new List<GravarDocumentoRecebidoInputRecebeAVistaCheque>(),
+        CartaoSemTef = new List<GravarDocumentoRecebidoInputCartaoSemTef>()
+    };
+
+    // Usuário do caixa com filial padrão (ObterDadosUsuario), lido antes dos parâmetros da filial.
+    private static void GravarUsuarioDoCaixa(EnterpriseDBContext db)
+    {
+        db.Filiais.Add(new Filial { Oid = 101, CodigoFilial = "01", Nome = "MATRIZ", EmpresaOid = 100 });
+        db.Usuarios.Add(new Usuario { Oid = 10, Nome = "CAIXA" });
+        db.Utilizacoes.Add(new Utilizacao { Oid = 9001, ItemOid = 10, UtilizadoOid = 101, UnidadeOid = 10449 });
+        db.SaveChanges();
+    }
+
+    [Fact]
+    public void GravarDocumentoRecebido_RecebimentoEmDinheiro_GravaOLancamentoDoCaixa()
+    {
+        using var db = NovoBanco();
+        GravarUsuarioDoCaixa(db);
+
+        var resultado = new GravarDocumentoRecebido().Executar(Entrada(false, new GravarDocumentoRecebidoInputRecebeAVista { Valor = 100m, Manual = 1, Oid = 11056, Tipo = 11056, NumeroDocumento = "D1", NumeroParcelas = 1 }), db, new TransactionContext());
+
+        Assert.True(resultado.Status == StatusOperacao.SUCESSO, resultado.Erro?.Mensagem);
+        var lancamento = db.LancamentosRecebimentosDocumentosAVista.AsNoTracking().Single();
+        Assert.Equal(11056, lancamento.OidDocumento);
+        Assert.Equal(100d, lancamento.ValorLancamento);
+        Assert.Equal("Baixa Rec. Proprio: Recibo No: R-1", lancamento.Historico);
+        Assert.Equal("R$", lancamento.Moeda);
+        Assert.Equal(7, lancamento.OidContaContabil);   // conta e pedido não preenchidos: OID indeterminado
+        Assert.Equal(7, lancamento.NumeroPedido);
+        Assert.Equal("C", lancamento.TipoLancamento);
+    }
+
+    // Valor negativo (devolução de crédito): o documento é o do troco devedor, achado pelo NomeInterno da categoria.
+    [Theory]
+    [InlineData(true, 88001)]
+    [InlineData(false, 7)]
+    public void GravarDocumentoRecebido_DevolucaoDeCredito_UsaODocumentoDoTrocoDevedor(bool comCategoria, int documentoEsperado)
+    {
+        using var db = NovoBanco();
+        GravarUsuarioDoCaixa(db);
+        if (comCategoria)
+        {
+            db.Categorias.Add(new Models.Categoria { Oid = 88001, Nome = "TROCO DEVEDOR", NomeInterno = "TROCO_DEVEDOR", CategoriaPaiOid = 1 });
+            db.SaveChanges();
+        }
+
+        var resultado = new GravarDocumentoRecebido().Executar(Entrada(true, new GravarDocumentoRecebidoInputRecebeAVista { Valor = -30m, Manual = 1, Oid = 11056, Tipo = 11056, NumeroParcelas = 1 }), db, new TransactionContext());
+
+        Assert.True(resultado.Status == StatusOperacao.SUCESSO, resultado.Erro?.Mensagem);
+        var lancamento = db.LancamentosRecebimentosDocumentosAVista.AsNoTracking().Single();
+        Assert.Equal(documentoEsperado, lancamento.OidDocumento);
+        Assert.StartsWith("Devolução de crédito: ", lancamento.Historico);
+    }
+}

@@ -1,0 +1,341 @@
+using Enterprise.DB.TransactionContext;
+using Enterprise.UseCases;
+using Enterprise.UseCases.CentroDeDistribuicao;
+using Enterprise.UseCases.DesdobrarItemPedido;
+using Enterprise.UseCases.DesdobrarItemPedido.Contratos;
+using Enterprise.UseCases.InterCompany;
+using Enterprise.UseCases.LoteProduto;
+using Enterprise.UseCases.LoteProduto.Contratos;
+using Enterprise.UseCases.NotasFiscaisEntrada;
+using Enterprise.UseCases.PedidoDeCompra;
+using Enterprise.UseCases.PedidoDeCompra.Contratos;
+using Enterprise.Web;
+using Enterprise.Web.Controllers;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.EntityFrameworkCore;
+
+namespace Enterprise.Tests.Pedidos;
+
+/// <summary>
+/// Parte 7a (pedidos e compras): tratamento de pedido no orçamento (desdobrar item, reserva de lotes), pedidos de compra
+/// (cadastro e encomenda expressa), notas fiscais de entrada (itens, conferidas não confirmadas, confirmação de estoque),
+/// centros de distribuição e intercompany (consultas e agendamento), pelos controllers/casos de uso como o programa os liga, sobre o SQLite.
+/// Os parâmetros do sistema (ObterParametros) são lidos por T-SQL e não existem no SQLite: os testes ficam antes deles.
+/// </summary>
+[Collection("ambiente")]
+public class PedidosEComprasTests
+{
+    private static readonly UsuarioLogado Usuario = new() { OidUsuario = 10, Nome = "TESTE", Logado = true, OidEmpresa = 100, OidFilial = 101 };
+
+    private static EnterpriseDBContext NovoBanco()
+    {
+        AmbienteDeTeste.NovoBancoSqlite();
+        return new ObterDBContext().Obter();
+    }
+
+    private static ErroSistema ErroDe(IActionResult resposta) => Assert.IsType<ErroSistema>(Assert.IsType<BadRequestObjectResult>(resposta).Value);
+
+    private static DesdobrarItemPedidoInput Desdobramento(int item, decimal original, params decimal[] quantidades) => new()
+    {
+        ItensDesdobrar = new List<ItemADesdobrarInput>
+        {
+            new()
+            {
+                ItemPedido = item, QuantidadeOriginal = original,
+                QuantidadesDesdobrar = quantidades.Select(q => new DesdobramentoItemInput { Quantidade = q, TipoEntrega = "E", Turno = "M" }).ToList()
+            }
+        }
+    };
+
+    // ---------- orçamento: desdobrar item do pedido ----------
+
+    [Fact]
+    public async Task Orcamentos_DesdobrarItemPedido_OrcamentoSemNumero_RespondeBadRequest()
+    {
+        using var db = NovoBanco();
+        var controller = new OrcamentosController(db, new TransactionContext(), null);
+
+        var resposta = await controller.DesdobrarItemPedido(0, Desdobramento(1, 10, 4, 6), Usuario, db, new TransactionContext());
+
+        Assert.Equal("E000A", ErroDe(resposta).CodigoErro);
+    }
+
+    [Theory]
+    [InlineData(0, "Informe o número de um orçamento!")]
+    [InlineData(501, "Número do pedido ou item inválido!")]
+    public void DesdobrarItemPedido_PedidoOuItemInexistente_ValidacaoRecusa(int numeroPedido, string mensagem)
+    {
+        using var db = NovoBanco();
+        db.ItensPedidos.Add(new ItemPedido { NumeroItem = 77, NumeroPedido = 500, CodigoProduto = "00001", TipoEntrega = "E", CodigoCarga = "", ItemFat = "", Quantidade = 10 });
+        db.SaveChanges();
+
+        var validacao = new DesdobrarItemPedido()._ExecutarValidacoes(numeroPedido, Desdobramento(77, 10, 4, 6), 10, db);
+
+        Assert.False(validacao.DadosValidos);
+        Assert.Equal(mensagem, validacao.Mensagem);
+    }
+
+    // ---------- orçamento: reserva de lotes ----------
+
+    [Fact]
+    public async Task Orcamentos_ReservaLote_PedidoInexistente_RespondeBadRequest()
+    {
+        using var db = NovoBanco();
+        var controller = new OrcamentosController(db, new TransactionContext(), null);
+
+        var resposta = await controller.Gravar(999, new ReservarLotesProdutoInput { ListaItens = new() }, Usuario);
+
+        Assert.Equal("E000A", ErroDe(resposta).CodigoErro);
+    }
+
+    [Theory]
+    [InlineData(0, null, "O numeroPedido deve ser maior que 0.")]
+    [InlineData(999, null, "Pedido não encontrado para o NumeroPedido [999].")]
+    [InlineData(600, "S", "O pedido [600] está em uso por outro processo.")]
+    public void ReservarLotesProduto_PedidoInvalidoOuEmUso_ValidacaoRecusa(int numeroPedido, string situacaoManutencao, string mensagem)
+    {
+        using var db = NovoBanco();
+        db.Pedidos.Add(new Pedido { NumeroPedido = 600, SituacaoManutencao = situacaoManutencao });
+        db.SaveChanges();
+
+        var validacao = new ReservarLotesProduto()._ExecutarValidacoes(numeroPedido, new ReservarLotesProdutoInput { ListaItens = new() }, 10, db, new TransactionContext());
+
+        Assert.False(validacao.DadosValidos);
+        Assert.Equal(mensagem, validacao.Mensagem);
+    }
+
+    // ---------- orçamento: sinalizar em uso no coletor ----------
+
+    [Fact]
+    public void Coletor_SinalizarOrcamentoEmUso_OrcamentoSemNumero_Recusa()
+    {
+        using var db = NovoBanco();
+
+        var resultado = new Enterprise.UseCases.Coletor.SinalizarOrcamentoEmUsoNoColetor().Executar(0, 5, 10, "TESTE", "127.0.0.1", db, new TransactionContext());
+
+        Assert.Equal(StatusOperacao.ERRO, resultado.Status);
+        Assert.Equal("E000A", resultado.Erro.CodigoErro);
+    }
+
+    [Theory]
+    [InlineData(0, 5, "O número do pedido deve ser maior que 0.")]
+    [InlineData(10, 0, "O número da carga deve ser maior que 0.")]
+    [InlineData(10, 5, "Pedido [10] não encontrado.")]
+    public void Coletor_SinalizarOrcamentoEmUso_PedidoOuCargaInvalidos_ValidacaoRecusa(int numeroPedido, int numeroCarga, string mensagem)
+    {
+        using var db = NovoBanco();
+
+        var validacao = new Enterprise.UseCases.Coletor.SinalizarOrcamentoEmUsoNoColetor()._ExecutarValidacoes(numeroPedido, numeroCarga, db);
+
+        Assert.False(validacao.DadosValidos);
+        Assert.Equal(mensagem, validacao.Mensagem);
+    }
+
+    // Os complementos dos itens da carga são lidos por SQL (FromSql): o texto leva pedido e carga como parâmetros.
+    [Fact]
+    public void Coletor_SqlDosComplementosDaCarga_FiltraPedidoECargaPorParametro()
+    {
+        var sql = new Enterprise.UseCases.Coletor.SinalizarOrcamentoEmUsoNoColetor()._ObterSql(10, 5);
+
+        Assert.Contains("A.NumPed = {0}", sql.Format);
+        Assert.Contains("B.NumeroLista = {1}", sql.Format);
+        Assert.Equal(new object[] { 10, 5 }, sql.GetArguments());
+    }
+
+    // ---------- pedidos de compra ----------
+
+    [Fact]
+    public async Task PedidosDeCompra_Cadastrar_SemMoedaPadrao_RespondeBadRequest()
+    {
+        using var db = NovoBanco();
+        var controller = new PedidosDeCompraController(db, new TransactionContext());
+
+        var resposta = await controller.Salvar(new PedidoDeCompraInput { CodigoFilial = "01" }, Usuario);
+
+        Assert.NotNull(ErroDe(resposta));
+    }
+
+    private sealed class DesfazerEncomendaExpressaEspiao : IDesfazerEncomendaExpressa
+    {
+        public int Chamadas;
+        public ResultadoOperacao<DesfazerEncomendaExpressa.Output> Executar(DesfazerEncomendaExpressa.Input input, EnterpriseDBContext dbContext, ITransactionContext transactionContext, IObterDataHoraBD obterDataHoraBD)
+        {
+            Chamadas++;
+            return ResultadoOperacao<DesfazerEncomendaExpressa.Output>.Sucesso(new DesfazerEncomendaExpressa.Output());
+        }
+    }
+
+    [Theory]
+    [InlineData(5, 10, "01", "Número do pedido precisa ser maior do que 7.")]
+    [InlineData(500, 3, "01", "ID [3] do usuário é inválido.")]
+    [InlineData(500, 10, "", "Campo \"CodigoFilial\" é obrigatório.")]
+    public void EncomendaExpressa_DadosDoPedidoInvalidos_RecusaSemDesfazer(int numeroPedido, int usuarioOid, string filial, string mensagem)
+    {
+        using var db = NovoBanco();
+        var desfazer = new DesfazerEncomendaExpressaEspiao();
+
+        var resultado = new CadastrarPedidoDeCompraEncomendaExpressa().Executar(
+            new CadastrarPedidoDeCompraEncomendaExpressa.Input { NumeroPedido = numeroPedido, UsuarioOid = usuarioOid, CodigoFilial = filial },
+            db, new TransactionContext(), null, null, null, null, desfazer);
+
+        Assert.Equal(StatusOperacao.ERRO, resultado.Status);
+        Assert.Contains(mensagem, resultado.Erro.Mensagem);
+        Assert.Equal(0, desfazer.Chamadas);
+    }
+
+    // ---------- notas fiscais de entrada ----------
+
+    private static void GravarNota(EnterpriseDBContext db, int numeroOrdem, string filial, string numero, DateTime chegada, params (string NumeroOperacao, string Situacao)[] logs)
+    {
+        db.NotasFiscaisEntradas.Add(new NotaFiscalEntrada
+        {
+            NumeroOrdem = numeroOrdem, NumeroNota = numero, Serie = "1", CodigoFilial = filial, OidFornecedor = 5001, DataChegada = chegada,
+            TPO = "1.1", IntegracaoEstoque = "1", ValorContabil = 150m
+        });
+        foreach (var (numeroOperacao, situacao) in logs)
+            db.LogsOperacaoEntradaSaida.Add(new LogOperacaoEntradaSaida { NumeroOperacao = numeroOperacao, NumeroOrdem = numeroOrdem, SituacaoNota = situacao, DataHora = chegada });
+    }
+
+    [Fact]
+    public async Task NotasFiscaisEntrada_Itens_QuantidadeNaUnidadeDoEstoqueConferidaEDivergente()
+    {
+        using (var db = NovoBanco())
+        {
+            db.Produtos.Add(new Produto { Codigo = "00001", Referencia = "REF1", DescricaoCurta = "TINTA 18L", Unidade2 = "CX", FatorConversao = 12m, Unidade3 = "", FatorConversao3 = 0m });
+            GravarNota(db, 9001, "01", "123", new DateTime(2026, 3, 10));
+            db.ItensNotasFiscaisEntradas.Add(new ItemNotaFiscalEntrada { NumeroOrdem = 9001, Item = "1", NumeroNota = "123", Serie = "1", CodigoFilial = "01", DigitoVerificador = "0", CodigoProduto = "00001", Unidade = "CX", Quantidade = 2m });
+            db.ItensNotasFiscaisEntradas.Add(new ItemNotaFiscalEntrada { NumeroOrdem = 9001, Item = "2", NumeroNota = "123", Serie = "1", CodigoFilial = "01", DigitoVerificador = "0", CodigoProduto = "00001", Unidade = "UN", Quantidade = 5m });
+            db.ConferePedidoItens.Add(new ConferePedidoItem { NumeroOrdem = 9001, Item = "1", CodigoProduto = "00001", NumeroLista = 1, QuantidadeConferida = 20m });
+            db.SaveChanges();
+        }
+        using var contexto = new ObterDBContext().Obter();
+
+        var resposta = await new NotasFiscaisEntradaController(contexto, new TransactionContext(), null).BuscarItens(9001, Usuario);
+
+        var itens = Assert.IsType<List<BuscarItensNotaFiscalEntrada.Output>>(Assert.IsType<OkObjectResult>(resposta).Value);
+        Assert.Equal((24m, 20m, 4m), (itens[0].QuantNotaFiscal, itens[0].QuantidadeConferida, itens[0].QuantidadeDivergente));   // 2 CX x 12
+        Assert.Equal((5m, (decimal?)null), (itens[1].QuantNotaFiscal, itens[1].QuantidadeConferida));                             // sem conferência
+        Assert.Equal("TINTA 18L", itens[0].DescricaoCurta);
+    }
+
+    [Fact]
+    public void NotasFiscaisEntrada_ConferidasNaoConfirmadas_SoAsDeUltimaSituacaoAguardandoConfirmacao()
+    {
+        using (var db = NovoBanco())
+        {
+            db.Filiais.Add(new Filial { Oid = 101, CodigoFilial = "01", Nome = "MATRIZ", EmpresaOid = 100 });
+            var dia = new DateTime(2026, 3, 10);
+            GravarNota(db, 1, "01", "100", dia, ("1", "1"), ("2", "3"));          // conferida, aguardando confirmação
+            GravarNota(db, 2, "01", "200", dia, ("3", "3"), ("4", "E"));          // já confirmada
+            GravarNota(db, 3, "01", "300", dia, ("5", "1"));                      // aguardando conferência
+            GravarNota(db, 4, "01", "400", dia.AddDays(10), ("6", "3"));          // fora do período
+            db.SaveChanges();
+        }
+        using var contexto = new ObterDBContext().Obter();
+
+        var resultado = new ListarConferidaENaoConfirmadaNotaFiscalEntrada()._ContinuarAposValidacoes(new ListarConferidaENaoConfirmadaNotaFiscalEntradaInput
+        {
+            Filiais = "01", DataChegadaInicial = new DateTime(2026, 3, 1), DataChegadaFinal = new DateTime(2026, 3, 15)
+        }, contexto);
+
+        var nota = Assert.Single(resultado.Resultado);
+        Assert.Equal((1, "100", "MATRIZ", 150m), (nota.NumeroOrdem, nota.NumeroNota, nota.Nome, nota.ValorContabilizacao));
+    }
+
+    [Theory]
+    [InlineData("", true, true, "O campo Filial é obrigatório.")]
+    [InlineData("01", false, true, "O campo DataChegadaInicial é obrigatório.")]
+    [InlineData("01", true, false, "O campo DataChegadaFinal é obrigatório.")]
+    public void NotasFiscaisEntrada_ConferidasNaoConfirmadas_FiltroObrigatorioAusente_ValidacaoRecusa(string filiais, bool comInicial, bool comFinal, string mensagem)
+    {
+        using var db = NovoBanco();
+
+        var validacao = new ListarConferidaENaoConfirmadaNotaFiscalEntrada()._ExecutarValidacoes(new ListarConferidaENaoConfirmadaNotaFiscalEntradaInput
+        {
+            Filiais = filiais, DataChegadaInicial = comInicial ? new DateTime(2026, 3, 1) : null, DataChegadaFinal = comFinal ? new DateTime(2026, 3, 15) : null
+        }, db);
+
+        Assert.False(validacao.DadosValidos);
+        Assert.Equal(mensagem, validacao.Mensagem);
+    }
+
+    [Fact]
+    public void NotasFiscaisEntrada_Itens_NotaInexistente_ValidacaoRecusa()
+    {
+        using var db = NovoBanco();
+
+        var validacao = new BuscarItensNotaFiscalEntrada()._ExecutarValidacoes(new BuscarItensNotaFiscalEntrada.Input { NumeroOrdem = 404 }, db);
+
+        Assert.False(validacao.DadosValidos);
+        Assert.Equal("Nota fiscal não encontrada.", validacao.Mensagem);
+    }
+
+    [Fact]
+    public async Task NotasFiscaisEntrada_ConfirmacaoEstoque_NotaInexistente_RespondeBadRequest()
+    {
+        using var db = NovoBanco();
+
+        var resposta = await new NotasFiscaisEntradaController(db, new TransactionContext(), null).ConfirmarEstoque(404, Usuario);
+
+        Assert.NotNull(ErroDe(resposta).Mensagem);
+    }
+
+    // ---------- centros de distribuição ----------
+
+    [Fact]
+    public async Task CentroDeDistribuicao_Listar_SoFiliaisMarcadasComoCD()
+    {
+        using (var db = NovoBanco())
+        {
+            db.Filiais.Add(new Filial { Oid = 101, CodigoFilial = "01", Nome = "MATRIZ", EmpresaOid = 100 });
+            db.Filiais.Add(new Filial { Oid = 102, CodigoFilial = "02", Nome = "CD NORTE", EmpresaOid = 100 });
+            db.SaveChanges();
+            // IDENT é gerado pelo SQL Server (ValueGeneratedOnAddOrUpdate): o aditivo entra por SQL para informá-lo.
+            db.Database.ExecuteSqlRaw("INSERT INTO ADITIVO (OID, RITEM, RDEFINICAO, SVALOR, IDENT) VALUES (9001, 102, 26804, 's', 1), (9002, 101, 26804, 'N', 2)");
+        }
+        using var contexto = new ObterDBContext().Obter();
+
+        var resposta = await new CentroDeDistribuicaoController(contexto, new TransactionContext(), null).ListarCDs();
+
+        var cds = Assert.IsType<List<ListarCentrosDeDistribuicao.CentroDeDistribuicaoOutput>>(Assert.IsType<OkObjectResult>(resposta).Value);
+        Assert.Equal(new[] { "02" }, cds.Select(c => c.Filial));
+    }
+
+    // ---------- intercompany ----------
+
+    [Fact]
+    public async Task InterCompany_Agendamento_SemConfiguracaoIntercompany_RespondeBadRequest()
+    {
+        using var db = NovoBanco();
+
+        var resposta = await new InterCompanyController(db, new TransactionContext()).CadastrarAgendamentoInterCompany(
+            new CadastrarAgendamentoInterCompanyInput { Requisicao = "BaixarTitulos", PayloadRequisicao = "{}", JsonDetalheTitulo = "[]" }, Usuario);
+
+        Assert.Contains("configuração intercompany", ErroDe(resposta).Mensagem);
+    }
+
+    [Fact]
+    public async Task InterCompany_ConsultaContaAPagar_SemConfiguracaoIntercompany_RespondeBadRequest()
+    {
+        using var db = NovoBanco();
+
+        var resposta = await new InterCompanyController(db, new TransactionContext()).ObterContaPagarIntercompany(1234, Usuario);
+
+        Assert.Contains("configuração intercompany", ErroDe(resposta).Mensagem);
+    }
+
+    [Theory]
+    [InlineData(null, "{}", "[]", "Requisicao não pode ser nulo ou vazio.")]
+    [InlineData("BaixarTitulos", "", "[]", "PayloadRequisicao é obrigatório.")]
+    [InlineData("BaixarTitulos", "{}", "", "JsonDetalheTitulo é obrigatório.")]
+    public void InterCompany_Agendamento_CampoObrigatorioVazio_ValidacaoRecusa(string requisicao, string payload, string detalhe, string mensagem)
+    {
+        using var db = NovoBanco();
+
+        var validacao = new CadastrarAgendamentoInterCompany()._ExecutarValidacoes(
+            new CadastrarAgendamentoInterCompanyInput { Requisicao = requisicao, PayloadRequisicao = payload, JsonDetalheTitulo = detalhe }, db);
+
+        Assert.False(validacao.DadosValidos);
+        Assert.Equal(mensagem, validacao.Mensagem);
+    }
+}

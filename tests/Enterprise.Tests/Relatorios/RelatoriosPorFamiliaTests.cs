@@ -1,0 +1,233 @@
+using System.Reflection;
+using Enterprise.Datasets.Comissao.Produto;
+using Enterprise.Datasets.ContaPagar;
+using Enterprise.Datasets.Estoque.ValorTotalDoEstoque;
+using Enterprise.Datasets.Lib;
+using Enterprise.Datasets.LivroFiscal.RegistroDeEntrada;
+using Enterprise.Datasets.Venda.ResumoDeSaida;
+using Enterprise.UseCases.CentralDeRelatorios.Filtros.Contratos.Inputs;
+
+namespace Enterprise.Tests.Relatorios;
+
+/// <summary>
+/// Relatórios Jasper (POST /api/relatorios/R00xx), família por família: o que o dataset monta antes do T-SQL e do
+/// renderizador (validação dos filtros, texto SQL, linhas e totais sobre linhas que o teste fornece).
+/// </summary>
+[Collection("ambiente")]
+public class RelatoriosPorFamiliaTests
+{
+    private static object Chamar(object alvo, Type tipo, string metodo, params object[] argumentos) =>
+        tipo.GetMethod(metodo, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static)!.Invoke(alvo, argumentos)!;
+
+    // ---------- estoque: R0029 valor total do estoque ----------
+
+    private sealed class ValorTotalDoEstoqueDeTeste : ValorTotalDoEstoqueDataSet
+    {
+        public ValorTotalDoEstoqueDeTeste(FiltrosRelatorioR0029 filtros) : base(null, filtros, new ParametrosImutaveis { OidUsuario = 1 }) { }
+        public bool Validar(out ErroSistema erro) => _ExecutarValidacoes(out erro);
+        public void Inicializar() { _InicializaFiltros(); _InicializaParametros(); }
+        public string Sql() => MontarConsulta();
+        public List<ObjetoFinalValorTotalDoEstoque> AgruparLinhas(List<ProdutoEstoque> produtos) => Agrupar(produtos);
+    }
+
+    [Theory]
+    [InlineData("2026-12-31", "2026-12-01", 1, 1, null, "Data de Período inválido.")]
+    [InlineData(null, null, 3, 1, null, "Informe se o relatório é por classe ou por fornecedor.")]
+    [InlineData(null, null, 1, 0, null, "Informe o nível da estrutura de classes.")]
+    [InlineData(null, null, 2, 0, "!!", "Condição do saldo em estoque inválida.")]
+    public void Estoque_R0029_FiltrosInvalidos_Recusa(string inicial, string final, int tipo, int nivel, string condicao, string mensagem)
+    {
+        var dataset = new ValorTotalDoEstoqueDeTeste(new FiltrosRelatorioR0029
+        {
+            DataInicial = inicial == null ? null : DateTime.Parse(inicial),
+            DataFinal = final == null ? null : DateTime.Parse(final),
+            PorClasseOuFornecedor = (ValorTotalDoEstoqueDataSet.TipoRelatorioValotTotalDeEstoque)tipo,
+            NivelEstruturaClasses = nivel,
+            CondicaoFiltroSaldoEmEstoque = condicao
+        });
+
+        Assert.False(dataset.Validar(out var erro));
+        Assert.Equal("E000A", erro.CodigoErro);
+        Assert.Equal(mensagem, erro.Mensagem);
+    }
+
+    [Fact]
+    public void Estoque_R0029_PorClasse_SomaCustoVendaEVendidoNoNivelPedido()
+    {
+        var dataset = new ValorTotalDoEstoqueDeTeste(new FiltrosRelatorioR0029
+        {
+            DataInicial = new DateTime(2026, 12, 1),
+            DataFinal = new DateTime(2026, 12, 31),
+            PorClasseOuFornecedor = ValorTotalDoEstoqueDataSet.TipoRelatorioValotTotalDeEstoque.PorClasse,
+            NivelEstruturaClasses = 1,
+            CondicaoFiltroSaldoEmEstoque = ">",
+            SaldoEmEstoque = 0,
+            PrecoVendaAtualParaCalculoTotalVendido = "S"
+        });
+        Assert.True(dataset.Validar(out _));
+        dataset.Inicializar();
+
+        string sql = dataset.Sql();
+        Assert.Contains("NF.DTEMIS >=", sql);
+        Assert.Contains("ISNULL(EST.QUANTIDADE, 0) > 0", sql);
+        Assert.Contains("(ISNULL(EST.QUANTIDADE, 0) <> 0 OR ISNULL(VEN.QUANTIDADEVENDIDA, 0) <> 0)", sql);
+        Assert.Equal("Por classe (nível 1)", dataset.ParametroAgrupamento);
+
+        var grupos = dataset.AgruparLinhas(new List<ValorTotalDoEstoqueDataSet.ProdutoEstoque>
+        {
+            new() { CodigoProduto = "A", Classe = "01", NomeClasse = "TINTAS", Quantidade = 10, PrecoCompra = 5, PrecoVenda = 8, QuantidadeVendida = 2, ValorVendido = 15 },
+            new() { CodigoProduto = "B", Classe = "0102", NomeClasse = "ESMALTES", Quantidade = 4, PrecoCompra = 2.5m, PrecoVenda = 4, QuantidadeVendida = 1, ValorVendido = 3 },
+            new() { CodigoProduto = "C", Classe = "02", NomeClasse = "PINCEIS", Quantidade = 5, PrecoCompra = 2, PrecoVenda = 3, QuantidadeVendida = 0, ValorVendido = 0 }
+        });
+
+        Assert.Equal(new[] { "01", "02" }, grupos.Select(g => g.Codigo));
+        var tintas = grupos[0];
+        Assert.Equal("TINTAS", tintas.Descricao);
+        Assert.Equal(2, tintas.QuantidadeProdutos);
+        Assert.Equal(60m, tintas.ValorCusto);          // 10×5 + 4×2,5
+        Assert.Equal(96m, tintas.ValorVenda);          // 10×8 + 4×4
+        Assert.Equal(20m, tintas.TotalVendido);        // preço atual: 2×8 + 1×4
+        Assert.Equal(70m, dataset.TotalValorCusto);
+        Assert.Equal(85.71m, tintas.PercentualSobreTotal);
+    }
+
+    // ---------- fiscal: R0018 registro de entradas ----------
+
+    private sealed class RegistroDeEntradaDeTeste : RegistroDeEntradaDataSet
+    {
+        public RegistroDeEntradaDeTeste(FiltrosRelatorioR0018 filtros) : base(null, filtros, new ParametrosImutaveis { OidUsuario = 1 }) { }
+        public bool Validar(out ErroSistema erro) => _ExecutarValidacoes(out erro);
+        public void Inicializar() { _InicializaFiltros(); _InicializaParametros(); }
+        public string Sql() => MontarConsulta();
+        public void Linhas(List<Dictionary<string, string>> linhas) => MontarLinhas(linhas);
+    }
+
+    private static Dictionary<string, string> LinhaEntrada(string numOrd, string nota, string cfop, string estado, string contabil, string baseIcms, string icms) => new()
+    {
+        ["NF_NUMORD"] = numOrd, ["NF_NUMNOTA"] = nota, ["NF_SERIE"] = "1", ["NF_ESPDOC"] = "NFE", ["NF_DTCHEG"] = "2026-12-05", ["NF_DTEMIS"] = "2026-12-03",
+        ["NF_CODFOR"] = "901", ["NF_ESTADO"] = estado, ["NF_VALCONTAB"] = contabil, ["CFO"] = cfop, ["BASEICM"] = baseIcms, ["ALQICM"] = "12",
+        ["VALICM"] = icms, ["VALSEMICM"] = "0", ["OUTRICM"] = "0", ["VALIPI"] = "10", ["NF_DTCANCEL"] = ""
+    };
+
+    [Fact]
+    public void Fiscal_R0018_ValorContabilUmaVezPorNota_EResumoPorCfop()
+    {
+        var dataset = new RegistroDeEntradaDeTeste(new FiltrosRelatorioR0018
+        {
+            CodigoFilial = "01", DataInicial = new DateTime(2026, 12, 1), DataFinal = new DateTime(2026, 12, 31), Modelo = 1,
+            Cfop = "1102", ImprimirResumoDeIcmsPorCfop = "S", ImprimirIpiEmOutrosIcms = "S", ImprimirUfDaNotaFiscal = "S"
+        });
+        Assert.True(dataset.Validar(out _));
+        dataset.Inicializar();
+
+        string sql = dataset.Sql();
+        Assert.Contains("FROM NFENTRACAD N", sql);
+        Assert.Contains("N.FILIAL = '01'", sql);
+        Assert.Contains("C.CFO = '1102'", sql);
+        Assert.Contains("N.ATUALIZ = 1 AND N.DTCANCEL IS NULL", sql);
+
+        dataset.Linhas(new List<Dictionary<string, string>>
+        {
+            LinhaEntrada("10", "500", "1102", "SP", "1000", "800", "96"),
+            LinhaEntrada("10", "500", "1403", "SP", "1000", "200", "24"),
+            LinhaEntrada("11", "501", "1102", "PR", "300", "300", "36")
+        });
+
+        Assert.Equal(new[] { 1000m, 0m, 300m }, Enumerable.Range(0, 3).Select(dataset.ValorContabil.GetBySeqIndex));
+        Assert.Equal(new[] { 10m, 10m, 10m }, Enumerable.Range(0, 3).Select(dataset.OutroIcms.GetBySeqIndex));   // IPI em outras de ICMS
+        var cfop1102 = dataset.ResumoDeIcmsPorCfop.Single(r => r.Codigo == "1102");
+        Assert.Equal(1300m, cfop1102.ValorContabil);
+        Assert.Equal(132m, cfop1102.ValorImposto);
+        Assert.Null(dataset.ResumoDeIcmsPorEstado);
+    }
+
+    [Fact]
+    public void Fiscal_R0018_SemFilial_Recusa()
+    {
+        var dataset = new RegistroDeEntradaDeTeste(new FiltrosRelatorioR0018 { DataInicial = DateTime.Today, DataFinal = DateTime.Today });
+
+        Assert.False(dataset.Validar(out var erro));
+        Assert.Equal("Filial deve ser informada.", erro.Mensagem);
+    }
+
+    // ---------- vendas: R0015 resumo de saída ----------
+
+    [Fact]
+    public void Vendas_R0015_RemoveDuplicados_OrdenaPorValorLiquido_ECalculaMarkup()
+    {
+        var dataset = new ResumoDeSaidaSinteticoDataSet(null, new FiltrosRelatorioR0015
+        {
+            OrdemAlfabeticaOuValorLiquido = "V", CondicaoOrdemAlfabeticaOuValorLiquido = "=",
+            AnaliticoOuSintetico = "S", CondicaoAnaliticoOuSintetico = "="
+        }, new ParametrosImutaveis { OidUsuario = 1 });
+        Chamar(dataset, typeof(ResumoDeSaidaDataSet), "_InicializaFiltros");
+
+        var linhas = new List<ResumoDeSaidaDataSet.ArquivoTemporario>
+        {
+            new() { Codigo = "V1", Descricao = "ANA", ValorContabil = 100, ValorCusto = 60, Devolucao = 10 },
+            new() { Codigo = "V1", Descricao = "ANA", ValorContabil = 100, ValorCusto = 60, Devolucao = 10 },
+            new() { Codigo = "V2", Descricao = "BIA", ValorContabil = 200, ValorCusto = 100, ValorCancelado = 50 }
+        };
+
+        Chamar(dataset, typeof(ResumoDeSaidaDataSet), "RemoverDuplicados", linhas);
+        var ordenadas = (List<ResumoDeSaidaDataSet.ArquivoTemporario>)Chamar(dataset, typeof(ResumoDeSaidaDataSet), "OrdenarResultados", linhas);
+        Chamar(dataset, typeof(ResumoDeSaidaDataSet), "CalcularTotais", ordenadas);
+
+        Assert.Equal(new[] { "V2", "V1" }, ordenadas.Select(l => l.Codigo));   // 150 > 90
+        // líquido 300 - 10 - 50 = 240; custo 160 → markup (240/160 - 1) × 100 = 50; margem (160/240 - 1) × -100 = 33,33
+        Assert.Equal(50m, dataset.TotalMarkupCalculado);
+        Assert.Equal(33.33m, dataset.TotalMargemBrutaCalculada);
+    }
+
+    // ---------- financeiro: R0045 contas a pagar ----------
+
+    private sealed class ContaPagarDeTeste : ContaPagarAnaliticoDataSet
+    {
+        public ContaPagarDeTeste(FiltrosAnaliticoSinteticoContaPagar filtros) : base(null, filtros, new ParametrosImutaveis { OidUsuario = 1 }) { }
+        public void Inicializar() => _InicializaFiltros();
+    }
+
+    [Theory]
+    [InlineData(1, 1, "CP.SITUACAOPREVISAO IN (1)", "CP.SITUACAOPROTESTO IN (1)")]
+    [InlineData(10, 10, "CP.SITUACAOPREVISAO IN (1, 3, 4)", "CP.SITUACAOPROTESTO IN (2, 1)")]
+    [InlineData(12, 13, "CP.SITUACAOPREVISAO IN (3, 2)", "CP.SITUACAOPROTESTO IN (1, 2, 3)")]
+    public void Financeiro_R0045_SituacoesDePrevisaoECartorio_ViramOsCodigosGravados(byte previsao, int cartorio, string esperadoPrevisao, string esperadoCartorio)
+    {
+        var dataset = new ContaPagarDeTeste(new FiltrosAnaliticoSinteticoContaPagar { ListaFiliais = new[] { 8 }, SituacaoPrevisao = previsao, SituacaoCartorio = cartorio });
+        dataset.Inicializar();
+
+        var sql = new SqlQueryBuilder(true);
+        Chamar(dataset, typeof(ContaPagarDataSetBase), "MontarClausulaWhere", sql, true);
+        string where = sql.GetWhere().Replace(" ", "").Replace("\r", "").Replace("\n", "");
+
+        Assert.Contains(esperadoPrevisao.Replace(" ", ""), where);
+        Assert.Contains(esperadoCartorio.Replace(" ", ""), where);
+    }
+
+    // ---------- comissão: R003E comissão por produto ----------
+
+    private sealed class ComissaoDeTeste : ComissaoPorProdutoSinteticoDataSet
+    {
+        public ComissaoDeTeste(FiltrosComissaoPorProduto filtros) : base(null, filtros, new ParametrosImutaveis { OidUsuario = 1 }) { }
+        public bool Validar(out ErroSistema erro) => _ExecutarValidacoes(out erro);
+    }
+
+    [Theory]
+    [InlineData(new string[0], new[] { "V1" }, 1, 0, "Nenhuma filial foi informada.")]
+    [InlineData(new[] { "01" }, new string[0], 1, 0, "Nenhum vendedor foi informado.")]
+    [InlineData(new[] { "01" }, new[] { "V1" }, 3, 0, "Tipo da Comissão é inválido! [Esperado: 1 ou 2]")]
+    [InlineData(new[] { "01" }, new[] { "V1" }, 1, 2, "Ordenação é inválida! [Esperado: 0]")]
+    public void Comissao_R003E_FiltrosInvalidos_Recusa(string[] filiais, string[] vendedores, byte tipo, int ordem, string mensagem)
+    {
+        AmbienteDeTeste.NovoBancoSqlite();
+        var dataset = new ComissaoDeTeste(new FiltrosComissaoPorProduto
+        {
+            ListaFiliais = filiais, ListaVendedores = vendedores, TipoDaComissao = tipo, OrdemRelatorio = ordem,
+            DataInicial = new DateTime(2026, 12, 1), DataFinal = new DateTime(2026, 12, 31)
+        });
+
+        Assert.False(dataset.Validar(out var erro));
+        Assert.Equal("E000A", erro.CodigoErro);
+        Assert.Contains(mensagem, erro.Mensagem);
+    }
+}
