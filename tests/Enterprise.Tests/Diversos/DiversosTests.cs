@@ -412,8 +412,38 @@ public class DiversosTests
 
     // ---------- coletor ----------
 
-    // O estorno grava um novo LogOperacaoEntradaSaida sem NumeroOperacao (identidade no SQL Server), o que a
-    // chave texto do modelo não aceita: aqui, as regras que decidem se a nota pode ser estornada.
+    // Os logs são gravados como os casos de uso os gravam, sem NumeroOperacao (identidade no banco): a situação
+    // que vale é a do último log gravado.
+    private static void GravarNotaNoColetor(EnterpriseDBContext db, params string[] situacoes)
+    {
+        db.NotasFiscaisEntradas.Add(new NotaFiscalEntrada { NumeroOrdem = 801 });
+        foreach (var situacao in situacoes)
+        {
+            db.LogsOperacaoEntradaSaida.Add(new LogOperacaoEntradaSaida { NumeroOrdem = 801, SituacaoNota = situacao, TipoNotaFiscal = "E", FilialNotaFiscal = "01" });
+            db.SaveChanges();
+        }
+    }
+
+    // Sem log de cadastro (LOGOPERCAD) da nota: com ele, o novo log de operação pede um OID a GerarOid, que
+    // consulta a sequence por T-SQL e para no SQLite.
+    [Fact]
+    public void Coletor_Estornar_NotaEnviadaAoColetor_GravaLogAguardandoConferencia()
+    {
+        using var db = NovoBanco();
+        GravarNotaNoColetor(db, "1", "A");
+        db.ComplementosNotaFiscalEntrada.Add(new ComplementoNotaFiscalEntrada { NumeroOrdem = 801, ConferenciaFinalizada = ConferenciaFinalizada.Finalizada });
+        db.ConferePedidoItens.Add(new ConferePedidoItem { NumeroOrdem = 801, Item = "1", CodigoProduto = "00001", NumeroLista = 1, QuantidadeConferida = 2m });
+        db.SaveChanges();
+
+        var resultado = new EstornarColetor().Executar(new EstornarColetorInput { NumeroOrdem = 801, OidUsuario = 10, Sistema = "APP" }, db, new TransactionContext());
+
+        AssertSucesso(resultado);
+        var ultimo = db.LogsOperacaoEntradaSaida.AsNoTracking().OrderByDescending(l => l.NumeroOperacao).First();
+        Assert.Equal((3, "1", 10, "01"), (ultimo.NumeroOperacao, ultimo.SituacaoNota, ultimo.OidUsuario, ultimo.FilialNotaFiscal));
+        Assert.Equal(ConferenciaFinalizada.EmAberto, db.ComplementosNotaFiscalEntrada.AsNoTracking().Single().ConferenciaFinalizada);
+        Assert.False(db.ConferePedidoItens.AsNoTracking().Any());
+    }
+
     [Theory]
     [InlineData(5, 801, "A", "Usuário inválido.")]
     [InlineData(10, 999, "A", "Nota não encontrada.")]
@@ -421,9 +451,7 @@ public class DiversosTests
     public void Coletor_Estornar_UsuarioNotaOuSituacaoInvalidos_DevolveErro(int usuario, int numeroOrdem, string situacao, string mensagem)
     {
         using var db = NovoBanco();
-        db.NotasFiscaisEntradas.Add(new NotaFiscalEntrada { NumeroOrdem = 801 });
-        db.LogsOperacaoEntradaSaida.Add(new LogOperacaoEntradaSaida { NumeroOperacao = "1", NumeroOrdem = 801, SituacaoNota = situacao, TipoNotaFiscal = "E", FilialNotaFiscal = "01" });
-        db.SaveChanges();
+        GravarNotaNoColetor(db, "A", situacao);
 
         AssertErro(new EstornarColetor().Executar(new EstornarColetorInput { NumeroOrdem = numeroOrdem, OidUsuario = usuario, Sistema = "APP" }, db, new TransactionContext()), mensagem);
     }

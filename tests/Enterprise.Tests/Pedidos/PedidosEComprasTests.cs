@@ -185,7 +185,7 @@ public class PedidosEComprasTests
 
     // ---------- notas fiscais de entrada ----------
 
-    private static void GravarNota(EnterpriseDBContext db, int numeroOrdem, string filial, string numero, DateTime chegada, params (string NumeroOperacao, string Situacao)[] logs)
+    private static void GravarNota(EnterpriseDBContext db, int numeroOrdem, string filial, string numero, DateTime chegada, params (int NumeroOperacao, string Situacao)[] logs)
     {
         db.NotasFiscaisEntradas.Add(new NotaFiscalEntrada
         {
@@ -225,10 +225,10 @@ public class PedidosEComprasTests
         {
             db.Filiais.Add(new Filial { Oid = 101, CodigoFilial = "01", Nome = "MATRIZ", EmpresaOid = 100 });
             var dia = new DateTime(2026, 3, 10);
-            GravarNota(db, 1, "01", "100", dia, ("1", "1"), ("2", "3"));          // conferida, aguardando confirmação
-            GravarNota(db, 2, "01", "200", dia, ("3", "3"), ("4", "E"));          // já confirmada
-            GravarNota(db, 3, "01", "300", dia, ("5", "1"));                      // aguardando conferência
-            GravarNota(db, 4, "01", "400", dia.AddDays(10), ("6", "3"));          // fora do período
+            GravarNota(db, 1, "01", "100", dia, (1, "1"), (2, "3"));          // conferida, aguardando confirmação
+            GravarNota(db, 2, "01", "200", dia, (3, "3"), (4, "E"));          // já confirmada
+            GravarNota(db, 3, "01", "300", dia, (5, "1"));                      // aguardando conferência
+            GravarNota(db, 4, "01", "400", dia.AddDays(10), (6, "3"));          // fora do período
             db.SaveChanges();
         }
         using var contexto = new ObterDBContext().Obter();

@@ -4,7 +4,8 @@ namespace Enterprise.Models
 {
     public class LogOperacaoEntradaSaida
     {
-        public string NumeroOperacao { get; set; }
+        // NumOperacao: identidade no banco (gerada ao gravar; ordena os logs da nota)
+        public int NumeroOperacao { get; set; }
         public DateTime? DataHora { get; set; }
         public string EstNota { get; set; }
         public string FilialAdicional { get; set; }

@@ -120,7 +120,7 @@ namespace Enterprise.UseCases.Mensageria.PixAPrazo
             {
                 Status = status,
                 Observacao = observacao,
-                RetornoRequisicao = String.Empty,
+                RetornoRequisicao = retornoRequisicao,
                 PayloadWebhook = String.Empty
             }, new UsuarioLogado() { OidUsuario = cobranca.OidUsuario }, dbContext, transactionContext);
         }
