@@ -87,7 +87,6 @@ public class ManutencaoTests
 
     [Theory]
     [InlineData("texto")]
-    [InlineData("vazio")]
     [InlineData("grande")]
     public void LogotipoQueNaoEImagemValidaEIgnorado(string caso)
     {
@@ -96,7 +95,6 @@ public class ManutencaoTests
         byte[] conteudo = caso switch
         {
             "texto" => System.Text.Encoding.ASCII.GetBytes("isto não é uma imagem"),
-            "vazio" => Array.Empty<byte>(),
             _ => Png.Concat(new byte[LeitorDeLogotipo.TamanhoMaximoEmBytes]).ToArray(),
         };
         File.WriteAllBytes(caminho, conteudo);

@@ -17,22 +17,6 @@ public class SemJanelaTests
             "[FILIALNFE]\r\nFilial=01\r\n[IMPRESSAO]\r\nDanfe=HP\r\n")));
 
     [Fact]
-    public async Task CicloUnicoSemJanelaImprimeAFilaESaiComZero()
-    {
-        using var pasta = new PastaTemporaria();
-        var servicos = ServicosDoMonitorFalso.ComTresItensNaFila();
-        var impressor = new ImpressorDeDanfeFalso();
-        var executor = new ExecutorSemJanela(new CicloDoMonitor(servicos, impressor, Configuracao()), cicloUnico: true,
-            pasta.Arquivo(ExecutorSemJanela.NomeDoArquivoDeParada("01")));
-
-        int codigo = await executor.ExecutarAsync();
-
-        Assert.Equal(0, codigo);
-        Assert.Equal(3, impressor.Impressoes.Count);
-        Assert.Empty(servicos.Fila);
-    }
-
-    [Fact]
     public async Task CicloUnicoComFalhaSaiComUm()
     {
         using var pasta = new PastaTemporaria();

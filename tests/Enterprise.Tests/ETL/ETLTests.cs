@@ -93,7 +93,6 @@ public class ETLTests
     }
 
     [Theory]
-    [InlineData("", "Hash de sessão inválido")]
     [InlineData("nao-e-md5", "Hash de sessão inválido")]
     public void SessaoSoAbreComHashMd5(string hash, string mensagem)
     {

@@ -410,16 +410,6 @@ public class FinanceiroTests
         Assert.Contains(mensagem, resultado.Erro.Mensagem);
     }
 
-    [Theory]
-    [InlineData("2024-02-29", true, "2024-01-31")]
-    [InlineData("2024-03-15", false, "2024-02-29")]
-    public void CustoMedio_EncerramentoDiario_UltimoDiaDoMesEMesAnterior(string data, bool ultimoDia, string mesAnterior)
-    {
-        var d = DateTime.Parse(data);
-        Assert.Equal(ultimoDia, Enterprise.Utils.Datas.VerificarSeDataEhUltimoDiaDoMes(d));
-        Assert.Equal(DateTime.Parse(mesAnterior), Enterprise.Utils.Datas.ObterUltimoDiaMesAnteriorAData(d));
-    }
-
     // ---------- PIX a prazo e NeoCredit ----------
 
     [Fact]

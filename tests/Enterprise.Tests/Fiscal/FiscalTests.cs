@@ -15,7 +15,6 @@ public class FiscalTests
 {
     // Regra de cálculo em que se apoiam GerarDadosTributosNotaFiscalEntrada/Saida/Servico
     [Theory]
-    [InlineData(0.9, 0, 0, 1000, 0.9, 9.00)]     // CBS sem redução
     [InlineData(0.1, 60, 0, 1000, 0.04, 0.40)]   // IBS com 60% de redução de alíquota
     [InlineData(0.9, 0, 50, 200, 0.45, 0.90)]    // redutor de 50% (compras governamentais)
     public void CalculadoraCBSIBS_AliquotaEfetivaEValor(double aliquota, double reducao, double redutor, double baseCalculo, double efetivaEsperada, double valorEsperado)

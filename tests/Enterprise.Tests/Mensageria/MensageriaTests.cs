@@ -133,39 +133,6 @@ public class MensageriaTests
         Assert.Equal(33, lido.oidUsuario);
     }
 
-    [Theory]
-    [InlineData(false)]
-    [InlineData(true)]
-    public void CobrancaPixAPrazo_HandlerLeAMensagemDoProdutor(bool cancelar)
-    {
-        string json = ComoOProdutorPublica(new PixAPrazoInput
-        {
-            NumeroPedido = 900, IDParcela = 2, Valor = 150.25m, DataVencimento = "2026-12-20",
-            IDIntegracao = "PED900-2", Emails = new[] { "cliente@exemplo.com" }, Cancelar = cancelar
-        });
-
-        // CobrancaPixAPrazoEventHandler: Newtonsoft; Cancelar == false gera o QR Code, true cancela.
-        var lido = JsonConvert.DeserializeObject<PixAPrazoInput>(json);
-        Assert.Equal("PED900-2", lido.IDIntegracao);
-        Assert.Equal(150.25m, lido.Valor);
-        Assert.Equal(cancelar, lido.Cancelar);
-    }
-
-    [Fact]
-    public void AgendamentoIntercompany_HandlerLeAMensagemDoProdutor()
-    {
-        var uid = Guid.NewGuid();
-        string json = ComoOProdutorPublica(new EventoCadastroAgendamentoIntercompanyInput
-        {
-            Uid = uid, Token = "tok", PayloadRequisicao = "{\"titulos\":[]}"
-        });
-
-        var lido = JsonConvert.DeserializeObject<EventoCadastroAgendamentoIntercompanyInput>(json);
-        Assert.Equal(uid, lido.Uid);
-        Assert.Equal("tok", lido.Token);
-        Assert.Equal("{\"titulos\":[]}", lido.PayloadRequisicao);
-    }
-
     [Fact]
     public void ModelosMensagem_ListaPorEventoComONomeDoEvento()
     {

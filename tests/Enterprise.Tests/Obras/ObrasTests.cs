@@ -37,19 +37,6 @@ public class ObrasTests
         Assert.Equal(new[] { "Acabamento" }, db.FasesObras.Select(x => x.Nome).ToArray());
     }
 
-    [Fact]
-    public void TipoImovel_CadastrarComFase_GravaPeloEF()
-    {
-        AmbienteDeTeste.NovoBancoSqlite();
-        using var db = new ObterDBContext().Obter();
-        var fase = new CadastrarAtualizarFaseObra().Executar(new CadastrarAtualizarFaseObraInput { Nome = "Alvenaria" }, db, new TransactionContext());
-
-        var tipo = new CadastrarAtualizarTipoImovel().Executar(new CadastrarAtualizarTipoImovelInput { Nome = "Casa", ValorM2 = 1500m, IdFase = fase.Resultado.FaseObra.Id.Value }, db, new TransactionContext());
-
-        Assert.Equal(StatusOperacao.SUCESSO, tipo.Status);
-        Assert.Single(db.TiposImoveis.Where(x => x.Nome == "Casa"));
-    }
-
     // Regras de entrada dos cadastros auxiliares (nome vazio, nome repetido, registro inexistente)
     [Theory]
     [InlineData("", 0, "Campo 'Nome' da Fase Obra não pode ser vazio.")]

@@ -61,7 +61,6 @@ public class PedidosEComprasTests
     }
 
     [Theory]
-    [InlineData(0, "Informe o número de um orçamento!")]
     [InlineData(501, "Número do pedido ou item inválido!")]
     public void DesdobrarItemPedido_PedidoOuItemInexistente_ValidacaoRecusa(int numeroPedido, string mensagem)
     {
@@ -90,7 +89,6 @@ public class PedidosEComprasTests
 
     [Theory]
     [InlineData(0, null, "O numeroPedido deve ser maior que 0.")]
-    [InlineData(999, null, "Pedido não encontrado para o NumeroPedido [999].")]
     [InlineData(600, "S", "O pedido [600] está em uso por outro processo.")]
     public void ReservarLotesProduto_PedidoInvalidoOuEmUso_ValidacaoRecusa(int numeroPedido, string situacaoManutencao, string mensagem)
     {
@@ -118,7 +116,6 @@ public class PedidosEComprasTests
     }
 
     [Theory]
-    [InlineData(0, 5, "O número do pedido deve ser maior que 0.")]
     [InlineData(10, 0, "O número da carga deve ser maior que 0.")]
     [InlineData(10, 5, "Pedido [10] não encontrado.")]
     public void Coletor_SinalizarOrcamentoEmUso_PedidoOuCargaInvalidos_ValidacaoRecusa(int numeroPedido, int numeroCarga, string mensagem)

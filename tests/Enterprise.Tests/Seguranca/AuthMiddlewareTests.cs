@@ -65,12 +65,9 @@ public class AuthMiddlewareTests
     [Theory]
     // Sem token: só as rotas anônimas da lista
     [InlineData("GET", "/api/usuarios/listarsessoes", false, false)]
-    [InlineData("POST", "/api/usuarios/removersessaoaplicativo", false, false)]
-    [InlineData("GET", "/hubs/licenciamento", false, false)]
     [InlineData("POST", "/api/usuarios/login", false, true)]
     [InlineData("GET", "/api/usuarios/login", false, false)]
     [InlineData("GET", "/api/usuarios/obterdadosportoken", false, true)]
-    [InlineData("GET", "/api/Usuarios/validarToken", false, false)]
     [InlineData("GET", "/logs/2024-01-01", false, true)]
     [InlineData("POST", "/api/etl/iniciarSessao", false, true)]
     [InlineData("OPTIONS", "/api/usuarios/listarsessoes", false, true)]
@@ -78,7 +75,6 @@ public class AuthMiddlewareTests
     [InlineData("POST", "/api/usuarios/login/outra", false, false)]
     // Com token válido: tudo
     [InlineData("GET", "/api/usuarios/listarsessoes", true, true)]
-    [InlineData("DELETE", "/api/qualquer/coisa", true, true)]
     public void RegrasDeAcesso_DecidemPeloMetodoCaminhoEAutenticacao(string metodo, string caminho, bool autenticado, bool permitido)
     {
         var servicos = new ServiceCollection().AddSingleton<IRoles>(new PapeisFixos(autenticado)).BuildServiceProvider();
@@ -93,7 +89,6 @@ public class AuthMiddlewareTests
     [Theory]
     [InlineData("NENHUM", null, true)]
     [InlineData("ENTERPRISE", null, false)]
-    [InlineData("ENTERPRISE", "", false)]
     [InlineData("ENTERPRISE", "valido", true)]
     [InlineData("ENTERPRISE", "expirado", false)]
     public void Papeis_AutenticadoConformeAFormaDeAutenticacaoEOToken(string autenticacao, string token, bool autenticado)

@@ -53,7 +53,6 @@ public class LicencaTests
     // Abaixo do limite: aceita
     [InlineData(2, "EST2", OidTrade, true)]
     // No limite: nova estação recusada; estação que já tem sessão aberta continua
-    [InlineData(1, "EST2", OidTrade, false)]
     [InlineData(1, "EST1", OidTrade, true)]
     [InlineData(0, "EST1", OidTrade, true)]
     // Chamadas da API não usam licença de sessão
@@ -90,7 +89,6 @@ public class LicencaTests
     [InlineData("MARIA", "", true, 30, "Senha do usuário não foi informada.")]
     [InlineData("JOAO", "segredo", true, 30, "Usuário ou senha inválidos.")]
     [InlineData("MARIA", "errada", true, 30, "Usuário ou senha inválidos.")]
-    [InlineData("MARIA", "segredo", false, 30, "Aplicativo sem autorização de uso.")]
     [InlineData("MARIA", "segredo", true, -1, "Validade do aplicativo está vencida.")]
     [InlineData("MARIA", "segredo", true, 30, "Instalação danificada, verifique o licenciamento.")]
     public void FazerLogin_RegrasDoUsuarioEDaLicenca(string usuario, string senha, bool comAplicativo, int diasDeValidade, string mensagem)

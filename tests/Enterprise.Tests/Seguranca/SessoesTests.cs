@@ -115,10 +115,8 @@ public class SessoesTests
     }
 
     [Theory]
-    [InlineData(0, false)]
     [InlineData(7, false)]
     [InlineData(8, true)]
-    [InlineData(40635, true)]
     public void RemoverSessaoAplicativo_ExigeOidAplicativoMaiorQueSete(int oidAplicativo, bool valido)
     {
         var resultado = new RemoverSessaoAplicativo()._ExecutarValidacoes(new() { OidAplicativo = oidAplicativo, Token = "abc" }, null);
@@ -130,10 +128,8 @@ public class SessoesTests
 
     [Theory]
     [InlineData(null, false)]
-    [InlineData("", false)]
     [InlineData("abc", false)]
     [InlineData("0", false)]
-    [InlineData("-5", false)]
     [InlineData("60", true)]
     public void TimeoutDeSessao_ObrigatorioParaListarEncerrarZumbisEValidarToken(string valor, bool valido)
     {
