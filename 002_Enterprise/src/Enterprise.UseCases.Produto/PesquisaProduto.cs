@@ -2,6 +2,8 @@ using Enterprise.DB;
 using Enterprise.Models;
 using Enterprise.RestLegado;
 using Enterprise.UseCases.Erros;
+using Enterprise.UseCases.Logotipo;
+using Enterprise.UseCases.Logotipo.Contratos;
 using Enterprise.UseCases.Parametro;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
@@ -97,7 +99,7 @@ namespace Enterprise.UseCases.Produto
 
             Filial[] filiais = new Enterprise.REST.Comum.JsonHttpClient().Get<Filial[]>(uriFilial).Data;
 
-            Enterprise.UseCases.Filial.BuscarLogotipoOutput logoFilial = new Enterprise.UseCases.Filial.BuscarLogotipo().Executar(payload.Filial, dbContext).Resultado;
+            BuscarLogotipoOutput logoFilial = new BuscarLogotipo().Executar(payload.Filial, dbContext).Resultado;
 
             var uri = new Uri($"{RestLegadoUrl.Host()}/api/produto/listar?token={Uri.EscapeDataString(token)}" +
                               $"&codigo={payload.CodigoProduto}&codigoFilial={payload.Filial}" +

@@ -53,9 +53,6 @@ namespace Enterprise.UseCases
         {
             try
             {
-                if (input == null)
-                    return ResultadoOperacao<bool>.ErroValidacao("Dados do log de operação não informados.");
-
                 var log = new LogOperacao
                 {
                     Oid = new GerarOid().Executar<LogOperacao>(dbContext),

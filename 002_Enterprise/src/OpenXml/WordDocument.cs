@@ -21,7 +21,6 @@ public class WordDocument : IDisposable
     public WordDocument(object data, string templatePath, string outputPath)
     {
         this.Data = data;
-        this.TemplatePath = templatePath;
         this.OutputPath = outputPath;
 
         _stream = new MemoryStream();
@@ -40,8 +39,6 @@ public class WordDocument : IDisposable
     }
 
     public object Data { get; }
-
-    public string TemplatePath { get; }
 
     public string OutputPath { get; }
 

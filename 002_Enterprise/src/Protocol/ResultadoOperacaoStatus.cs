@@ -6,6 +6,5 @@ namespace Enterprise
     public static class ResultadoOperacaoStatus
     {
         public const StatusOperacao Sucesso = StatusOperacao.SUCESSO;
-        public const StatusOperacao Erro = StatusOperacao.ERRO;
     }
 }

@@ -216,117 +216,6 @@ namespace Enterprise.Utils
 	}
 
 	/// <summary>
-	/// Memoiza uma função de 5 argumentos.
-	/// </summary>
-	public class Memoize<T1, T2, T3, T4, T5, R>
-	{
-		private readonly Func<T1, T2, T3, T4, T5, R> _funcao;
-		private readonly ConcurrentDictionary<ValueTuple<T1, T2, T3, T4, T5>, R> _cache = new ConcurrentDictionary<ValueTuple<T1, T2, T3, T4, T5>, R>();
-
-		public Memoize(Func<T1, T2, T3, T4, T5, R> funcao)
-		{
-			_funcao = funcao ?? throw new ArgumentNullException(nameof(funcao));
-		}
-
-		/// <summary>
-		/// A função memoizada (mesmo que .Memoize()).
-		/// </summary>
-		public Func<T1, T2, T3, T4, T5, R> _() => ObterFuncaoMemoizada();
-
-		public static implicit operator Func<T1, T2, T3, T4, T5, R>(Memoize<T1, T2, T3, T4, T5, R> memoize) => memoize.ObterFuncaoMemoizada();
-
-		// Um membro não pode ter o nome da classe: .Memoize() é a extensão em MemoizeExtensions
-		public Func<T1, T2, T3, T4, T5, R> ObterFuncaoMemoizada()
-		{
-			return (a1, a2, a3, a4, a5) =>
-			{
-				var chave = (a1, a2, a3, a4, a5);
-
-				if (_cache.TryGetValue(chave, out var resultado))
-					return resultado;
-
-				resultado = _funcao(a1, a2, a3, a4, a5);
-				_cache.TryAdd(chave, resultado);
-				return resultado;
-			};
-		}
-	}
-
-	/// <summary>
-	/// Memoiza uma função de 6 argumentos.
-	/// </summary>
-	public class Memoize<T1, T2, T3, T4, T5, T6, R>
-	{
-		private readonly Func<T1, T2, T3, T4, T5, T6, R> _funcao;
-		private readonly ConcurrentDictionary<ValueTuple<T1, T2, T3, T4, T5, T6>, R> _cache = new ConcurrentDictionary<ValueTuple<T1, T2, T3, T4, T5, T6>, R>();
-
-		public Memoize(Func<T1, T2, T3, T4, T5, T6, R> funcao)
-		{
-			_funcao = funcao ?? throw new ArgumentNullException(nameof(funcao));
-		}
-
-		/// <summary>
-		/// A função memoizada (mesmo que .Memoize()).
-		/// </summary>
-		public Func<T1, T2, T3, T4, T5, T6, R> _() => ObterFuncaoMemoizada();
-
-		public static implicit operator Func<T1, T2, T3, T4, T5, T6, R>(Memoize<T1, T2, T3, T4, T5, T6, R> memoize) => memoize.ObterFuncaoMemoizada();
-
-		// Um membro não pode ter o nome da classe: .Memoize() é a extensão em MemoizeExtensions
-		public Func<T1, T2, T3, T4, T5, T6, R> ObterFuncaoMemoizada()
-		{
-			return (a1, a2, a3, a4, a5, a6) =>
-			{
-				var chave = (a1, a2, a3, a4, a5, a6);
-
-				if (_cache.TryGetValue(chave, out var resultado))
-					return resultado;
-
-				resultado = _funcao(a1, a2, a3, a4, a5, a6);
-				_cache.TryAdd(chave, resultado);
-				return resultado;
-			};
-		}
-	}
-
-	/// <summary>
-	/// Memoiza uma função de 7 argumentos.
-	/// </summary>
-	public class Memoize<T1, T2, T3, T4, T5, T6, T7, R>
-	{
-		private readonly Func<T1, T2, T3, T4, T5, T6, T7, R> _funcao;
-		private readonly ConcurrentDictionary<ValueTuple<T1, T2, T3, T4, T5, T6, T7>, R> _cache = new ConcurrentDictionary<ValueTuple<T1, T2, T3, T4, T5, T6, T7>, R>();
-
-		public Memoize(Func<T1, T2, T3, T4, T5, T6, T7, R> funcao)
-		{
-			_funcao = funcao ?? throw new ArgumentNullException(nameof(funcao));
-		}
-
-		/// <summary>
-		/// A função memoizada (mesmo que .Memoize()).
-		/// </summary>
-		public Func<T1, T2, T3, T4, T5, T6, T7, R> _() => ObterFuncaoMemoizada();
-
-		public static implicit operator Func<T1, T2, T3, T4, T5, T6, T7, R>(Memoize<T1, T2, T3, T4, T5, T6, T7, R> memoize) => memoize.ObterFuncaoMemoizada();
-
-		// Um membro não pode ter o nome da classe: .Memoize() é a extensão em MemoizeExtensions
-		public Func<T1, T2, T3, T4, T5, T6, T7, R> ObterFuncaoMemoizada()
-		{
-			return (a1, a2, a3, a4, a5, a6, a7) =>
-			{
-				var chave = (a1, a2, a3, a4, a5, a6, a7);
-
-				if (_cache.TryGetValue(chave, out var resultado))
-					return resultado;
-
-				resultado = _funcao(a1, a2, a3, a4, a5, a6, a7);
-				_cache.TryAdd(chave, resultado);
-				return resultado;
-			};
-		}
-	}
-
-	/// <summary>
 	/// .Memoize() das classes Memoize&lt;...&gt; (extensão, pois um membro não pode ter o nome da própria classe).
 	/// </summary>
 	public static class MemoizeExtensions
@@ -339,12 +228,6 @@ namespace Enterprise.Utils
 
 		public static Func<T1, T2, T3, T4, R> Memoize<T1, T2, T3, T4, R>(this Memoize<T1, T2, T3, T4, R> memoize) => memoize.ObterFuncaoMemoizada();
 
-		public static Func<T1, T2, T3, T4, T5, R> Memoize<T1, T2, T3, T4, T5, R>(this Memoize<T1, T2, T3, T4, T5, R> memoize) => memoize.ObterFuncaoMemoizada();
-
-		public static Func<T1, T2, T3, T4, T5, T6, R> Memoize<T1, T2, T3, T4, T5, T6, R>(this Memoize<T1, T2, T3, T4, T5, T6, R> memoize) => memoize.ObterFuncaoMemoizada();
-
-		public static Func<T1, T2, T3, T4, T5, T6, T7, R> Memoize<T1, T2, T3, T4, T5, T6, T7, R>(this Memoize<T1, T2, T3, T4, T5, T6, T7, R> memoize) => memoize.ObterFuncaoMemoizada();
-
 		// Memoização direta de um delegate: new Func<...>(...).Memoize()
 		public static Func<T, R> Memoize<T, R>(this Func<T, R> funcao) => new MemoizeOneArgument<T, R>(funcao).Memoize();
 
@@ -353,12 +236,6 @@ namespace Enterprise.Utils
 		public static Func<T1, T2, T3, R> Memoize<T1, T2, T3, R>(this Func<T1, T2, T3, R> funcao) => new Memoize<T1, T2, T3, R>(funcao).ObterFuncaoMemoizada();
 
 		public static Func<T1, T2, T3, T4, R> Memoize<T1, T2, T3, T4, R>(this Func<T1, T2, T3, T4, R> funcao) => new Memoize<T1, T2, T3, T4, R>(funcao).ObterFuncaoMemoizada();
-
-		public static Func<T1, T2, T3, T4, T5, R> Memoize<T1, T2, T3, T4, T5, R>(this Func<T1, T2, T3, T4, T5, R> funcao) => new Memoize<T1, T2, T3, T4, T5, R>(funcao).ObterFuncaoMemoizada();
-
-		public static Func<T1, T2, T3, T4, T5, T6, R> Memoize<T1, T2, T3, T4, T5, T6, R>(this Func<T1, T2, T3, T4, T5, T6, R> funcao) => new Memoize<T1, T2, T3, T4, T5, T6, R>(funcao).ObterFuncaoMemoizada();
-
-		public static Func<T1, T2, T3, T4, T5, T6, T7, R> Memoize<T1, T2, T3, T4, T5, T6, T7, R>(this Func<T1, T2, T3, T4, T5, T6, T7, R> funcao) => new Memoize<T1, T2, T3, T4, T5, T6, T7, R>(funcao).ObterFuncaoMemoizada();
 
 		public static Func<R> Memoize<R>(this Func<R> funcao) => new MemoizeNoArguments<R>(funcao).Memoize();
 	}

@@ -17,9 +17,6 @@ namespace Enterprise.Utils
 		/// </summary>
 		public static ResultadoOperacao<R> PipeResultado<T, R>(this ResultadoOperacao<T> resultado, Func<ResultadoOperacao<T>, ResultadoOperacao<R>> funcao)
 		{
-			if (resultado == null)
-				return ResultadoOperacao<R>.Falha(new ErroSistema { CodigoErro = "E0000", Mensagem = "Resultado da operação anterior não informado." });
-
 			if (resultado.Status == StatusOperacao.ERRO)
 				return ResultadoOperacao<R>.Falha(resultado.Erro);
 

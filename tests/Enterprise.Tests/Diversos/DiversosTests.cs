@@ -31,15 +31,10 @@ namespace Enterprise.Tests.Diversos;
 [Collection("ambiente")]
 public class DiversosTests
 {
-    private sealed class UsuarioDoTeste : IUsuarioLogadoAccessor
-    {
-        public UsuarioLogado UsuarioLogado { get; } = new() { OidUsuario = 10, Nome = "TESTE", Logado = true, OidEmpresa = 100, OidFilial = 101 };
-    }
-
     private static EnterpriseDBContext NovoBanco()
     {
         AmbienteDeTeste.NovoBancoSqlite();
-        var db = new ObterDBContext().Obter().SetarUsuarioLogadoAccessor(new UsuarioDoTeste());
+        var db = new ObterDBContext().Obter().SetarUsuarioLogadoAccessor(new Enterprise.Services.UsuarioLogadoAccessorFixo(new UsuarioLogado { OidUsuario = 10, Nome = "TESTE", Logado = true, OidEmpresa = 100, OidFilial = 101 }));
         db.Database.OpenConnection();
         db.Database.ExecuteSqlRaw("PRAGMA foreign_keys = OFF;");
         return db;

@@ -15,16 +15,11 @@ namespace Enterprise.Tests.Fox;
 [Collection("ambiente")]
 public class ClienteFoxTests
 {
-    private sealed class UsuarioDoTeste : IUsuarioLogadoAccessor
-    {
-        public UsuarioLogado UsuarioLogado { get; } = new() { OidUsuario = 10, Nome = "TESTE", Logado = true, OidEmpresa = 100, OidFilial = 101 };
-    }
-
     /// <summary>Banco novo, com o esquema criado; o teste grava o que o FoxPro encontraria e a entrada abre o seu próprio contexto.</summary>
     private static EnterpriseDBContext NovoBanco()
     {
         AmbienteDeTeste.NovoBancoSqlite();
-        return new ObterDBContext().Obter().SetarUsuarioLogadoAccessor(new UsuarioDoTeste());
+        return new ObterDBContext().Obter().SetarUsuarioLogadoAccessor(new Enterprise.Services.UsuarioLogadoAccessorFixo(new UsuarioLogado { OidUsuario = 10, Nome = "TESTE", Logado = true, OidEmpresa = 100, OidFilial = 101 }));
     }
 
     private static void AssertSucesso(ResultadoOperacaoFox resultado) =>

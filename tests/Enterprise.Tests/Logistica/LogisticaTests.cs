@@ -20,15 +20,10 @@ namespace Enterprise.Tests.Logistica;
 [Collection("ambiente")]
 public class LogisticaTests
 {
-    private sealed class UsuarioDoTeste : IUsuarioLogadoAccessor
-    {
-        public UsuarioLogado UsuarioLogado { get; } = new() { OidUsuario = 10, Nome = "TESTE", Logado = true, OidEmpresa = 100, OidFilial = 101 };
-    }
-
     private static EnterpriseDBContext NovoBanco()
     {
         AmbienteDeTeste.NovoBancoSqlite();
-        return new ObterDBContext().Obter().SetarUsuarioLogadoAccessor(new UsuarioDoTeste());
+        return new ObterDBContext().Obter().SetarUsuarioLogadoAccessor(new Enterprise.Services.UsuarioLogadoAccessorFixo(new UsuarioLogado { OidUsuario = 10, Nome = "TESTE", Logado = true, OidEmpresa = 100, OidFilial = 101 }));
     }
 
     private static void AssertSucesso<T>(ResultadoOperacao<T> r) => Assert.True(r.Status == StatusOperacao.SUCESSO, r.Erro?.Mensagem);

@@ -7,14 +7,9 @@ namespace Enterprise.Tests.Produtos;
 /// </summary>
 internal static class ContextoProdutos
 {
-    private sealed class Usuario : IUsuarioLogadoAccessor
-    {
-        public UsuarioLogado UsuarioLogado { get; } = new() { OidUsuario = 10, Nome = "TESTE", Logado = true, OidEmpresa = 100, OidFilial = 101 };
-    }
-
     public static EnterpriseDBContext Novo()
     {
         AmbienteDeTeste.NovoBancoSqlite();
-        return new ObterDBContext().Obter().SetarUsuarioLogadoAccessor(new Usuario());
+        return new ObterDBContext().Obter().SetarUsuarioLogadoAccessor(new Enterprise.Services.UsuarioLogadoAccessorFixo(new UsuarioLogado { OidUsuario = 10, Nome = "TESTE", Logado = true, OidEmpresa = 100, OidFilial = 101 }));
     }
 }

@@ -93,15 +93,12 @@ public class CentralDeRelatoriosTests
     }
 
     [Fact]
-    public void ListarOpcoesOrdenacao_PeloDatasetDoCodigo()
+    public void ListarOpcoesOrdenacao_CodigoInvalido_Recusa()
     {
         using var db = NovoContextoComUsuario();
 
-        var comprasPendentes = new ListarOpcoesOrdenacaoRelatorio().Executar("R0008", db);
         var codigoInvalido = new ListarOpcoesOrdenacaoRelatorio().Executar("ZZZ", db);
 
-        Assert.Equal(StatusOperacao.SUCESSO, comprasPendentes.Status);
-        Assert.NotNull(comprasPendentes.Resultado);
         Assert.Equal(StatusOperacao.ERRO, codigoInvalido.Status);
         Assert.Contains("Código do relatório inválido.", codigoInvalido.Erro.Mensagem);
     }

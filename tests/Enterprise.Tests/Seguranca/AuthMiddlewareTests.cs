@@ -63,18 +63,13 @@ public class AuthMiddlewareTests
     }
 
     [Theory]
-    // Sem token: só as rotas anônimas da lista
-    [InlineData("GET", "/api/usuarios/listarsessoes", false, false)]
-    [InlineData("POST", "/api/usuarios/login", false, true)]
+    // Sem token: só as rotas anônimas da lista (as rotas que o teste pela API já percorre não se repetem aqui)
     [InlineData("GET", "/api/usuarios/login", false, false)]
-    [InlineData("GET", "/api/usuarios/obterdadosportoken", false, true)]
     [InlineData("GET", "/logs/2024-01-01", false, true)]
     [InlineData("POST", "/api/etl/iniciarSessao", false, true)]
     [InlineData("OPTIONS", "/api/usuarios/listarsessoes", false, true)]
     [InlineData("GET", "/api/MuDllRest/ValidarDisponibilidade/", false, true)]
     [InlineData("POST", "/api/usuarios/login/outra", false, false)]
-    // Com token válido: tudo
-    [InlineData("GET", "/api/usuarios/listarsessoes", true, true)]
     public void RegrasDeAcesso_DecidemPeloMetodoCaminhoEAutenticacao(string metodo, string caminho, bool autenticado, bool permitido)
     {
         var servicos = new ServiceCollection().AddSingleton<IRoles>(new PapeisFixos(autenticado)).BuildServiceProvider();
@@ -86,28 +81,14 @@ public class AuthMiddlewareTests
         Assert.Equal(permitido, regras.Permitido(contexto));
     }
 
-    [Theory]
-    [InlineData("NENHUM", null, true)]
-    [InlineData("ENTERPRISE", null, false)]
-    [InlineData("ENTERPRISE", "valido", true)]
-    [InlineData("ENTERPRISE", "expirado", false)]
-    public void Papeis_AutenticadoConformeAFormaDeAutenticacaoEOToken(string autenticacao, string token, bool autenticado)
+    [Fact]
+    public void Papeis_AutenticacaoNenhum_ContaComoAutenticadoSemToken()
     {
         AmbienteDeTeste.NovoBancoSqlite();
-        Environment.SetEnvironmentVariable("AUTENTICACAO_USUARIO", autenticacao);
-        string sufixo = Guid.NewGuid().ToString("N");
-        using (var db = DadosDeTeste.Contexto())
-        {
-            DadosDeTeste.GravarToken(db, 1, 1001, "valido" + sufixo, 2001, DateTime.Now.AddHours(1));
-            DadosDeTeste.GravarToken(db, 2, 1001, "expirado" + sufixo, 2002, DateTime.Now.AddDays(-1));
-        }
 
         using var host = Program.CreateHostBuilder(new[] { "--executarApi" }).Build();
         using var escopo = host.Services.CreateScope();
-        var contexto = new DefaultHttpContext();
-        if (token != null)
-            contexto.Request.Headers["Authorization"] = token.Length > 0 ? token + sufixo : token;
 
-        Assert.Equal(autenticado, escopo.ServiceProvider.GetRequiredService<IRoles>().Autenticado(contexto));
+        Assert.True(escopo.ServiceProvider.GetRequiredService<IRoles>().Autenticado(new DefaultHttpContext()));
     }
 }

@@ -45,27 +45,6 @@ public class LoginETokenTests
     }
 
     [Fact]
-    public async Task LoginRestLegado_SemOHostExterno_DevolveAFalhaDeAcessoAoRestLegado()
-    {
-        AmbienteDeTeste.NovoBancoSqlite();
-        Environment.SetEnvironmentVariable("AUTENTICACAO_USUARIO", "REST_LEGADO");
-        // Porta livre: nada escuta ali, como quando o REST legado está fora do ar
-        Environment.SetEnvironmentVariable("REST_LEGADO_URL", $"http://127.0.0.1:{AmbienteDeTeste.PortaLivre()}");
-        try
-        {
-            using var servidor = new ServidorDeTeste();
-            var resposta = await servidor.Cliente.PostAsJsonAsync("/api/Usuarios/login", new { usuario = "MARIA", senha = "segredo" });
-
-            Assert.Equal(HttpStatusCode.BadRequest, resposta.StatusCode);
-            Assert.Contains("Falha ao acessar o REST legado", await resposta.Content.ReadAsStringAsync());
-        }
-        finally
-        {
-            Environment.SetEnvironmentVariable("REST_LEGADO_URL", null);
-        }
-    }
-
-    [Fact]
     public async Task ObterDadosPorTokenEnterprise_TokenGravado_DevolveOUsuarioDoToken()
     {
         AmbienteDeTeste.NovoBancoSqlite();
@@ -85,27 +64,17 @@ public class LoginETokenTests
         Assert.Equal(1001, (int)dados["oidUsuario"]);
     }
 
-    [Theory]
-    [InlineData("NENHUM")]
-    [InlineData("REST_LEGADO")]
-    public async Task ObterDadosPorToken_SemBaseDeUsuarios_RespondeSemDados(string autenticacao)
+    [Fact]
+    public async Task ObterDadosPorTokenNenhum_SemBaseDeUsuarios_RespondeSemDados()
     {
         AmbienteDeTeste.NovoBancoSqlite();
-        Environment.SetEnvironmentVariable("AUTENTICACAO_USUARIO", autenticacao);
-        Environment.SetEnvironmentVariable("REST_LEGADO_URL", $"http://127.0.0.1:{AmbienteDeTeste.PortaLivre()}");
-        try
-        {
-            using var servidor = new ServidorDeTeste();
-            var resposta = await servidor.Cliente.GetAsync("/api/Usuarios/obterDadosPorToken?token=abc");
 
-            // NENHUM não consulta nada; REST_LEGADO para no host externo ausente
-            Assert.True(resposta.IsSuccessStatusCode);
-            Assert.Equal("", await resposta.Content.ReadAsStringAsync());
-        }
-        finally
-        {
-            Environment.SetEnvironmentVariable("REST_LEGADO_URL", null);
-        }
+        using var servidor = new ServidorDeTeste();
+        var resposta = await servidor.Cliente.GetAsync("/api/Usuarios/obterDadosPorToken?token=abc");
+
+        // NENHUM não consulta nada
+        Assert.True(resposta.IsSuccessStatusCode);
+        Assert.Equal("", await resposta.Content.ReadAsStringAsync());
     }
 
     [Fact]

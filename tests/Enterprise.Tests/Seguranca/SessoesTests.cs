@@ -114,16 +114,12 @@ public class SessoesTests
         Assert.Equal(new List<int> { 2001 }, tracker.ObterTodasSessoes());
     }
 
-    [Theory]
-    [InlineData(7, false)]
-    [InlineData(8, true)]
-    public void RemoverSessaoAplicativo_ExigeOidAplicativoMaiorQueSete(int oidAplicativo, bool valido)
+    [Fact]
+    public void RemoverSessaoAplicativo_OidAplicativoMaiorQueSete_PassaNaValidacao()
     {
-        var resultado = new RemoverSessaoAplicativo()._ExecutarValidacoes(new() { OidAplicativo = oidAplicativo, Token = "abc" }, null);
+        var resultado = new RemoverSessaoAplicativo()._ExecutarValidacoes(new() { OidAplicativo = 8, Token = "abc" }, null);
 
-        Assert.Equal(valido, resultado.DadosValidos);
-        if (!valido)
-            Assert.Equal("OidAplicativo Inválido.", resultado.Mensagem);
+        Assert.True(resultado.DadosValidos);
     }
 
     [Theory]

@@ -1,4 +1,5 @@
 using System.Threading.Tasks;
+using Enterprise.Application.ContextoOferta.Inputs;
 using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
 using Enterprise.Logging;

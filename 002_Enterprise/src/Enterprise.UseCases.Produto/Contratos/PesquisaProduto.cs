@@ -11,7 +11,7 @@ namespace Enterprise.UseCases.Produto
         public string CodigoProduto { get; set; }
         public string AreaVenda { get; set; }
         public Filial? Filial { get; set; }
-        public Enterprise.UseCases.Filial.BuscarLogotipoOutput? LogoFilial { get; set; }
+        public Enterprise.UseCases.Logotipo.Contratos.BuscarLogotipoOutput? LogoFilial { get; set; }
         public Produto? Produto { get; set; }
         public Oferta? Oferta { get; set; }
         public ProdutoAgregado[]? ProdutoAgregado { get; set; }

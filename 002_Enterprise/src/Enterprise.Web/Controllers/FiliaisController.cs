@@ -1,6 +1,8 @@
 using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
 using Enterprise.UseCases.Filial;
+using Enterprise.UseCases.Logotipo;
+using Enterprise.UseCases.Logotipo.Contratos;
 using Enterprise.UseCases.Usuario;
 using Enterprise.Utils;
 using Microsoft.AspNetCore.Http;

@@ -15,16 +15,7 @@ namespace Enterprise.PDFtoPrinter
 
         public string FilePath { get; }
 
-        /// <summary>Número de cópias; <c>null</c> imprime uma.</summary>
-        public int? Copies { get; set; }
-
-        /// <summary>Argumentos do PDFtoPrinter.exe: <c>"arquivo" "impressora" [copies=N]</c>.</summary>
-        public string ObterArgumentos()
-        {
-            var argumentos = $"\"{FilePath}\" \"{PrinterName}\"";
-            if (Copies is > 1)
-                argumentos += $" copies={Copies}";
-            return argumentos;
-        }
+        /// <summary>Argumentos do PDFtoPrinter.exe: <c>"arquivo" "impressora"</c>.</summary>
+        public string ObterArgumentos() => $"\"{FilePath}\" \"{PrinterName}\"";
     }
 }

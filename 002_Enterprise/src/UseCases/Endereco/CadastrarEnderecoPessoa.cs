@@ -3,15 +3,15 @@ using Enterprise.DB.TransactionContext;
 using Enterprise.Models;
 using Enterprise.Oids;
 using Enterprise.UseCases.Endereco.Contratos;
+using Enterprise.UseCases.Endereco.Helpers;
 using Enterprise.UseCases.Parametro;
 using Enterprise.UseCases.Erros;
 using Enterprise.Utils;
 using static Enterprise.Utils.Parametros;
 using Enterprise.Validacoes;
 using Microsoft.EntityFrameworkCore;
-using static Enterprise.UseCases.Endereco.Conversores.ConversorEnderecoOutput;
-using Enterprise.UseCases.Endereco.Helpers;
 
+using static Enterprise.UseCases.Endereco.Conversores.ConversorEnderecoOutput;
 
 namespace Enterprise.UseCases.Endereco
 {

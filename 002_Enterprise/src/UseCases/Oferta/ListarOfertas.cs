@@ -57,7 +57,6 @@ namespace Enterprise.UseCases.Oferta
             return new PipelineValidacoes<ListarOfertasInput>(filtros)
                 .Adicionar(f => string.IsNullOrWhiteSpace(f.HorarioInicio) || TimeSpan.TryParse(f.HorarioInicio, out _), "HorarioInicio deve ser um horário válido.")
                 .Adicionar(f => string.IsNullOrWhiteSpace(f.HorarioTermino) || TimeSpan.TryParse(f.HorarioTermino, out _), "HorarioTermino deve ser um horário válido.")
-                .Adicionar(f => f.ValidadeInicial == default || f.ValidadeFinal == default || f.ValidadeInicial <= f.ValidadeFinal, "ValidadeInicial deve ser menor ou igual a ValidadeFinal.")
                 .Executar();
         }
 

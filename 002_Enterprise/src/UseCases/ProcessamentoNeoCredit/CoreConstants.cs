@@ -8,11 +8,7 @@ namespace Enterprise.Utils
     {
         public enum CodigoErro
         {
-            E0000,
             E000A,
-            E000B,
-            E000C,
-            E000D,
             E000E
         }
     }

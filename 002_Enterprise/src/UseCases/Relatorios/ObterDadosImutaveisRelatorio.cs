@@ -32,9 +32,9 @@ public class ObterDadosImutaveisRelatorio
             ).Memoize();
             
             var buscarImagemCliente = () =>
-                new Filial.BuscarLogotipo()
+                new Logotipo.BuscarLogotipo()
                     .Executar(empresaUsuarioLogado().CodigoFilialPadraoUsuario, dbContext)
-                    .Resultado?.LogotipoBase64;
+                    .Resultado?.ImagemCodificada;
 
             var output = new Datasets.Lib.ParametrosImutaveis
             {

@@ -13,16 +13,4 @@ public static class B64Url
             .Replace('+', '-')
             .Replace('/', '_');
     }
-
-    public static byte[] Decode(string texto)
-    {
-        var base64 = texto.Replace('-', '+').Replace('_', '/');
-        switch (base64.Length % 4)
-        {
-            case 2: base64 += "=="; break;
-            case 3: base64 += "="; break;
-        }
-
-        return Convert.FromBase64String(base64);
-    }
 }

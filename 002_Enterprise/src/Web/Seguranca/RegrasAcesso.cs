@@ -16,8 +16,6 @@ public class RegrasAcesso
 {
     private readonly List<RegraAcesso> _regras = new();
 
-    public IReadOnlyList<RegraAcesso> Regras => _regras;
-
     public RegrasAcesso Adicionar(MetodoHttp metodo, string caminho, Acao acao, Func<HttpContext, bool> papel)
     {
         _regras.Add(new RegraAcesso(metodo, caminho, acao, papel));
@@ -53,7 +51,6 @@ public class RegrasAcesso
 public class RegraAcesso
 {
     public MetodoHttp Metodo { get; }
-    public string Caminho { get; }
     public Acao Acao { get; }
     public Func<HttpContext, bool> Papel { get; }
 
@@ -62,7 +59,6 @@ public class RegraAcesso
     public RegraAcesso(MetodoHttp metodo, string caminho, Acao acao, Func<HttpContext, bool> papel)
     {
         Metodo = metodo;
-        Caminho = caminho;
         Acao = acao;
         Papel = papel;
         // Caminho inteiro, sem diferenciar maiúsculas (as rotas são publicadas em minúsculas)

@@ -202,7 +202,12 @@ namespace DradeLia.Wpf
             if (_argumentos.ServicosFalsos)
             {
                 // Modo de teste: serviços e impressor falsos, com três itens na fila.
-                return (ServicosDoMonitorFalso.ComTresItensNaFila(), new ImpressorDeDanfeFalso());
+                var falsos = new ServicosDoMonitorFalso();
+                for (int c = 1; c <= 3; c++)
+                {
+                    falsos.Fila.Add(new ItemDaFila("01", 1000 + c, "1", "", "M", (500 + c).ToString(), "1", "Retrato", "Monitor"));
+                }
+                return (falsos, new ImpressorDeDanfeFalso());
             }
 
             var opcoesDoRenderizador = OpcoesDoRenderizadorLocal.Descobrir(_pastas);

@@ -4,8 +4,9 @@ using System.Linq;
 using Enterprise.DB;
 using Enterprise.UseCases.Parametro;
 using Enterprise.Utils;
+using Enterprise.UseCases.Logotipo.Contratos;
 
-namespace Enterprise.UseCases.Filial
+namespace Enterprise.UseCases.Logotipo
 {
     /// <summary>
     /// Busca o logotipo de uma filial (GET /api/Filiais/logo/{codigoFilial}): o parâmetro
@@ -43,7 +44,7 @@ namespace Enterprise.UseCases.Filial
                     CodigoFilial = codigoFilial,
                     NomeArquivo = arquivo != null ? Path.GetFileName(arquivo) : null,
                     Extensao = arquivo != null ? Path.GetExtension(arquivo).TrimStart('.').ToLowerInvariant() : null,
-                    LogotipoBase64 = arquivo != null ? Convert.ToBase64String(File.ReadAllBytes(arquivo)) : null
+                    ImagemCodificada = arquivo != null ? Convert.ToBase64String(File.ReadAllBytes(arquivo)) : null
                 });
             }
             catch (Exception ex)
@@ -72,7 +73,10 @@ namespace Enterprise.UseCases.Filial
                 ?? imagens.FirstOrDefault(a => Path.GetFileNameWithoutExtension(a).Contains("logo", StringComparison.OrdinalIgnoreCase));
         }
     }
+}
 
+namespace Enterprise.UseCases.Logotipo.Contratos
+{
     public record BuscarLogotipoOutput
     {
         public string CodigoFilial { get; set; }
@@ -80,6 +84,6 @@ namespace Enterprise.UseCases.Filial
         public string Extensao { get; set; }
 
         /// <summary>Imagem em base64; nula quando a filial não tem logotipo configurado.</summary>
-        public string LogotipoBase64 { get; set; }
+        public string ImagemCodificada { get; set; }
     }
 }

@@ -1,3 +1,4 @@
+using Enterprise.Application.ContextoOferta.Inputs;
 using Enterprise.DB;
 using Enterprise.Logging;
 using Enterprise.Utils;

@@ -23,16 +23,6 @@ namespace Enterprise.UseCases.Financeiro.Pagar
             _autorizacaoUsuario = autorizacaoUsuarioServices;
         }
 
-        public ResultadoOperacao<List<ListarContasAPagarParaPesquisaOutput>> Executar(ListarContasAPagarParaPesquisaInput input, EnterpriseDBContext dbContext)
-        {
-            _dbContext = dbContext;
-            return ExecutarParaObterResultadoOperacao.Executar(
-               input: input,
-               executarValidacoes: _ => this._ExecutarValidacoes(input),
-               funcaoOperacao: _ => this._MontarConsulta(input).ToList()
-            );
-        }
-
         public ResultadoOperacao<PagedResult<ListarContasAPagarParaPesquisaOutput>> ExecutarPaginado(ListarContasAPagarParaPesquisaInput input, EnterpriseDBContext dbContext)
         {
             _dbContext = dbContext;

@@ -23,9 +23,7 @@ namespace Enterprise.UseCases.CalcularPreco
         private const int _ETAPA_MARGEM_ZERO = 3;
         private const int _ETAPA_VENDA = 4;
 
-        private const int _OID_ALIQUOTA_ICMS_ST = 23198;
         private const int _OID_CREDITO_ICMS = 23151;
-        private const int _OID_ST_ENTRADA = 23157;
 
         private ResultadoOperacao<CalcularPrecosOutput> _ContinuarAposValidacoes(CalcularPrecosInput dados, EnterpriseDBContext dbContext)
         {

@@ -12,8 +12,9 @@ using Microsoft.EntityFrameworkCore;
 
 namespace Enterprise.UseCases.CupomDesconto
 {
-    using Pessoa = Enterprise.Models.Pessoa;
     using CupomDesconto = Enterprise.Models.CupomDesconto;
+    using Pessoa = Enterprise.Models.Pessoa;
+
     /// <summary>
     /// Responsável pela utilização de cupom de processo online.
     /// </summary>

@@ -9,13 +9,9 @@ namespace Enterprise.UseCases.DesdobrarItemPedido
     }
 
     // Modalidade de entrega do item (ITEMCLICOMP.RMODALIDADEENTREGA): Comum = sem modalidade específica (OID 0);
-    // as demais são as categorias filhas de 39665 (Enterprise.ModalidadeEntrega).
+    // as demais estão em Enterprise.ModalidadeEntrega.
     public enum EModalidadeEntrega
     {
-        Comum = 0,
-        EntregaAoCliente = 39666,
-        CorreioTransportadora = 39667,
-        RetiradaLoja = 39668,
-        RetiradaPontoRetirada = 39669
+        Comum = 0
     }
 }

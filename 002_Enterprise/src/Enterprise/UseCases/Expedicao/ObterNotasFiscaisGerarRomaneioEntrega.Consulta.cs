@@ -9,12 +9,6 @@ namespace Enterprise.UseCases.Expedicao
 {
     public partial class ObterNotasFiscaisGerarRomaneioEntrega
     {
-        // Dado adicional da pessoa (cliente) que indica regime de entrega diferenciado (CodigosDadoAdicional.PossuiRegimeEntregaDiferenciado).
-        private const int _DADO_ADICIONAL_POSSUI_REGIME_ENTREGA_DIFERENCIADO = 41495;
-
-        // Tipo de transporte (categoria) da transportadora terceirizada (Enterprise.TipoTransporte.Terceirizado).
-        private const string _TIPO_TRANSPORTE_TERCEIRIZADO = "37680";
-
         /// <summary>
         /// Notas fiscais de saída com expedição (ExpedicCad) para montar o romaneio de entrega, com os dados
         /// do último histórico de atendimento (HistEntCad): transportadora, motorista, responsável, previsão,
@@ -155,7 +149,7 @@ namespace Enterprise.UseCases.Expedicao
                 .FirstOrDefault();
 
             bool possuiRegimeEntregaDiferenciado = dbContext.Aditivos
-                .Any(p => p.ItemOid == nota.CodigoCliente && p.DadoAdicionalOid == _DADO_ADICIONAL_POSSUI_REGIME_ENTREGA_DIFERENCIADO && p.ValorTexto == "S");
+                .Any(p => p.ItemOid == nota.CodigoCliente && p.DadoAdicionalOid == (int)CodigosDadoAdicional.PossuiRegimeEntregaDiferenciado && p.ValorTexto == "S");
 
             var endereco = dbContext.Enderecos.AsNoTracking()
                 .Where(p => p.PessoaOid == nota.CodigoCliente)
@@ -211,7 +205,7 @@ namespace Enterprise.UseCases.Expedicao
                 PossuiRegimeEntregaDiferenciado = possuiRegimeEntregaDiferenciado,
                 // Nota de outras saídas (sem pedido de venda), como a simples remessa.
                 NotaFiscalSimplesRemessaOutrasSaidas = nota.NumeroPedido <= 0,
-                TransportadoraTerceirizada = transportadora?.TipoTransporte?.Trim() == _TIPO_TRANSPORTE_TERCEIRIZADO,
+                TransportadoraTerceirizada = transportadora?.TipoTransporte?.Trim() == ((int)TipoTransporte.Terceirizado).ToString(),
                 CpfMotorista = cpfMotorista,
                 CodigoTransportadora = codigoTransportadora,
                 NumeroPedido = nota.NumeroPedido,

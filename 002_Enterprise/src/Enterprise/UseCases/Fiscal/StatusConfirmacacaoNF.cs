@@ -8,5 +8,4 @@ namespace Enterprise.UseCases.Fiscal;
 public static class StatusConfirmacacaoNF
 {
     public const int Pendente = 0;
-    public const int Confirmada = 1;
 }

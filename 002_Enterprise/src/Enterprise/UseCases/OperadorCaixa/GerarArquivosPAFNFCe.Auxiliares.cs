@@ -11,11 +11,6 @@ namespace Enterprise.UseCases.OperadorCaixa
     /// </summary>
     public partial class GerarArquivosPAFNFCe
     {
-        private static string RemoverCaracteresNaoNumericos(string texto)
-        {
-            return FormatarTexto.RemoverCaracteresNaoNumericos(texto ?? string.Empty);
-        }
-
         private static string RemoverCaracteresEspeciaisEAcentos(string texto)
         {
             return FormatarTexto.RemoverCaracteresEspeciaisEAcentos(texto ?? string.Empty);

@@ -13,6 +13,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using static Enterprise.Utils.FormatarTexto;
 using Enterprise.Fox;
 namespace Enterprise.UseCases.OperadorCaixa
 {

@@ -7,7 +7,5 @@ public partial class Constantes
     public static class TipoParcelaPrevisaoFornecedor
     {
         public const int A_VISTA = 0;
-        public const int ENTRADA = 1;
-        public const int A_PRAZO = 2;
     }
 }

@@ -16,6 +16,7 @@ using System.Globalization;
 namespace Enterprise.UseCases.LoteProduto;
 
 using LoteProduto = Enterprise.Models.LoteProduto;
+
 public class MovimentarFluxoLote
 {
     public ResultadoOperacao<LotesProdutoNotaEntradaOutput> Executar(int numeroOrdem, MovimentarFluxoLoteInput dados, int oidUsuario, EnterpriseDBContext dbContext, ITransactionContext transactionContext)

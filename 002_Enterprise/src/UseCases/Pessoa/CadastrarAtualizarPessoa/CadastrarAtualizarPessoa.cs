@@ -5,6 +5,7 @@ using Enterprise.DB;
 using Enterprise.Utils;
 using Enterprise.DB.TransactionContext;
 using Enterprise.UseCases.Endereco;
+using Enterprise.UseCases.Comunicacao.Helpers;
 using Enterprise.UseCases.Pessoa.Contratos;
 
 namespace Enterprise.UseCases.Pessoa;
@@ -17,8 +18,6 @@ namespace Enterprise.UseCases.Pessoa;
 /// </summary>
 public class CadastrarAtualizarPessoa : ICadastrarAtualizarPessoa
 {
-    private const int ENDERECO_PADRAO = 7;
-
     public ResultadoOperacao<CadastrarAtualizarPessoaOutput> Executar(
         CadastrarAtualizarPessoaInput dados,
         EnterpriseDBContext dBContext,
@@ -121,7 +120,7 @@ public class CadastrarAtualizarPessoa : ICadastrarAtualizarPessoa
                 Oid = new GerarOid().Executar<Models.Comunicacao>(dBContext),
                 ItemOid = oidPessoa,
                 CategoriaOid = categoriaOid,
-                EnderecoOid = oidEndereco > 7 ? oidEndereco : ENDERECO_PADRAO
+                EnderecoOid = oidEndereco > EnderecoDefault.ENDERECO_PADRAO ? oidEndereco : EnderecoDefault.ENDERECO_PADRAO
             };
             dBContext.Add(comunicacao);
         }

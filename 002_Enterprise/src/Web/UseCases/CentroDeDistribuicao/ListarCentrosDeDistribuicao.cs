@@ -1,4 +1,5 @@
 using Enterprise.DB;
+using Enterprise.Oids;
 using Enterprise.Utils;
 using Microsoft.EntityFrameworkCore;
 
@@ -14,7 +15,7 @@ namespace Enterprise.UseCases.CentroDeDistribuicao
                 var cds = dbContext.Filiais
                     .AsNoTracking()
                     .Join(dbContext.Aditivos, f => f.Oid, a => a.ItemOid, (f, a) => new { Filial = f, Aditivo = a })
-                    .Where(p => p.Aditivo.DadoAdicionalOid == 26804)
+                    .Where(p => p.Aditivo.DadoAdicionalOid == Oid.DadoAdicional.Filial.CENTRO_DISTRIBUICAO)
                     .Where(p => p.Aditivo.ValorTexto.ToUpper() == "S")
                     .Select(p => new CentroDeDistribuicaoOutput { Oid = p.Filial.Oid, Nome = p.Filial.Nome, Filial = p.Filial.CodigoFilial })
                     .Distinct()

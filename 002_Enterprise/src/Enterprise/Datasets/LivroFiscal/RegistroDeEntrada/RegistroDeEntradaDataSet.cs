@@ -179,16 +179,16 @@ namespace Enterprise.Datasets.LivroFiscal.RegistroDeEntrada
             this.Sistema = "TradeWin Padrão";
             this.Caminho = "Livros Fiscais / Relatórios / Registro de Entrada";
             this.ParametroModelo = this.Modelo.Valor.ToString();
-            this.ParametroFilialSelecionada = this.CodigoFilial.FiltroPreenchido() ? this.CodigoFilial.Valor : "Não";
+            this.ParametroFilialSelecionada = _MontarParametroString(this.CodigoFilial);
             this.ParametroPeriodo = _MontarParametroPeriodo(this.DataInicial, this.DataFinal);
-            this.ParametroCfop = this.Cfop.FiltroPreenchido() ? this.Cfop.Valor : "Não";
-            this.ParametroSerieDaNotaFiscal = this.SerieDaNotaFiscal.FiltroPreenchido() ? this.SerieDaNotaFiscal.Valor : "Não";
-            this.ParametroOficial = SimNao(this.Oficial);
-            this.ParametroImprimirUfDaNotaFiscal = SimNao(this.ImprimirUfDaNotaFiscal);
-            this.ParametroImprimirTotais = SimNao(this.ImprimirTotais);
-            this.ParametroImprimirIpiEmOutrosIcms = SimNao(this.ImprimirIpiEmOutrosIcms);
-            this.ParametroImprimirResumoDeIcmsPorCfop = SimNao(this.ImprimirResumoDeIcmsPorCfop);
-            this.ParametroImprimirResumoPorEstado = SimNao(this.ImprimirResumoPorEstado);
+            this.ParametroCfop = _MontarParametroString(this.Cfop);
+            this.ParametroSerieDaNotaFiscal = _MontarParametroString(this.SerieDaNotaFiscal);
+            this.ParametroOficial = _MontarParametroSimNao(this.Oficial);
+            this.ParametroImprimirUfDaNotaFiscal = _MontarParametroSimNao(this.ImprimirUfDaNotaFiscal);
+            this.ParametroImprimirTotais = _MontarParametroSimNao(this.ImprimirTotais);
+            this.ParametroImprimirIpiEmOutrosIcms = _MontarParametroSimNao(this.ImprimirIpiEmOutrosIcms);
+            this.ParametroImprimirResumoDeIcmsPorCfop = _MontarParametroSimNao(this.ImprimirResumoDeIcmsPorCfop);
+            this.ParametroImprimirResumoPorEstado = _MontarParametroSimNao(this.ImprimirResumoPorEstado);
 
             this.ParametroLivro = " ";
             if (this.ImprimirNumeroLivro.Valor == "S" && this.dbContext != null)
@@ -209,8 +209,6 @@ namespace Enterprise.Datasets.LivroFiscal.RegistroDeEntrada
             this.MontarLinhas(linhas);
             return ResultadoOperacao<RegistroDeEntradaDataSet>.Sucesso(this);
         }
-
-        private static string SimNao(FiltroIgual<string> filtro) => filtro.FiltroPreenchido() && filtro.Valor == "S" ? "Sim" : "Não";
 
         private static string EscaparSql(string valor) => valor?.Replace("'", "''");
 

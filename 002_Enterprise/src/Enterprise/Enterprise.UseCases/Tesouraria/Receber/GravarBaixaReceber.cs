@@ -1,6 +1,3 @@
-using Enterprise.DB;
-using Enterprise.DB.TransactionContext;
-using Enterprise.Models;
 using Enterprise.UseCases.Tesouraria.Comum;
 using Enterprise.UseCases.Tesouraria.Contratos;
 
@@ -8,9 +5,5 @@ namespace Enterprise.UseCases.Tesouraria.Receber
 {
     public class GravarBaixaReceber : GravarBaixa<BaixaContaAReceberOutput>
     {
-        public override ResultadoOperacao<BaixaContaAReceberOutput> Executar(AtoFinanceiro atoFinanceiroPreparadoParaGravar, EnterpriseDBContext dbContext, ITransactionContext transactionContext)
-        {
-            return base.Executar(atoFinanceiroPreparadoParaGravar, dbContext, transactionContext);
-        }
     }
 }

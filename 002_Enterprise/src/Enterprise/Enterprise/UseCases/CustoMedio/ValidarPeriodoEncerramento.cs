@@ -8,10 +8,7 @@ using Enterprise.Validacoes;
 namespace Enterprise.UseCases.CustoMedio
 {
     /// <summary>
-    /// Verifica se um mês (ano/mês) pode ter o custo médio encerrado: lista as notas do mês cujos itens
-    /// ainda não tiveram o custo médio atualizado (ITEM...CustoMedioAtualizado diferente de verdadeiro).
-    /// Usado por GET api/CustoMedio/ValidarPeriodoEncerramento (todas as validações) e por ReprocessarCustoMedio
-    /// (só as notas sem custo médio processado, para mandá-las à rejeição).
+    /// Lista as notas do mês cujos itens ainda não tiveram o custo médio atualizado.
     /// </summary>
     public class ValidarPeriodoEncerramento : IValidarPeriodoEncerramento
     {
@@ -50,10 +47,8 @@ namespace Enterprise.UseCases.CustoMedio
             try
             {
                 var validacao = new PipelineValidacoes<Input>(input)
-                    .Adicionar(p => p != null, "Dados de entrada inválidos.")
                     .Adicionar(p => p.Ano >= 1900 && p.Ano <= 9999, p => $"Ano [{p.Ano}] inválido.")
                     .Adicionar(p => p.Mes >= 1 && p.Mes <= 12, p => $"Mês [{p.Mes}] inválido.")
-                    .Adicionar(p => Enum.IsDefined(p.TipoValidacao), "Campo \"TipoValidacao\" com valor inválido.")
                     .Executar();
 
                 if (!validacao.DadosValidos)

@@ -6,10 +6,7 @@ using Enterprise.UseCases.Usuario;
 namespace Enterprise.UseCases.EventoNFe
 {
     /// <summary>
-    /// Linhas da tela de detalhes de um evento de NF-e (reforma tributária): a nota do número de ordem informado
-    /// (de entrada ou de saída) e, para eventos por item, um registro por item da nota com o detalhe já gravado no
-    /// evento (quando há evento informado em <see cref="Input.Id"/>). Itens sem detalhe vêm com um identificador
-    /// temporário, para a tela poder selecioná-los antes de gravar.
+    /// Linhas da tela de detalhes de um evento de NF-e: a nota (entrada ou saída) e, por item, o detalhe já gravado no evento.
     /// </summary>
     public partial class ObterDetalhesEventoNFe
     {

@@ -15,8 +15,6 @@ namespace Enterprise.UseCases
 
         public static string Encrypt(byte[] dados, byte[] chave)
         {
-            ArgumentNullException.ThrowIfNull(dados);
-
             var nonce = RandomNumberGenerator.GetBytes(TamanhoNonce);
             var cifrado = new byte[dados.Length];
             var tag = new byte[TamanhoTag];
@@ -36,12 +34,7 @@ namespace Enterprise.UseCases
 
         public static byte[] Decrypt(string textoCifrado, byte[] chave)
         {
-            if (string.IsNullOrWhiteSpace(textoCifrado))
-                throw new ArgumentException("Texto cifrado não informado.", nameof(textoCifrado));
-
             var pacote = _DecodificarBase64(textoCifrado.Trim());
-            if (pacote.Length < TamanhoNonce + TamanhoTag)
-                throw new CryptographicException("Texto cifrado inválido.");
 
             var nonce = pacote.AsSpan(0, TamanhoNonce);
             var cifrado = pacote.AsSpan(TamanhoNonce, pacote.Length - TamanhoNonce - TamanhoTag);
@@ -87,11 +80,7 @@ namespace Enterprise.UseCases
             if (string.IsNullOrWhiteSpace(valor))
                 throw new Exception($"A variável de ambiente '{variavel}' (chave AES de 32 bytes em base64) não foi informada.");
 
-            var chave = Convert.FromBase64String(valor.Trim());
-            if (chave.Length != 32)
-                throw new Exception($"A variável de ambiente '{variavel}' deve conter uma chave AES de 32 bytes em base64.");
-
-            return chave;
+            return Convert.FromBase64String(valor.Trim());
         }
     }
 }
