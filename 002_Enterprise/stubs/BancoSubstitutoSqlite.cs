@@ -20,7 +20,8 @@ namespace Enterprise.DB;
 
 public static class BancoSubstitutoSqlite
 {
-    private static readonly ConcurrentDictionary<string, bool> _esquemasCriados = new();
+    // Lazy: o esquema de um arquivo novo é criado uma só vez, mesmo que várias threads o abram juntas.
+    private static readonly ConcurrentDictionary<string, Lazy<bool>> _esquemasCriados = new();
 
     public static bool Ativo => string.Equals(Env._("DB_PROVIDER"), "sqlite", StringComparison.OrdinalIgnoreCase);
 
@@ -41,7 +42,7 @@ public static class BancoSubstitutoSqlite
         string conexao = $"Data Source={arquivo};Foreign Keys=False";
         ConfigurarSqlite(builder, conexao);
 
-        _esquemasCriados.GetOrAdd(arquivo, _ =>
+        _ = _esquemasCriados.GetOrAdd(arquivo, _ => new Lazy<bool>(() =>
         {
             using var dbContext = new EnterpriseDBContext(ConfigurarSqlite(new DbContextOptionsBuilder<EnterpriseDBContext>(), conexao).Options);
             if (dbContext.Database.EnsureCreated())
@@ -52,7 +53,7 @@ public static class BancoSubstitutoSqlite
                     "INSERT INTO CONTROLAOID (ULTIMOOID, DELTA) VALUES (0, 1);");
             }
             return true;
-        });
+        })).Value;
 
         return builder;
     }
