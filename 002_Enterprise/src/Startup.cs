@@ -199,6 +199,7 @@ namespace Enterprise
       app.UseSession();
       app.UseMiddleware<AuthMiddleware>();
       app.UseLogErrorRequestsMiddleware();
+      app.UseEtlAssinaturaMiddleware();
 
       app.UseAuthorization();
 

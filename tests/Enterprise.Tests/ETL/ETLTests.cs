@@ -1,19 +1,19 @@
 using System.Text;
 using Enterprise.Application.ContextoETL;
 using Enterprise.DB.TransactionContext;
+using Enterprise.Tests.Seguranca;
 using Enterprise.UseCases.ETL.Contratos;
 using Enterprise.UseCases.Usuario;
 using Enterprise.Web.Controllers;
-using Enterprise.Web.Middleware;
 using Enterprise.Web.Seguranca;
-using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
+using Newtonsoft.Json.Linq;
 
 namespace Enterprise.Tests.ETL;
 
 /// <summary>
 /// /api/ETL: sessão (GerenciadorSessaoETL, singleton no Startup), contratos de entrada, as portas de cada
-/// carga (chave da sessão, carga ativa, corpo, usuário) e a assinatura HMAC (EtlAssinaturaMiddleware).
+/// carga (chave da sessão, carga ativa, corpo, usuário) e a assinatura HMAC (EtlAssinaturaMiddleware, pela API).
 /// As cargas em si gravam por GerarOid/ExecutarSQL (T-SQL, SqlConnection): só no SQL Server.
 /// </summary>
 [Collection("ambiente")]
@@ -102,23 +102,32 @@ public class ETLTests
         Assert.Contains(mensagem, texto);
     }
 
-    private static async Task<(int status, bool passou)> ChamarComAssinatura(string metodo, string path, string corpo, Action<HeaderDictionaryAlterar> alterar = null)
+    /// <summary>
+    /// Chamada pela API (a assinatura é conferida pelo EtlAssinaturaMiddleware que o Startup liga), assinada com a
+    /// chave "empresa-teste" de ETL_COMPANY_KEYS; alterar mexe nos headers antes do envio.
+    /// </summary>
+    private static async Task<HttpResponseMessage> ChamarComAssinatura(HttpClient cliente, string metodo, string path, string corpo, string chave = null, string query = "", Action<HeaderDictionaryAlterar> alterar = null)
     {
-        var contexto = new DefaultHttpContext();
-        contexto.Request.Method = metodo;
-        contexto.Request.Path = path;
         var bytes = Encoding.UTF8.GetBytes(corpo);
-        contexto.Request.Body = new MemoryStream(bytes);
-        var headers = EtlAssinaturaHeadersFactory.Criar("empresa-teste", "segredo-teste", metodo, path, "", bytes);
+        var requisicao = new HttpRequestMessage(new HttpMethod(metodo), path + query);
+        if (metodo != "GET") requisicao.Content = new StringContent(corpo, Encoding.UTF8, "application/json");
+        var headers = EtlAssinaturaHeadersFactory.Criar("empresa-teste", "segredo-teste", metodo, path, query, bytes);
         alterar?.Invoke(new HeaderDictionaryAlterar(headers));
-        foreach (var (nome, valor) in headers) contexto.Request.Headers[nome] = valor;
-
-        bool passou = false;
-        await new EtlAssinaturaMiddleware(_ => { passou = true; return Task.CompletedTask; }).Invoke(contexto);
-        return (contexto.Response.StatusCode, passou);
+        foreach (var (nome, valor) in headers) requisicao.Headers.Add(nome, valor);
+        if (chave is not null) requisicao.Headers.Add("X-ETL-Chave", chave);
+        return await cliente.SendAsync(requisicao);
     }
 
     public record HeaderDictionaryAlterar(Dictionary<string, string> Headers);
+
+    /// <summary>Abre a sessão ETL e a carga por chamadas assinadas; devolve a chave da sessão.</summary>
+    private static async Task<string> AbrirSessaoECarga(HttpClient cliente)
+    {
+        var sessao = await ChamarComAssinatura(cliente, "POST", "/api/ETL/iniciarSessao", "", query: "?hash=" + Hash);
+        string chave = (string)JObject.Parse(await sessao.Content.ReadAsStringAsync())["chave"];
+        Assert.Equal(200, (int)(await ChamarComAssinatura(cliente, "POST", "/api/ETL/iniciarCarga", "", chave)).StatusCode);
+        return chave;
+    }
 
     [Theory]
     [InlineData("valida", true)]
@@ -128,10 +137,14 @@ public class ETLTests
     [InlineData("timestamp-expirado", false)]
     public async Task AssinaturaHmacDasChamadasETL(string caso, bool passa)
     {
+        AmbienteDeTeste.NovoBancoSqlite();
         Environment.SetEnvironmentVariable(EtlAssinaturaConfiguracao.NOME_VARIAVEL_CHAVES, "empresa-teste=segredo-teste");
         try
         {
-            var (status, passou) = await ChamarComAssinatura("POST", "/api/ETL/pessoa", "{\"Nome\":\"MARIA\"}", a =>
+            using var servidor = new ServidorDeTeste();
+            string chave = await AbrirSessaoECarga(servidor.Cliente);
+
+            var resposta = await ChamarComAssinatura(servidor.Cliente, "POST", "/api/ETL/pessoa", "{\"Nome\":\"MARIA\"}", chave, alterar: a =>
             {
                 switch (caso)
                 {
@@ -142,8 +155,9 @@ public class ETLTests
                 }
             });
 
-            Assert.Equal(passa, passou);
-            Assert.Equal(passa ? 200 : 401, status);
+            // Assinada, a carga chega ao controller, que recusa o corpo sem UsuarioOid; sem assinatura válida o middleware recusa antes
+            Assert.Equal(passa ? 400 : 401, (int)resposta.StatusCode);
+            Assert.Equal(passa, (await resposta.Content.ReadAsStringAsync()).Contains("UsuarioOid"));
         }
         finally
         {
@@ -154,17 +168,20 @@ public class ETLTests
     [Fact]
     public async Task NonceNaoPodeSerReutilizadoEContratoDispensaAssinatura()
     {
+        AmbienteDeTeste.NovoBancoSqlite();
         Environment.SetEnvironmentVariable(EtlAssinaturaConfiguracao.NOME_VARIAVEL_CHAVES, "empresa-teste=segredo-teste");
         try
         {
+            using var servidor = new ServidorDeTeste();
+            string chave = await AbrirSessaoECarga(servidor.Cliente);
             string nonce = Guid.NewGuid().ToString("N");
-            var primeira = await ChamarComAssinatura("POST", "/api/ETL/produto", "{}", a => Refazer(a, "/api/ETL/produto", nonce));
-            var repetida = await ChamarComAssinatura("POST", "/api/ETL/produto", "{}", a => Refazer(a, "/api/ETL/produto", nonce));
-            var contrato = await ChamarComAssinatura("GET", "/api/ETL/pessoa/contrato", "", a => a.Headers.Clear());
+            var primeira = await ChamarComAssinatura(servidor.Cliente, "POST", "/api/ETL/produto", "{}", chave, alterar: a => Refazer(a, "/api/ETL/produto", nonce));
+            var repetida = await ChamarComAssinatura(servidor.Cliente, "POST", "/api/ETL/produto", "{}", chave, alterar: a => Refazer(a, "/api/ETL/produto", nonce));
+            var contrato = await ChamarComAssinatura(servidor.Cliente, "GET", "/api/ETL/pessoa/contrato", "", alterar: a => a.Headers.Clear());
 
-            Assert.True(primeira.passou);
-            Assert.False(repetida.passou);
-            Assert.True(contrato.passou);
+            Assert.NotEqual(401, (int)primeira.StatusCode);
+            Assert.Equal(401, (int)repetida.StatusCode);
+            Assert.Equal(200, (int)contrato.StatusCode);
         }
         finally
         {

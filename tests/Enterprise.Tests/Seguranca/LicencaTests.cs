@@ -89,6 +89,7 @@ public class LicencaTests
     [InlineData("MARIA", "", true, 30, "Senha do usuário não foi informada.")]
     [InlineData("JOAO", "segredo", true, 30, "Usuário ou senha inválidos.")]
     [InlineData("MARIA", "errada", true, 30, "Usuário ou senha inválidos.")]
+    [InlineData("MARIA", "segredo", false, 30, "Aplicativo sem autorização de uso.")]
     [InlineData("MARIA", "segredo", true, -1, "Validade do aplicativo está vencida.")]
     [InlineData("MARIA", "segredo", true, 30, "Instalação danificada, verifique o licenciamento.")]
     public void FazerLogin_RegrasDoUsuarioEDaLicenca(string usuario, string senha, bool comAplicativo, int diasDeValidade, string mensagem)

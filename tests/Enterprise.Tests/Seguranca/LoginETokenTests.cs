@@ -17,14 +17,18 @@ public class LoginETokenTests
         AmbienteDeTeste.NovoBancoSqlite();
         Environment.SetEnvironmentVariable("AUTENTICACAO_USUARIO", "ENTERPRISE");
         using (var db = DadosDeTeste.Contexto())
+        {
             DadosDeTeste.GravarUsuario(db, 1001, "MARIA", "segredo");
+            db.Aplicativos.Add(new Aplicativo { Oid = 15892, Nome = "TRADE", Licenciado = "LOJA TESTE", LimiteDeSessoes = 5, Validade = DateTime.Now.AddDays(30), Chave = null });
+            db.SaveChanges();
+        }
 
         using var servidor = new ServidorDeTeste();
         var resposta = await servidor.Cliente.PostAsJsonAsync("/api/Usuarios/login", new { usuario = "MARIA", senha = "segredo" });
 
-        // Sem aplicativo licenciado na base o login é recusado: nenhuma sessão nem token são criados
+        // Nenhuma chave gravada confere, nem a nula: o login é recusado e nenhuma sessão nem token são criados
         Assert.Equal(HttpStatusCode.BadRequest, resposta.StatusCode);
-        Assert.Contains("Aplicativo sem autorização de uso.", await resposta.Content.ReadAsStringAsync());
+        Assert.Contains("Instalação danificada, verifique o licenciamento.", await resposta.Content.ReadAsStringAsync());
         using var depois = new ObterDBContext().Obter();
         Assert.Empty(depois.SessoesAplicativo.ToList());
         Assert.Empty(depois.TokenUsuario.ToList());
