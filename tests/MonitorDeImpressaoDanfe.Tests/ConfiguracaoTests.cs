@@ -66,6 +66,18 @@ public class ConfiguracaoTests
     }
 
     [Fact]
+    public void TituloDaJanelaMostraAEmpresaDoIni()
+    {
+        using var pasta = new PastaTemporaria();
+        string ini = pasta.Ini("[VARIOSMONITORES]", "TrabalhaComVariosMonitores=S", "[EMPRESA]", "Nome= Comercial Exemplo Ltda ");
+
+        var configuracao = LeitorMuConfigNfe.Ler(ini);
+
+        Assert.Equal("GalraRo - Monitor - Impressão do DANFE [01/1.0] - 02/03/2025 - Comercial Exemplo Ltda",
+            TituloDaJanela.Montar(configuracao.VariosMonitores, "1.0", "01", new DateTime(2025, 3, 2), configuracao.Empresa));
+    }
+
+    [Fact]
     public void SalvarNaTelaGravaOIniMantendoOResto()
     {
         using var pasta = new PastaTemporaria();

@@ -38,6 +38,16 @@ public class InicioTests
         Assert.Equal("ESTACAO1", pedido.Estacao);
     }
 
+    [Fact]
+    public void RenretraIniDaBaseEProcuradoPorUltimoNaPastaDoWindows()
+    {
+        // A estação FoxPro guarda o Renretra.ini em C:\Windows; aqui (Linux) a pasta do Windows é "" e fica de fora.
+        var diretorios = Enterprise.Utils.RenretraIni.ObterDiretorios();
+
+        Assert.Equal(new[] { Environment.CurrentDirectory, AppContext.BaseDirectory, Environment.GetFolderPath(Environment.SpecialFolder.Windows) },
+            diretorios[1..]);
+    }
+
     [Theory]
     [InlineData("argumento desconhecido", 2, "argumentos")]
     [InlineData("ini sem filial", 2, "filial não configurada")]

@@ -8,22 +8,26 @@ namespace Enterprise.Utils
 {
     /// <summary>
     /// Leitura do Renretra.ini, o arquivo de configuração do sistema FoxPro usado quando o Enterprise roda como DLL.
-    /// Procura o arquivo no diretório base do programa FoxPro, no diretório atual e no diretório do Enterprise.
+    /// Procura o arquivo no diretório base do programa FoxPro, no diretório atual, no diretório do Enterprise e no do Windows.
     /// </summary>
     public static class RenretraIni
     {
         public const string NomeArquivo = "Renretra.ini";
 
+        /// <summary>
+        /// Pastas onde o arquivo é procurado, nesta ordem; por último a do Windows, onde a estação FoxPro o guarda.
+        /// </summary>
+        public static string[] ObterDiretorios() => new[]
+        {
+            new ControleDadosFox().ObterDiretorioBase(),
+            Environment.CurrentDirectory,
+            AppContext.BaseDirectory,
+            Environment.GetFolderPath(Environment.SpecialFolder.Windows)
+        };
+
         public static string ObterCaminho()
         {
-            var diretorios = new[]
-            {
-                new ControleDadosFox().ObterDiretorioBase(),
-                Environment.CurrentDirectory,
-                AppContext.BaseDirectory
-            };
-
-            return diretorios
+            return ObterDiretorios()
                 .Where(d => !string.IsNullOrEmpty(d))
                 .Select(d => Path.Combine(d, NomeArquivo))
                 .FirstOrDefault(File.Exists);

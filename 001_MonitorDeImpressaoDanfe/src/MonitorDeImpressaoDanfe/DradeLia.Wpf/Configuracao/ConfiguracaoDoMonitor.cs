@@ -29,6 +29,9 @@ public sealed class ConfiguracaoDoMonitor
     /// <summary>[Danfe] PadraoLogoTipoDanfe: 1 ou 2 (padrão 2).</summary>
     public int TipoLogotipo { get; init; } = 2;
 
+    /// <summary>[EMPRESA] Nome: mostrado no título da janela e no "Sobre".</summary>
+    public string Empresa { get; init; } = "";
+
     /// <summary>Os campos editáveis na tela de configuração, como estão no arquivo.</summary>
     public DadosDeConfiguracao Dados { get; init; } = new();
 

@@ -63,6 +63,7 @@ public static class LeitorMuConfigNfe
             TipoLogotipo = int.TryParse((ini.Obter("Danfe", "PadraoLogoTipoDanfe") ?? "").Trim(), out var logoTipo)
                 && logoTipo is 1 or 2
                     ? logoTipo : 2,
+            Empresa = (ini.Obter("EMPRESA", "Nome") ?? "").Trim(),
             Dados = new DadosDeConfiguracao
             {
                 Filial = filial,

@@ -147,7 +147,7 @@ namespace DradeLia.Wpf
             _modelo = new MainViewModel(
                 observador => CriarCiclo(observador, configuracao, servicos, impressor, impressorRaw),
                 configuracao,
-                TituloDaJanela.Montar(configuracao.VariosMonitores, VersaoDoAplicativo.Atual, _inicializacao.Instancia.IndiceNN, DateTime.Today, empresa: ""),
+                TituloDaJanela.Montar(configuracao.VariosMonitores, VersaoDoAplicativo.Atual, _inicializacao.Instancia.IndiceNN, DateTime.Today, configuracao.Empresa),
                 acao => Dispatcher.BeginInvoke(acao),
                 _argumentos.CicloUnico,
                 _log);
@@ -202,12 +202,7 @@ namespace DradeLia.Wpf
             if (_argumentos.ServicosFalsos)
             {
                 // Modo de teste: serviços e impressor falsos, com três itens na fila.
-                var falsos = new ServicosDoMonitorFalso();
-                for (int c = 1; c <= 3; c++)
-                {
-                    falsos.Fila.Add(new ItemDaFila("01", 1000 + c, "1", "", "M", (500 + c).ToString(), "1", "Retrato", "Monitor"));
-                }
-                return (falsos, new ImpressorDeDanfeFalso());
+                return (ServicosDoMonitorFalso.ComTresItensNaFila(), new ImpressorDeDanfeFalso());
             }
 
             var opcoesDoRenderizador = OpcoesDoRenderizadorLocal.Descobrir(_pastas);
@@ -360,7 +355,7 @@ namespace DradeLia.Wpf
                 _log.Aviso("Não foi possível montar o diagnóstico: " + ex.Message);
             }
 
-            var janela = new SobreWindow(VersaoDoAplicativo.Atual, empresa: "", diagnostico: diagnostico);
+            var janela = new SobreWindow(VersaoDoAplicativo.Atual, configuracao.Empresa, diagnostico: diagnostico);
             if (dono.IsVisible)
             {
                 janela.Owner = dono;
