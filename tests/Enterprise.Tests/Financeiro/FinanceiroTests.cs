@@ -62,6 +62,14 @@ public class FinanceiroTests
         SituacaoPrevisao = Enterprise.SituacaoPrevisao.Previsto, SituacaoProtesto = Enterprise.SituacaoProtesto.NaoProtestado
     };
 
+    // Documento de origem (nota/fatura) de onde saem as contas, gravado direto nas tabelas (o modelo não define a classe
+    // do documento): destinatário e emitente na filial autorizada (a pagar filtra pelo destinatário, a receber pelo emitente).
+    private static void GravarDocumento(EnterpriseDBContext db, int oid) => db.Database.ExecuteSql(
+        $@"INSERT INTO ITEM (OID, NOME, CODIGO, EXCLUIDO) VALUES ({oid}, {"Nota " + oid}, {"NF-" + oid}, 0);
+           INSERT INTO DocDeOrigem (OID, rSituacao, rRepresentante, rFornecedor, rFormaDePagar, rTpo, rMoeda2, rMoeda1, rDestinatario, rEmitente, rTipo,
+                                    rCliente, rEndereco, Emissao, StatusEmissao, ValorDeducao, TwIdFonteReceita)
+           VALUES ({oid}, 0, 0, 0, 0, 0, 0, 0, {FILIAL}, {FILIAL}, 0, 0, 0, '2024-03-01', 0, '0', 0);");
+
     // ---------- contas a pagar / receber ----------
 
     [Fact]
@@ -131,16 +139,37 @@ public class FinanceiroTests
         db.Moedas.Add(new Moeda { Oid = 3020, Nome = "REAL" });
         var contas1 = new[] { ContaPagar(101, "000001", 10M, FILIAL, documento: 900), ContaPagar(102, "000002", 20M, FILIAL, documento: 900) };
         foreach (var c in contas1) { c.SituacaoOid = 3010; c.Moeda1Oid = 3020; }
+        GravarDocumento(db, 900);
         db.ContasAPagar.AddRange(contas1);
         db.SaveChanges();
 
-        var documento = new BuscarDocumentoDeOrigemPagar().Executar(new BuscarDocumentoDeOrigemPagarInput { Oid = 101 }, null, null, Usuario(), db);
+        var documento = new BuscarDocumentoDeOrigemPagar().Executar(new BuscarDocumentoDeOrigemPagarInput { Oid = 900 }, null, null, Usuario(), db);
         var contas = new BuscarListaDocumentosDoDocumentoDeOrigem().Executar(900, ClassesMasterEn.ContaAPagar, Usuario(), db);
 
         Assert.Equal(StatusOperacao.SUCESSO, documento.Status);
-        Assert.Equal("000001", Assert.Single(documento.Resultado.DocumentoDeOrigemPagar).Numero);
+        Assert.Equal("NF-900", Assert.Single(documento.Resultado.DocumentoDeOrigemPagar).Numero);
         Assert.Equal(StatusOperacao.SUCESSO, contas.Status);
         Assert.Equal(new[] { 101, 102 }, contas.Resultado.Contas.Select(x => x.DocumentoOid).OrderBy(x => x));
+    }
+
+    [Fact]
+    public void DocumentosDeOrigem_CadaLadoSoDevolveOsSeus()
+    {
+        using var db = NovoBanco();
+        GravarDocumento(db, 900);
+        GravarDocumento(db, 910);
+        db.ContasAPagar.Add(ContaPagar(101, "000001", 10M, FILIAL, documento: 900));
+        db.ContasAReceber.Add(ContaReceber(201, "R-1", 10M, FILIAL, documento: 910));
+        db.SaveChanges();
+
+        var receber = new BuscarDocumentoDeOrigemReceber().Executar(new BuscarDocumentoDeOrigemReceberInput { Oid = 910 }, null, null, Usuario(), db);
+        var receberDoPagar = new BuscarDocumentoDeOrigemReceber().Executar(new BuscarDocumentoDeOrigemReceberInput { Oid = 900 }, null, null, Usuario(), db);
+        var pagarDoReceber = new BuscarDocumentoDeOrigemPagar().Executar(new BuscarDocumentoDeOrigemPagarInput { Oid = 910 }, null, null, Usuario(), db);
+
+        Assert.True(receber.Status == StatusOperacao.SUCESSO, receber.Erro?.Mensagem);
+        Assert.Equal("NF-910", Assert.Single(receber.Resultado.DocumentoDeOrigemReceber).Numero);
+        Assert.Contains("Documento de Origem a Receber [900] não encontrado", receberDoPagar.Erro.Mensagem);
+        Assert.Contains("Documento de Origem a Pagar [910] não encontrada", pagarDoReceber.Erro.Mensagem);
     }
 
     [Theory]

@@ -90,6 +90,24 @@ public class ObrasTests
         Assert.Contains("Campo \"NumeroOrdem\" deve ser maior que 7.", r.Erro.Mensagem);
     }
 
+    // Motivos (de perda de venda da obra): o BaseCRUDController acha a chave do PUT pelo [Key]
+    [Fact]
+    public async Task Motivos_PutRenomeiaOMotivo()
+    {
+        AmbienteDeTeste.NovoBancoSqlite();
+        using (var db = new ObterDBContext().Obter())
+        {
+            db.Motivos.AddRange(new Motivo { Codigo = "01", Nome = "PRECO ALTO" }, new Motivo { Codigo = "02", Nome = "SEM ESTOQUE" });
+            db.SaveChanges();
+        }
+
+        var resposta = await new MotivosController(new ObterDBContext().Obter()).Put(new Motivo { Codigo = "01", Nome = "PRECO ACIMA DO CONCORRENTE" }, "01");
+
+        Assert.IsType<OkObjectResult>(resposta);
+        using var depois = new ObterDBContext().Obter();
+        Assert.Equal(new[] { "PRECO ACIMA DO CONCORRENTE", "SEM ESTOQUE" }, depois.Motivos.OrderBy(m => m.Codigo).Select(m => m.Nome));
+    }
+
     // ---------- obras (ObrasController: POST '', POST buscar, GET {id}) ----------
 
     private static readonly UsuarioLogado Usuario = new() { OidUsuario = 1, OidFilial = 10 };

@@ -1,9 +1,11 @@
 using Enterprise.DB.TransactionContext;
+using Enterprise.UseCases.LojaCompra;
 using Enterprise.UseCases.ProfissionalIndicador;
 using Enterprise.UseCases.TrabalhadorTecnico;
 using Enterprise.Web;
 using Enterprise.Web.Controllers;
 using Microsoft.AspNetCore.Mvc;
+using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
 
 namespace Enterprise.Tests.Pessoas;
@@ -30,6 +32,27 @@ public class ReferenciaTests
         Assert.Contains("Fornecedor 123 não encontrado", Erro(await new FornecedoresController(db, tx).Obter(123, Usuario)));
         Assert.Equal("[]", Json(await new TrabalhadoresTecnicosController(db, tx).Buscar(new BuscarTrabalhadoresTecnicosInput { Nome = "JOSE" }, Usuario)));
         Assert.Equal("[]", Json(await new ProfissionaisIndicadoresController(db, tx).Buscar(new BuscarProfissionaisIndicadoresInput { Nome = "ANA" }, Usuario)));
+    }
+
+    [Fact]
+    public async Task LojasComprasBuscaPorNomeEntreDuas()
+    {
+        AmbienteDeTeste.NovoBancoSqlite();
+        using var db = DadosDeReferencia.NovoContexto();
+        // Duas pessoas jurídicas classificadas numa categoria descendente de LOJA_COMPRA (39861).
+        db.Database.ExecuteSqlRaw(
+            "INSERT INTO ITEM (OID, NOME, EXCLUIDO) VALUES (39861, 'LOJA COMPRA', 0), (39870, 'LOJA DE FABRICA', 0), (3001, 'LOJA CENTRO', 0), (3002, 'DEPOSITO NORTE', 0);" +
+            "INSERT INTO CATEGORIA (OID, RSUPER) VALUES (39861, 39861), (39870, 39861);" +
+            "INSERT INTO DESCENDENCIA (RSUB, RSUPER) VALUES (39870, 39861);" +
+            "INSERT INTO PESSOA (OID, IDENTIFICADOR) VALUES (3001, '11222333000181'), (3002, '11444777000161');" +
+            "INSERT INTO PESSOAJURIDICA (OID) VALUES (3001), (3002);" +
+            "INSERT INTO CLASSIFICACAO (RITEM, RCATEGORIA) VALUES (3001, 39870), (3002, 39870);");
+
+        var resposta = await new LojasComprasController(db, new TransactionContext()).Buscar(new BuscarLojasComprasInput { Nome = "LOJA" }, Usuario);
+
+        var loja = Assert.Single((IEnumerable<LojaCompraOutput>)Assert.IsType<OkObjectResult>(resposta).Value);
+        Assert.Equal(3001, loja.Oid);
+        Assert.Equal("LOJA DE FABRICA", Assert.Single(loja.Especializacoes).Tipo);
     }
 
     [Theory]

@@ -176,12 +176,12 @@ namespace Enterprise.Datasets.Estoque.ValorTotalDoEstoque
                 condicoesProduto.Add("(ISNULL(EST.QUANTIDADE, 0) <> 0 OR ISNULL(VEN.QUANTIDADEVENDIDA, 0) <> 0)");
 
             return $@"SELECT PR.CODPRO CODIGOPRODUTO, PR.CLASPROD CLASSE, ISNULL(CLS.NOME, '') NOMECLASSE,
-                             PR.CODFOR OIDFORNECEDOR, ISNULL(FOR.NOME, '') NOMEFORNECEDOR,
+                             PR.CODFOR OIDFORNECEDOR, ISNULL(FORN.NOME, '') NOMEFORNECEDOR,
                              ISNULL(EST.QUANTIDADE, 0) QUANTIDADE, PR.PRECOCOMP PRECOCOMPRA, PR.PRECOVEN PRECOVENDA,
                              ISNULL(VEN.QUANTIDADEVENDIDA, 0) QUANTIDADEVENDIDA, ISNULL(VEN.VALORVENDIDO, 0) VALORVENDIDO
                       FROM PRODUTOCAD PR
                       LEFT JOIN CLASSIFCAD CLS ON CLS.CLASPROD = PR.CLASPROD
-                      LEFT JOIN ITEM FOR ON FOR.OID = PR.CODFOR
+                      LEFT JOIN ITEM FORN ON FORN.OID = PR.CODFOR
                       LEFT JOIN (SELECT E.CODPRO, SUM(E.QUANT) QUANTIDADE
                                  FROM ITEMFILEST E
                                  WHERE {string.Join(" AND ", condicoesSaldo)}

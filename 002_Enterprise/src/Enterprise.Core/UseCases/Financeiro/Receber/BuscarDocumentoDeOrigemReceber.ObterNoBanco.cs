@@ -16,7 +16,7 @@ public partial class BuscarDocumentoDeOrigemReceber
     {
         IQueryable<DocumentoDeOrigem> query = dbContext.DocumentosDeOrigem
             .AsNoTracking()
-            .Where(p => p.Oid > 7);
+            .Where(p => p.Oid > 7 && dbContext.ContasAReceber.Any(c => c.DocumentoDeOrigemAReceberOid == p.Oid));
 
         if (filtros?.Oid != null && filtros.Oid != 0)
         {

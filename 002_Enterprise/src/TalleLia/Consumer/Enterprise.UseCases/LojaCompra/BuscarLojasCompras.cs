@@ -34,7 +34,7 @@ namespace Enterprise.UseCases.LojaCompra
 			queryLojasCompras = queryLojasCompras.Where(x => !string.IsNullOrEmpty(filtros.Nome) ? x.Nome.Contains(filtros.Nome) : !string.IsNullOrEmpty(x.Nome));
 			queryLojasCompras = queryLojasCompras.Where(x => !string.IsNullOrEmpty(filtros.RazaoSocial) ? x.RazaoSocial.Contains(filtros.RazaoSocial) : true);
 			queryLojasCompras = queryLojasCompras.Where(x => !string.IsNullOrEmpty(filtros.Cnpj) ? x.Identificador == filtros.Cnpj : true);
-			queryLojasCompras = queryLojasCompras.Where(x => x.Classificacoes != null && (oidsDescendeciaLojasCompras != null && x.Classificacoes.Where(y => oidsDescendeciaLojasCompras.Contains((Int32)y.CategoriaOid)).ToList().Count > 0));
+			queryLojasCompras = queryLojasCompras.Where(x => x.Classificacoes != null && (oidsDescendeciaLojasCompras != null && x.Classificacoes.Where(y => oidsDescendeciaLojasCompras.Contains((Int32)y.CategoriaOid)).Count() > 0));
 
 			queryLojasCompras = queryLojasCompras.Include(x => x.Classificacoes)
 				.ThenInclude(x => x.Categoria);

@@ -19,7 +19,7 @@ public partial class BuscarDocumentoDeOrigemPagar {
         DB.EnterpriseDBContext dbContext) {
         IQueryable<DocumentoDeOrigem> query = dbContext.DocumentosDeOrigem
             .AsNoTracking()
-            .Where(p => p.Oid > 7);
+            .Where(p => p.Oid > 7 && dbContext.ContasAPagar.Any(c => c.DocumentoDeOrigemAPagarOid == p.Oid));
 
         if (filtros?.Oid != null && filtros.Oid != 0) {
             query = query.Where(p => p.Oid == filtros.Oid);
