@@ -15,22 +15,10 @@ namespace Enterprise.Datasets.ContaPagar
     }
 
     /// <summary>
-    /// Linha do relatório analítico de saldos de fornecedores: um documento em aberto na data de referência.
+    /// Linha do relatório analítico de saldos de fornecedores: um documento em aberto na data de referência (os campos da consulta de saldos).
     /// </summary>
-    public class ObjetoFinalSaldosDeFornecedoresAnalitico
+    public record ObjetoFinalSaldosDeFornecedoresAnalitico : ConsultarSaldosDeFornecedoresOutput
     {
-        public int DocumentoOid { get; set; }
-        public string Documento { get; set; }
-        public int FornecedorOid { get; set; }
-        public string Fornecedor { get; set; }
-        public string Filial { get; set; }
-        public string FilialCodigo { get; set; }
-        public DateTime DataDocumento { get; set; }
-        public DateTime? Vencimento { get; set; }
-        public string Situacao { get; set; }
-        public DateTime? DataSituacao { get; set; }
-        public decimal Valor { get; set; }
-        public string TpO { get; set; }
     }
 
     /// <summary>

@@ -202,8 +202,8 @@ namespace Enterprise.Datasets.Estoque.ValorTotalDoEstoque
         /// </summary>
         protected List<ObjetoFinalValorTotalDoEstoque> Agrupar(List<ProdutoEstoque> produtos)
         {
-            bool precoAtual = PrecoVendaAtualParaCalculoTotalVendido?.Valor == "S";
-            int tamanhoClasse = Math.Max(1, NivelEstruturaClasses) * TAMANHO_NIVEL_CLASSE;
+            bool precoAtual = PrecoVendaAtualParaCalculoTotalVendido.Valor == "S";
+            int tamanhoClasse = NivelEstruturaClasses * TAMANHO_NIVEL_CLASSE;
 
             var grupos = produtos
                 .GroupBy(p => PorClasseOuFornecedor == TipoRelatorioValotTotalDeEstoque.PorFornecedor

@@ -4,6 +4,7 @@ using System.Linq;
 using Enterprise.Datasets.Lib;
 using Enterprise.DB;
 using Enterprise.UseCases.Parametro;
+using RegistroBaseResumo = Enterprise.Datasets.LivroFiscal.RegistroDeSaida.RegistroDeSaidaDataSet.RegistroBaseResumo;
 
 namespace Enterprise.Datasets.LivroFiscal.RegistroDeEntrada
 {
@@ -112,17 +113,6 @@ namespace Enterprise.Datasets.LivroFiscal.RegistroDeEntrada
         [SubDataset(Nome = "ResumoDeIcmsPorEstado")]
         public List<RegistroBaseResumo> ResumoDeIcmsPorEstado { get; set; }
 
-        public sealed class RegistroBaseResumo
-        {
-            public string Codigo { get; set; }
-            public string Descricao { get; set; }
-            public decimal ValorContabil { get; set; }
-            public decimal BaseDeCalculo { get; set; }
-            public decimal ValorImposto { get; set; }
-            public decimal ValorIsento { get; set; }
-            public decimal ValorOutros { get; set; }
-        }
-
         public RegistroDeEntradaDataSet(EnterpriseDBContext dbContext, object filtros, ParametrosImutaveis parametrosImutaveis)
             : base(dbContext, filtros, parametrosImutaveis)
         {
@@ -191,7 +181,7 @@ namespace Enterprise.Datasets.LivroFiscal.RegistroDeEntrada
             this.ParametroImprimirResumoPorEstado = _MontarParametroSimNao(this.ImprimirResumoPorEstado);
 
             this.ParametroLivro = " ";
-            if (this.ImprimirNumeroLivro.Valor == "S" && this.dbContext != null)
+            if (this.ImprimirNumeroLivro.Valor == "S")
             {
                 var oidFilial = this.dbContext.Filiais.Where(x => x.CodigoFilial == this.CodigoFilial.Valor).Select(x => x.Oid).FirstOrDefault();
                 var livro = new ObterParametros().Executar(new ObterParametroInput
@@ -210,8 +200,6 @@ namespace Enterprise.Datasets.LivroFiscal.RegistroDeEntrada
             return ResultadoOperacao<RegistroDeEntradaDataSet>.Sucesso(this);
         }
 
-        private static string EscaparSql(string valor) => valor?.Replace("'", "''");
-
         private static decimal Decimal(Dictionary<string, string> linha, string campo) =>
             linha.TryGetValue(campo, out var valor) && !string.IsNullOrWhiteSpace(valor) ? Convert.ToDecimal(valor) : 0m;
 
@@ -222,7 +210,7 @@ namespace Enterprise.Datasets.LivroFiscal.RegistroDeEntrada
         {
             var condicoes = new List<string>
             {
-                $"N.FILIAL = '{EscaparSql(this.CodigoFilial.Valor)}'",
+                this.CodigoFilial.ToSqlWhere("N.FILIAL"),
                 "N.LIF = 1"
             };
 
@@ -235,8 +223,8 @@ namespace Enterprise.Datasets.LivroFiscal.RegistroDeEntrada
             if (this.FiltroDefinido(this.DataFinal)) condicoes.Add(this.DataFinal.ToSqlWhere("N.DTCHEG"));
             if (this.FiltroDefinido(this.DataEmissaoInicial)) condicoes.Add(this.DataEmissaoInicial.ToSqlWhere("N.DTEMIS"));
             if (this.FiltroDefinido(this.DataEmissaoFinal)) condicoes.Add(this.DataEmissaoFinal.ToSqlWhere("N.DTEMIS"));
-            if (this.SerieDaNotaFiscal.FiltroPreenchido()) condicoes.Add($"N.SERIE = '{EscaparSql(this.SerieDaNotaFiscal.Valor)}'");
-            if (this.Cfop.FiltroPreenchido()) condicoes.Add($"C.CFO = '{EscaparSql(this.Cfop.Valor)}'");
+            if (this.SerieDaNotaFiscal.FiltroPreenchido()) condicoes.Add(this.SerieDaNotaFiscal.ToSqlWhere("N.SERIE"));
+            if (this.Cfop.FiltroPreenchido()) condicoes.Add(this.Cfop.ToSqlWhere("C.CFO"));
             if (this.FiltroDefinido(this.ListaCodigoFornecedor)) condicoes.Add(this.ListaCodigoFornecedor.ToSqlWhere("N.CODFOR"));
             if (this.ImprimirNotaFiscalDeServico.Valor != "S") condicoes.Add("ISNULL(N.MODELONF,'') <> 'SE'");
 

@@ -15,22 +15,10 @@ namespace Enterprise.Datasets.ContaReceber
     }
 
     /// <summary>
-    /// Linha do relatório analítico de saldos de clientes: um documento em aberto na data de referência.
+    /// Linha do relatório analítico de saldos de clientes: um documento em aberto na data de referência (os campos da consulta de saldos).
     /// </summary>
-    public class ObjetoFinalSaldosDeClientesAnalitico
+    public record ObjetoFinalSaldosDeClientesAnalitico : ConsultarSaldosDeClientesOutput
     {
-        public int DocumentoOid { get; set; }
-        public string Documento { get; set; }
-        public int ClienteOid { get; set; }
-        public string Cliente { get; set; }
-        public string Filial { get; set; }
-        public string FilialCodigo { get; set; }
-        public DateTime Emissao { get; set; }
-        public DateTime? Vencimento { get; set; }
-        public string Situacao { get; set; }
-        public DateTime? DataSituacao { get; set; }
-        public decimal Valor { get; set; }
-        public string TpO { get; set; }
     }
 
     /// <summary>
@@ -82,7 +70,7 @@ namespace Enterprise.Datasets.ContaReceber
         /// <summary>
         /// Saldos em aberto dos documentos dos clientes conforme os filtros.
         /// </summary>
-        public List<ConsultarSaldosDeClientesOutput> _CarregarSaldos()
+        protected List<ConsultarSaldosDeClientesOutput> _CarregarSaldos()
         {
             var autorizacao = new AutorizacaoUsuarioServices(ParamOidUsuario, ParamOidFilial, ParamOidEmpresa, dbContext);
             return new ConsultarSaldosDeClientes(autorizacao).Executar(FiltrosSaldos, dbContext).RBang();
