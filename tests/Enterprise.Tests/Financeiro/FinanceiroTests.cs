@@ -32,14 +32,10 @@ public class FinanceiroTests
 
     // Banco novo com a conexão aberta e sem checagem de chaves estrangeiras: os testes gravam só as linhas
     // de que cada caso de uso precisa (sem pessoas, TPOs e moedas referenciadas).
-    private static EnterpriseDBContext NovoBanco()
+    internal static EnterpriseDBContext NovoBanco()
     {
         AmbienteDeTeste.NovoBancoSqlite();
-        var db = new ObterDBContext().Obter();
-        db.Database.OpenConnection();
-        db.Database.ExecuteSqlRaw("PRAGMA foreign_keys = OFF;");
-        db.SetarUsuarioLogadoAccessor(new Enterprise.Services.UsuarioLogadoAccessorFixo(new UsuarioLogado { OidUsuario = 1, Logado = true }));
-        return db;
+        return Pessoas.DadosDeReferencia.NovoContexto();
     }
 
     private static UsuarioLogado Usuario() => new()

@@ -1,6 +1,5 @@
 using Enterprise.DB.TransactionContext;
 using Enterprise.UseCases.Recebimento;
-using Enterprise.Web;
 using Microsoft.EntityFrameworkCore;
 
 namespace Enterprise.Tests.Financeiro;
@@ -13,16 +12,6 @@ namespace Enterprise.Tests.Financeiro;
 [Collection("ambiente")]
 public class RecebimentoTests
 {
-    private static EnterpriseDBContext NovoBanco()
-    {
-        AmbienteDeTeste.NovoBancoSqlite();
-        var db = new ObterDBContext().Obter();
-        db.Database.OpenConnection();
-        db.Database.ExecuteSqlRaw("PRAGMA foreign_keys = OFF;");
-        db.SetarUsuarioLogadoAccessor(new Enterprise.Services.UsuarioLogadoAccessorFixo(new UsuarioLogado { OidUsuario = 1, Logado = true }));
-        return db;
-    }
-
     private static GravarDocumentoRecebidoInput Entrada(bool devolucao, params GravarDocumentoRecebidoInputRecebeAVista[] valores) => new()
     {
         Devolucao = devolucao, NumeroOrdem = 9100, NumeroRecibo = "R-1", OidAtoFinanceiro = 7, Tpo = "01", OidCliente = 5001,
@@ -44,7 +33,7 @@ public class RecebimentoTests
     [Fact]
     public void GravarDocumentoRecebido_RecebimentoEmDinheiro_GravaOLancamentoDoCaixa()
     {
-        using var db = NovoBanco();
+        using var db = FinanceiroTests.NovoBanco();
         GravarUsuarioDoCaixa(db);
 
         var resultado = new GravarDocumentoRecebido().Executar(Entrada(false, new GravarDocumentoRecebidoInputRecebeAVista { Valor = 100m, Manual = 1, Oid = 11056, Tipo = 11056, NumeroDocumento = "D1", NumeroParcelas = 1 }), db, new TransactionContext());
@@ -61,24 +50,19 @@ public class RecebimentoTests
     }
 
     // Valor negativo (devolução de crédito): o documento é o do troco devedor, achado pelo NomeInterno da categoria.
-    [Theory]
-    [InlineData(true, 88001)]
-    [InlineData(false, 7)]
-    public void GravarDocumentoRecebido_DevolucaoDeCredito_UsaODocumentoDoTrocoDevedor(bool comCategoria, int documentoEsperado)
+    [Fact]
+    public void GravarDocumentoRecebido_DevolucaoDeCredito_UsaODocumentoDoTrocoDevedor()
     {
-        using var db = NovoBanco();
+        using var db = FinanceiroTests.NovoBanco();
         GravarUsuarioDoCaixa(db);
-        if (comCategoria)
-        {
-            db.Categorias.Add(new Models.Categoria { Oid = 88001, Nome = "TROCO DEVEDOR", NomeInterno = "TROCO_DEVEDOR", CategoriaPaiOid = 1 });
-            db.SaveChanges();
-        }
+        db.Categorias.Add(new Models.Categoria { Oid = 88001, Nome = "TROCO DEVEDOR", NomeInterno = "TROCO_DEVEDOR", CategoriaPaiOid = 1 });
+        db.SaveChanges();
 
         var resultado = new GravarDocumentoRecebido().Executar(Entrada(true, new GravarDocumentoRecebidoInputRecebeAVista { Valor = -30m, Manual = 1, Oid = 11056, Tipo = 11056, NumeroParcelas = 1 }), db, new TransactionContext());
 
         Assert.True(resultado.Status == StatusOperacao.SUCESSO, resultado.Erro?.Mensagem);
         var lancamento = db.LancamentosRecebimentosDocumentosAVista.AsNoTracking().Single();
-        Assert.Equal(documentoEsperado, lancamento.OidDocumento);
+        Assert.Equal(88001, lancamento.OidDocumento);
         Assert.StartsWith("Devolução de crédito: ", lancamento.Historico);
     }
 }

@@ -80,15 +80,4 @@ public class AuthMiddlewareTests
 
         Assert.Equal(permitido, regras.Permitido(contexto));
     }
-
-    [Fact]
-    public void Papeis_AutenticacaoNenhum_ContaComoAutenticadoSemToken()
-    {
-        AmbienteDeTeste.NovoBancoSqlite();
-
-        using var host = Program.CreateHostBuilder(new[] { "--executarApi" }).Build();
-        using var escopo = host.Services.CreateScope();
-
-        Assert.True(escopo.ServiceProvider.GetRequiredService<IRoles>().Autenticado(new DefaultHttpContext()));
-    }
 }

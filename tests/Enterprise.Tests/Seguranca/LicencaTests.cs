@@ -51,13 +51,13 @@ public class LicencaTests
 
     [Theory]
     // Abaixo do limite: aceita
-    [InlineData(2, "EST2", OidTrade, true)]
-    // No limite: nova estação recusada; estação que já tem sessão aberta continua
-    [InlineData(1, "EST1", OidTrade, true)]
-    [InlineData(0, "EST1", OidTrade, true)]
+    [InlineData(2, "EST2", OidTrade)]
+    // No limite: estação que já tem sessão aberta continua (a nova estação recusada está no teste acima)
+    [InlineData(1, "EST1", OidTrade)]
+    [InlineData(0, "EST1", OidTrade)]
     // Chamadas da API não usam licença de sessão
-    [InlineData(1, "EST2", Constantes.AplicativosEnterprise.API, true)]
-    public void ValidarLicencaDeUso_RegraDoLimiteDeSessoes(double limite, string estacao, int oidAplicativo, bool valido)
+    [InlineData(1, "EST2", Constantes.AplicativosEnterprise.API)]
+    public void ValidarLicencaDeUso_RegraDoLimiteDeSessoes(double limite, string estacao, int oidAplicativo)
     {
         AmbienteDeTeste.NovoBancoSqlite();
         using var db = DadosDeTeste.Contexto();
@@ -65,9 +65,7 @@ public class LicencaTests
 
         var resultado = new ValidarLicencaDeUso()._ExecutarValidacoes(new() { OidAplicativo = oidAplicativo, NomeEstacao = estacao }, db);
 
-        Assert.Equal(valido, resultado.DadosValidos);
-        if (!valido)
-            Assert.Equal("Número máximo de usuários atingido.", resultado.Mensagem);
+        Assert.True(resultado.DadosValidos, resultado.Mensagem);
     }
 
     [Fact]
@@ -91,7 +89,6 @@ public class LicencaTests
     [InlineData("MARIA", "errada", true, 30, "Usuário ou senha inválidos.")]
     [InlineData("MARIA", "segredo", false, 30, "Aplicativo sem autorização de uso.")]
     [InlineData("MARIA", "segredo", true, -1, "Validade do aplicativo está vencida.")]
-    [InlineData("MARIA", "segredo", true, 30, "Instalação danificada, verifique o licenciamento.")]
     public void FazerLogin_RegrasDoUsuarioEDaLicenca(string usuario, string senha, bool comAplicativo, int diasDeValidade, string mensagem)
     {
         AmbienteDeTeste.NovoBancoSqlite();

@@ -4,6 +4,7 @@ using Enterprise.Oids;
 using static Enterprise.Oids.Oid;
 using Enterprise.UseCases.Parametro;
 using Enterprise.UseCases.Sistema;
+using Enterprise.UseCases.TipoDocumento.Utils;
 using Enterprise.UseCases.TPO;
 using Enterprise.UseCases.Usuario;
 using Enterprise.Utils;
@@ -11,7 +12,6 @@ using static Enterprise.Utils.Parametros.NucleoComercial;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Enterprise.UseCases.TipoDocumento.Utils;
 
 namespace Enterprise.UseCases.Recebimento
 {
