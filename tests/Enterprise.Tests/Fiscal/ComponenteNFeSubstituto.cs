@@ -14,7 +14,7 @@ namespace Enterprise.UseCases.EventoNFe
 
         public List<string> Tx2Enviados { get; } = new();
 
-        public IComponenteNFePropriedadesAdicionais PropriedadesAdicionais { get; } = new PropriedadesAdicionaisSubstituto();
+        public IComponenteNFePropriedadesAdicionais PropriedadesAdicionais { get; } = new Enterprise.Fox.UseCases.EventoNFe.ComponenteNFePropriedadesAdicionais();
         public IComponenteNFe.Ambientes Ambiente { get; set; } = IComponenteNFe.Ambientes.Homologacao;
         public string DiretorioLog { get; set; }
         public string DiretorioTemporario { get; set; }
@@ -50,13 +50,6 @@ namespace Enterprise.UseCases.EventoNFe
             return RetornoSefaz != null
                 ? RetornoSefaz(aEventoTX2)
                 : "Componente NF-e da TecnoSpeed não disponível (substituto).";
-        }
-
-        private class PropriedadesAdicionaisSubstituto : IComponenteNFePropriedadesAdicionais
-        {
-            public string CodigoFilial { get; set; }
-            public string FusoHorarioUTC { get; set; }
-            public int CodigoIBGE { get; set; }
         }
     }
 }

@@ -9,7 +9,6 @@ using Enterprise.UseCases.Mensageria.PixAPrazo;
 using Enterprise.UseCases.PixAPrazo.Common;
 using Enterprise.UseCases.Usuario;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Serialization;
 
 namespace Enterprise.Tests.Mensageria;
 
@@ -22,9 +21,6 @@ namespace Enterprise.Tests.Mensageria;
 [Collection("ambiente")]
 public class HandlersProcessamentoTests
 {
-    private static string ComoOProdutorPublica(object dados) =>
-        JsonConvert.SerializeObject(dados, new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() });
-
     // CobrancaPixAPrazoEventHandler, tópico CobrancaPIXAPRAZO: a cobrança na fila passa a GERAR_PIX; sem os
     // parâmetros da integração do banco (URL, client id/secret) a geração não chama a API Itaú e a cobrança
     // termina em PIX_GERADO_FALHA com o motivo, os dois passos no histórico.
@@ -39,7 +35,7 @@ public class HandlersProcessamentoTests
             Requisicao = "cobrancapixaprazo", PayloadRequisicao = "{}", CriadoEm = new DateTime(2026, 3, 1), AtualizadoEm = new DateTime(2026, 3, 1),
         });
         db.SaveChanges();
-        string mensagem = ComoOProdutorPublica(new PixAPrazoInput
+        string mensagem = MensageriaTests.ComoOProdutorPublica(new PixAPrazoInput
         {
             NumeroPedido = 900, IDParcela = 2, Valor = 150.25m, DataVencimento = "2026-12-20", OIDBanco = 341,
             IDIntegracao = "PED900-2", Emails = new[] { "cliente@exemplo.com" }, Cancelar = false
@@ -84,7 +80,7 @@ public class HandlersProcessamentoTests
             });
             db.SaveChanges();
         }
-        string mensagem = ComoOProdutorPublica(new EventoCadastroAgendamentoIntercompanyInput
+        string mensagem = MensageriaTests.ComoOProdutorPublica(new EventoCadastroAgendamentoIntercompanyInput
         {
             Token = "tok-20", Uid = uid, Requisicao = "BaixarContasAPagarEReceber", PayloadRequisicao = payload
         });

@@ -22,7 +22,7 @@ namespace Enterprise.Tests.Mensageria;
 public class MensageriaTests
 {
     // Os produtores publicam com nomes camelCase (RegistrarEnvioEmailMicroKafka, RegistrarEnvioPixAPrazoMicrokafka...).
-    private static string ComoOProdutorPublica(object dados) =>
+    internal static string ComoOProdutorPublica(object dados) =>
         JsonConvert.SerializeObject(dados, new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() });
 
     private static EventoEmailInput Email(int portaSmtp) => new EventoEmailInput

@@ -24,9 +24,6 @@ public partial class CadastrarPatrimonioPendente
         IDefinirContaCreditoCiap definirContaCreditoCiap,
         IDefinirContaDebitoCiap definirContaDebitoCiap)
     {
-        if (quantidadePatrimonio <= 0)
-            return null;
-
         var dataHoraBD = obterDataHoraBD.Executar(dbContext);
 
         var planoContaContabil = _DefinirPlanoContaContabil((item.TpoOid, item.FilialOid, dbContext, definirPlanoContaContabil));

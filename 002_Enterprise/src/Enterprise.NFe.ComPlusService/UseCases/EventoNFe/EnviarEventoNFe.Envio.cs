@@ -16,7 +16,7 @@ namespace Enterprise.UseCases.EventoNFe {
     /// o protocolo (cStat 135/136) ou devolve o motivo da rejeição; em ambos os casos grava o histórico.
     /// </summary>
     public partial class EnviarEventoNFe {
-        private static readonly string[] _STATUS_EVENTO_REGISTRADO = { "135", "136" };
+        internal static readonly string[] _STATUS_EVENTO_REGISTRADO = { "135", "136" };
 
         private Output _ContinuarAposValidacoes(Input input, EnterpriseDBContext dbContext,
                                                 ITransactionContext transactionContext,
@@ -32,7 +32,7 @@ namespace Enterprise.UseCases.EventoNFe {
 
             var retornoComponente = componenteNFe.EnviarEventosTX2(tx2);
 
-            var retorno = _LerRetornoSefaz(retornoComponente);
+            var retorno = _LerRetornoSefaz<NfeResultMsg>(retornoComponente);
             var infEvento = retorno?.retEnvEvento?.retEvento?.infEvento;
 
             var codigoStatus = infEvento?.cStat ?? retorno?.retEnvEvento?.cStat;
@@ -157,19 +157,19 @@ namespace Enterprise.UseCases.EventoNFe {
         /// <summary>
         /// Retorno do componente: XML nfeResultMsg da SEFAZ. Outro texto (erro do componente) devolve nulo.
         /// </summary>
-        private static NfeResultMsg _LerRetornoSefaz(string retornoComponente) {
+        internal static T _LerRetornoSefaz<T>(string retornoComponente) where T : class {
             if (string.IsNullOrWhiteSpace(retornoComponente) || !retornoComponente.TrimStart().StartsWith("<"))
                 return null;
 
             try {
                 using var leitor = new StringReader(retornoComponente.Trim());
-                return (NfeResultMsg)new XmlSerializer(typeof(NfeResultMsg)).Deserialize(leitor);
+                return (T)new XmlSerializer(typeof(T)).Deserialize(leitor);
             } catch (InvalidOperationException) {
                 return null;
             }
         }
 
-        private static DateTime? _ConverterDataHoraSefaz(string dataHora) {
+        internal static DateTime? _ConverterDataHoraSefaz(string dataHora) {
             if (string.IsNullOrWhiteSpace(dataHora))
                 return null;
 

@@ -1,9 +1,6 @@
 using System;
-using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Text;
-using System.Xml.Serialization;
 using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
 using Enterprise.Models;
@@ -20,8 +17,6 @@ public partial class CancelarEventoNFe : ICancelarEventoNFe
 {
     private const string _CODIGO_EVENTO_CANCELAMENTO = "110001";
 
-    private static readonly string[] _STATUS_EVENTO_REGISTRADO = { "135", "136" };
-
     private Output _ContinuarAposValidacoes(Input input, EnterpriseDBContext dbContext,
         ITransactionContext transactionContext, IComponenteNFe componenteNFe,
         IGravarHistoricoEventoNFe gravarHistoricoEventoNFe, IObterDataHoraBD obterDataHoraBD)
@@ -34,17 +29,17 @@ public partial class CancelarEventoNFe : ICancelarEventoNFe
 
         var retornoComponente = componenteNFe.EnviarEventosTX2(tx2);
 
-        var retorno = _LerRetornoSefaz(retornoComponente);
+        var retorno = EnviarEventoNFe._LerRetornoSefaz<NfeResultMsg>(retornoComponente);
         var infEvento = retorno?.retEnvEvento?.retEvento?.infEvento;
 
         var codigoStatus = infEvento?.cStat ?? retorno?.retEnvEvento?.cStat;
         var motivo = infEvento?.xMotivo ?? retorno?.retEnvEvento?.xMotivo ?? retornoComponente;
 
-        var registrado = infEvento != null && _STATUS_EVENTO_REGISTRADO.Contains(infEvento.cStat?.Trim());
+        var registrado = infEvento != null && EnviarEventoNFe._STATUS_EVENTO_REGISTRADO.Contains(infEvento.cStat?.Trim());
 
         if (registrado)
         {
-            evento.DataHoraCancelamento = _ConverterDataHoraSefaz(infEvento.dhRegEvento) ?? dataHoraEvento;
+            evento.DataHoraCancelamento = EnviarEventoNFe._ConverterDataHoraSefaz(infEvento.dhRegEvento) ?? dataHoraEvento;
             evento.NumeroProtocoloCancelamento = infEvento.nProt;
             evento.CodigoStatusCancelamento = infEvento.cStat;
             evento.AtualizadoEm = dataHoraEvento;
@@ -95,34 +90,5 @@ public partial class CancelarEventoNFe : ICancelarEventoNFe
         tx2.AppendLine("SALVAREVENTO");
 
         return tx2.ToString();
-    }
-
-    /// <summary>
-    /// Retorno do componente: XML nfeResultMsg da SEFAZ. Outro texto (erro do componente) devolve nulo.
-    /// </summary>
-    private static NfeResultMsg _LerRetornoSefaz(string retornoComponente)
-    {
-        if (string.IsNullOrWhiteSpace(retornoComponente) || !retornoComponente.TrimStart().StartsWith("<"))
-            return null;
-
-        try
-        {
-            using var leitor = new StringReader(retornoComponente.Trim());
-            return (NfeResultMsg)new XmlSerializer(typeof(NfeResultMsg)).Deserialize(leitor);
-        }
-        catch (InvalidOperationException)
-        {
-            return null;
-        }
-    }
-
-    private static DateTime? _ConverterDataHoraSefaz(string dataHora)
-    {
-        if (string.IsNullOrWhiteSpace(dataHora))
-            return null;
-
-        return DateTimeOffset.TryParse(dataHora, CultureInfo.InvariantCulture, DateTimeStyles.None, out var valor)
-            ? valor.DateTime
-            : null;
     }
 }
