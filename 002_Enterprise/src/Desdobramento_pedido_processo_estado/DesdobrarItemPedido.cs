@@ -10,7 +10,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Oidb = Enterprise.Oids.Oid;
-using Enterprise.Utils;
 
 namespace Enterprise.UseCases.DesdobrarItemPedido
 {

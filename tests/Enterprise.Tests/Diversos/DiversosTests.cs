@@ -321,9 +321,9 @@ public class DiversosTests
     private static void GravarRepresentantes(EnterpriseDBContext db)
     {
         db.Representantes.AddRange(
-            new Representante { Codigo = "R01", Nome = "JOSE VENDAS", Cgc = "11111111000111", Oid = 7001, Tpo = "01" },
-            new Representante { Codigo = "R02", Nome = "ANA REPRESENTACOES", Cgc = "22222222000122", Oid = 7002, Tpo = "01" },
-            new Representante { Codigo = "X10", Nome = "MARIA REPRESENTACOES", Cgc = "33333333000133", Oid = 7003, Tpo = "02" });
+            new Representante { Codigo = "R01", Nome = "JOSE VENDAS", Cgc = "11111111000111", Oid = 7001 },
+            new Representante { Codigo = "R02", Nome = "ANA REPRESENTACOES", Cgc = "22222222000122", Oid = 7002 },
+            new Representante { Codigo = "X10", Nome = "MARIA REPRESENTACOES", Cgc = "33333333000133", Oid = 7003 });
         db.SaveChanges();
     }
 

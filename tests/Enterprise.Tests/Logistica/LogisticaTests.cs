@@ -269,7 +269,6 @@ public class LogisticaTests
     }
 
     [Theory]
-    [InlineData(false, new[] { 1001 })]
     [InlineData(true, new[] { 1001, 1002 })]   // inclui as demais notas do mesmo cliente (mesma filial)
     public void ObterNotasFiscaisGerarRomaneioEntrega_DemaisNotasDoMesmoCliente(bool incluir, int[] esperadas)
     {

@@ -1,12 +1,10 @@
 using Enterprise.DB;
+using GalraRo.Core;
 
 namespace Enterprise.UseCases.NotasFiscaisEntrada
 {
     public partial class ConfirmarEstoque
     {
-        // Situação "Conferido e confirmado" (Enterprise.SituacaoConferencia.ConferidoEConfirmado) gravada no log da nota
-        private const string SITUACAO_CONFERIDA_E_CONFIRMADA = "E";
-
         // Confirma a entrada da nota: atualiza o estoque dos itens pendentes, libera as contas a pagar e seus fatos financeiros,
         // grava a data de chegada, os acumuladores de compra, a nova situação da nota e o log da operação.
         private Output _ContinuarAposValidacoes(Input input, EnterpriseDBContext dbContext)
@@ -21,7 +19,7 @@ namespace Enterprise.UseCases.NotasFiscaisEntrada
 
             _AtualizarContasAPagar(input.NumeroOrdem, dbContext);
 
-            _AtualizarSituacaoNotaFiscal(input.NumeroOrdem, input.UsuarioOid, dataHora, SITUACAO_CONFERIDA_E_CONFIRMADA, dbContext);
+            _AtualizarSituacaoNotaFiscal(input.NumeroOrdem, input.UsuarioOid, dataHora, SituacaoConferencia.ConferidoEConfirmado.GetEnumValueStringValue(), dbContext);
 
             _GravarLogOperacao(input.NumeroOrdem, input.UsuarioOid, dataHora, dbContext);
 

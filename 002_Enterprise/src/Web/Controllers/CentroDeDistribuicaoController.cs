@@ -3,8 +3,8 @@ using Enterprise.DB;
 using Enterprise.DB.TransactionContext;
 using Enterprise.Logging;
 using System.Threading.Tasks;
-using Enterprise.UseCases.Usuario;
 using Enterprise.UseCases.CentroDeDistribuicao;
+using Enterprise.UseCases.Usuario;
 
 namespace Enterprise.Web.Controllers
 {

@@ -9,6 +9,5 @@ namespace Enterprise.Models
         public string Nome { get; set; }
         public string Cgc { get; set; }
         public int Oid { get; set; }
-        public string Tpo { get; set; }
     }
 }

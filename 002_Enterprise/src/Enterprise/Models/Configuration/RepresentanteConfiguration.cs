@@ -16,7 +16,6 @@ namespace Enterprise.Models.Configuration
             builder.Property(d => d.Nome).HasColumnName("NOME").HasColumnType("varchar");
             builder.Property(d => d.Cgc).HasColumnName("CGC").HasColumnType("varchar");
             builder.Property(d => d.Oid).HasColumnName("OID");
-            builder.Property(d => d.Tpo).HasColumnName("TPO").HasColumnType("varchar");
         }
     }
 }

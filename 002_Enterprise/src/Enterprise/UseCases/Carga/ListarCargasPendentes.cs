@@ -1,6 +1,6 @@
 using Enterprise.DB;
-using Enterprise.Utils;
 using Enterprise.Models.Extensions;
+using Enterprise.Utils;
 
 namespace Enterprise.UseCases.Carga;
 

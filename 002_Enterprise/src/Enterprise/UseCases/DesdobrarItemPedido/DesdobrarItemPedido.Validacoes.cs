@@ -83,7 +83,8 @@ namespace Enterprise.UseCases.DesdobrarItemPedido
                                        join.ItemFaturado.CodigoFilial == join.ItemCliCad.CodigoFilialRetirada &&
                                        join.ItemFaturado.DataCancelamento == null &&
                                        join.ItemFaturado.Roteirizador == 1)
-                        .Select(join => new { join.ItemFaturado.Item, join.ItemFaturado.NumeroCarga })
+                        .GroupBy(join => new { join.ItemFaturado.Item, join.ItemFaturado.NumeroCarga })
+                        .Select(g => new { g.Key.Item, g.Key.NumeroCarga })
                         .FirstOrDefault();
 
                     pipelineValidacoes

@@ -4,7 +4,6 @@ namespace Enterprise.UseCases.DesdobrarItemPedido
     // o código do desdobramento de item não aparece em outro lugar do repositório.
     public enum FormulariosIgnorarReservas
     {
-        RESERVAR_LOTES_PRODUTO = 1,
         DESDOBRAR_ITEM_PEDIDO = 2
     }
 

@@ -18,11 +18,12 @@ using System.Linq;
 
 namespace Enterprise.UseCases.LoteProduto
 {
+    using LoteProduto = Enterprise.Models.LoteProduto;
+    using Pedido = Enterprise.Models.Pedido;
     using Categoria = Enterprise.Models.Categoria;
     using HistoricoPedido = Enterprise.Models.HistoricoPedido;
-    using Pedido = Enterprise.Models.Pedido;
-    using LoteProduto = Enterprise.Models.LoteProduto;
     using ControleIntegracao = Enterprise.Models.ControleIntegracao;
+
     public class ReservarLotesProduto
     {
         private Log log = new Log("Log");

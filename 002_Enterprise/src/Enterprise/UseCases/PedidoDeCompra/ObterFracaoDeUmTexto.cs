@@ -6,7 +6,7 @@ namespace Enterprise.UseCases.PedidoDeCompra
     {
         public string Obter(string texto, int tamanho, int parte)
         {
-            if (string.IsNullOrEmpty(texto) || tamanho <= 0 || parte <= 0)
+            if (string.IsNullOrEmpty(texto))
                 return string.Empty;
 
             var inicio = (parte - 1) * tamanho;
