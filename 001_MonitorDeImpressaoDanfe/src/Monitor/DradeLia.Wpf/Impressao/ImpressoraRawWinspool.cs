@@ -88,7 +88,11 @@ public sealed class ImpressoraRawWinspool : IImpressoraRaw
         try
         {
             var caminho = Path.GetFullPath(destino);
-            using var stream = new FileStream(caminho, FileMode.Create, FileAccess.Write, FileShare.ReadWrite);
+            var modo = caminho.StartsWith(@"\\.\", StringComparison.Ordinal)
+                       || Regex.IsMatch(destino.Trim(), @"^(LPT|COM)\d+$", RegexOptions.IgnoreCase)
+                ? FileMode.Open
+                : FileMode.Create;
+            using var stream = new FileStream(caminho, modo, FileAccess.Write, FileShare.ReadWrite);
             stream.Write(conteudo, 0, conteudo.Length);
             stream.Flush();
             _log.Info($"Conteúdo RAW de {conteudo.Length} bytes gravado em '{caminho}'.");
