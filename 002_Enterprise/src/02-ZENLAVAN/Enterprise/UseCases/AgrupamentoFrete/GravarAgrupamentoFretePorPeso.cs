@@ -80,7 +80,7 @@ public class GravarAgrupamentoFretePorPeso
 
     private bool _GravarRegistro(int OidAgrupamento, int OidFilial, int OidFornecedor, decimal valor, EnterpriseDBContext dbContext)
     {
-        Agrupamento? agrupamento = dbContext.Agrupamentos.FirstOrDefault(p => p.Oid == OidAgrupamento && p.PapelOid == 41442 && p.GrupoOid == OidFilial && p.ItemOid == OidFornecedor);
+        Agrupamento? agrupamento = dbContext.Agrupamentos.FirstOrDefault(p => p.Oid == OidAgrupamento && p.PapelOid == 41442);
 
         if (agrupamento == null)
         {
