@@ -83,7 +83,7 @@ public class ObterAgrupamentoFretePorPeso
                             OidFilial = (int)reader["OIDFILIAL"],
                             Filial = (string)reader["FILIAL"],
                             FilialNome = (string)reader["FILIALNOME"],
-                            Valor = (decimal?)reader["VALOR"],                            
+                            Valor = reader["VALOR"] as decimal?,                            
                         };
 
                         listaDados.Add(item);
