@@ -254,7 +254,7 @@ namespace Enterprise.DB
                 {
                     if (contadorValor > 1000)
                     {
-                        concatenarValor += ") OR ";
+                        concatenarValor += operador == "NOT IN" ? ") AND " : ") OR ";
                         contadorValor = 1;
                         concatenarParenteses = true;
                     }
@@ -552,7 +552,7 @@ namespace Enterprise.DB
             {
                 var nomeParametro = $"@{nomeColuna.Replace(".", "_")}FIM";
 
-                if (DataSemHoras(dataFinal))
+                if (dataFinalSomarMaisUm && DataSemHoras(dataFinal))
                 {
                     parametrosSql.Add(nomeParametro, dataFinal.AddDays(1));
                     sql = nomeColuna + " < " + nomeParametro;
@@ -563,7 +563,7 @@ namespace Enterprise.DB
                     sql = nomeColuna + " <= " + nomeParametro;
                 }
             }
-            else if (DataSemHoras(dataFinal))
+            else if (dataFinalSomarMaisUm && DataSemHoras(dataFinal))
                 sql = nomeColuna + " < " + FormatarDataSql(dataFinal.AddDays(1));
             else
                 sql = nomeColuna + " <= " + FormatarDataSql(dataFinal);

@@ -159,7 +159,7 @@ namespace Enterprise.Datasets.Lib
                 }
                 else
                 {
-                    retorno = retorno.Replace(" IN ", " NOT IN ");
+                    retorno = retorno.Replace(" IN ", " NOT IN ").Replace(") OR ", ") AND ");
                 }
             }
             else
@@ -170,7 +170,7 @@ namespace Enterprise.Datasets.Lib
                 }
                 else
                 {
-                    retorno = retorno.Replace(" NOT IN ", " IN ");
+                    retorno = retorno.Replace(" NOT IN ", " IN ").Replace(") AND ", ") OR ");
                 }
             }
 
