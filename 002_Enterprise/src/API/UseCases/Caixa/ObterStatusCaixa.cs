@@ -114,11 +114,7 @@ namespace Enterprise.UseCases.Caixa
                         .FirstOrDefault();
 
                     ObterStatusCaixaOutPut? r = item == default
-                    ? new ObterStatusCaixaOutPut() {
-                        Caixa = 0,
-                        CodigoFilial = "",
-                        Integrado = ""
-                    }
+                    ? null
                     : new ObterStatusCaixaOutPut() {
                         Caixa = item.oidCaixa,
                         DataFechamento = item.DataFechamento,
