@@ -32,7 +32,7 @@ namespace Enterprise.UseCases.DesdobrarItemPedido
             {
                 query = query.Where(cc => cc.Data == dataPrevista.Value);
             }
-            else
+            else if (dataPrevista.HasValue)
             {
                 query = query.Where(cc => cc.Data.Value.Month == dataPrevista.Value.Month && cc.Data.Value.Year == dataPrevista.Value.Year);
             }
