@@ -48,7 +48,7 @@ public class Series<V>
         return dataSequencialIndex[seqIndex];
     }
     
-    public List<V> Values => new List<V>(data.Values);
+    public List<V> Values => new List<V>(indexSet ? data.Values : (IEnumerable<V>)dataSequencialIndex.Values);
     
     public List<object[]> Index => new List<object[]>(indexSet ? data.Keys : dataSequencialIndex.Keys.Select(k => new object[] {k}));
 
@@ -84,8 +84,9 @@ public class Series<V>
     {
         var clone = new Series<V>
         {
-            data = new Dictionary<object[], V>(this.data),
-            dataSequencialIndex = new Dictionary<int, V>(this.dataSequencialIndex)
+            data = new Dictionary<object[], V>(this.data, new ArrayEqualityComparer<object>()),
+            dataSequencialIndex = new Dictionary<int, V>(this.dataSequencialIndex),
+            indexSet = this.indexSet
         };
 
         return clone;
@@ -104,6 +105,7 @@ public class Series<V>
     public Series<R> Map<R, P>(Series<P> series, Func<V, P, R> func)
     {
         var newSeries = new Series<R>();
+        newSeries.indexSet = indexSet;
         foreach (var i in Index)
         {
             newSeries.SetValue(i, func(this[i], series[i]));
