@@ -1160,7 +1160,7 @@ namespace Enterprise.Validacoes
             }
             else if (string.Compare(uf, "CE", ignoreCase: true) == 0)
             {
-                if (ie.Length < 9)
+                if (ie.Length < 9 && ie.TrimStart('0').Length > 0)
                 {
                     ie = ie.PadLeft(9, '0');
                 }
@@ -1179,7 +1179,7 @@ namespace Enterprise.Validacoes
             }
             else if (string.Compare(uf, "MT", ignoreCase: true) == 0)
             {
-                if (ie.Length < 11)
+                if (ie.Length < 11 && ie.TrimStart('0').Length > 0)
                 {
                     ie = ie.PadLeft(11, '0');
                 }
@@ -1198,7 +1198,7 @@ namespace Enterprise.Validacoes
             }
             else if (string.Compare(uf, "PE", ignoreCase: true) == 0)
             {
-                if (ie.Length < 9)
+                if (ie.Length < 9 && ie.TrimStart('0').Length > 0)
                 {
                     ie = ie.PadLeft(9, '0');
                 }
