@@ -112,8 +112,8 @@ namespace Enterprise.UseCases.CRM
                 EscopoOid = 7,
                 ClienteOid = obra.ClienteOid.Value,
                 ContatoOid = agrupamento.Oid,
-                VendedorOid = dbContext.Vendedores.Where(x => x.Codigo == obra.CodigoVendedor).SingleOrDefault().PessoaOid,
-                IndicadorOid = obra.RelacionamentoObrasIndicadores.FirstOrDefault().ProfissionalIndicadorOid,
+                VendedorOid = dbContext.Vendedores.Where(x => x.Codigo == obra.CodigoVendedor).SingleOrDefault()?.PessoaOid ?? 7,
+                IndicadorOid = obra.RelacionamentoObrasIndicadores.FirstOrDefault()?.ProfissionalIndicadorOid ?? 7,
                 DataProvavel = agora,
                 ValorProvavel = obra.PrevisaoCusto
             };
@@ -150,7 +150,7 @@ namespace Enterprise.UseCases.CRM
         {
             var technico = new Agrupamento()
             {
-                Oid = new GerarOid().Executar<CrmAtividade>(dbContext),
+                Oid = new GerarOid().Executar<Agrupamento>(dbContext),
                 GrupoOid = obra.ClienteOid.Value,
                 ItemOid = obra.RelacionamentoObrasTecnicos.FirstOrDefault().TecnicoOid,
                 PapelOid = Oid.Categoria.CARGO_TECNICO
