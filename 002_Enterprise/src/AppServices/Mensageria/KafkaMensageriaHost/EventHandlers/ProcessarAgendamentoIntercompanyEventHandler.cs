@@ -27,8 +27,8 @@ namespace Enterprise.Mensageria.EventHandlers
             UseCases.Usuario.ObterDadosUsuarioPorTokenOutput? dadosUsuarioPorToken = useCaseObterDadosUsuarioPorToken.Executar(token, dbContext, obterDadosUsuario)?.Resultado;
             UseCases.Usuario.ObterDadosUsuarioOutput? dadosUsuario = new UseCases.Usuario.ObterDadosUsuario().Executar(
                 dadosUsuarioPorToken?.OidUsuario, dbContext)?.Resultado;
-            var filiais = new UseCases.Filial.ListarFiliaisAutorizadasPorUsuario()
-                .Executar((int)dadosUsuarioPorToken?.OidUsuario, dbContext, 0)?.Resultado?.Filiais;
+            var filiais = dadosUsuarioPorToken?.OidUsuario == null ? null : new UseCases.Filial.ListarFiliaisAutorizadasPorUsuario()
+                .Executar((int)dadosUsuarioPorToken.OidUsuario, dbContext, 0)?.Resultado?.Filiais;
 
             return new UsuarioLogado()
             {
@@ -72,7 +72,7 @@ namespace Enterprise.Mensageria.EventHandlers
                             if (payload == null)
                                 continue;
 
-                            log.Info("Processando Json: " + payload);
+                            log.Info("Processando Json recebido (token omitido)");
 
                             EventoCadastroAgendamentoIntercompanyInput dados = JsonConvert.DeserializeObject<EventoCadastroAgendamentoIntercompanyInput>(payload);
 
