@@ -202,6 +202,7 @@ namespace Enterprise.Datasets.Logs
                         .Select(f => f.Oid)
                         .ToArray();
 
+                    subQueryFilial.Replace("LEFT JOIN", "INNER JOIN");
                     subQueryFilial.Append($" AND {SqlHelper.ToSqlWhereIn("FC.OID", oidFiliaisPermitidas)}");
                 }
             }
