@@ -108,7 +108,18 @@ namespace Enterprise.UseCases.Tesouraria.Comum
 
                 BuscarContasNoBanco();
                 _AjustarCamposFatoFinanceiro();
-                _ExecutarValidacoesSecundarias();
+                var validacaoSecundaria = _ExecutarValidacoesSecundarias();
+                if (!validacaoSecundaria.DadosValidos)
+                {
+                    resultado.Resultado = false;
+                    resultado.Status = StatusOperacao.ERRO;
+                    resultado.Erro = new ErroSistema()
+                    {
+                        CodigoErro = "E000A",
+                        Mensagem = new UseCases.Erros.ObterMensagemErro().Executar("E000A", new Dictionary<string, string>() { { "%mensagem", validacaoSecundaria.Mensagem } })
+                    };
+                    return resultado;
+                }
                 var validarContasBuscadas = ValidarContasBuscadas(_Dados.Intercompany);
                 if (!string.IsNullOrWhiteSpace(validarContasBuscadas))
                 {
