@@ -10,6 +10,7 @@ using System.Collections.Immutable;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Security.Cryptography;
 using System.Text;
 
 namespace GalraRo.Core
@@ -89,6 +90,22 @@ namespace GalraRo.Core
             "System.Linq",
             "GalraRo.Core"
         };
+
+        private static string Hash(string text)
+        {
+            using (var sha = SHA256.Create())
+            {
+                return BitConverter.ToString(sha.ComputeHash(Encoding.UTF8.GetBytes(text))).Replace("-", string.Empty);
+            }
+        }
+
+        private static string LimitName(string name)
+        {
+            if (name.Length <= 100)
+                return name;
+            var hash = Hash(name);
+            return name.Substring(0, 100 - hash.Length) + hash;
+        }
 
         /// <summary>
         /// Initializes a new instance of the <see cref="Evaluator" /> class.
@@ -213,7 +230,7 @@ namespace GalraRo.Core
                     Directory.CreateDirectory(folder);
 
                 string contentFile = null;
-                var filePath = Path.Combine(folder, ClassName + ".cs");
+                var filePath = Path.Combine(folder, LimitName(ClassName + Hash(csharpCode)) + ".cs");
                 byte[] contentFileBytes = null;
                 if (File.Exists(filePath))
                 {
