@@ -18,10 +18,15 @@ namespace Enterprise.UseCases.CustoMedio
             public List<string> CodigosProdutos { get; set; }
         }
 
+        private DateTime _dataInicial;
+        private DateTime _dataFinal;
+
         public ResultadoOperacao<Output> Executar1(Input input, EnterpriseDBContext dbContext)
         {
             try
             {
+                _dataInicial = input.DataInicial;
+                _dataFinal = input.DataFinal;
                 List<ItemNotaFiscalEntrada> dtosResultset = dbContext.ItensNotasFiscaisEntradas.FromSql(_ObterSql1())
                 .Include(i => i.Produto).AsNoTracking().ToList();
 
@@ -43,6 +48,8 @@ namespace Enterprise.UseCases.CustoMedio
         {
             try
             {
+                _dataInicial = input.DataInicial;
+                _dataFinal = input.DataFinal;
                 List<Produto> dtosResultsetProdutos = dbContext.Produtos.FromSql(_ObterSql2())
                 .AsNoTracking().Distinct().ToList();
 
@@ -82,8 +89,8 @@ namespace Enterprise.UseCases.CustoMedio
             AND nf.dtcancel IS NULL
             AND it.AtuCusto<>1
             AND it.AtuaItem=1
-            AND it.dtcheg >= '20210223'
-            AND it.dtcheg <= '20210223'
+            AND it.dtcheg >= {_dataInicial}
+            AND it.dtcheg <= {_dataFinal}
             AND it.filial in
                 (SELECT f.Filial
                 FROM FilialCad f
@@ -128,8 +135,8 @@ namespace Enterprise.UseCases.CustoMedio
             AND nf.dtcancel IS NULL
             AND it.AtuCusto<>1
             AND it.AtuaItem=1
-            AND it.dtcheg >= '20210223'
-            AND it.dtcheg <= '20210223'
+            AND it.dtcheg >= {_dataInicial}
+            AND it.dtcheg <= {_dataFinal}
             AND it.filial in
                 (SELECT f.Filial
                 FROM FilialCad f
