@@ -85,7 +85,7 @@ public class PAFNFCeListarNFCeEmitidasContingencia
                                                                         ,ChaveDeAcessoNFe = r["CHAVEDEACESSONFE"]?.ToString() ?? ""
                                                                         ,CodigoTributario = r["CT"]?.ToString() ?? ""
                                                                         ,AliquotaICMS = Decimal.Parse(r["ALIQICMS"]!.ToString()!)
-                                                                        ,TotalLiquido = (Decimal.Parse(r["QUANT"]!) * Decimal.Parse(r["PRECO"]!)) + (Decimal.Parse(r["VALORDESCONTO"]!) + Decimal.Parse(r["VALDESC"]!)) - (Decimal.Parse(r["VALORACRESCIMO"]!) + Decimal.Parse(r["VALORDESPINCL"]!) + Decimal.Parse(r["VALORFRETE"]!) + Decimal.Parse(r["VALORSEGURO"]!))
+                                                                        ,TotalLiquido = (Decimal.Parse(r["QUANT"]!) * Decimal.Parse(r["PRECO"]!)) - (Decimal.Parse(r["VALORDESCONTO"]!) + Decimal.Parse(r["VALDESC"]!)) + (Decimal.Parse(r["VALORACRESCIMO"]!) + Decimal.Parse(r["VALORDESPINCL"]!) + Decimal.Parse(r["VALORFRETE"]!) + Decimal.Parse(r["VALORSEGURO"]!))
 
                                                                     }).ToList();
 
