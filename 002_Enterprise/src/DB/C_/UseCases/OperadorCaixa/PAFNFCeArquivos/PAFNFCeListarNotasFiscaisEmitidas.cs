@@ -48,7 +48,7 @@ public class PAFNFCeListarNotasFiscaisEmitidas
                                                                     DataEmissaoNF = DateTime.Parse(r["DTEMIS"]?.ToString()!)
                                                                     ,NumeroNota = r["NUMNOTA"]?.ToString() ?? ""
                                                                     ,SerieNota = r["SERIE"]?.ToString() ?? ""
-                                                                    ,SubTotalDaNota = Decimal.Parse(r["VALCONTAB"]!) + Decimal.Parse(r["VALORDESCONTO"]!) + Decimal.Parse(r["VALORACRESCIMO"]!)
+                                                                    ,SubTotalDaNota = Decimal.Parse(r["VALCONTAB"]!) + Decimal.Parse(r["VALORDESCONTO"]!) - Decimal.Parse(r["VALORACRESCIMO"]!)
                                                                     ,DescontoDaNota = Decimal.Parse(r["VALORDESCONTO"]!)
                                                                     ,ValorAcrescimo = Decimal.Parse(r["VALORACRESCIMO"]!)
                                                                     ,ValorTotalLiquido = Decimal.Parse(r["VALCONTAB"]!)
