@@ -168,7 +168,7 @@ namespace Enterprise.UseCases.Produto
         public Contratos.VideoProdutoOutput _ObterVideoProdutoSalvo(string Codigo_Produto, string nomeImagem, EnterpriseDBContext dbContext)
         {
             var videoSalvo = dbContext.ImagensProdutos
-                                .Where(x => x.CodigoProduto == Codigo_Produto && x.NomeDaImagem == nomeImagem)
+                                .Where(x => x.CodigoProduto == Codigo_Produto && x.NomeDaImagem == nomeImagem && (x.Video ?? false) == true)
                                 .SingleOrDefault();
 
             var conversor = new ConversorVideoProdutoOutput();
