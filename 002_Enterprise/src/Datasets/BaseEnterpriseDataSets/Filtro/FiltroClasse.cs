@@ -40,9 +40,13 @@ namespace Enterprise.Datasets.Lib
             string valorProximaIrmaSQL = _mascara.ProximaClasseIrma(Valor);
             valorProximaIrmaSQL = valorProximaIrmaSQL == null ? null : SqlHelper.FormatarValorSql(valorProximaIrmaSQL, false);
 
-            if (Operador == CondicaoFiltro.IGUAL || Operador == CondicaoFiltro.MAIOR_IGUAL || Operador == CondicaoFiltro.MAIOR)
+            if (Operador == CondicaoFiltro.MAIOR)
             {
-                if (valorProximaIrmaSQL != null)
+                return valorProximaIrmaSQL != null ? $"{nomeColuna} >= {valorProximaIrmaSQL}" : "1 = 0";
+            }
+            if (Operador == CondicaoFiltro.IGUAL || Operador == CondicaoFiltro.MAIOR_IGUAL)
+            {
+                if (valorProximaIrmaSQL != null && Operador == CondicaoFiltro.IGUAL)
                 {
                     return $"({nomeColuna} >= {valorSQL} AND {nomeColuna} < {valorProximaIrmaSQL})";
                 }
