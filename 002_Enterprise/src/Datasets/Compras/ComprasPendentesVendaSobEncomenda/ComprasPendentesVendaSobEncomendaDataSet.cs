@@ -259,7 +259,7 @@ namespace Enterprise.Datasets.Compras.ComprasPendentesVendaSobEncomenda
                                             JOIN COMPLEMENTONFENTRA CF ON CF.NUMEROLISTACONFERENCIA = CL.NUMEROLISTA
                                             JOIN NFENTRACAD NF2 ON NF2.NUMORD = CF.NUMORD
                                             JOIN ITNFENTCAD IT2 ON IT2.NUMORD = NF2.NUMORD
-                                        WHERE NF2.ATUALIZ = 1 AND NF2.DTCANCEL IS NULL AND NF2.NUMORD NOT IN ( SELECT IFS1.NUMORD
+                                        WHERE NF2.ATUALIZ = 1 AND NF2.DTCANCEL IS NULL AND NF2.NUMORD NOT IN ( SELECT IFS1.NUMORDDEV
                                                                                                                FROM ITNFSAICAD IFS1
                                         										   WHERE IFS1.CODPRO = IT2.CODPRO
                                         										   AND IFS1.NUMORDDEV = NF2.NUMORD
@@ -271,7 +271,7 @@ namespace Enterprise.Datasets.Compras.ComprasPendentesVendaSobEncomenda
                         				    JOIN NFENTRACAD NF3 ON NF3.NUMORD = AC.NUMERONOTA
                         				    JOIN ITNFENTCAD IT3 ON IT3.NUMORD = AC.NUMERONOTA AND IT3.CODPRO = AC.CODPRO AND IT3.ITEM = AC.ITEMNOTA
                         				WHERE NF3.ATUALIZ = 1 AND NF3.DTCANCEL IS NULL
-                        				AND NF3.NUMORD NOT IN (	SELECT IFS2.NUMORD
+                        				AND NF3.NUMORD NOT IN (	SELECT IFS2.NUMORDDEV
                                                                 FROM ITNFSAICAD IFS2
                         										WHERE IFS2.CODPRO = IT3.CODPRO
                         										AND IFS2.NUMORDDEV = NF3.NUMORD

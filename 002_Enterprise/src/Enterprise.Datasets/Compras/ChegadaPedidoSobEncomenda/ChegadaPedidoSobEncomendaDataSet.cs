@@ -188,7 +188,7 @@ namespace Enterprise.Datasets.Compras.ChegadaPedidoSobEncomenda
             sql.AppendLine("    JOIN NFENTRACAD NF2 ON NF2.NUMORD = CF.NUMORD");
             sql.AppendLine("    JOIN ITNFENTCAD IT2 ON IT2.NUMORD = NF2.NUMORD");
             sql.AppendLine("    WHERE NF2.ATUALIZ = 1 AND NF2.DTCANCEL IS NULL");
-            sql.AppendLine("    AND NF2.NUMORD NOT IN (SELECT IFS1.NUMORD FROM ITNFSAICAD IFS1 WHERE IFS1.CODPRO = IT2.CODPRO AND IFS1.NUMORDDEV = NF2.NUMORD AND IFS1.QUANT = IT2.QUANT)");
+            sql.AppendLine("    AND NF2.NUMORD NOT IN (SELECT IFS1.NUMORDDEV FROM ITNFSAICAD IFS1 WHERE IFS1.CODPRO = IT2.CODPRO AND IFS1.NUMORDDEV = NF2.NUMORD AND IFS1.QUANT = IT2.QUANT)");
             sql.AppendLine("    UNION");
             sql.AppendLine("    SELECT AP.NumeroPedido AS NUMPED, IT3.CODPRO, NF3.DTCHEG");
             sql.AppendLine("    FROM NFENTRACAD NF3");
@@ -196,7 +196,7 @@ namespace Enterprise.Datasets.Compras.ChegadaPedidoSobEncomenda
             sql.AppendLine("    JOIN AtendePedidoCompra AP ON IT3.NUMORD = AP.NumeroNota AND IT3.Item = AP.ItemNota");
             sql.AppendLine("    JOIN RelacionaPedidoCompraOrcamento RP ON AP.NumeroPedido = RP.NumpedCompra AND AP.ItemPedido = RP.ItemCompra");
             sql.AppendLine("    WHERE NF3.ATUALIZ = 1 AND NF3.DTCANCEL IS NULL");
-            sql.AppendLine("    AND NF3.NUMORD NOT IN (SELECT IFS2.NUMORD FROM ITNFSAICAD IFS2 WHERE IFS2.CODPRO = IT3.CODPRO AND IFS2.NUMORDDEV = NF3.NUMORD AND IFS2.QUANT = IT3.QUANT)");
+            sql.AppendLine("    AND NF3.NUMORD NOT IN (SELECT IFS2.NUMORDDEV FROM ITNFSAICAD IFS2 WHERE IFS2.CODPRO = IT3.CODPRO AND IFS2.NUMORDDEV = NF3.NUMORD AND IFS2.QUANT = IT3.QUANT)");
             sql.AppendLine(") TMP1 ON TMP1.CODPRO = ITF.CODPRO AND TMP1.NUMPED = RP.NUMPEDCOMPRA");
             sql.AppendLine("WHERE ITC.ENCOMENDA > 0 AND PED.SITVEN = '2' AND IT.SITFAT = 0");
 
