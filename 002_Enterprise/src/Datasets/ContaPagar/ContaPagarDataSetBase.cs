@@ -533,7 +533,7 @@ namespace Enterprise.Datasets.ContaPagar
                 var sqlEncargos = new SqlTextBuilder();
                 sqlEncargos.Adicionar(@"SELECT CP.OID OidContaPagar, E.VALOR ValorEncargo, E.INCIDENCIA IncidenciaDesconto, T.RTRATAMENTO OidTratamento,")
                            .Adicionar(@"C.RSUPER OidSuperCategoria, E.RTIPO OidTipo, (CP.VALORNAMOEDA1 - CP.CREDITOACUMULADO) ValorBase, CP.VENCIMENTO Vencimento,")
-                           .Adicionar(@"CP.PROGRAMACAO Programacao, CP.REMITENTE OidFilial")
+                           .Adicionar(@"CP.PROGRAMACAO Programacao, CP.RDESTINATARIO OidFilial")
                            .Adicionar("FROM " + TabelaContaPagarTemp.Nome + " TMP")
                            .Adicionar(@" JOIN ENCARGO E ON E.RITEM = TMP.OID")
                            .Adicionar(@" JOIN CATEGORIA C ON C.OID = E.RTIPO")
@@ -944,7 +944,8 @@ namespace Enterprise.Datasets.ContaPagar
             if (MostrarContasGerenciais || PlanoGerencial1.FiltroPreenchido())
             {
                 BuscarMovimentosGerenciais();
-                ExecutarSQL.Executar(dbContext, $"DELETE FROM {TabelaContaPagarTemp.Nome} WHERE OID NOT IN (SELECT DISTINCT OID FROM {TabelaGerencialTemp.Nome})", null);
+                if (PlanoGerencial1.FiltroPreenchido())
+                    ExecutarSQL.Executar(dbContext, $"DELETE FROM {TabelaContaPagarTemp.Nome} WHERE OID NOT IN (SELECT DISTINCT OID FROM {TabelaGerencialTemp.Nome})", null);
             }
         }
 
