@@ -659,7 +659,7 @@ namespace Enterprise.Datasets.Estoque.MovimentacaoDeEstoque
 
             if (tipoMovimento == "SAIDA")
             {
-                sql = sql.Replace("SL.Quant", "SL.Quant * -1");
+                sql = sql.Replace("SL.Quant,", "ABS(SL.Quant) AS Quant,");
             }
 
             var parametros = new List<ParametroSQL>
@@ -911,6 +911,7 @@ namespace Enterprise.Datasets.Estoque.MovimentacaoDeEstoque
                JOIN COMPLEMENTOPRODUTO COMP ON PRD.CODPRO = COMP.CODPRO
                WHERE FL.CODPRO = PRD.CODPRO
                AND FL.FILIAL = {SqlHelper.FormatarValorSql(CodigoFilial.Valor, false)}
+               {FiltrosProdutoRentabilidade()}
                AND FL.DATAPROC = (
                    SELECT MAX(DATAPROC)
                    FROM RENTABIEST
@@ -923,8 +924,29 @@ namespace Enterprise.Datasets.Estoque.MovimentacaoDeEstoque
             return sql;
         }
 
+        private string FiltrosProdutoRentabilidade()
+        {
+            var filtros = new List<string>();
+
+            if (ListaCodigoProduto?.FiltroPreenchido() == true)
+            {
+                filtros.Add(ListaCodigoProduto.ToSqlWhere("PRD.CODPRO"));
+            }
+            if (ClasseInicial?.FiltroPreenchido() == true)
+            {
+                filtros.Add(ClasseInicial.ToSqlWhere("PRD.CLASPROD"));
+            }
+            if (ClasseFinal?.FiltroPreenchido() == true)
+            {
+                filtros.Add(ClasseFinal.ToSqlWhere("PRD.CLASPROD"));
+            }
+
+            return string.Concat(filtros.Select(f => $"{Environment.NewLine} AND " + f));
+        }
+
         public string ConsultarEntradas()
         {
+            var filtroRetorno = NotasDeRetorno.Valor == "S" ? "" : "AND ASCII(NF.FILTRANSF) < 65";
             var sqlCompleto =
             $@"
            SELECT 
@@ -953,7 +975,7 @@ namespace Enterprise.Datasets.Estoque.MovimentacaoDeEstoque
                 AND NF.ATUALIZ = 1 
                 AND NF.DTCANCEL IS NULL 
                 AND NF.EST IN ('1','3')  
-                AND ASCII(NF.FILTRANSF) < 65
+                {filtroRetorno}
            UNION ALL 
 
            SELECT 
@@ -987,7 +1009,7 @@ namespace Enterprise.Datasets.Estoque.MovimentacaoDeEstoque
                AND NF.DTCANCEL IS NULL 
                AND CNF.NUMEROPROTOCOLOINUTILIZACAO = 0 
                AND CNF.SITUACAONFE <> ' ' 
-               AND ASCII(NF.FILTRANSF) < 65";
+               {filtroRetorno}";
 
             if (AgruparProdutoPorNotaFiscal.Valor == "S")
             {
@@ -1008,6 +1030,7 @@ namespace Enterprise.Datasets.Estoque.MovimentacaoDeEstoque
 
         public string ConsultarSaidas()
         {
+            var filtroRetorno = NotasDeRetorno.Valor == "S" ? "" : "AND ASCII(NF.FILTRANSF) < 65";
             var sqlCompleto =
             $@"
         SELECT 
@@ -1067,7 +1090,7 @@ namespace Enterprise.Datasets.Estoque.MovimentacaoDeEstoque
             AND NF.ATUALIZ = 0 
             AND IT.ATUAITEM = 1 
             AND NF.DTCANCEL IS NULL 
-            AND ASCII(NF.FILTRANSF) < 65 
+            {filtroRetorno} 
             AND CNF.SITUACAONFE <> ' ' 
             AND CNF.NUMEROPROTOCOLOINUTILIZACAO = 0";
 
