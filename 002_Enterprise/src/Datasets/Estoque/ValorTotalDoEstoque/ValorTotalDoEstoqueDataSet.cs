@@ -64,6 +64,7 @@ namespace Enterprise.Datasets.Estoque.ValorTotalDoEstoque
             public string CodigoProduto { get; set; }
             public string Classe { get; set; }
             public string NomeClasse { get; set; }
+            public string NomeClasseGrupo { get; set; }
             public int OidFornecedor { get; set; }
             public string NomeFornecedor { get; set; }
             public decimal Quantidade { get; set; }
@@ -178,9 +179,11 @@ namespace Enterprise.Datasets.Estoque.ValorTotalDoEstoque
             return $@"SELECT PR.CODPRO CODIGOPRODUTO, PR.CLASPROD CLASSE, ISNULL(CLS.NOME, '') NOMECLASSE,
                              PR.CODFOR OIDFORNECEDOR, ISNULL(FORN.NOME, '') NOMEFORNECEDOR,
                              ISNULL(EST.QUANTIDADE, 0) QUANTIDADE, PR.PRECOCOMP PRECOCOMPRA, PR.PRECOVEN PRECOVENDA,
-                             ISNULL(VEN.QUANTIDADEVENDIDA, 0) QUANTIDADEVENDIDA, ISNULL(VEN.VALORVENDIDO, 0) VALORVENDIDO
+                             ISNULL(VEN.QUANTIDADEVENDIDA, 0) QUANTIDADEVENDIDA, ISNULL(VEN.VALORVENDIDO, 0) VALORVENDIDO,
+                             CLSG.NOME NOMECLASSEGRUPO
                       FROM PRODUTOCAD PR
                       LEFT JOIN CLASSIFCAD CLS ON CLS.CLASPROD = PR.CLASPROD
+                      LEFT JOIN CLASSIFCAD CLSG ON CLSG.CLASPROD = LEFT(RTRIM(PR.CLASPROD), {Math.Max(NivelEstruturaClasses, 0) * TAMANHO_NIVEL_CLASSE})
                       LEFT JOIN ITEM FORN ON FORN.OID = PR.CODFOR
                       LEFT JOIN (SELECT E.CODPRO, SUM(E.QUANT) QUANTIDADE
                                  FROM ITEMFILEST E
@@ -214,7 +217,7 @@ namespace Enterprise.Datasets.Estoque.ValorTotalDoEstoque
                     Codigo = g.Key,
                     Descricao = PorClasseOuFornecedor == TipoRelatorioValotTotalDeEstoque.PorFornecedor
                         ? g.First().NomeFornecedor
-                        : (g.FirstOrDefault(p => (p.Classe ?? "").Trim() == g.Key)?.NomeClasse ?? g.First().NomeClasse),
+                        : (g.FirstOrDefault(p => (p.Classe ?? "").Trim() == g.Key)?.NomeClasse ?? g.First().NomeClasseGrupo ?? g.First().NomeClasse),
                     QuantidadeProdutos = g.Count(),
                     Quantidade = g.Sum(p => p.Quantidade),
                     ValorCusto = Math.Round(g.Sum(p => p.Quantidade * p.PrecoCompra), 2),
