@@ -376,6 +376,7 @@ namespace Enterprise.Datasets.LivroFiscal.RegistroDeSaida
 
             foreach (var resultadoItens in resultado)
             {
+                string notaAnterior = numeronotafiscal;
                 numeronotafiscal = resultadoItens["NF_NUMNOTA"]?.Trim();
 
                 bool hasDuplicate = notasFiscaisGlobal.Contains(numeronotafiscal);
@@ -385,7 +386,7 @@ namespace Enterprise.Datasets.LivroFiscal.RegistroDeSaida
 
                 if (!string.IsNullOrEmpty(cfop2))
                 {
-                    if (numeronotafiscal.Trim() == resultadoItens["NF_NUMNOTA"]?.Trim())
+                    if (notaAnterior?.Trim() == resultadoItens["NF_NUMNOTA"]?.Trim())
                     {
                         cfop2 = "*";
                     }
@@ -488,7 +489,7 @@ namespace Enterprise.Datasets.LivroFiscal.RegistroDeSaida
                     string NUMORD = resultadoItens["NF_NUMORD"];
                     string codigoChavePessoa = resultadoItens["NF_CODCLIE"];
 
-                    if (codigoChavePessoa == "0" || codigoChavePessoa == "7")
+                    if (string.IsNullOrEmpty(codigoChavePessoa) || codigoChavePessoa == "0" || codigoChavePessoa == "7")
                     {
                         resultadoItens["NF_ESTADO"] = resultadoItens["NF_ESTADO"];
                     }
@@ -504,7 +505,7 @@ namespace Enterprise.Datasets.LivroFiscal.RegistroDeSaida
                         if (string.IsNullOrEmpty(txtUfCli) || txtUfCli == "(I")
                         {
                             resultadoSql = ExecutarSQL.Dict($@"Select ESTADO from ComplnfFat where NumORd = {NUMORD}", dbContext).FirstOrDefault();
-                            resultadoItens["NF_ESTADO"] = resultadoSql["ESTADO"];
+                            resultadoItens["NF_ESTADO"] = resultadoSql == null ? resultadoItens["NF_ESTADO"] : resultadoSql["ESTADO"];
                         }
                         else
                         {
@@ -579,9 +580,9 @@ namespace Enterprise.Datasets.LivroFiscal.RegistroDeSaida
                 }
 
 
-                if (!string.IsNullOrEmpty(resultadoItens["OBSVALSUBSTRI"]) && Convert.ToDecimal(resultadoItens["OBSVALSUBSTRI"]) > 0)
+                if (this.ConsiderarStDestacadoEmOutrasDeIcms.Valor == "S" && observacaoValorDeSubstituicaoTributaria > 0)
                 {
-                    resultadoItens["OUTRICM"] = (Convert.ToDecimal(resultadoItens["OUTRICM"]) + Convert.ToDecimal(resultadoItens["OBSVALSUBSTRI"])).ToString();
+                    resultadoItens["OUTRICM"] = (outroIcms + observacaoValorDeSubstituicaoTributaria).ToString();
                 }
 
                 if (resultadoItens["MODELONF"] == "55" && resultadoItens["NF_ESPDOC"] == "MR")
@@ -630,7 +631,7 @@ namespace Enterprise.Datasets.LivroFiscal.RegistroDeSaida
                     var resultadoSql = ExecutarSQL.Dict(filSql, dbContext).FirstOrDefault();
                     int oidFilial = Convert.ToInt32(resultadoSql["OID"]);
 
-                    string param = ParametroOrcamentoReducaoZ(this.dbContext, this.ParametrosImutaveis.OidFilial)?.ToString();
+                    string param = ParametroOrcamentoReducaoZ(this.dbContext, oidFilial)?.ToString();
                     if (!string.IsNullOrEmpty(param))
                     {
                         var tpoSql = @"SELECT HIERARQUIANUMERO AS TPO
@@ -661,6 +662,10 @@ namespace Enterprise.Datasets.LivroFiscal.RegistroDeSaida
                         Dictionary<string, string> dc = new Dictionary<string, string>(resultadoItens)
                         {
                             ["TIPOIMPOSTO"] = "IPI",
+                            ["BASEICM"] = "0.00",
+                            ["VALICM"] = "0.00",
+                            ["VALSEMICM"] = "0.00",
+                            ["ISENTOICMOUTRAS"] = "0.00",
                             ["BASEIPI"] = resultadoItens["BASEIPI"],
                             ["VALIPI"] = resultadoItens["VALIPI"],
                             ["VALSEMIPI"] = resultadoItens["VALSEMIPI"],
