@@ -183,7 +183,7 @@ public partial class ResumoDeSaidaDataSet : Dataset<ResumoDeSaidaDataSet>
     {
         if (AnaliticoOuSintetico.Valor == "A")
         {
-            return listaArquivoTemporario.Exists(p => p.Descricao == nomeVendedor && p.Codigo == codigoVendedor && p.NumeroOrdem == numeroOrdem && p.NumeroPedido == 0);
+            return listaArquivoTemporario.Exists(p => p.Descricao == nomeVendedor && p.Codigo == codigoVendedor && p.NumeroOrdem == numeroOrdem && p.NumeroPedido == numeroPedido);
         }
         return listaArquivoTemporario.Exists(p => p.Descricao == nomeVendedor && p.Codigo == codigoVendedor);
     }
