@@ -267,11 +267,11 @@ namespace Enterprise.Datasets.Vendas.PedidosComLiberacao
                         // Se for bloqueio de Financeiro ou de Desdobramento
                         if (liberacaoEncontrada.DescricaoTipoLiberacao == "CodigoSenha")
                         {
-                            if (liberacaoEncontrada.CodSen == "36420")
+                            if (pedido.TipoLiberacaoControle == 36420)
                             {
                                 pedido.TipoLiberacaoDescricao = "Bloqueio de Desdobramento";
                             }
-                            else if (liberacaoEncontrada.CodSen == "36566")
+                            else if (pedido.TipoLiberacaoControle == 36566)
                             {
                                 pedido.TipoLiberacaoDescricao = "Bloqueio de Acréscimo Financeiro";
                             }
@@ -315,7 +315,7 @@ namespace Enterprise.Datasets.Vendas.PedidosComLiberacao
             sql.AppendLine("    nf.Serie AS SerieNota,");
             sql.AppendLine("    nf.DtEmis AS DataEmissaoNota,");
             sql.AppendLine("    0 AS DescMax,");
-            sql.AppendLine("    i.LibQuant AS LibQuant,");
+            sql.AppendLine("    (SELECT MAX(i2.LibQuant) FROM Itemclicad i2 WHERE i2.numped = p.numped) AS LibQuant,");
             sql.AppendLine("    p.LibDesc AS LibDesc,");
             sql.AppendLine("    p.LibLimi AS LibLimi,");
             sql.AppendLine("    p.LibBloq AS LibBloq,");
