@@ -19,11 +19,12 @@ namespace Enterprise.UseCases.DesdobrarItemPedido
         {
             foreach (var item in input.ItensDesdobrar)
             {
-                return !dbContext.ItensPedidos
+                if (!dbContext.ItensPedidos
                     .AsNoTracking()
                     .Any(p => p.NumeroPedido == numeroPedido &&
                               p.NumeroItem == item.ItemPedido &&
-                              p.Quantidade == item.QuantidadeOriginal);
+                              p.Quantidade == item.QuantidadeOriginal))
+                    return true;
             }
 
             return false;
@@ -34,15 +35,17 @@ namespace Enterprise.UseCases.DesdobrarItemPedido
             decimal quantidadeRecebida = 0;
             foreach (var item in input.ItensDesdobrar)
             {
+                quantidadeRecebida = 0;
                 foreach (var desdobrarItem in item.QuantidadesDesdobrar)
                 {
                     quantidadeRecebida += desdobrarItem.Quantidade;
                 }
 
-                return quantidadeRecebida == item.QuantidadeOriginal;
+                if (quantidadeRecebida != item.QuantidadeOriginal)
+                    return false;
             }
 
-            return false;
+            return input.ItensDesdobrar.Any();
         }
 
         private bool _ValidarEstoqueTrocaFuturaExpedicao(int numeroPedido, DesdobrarItemPedidoInput input, EnterpriseDBContext dbContext)
@@ -54,7 +57,8 @@ namespace Enterprise.UseCases.DesdobrarItemPedido
                    .FirstOrDefault(p => (p.NumeroPedido == numeroPedido && p.NumeroItem == itemDesdobrar.ItemPedido));
 
                 foreach (var quant in itemDesdobrar.QuantidadesDesdobrar)
-                    return ((itemPedido.TipoEntrega == quant.TipoEntrega) || itemDesdobrar.PermiteMudarTipoEntrega);
+                    if (!((itemPedido?.TipoEntrega == quant.TipoEntrega) || itemDesdobrar.PermiteMudarTipoEntrega))
+                        return false;
             }
             return true;
         }
@@ -65,7 +69,8 @@ namespace Enterprise.UseCases.DesdobrarItemPedido
 
             foreach (var objetoDesdobramento in dados.ItensDesdobrar)
             {
-                return itemPedidoDb.Any(p => p.NumeroItem == objetoDesdobramento.ItemPedido && p.Produto.Complemento.TipoComponenteTintometrico == "C" && p.Complemento.IdTinta > 0);
+                if (itemPedidoDb.Any(p => p.NumeroItem == objetoDesdobramento.ItemPedido && p.Produto.Complemento.TipoComponenteTintometrico == "C" && p.Complemento.IdTinta > 0))
+                    return true;
             }
 
             return false;
@@ -237,17 +242,17 @@ namespace Enterprise.UseCases.DesdobrarItemPedido
                     var dados = lista.FirstOrDefault(x => x.Data == dataPrevista
                         && (x.CodigoRota.Contains(rotas) || String.IsNullOrEmpty(rotas))
                         && (parametroTrabalhaComFretePorFaixaPesoCubagem ?
-                        (_ListaIdTipoFrete(x.IdTipoFrete.Value, dbContext).Contains(x.IdTipoFrete.Value.ToString())
+                        (!(x.IdTipoFrete != null)
                         ||
-                        String.IsNullOrEmpty(_ListaIdTipoFrete(x.IdTipoFrete.Value, dbContext))
+                        _ListaIdTipoFrete(x.IdTipoFrete.Value, dbContext).Contains(x.IdTipoFrete.Value.ToString())
                         ||
-                        !(x.IdTipoFrete != null)) : (true)));
+                        String.IsNullOrEmpty(_ListaIdTipoFrete(x.IdTipoFrete.Value, dbContext))) : (true)));
 
                     if (dados != null)
                     {
                         var rotasCapacidadeCarga = _BuscarRotasCapacidadeCarga(dados.Id, dbContext);
 
-                        var tiposFrete = _ListaIdTipoFrete((int)dados.IdTipoFrete, dbContext);
+                        var tiposFrete = dados.IdTipoFrete == null ? string.Empty : _ListaIdTipoFrete(dados.IdTipoFrete.Value, dbContext);
                         var parametroTrabalhaComFrete = _ParametroTrabalhaFretePorFaixaPesoCubagem(
                             (_ObterOidFilial((numeroPedido, dbContext)), dbContext));
                         if (parametroTrabalhaComFrete && string.IsNullOrEmpty(tiposFrete))
