@@ -41,7 +41,7 @@ namespace Enterprise.UseCases.DesdobrarItemPedido
 
         private string _BuscarRotasCapacidadeCarga(int id, EnterpriseDBContext dbContext)
         {
-            var capacidadeCarga = dbContext.CapacidadesDeCargasRotas.AsNoTracking().OrderBy(p => p.CapacidadeDeCarga).ToList();
+            var capacidadeCarga = dbContext.CapacidadesDeCargasRotas.AsNoTracking().Where(p => p.CapacidadeDeCarga == id).OrderBy(p => p.CapacidadeDeCarga).ToList();
 
             string retorno = string.Empty;
             foreach (var item in capacidadeCarga)
@@ -54,7 +54,7 @@ namespace Enterprise.UseCases.DesdobrarItemPedido
 
         private string _BuscarTiposFreteCapacidadeCarga(int id, EnterpriseDBContext dbContext)
         {
-            var capacidadeCargaTipoFrete = dbContext.CapacidadesCargasTiposFretes.AsNoTracking().OrderBy(p => p.IdCapacidadeCarga).ToList();
+            var capacidadeCargaTipoFrete = dbContext.CapacidadesCargasTiposFretes.AsNoTracking().Where(p => p.IdCapacidadeCarga == id).OrderBy(p => p.IdCapacidadeCarga).ToList();
 
             string retorno = string.Empty;
             foreach (var item in capacidadeCargaTipoFrete)
@@ -84,11 +84,11 @@ namespace Enterprise.UseCases.DesdobrarItemPedido
             var capacidadeComprometidaCarga = _ObterCapacidadeComprometidaDaCarga(numeroPedido, rotas, listaIdTipoFrete, dbContext);
 
             decimal qtdaPeso = capacidadeComprometidaCarga.Where(p => (p.DataPrevisaoEntrega == dataPrevista && String.IsNullOrEmpty(rotas)) ||
-            (!String.IsNullOrEmpty(rotas) && listaIdTipoFrete.Contains(p.codigoRoteiro))
+            (!String.IsNullOrEmpty(rotas) && rotas.Contains(p.codigoRoteiro))
             ).Sum(p => p.Peso);
             var itensPedidos = capacidadeComprometidaCarga.Where(p =>
             (p.DataPrevisaoEntrega == dataPrevista && String.IsNullOrEmpty(rotas)) ||
-            (!String.IsNullOrEmpty(rotas) && listaIdTipoFrete.Contains(p.codigoRoteiro)) && (
+            (!String.IsNullOrEmpty(rotas) && rotas.Contains(p.codigoRoteiro)) && (
                 !trabalhaComFretePorFaixaPesoCubagem || String.IsNullOrEmpty(listaIdTipoFrete) || 
                   (listaIdTipoFrete.Contains(p.IdTipoFrete.ToString()) || !(p.IdTipoFrete > 0)))
              ).Select(p => new { p.numeroPedido, p.Liberado }).Distinct();
@@ -96,7 +96,7 @@ namespace Enterprise.UseCases.DesdobrarItemPedido
             int qtaLiberacaoBloqueados = itensPedidos.Count(p => p.Liberado >= 1);
 
             var listaFiliais = capacidadeComprometidaCarga.Where(p => (p.DataPrevisaoEntrega == dataPrevista && String.IsNullOrEmpty(rotas)) ||
-                (!String.IsNullOrEmpty(rotas) && listaIdTipoFrete.Contains(p.codigoRoteiro)) && (
+                (!String.IsNullOrEmpty(rotas) && rotas.Contains(p.codigoRoteiro)) && (
                     !trabalhaComFretePorFaixaPesoCubagem || String.IsNullOrEmpty(listaIdTipoFrete) ||
                       (listaIdTipoFrete.Contains(p.IdTipoFrete.ToString()) || !(p.IdTipoFrete > 0)))
                    ).Select(p => new { p.numeroPedido, p.codigoFilial }).Distinct().ToList();
@@ -113,7 +113,7 @@ namespace Enterprise.UseCases.DesdobrarItemPedido
             {
                 string codigosRoteiro = string.Empty;
                 var itensPedidosRetirada = capacidadeComprometidaCarga.Where(p => (p.DataPrevisaoEntrega == dataPrevista && String.IsNullOrEmpty(rotas)) ||
-                (!String.IsNullOrEmpty(rotas) && listaIdTipoFrete.Contains(p.codigoRoteiro)) && (
+                (!String.IsNullOrEmpty(rotas) && rotas.Contains(p.codigoRoteiro)) && (
                     !trabalhaComFretePorFaixaPesoCubagem || String.IsNullOrEmpty(listaIdTipoFrete) ||
                       (listaIdTipoFrete.Contains(p.IdTipoFrete.ToString()) || !(p.IdTipoFrete > 0)))
                   )
