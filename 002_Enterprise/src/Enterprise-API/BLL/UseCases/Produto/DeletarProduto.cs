@@ -239,8 +239,11 @@ namespace Enterprise.UseCases.Produto
 
             var produtosComplemento = dbContext.ProdutosComplemento.Where(i => i.CodigoProduto == dados.CodigoProduto.ToString())
                                                                    .SingleOrDefault();
-            dbContext.Remove(produtosComplemento!);
-            dbContext.SaveChanges();
+            if (produtosComplemento != null)
+            {
+                dbContext.Remove(produtosComplemento);
+                dbContext.SaveChanges();
+            }
 
             var chavesUnicas = dbContext.ChavesUnicas.Where(i => i.Descricao == $"##PRODUTO##{dados.CodigoProduto}")
                                                      .SingleOrDefault();
