@@ -55,7 +55,8 @@ namespace Enterprise.UseCases.Oferta
                 DateTime pTerminoCompleto = pTermino + (p.HorarioTermino ?? TimeSpan.Zero);
                 bool horarioSobreposto = (p.HorarioInicio == null && p.HorarioTermino == null)
                     || (terminoCompleto >= pInicioCompleto && terminoCompleto <= pTerminoCompleto)
-                    || (inicioCompleto >= pInicioCompleto && inicioCompleto <= pTerminoCompleto);
+                    || (inicioCompleto >= pInicioCompleto && inicioCompleto <= pTerminoCompleto)
+                    || (pInicioCompleto >= inicioCompleto && pTerminoCompleto <= terminoCompleto);
                 if (!horarioSobreposto)
                     continue;
 
