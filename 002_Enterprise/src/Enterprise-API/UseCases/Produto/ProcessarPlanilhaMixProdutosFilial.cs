@@ -166,7 +166,8 @@ namespace Enterprise.UseCases.Produto
                 var celula = linha.GetCell(coluna.Posicao.Value);
                 if (celula != null)
                 {
-                    if (celula.CellType == coluna.Tipo)
+                    var tipoCelula = celula.CellType == CellType.Formula ? celula.CachedFormulaResultType : celula.CellType;
+                    if (tipoCelula == coluna.Tipo)
                     {
                         if (coluna.Tipo == CellType.Numeric)
                             resultado = (decimal)celula.NumericCellValue;
@@ -176,7 +177,9 @@ namespace Enterprise.UseCases.Produto
                                 resultado = celula.StringCellValue.TrimEnd();
                         }
                     }
-                    else if ((coluna.Tipo == CellType.Numeric) && (celula.CellType == CellType.String))
+                    else if ((coluna.Tipo == CellType.String) && (tipoCelula == CellType.Numeric))
+                        resultado = celula.NumericCellValue.ToString(CultureInfo.InvariantCulture);
+                    else if ((coluna.Tipo == CellType.Numeric) && (tipoCelula == CellType.String))
                     {
                         if (!string.IsNullOrWhiteSpace(celula.StringCellValue))
                         {
