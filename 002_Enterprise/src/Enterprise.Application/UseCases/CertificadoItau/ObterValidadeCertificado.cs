@@ -117,7 +117,7 @@ public class ObterValidadeCertificado
             rsa.ImportFromPem(keyPem);
             return rsa;
         }
-        catch (CryptographicException)
+        catch (Exception ex) when (ex is CryptographicException || ex is ArgumentException)
         {
             // Não é RSA, tenta ECDSA
         }
