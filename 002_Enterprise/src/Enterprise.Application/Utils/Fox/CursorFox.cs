@@ -242,7 +242,7 @@ namespace Enterprise.Fox
         {
             NumeroColunas = ordem.Length;
             int numeroRegistroPorArray = (numeroMaximoPosicoesArrayFox / NumeroColunas);
-            int numeroBlocos = 1;
+            int numeroBlocos = NumeroRegistrosTotal > 0 ? 1 : 0;
 
             if (NumeroRegistrosTotal > numeroRegistroPorArray)
             {
