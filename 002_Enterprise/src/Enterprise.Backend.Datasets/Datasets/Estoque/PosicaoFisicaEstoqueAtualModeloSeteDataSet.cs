@@ -442,7 +442,7 @@ public class PosicaoFisicaEstoqueAtualModeloSeteDataSet : Dataset<PosicaoFisicaE
         var consulta = $@"
         SELECT 
             P.CODPRO, 
-            P.CODINTERNO CODPRO, 
+            P.CODINTERNO CODREFERENCIA, 
             P.DESCR, 
             P.UNID1, 
             E.FILIAL,
