@@ -20,6 +20,10 @@ public class VerificarPermissaoUsuario
             .Where(x => x.Oid == oidUsuario && x.Oid != 7)
             .SingleOrDefault();  
         
+        if (usuario is null) {
+            return listaAtual;
+        }
+
         dbContext.DisposeEntity(usuario);
         listaAtual.Add(usuario.EscopoOid ?? 1); // Em caso do usuario nao ter nenhum pai insere o oid 1 na lista de descendentes.
         
@@ -124,6 +128,10 @@ public class VerificarPermissaoUsuario
         EnterpriseDBContext dbContext
     )
     {
+        if (listaUsuariosPai.Count == 0) {
+            return null;
+        }
+
         var acao = _ObterUsuarioFuncionalidadeAcao(listaUsuariosPai.First(), dados.SiglaFuncionalidade, dados.SiglaAcao, dbContext);
         acao = acao is null && listaUsuariosPai.Count != 1 ? _ObterPermissaoUsuarioPai(dados, listaUsuariosPai.GetRange(1, listaUsuariosPai.Count - 1), dbContext) : acao;
         return acao;
