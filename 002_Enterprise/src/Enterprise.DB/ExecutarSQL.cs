@@ -449,7 +449,7 @@ namespace Enterprise.DB
                     if (typeof(T) == typeof(string))
                         retorno = (T)Convert.ChangeType(dataReader["CAMPO"]?.ToString()?.TrimEnd(), typeof(T));
                     else
-                        retorno = (T)Convert.ChangeType(dataReader["CAMPO"], typeof(T));
+                        retorno = Convert.IsDBNull(dataReader["CAMPO"]) && typeof(T).IsValueType ? default : (T)Convert.ChangeType(dataReader["CAMPO"], typeof(T));
                 }
                 log?.Info($"Finalizado ObterColuna");
                 return retorno;
@@ -490,7 +490,7 @@ namespace Enterprise.DB
                         if (typeof(T) == typeof(string))
                             value = (T)Convert.ChangeType(dataReader["CAMPO"]?.ToString()?.TrimEnd(), typeof(T));
                         else
-                            value = (T)Convert.ChangeType(dataReader["CAMPO"], typeof(T));
+                            value = Convert.IsDBNull(dataReader["CAMPO"]) && typeof(T).IsValueType ? default : (T)Convert.ChangeType(dataReader["CAMPO"], typeof(T));
 
                         retorno.Add(value);
                     }
@@ -533,7 +533,7 @@ namespace Enterprise.DB
                             if (typeof(T) == typeof(string))
                                 value = (T)Convert.ChangeType(dataReader[nomeCampoBase]?.ToString()?.TrimEnd(), typeof(T));
                             else
-                                value = (T)Convert.ChangeType(dataReader[nomeCampoBase], typeof(T));
+                                value = Convert.IsDBNull(dataReader[nomeCampoBase]) && typeof(T).IsValueType ? default : (T)Convert.ChangeType(dataReader[nomeCampoBase], typeof(T));
 
                             retorno.Add(value);
                         }
