@@ -370,16 +370,17 @@ namespace Enterprise.Datasets.Compras.PedidosCompras
         {
             var clausulaWhere = string.Empty;
             var codigoFilial = CodigoFilial.Valor?.Replace("'", "''");
+            var filtroFilial = CodigoFilial.FiltroPreenchido() ? "PD.FILIAL = '" + codigoFilial + "'" : "1 = 1";
 
             if (TipoDeRelatorioPedidosCompras == EnumTipoDeRelatorioPedidosCompras.Analitico)
             {
-                clausulaWhere = @"WHERE PD.FILIAL = '" + codigoFilial + @"'
+                clausulaWhere = @"WHERE " + filtroFilial + @"
                            AND IT.NUMPED = PD.NUMPED
                            AND PR.CODPRO = IT.CODPRO ";
             }
             else
             {
-                clausulaWhere = @"WHERE PD.FILIAL='" + codigoFilial + "'";
+                clausulaWhere = "WHERE " + filtroFilial;
             }
 
             if (Fornecedores.FiltroPreenchido())
@@ -411,7 +412,7 @@ namespace Enterprise.Datasets.Compras.PedidosCompras
             {
                 if (SituacaoDoItem.FiltroPreenchido() && SituacaoDoItem.Valor == "EM ABERTO")
                 {
-                    clausulaWhere += " AND (IT.QUANT - IT.QUANTREC > 0) ";
+                    clausulaWhere += " AND (IT.QUANT - IT.QUANTREC - IT.QUANTCAN > 0) ";
                 }
 
                 if (SituacaoDoItem.FiltroPreenchido() && SituacaoDoItem.Valor == "ENTREGUES")
