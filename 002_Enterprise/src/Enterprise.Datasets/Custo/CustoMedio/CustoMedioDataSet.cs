@@ -118,7 +118,7 @@ namespace Enterprise.Datasets.Custo.CustoMedio
             foreach (var filial in filiais)
             {
                 var periodoInicio = DataInicial.Valor.Value;
-                var periodoFim = DataFinal.Valor.Value;
+                var periodoFim = DataFinal.Valor ?? DateTime.Today;
 
                 var entFilial = filial.Consolidado ? notasEntrada : notasEntrada.Where(n => (n.Filial ?? "").Trim() == filial.Codigo).ToList();
                 var saiFilial = filial.Consolidado ? notasSaidas : notasSaidas.Where(n => (n.Filial ?? "").Trim() == filial.Codigo).ToList();
@@ -148,22 +148,26 @@ namespace Enterprise.Datasets.Custo.CustoMedio
                             if (itfcm != null)
                             {
                                 saldoQuantidade += itfcm.SaldoCust;
-                                custoMedioCorrente += _usarICMS
+                                custoMedioCorrente = _usarICMS
                                     ? itfcm.CustMedio
                                     : itfcm.CustMedio - itfcm.IcmMedio;
+                                saldoValorTotal += itfcm.SaldoCust * custoMedioCorrente;
                             }
                         }
                         else
                         {
                             // Sem custo médio gravado para o período: usar estoque inicial do ItemFilEst
                             saldoQuantidade += itemEstoque.SaldoInic;
-                            custoMedioCorrente += _usarICMS
+                            custoMedioCorrente = _usarICMS
                                     ? itemEstoque.CustoInic
                                     : itemEstoque.CustoInic - itemEstoque.IcmInic;
+                            saldoValorTotal += itemEstoque.SaldoInic * custoMedioCorrente;
                         }
                     }
 
                     // Calcular valor total do saldo = quantidade * custoMedio
+                    if (saldoQuantidade != 0)
+                        custoMedioCorrente = saldoValorTotal / saldoQuantidade;
                     saldoValorTotal = Truncar(saldoQuantidade * custoMedioCorrente, CasasDecimais);
                     
                     // Filtrar notas deste produto
@@ -204,7 +208,7 @@ namespace Enterprise.Datasets.Custo.CustoMedio
                             {
                                 var nf = mov.Entrada;
                                 decimal qtd = CalcularQuantidadeConvertida(nf.Quant, nf.FaConv, nf.Unidade, produto);
-                                decimal valorGanho = Truncar(qtd * (_usarICMS ? nf.CustoAtu : (nf.CustoAtu - nf.IcmAtu)), 2);
+                                decimal valorGanho = Truncar(qtd * nf.CustoAtu, 2);
                                 saldoQuantidade = Truncar(saldoQuantidade + qtd, 2);
                                 saldoValorTotal += valorGanho;
                                 if (saldoQuantidade != 0)
@@ -216,7 +220,7 @@ namespace Enterprise.Datasets.Custo.CustoMedio
                                 // Saída: usa custo médio acumulado para valorização
                                 var snf = mov.Saida;
                                 decimal qtd = CalcularQuantidadeConvertida(snf.Quant, snf.FaConv, snf.Unidade, produto);
-                                decimal valorDescontado = Truncar(custoMedioAcumulado * snf.Quant, 2);
+                                decimal valorDescontado = Truncar(custoMedioAcumulado * qtd, 2);
                                 saldoQuantidade = Truncar(saldoQuantidade - qtd, 2);
                                 saldoValorTotal -= valorDescontado;
                                 if (saldoQuantidade != 0)
@@ -258,7 +262,7 @@ namespace Enterprise.Datasets.Custo.CustoMedio
                         }
                     }
 
-                    if (_primeiraLinhaSaldoInicial && !entProduto.Any() && !saiProduto.Any())
+                    if (_primeiraLinhaSaldoInicial)
                     {
                         resultado.Add(CriarLinhaSaldoInicial(codigoFilial, nomeFilial, produto,
                                                     periodoInicio, saldoQuantidade, custoMedioCorrente, saldoValorTotal));
@@ -327,7 +331,7 @@ namespace Enterprise.Datasets.Custo.CustoMedio
             }
             else
             {
-                valorGanhoItem = quantidade * (incluirIcms ? ent.CustoAtu : (ent.CustoAtu - ent.IcmAtu));
+                valorGanhoItem = quantidade * ent.CustoAtu;
                 custtran_proc  = ent.CustoAtu - ent.IcmAtu;
             }
 
@@ -434,7 +438,7 @@ namespace Enterprise.Datasets.Custo.CustoMedio
             bool eTransferencia = (sai.Tpo ?? "").TrimStart().StartsWith("9");
 
             decimal quantidade = CalcularQuantidadeConvertida(sai.Quant, sai.FaConv, sai.Unidade, produto);
-            decimal valorDescontadoSaida = Truncar(custoMedioCorrente * sai.Quant, 2);
+            decimal valorDescontadoSaida = Truncar(custoMedioCorrente * quantidade, 2);
 
             string nomeCliFor;
             if (eTransferencia)
