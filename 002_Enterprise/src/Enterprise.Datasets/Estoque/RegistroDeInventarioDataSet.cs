@@ -185,7 +185,7 @@ namespace Enterprise.Datasets.Estoque
                 ParametroCNPJFilial = filial != null ?  filial.Cnpj : "";
                 ParametroNomeFilial = filial != null ? (EmiteNomeDaFilial.FiltroPreenchido() && EmiteNomeDaFilial.Valor == "S" ? filial.Nome : dbContext.Pessoas.Where(x => x.Oid == filial.Oid).FirstOrDefault()?.RazaoSocial) : "";
 
-                ParametroInscricaoFilial = new ObterValorDadoAdicional().Executar(new ObterValorDadoAdicionalInput { RItem = filial.Oid, RDefinicao = 3009 }, dbContext).RBang().ValorTexto;
+                ParametroInscricaoFilial = filial != null ? new ObterValorDadoAdicional().Executar(new ObterValorDadoAdicionalInput { RItem = filial.Oid, RDefinicao = 3009 }, dbContext).RBang().ValorTexto : "";
             }
 
             if (ImprimirNumeroDoLivro.FiltroPreenchido() && ImprimirNumeroDoLivro.Valor == "S")
@@ -212,13 +212,13 @@ namespace Enterprise.Datasets.Estoque
             List<ObjetoFinalRegistroInventarioQuadroDepositos> objetosQuadroDepositos = new List<ObjetoFinalRegistroInventarioQuadroDepositos>();
 
             ObjetoFinalRegistroInventario objeto = null;
-            for (var i = 0; i < consulta.Count; i++)
+            for (var i = 0; i <= consulta.Count; i++)
             {
-                Dictionary<string, object> row = consulta[i];
+                Dictionary<string, object> row = i < consulta.Count ? consulta[i] : null;
 
                 if (objeto != null && objeto.TipoLinha == "D")
                 {
-                    if (codPro != row["CODPRO"]?.ToString() || i == consulta.Count - 1)
+                    if (row == null || codPro != row["CODPRO"]?.ToString())
                     {
                         objeto = new ObjetoFinalRegistroInventario
                         {
@@ -245,6 +245,11 @@ namespace Enterprise.Datasets.Estoque
 
                         objetos.Add(objeto);
                     }
+                }
+
+                if (row == null)
+                {
+                    break;
                 }
 
                 if (codPro != row["CODPRO"]?.ToString())
