@@ -281,7 +281,7 @@ public class DiarioDeSaidaPorItemDataSet : Dataset<DiarioDeSaidaPorItemDataSet>
 
         if (tipo == "Unitario")
         {
-            return preco - valDescItem;
+            return quant != 0 ? preco - valDescItem / quant : preco - valDescItem;
         }
 
         if (tipo == "Total")
