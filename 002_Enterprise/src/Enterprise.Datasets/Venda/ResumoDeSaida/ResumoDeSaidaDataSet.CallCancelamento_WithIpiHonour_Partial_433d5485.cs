@@ -15,7 +15,7 @@ namespace Enterprise.Datasets.Venda.ResumoDeSaida
         {
             bool consideraST = ConsiderarValorDeSt.Valor == "S";
             bool consideraIPI = ConsiderarValorDeIpi.Valor == "S";
-            bool isSintetico = this.AnaliticoOuSintetico.Valor == "A";
+            bool isSintetico = this.AnaliticoOuSintetico.Valor != "A";
 
             List<string> listaClausula = new List<string>();
             if (FiltroDefinido(DataInicial))
@@ -118,7 +118,7 @@ namespace Enterprise.Datasets.Venda.ResumoDeSaida
 
                 if (registro == null)
                 {
-                    registro = CriarRegistroCancelamento(codigoVendedor, nomeVendedor, item, isSintetico);
+                    registro = CriarRegistroCancelamento(codigoVendedor, nomeVendedor, item, !isSintetico);
                     listaArquivoTemporario.Add(registro);
                 }
 
