@@ -46,7 +46,7 @@ public class ListarVendedoresParaCheckOut
 				{
 					Erro = output.Erro,
 					Status = output.Status,
-					Registros = ListaCache.Count
+					Registros = output.Status == StatusOperacao.SUCESSO ? ListaCache.Count : 0
 				};
 			}
 		}
@@ -92,7 +92,7 @@ public class ListarVendedoresParaCheckOut
 				{
 					Erro = output.Erro,
 					Status = output.Status,
-					Registros = ListaCache.Count
+					Registros = output.Status == StatusOperacao.SUCESSO ? ListaCache.Count : 0
 				};
 			}
 		}

@@ -26,7 +26,7 @@ namespace Enterprise.Fox.UseCases.AgrupamentoFrete
                 {
                     Status = resultado.Status,
                     Erro = resultado.Erro,
-                    Registros = ListaCache?.Count ?? 0
+                    Registros = resultado.Status == StatusOperacao.SUCESSO ? ListaCache?.Count ?? 0 : 0
                 };
             }
             catch (Exception excpt)
