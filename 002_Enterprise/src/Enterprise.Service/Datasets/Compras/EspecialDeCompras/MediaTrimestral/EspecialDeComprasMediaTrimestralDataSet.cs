@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Enterprise.DB;
 using Enterprise.Datasets.Lib;
@@ -306,6 +307,7 @@ public class EspecialDeComprasMediaTrimestralDataSet : Dataset<EspecialDeCompras
                 ValorUnitario = GetDecimalValue(row, "PRECOVEN") +
                     GetDecimalValue(row, "PRECOVEN") * (GetDecimalValue(row, "ALIQIPI") / 100m),
                 QuantidadeEmAberto = GetDecimalValue(row, "QTDABERTOPEDFOR"),
+                QuantidadeCentroDeDistribuicoes = GetDecimalValue(row, "ESTOQUECD"),
                 Disponibilidade = GetStringValue(row, "DISPONIBILIDADE"),
                 CodigoFornecedor = GetStringValue(row, "CODFOR")
             })
@@ -426,12 +428,12 @@ public class EspecialDeComprasMediaTrimestralDataSet : Dataset<EspecialDeCompras
                 MAX(Estoque.QtMinCompr) AS QtMinCompr, 
                 {descrCampo}
                 ProdutoCad.Unid1,
-                SUM(Dados.PedidoMes) + SUM(Dados.NotaMes) - SUM(Dados.DevolvidaMes){deduzirQuantidadeReservada} AS VendasPeriodo,
-                ((SUM(Dados.PedidoTrimestre) + SUM(Dados.NotaTrimestre) - SUM(Dados.DevolvidaTrimestre){deduzirQuantidadeReservada}) / 3) AS MediaTrimestre,
+                SUM(Dados.PedidoMes) + SUM(Dados.NotaMes) - SUM(Dados.DevolvidaMes) AS VendasPeriodo,
+                ((SUM(Dados.PedidoTrimestre) + SUM(Dados.NotaTrimestre) - SUM(Dados.DevolvidaTrimestre)) / 3) AS MediaTrimestre,
                 ProdutoCad.DtUltComp, 
                 ProdutoCad.PrecoComp, 
                 ProdutoCad.PrecoVen, 
-                Estoque.Quant,
+                Estoque.Quant{deduzirQuantidadeReservada} AS Quant,
                 (SELECT SUM(ITFC.QUANT - ITFC.QUANTREC) 
                 FROM ITEMFORCAD ITFC 
                 WHERE ITFC.CODPRO = ProdutoCad.CodPro) AS QtdAberToPedFor,
@@ -675,7 +677,7 @@ public class EspecialDeComprasMediaTrimestralDataSet : Dataset<EspecialDeCompras
             {
                 operador = ">=";
             }
-            return $"WHERE Estoque.Quant {operador} {ListarApenasItensQuantidadeDisponivel.Valor}";
+            return $"WHERE Estoque.Quant - Estoque.QuantReserv {operador} {Convert.ToString(ListarApenasItensQuantidadeDisponivel.Valor, CultureInfo.InvariantCulture)}";
         }
 
         return "";
@@ -729,17 +731,23 @@ public class EspecialDeComprasMediaTrimestralDataSet : Dataset<EspecialDeCompras
 
         // Determinar campo de quantidade baseado em DeduzirQuantidadeReservada
         string campoQuantidade = DeduzirQuantidadeReservada?.Valor == "S"
-            ? "Quant - QtdeReserv AS Quant"
-            : "Quant";
+            ? "ITEMFILEST.Quant - ITEMFILEST.QtdeReserv AS Quant"
+            : "ITEMFILEST.Quant";
+
+        // Campo de código do produto conforme o código emitido no relatório
+        string campoCodigo = EmitirCodFabricanteNoLugarDoCodReferencia?.Valor == "S"
+            ? "ComplementoProduto.CodProFabricante"
+            : "ITEMFILEST.CodPro";
 
         // Query única que obtém TODOS os estoques por filial dos produtos do relatório
         string codigosProdutosString = string.Join("','", dados.Select(d => d.CodigoProduto.Replace("'", "''")));
 
         string sqlEstoquesPorFilial = $@"
-            SELECT Filial, CodPro, {campoQuantidade}
+            SELECT ITEMFILEST.Filial, {campoCodigo} AS CodPro, {campoQuantidade}
             FROM ITEMFILEST
-            WHERE CodPro IN ('{codigosProdutosString}')
-            ORDER BY CodPro, Filial";
+            LEFT OUTER JOIN ComplementoProduto ON ComplementoProduto.CodPro = ITEMFILEST.CodPro
+            WHERE {campoCodigo} IN ('{codigosProdutosString}')
+            ORDER BY {campoCodigo}, ITEMFILEST.Filial";
 
         // Executar a query e carregar resultados em memória
         var resultadosEstoques = ExecutarSQL

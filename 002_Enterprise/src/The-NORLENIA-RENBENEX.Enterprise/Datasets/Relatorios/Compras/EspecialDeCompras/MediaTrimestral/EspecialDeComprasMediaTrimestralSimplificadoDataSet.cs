@@ -257,12 +257,12 @@ namespace Enterprise.Datasets.Compras.EspecialDeCompras.MediaTrimestral
                 MAX(Estoque.QtMinCompr) AS QtMinCompr,
                 {descricaoProduto}
                 ProdutoCad.Unid1,
-                SUM(Dados.PedidoMes) + SUM(Dados.NotaMes) - SUM(Dados.DevolvidaMes){deduzirReserva} AS VendasPeriodo,
-                ((SUM(Dados.PedidoTrimestre) + SUM(Dados.NotaTrimestre) - SUM(Dados.DevolvidaTrimestre){deduzirReserva}) / 3) AS MediaTrimestre,
+                SUM(Dados.PedidoMes) + SUM(Dados.NotaMes) - SUM(Dados.DevolvidaMes) AS VendasPeriodo,
+                ((SUM(Dados.PedidoTrimestre) + SUM(Dados.NotaTrimestre) - SUM(Dados.DevolvidaTrimestre)) / 3) AS MediaTrimestre,
                 ProdutoCad.DtUltComp, 
                 ProdutoCad.PrecoComp,
                 ProdutoCad.PrecoVen,
-                Estoque.Quant,
+                Estoque.Quant{deduzirReserva} AS Quant,
                 (SELECT SUM(ITFC.QUANT - ITFC.QUANTREC)
                 FROM ITEMFORCAD ITFC
                 WHERE ITFC.CODPRO = ProdutoCad.CodPro) AS QtdAberToPedFor,
@@ -477,7 +477,7 @@ namespace Enterprise.Datasets.Compras.EspecialDeCompras.MediaTrimestral
                 {
                     condicao = ">=";
                 }
-                return FormattableString.Invariant($@"WHERE Estoque.Quant {condicao} {ListarApenasItensQuantidadeDisponivel.Valor}");
+                return FormattableString.Invariant($@"WHERE Estoque.Quant - Estoque.QuantReserv {condicao} {ListarApenasItensQuantidadeDisponivel.Valor}");
             }
             return "";
         }
