@@ -88,7 +88,7 @@ public class ListarCaracteristicasECommerce
     private List<Models.CaracteristicaECommerce> _ObterDadosNoBanco(ListarCaracteristicasECommerceInput filtros, EnterpriseDBContext dbContext)
     {
         var resultado = dbContext.CaracteristicasECommerce
-            .Where(x => x.PlataformaECommerceOid == filtros.OidPlataforma);
+            .Where(x => !(filtros.OidPlataforma > 0) || x.PlataformaECommerceOid == filtros.OidPlataforma);
 
         resultado = filtros.Id > 0 ? resultado.Where(x => x.Id == filtros.Id.Value) : resultado;
 
