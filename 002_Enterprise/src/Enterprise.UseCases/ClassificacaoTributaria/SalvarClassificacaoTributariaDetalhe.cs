@@ -48,6 +48,7 @@ namespace Enterprise.UseCases.ClassificacaoTributaria
             }
             catch (Exception e)
             {
+                transactionContext.Rollback();
                 return ObterResultadoOperacaoParaExcecao<SalvarClassificacaoTributariaDetalheOutput>.Obter(e);
             }
         }
@@ -63,7 +64,7 @@ namespace Enterprise.UseCases.ClassificacaoTributaria
                 .Adicionar(r => (r.Codigo ?? "").Length > 0, "Informe o código da Classificação Tributária")
                 .Adicionar(r => _ObterRegistroClassificacaoTributaria(input.Codigo, dbContext) != null, "Codigo de classificação tributária informado não existe")
                 .Adicionar(r => (r.DataInicioVigencia ?? DateTime.MinValue) == DateTime.MinValue ||
-                    ((r.DataInicioVigencia ?? DateTime.MinValue) <= (r.DataFimVigencia ?? DateTime.MinValue)),
+                    ((r.DataInicioVigencia ?? DateTime.MinValue) <= (r.DataFimVigencia ?? _DataMaxima)),
                     "Data de fim da vigência deve ser maior ou igual a data de início")
                 .Adicionar(r => _ValidarSeJaExisteRegistroVigente(input, dbContext) == "",
                     "Existe registro com vigência conflitante com a vigência informada")
@@ -157,7 +158,7 @@ namespace Enterprise.UseCases.ClassificacaoTributaria
         {
             if (input.DataInicioVigencia != DateTime.MinValue && input.DataFimVigencia != DateTime.MinValue &&
                 dbContext.ClassificacaoTributariaDetalhes.Where(x => x.Codigo == input.Codigo)
-                    .Where(x => (x.DataInicioVigencia ?? _DataMinima) <= input.DataFimVigencia && (x.DataFimVigencia ?? _DataMaxima) >= input.DataInicioVigencia)
+                    .Where(x => (x.DataInicioVigencia ?? _DataMinima) <= (input.DataFimVigencia ?? _DataMaxima) && (x.DataFimVigencia ?? _DataMaxima) >= (input.DataInicioVigencia ?? _DataMinima))
                     .Where(x => x.Id != input.Id).Count() > 0)
             {
                 return "Existe registro com vigência conflitante com a vigência informada";
