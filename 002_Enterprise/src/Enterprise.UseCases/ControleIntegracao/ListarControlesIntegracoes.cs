@@ -184,8 +184,9 @@ namespace Enterprise.UseCases.ControleIntegracao
                         query.Where(x => x.DataStatus >= filtros.DataStatusInicial.Value.Date)
                         : query;
 
+            var dataStatusFinalLimite = filtros.DataStatusFinal?.Date.AddDays(1);
             query = filtros.DataStatusFinal.HasValue ?
-                        query.Where(x => x.DataStatus <= filtros.DataStatusFinal.Value.Date)
+                        query.Where(x => x.DataStatus < dataStatusFinalLimite.Value)
                         : query;
 
             return query;
