@@ -35,7 +35,7 @@ public class ValidarExigenciaDocumentoCrediario
                 b => b.ItemOid,
                 (a, b) => new { PrevisaoPedido = a, Aditivo = b })
             .Where(p => p.PrevisaoPedido.Pedido.NumeroPedido == numeroPedido)
-            .Where(p => p.Aditivo.Oid > 7)
+            .Where(p => p.PrevisaoPedido.TipoDocumento > 7)
             .Where(p => p.Aditivo.DadoAdicionalOid == 37193)
             .Where(p => p.Aditivo.ValorTexto.StartsWith("S"))
             .Any();
