@@ -76,7 +76,9 @@ namespace Enterprise.UseCases.EventoNFe
             var eventos = dbContext.EventosNotaFiscalEletronica
                 .Join(dbContext.Categorias, a => (int)a.EventoOid, b => b.Oid,
                     (a, b) => new { EventoNotaFiscalEletronica = a, Categoria = b })
-                .Join(dbContext.Usuarios, a => a.EventoNotaFiscalEletronica.UsuarioOid, b => (int?)b.Oid,
+                .GroupJoin(dbContext.Usuarios, a => a.EventoNotaFiscalEletronica.UsuarioOid, b => (int?)b.Oid,
+                    (a, b) => new { a.EventoNotaFiscalEletronica, a.Categoria, Usuarios = b })
+                .SelectMany(a => a.Usuarios.DefaultIfEmpty(),
                     (a, b) => new { a.EventoNotaFiscalEletronica, a.Categoria, Usuario = b })
                 .Where(p => p.EventoNotaFiscalEletronica.NumeroOrdem == input.NumeroOrdem);
 
@@ -101,7 +103,7 @@ namespace Enterprise.UseCases.EventoNFe
                     ValorTotalIBS = p.EventoNotaFiscalEletronica.ValorTotalIBS,
                     DataHoraCancelamento = p.EventoNotaFiscalEletronica.DataHoraCancelamento,
                     UsuarioOid = p.EventoNotaFiscalEletronica.UsuarioOid,
-                    Usuario = p.Usuario.Nome.TrimEnd(),
+                    Usuario = p.Usuario != null ? p.Usuario.Nome.TrimEnd() : null,
                     NumeroProtocoloCancelamento = p.EventoNotaFiscalEletronica.NumeroProtocoloCancelamento
                 })
                 .OrderBy(p => p.DataHoraEvento)
