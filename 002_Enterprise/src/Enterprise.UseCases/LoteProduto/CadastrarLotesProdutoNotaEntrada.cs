@@ -284,16 +284,16 @@ namespace Enterprise.UseCases.LoteProduto
 
             string novoLoteInternoGerado = new GerarChaveUnica().Executar(loteInterno, "##LI##", dbContext, (valorAtual, numeroTentativas) => {
 
-                string valorNovo = (Convert.ToInt32(ultimaLoteInternoProduto.TrimStart('0')) + 1 + numeroTentativas).ToString().PadLeft(7, '0');
+                string valorNovo = (Convert.ToInt32(novoLoteInterno) + numeroTentativas).ToString().PadLeft(7, '0');
 
-                return codigoProduto + novoLoteInterno;
+                return codigoProduto + valorNovo;
             });
 
             Models.LoteProduto lote = new Models.LoteProduto {
                 CodigoFilial = nota.CodigoFilial,
                 NumeroOrdem = nota.NumeroOrdem,
                 CodigoProduto = codigoProduto,
-                LoteInterno = novoLoteInterno,
+                LoteInterno = novoLoteInternoGerado.Substring(codigoProduto.Length),
                 Lote = loteInput.Lote,
                 Quantidade = loteInput.QuantidadePrimeiraUnidade,
                 Observacao = loteInput.Observacao,

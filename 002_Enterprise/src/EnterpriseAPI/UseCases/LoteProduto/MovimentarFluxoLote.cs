@@ -366,9 +366,9 @@ public class MovimentarFluxoLote
 
         var valorFinal = new GerarChaveUnica().Executar(valorAtual, "##LI##", dbContext, (valorAtual, numeroTentativas) =>
         {
-            var lote = (Convert.ToInt32(ultimaLoteInternoProduto.TrimStart('0')) + 1 + numeroTentativas).ToString().PadLeft(7, '0');
+            var lote = (Convert.ToInt32(novoLoteInterno) + numeroTentativas).ToString().PadLeft(7, '0');
 
-            return $"{codigoProduto}{novoLoteInterno}";
+            return $"{codigoProduto}{lote}";
         });
 
         var lote = new LoteProduto
@@ -376,7 +376,7 @@ public class MovimentarFluxoLote
             CodigoFilial = nota.CodigoFilial,
             NumeroOrdem = nota.NumeroOrdem,
             CodigoProduto = codigoProduto,
-            LoteInterno = novoLoteInterno,
+            LoteInterno = valorFinal.Substring(codigoProduto.Length),
             Lote = loteInput.Lote,
             Quantidade = loteInput.QuantidadePrimeiraUnidade,
             Observacao = string.Empty,
