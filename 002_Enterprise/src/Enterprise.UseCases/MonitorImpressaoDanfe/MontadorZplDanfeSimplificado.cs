@@ -292,7 +292,7 @@ namespace Enterprise.UseCases.MonitorImpressaoDanfe
         static string Ft(int x, int y, int altura, string texto, string bloco = "")
         {
             return
-                $"^FT{x},{y}^A0N,{altura},{altura}{bloco}^FH\\^CI28^FD{texto}^FS^CI27";
+                $"^FT{x},{y}^A0N,{altura},{altura}{bloco}^FH\\^CI28^FD{texto.Replace("\\", "\\5C").Replace("^", "\\5E").Replace("~", "\\7E")}^FS^CI27";
         }
 
         static string T(string valor, int largura)
