@@ -49,7 +49,7 @@ public class ConsultarNumeroTelefone
         }
 
         // ✅ Se chegou aqui, é um retorno válido (mesmo que numberExists seja false)
-        if (response.Data != null)
+        if (response.Success && response.Data != null)
         {
             return ResultadoOperacao<StatusNumeroInfo>.Sucesso(new StatusNumeroInfo
             {
