@@ -154,12 +154,11 @@ public partial class GravarNotaDebitoPagamentoAntecipado : IGravarNotaDebitoPaga
                                 _ObterDadosPedido(new ValueTuple<int, EnterpriseDBContext>(p.NumeroPedido, dbContext)).Filial.Oid, dbContext)), 
                                 dbContext)).Resultado[CodigosTpoIntegracao.FINALIDADE_NFE]!.Trim()
                                        .All(Char.IsDigit)
-                            && Enum.IsDefined(
-                                (FinalidadeNFe)Int32.Parse(_ObterIntegracoesTpo(new ValueTuple<Tpo, EnterpriseDBContext>(
+                            && Int32.Parse(_ObterIntegracoesTpo(new ValueTuple<Tpo, EnterpriseDBContext>(
                                 _ObterParametroTpoNotaDebitoPagamentoAntecipadoEntregaFutura(
                                 new ValueTuple<int, EnterpriseDBContext>(
                                 _ObterDadosPedido(new ValueTuple<int, EnterpriseDBContext>(p.NumeroPedido, dbContext)).Filial.Oid, dbContext)), 
-                                dbContext)).Resultado[CodigosTpoIntegracao.FINALIDADE_NFE]!))),
+                                dbContext)).Resultado[CodigosTpoIntegracao.FINALIDADE_NFE]!) == 6),
                 p => $"Finalidade de emissão da NF-e no TPO \"" + _ObterParametroTpoNotaDebitoPagamentoAntecipadoEntregaFutura(
                                                                 new ValueTuple<int, EnterpriseDBContext>(
                                                                     _ObterDadosPedido(new ValueTuple<int, EnterpriseDBContext>(p.NumeroPedido, dbContext)).Filial.Oid, dbContext)).HierarquiaMascara + "\" deve ser configurado com 6 (Nota de Débito).")
