@@ -63,7 +63,7 @@ public class BuscarObras
                             : resultadoQuery
                                 .Where(x => x.DataCriacao.Date <= Convert.ToDateTime(filtros.DataFinal))
                                 .OrderBy(x => x.DataCriacao);
-        resultadoQuery = pagina == null || tamanhoPagina == null ? resultadoQuery : resultadoQuery.Skip(tamanhoPagina.Value * (pagina.Value - 1)).Take(tamanhoPagina.Value);
+        resultadoQuery = pagina == null || tamanhoPagina == null ? resultadoQuery : resultadoQuery.OrderBy(x => x.DataCriacao).ThenBy(x => x.Id).Skip(tamanhoPagina.Value * (pagina.Value - 1)).Take(tamanhoPagina.Value);
         var resultado = resultadoQuery.Include(x => x.RelacionamentoObrasDestinoImoveis).ThenInclude(x => x.DestinoImovel)
                                         .Include(x => x.RelacionamentoObrasIndicadores).ThenInclude(x => x.ProfissionalIndicador)
                                         .Include(x => x.RelacionamentoObrasLojasCompra).ThenInclude(x => x.LojaCompra)
