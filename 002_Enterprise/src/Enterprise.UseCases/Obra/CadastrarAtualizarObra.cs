@@ -720,7 +720,8 @@ namespace Enterprise.UseCases.Obra
         private void _AdicionarListaDeObjetosNasModificaoes<T>(List<string> listaModificacoes, List<T> listaInicialObjetos,
             List<T> listaFinalObjetos, string descricaoObjeto)
         {
-            var modificacao = listaInicialObjetos.Count > 0 ? listaInicialObjetos.Except(listaFinalObjetos).ToList().Count > 0
+            var modificacao = listaInicialObjetos.Count > 0 ? (listaInicialObjetos.Except(listaFinalObjetos).ToList().Count > 0
+                || listaFinalObjetos.Except(listaInicialObjetos).ToList().Count > 0)
                 ? $"{descricaoObjeto} alterados(as) de [{_ObterObjetosListaEmString(listaInicialObjetos)}]" +
                     $" para [{_ObterObjetosListaEmString(listaFinalObjetos)}];" : null
                 : listaFinalObjetos.Count > 0 ? $"{descricaoObjeto} alterados(as) de []" + $" para [{_ObterObjetosListaEmString(listaFinalObjetos)}];" : null;
@@ -738,7 +739,7 @@ namespace Enterprise.UseCases.Obra
             lista.ForEach(x => builderListaString.Append($"{x},"));
             var listaModificada = builderListaString.ToString();
 
-            return listaModificada.Remove(listaModificada.Length - 1, 1);
+            return listaModificada.Length > 0 ? listaModificada.Remove(listaModificada.Length - 1, 1) : listaModificada;
         }
 
         Func<CadastrarAtualizarObraInput, Operacao> _ObterTipoOpercao = new MemoizeOneArgument<CadastrarAtualizarObraInput, Operacao>(new Func<CadastrarAtualizarObraInput, Operacao>((dados) => {
