@@ -165,7 +165,7 @@ namespace Enterprise.UseCases.Pedido
 
         private Func<string, EnterpriseDBContext, Filial> _ObterFilialPeloCodigo = new Memoize<string, EnterpriseDBContext, Filial>((codigoFilial, dbContext) =>
         {
-            var result = dbContext.Filiais.Where(x => codigoFilial.Contains(x.CodigoFilial)).SingleOrDefault();
+            var result = dbContext.Filiais.Where(x => x.CodigoFilial == codigoFilial).SingleOrDefault();
             dbContext.DisposeEntity(result);
             return result;
         })._();
