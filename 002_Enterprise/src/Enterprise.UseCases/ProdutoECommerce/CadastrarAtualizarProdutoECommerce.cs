@@ -380,7 +380,7 @@ public class CadastrarAtualizarProdutoECommerce
                         _ObterProdutoPorCodigo((dados.DadosProduto!.CodigoProduto!, dbContext)) :
                         _ObterProdutoPorReferencia((dados.Referencia!, dbContext)));
 
-            _Referencia = (_ObterPlataformaECommerce((dados.OidPlataforma!.Value, dbContext)).ChaveReferenciaProduto == "R" ? _Produto!.Referencia.Trim() : dados.DadosProduto!.CodigoProduto!.Trim());
+            _Referencia = (_ObterPlataformaECommerce((dados.OidPlataforma!.Value, dbContext)).ChaveReferenciaProduto == "R" ? _Produto!.Referencia.Trim() : _Produto!.Codigo.Trim());
             _CodigoProduto = _Produto!.Codigo.Trim();
         }
 
@@ -605,7 +605,7 @@ public class CadastrarAtualizarProdutoECommerce
         SkuProdutoECommerce _SkuProdutoECommerce = _ObterSkuProdutoECommercePorId((idProdutoECommerce, dbContext))!;
         
         _SkuProdutoECommerce.CodigoProduto = (dados.DadosProduto!.CodigoProduto != null ? dados.DadosProduto!.CodigoProduto : _SkuProdutoECommerce.CodigoProduto);
-        _SkuProdutoECommerce.Referencia = (dados.DadosProduto!.CodigoProduto != null ? dados.DadosProduto!.CodigoProduto : _SkuProdutoECommerce.CodigoProduto);
+        _SkuProdutoECommerce.Referencia = (dados.DadosProduto!.CodigoProduto != null ? dados.DadosProduto!.CodigoProduto : _SkuProdutoECommerce.Referencia);
         _SkuProdutoECommerce.Preco = (dados.DadosProduto!.Preco == null ? _SkuProdutoECommerce.Preco : dados.DadosProduto!.Preco!.Value);
         _SkuProdutoECommerce.PrecoDeLista = (dados.DadosProduto!.PrecoLista == null ? _SkuProdutoECommerce.PrecoDeLista : dados.DadosProduto!.PrecoLista);
         _SkuProdutoECommerce.PercentualAcrescimoPrecoLista = (dados.DadosProduto!.PercentualAcrescimoPrecoLista == null ? _SkuProdutoECommerce.PercentualAcrescimoPrecoLista : dados.DadosProduto!.PercentualAcrescimoPrecoLista);
