@@ -68,8 +68,9 @@ public class ExecutarScriptShell
 
         process.Start();
 
+        var tarefaSaidaErro = process.StandardError.ReadToEndAsync();
         string saidaPadrao = process.StandardOutput.ReadToEnd();
-        string saidaErro = process.StandardError.ReadToEnd();
+        string saidaErro = tarefaSaidaErro.Result;
         process.WaitForExit();
         var resultado = new ResultadoOperacao<ExecutarScriptShellOutput>
         {

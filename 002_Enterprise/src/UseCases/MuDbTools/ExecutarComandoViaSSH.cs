@@ -45,8 +45,9 @@ public class ExecutarComandoViaSSH
             process.Start();
 
             // Ler a saída padrão e o erro
+            var tarefaErro = process.StandardError.ReadToEndAsync();
             string output = process.StandardOutput.ReadToEnd();
-            string error = process.StandardError.ReadToEnd();
+            string error = tarefaErro.Result;
 
             process.WaitForExit();
             log.Debug($"Código de saída do processo: {process.ExitCode}");
