@@ -42,6 +42,7 @@ namespace Enterprise.UseCases.TaxaseImpostos
             }
             catch (Exception ex)
             {
+                transactionContext.Rollback();
                 return ObterResultadoOperacaoParaExcecao<SalvarIBS_MunicipalOutput>.Obter(ex);
             }
         }

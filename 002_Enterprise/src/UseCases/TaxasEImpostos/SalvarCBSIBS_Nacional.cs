@@ -32,6 +32,7 @@ namespace Enterprise.UseCases.TaxaseImpostos
             }
             catch (Exception ex)
             {
+                transactionContext.Rollback();
                 return ObterResultadoOperacaoParaExcecao<SalvarCBSIBS_NacionalOutput>.Obter(ex);
             }
         }

@@ -123,6 +123,7 @@ public class SalvarIBS_Estadual
         }
         catch (Exception e)
         {
+            transactionContext.Rollback();
             return ObterResultadoOperacaoParaExcecao<SalvarIBS_EstadualOutput>.Obter(e);
         }
     } //Executar
