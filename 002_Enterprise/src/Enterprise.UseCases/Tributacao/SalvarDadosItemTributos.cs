@@ -65,6 +65,7 @@ namespace Enterprise.UseCases.Tributacao
             }
             catch (Exception e)
             {
+                dbContext.Rollback();
                 return ObterResultadoOperacaoParaExcecao<SalvarDadosItemTributosOutput>.Obter(e);
             }
         }
@@ -220,7 +221,7 @@ namespace Enterprise.UseCases.Tributacao
                         ValorDoImpostoSeletivo = dadosItemTributosSalvo.ValorDoImpostoSeletivo,
                         AliquotaIBS = dadosItemTributosSalvo.AliquotaIBS,
                         PercentualDeDiferimentoIBS = dadosItemTributosSalvo.PercentualDeDiferimentoIBS,
-                        ValorIBS = dadosItemTributosSalvo.ValorDoIBS,
+                        ValorIBS = dadosItemTributosSalvo.ValorDoIbs,
                         ValorIBSDevolvido = dadosItemTributosSalvo.ValorIBSDevolvido,
                         TipoAliquotaCBS = dadosItemTributosSalvo.TipoAliquotaCBS,
                         AliquotaCBS = dadosItemTributosSalvo.AliquotaCBS,

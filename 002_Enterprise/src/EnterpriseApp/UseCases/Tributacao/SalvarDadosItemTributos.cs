@@ -54,6 +54,7 @@ namespace Enterprise.UseCases.Tributacao
             }
             catch(Exception ex)
             {
+                transactionContext.Rollback();
                 return ObterResultadoOperacaoParaExcecao<SalvarDadosItemTributosOutput>.Obter(ex);
             }
         }
