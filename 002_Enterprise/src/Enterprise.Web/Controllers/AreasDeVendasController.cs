@@ -20,11 +20,11 @@ namespace Enterprise.Web.Controllers
         }
 
         [HttpPost("Produtos/{CodigoProduto}/AreaVendas")]
-        public async Task<IActionResult> CadastrarPrecoProdutoAreaVenda([FromBody] DadosCadastrarProdutoAreaDeVendasInput dados, [FromRoute] string CodigoProduto)
+        public async Task<IActionResult> CadastrarPrecoProdutoAreaVenda([FromBody] DadosCadastrarProdutoAreaDeVendasInput dados, [FromRoute] string CodigoProduto, [FromServices] UsuarioLogado usuario)
         {
             var run = new Task<IActionResult>(() =>
             {
-                var resultado = new CadastrarProdutoAreaDeVenda().Executar(dados, CodigoProduto, 1, this.dbContext, this.transactionContext);
+                var resultado = new CadastrarProdutoAreaDeVenda().Executar(dados, CodigoProduto, usuario.OidUsuario.GetValueOrDefault(), this.dbContext, this.transactionContext);
 
                 if (resultado.Status != StatusOperacao.SUCESSO) return BadRequest(resultado.Erro);
 
