@@ -63,6 +63,10 @@ namespace Enterprise.Web.Controllers
             var task = new Task<IActionResult>(() =>
             {
                 var resultConsulta = new Enterprise.UseCases.LGPD.ObterDadosLGPD().Executar(cpf, usuario.OidUsuario ?? 0, dbContext);
+                if (resultConsulta.Status != StatusOperacao.SUCESSO)
+                {
+                    return BadRequest(resultConsulta.Erro);
+                }
                 var obterEmpresaUsuarioLogado = new Utils.MemoizeNoArguments<UseCases.Empresa.ObterEmpresaUsuarioLogadoOutput>(() =>
                 {
                     var result = new Enterprise.UseCases.Empresa.ObterEmpresaUsuarioLogado().Executar(usuario.OidUsuario, dbContext);
