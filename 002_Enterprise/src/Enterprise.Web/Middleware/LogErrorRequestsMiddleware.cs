@@ -32,7 +32,7 @@ public static class LogErrorRequestsMiddleware
                     await responseBodyMemoryStream.CopyToAsync(originalResponseBodyStream);
 
                     if (context.Response.StatusCode >= 400 && context.Response.StatusCode <= 599)
-                        new Log("ERRO_EM_REQUISICAO").Error($"{context.Request.Method} {context.Request.PathBase}{context.Request.Path} {context.Response.StatusCode} REQUISICAO: {requestBody} RESPOSTA: {responseBody}");
+                        new Log("ERRO_EM_REQUISICAO").Error($"{context.Request.Method} {context.Request.PathBase}{context.Request.Path} {context.Response.StatusCode} REQUISICAO: {requestBody.Length} caracteres RESPOSTA: {responseBody.Length} caracteres");
                 }
             }
             finally
