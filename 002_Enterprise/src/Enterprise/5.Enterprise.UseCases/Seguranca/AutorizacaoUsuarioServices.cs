@@ -321,7 +321,7 @@ namespace Enterprise.UseCases.Seguranca
             if (filiaisOuEmpresasDesejadas != null && filiaisOuEmpresasDesejadas.Length > 0)
             {
                 var empresasAutorizadas = DadosLogin.ObterOidsEmpresasAutorizadas();
-                var filiaisAutorizadas = DadosLogin.ObterOidsFiliaisAutorizadasNaEmpresa();
+                var filiaisAutorizadas = DadosLogin.ObterOidsFiliaisAutorizadas();
 
                 var filiaisOuEmpresasAutorizadas = empresasAutorizadas.Concat(filiaisAutorizadas).ToArray();
                 return filiaisOuEmpresasDesejadas.Length == filiaisOuEmpresasDesejadas?.Intersect(filiaisOuEmpresasAutorizadas)?.Count();
