@@ -597,7 +597,7 @@ namespace Enterprise.Datasets
             string filtroDocPdv = emAberto ? "" : "AND NF.oiddocdeorigem > 7 ";
 
             string sql = $@"
-            SELECT C.ValornaMoeda1 AS Total, F.Filial, C.Emissao, C.RTpo, I.Nome AS NomeTpo, T.HierarquiaNumero AS HIERARQUIA_TPO
+            SELECT C.Oid, C.ValornaMoeda1 AS Total, F.Filial, C.Emissao, C.RTpo, I.Nome AS NomeTpo, T.HierarquiaNumero AS HIERARQUIA_TPO
             FROM ContaaReceber_r C, VendassCad V, FilialCad F, Classificacao CL, Item I, TPO T
             WHERE C.RDocdeOrigem = V.OIDDocdeOrigem 
             AND V.DtVen BETWEEN @DataInicial AND @DataFinal 
@@ -611,7 +611,7 @@ namespace Enterprise.Datasets
             {filtroFilial}
             {filtroFilialApagar}
             UNION 
-            SELECT C.ValornaMoeda1 AS Total, F.Filial, C.Emissao, C.RTpo, I.Nome AS NomeTpo, T.HierarquiaNumero AS HIERARQUIA_TPO
+            SELECT C.Oid, C.ValornaMoeda1 AS Total, F.Filial, C.Emissao, C.RTpo, I.Nome AS NomeTpo, T.HierarquiaNumero AS HIERARQUIA_TPO
             FROM ContaaReceber_r C, NFSAIDACAD NF, FilialCad F, Classificacao CL, Item I, TPO T
             WHERE C.RDocdeOrigem = NF.OIDDocdeOrigem 
             {filtroDocPdv}
