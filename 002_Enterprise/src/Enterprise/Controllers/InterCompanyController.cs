@@ -313,9 +313,10 @@ namespace Enterprise.Web.Controllers
 
             Task<IActionResult> retorno = new Task<IActionResult>(() =>
             {
-                dados.Tipo = ClassesMasterEn.ContaAReceber;
+                dados.Tipo = ClassesMasterEn.ContaAPagar;
                 dados.Intercompany = true;
                 dados.Usuario = usuarioLogado;
+                dados.Origem = OrigemBaixa.Intercompany;
 
                 var operacao = new BaixarContaPagarIntercompany().Executar(dados, usuarioLogado, _dbContext);
 
