@@ -170,7 +170,7 @@ namespace Enterprise.UseCases.Obra
         private void _GravarLogOperacao(Enterprise.Models.Obra obra, int? oidUsuario, EnterpriseDBContext dbContext)
         {
             var razaoSocial = dbContext.Vendedores.Where(x => x.Codigo == obra.CodigoVendedor).SingleOrDefault();
-            var texto = $"Exclusão obra nº {obra.Id} pelo vendedor [{obra.CodigoVendedor.Trim()} - {razaoSocial.Nome.Trim()}]";
+            var texto = $"Exclusão obra nº {obra.Id} pelo vendedor [{obra.CodigoVendedor?.Trim()} - {razaoSocial?.Nome?.Trim()}]";
 
             var novoRegistroCaixa = new LogOperacao()
             {
