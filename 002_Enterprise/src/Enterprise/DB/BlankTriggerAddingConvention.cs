@@ -19,7 +19,9 @@ namespace Enterprise.DB
             {
                 var table = StoreObjectIdentifier.Create(entityType, StoreObjectType.Table);
                 if (table != null
-                    && entityType.GetDeclaredTriggers().All(t => t.GetDatabaseName(table.Value) == null))
+                    && entityType.GetRootType().GetDerivedTypesInclusive()
+                        .SelectMany(e => e.GetDeclaredTriggers())
+                        .All(t => t.GetDatabaseName(table.Value) == null))
                 {
                     entityType.Builder.HasTrigger(table.Value.Name + "_Trigger", false);
                 }
