@@ -183,7 +183,7 @@ namespace Enterprise.DB
                 }
                 else
                 {
-                    prop.SetValue(obj, Convert.ChangeType(val, targetType));
+                    prop.SetValue(obj, targetType.IsEnum ? Enum.ToObject(targetType, val) : Convert.ChangeType(val, targetType));
                 }
             }
 
@@ -212,7 +212,7 @@ namespace Enterprise.DB
                 }
                 else
                 {
-                    prop.SetValue(obj, Convert.ChangeType(val, targetType));
+                    prop.SetValue(obj, targetType.IsEnum ? Enum.ToObject(targetType, val) : Convert.ChangeType(val, targetType));
                 }
             }
 
@@ -421,7 +421,7 @@ namespace Enterprise.DB
         {
             try
             {
-                return databaseFacade.ExecuteSqlRaw(sql, parameters!);
+                return databaseFacade.ExecuteSqlRaw(sql, parameters ?? Enumerable.Empty<object>());
             }
             catch (Exception ex)
             {
