@@ -98,8 +98,8 @@ namespace Enterprise.DB
             }
             else
             {
-                var keyValue = GetKey(dBContext, entidade);
-                isNew = keyValue == 0;
+                var keyValue = prop.GetValue(entidade, null);
+                isNew = keyValue == null || keyValue.Equals(Activator.CreateInstance(propertyType));
             }
             if (isNew)
             {
@@ -121,6 +121,10 @@ namespace Enterprise.DB
                 {
                     dBContext.Add(entidade);
                     dBContext.SaveChanges();
+                }
+                else
+                {
+                    throw;
                 }
             }
             catch (Exception)
