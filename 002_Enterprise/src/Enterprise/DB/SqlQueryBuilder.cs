@@ -99,7 +99,7 @@ namespace Enterprise.DB
 
         public string And(string texto)
         {
-            if (string.IsNullOrWhiteSpace(texto) || texto.StartsWith("AND ", StringComparison.InvariantCultureIgnoreCase))
+            if (string.IsNullOrWhiteSpace(texto) || texto.TrimStart().StartsWith("AND ", StringComparison.InvariantCultureIgnoreCase))
             {
                 return texto;
             }
