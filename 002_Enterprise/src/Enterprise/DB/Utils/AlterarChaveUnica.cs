@@ -97,8 +97,8 @@ public class AlterarChaveUnica : IAlterarChaveUnica
                        out var chaveUnica,
                        out chaveUnicaAtual);
 
-            output.Atualizou = true;
-            if (output != null)
+            output.Atualizou = chaveUnica != null;
+            if (chaveUnica != null)
             {
                 output.Oid = chaveUnica.Oid;
                 output.Descricao = chaveUnica.Descricao;
