@@ -280,7 +280,7 @@ namespace Enterprise.Datasets
                     }, dbContext).RBang()!.DiaUtil;
 
                 var atosParaRemover = atosOidWhere
-                    .Where(x => x.VencimentoReal != null && x.VencimentoReal.Value.Date >= hoje)
+                    .Where(x => x.VencimentoReal != null && x.VencimentoReal.Value.Date >= hoje.Date)
                     .Select(x => x.AtoOid!.Value)
                     .ToHashSet();
 
@@ -450,7 +450,7 @@ namespace Enterprise.Datasets
                     WHERE {condPrazo}
                     {whereVenda}                    
                     GROUP BY F.FILIAL, C.RCLIENTE
-                    UNION
+                    UNION ALL
                     SELECT SUM(C.VALORNAMOEDA1) AS TOTAL, F.FILIAL, C.RCLIENTE AS RCLIENTE
                     FROM CONTAARECEBER_R C
                     JOIN NFSAIDACAD     NF ON C.RDOCDEORIGEM = NF.OIDDOCDEORIGEM
@@ -475,7 +475,7 @@ namespace Enterprise.Datasets
                 LEFT JOIN CLASSIFICACAO CL ON CL.RITEM  = C.RDESTINATARIO
                 WHERE {condPrazo} {whereVenda} {condTpoPedido}                  
                 GROUP BY F.FILIAL, C.RCLIENTE
-                UNION
+                UNION ALL
                 SELECT SUM(C.VALORNAMOEDA1) AS TOTAL, F.FILIAL, C.RCLIENTE AS RCLIENTE
                 FROM CONTAARECEBER_R C
                 JOIN NFSAIDACAD    NF  ON C.RDOCDEORIGEM = NF.OIDDOCDEORIGEM
