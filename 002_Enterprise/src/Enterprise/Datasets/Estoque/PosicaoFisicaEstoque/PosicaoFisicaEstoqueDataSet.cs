@@ -307,6 +307,7 @@ namespace Enterprise.Datasets.Estoque.PosicaoFisicaEstoque
                 Lista3 = newLista;
 
             }
+            var filiaisPorProduto = Lista3.GroupBy(p => p.CodigoProduto ?? string.Empty).ToDictionary(g => g.Key, g => g.Select(p => p.CodigoFilial).Distinct().ToList());
             if (Agrupado.Valor == "S")
             {
                 List<ObjetoFinal> newList = new();
@@ -344,7 +345,8 @@ namespace Enterprise.Datasets.Estoque.PosicaoFisicaEstoque
                 {
                     if (item.ControleValidade > decimal.Zero)
                     {
-                        var lotes = ExecutarSQL.DictAsObject(_ObterLotesSql(_FormatarString(item.CodigoFilial), _FormatarString(item.CodigoProduto)), dbContext).Select(row => new
+                        var filiaisLote = Agrupado.Valor == "S" && filiaisPorProduto.TryGetValue(item.CodigoProduto ?? string.Empty, out var filiaisProduto) ? filiaisProduto : new List<string> { item.CodigoFilial };
+                        var lotes = filiaisLote.SelectMany(filial => ExecutarSQL.DictAsObject(_ObterLotesSql(_FormatarString(filial), _FormatarString(item.CodigoProduto)), dbContext)).Select(row => new
                         {
                             CodePro = (string)row["CODPRO"],
                             Filial = (string)row["FILIAL"],
