@@ -672,8 +672,11 @@ namespace Enterprise.Datasets.Lib
 
         protected void _ExecutarAoFinal()
         {
-            var propriedades = this.GetType().BaseType.GetProperties(
-            BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+            var propriedades = this.GetType().GetProperties(
+            BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)
+            .Concat(this.GetType().BaseType.GetProperties(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance))
+            .DistinctBy(x => (x.DeclaringType, x.Name))
+            .ToList();
 
             var obj_tabelaTemporaria = propriedades.Where(x => x.PropertyType == typeof(TabelaTemporaria))
                                                     .Select(x => (TabelaTemporaria)x.GetValue(this))
