@@ -239,7 +239,7 @@ public abstract class PedidosDeVendaDataSet : Dataset<PedidosDeVendaDataSet>
         {
             if (SituacoesPedido?.Valor?.Contains("P") == true)
             {
-                if (SituacoesPedido?.Valor?.Contains("2") == true)
+                if (SituacoesPedido?.Valor?.Contains("2") != true)
                 {
                     condicoes.Add(
                         $"({SituacoesPedido.ToSqlWhere("SITVEN")} OR (SITVEN = '2' AND SITUACAO = 'P'))"
