@@ -146,6 +146,7 @@ public class PrecoVendaDataSet : Dataset<PrecoVendaDataSet>
     public override ResultadoOperacao<PrecoVendaDataSet> _Carregar()
     {
         string consultaSql = ObterConsultaPrincipal(ListaAreaDeVenda?.FiltroPreenchido() ?? false);
+        string colunaPrecoVen = (ListaAreaDeVenda?.FiltroPreenchido() ?? false) ? "AP_PRECOVEN" : "PRECOVEN";
 
         var resultado = ExecutarSQL.DictAsObject(consultaSql, dbContext)
                 .Select(row => new ObjetoFinalProdutoRemarcadoPrecoDeVenda
@@ -157,10 +158,10 @@ public class PrecoVendaDataSet : Dataset<PrecoVendaDataSet>
                     DataRemarcacao      = GetDateTimeValue(row, "DTULTREA"),
                     Unidade             = GetStringValue(row, "UNID1"),
                     PrecoAnterior       = GetDecimalValue(row, "PREVENANT"),
-                    PrecoAtualizado     = GetDecimalValue(row, "PRECOVEN"),
+                    PrecoAtualizado     = GetDecimalValue(row, colunaPrecoVen),
                     PrecoUltimaCompra   = GetDecimalValue(row, "PRECOCOMP"),
-                    DiferencaPercentual = GetDecimalValue(row, "PRECOVEN") != 0 && GetDecimalValue(row, "PREVENFUT") != 0 ? 
-                        ((GetDecimalValue(row, "PREVENFUT") - GetDecimalValue(row, "PRECOVEN")) / GetDecimalValue(row, "PRECOVEN")) * 100 : 0,
+                    DiferencaPercentual = GetDecimalValue(row, colunaPrecoVen) != 0 && GetDecimalValue(row, "PREVENFUT") != 0 ? 
+                        ((GetDecimalValue(row, "PREVENFUT") - GetDecimalValue(row, colunaPrecoVen)) / GetDecimalValue(row, colunaPrecoVen)) * 100 : 0,
                     AreaVenda           = GetStringValue(row, "NOMEAREA"),
                     ClasseProduto       = GetStringValue(row, "CLASPROD"),
                     Fornecedor          = GetStringValue(row, "NOMEFOR")
