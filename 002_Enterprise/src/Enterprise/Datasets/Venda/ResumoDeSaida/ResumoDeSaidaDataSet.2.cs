@@ -113,9 +113,9 @@ namespace Enterprise.Datasets.Venda.ResumoDeSaida
                 {
                     ValorDiferencial = GetDecimalValue(row, "DIFCONNF")  
                 })
-                    .FirstOrDefault();
+                    .Sum(x => x.ValorDiferencial);
 
-            return resultadoDiferencial?.ValorDiferencial ?? decimal.Zero;
+            return resultadoDiferencial;
         }
 
         private List<ObjetoNfSai> ConstruirSqlNotaFiscalSaida()
