@@ -260,7 +260,7 @@ public partial class ResumoDeSaidaDataSet : Dataset<ResumoDeSaidaDataSet>
                 numerador = CustoParaMarkup(resultado) == 0
                     ? 0
                     : Math.Round((resultado.ValorPrecoVendido / CustoParaMarkup(resultado) - 1) * 100, 2);
-                decimal validaPercentualMargem = resultado.ValorPrecoVendido - resultado.ValorCancelado;
+                decimal validaPercentualMargem = resultado.ValorPrecoVendido;
                 denominador = resultado.ValorPrecoVendido == 0 ||
                               CustoParaMarkup(resultado) == 0 ||
                               validaPercentualMargem == 0
@@ -312,7 +312,7 @@ public partial class ResumoDeSaidaDataSet : Dataset<ResumoDeSaidaDataSet>
     
     private List<ObjetoNfSai> ConsiderarFreteVenda(List<ObjetoNfSai> notaFiscalSaida)
     {
-        if (ConsiderarFreteNoValorDaVenda.Valor == "N")
+        if (ConsiderarFreteNoValorDaVenda.Valor != "S")
         {
             foreach (var item in notaFiscalSaida)
             {
