@@ -67,7 +67,7 @@ namespace Enterprise.UseCases.Pessoa
                                     ? true
                                     : dbContext.Pessoas.Any(p => p.Identificador == IdentificadorPessoaHelper.ObterIdentificadorCorrigido(dados.CpfCnpj, dados.TipoPessoa)) == false, $"CPF/CNPJ [{dados.CpfCnpj}] já cadastrado.")
                 .Adicionar(_ => (_ObterTipoOperacao(dados) == Operacao.INCLUSAO && dados.TipoPessoa == "PJ") ? !string.IsNullOrEmpty(dados.RazaoSocial) : true, "Razão Social deve ser informada para uma pessoa jurídica.")
-                .Adicionar(_ => (dados.DataNascimento == null) ? true : _ValidarDataValida(dados.DataNascimento.ToString()), $"A Data de Nascimento informada [{dados.DataNascimento}] é inválida.");
+                .Adicionar(_ => (dados.DataNascimento == null) ? true : _ValidarDataValida(dados.DataNascimento.Value.ToString(System.Globalization.CultureInfo.InvariantCulture)), $"A Data de Nascimento informada [{dados.DataNascimento}] é inválida.");
 
             if (dados.Classificacoes != null)
             {

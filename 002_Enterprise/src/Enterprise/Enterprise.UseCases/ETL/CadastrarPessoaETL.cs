@@ -124,7 +124,7 @@ namespace Enterprise.UseCases.ETL
                 .Adicionar(_ => !_NecessarioValidarCpfOuCnpj(dados) || (dados.TipoPessoa == "PJ" ? Validadores.ValidarCnpj(dados.CpfCnpj) : true), "CNPJ [" + dados.CpfCnpj + "] inválido.")
                 .Adicionar(_ => !_NecessarioValidarCpfOuCnpj(dados) || (dados.TipoPessoa == "PF" ? Validadores.ValidarCpf(dados.CpfCnpj) : true), "CPF [" + dados.CpfCnpj + "] inválido.")
                 .Adicionar(_ => dados.TipoPessoa == "PF" ? !(dados.Contribuinte ?? false) : true, "Uma pessoa FÍSICA não pode ser contribuinte.")
-                .Adicionar(_ => _NecessarioValidarCpfOuCnpj(dados) ? dbContext.Pessoas.Where(i => i.Identificador == dados.CpfCnpj).FirstOrDefault() == null : true,
+                .Adicionar(_ => _NecessarioValidarCpfOuCnpj(dados) ? dbContext.Pessoas.Where(i => i.Identificador == _ObterIndentificadorCorrigido(dados)).FirstOrDefault() == null : true,
                     "CPF/CNPJ [" + dados.CpfCnpj + "] já cadastrado.")
                 .Adicionar(_ => dados.TipoPessoa == "PJ" ? !string.IsNullOrEmpty(dados.RazaoSocial) : true, "Razão Social deve ser informada para uma pessoa jurídica.");
 
@@ -138,7 +138,7 @@ namespace Enterprise.UseCases.ETL
                 (dados.InscricaoEstadual, ObterEnderecosComerciais()[0].Uf)).Resultado.InscricaoEstadualValida,
                 _ => $"Inscrição Estadual [{dados.InscricaoEstadual}] da UF [{ObterEnderecosComerciais()[0].Uf}] inválida.");
 
-            pipeline.Adicionar(_ => !dados.DataNascimento.HasValue || _ValidarDataValida(dados.DataNascimento.ToString()), _ => $"A Data de Nascimento informada [{dados.DataNascimento}] é inválida.");
+            pipeline.Adicionar(_ => !dados.DataNascimento.HasValue || _ValidarDataValida(dados.DataNascimento.Value.ToString(CultureInfo.InvariantCulture)), _ => $"A Data de Nascimento informada [{dados.DataNascimento}] é inválida.");
 
             dados.Classificacoes?.ForEach(classificacao =>
             {
