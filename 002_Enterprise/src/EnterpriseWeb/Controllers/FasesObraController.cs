@@ -99,6 +99,8 @@ public class FasesObraController : BaseCRUDController<FaseObra, int>
         Task<IActionResult> task = new Task<IActionResult>(() =>
         {
             var faseObra = dbContext.FasesObras.Where(d => d.Id == idFaseObra).SingleOrDefault();
+            if (faseObra == null)
+                return NotFound();
             var obterEmpresaUsuarioLogado = new MemoizeNoArguments<ObterEmpresaUsuarioLogadoOutput>(() =>
             {
                 var resultado = new ObterEmpresaUsuarioLogado().Executar(usuario.OidUsuario, dbContext);
@@ -138,6 +140,8 @@ public class FasesObraController : BaseCRUDController<FaseObra, int>
         Task<IActionResult> task = new Task<IActionResult>(() =>
         {
             var faseObra = dbContext.FasesObras.Where(d => d.Id == idFaseObra).SingleOrDefault();
+            if (faseObra == null)
+                return NotFound();
             var obterEmpresaUsuarioLogado = new MemoizeNoArguments<ObterEmpresaUsuarioLogadoOutput>(() =>
             {
                 var resultado = new ObterEmpresaUsuarioLogado().Executar(usuario.OidUsuario, dbContext);

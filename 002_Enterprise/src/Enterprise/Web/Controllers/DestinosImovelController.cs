@@ -136,6 +136,8 @@ namespace Enterprise.Web.Controllers
             var task = new Task<IActionResult>(() =>
             {
                 var destinoImovel = dbContext.DestinoImoveis.Where(d => d.Id == idDestinoImovel).SingleOrDefault();
+                if (destinoImovel == null)
+                    return NotFound();
 
                 Func<ObterEmpresaUsuarioLogadoOutput> obterEmpresaUsuarioLogado = new Utils.MemoizeNoArguments<ObterEmpresaUsuarioLogadoOutput>(() =>
                 {
@@ -183,6 +185,8 @@ namespace Enterprise.Web.Controllers
             var task = new Task<IActionResult>(() =>
             {
                 var destinoImovel = dbContext.DestinoImoveis.Where(d => d.Id == idDestinoImovel).SingleOrDefault();
+                if (destinoImovel == null)
+                    return NotFound();
 
                 Func<ObterEmpresaUsuarioLogadoOutput> obterEmpresaUsuarioLogado = new Utils.MemoizeNoArguments<ObterEmpresaUsuarioLogadoOutput>(() =>
                 {

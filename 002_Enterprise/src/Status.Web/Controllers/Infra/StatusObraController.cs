@@ -107,6 +107,8 @@ namespace Enterprise.Web.Controllers
 			var task = new Task<IActionResult>(() =>
 			{
 				Models.StatusObra obj = dbContext.StatusObras.Where(d => d.Id == idStatusObra).SingleOrDefault();
+				if (obj == null)
+					return NotFound();
 
 				var obterEmpresaUsuarioLogado = new MemoizeNoArguments<ObterEmpresaUsuarioLogadoOutput>(() =>
 				{
@@ -156,6 +158,8 @@ namespace Enterprise.Web.Controllers
 			var task = new Task<IActionResult>(() =>
 			{
 				Models.StatusObra obj = dbContext.StatusObras.Where(d => d.Id == idStatusObra).SingleOrDefault();
+				if (obj == null)
+					return NotFound();
 
 				var obterEmpresaUsuarioLogado = new MemoizeNoArguments<ObterEmpresaUsuarioLogadoOutput>(() =>
 				{

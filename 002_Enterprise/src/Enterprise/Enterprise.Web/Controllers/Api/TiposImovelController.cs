@@ -142,6 +142,8 @@ namespace Enterprise.Web.Controllers
             var task = new Task<IActionResult>(() =>
             {
                 var tipoImovel = dbContext.TiposImoveis.Where(d => d.Id == idTipoImovel).SingleOrDefault();
+                if (tipoImovel == null)
+                    return NotFound();
 
                 Func<ObterEmpresaUsuarioLogadoOutput> obterEmpresaUsuarioLogado = new MemoizeNoArguments<ObterEmpresaUsuarioLogadoOutput>(
                         () =>
@@ -190,6 +192,8 @@ namespace Enterprise.Web.Controllers
             {
                 var tipoImovel = dbContext.TiposImoveis.Where(d => d.Id == idTipoImovel)
                                           .SingleOrDefault();
+                if (tipoImovel == null)
+                    return NotFound();
 
                 Func<ObterEmpresaUsuarioLogadoOutput> obterEmpresaUsuarioLogado = new MemoizeNoArguments<ObterEmpresaUsuarioLogadoOutput>(
                         () =>
