@@ -39,6 +39,12 @@ namespace Enterprise.UseCases.LGPD
                 : "";
         }
 
+        private static string ObterChaveComparacao(string? valor)
+        {
+            var match = Regex.Match(FormatarTexto.RemoverCaracteresNaoNumericos(valor), @"(.{8})\s*$");
+            return match.Success ? match.ToString() : (valor?.Trim() ?? "");
+        }
+
         private ResultadoOperacao<List<BuscarDadosComunicacaoOutput>> _ObterNoBanco(string cpf, DB.EnterpriseDBContext dbContext)
         {
             var dadosComunicacao = new List<BuscarDadosComunicacaoOutput>();
@@ -55,7 +61,7 @@ namespace Enterprise.UseCases.LGPD
             );
 
             dadosComunicacao.AddRange(dbContext.DadosLocaisNFe
-                .Where(x => x.Cnpj.Trim() == cpfFormatado && x.Telefone.ToString() != null)
+                .Where(x => x.Cnpj.Trim() == cpfFormatado && x.Email != null)
                 .Select(x => new BuscarDadosComunicacaoOutput
                 {
                     Tipo = "E-MAIL",
@@ -75,7 +81,7 @@ namespace Enterprise.UseCases.LGPD
             );
 
             dadosComunicacao.AddRange(dbContext.DadosNotaNfe
-                .Where(x => x.Cnpjd.Trim() == cpfFormatado && x.Telefone.ToString() != null && x.Email != null)
+                .Where(x => x.Cnpjd.Trim() == cpfFormatado && x.Telefone.ToString() != null)
                 .Select(x => new BuscarDadosComunicacaoOutput
                 {
                     Tipo = "TELEFONE",
@@ -85,7 +91,7 @@ namespace Enterprise.UseCases.LGPD
             );
 
             dadosComunicacao.AddRange(dbContext.DadosNotaNfe
-                .Where(x => x.Cnpjd.Trim() == cpfFormatado && x.Telefone.ToString() != null && x.Email != null)
+                .Where(x => x.Cnpjd.Trim() == cpfFormatado && x.Email != null)
                 .Select(x => new BuscarDadosComunicacaoOutput
                 {
                     Tipo = "E-MAIL",
@@ -247,8 +253,8 @@ namespace Enterprise.UseCases.LGPD
                 Resultado = dadosComunicacao
                     .Aggregate(new List<BuscarDadosComunicacaoOutput>(), (List<BuscarDadosComunicacaoOutput> lista, BuscarDadosComunicacaoOutput elemento) =>
                     {
-                        if (lista?.Where(x => !String.IsNullOrWhiteSpace(x.Valor) && !String.IsNullOrWhiteSpace(elemento.Valor) && Regex.Match(FormatarTexto.RemoverCaracteresNaoNumericos(x?.Valor), @"(.{8})\s*$").ToString() ==
-                        Regex.Match(FormatarTexto.RemoverCaracteresNaoNumericos(elemento?.Valor), @"(.{8})\s*$").ToString() ).SingleOrDefault() == null && !String.IsNullOrWhiteSpace(elemento.Valor))
+                        if (lista?.Where(x => !String.IsNullOrWhiteSpace(x.Valor) && !String.IsNullOrWhiteSpace(elemento.Valor) && ObterChaveComparacao(x?.Valor) ==
+                        ObterChaveComparacao(elemento?.Valor) ).SingleOrDefault() == null && !String.IsNullOrWhiteSpace(elemento.Valor))
                             lista.Add(elemento);
                         return lista
                             .OrderBy(x => x.Valor)
