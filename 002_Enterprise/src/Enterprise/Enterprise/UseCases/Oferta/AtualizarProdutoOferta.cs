@@ -43,7 +43,10 @@ namespace Enterprise.UseCases.Oferta
                     retorno.Erro = new ErroSistema { CodigoErro = "E000A", Mensagem = new ObterMensagemErro().Executar("E000A", new Dictionary<string, string>{ {"%mensagem", validacoesRetorno.Mensagem} } ) };
                 }
 
-                transactionContext.Commit();
+                if (retorno.Status == StatusOperacao.ERRO)
+                    transactionContext.Rollback();
+                else
+                    transactionContext.Commit();
 
                 return retorno;
             }
@@ -370,7 +373,7 @@ namespace Enterprise.UseCases.Oferta
                 produtoPromocao.PermiteDesconto = ((input.PermiteDesconto != null && input.PermiteDesconto.HasValue) ? input.PermiteDesconto.Value : produtoPromocao.PermiteDesconto);
                 
                 produtoPromocao.PercentualDesconto = ((input.PercentualDesconto ?? (input.PrecoOferta is decimal _preco ?
-                    ((produtoCadastro.PrecoVenda - input.PrecoOferta) / produtoCadastro.PrecoVenda) * 100 :
+                    (_preco > 0 && produtoCadastro.PrecoVenda > 0 ? ((produtoCadastro.PrecoVenda - input.PrecoOferta) / produtoCadastro.PrecoVenda) * 100 : 0) :
                     produtoPromocao.PercentualDesconto)) ?? 0);
                 
                 produtoPromocao.QuantidadeAtacado = input.QuantidadeAtacado ?? produtoPromocao.QuantidadeAtacado;
