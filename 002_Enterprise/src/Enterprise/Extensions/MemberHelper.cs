@@ -155,7 +155,7 @@ namespace GalraRo.Core.Reflection
                 return;
             }
 
-            member.Info.SetValue(instance, value);
+            member.Info.SetValue(member.Source, value);
         }
 
         public static void SetValue(this MemberInfo member, object instance, object value)
