@@ -71,8 +71,8 @@ namespace GalraRo.Core.Reflection
             if (instance is IDynamicMetaObjectProvider dynamicObj)
             {
                 var valorDinamico = GetPropertyValue(dynamicObj, sufix);
-                var tipo = valorDinamico.GetType();
-                return new Property { Name = tipo.Name, Type = tipo, Source = instance, Value = valorDinamico };
+                var tipo = valorDinamico?.GetType();
+                return new Property { Name = tipo?.Name, Type = tipo, Source = instance, Value = valorDinamico };
             }
 
             if (!string.IsNullOrEmpty(sufix))
