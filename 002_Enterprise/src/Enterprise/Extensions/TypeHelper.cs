@@ -120,19 +120,22 @@ namespace GalraRo.Core.Reflection
 
                 foreach (var argumentType in arguments)
                 {
-                    if (IsInstanceOf(argumentType, requiredType))
+                    if (requiredType.IsAssignableFrom(argumentType))
                     {
                         return true;
                     }
                     else
                     {
-                        IsExtends(argumentType, requiredType);
+                        if (IsExtends(argumentType, requiredType))
+                        {
+                            return true;
+                        }
                     }
                 }
             }
             else
             {
-                return IsInstanceOf(type, requiredType);
+                return requiredType.IsAssignableFrom(type);
             }
 
             return false;
@@ -140,7 +143,7 @@ namespace GalraRo.Core.Reflection
 
         public static bool IsInstanceOf(this Object instance, Type requiredType)
         {
-            return instance.GetType().IsInstanceOfType(requiredType);
+            return requiredType.IsInstanceOfType(instance);
         }
     }
 }
