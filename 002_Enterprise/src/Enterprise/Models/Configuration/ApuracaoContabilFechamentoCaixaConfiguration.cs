@@ -24,7 +24,7 @@ namespace Enterprise.Models.Configuration
             builder.Property(c => c.DocumentoDeOrigemOid).HasColumnName("RDOCDEORIGEM");
             builder.Property(c => c.Documento).HasColumnName("DOCUMEN");
 
-            builder.Property(c => c.Data).HasColumnName("Data").HasDefaultValue(DateTime.Now);
+            builder.Property(c => c.Data).HasColumnName("Data").HasDefaultValueSql("GETDATE()");
 
             builder.HasMany(apuracao => apuracao.Detalhes);
         }
