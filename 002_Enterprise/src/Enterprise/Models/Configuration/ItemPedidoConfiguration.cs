@@ -37,9 +37,9 @@ public class ItemPedidoConfiguration : IEntityTypeConfiguration<ItemPedido>
 
         builder
             .HasOne(i => i.Produto)
-            .WithOne()
-            .HasPrincipalKey<ItemPedido>(i => i.CodigoProduto)
-            .HasForeignKey<Produto>(p => p.Codigo);
+            .WithMany()
+            .HasPrincipalKey(p => p.Codigo)
+            .HasForeignKey(i => i.CodigoProduto);
 
         builder
             .HasOne(i => i.Filial)
@@ -80,7 +80,7 @@ public class ItemPedidoConfiguration : IEntityTypeConfiguration<ItemPedido>
         builder.Property(i => i.NumeroOrdemNotaFiscalFaturamento).HasColumnName("numordfat").HasDefaultValue(0);
         builder.Property(i => i.NumeroOrdemNotaFiscalRetiradaItem).HasColumnName("numordret").HasDefaultValue(0);
         builder.Property(i => i.NumeroOrdemNotaFiscalTransferencia).HasColumnName("numordtransf").HasDefaultValue(0);
-        builder.Property(i => i.NumeroPedidoTransferencia).HasColumnName("numpedfil").HasDefaultValue(7);
+        builder.Property(i => i.NumeroPedidoTransferencia).HasColumnName("numpedfil").HasDefaultValue(0);
         builder.Property(i => i.Numpedfilial).HasColumnName("NUMPEDFILIAL").HasDefaultValue(0);
         builder.Property(i => i.Observacao).HasColumnName("obs").HasMaxLength(5).IsUnicode(false).IsFixedLength();
         builder.Property(i => i.OrdemProducao).HasColumnName("ordprod").HasMaxLength(5).IsUnicode(false).IsFixedLength();
