@@ -45,9 +45,9 @@ namespace Enterprise.ModelsConfiguration {
 
             // chave extrangeira para o produto
             builder.HasOne(i => i.Produto)
-                .WithOne()
-                .HasPrincipalKey<Produto>(p => p.Codigo)
-                .HasForeignKey<ItemNotaFiscalSaida>(p => p.CodigoProduto)
+                .WithMany()
+                .HasPrincipalKey(p => p.Codigo)
+                .HasForeignKey(p => p.CodigoProduto)
                 .IsRequired(false);
 
             // chave extrangeira para o complemento
