@@ -710,7 +710,7 @@ namespace Enterprise.UseCases.PedidoDeCompra
 
         private DateTime _DeterminarDataPrevisaoFaturamentoEntrega(DateTime data, int fornecedorOid, int filialOid, EnterpriseDBContext dbContext, IObterProximoDiaUtil obterProximoDiaUtil)
         {
-            var diasEntrega = this._ObterParametroPedidoCompraDiasEntrega((fornecedorOid, dbContext));
+            var diasEntrega = this._ObterParametroPedidoCompraDiasEntrega((filialOid, dbContext));
 
             var input = new ObterProximoDiaUtil.Input()
             {
