@@ -97,13 +97,6 @@ namespace Enterprise.MuDbTools
         {
             string dirTempPath = DiretorioInstalacao();
 
-            if (Directory.Exists(dirTempPath))
-            {
-                Directory.Delete(dirTempPath, true);
-            }
-
-            Directory.CreateDirectory(dirTempPath);
-
             string zipFileName = "MuDbToolsConsole.zip";
             string downloadUrl = UrlBase() + zipFileName;
             log.Info("Baixando " + downloadUrl);
@@ -112,11 +105,18 @@ namespace Enterprise.MuDbTools
             downloadTask.Wait();
             Stream responseStream = downloadTask.Result;
 
-            string tempZipPath = Path.Combine(dirTempPath, zipFileName);
+            string tempZipPath = Path.Combine(Path.GetTempPath(), zipFileName);
             using (var fileStream = File.Create(tempZipPath))
             {
                 responseStream.CopyTo(fileStream);
             }
+
+            if (Directory.Exists(dirTempPath))
+            {
+                Directory.Delete(dirTempPath, true);
+            }
+
+            Directory.CreateDirectory(dirTempPath);
 
             log.Info("Extraindo " + zipFileName + " para " + dirTempPath);
             using (var archive = ZipFile.OpenRead(tempZipPath))
