@@ -26,7 +26,7 @@ public class ObterMensagemErro
 
     public string _ObterEnderecoArquivoErro(string codigoErro)
     {
-        string hex = codigoErro.Replace("E", "");
+        string hex = codigoErro.StartsWith("E") ? codigoErro.Substring(1) : codigoErro;
 
         int num = Convert.ToInt32(hex, 16);
 
