@@ -36,7 +36,7 @@ public class ProcessarCiap : IProcessarCiap
     }
     
     private static readonly Func<(int, EnterpriseDBContext), bool> _ObterParametroApuraCiapMesBaixa =
-        new MemoizeOneArgument<(int, EnterpriseDBContext), bool>(
+        (
         ((int, EnterpriseDBContext) p) =>
         {
             var (filialOid, dbContext) = p;
@@ -56,10 +56,10 @@ public class ProcessarCiap : IProcessarCiap
                 return true;
             
             return false;
-        }).Memoize();
+        });
 
     private static readonly Func<(int, int, int, EnterpriseDBContext, Calendario.IObterUltimoDiaUtilMes), DateTime> _ObterUltimoDiaUtilMes =
-        new MemoizeOneArgument<(int, int, int, EnterpriseDBContext, Calendario.IObterUltimoDiaUtilMes), DateTime>(
+        (
         ((int, int, int, EnterpriseDBContext, Calendario.IObterUltimoDiaUtilMes) p) =>
         {
             var (mes, ano, filialOid, dbContext, obterUltimoDiaUtilMes) = p;
@@ -70,7 +70,7 @@ public class ProcessarCiap : IProcessarCiap
             var output = obterUltimoDiaUtilMes.Executar(input, dbContext).RBang();
 
             return output.UltimoDiaUtilMes;
-        }).Memoize();
+        });
 
     public ResultadoOperacao<Output> Executar(
         Input input,
@@ -161,6 +161,13 @@ public class ProcessarCiap : IProcessarCiap
         Progresso.IMonitorProgresso monitorProgresso,
         IObterDataHoraBD obterDataHoraBD)
     {
+        var obterParametroApuraCiapMesBaixa =
+            new MemoizeOneArgument<(int, EnterpriseDBContext), bool>(
+                _ObterParametroApuraCiapMesBaixa).Memoize();
+        var obterUltimoDiaUtilMesCache =
+            new MemoizeOneArgument<(int, int, int, EnterpriseDBContext, Calendario.IObterUltimoDiaUtilMes), DateTime>(
+                _ObterUltimoDiaUtilMes).Memoize();
+
         var filiaisInconsistenciasCadastro =
             _ObterFiliaisInconsistenciasCadastro(input, dbContext);
 
@@ -244,7 +251,7 @@ public class ProcessarCiap : IProcessarCiap
                     .FirstOrDefault();
 
                 if (string.IsNullOrWhiteSpace(tipoBaixa) ||
-                    _ObterParametroApuraCiapMesBaixa((filial.Oid, dbContext)))
+                    obterParametroApuraCiapMesBaixa((filial.Oid, dbContext)))
                 {
                     var item = new ControleCreditoIcmsAtivoPermanenteItem()
                     {
@@ -297,7 +304,7 @@ public class ProcessarCiap : IProcessarCiap
                                 PlanoGerencialOid =
                                     itemAtivoFixo.PlanoContaGerencialOid ?? 7,
                                 CentroCustoOid = itemAtivoFixo.ContaGerencialCiapOid ?? 7,
-                                DataLancamento = _ObterUltimoDiaUtilMes((
+                                DataLancamento = obterUltimoDiaUtilMesCache((
                                     input.Mes,
                                     input.Ano,
                                     filial.Oid,
@@ -321,7 +328,7 @@ public class ProcessarCiap : IProcessarCiap
                                 PlanoGerencialOid =
                                     itemAtivoFixo.PlanoContaGerencialOid ?? 7,
                                 CentroCustoOid = itemAtivoFixo.ContaGerencialCiapOid ?? 7,
-                                DataLancamento = _ObterUltimoDiaUtilMes((
+                                DataLancamento = obterUltimoDiaUtilMesCache((
                                     input.Mes,
                                     input.Ano,
                                     filial.Oid,
