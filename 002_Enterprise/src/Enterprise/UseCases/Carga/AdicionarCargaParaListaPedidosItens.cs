@@ -32,7 +32,7 @@ namespace Enterprise.UseCases.Carga
 
                         else
                         {
-                            if (_ObterPedido((pedido_to_check.NumeroPedido, dbContext)).SituacaoManutencao?.Trim() != "")
+                            if (!string.IsNullOrWhiteSpace(_ObterPedido((pedido_to_check.NumeroPedido, dbContext)).SituacaoManutencao))
                                 mensagemErro += $"Pedido({pedido_to_check.NumeroPedido}) está em uso no sistema, ";
 
                             if (_ObterPedido((pedido_to_check.NumeroPedido, dbContext))?.SituacaoVenda != "2")
@@ -439,7 +439,7 @@ namespace Enterprise.UseCases.Carga
 
                     itemPedidoBanco.Complemento.SituacaoConferencia = SituacaoConferenciaItem.DISPENSADO_DE_CONFERENCIA;
 
-                    if (itemPedidoBanco.Produto.Complemento.TipoComponenteTintometrico == "B")
+                    if (itemPedidoBanco.Produto?.Complemento?.TipoComponenteTintometrico == "B")
                     {
                         pedidoBanco.ItensPedido.Where(i => i.Complemento.IdTinta == itemPedidoBanco.Complemento.IdTinta).ToList()
                             .ForEach(i => i.Complemento.SituacaoConferencia = Constantes.SituacaoConferenciaItem.DISPENSADO_DE_CONFERENCIA);
