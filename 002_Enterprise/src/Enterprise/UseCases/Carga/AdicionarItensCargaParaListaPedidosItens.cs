@@ -77,7 +77,7 @@ namespace Enterprise.UseCases.Carga
                     }
                     else
                     {
-                        if (_ObterPedido((pedidoCarga.NumeroPedido, dbContext)).SituacaoManutencao?.Trim() != "")
+                        if (!string.IsNullOrWhiteSpace(_ObterPedido((pedidoCarga.NumeroPedido, dbContext)).SituacaoManutencao))
                         {
                             erro += $"Pedido({pedidoCarga.NumeroPedido}) está em uso no sistema, ";
                         }
@@ -490,9 +490,9 @@ namespace Enterprise.UseCases.Carga
                 };
                 return RetornoApi;
             }
-            catch (Exception exc)
+            catch (Exception)
             {
-                return ObterResultadoOperacaoParaExcecao<List<ItemFaturadoAdicionarItensCargaParaListaPedidosItensOutput>>.Obter(exc);
+                throw;
             }
             finally
             {
@@ -547,7 +547,7 @@ namespace Enterprise.UseCases.Carga
                     itensFaturados.Add(itemFaturado);
 
                     itemPedidoBanco.Complemento.SituacaoConferencia = Constantes.SituacaoConferenciaItem.DISPENSADO_DE_CONFERENCIA;
-                    if (itemPedidoBanco.Produto.Complemento.TipoComponenteTintometrico == "B")
+                    if (itemPedidoBanco.Produto?.Complemento?.TipoComponenteTintometrico == "B")
                     {
                         // Todos os items não pode entrar em conferência, pois é um componente tintométrico de KIT
                         pedidoBanco.ItensPedido.Where(i => i.Complemento.IdTinta == itemPedidoBanco.Complemento.IdTinta).ToList().ForEach(i => { i.Complemento.SituacaoConferencia = Constantes.SituacaoConferenciaItem.DISPENSADO_DE_CONFERENCIA; });
