@@ -139,9 +139,9 @@ namespace Enterprise.UseCases.Carga
 
                 .Adicionar(_ => _BuscarParametro((Enterprise.Utils.Parametros.SistemaVendas.Empresa.PERMITE_VENDA_RETIRADA_LOCAL_TRANSFERENCIA, dados.usuarioLogado.OidEmpresa.GetValueOrDefault(), dbContext)).Resultado?.Valor != "S", "Não é permitido utilizar esta rota quando o parâmetro [Permite venda com retirada local e transferência] está ligado.")
 
-                .Adicionar(_ => _BuscarParametro(("TIPO_SAIDA_CONFERIR_ANTES_CONFIRMAR_VENDA", oidFilialDefinitivo, dbContext)).Resultado?.Valor != "F", "Não é permitido utilizar esta rota quando o parâmetro [Conferência na Saída - Tipos de entrega para conferência antes da confirmação da venda (F e/ou E)] está preenchido com os valores F e/ou E.")
+                .Adicionar(_ => _BuscarParametro(("TIPO_SAIDA_CONFERIR_ANTES_CONFIRMAR_VENDA", oidFilialDefinitivo, dbContext)).Resultado?.Valor?.Contains("F") != true, "Não é permitido utilizar esta rota quando o parâmetro [Conferência na Saída - Tipos de entrega para conferência antes da confirmação da venda (F e/ou E)] está preenchido com os valores F e/ou E.")
 
-                .Adicionar(_ => _BuscarParametro(("TIPO_SAIDA_CONFERIR_ANTES_CONFIRMAR_VENDA", oidFilialDefinitivo, dbContext)).Resultado?.Valor != "E", "Não é permitido utilizar esta rota quando o parâmetro [Conferência na Saída - Tipos de entrega para conferência antes da confirmação da venda (F e/ou E)] está preenchido com os valores F e/ou E.")
+                .Adicionar(_ => _BuscarParametro(("TIPO_SAIDA_CONFERIR_ANTES_CONFIRMAR_VENDA", oidFilialDefinitivo, dbContext)).Resultado?.Valor?.Contains("E") != true, "Não é permitido utilizar esta rota quando o parâmetro [Conferência na Saída - Tipos de entrega para conferência antes da confirmação da venda (F e/ou E)] está preenchido com os valores F e/ou E.")
 
                 .Adicionar(_ => _BuscarParametro((Enterprise.Utils.Parametros.ControleDeEstoque.Filial.ENDERECAMENTO_LOCAL_FISICO, oidFilialDefinitivo, dbContext)).Resultado?.Valor != "S", "Não é permitido utilizar esta rota quando o parâmetro [Trabalha com endereçamento de local físico] está ligado.")
 
