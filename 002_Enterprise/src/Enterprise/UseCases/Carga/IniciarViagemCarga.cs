@@ -204,9 +204,9 @@ public class IniciarViagemCarga
 
             dbContext.SaveChanges();
         }
-        catch (Exception exc)
+        catch (Exception)
         {
-            resultado_operacao = ObterResultadoOperacaoParaExcecao<bool>.Obter(exc);
+            throw;
         }
         finally
         {
