@@ -152,7 +152,7 @@ namespace Enterprise.UseCases.ColetaPrecos
             dbContext.Update(historicoRecado);
             dbContext.SaveChanges();
 
-            var rascunhoFornecedorColeta = _ObterRascunhoFornecedorColeta(identificadorAcessoExterno, dbContext);
+            var rascunhoFornecedorColeta = _ObterRascunhoFornecedorColeta(historicoRecado.IdentificadorAcessoExterno, dbContext);
 
             return new ResultadoOperacao<AlterarDadosColetaPrecoOutput>
             {
