@@ -219,7 +219,7 @@ public class LiberarEntregaPedidosAposBaixaCr
         var tiposExigentes = dbContext.Aditivos
             .Where(a => a.Oid != 7
                      && a.DadoAdicionalOid == RDEFINICAO_TIPO_DOCUMENTO_EXIGE_LIBERACAO
-                     && (a.ValorTexto == "S" || a.ValorTexto == "s"))
+                     && (a.ValorTexto.StartsWith("S") || a.ValorTexto.StartsWith("s")))
             .Select(a => a.ItemOid);
 
         return dbContext.ContasAReceber
