@@ -158,8 +158,8 @@ namespace Enterprise.UseCases.CupomDesconto
                         dados.ValidadeInicial.HasValue ? dados.ValidadeInicial.Value : cupomOriginal.ValidadeInicial,
                         dados.ValidadeFinal.HasValue ? dados.ValidadeFinal.Value : cupomOriginal.ValidadeFinal,
                         dados.ClienteMais != null ? dados.ClienteMais : cupomOriginal.ClienteMais,
-                        dados.Filiais,
-                        dados.Produtos,
+                        dados.Filiais ?? cupomOriginal.FilaisCupom.Select(f => f.CodigoFilial).ToList(),
+                        dados.Produtos ?? cupomOriginal.ProdutosCupom.Select(p => p.CodigoProduto).ToList(),
                         dbContext
                     ),
                     (x) => $"# - Um dos produtos já foi cadastrado em outro Cupom de Desconto, para mesma validade, Cliente Mais e filial."
@@ -195,6 +195,15 @@ namespace Enterprise.UseCases.CupomDesconto
                     pipeline.Adicionar(
                         (x) => _ValidarExclusaoFilial(codigoFilial, idCupom, dbContext),
                         (x) => $"Não é possível excluir filial [{codigoFilial}] pois a mesma está vinculada a uma venda."
+                    );
+                });
+
+            _ObterProdutosExcluir((dados, _ObterCupom((idCupom, dbContext))))?.ForEach(
+                codigoProduto =>
+                {
+                    pipeline.Adicionar(
+                        (x) => _ValidarExclusaoProduto(codigoProduto, idCupom, dbContext),
+                        (x) => $"Não é possível excluir produto [{codigoProduto}] pois o mesmo está vinculado a uma venda."
                     );
                 });
 
@@ -282,8 +291,8 @@ namespace Enterprise.UseCases.CupomDesconto
                 .Include(x => x.FilaisCupom)
                 .Include(x => x.ProdutosCupom)
                 .Where(x => x.Id != idCupom)
-                .Where(x => x.ValidadeInicial <= validadeInicial
-                    && x.ValidadeFinal >= validadeFinal
+                .Where(x => x.ValidadeInicial <= validadeFinal
+                    && x.ValidadeFinal >= validadeInicial
                     && (x.ClienteMais.Trim() == clienteMais || x.ClienteMais.Trim() == "A")
                     && x.FilaisCupom.Where(f1 => filiais.Any(f2 => f1.CodigoFilial == f2)).FirstOrDefault() != null
                     && x.ProdutosCupom.Where(p1 => produtos.Any(p2 => p1.CodigoProduto == p2)).FirstOrDefault() != null)
