@@ -103,8 +103,8 @@ namespace Enterprise.UseCases.CupomDesconto
             var cupomProduto = dbContext.CuponsDesconto
                 .Include(x => x.FilaisCupom)
                 .Include(x => x.ProdutosCupom)
-                .Where(x => x.ValidadeInicial <= dados.ValidadeInicial!.Value &&
-                            x.ValidadeFinal >= dados.ValidadeFinal!.Value &&
+                .Where(x => x.ValidadeInicial <= dados.ValidadeFinal!.Value &&
+                            x.ValidadeFinal >= dados.ValidadeInicial!.Value &&
                             (x.ClienteMais.Trim() == dados.ClienteMais || x.ClienteMais.Trim() == "A") &&
                             x.FilaisCupom.Where(f1 => dados.Filiais.Any(f2 => f1.CodigoFilial == f2)).FirstOrDefault() != null &&
                             x.ProdutosCupom.Where(p1 => p1.CodigoProduto == codigoProduto).FirstOrDefault() != null
