@@ -51,8 +51,8 @@ public partial class AvaliarInconsistenciaEnviarReprocessamento : IAvaliarIncons
                           (p.ItemNotaFiscalEntrada.Complemento.ValorCustoMedioAtualizado == default(decimal?) || p.ItemNotaFiscalEntrada.Complemento.ValorCustoMedioAtualizado <= (decimal?)0)
             ).Select(p => new OutputInconsistenciaItem
             {
-                Item = p.ItemNotaFiscalEntrada.Item,
-                CodigoProduto = p.ItemNotaFiscalEntrada.CodigoProduto,
+                Item = p.ItemNotaFiscalSaida.Item,
+                CodigoProduto = p.ItemNotaFiscalSaida.CodigoProduto,
                 Descricao = p.ItemNotaFiscalEntrada.Produto.Complemento.DescricaoLonga,
             }).Distinct().ToList();
 
