@@ -20,6 +20,7 @@ namespace Enterprise.UseCases.CustoMedio
             .Where(p => p.RejeicaoCustoOnline.Situacao == situacao)
             .Where(p => p.RejeicaoCustoOnline.CodigoMotivo == 5)
             .Where(p =>
+                p.ItemNotaFiscalEntrada.Quantidade != 0 &&
                 (p.ItemNotaFiscalEntrada.PrecoTotal +
                 p.ItemNotaFiscalEntrada.Complemento.ValorFrete +
                 p.ItemNotaFiscalEntrada.Complemento.ValorSeguro +
