@@ -98,11 +98,11 @@ namespace Enterprise.UseCases.DesdobrarItemPedido
             bool empenho = dbContext.Pedidos.Where(p => p.NumeroPedido == numeroPedido && p.Empenho != null).Any();
             if (empenho)
             {
-                var empenhoItemPedido = dbContext.ItensPedidosEmpenho.Where(p => p.NumeroPedido == numeroPedido).FirstOrDefault();
+                var empenhoItemPedido = dbContext.ItensPedidosEmpenho.Where(p => p.NumeroPedido == numeroPedido && p.NumeroItem == objetoDesdobrado.Item).FirstOrDefault();
 
                 if (empenhoItemPedido != null)
                 {
-                    if (empenhoItemPedido.NumeroItem == objetoDesdobrado.Item)
+                    if (numeroItemNovo == objetoDesdobrado.Item)
                     {
 
                         //Atualiza
