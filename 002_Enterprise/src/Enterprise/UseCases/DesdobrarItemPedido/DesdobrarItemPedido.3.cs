@@ -99,6 +99,7 @@ namespace Enterprise.UseCases.DesdobrarItemPedido
             decimal maiorQuantidadeItemDesdobrado = 0;
             decimal valorSubstituicaoTributariaItemOriginal = 0;
             decimal valorSubstituicaoTributariaItensPorQuantidade = 0;
+            var itensSubstituicaoContabilizados = new HashSet<int>();
                                                    
 
             foreach (var objetoDesdobramento in objetoListaDesdobramento)
@@ -120,7 +121,7 @@ namespace Enterprise.UseCases.DesdobrarItemPedido
                 objetoDesdobramento.Sequencia = sequencia;
                 valorSubstituicaoTributariaItensPorQuantidade += valorSubstituicaoTributariaItemDesmembrandoAAA;
 
-                valorSubstituicaoTributariaItemOriginal = itemPedido == null ? 0 : itemPedido.ic.ValorSubstituicaoTributaria;
+                valorSubstituicaoTributariaItemOriginal += itemPedido == null || !itensSubstituicaoContabilizados.Add(objetoDesdobramento.Item) ? 0 : itemPedido.ic.ValorSubstituicaoTributaria;
 
                 if (objetoDesdobramento.Quantidade > maiorQuantidadeItemDesdobrado)
                 {
@@ -208,7 +209,7 @@ namespace Enterprise.UseCases.DesdobrarItemPedido
                     });
 
                     codigoRastreioOriginal = itemPedido.CodigoProduto;
-                    descricaoItemOriginal = itemPedido.CodigoCarga;
+                    descricaoItemOriginal = objetoListaDesdobramento[objetoListaDesdobramento.Count - 1].CodigoCarga;
                 }
 
                 if(descontoTotalItensPorQuantidade != itemPedido.Complemento.DescontoGeral && sequenciaDesdobramentoItemMaiorQuantidade > 0)
