@@ -221,7 +221,7 @@ public partial class DesdobrarItemPedido
             .Select(ic => ic.IdTinta)
             .DefaultIfEmpty()
             .Max();
-        return novoIdTinta;
+        return (novoIdTinta ?? 0) + 1;
     }
 
     private List<LoteProduto> _ObterLotesDoItemParaValidarVendaMinima(string filial, string codPro, int itemPedido,
