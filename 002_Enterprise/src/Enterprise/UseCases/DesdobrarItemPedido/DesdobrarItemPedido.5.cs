@@ -19,11 +19,13 @@ namespace Enterprise.UseCases.DesdobrarItemPedido
 
             bool desconsiderarItensSemReserva = _ParametroCapacidadeCargaDesconsiderarItensSemReserva((_ObterOidFilial((numeroPedido, dbContext)), dbContext));
 
+            List<string> listaRotas = string.IsNullOrEmpty(rotas) ? new List<string>() : rotas.Split(',').Select(r => r.Trim()).ToList();
+
             var joinPedidosItens = (from pedido in dbContext.Pedidos.AsNoTracking()
                                     where pedido.SituacaoVenda != "3"
                                     && pedido.SituacaoVenda != "A"
                                     && pedido.TPO.Substring(0,1) == "2"
-                                    && (string.IsNullOrEmpty(rotas) || rotas.Contains(pedido.CodigoRoteiro))
+                                    && (string.IsNullOrEmpty(rotas) || listaRotas.Contains(pedido.CodigoRoteiro))
                                     join itemPedido in dbContext.ItensPedidos
                                     on pedido.NumeroPedido equals itemPedido.NumeroPedido
                                     select new { Pedido = pedido, ItemPedido = itemPedido });
@@ -56,7 +58,7 @@ namespace Enterprise.UseCases.DesdobrarItemPedido
             var joinPedidoItemProdutoItemComplementoFreteFiltrado = joinPedidoItemProdujoItemComplementoFrete.Where(
                                                             joinPedidoItemProdutoItemComplementoFrete =>
                                                             joinPedidoItemProdutoItemComplementoFrete.ItemComplemento.PedidoItem.PedidoItem.ItemPedido.SituacaoFaturamento != 2
-                                                            && (string.IsNullOrEmpty(rotas) || rotas.Contains(joinPedidoItemProdutoItemComplementoFrete.ItemComplemento.PedidoItem.PedidoItem.Pedido.CodigoRoteiro))
+                                                            && (string.IsNullOrEmpty(rotas) || listaRotas.Contains(joinPedidoItemProdutoItemComplementoFrete.ItemComplemento.PedidoItem.PedidoItem.Pedido.CodigoRoteiro))
                                                             && (string.IsNullOrEmpty(rotas)
                                                             || !dbContext.CapacidadesDeCargas
                                                                         .Any(cc => cc.Filial == joinPedidoItemProdutoItemComplementoFrete.ItemComplemento.PedidoItem.PedidoItem.Pedido.Filial
