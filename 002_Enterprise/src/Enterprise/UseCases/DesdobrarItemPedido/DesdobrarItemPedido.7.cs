@@ -9,7 +9,7 @@ namespace Enterprise.UseCases.DesdobrarItemPedido
     {
         private void ValidarItemPedidoSelecionado(DesdobrarItemPedidoInput input, ItemADesdobrarInput itemDesdobrar, DateTime dataAtual)
         {
-            foreach (var quantidadeDesdobrar in input.ItensDesdobrar.SelectMany(p => p.QuantidadesDesdobrar).ToList())
+            foreach (var quantidadeDesdobrar in itemDesdobrar.QuantidadesDesdobrar.ToList())
             {
                 itensPedido.ForEach(item =>
                 {
@@ -18,10 +18,10 @@ namespace Enterprise.UseCases.DesdobrarItemPedido
                     if (produtoSelecionado != null)
                     {
                         var filialVerificacao = string.IsNullOrEmpty(item.CodigoFilialRetirada.Trim()) ? item.CodigoFilial : item.CodigoFilialRetirada;
-                        var quantidadeEstoque = produtoSelecionado.Produto.ItensFiliaisEstoques.FirstOrDefault(p => p.CodigoFilial == filialVerificacao && p.CodigoProduto == item.CodigoProduto)!.Quantidade;
+                        var quantidadeEstoque = produtoSelecionado.Produto.ItensFiliaisEstoques.FirstOrDefault(p => p.CodigoFilial == filialVerificacao && p.CodigoProduto == item.CodigoProduto)?.Quantidade ?? 0;
 
                         bool utilizaVendaMinimaPorLote = _ObterParametro((_ObterOidFilialPeloCodigo((filialVerificacao, dbContext)), "UTILIZA_VENDA_MINIMA_POR_LOTE", dbContext));
-                        bool controlaLote = utilizaVendaMinimaPorLote && dbContext.ItensFiliaisEstoque.FirstOrDefault(p => p.CodigoProduto == item.CodigoProduto && p.Filial.CodigoFilial == filialVerificacao)!.ControlaLote == true;
+                        bool controlaLote = utilizaVendaMinimaPorLote && dbContext.ItensFiliaisEstoque.FirstOrDefault(p => p.CodigoProduto == item.CodigoProduto && p.Filial.CodigoFilial == filialVerificacao)?.ControlaLote == true;
 
                         List<LoteProduto> listaLotesProduto = controlaLote ?
                             dominio._ObterLotesDoItemParaValidarVendaMinima(filialVerificacao, item.CodigoProduto, item.NumeroItem, dbContext) : null;
@@ -98,7 +98,7 @@ namespace Enterprise.UseCases.DesdobrarItemPedido
                         }
 
                         pipelineValidacoes.Adicionar(
-                            _ => !(produtoSelecionado.Produto.Complemento.BloquearEncomenda.Value) || (!quantidadeDesdobrar.Encomenda.HasValue),
+                            _ => !(produtoSelecionado.Produto.Complemento.BloquearEncomenda == true) || (!quantidadeDesdobrar.Encomenda.HasValue),
                             _ => $"O produto '{produtoSelecionado.Produto.DescricaoCurta.Trim()}' não pode ser encomendado."
                         );
                     }
@@ -114,12 +114,12 @@ namespace Enterprise.UseCases.DesdobrarItemPedido
                 );
 
                 pipelineValidacoes.Adicionar(
-                    _ => !parametroTratamentoDiferenciadoDatasMarcadasPrevistasOrcamento || !quantidadeDesdobrar.DataMarcada.HasValue || !quantidadeDesdobrar.PrevisaoEntrega.HasValue,
+                    _ => !parametroTratamentoDiferenciadoDatasMarcadasPrevistasOrcamento || !quantidadeDesdobrar.DataMarcada.HasValue || quantidadeDesdobrar.PrevisaoEntrega.HasValue,
                     _ => $"Previsão de entrega obrigatória informar, uma vez que data marcada foi informada"
                 );
 
                 pipelineValidacoes.Adicionar(
-                _ => !parametroTratamentoDiferenciadoDatasMarcadasPrevistasOrcamento || quantidadeDesdobrar.DataMarcada.HasValue || quantidadeDesdobrar.PrevisaoEntrega.HasValue,
+                _ => !parametroTratamentoDiferenciadoDatasMarcadasPrevistasOrcamento || quantidadeDesdobrar.DataMarcada.HasValue || !quantidadeDesdobrar.PrevisaoEntrega.HasValue,
                 _ => $"Data marcada obrigatória informar, uma vez que previsão de entrega foi informada"
                 );
             }
