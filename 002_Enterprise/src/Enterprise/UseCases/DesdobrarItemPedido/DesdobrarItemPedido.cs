@@ -283,7 +283,7 @@ namespace Enterprise.UseCases.DesdobrarItemPedido
         private void _AtualizarRelacionaFCI(ObjetoDesdobramento objetoDesdobrado, int oidUsuario, EnterpriseDBContext dbContext)
         {
             var ultimoNumeroItem = dbContext.ItensPedidos.Where(p => p.NumeroPedido == objetoDesdobrado.NumeroPedido).Max(p => p.NumeroItem);
-            var registroConhecimentoAtualiza = dbContext.RelacionaFciEntradasSaidas.FirstOrDefault(p => p.ItemPedidoFci == objetoDesdobrado.NumeroPedido);
+            var registroConhecimentoAtualiza = dbContext.RelacionaFciEntradasSaidas.FirstOrDefault(p => p.ItemPedidoFci == objetoDesdobrado.Item);
             if (registroConhecimentoAtualiza != null)
             {
                 registroConhecimentoAtualiza.Quantidade = objetoDesdobrado.QuantidadeOriginal;
@@ -349,7 +349,7 @@ namespace Enterprise.UseCases.DesdobrarItemPedido
                 .Where(p => p.PedidoAtacado == numeroPedido)
                 .ToList();
 
-                if (!relacionaPedidosVarejoAtacado.Any(p => p.ItemVarejo == ultimoNumeroItemSalvo))
+                if (relacionaPedidosVarejoAtacado.Any() && !relacionaPedidosVarejoAtacado.Any(p => p.ItemAtacado == ultimoNumeroItemSalvo))
                 {
                     var relacionaPedidoVarejoAtacado = new RelacionaPedidoAtacadoVarejo
                     {
@@ -378,7 +378,7 @@ namespace Enterprise.UseCases.DesdobrarItemPedido
 
             if (controlaValidadeProdutos || controleLote)
             {
-                var filialReserva = string.IsNullOrEmpty(itemPedidoAtualiza.CodigoFilialRetirada) && itemPedidoAtualiza.NumeroOrdemNotaFiscalRetiradaItem <= 7 ? itemPedidoAtualiza.CodigoFilialRetirada : itemPedidoAtualiza.CodigoFilial;
+                var filialReserva = !string.IsNullOrEmpty(itemPedidoAtualiza.CodigoFilialRetirada) && itemPedidoAtualiza.NumeroOrdemNotaFiscalRetiradaItem <= 7 ? itemPedidoAtualiza.CodigoFilialRetirada : itemPedidoAtualiza.CodigoFilial;
                 trataLote = dbContext.ItensFiliaisEstoque.FirstOrDefault(p => p.CodigoProduto == itemPedidoAtualiza.CodigoProduto && p.Filial.CodigoFilial == filialReserva).ControlaLote == true && (objetoDesdobrado.Reserva.ToUpper() == "S" || encomendaSemSaldo || (objetoDesdobrado.EntregaPosterior.Value && itemPedidoAtualiza.Reserva.ToUpper() != "S"));
                 trataValidadeProduto = dbContext.ItensFiliaisEstoque.FirstOrDefault(p => p.CodigoProduto == objetoDesdobrado.CodigoProduto && p.CodigoFilial == filialReserva).ControlaValidade.Value;
             }
