@@ -504,7 +504,7 @@ namespace Enterprise.UseCases.ETL
                 }
                 else
                 {
-                    result = (letra + (Convert.ToDouble(nroCodigo) + 1).ToString().PadLeft(4, '0'));
+                    result = (Convert.ToDouble(letra + nroCodigo) + 1).ToString().PadLeft(5, '0');
                 }
             }
             return result;

@@ -389,7 +389,7 @@ namespace Enterprise.UseCases.Produto {
 
                 }
                 else
-                    codigoproduto = caracter + (Convert.ToDouble(numero) + 1).ToString().PadLeft(4, '0');
+                    codigoproduto = (Convert.ToDouble(caracter + numero) + 1).ToString().PadLeft(5, '0');
             }
             return codigoproduto;
         }
