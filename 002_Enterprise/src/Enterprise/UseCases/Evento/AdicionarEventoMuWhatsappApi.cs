@@ -127,9 +127,9 @@ namespace Enterprise.UseCases.Evento
             for (int i = 0; i < dadosParaProcessar.Count; i++)
             {
                 var evento = dadosParaProcessar[i];
-                int idControleMensageria = dbContext.ControleMensageria.Any()
+                int idControleMensageria = (dbContext.ControleMensageria.Any()
                     ? dbContext.ControleMensageria.Max(c => c.Id) + 1
-                    : 1;
+                    : 1) + i;
                 var dataHoraAtual = new ObterDataHoraBD().Executar(dbContext);
 
                 var payloadEntrada = Newtonsoft.Json.JsonConvert.SerializeObject(dados[i]);
