@@ -26,7 +26,14 @@ public class GravarApuracaoCDNaoVinculado
                 Resultado = _GravarLista(input, dbContext),
                 Erro = null
             };
-            transactionContext.Commit();
+            if (resultado.Resultado)
+            {
+                transactionContext.Commit();
+            }
+            else
+            {
+                transactionContext.Rollback();
+            }
             return resultado;
         }
         catch (Exception ex)
