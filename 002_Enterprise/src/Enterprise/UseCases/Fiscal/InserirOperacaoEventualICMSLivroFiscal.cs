@@ -61,6 +61,7 @@ public class InserirOperacaoEventualICMSLivroFiscal
                     BloquearSPED = item.BloquearSPED
                 };
                 dbContext.Add(newOperacaoEventualICMSLivroFiscal);
+                dbContext.SaveChanges();
             }
         }
         dbContext.SaveChanges();
