@@ -28,6 +28,8 @@ namespace Enterprise.UseCases.LoteProduto
     {
         private Log log = new Log("Log");
 
+        private bool _situacaoManutencaoAlterada;
+
         private Func<(int oidItem, EnterpriseDBContext dbContext), ResultadoOperacao<ObterParametroOutput>> _BuscarParametroDesvincularFornecedorCadastroTonalidadeBitola = new MemoizeOneArgument<(int oidItem, EnterpriseDBContext dbContext), ResultadoOperacao<ObterParametroOutput>>((input) =>
         {
             ObterParametroInput obterParametroInput = new ObterParametroInput
@@ -194,6 +196,7 @@ namespace Enterprise.UseCases.LoteProduto
         public ResultadoOperacao<List<ReservarLoteProdutoOutput>> Executar(int numeroPedido, ReservarLotesProdutoInput dados, int oidUsuario, EnterpriseDBContext dbContext, ITransactionContext transactionContext)
         {
             ResultadoOperacao<List<ReservarLoteProdutoOutput>> resultadoResponseSucess;
+            _situacaoManutencaoAlterada = false;
 
             try
             {
@@ -235,8 +238,11 @@ namespace Enterprise.UseCases.LoteProduto
             }
             finally
             {
-                ResultadoOperacao<bool> alterarSituacaoManutencaoPedido = new AlterarSituacaoManutencaoPedido().Executar(numeroPedido,
-                    string.Empty, dbContext);
+                if (_situacaoManutencaoAlterada)
+                {
+                    ResultadoOperacao<bool> alterarSituacaoManutencaoPedido = new AlterarSituacaoManutencaoPedido().Executar(numeroPedido,
+                        string.Empty, dbContext);
+                }
             }
 
             return resultadoResponseSucess;
@@ -251,6 +257,7 @@ namespace Enterprise.UseCases.LoteProduto
             dbContext.Update(pedido);
             dbContext.SaveChanges();
             transactionContext.Commit();
+            _situacaoManutencaoAlterada = true;
 
             transactionContext.BeginTransaction(dbContext);
 
@@ -744,7 +751,9 @@ namespace Enterprise.UseCases.LoteProduto
 
         private decimal _AtualizarReservaLote(ReservaLoteProduto reservaLoteProduto, ItemPedido item, decimal saldoQuantidadeParaReservarLote, EnterpriseDBContext dbContext)
         {
-            decimal quantidadePossivel = item.Quantidade - (reservaLoteProduto.Quantidade ?? 0);
+            decimal quantidadePossivel = item.Quantidade - (dbContext.ReservasLotesProdutos.Where(x => x.CodigoFilial == reservaLoteProduto.CodigoFilial
+                && x.CodigoProduto == reservaLoteProduto.CodigoProduto && x.NumeroPedido == reservaLoteProduto.NumeroPedido
+                && x.Item == item.NumeroItem).Sum(x => x.Quantidade) ?? 0);
 
             decimal quantidadeAdicionar = (saldoQuantidadeParaReservarLote <= quantidadePossivel) ? saldoQuantidadeParaReservarLote : quantidadePossivel;
 
