@@ -575,7 +575,7 @@ namespace Enterprise.UseCases.Mensageria.PixAPrazo
                 },
                 Valor = new Enterprise.UseCases.PixAPrazo.Contratos.Api.PixValor()
                 {
-                    Original = dadosEventoCobrancaPix.Valor.ToString()
+                    Original = dadosEventoCobrancaPix.Valor.ToString("F2", System.Globalization.CultureInfo.InvariantCulture)
                 },
                 Chave = dadosEventoCobrancaPix.ChavePIXRecebedor
             };
