@@ -127,11 +127,11 @@ namespace Enterprise.UseCases.MuWhatsapp
                 }
                 if (resultadoFecharSessao.Status != StatusOperacao.SUCESSO)
                 {
-                    if (!resultadoFecharSessao.Resultado.status)
+                    if (resultadoFecharSessao.Resultado?.status != true)
                     {
                         Console.WriteLine($"Fechando sessão: {sessao} - Resultado: {resultadoFecharSessao.Resultado}");
                     }                   
-                    else if ((!resultadoFecharSessao.Resultado.message.StartsWith("Error closing session")))
+                    if (resultadoFecharSessao.Resultado?.message?.StartsWith("Error closing session") != true)
                     {
                         return new ResultadoOperacao<bool>() { Status = StatusOperacao.ERRO, Resultado = false, Erro = resultadoFecharSessao.Erro };
                     }
