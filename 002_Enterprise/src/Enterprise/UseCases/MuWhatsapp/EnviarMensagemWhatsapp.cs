@@ -316,9 +316,9 @@ namespace Enterprise.UseCases.MuWhatsapp
 
                     List<string> listaTelefonesInvalidos = resultadoVerificacaoTelefones
                         .Where(x =>
-                            x.Value.isBusiness != true &&
-                            x.Value.numberExists != true &&
-                            x.Value.canReceiveMessage != true)
+                            x.Value?.isBusiness != true &&
+                            x.Value?.numberExists != true &&
+                            x.Value?.canReceiveMessage != true)
                         .Select(x => x.Key)
                         .ToList();
 
@@ -510,7 +510,7 @@ namespace Enterprise.UseCases.MuWhatsapp
 
             var _parametroCopiaGerente = _parametroCopiaGerenteResult.Resultado?.Valor ?? string.Empty;
 
-            if (dadosTratado.TipoMensagem == TipoMensagem.ORCAMENTO.ToString() && _parametroCopiaGerente == "S" && dadosTratado.IdentificadorTipoMensagem > 0 && tipo == "VENDEDOR")
+            if (dadosTratado.TipoMensagem == TipoMensagem.ORCAMENTO.ToString() && _parametroCopiaGerente == "S" && dadosTratado.IdentificadorTipoMensagem > 0 && tipo?.ToUpper() == "VENDEDOR")
             {
                 Pedido orcamento = dbContext.Pedidos.AsNoTracking().Where(x => x.NumeroPedido == dadosTratado.IdentificadorTipoMensagem).SingleOrDefault();
                 Vendedor vendedor = dbContext.Vendedores.AsNoTracking().Where(x => x.Codigo == orcamento.CodigoVendedor).SingleOrDefault();
@@ -521,8 +521,10 @@ namespace Enterprise.UseCases.MuWhatsapp
                         .Include(x => x.Pessoa)
                         .SingleOrDefault();
 
+                    var oidPessoaGerente = gerenteVendedor?.Pessoa?.Oid;
+
                     var celularesGerente = dbContext.Comunicacoes.AsNoTracking()
-                        .Where(c => c.ItemOid == gerenteVendedor.Pessoa.Oid && c.CategoriaOid == 39619)
+                        .Where(c => c.ItemOid == oidPessoaGerente && c.CategoriaOid == 39619)
                         .Select(c => c.Valor)
                         .ToList();
 
