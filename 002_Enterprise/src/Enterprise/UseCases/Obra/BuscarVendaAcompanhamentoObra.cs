@@ -107,26 +107,26 @@ namespace Enterprise.UseCases.Obra
 
                 bool IntencaoDeEnviarOuRetirar = item.TipoEntrega == "F" || (parametro.Resultado.Valor == "S" && item.TipoEntrega == "E");
                 decimal TotalItens = IntencaoDeEnviarOuRetirar ?
-                    itens.Where(i => i.TipoEntrega == "F" || (parametro.Resultado.Valor == "S" ? i.TipoEntrega == "E" : true)).Sum(i => i.Preco.Value * i.Quantidade) * item.Preco.Value :
+                    itens.Where(i => i.TipoEntrega == "F" || (parametro.Resultado.Valor == "S" && i.TipoEntrega == "E")).Sum(i => i.Preco.Value * i.Quantidade) :
                     decimal.Zero;
 
-                return TotalItens == decimal.Zero ? decimal.Zero : FreteOrcamento / TotalItens;
+                return TotalItens == decimal.Zero ? decimal.Zero : FreteOrcamento * (item.Preco.Value * item.Quantidade) / TotalItens;
             };
 
             Func<decimal, ItemPedido, List<ItemPedido>, decimal> RateioDespesas = (decimal OutrasDespesasInclusas, ItemPedido item, List<ItemPedido> itens) =>
             {
                 var TotalGeral = item.Complemento.RateioOutrasDespesas == 1 ?
-                    itens.Where(i => i.Complemento.RateioOutrasDespesas == 1).Sum(i => i.Preco.Value * i.Quantidade) * item.Preco.Value :
+                    itens.Where(i => i.Complemento.RateioOutrasDespesas == 1).Sum(i => i.Preco.Value * i.Quantidade) :
                     decimal.Zero;
 
-                return TotalGeral == decimal.Zero ? decimal.Zero : OutrasDespesasInclusas / TotalGeral;
+                return TotalGeral == decimal.Zero ? decimal.Zero : OutrasDespesasInclusas * (item.Preco.Value * item.Quantidade) / TotalGeral;
             };
 
             Func<decimal, ItemPedido, List<ItemPedido>, decimal> RateioAcrescimos = (decimal AcrescimoFinanceiro, ItemPedido item, List<ItemPedido> itens) =>
             {
-                var TotalGeral = itens.Sum(i => i.Preco.Value * i.Quantidade) * item.Preco.Value;
+                var TotalGeral = itens.Sum(i => i.Preco.Value * i.Quantidade);
 
-                return TotalGeral == decimal.Zero ? decimal.Zero : AcrescimoFinanceiro / TotalGeral;
+                return TotalGeral == decimal.Zero ? decimal.Zero : AcrescimoFinanceiro * (item.Preco.Value * item.Quantidade) / TotalGeral;
             };
 
             Func<ItemPedido, Pedido, decimal> CalculoDespesasPorItemComRateio = (item, pedido) =>
@@ -215,6 +215,7 @@ namespace Enterprise.UseCases.Obra
             catch (Exception ex)
             {
                 log.Debug($"Erro: {ex.Message} | {ex.StackTrace}");
+                return ObterResultadoOperacaoParaExcecao<List<BuscarVendaAcompanhamentoObraOutput>>.Obter(ex);
             }
 
             return new ResultadoOperacao<List<BuscarVendaAcompanhamentoObraOutput>>()
