@@ -123,7 +123,9 @@ namespace Enterprise.UseCases.Oferta
                       OR (@TerminoCompleto BETWEEN CAST(CAST(P.INICIO AS DATE) AS DATETIME) + CAST(ISNULL(P.HORARIOINICIO, '00:00:00') AS DATETIME)
                           AND CAST(CAST(P.TERMINO AS DATE) AS DATETIME) + CAST(ISNULL(P.HORARIOTERMINO, '00:00:00') AS DATETIME))
                       OR (@InicioCompleto BETWEEN CAST(CAST(P.INICIO AS DATE) AS DATETIME) + CAST(ISNULL(P.HORARIOINICIO, '00:00:00') AS DATETIME)
-                          AND CAST(CAST(P.TERMINO AS DATE) AS DATETIME) + CAST(ISNULL(P.HORARIOTERMINO, '00:00:00') AS DATETIME)))"
+                          AND CAST(CAST(P.TERMINO AS DATE) AS DATETIME) + CAST(ISNULL(P.HORARIOTERMINO, '00:00:00') AS DATETIME))
+                      OR (CAST(CAST(P.INICIO AS DATE) AS DATETIME) + CAST(ISNULL(P.HORARIOINICIO, '00:00:00') AS DATETIME) >= @InicioCompleto
+                          AND CAST(CAST(P.TERMINO AS DATE) AS DATETIME) + CAST(ISNULL(P.HORARIOTERMINO, '00:00:00') AS DATETIME) <= @TerminoCompleto))"
                   + (parametroClienteAssociado ? @"
               AND PromoC.oidCliente IN (SELECT OIDCLIENTE FROM PromocaoCliente WHERE RPROMOCAO = @oidPromocao)" : string.Empty) +
                   (identificadoPelaFilial ? @"
@@ -190,7 +192,9 @@ namespace Enterprise.UseCases.Oferta
                       OR (@TerminoCompleto BETWEEN CAST(CAST(P.INICIO AS DATE) AS DATETIME) + CAST(ISNULL(P.HORARIOINICIO, '00:00:00') AS DATETIME)
                           AND CAST(CAST(P.TERMINO AS DATE) AS DATETIME) + CAST(ISNULL(P.HORARIOTERMINO, '00:00:00') AS DATETIME))
                       OR (@InicioCompleto BETWEEN CAST(CAST(P.INICIO AS DATE) AS DATETIME) + CAST(ISNULL(P.HORARIOINICIO, '00:00:00') AS DATETIME)
-                          AND CAST(CAST(P.TERMINO AS DATE) AS DATETIME) + CAST(ISNULL(P.HORARIOTERMINO, '00:00:00') AS DATETIME)))"
+                          AND CAST(CAST(P.TERMINO AS DATE) AS DATETIME) + CAST(ISNULL(P.HORARIOTERMINO, '00:00:00') AS DATETIME))
+                      OR (CAST(CAST(P.INICIO AS DATE) AS DATETIME) + CAST(ISNULL(P.HORARIOINICIO, '00:00:00') AS DATETIME) >= @InicioCompleto
+                          AND CAST(CAST(P.TERMINO AS DATE) AS DATETIME) + CAST(ISNULL(P.HORARIOTERMINO, '00:00:00') AS DATETIME) <= @TerminoCompleto))"
                   + (parametroClienteAssociado ? @"
               AND PromoC.oidCliente IN (SELECT OIDCLIENTE FROM PromocaoCliente WHERE RPROMOCAO = @oidPromocao)" : string.Empty) +
                   (identificadoPelaFilial ? @"
@@ -438,7 +442,10 @@ namespace Enterprise.UseCases.Oferta
                                 Erro = new ErroSistema { CodigoErro = "E000A", Mensagem = new Erros.ObterMensagemErro().Executar("E000A", new Dictionary<string, string> { { "%mensagem", resultadoValidacao.Mensagem } }) }
                             };
 
-                transactionContext.Commit();
+                if (resultado.Status == StatusOperacao.ERRO)
+                    transactionContext.Rollback();
+                else
+                    transactionContext.Commit();
 
                 // Retornando
                 return resultado;

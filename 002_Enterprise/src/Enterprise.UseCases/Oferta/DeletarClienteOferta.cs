@@ -43,7 +43,10 @@ namespace Enterprise.UseCases.Oferta
                     };
                 }
 
-                transactionContext.Commit();
+                if (resultadoOperacao.Status == StatusOperacao.ERRO)
+                    transactionContext.Rollback();
+                else
+                    transactionContext.Commit();
 
                 return resultadoOperacao;
             }

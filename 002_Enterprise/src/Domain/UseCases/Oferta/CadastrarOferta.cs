@@ -133,7 +133,10 @@ public class CadastrarOferta : ICadastrarOferta
           }
         };
       }
-      transactionContext.Commit();
+      if (resultado.Status == StatusOperacao.ERRO)
+        transactionContext.Rollback();
+      else
+        transactionContext.Commit();
       return resultado;
     }
     catch (Exception ex)

@@ -101,7 +101,10 @@ public class CadastrarFiliaisOferta : ICadastrarFiliaisOferta
                 };
             }
 
-            transactionContext.Commit();
+            if (resultado.Status == StatusOperacao.ERRO)
+                transactionContext.Rollback();
+            else
+                transactionContext.Commit();
             return resultado;
         }
         catch (Exception e)

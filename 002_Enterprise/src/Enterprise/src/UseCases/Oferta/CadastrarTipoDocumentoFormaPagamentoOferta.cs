@@ -26,7 +26,10 @@ namespace Enterprise.UseCases.Oferta
                 else
                     resultado = new ResultadoOperacao<ListaFormaPagamentoOutput>() { Resultado = null, Status = StatusOperacao.ERRO, Erro = new ErroSistema { CodigoErro = "E000A", Mensagem = new ObterMensagemErro().Executar("E000A", new Dictionary<string, string> { { "%mensagem", validacoes.Mensagem } }) } };
 
-                transactionContext.Commit();
+                if (resultado.Status == StatusOperacao.ERRO)
+                    transactionContext.Rollback();
+                else
+                    transactionContext.Commit();
                 return resultado;
             }
             catch (Exception ex)

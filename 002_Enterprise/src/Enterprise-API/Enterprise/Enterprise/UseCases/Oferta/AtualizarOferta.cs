@@ -31,7 +31,10 @@ namespace Enterprise.UseCases.Oferta
                     }
                 };
 
-                transactionContext.Commit();
+                if (resultado.Status == StatusOperacao.ERRO)
+                    transactionContext.Rollback();
+                else
+                    transactionContext.Commit();
                 return resultado;
             }
             catch (Exception ex)

@@ -65,7 +65,10 @@ public class CadastrarFormasDePagamentoOferta : ICadastrarFormasDePagamentoOfert
                     }
                 };
 
-            transactionContext.Commit();
+            if (resultado.Status == StatusOperacao.ERRO)
+                transactionContext.Rollback();
+            else
+                transactionContext.Commit();
 
             return resultado;
         }
