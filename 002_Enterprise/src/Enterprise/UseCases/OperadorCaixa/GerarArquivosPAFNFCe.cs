@@ -233,7 +233,7 @@ namespace Enterprise.UseCases.OperadorCaixa
 
             ParametroPAFNFCe.CaminhoCompletoDoArquivo = pathCompletoArquivo;
 
-            StreamWriter sw = new StreamWriter(ParametroPAFNFCe.CaminhoCompletoDoArquivo, true, Encoding.ASCII);
+            using StreamWriter sw = new StreamWriter(ParametroPAFNFCe.CaminhoCompletoDoArquivo, true, Encoding.ASCII);
 
             ParametroPAFNFCe.CnpjArquivoPAFNFCe = GerarRegistros_U1(ParametroPAFNFCe, sw, dbContext);
             GerarRegistros_A2(ParametroPAFNFCe, sw, dbContext);
@@ -430,7 +430,7 @@ namespace Enterprise.UseCases.OperadorCaixa
                     String str = "";
 
                     str = "P2" + ParametroPAFNFCe.CnpjArquivoPAFNFCe +
-                          registroMercadorias.CodigoProduto.ToUpper().Substring(0, 14).PadRight(14, ' ') +
+                          registroMercadorias.CodigoProduto.ToUpper().Substring(0, Math.Min(14, registroMercadorias.CodigoProduto.Length)).PadRight(14, ' ') +
                           registroMercadorias.CodigoCEST.ToUpper().PadRight(7, ' ') +
                           registroMercadorias.CodigoNCM.ToUpper().PadRight(8, ' ') +
                           RemoverCaracteresEspeciaisEAcentos(registroMercadorias.DescricaoProduto).ToUpper().PadRight(50, ' ') +
@@ -477,7 +477,7 @@ namespace Enterprise.UseCases.OperadorCaixa
                     String str = "";
 
                     str = "E2" + ParametroPAFNFCe.CnpjArquivoPAFNFCe +
-                          registroItens.CodigoProduto.ToUpper().Substring(0, 14).PadRight(14, ' ') +
+                          registroItens.CodigoProduto.ToUpper().Substring(0, Math.Min(14, registroItens.CodigoProduto.Length)).PadRight(14, ' ') +
                           registroItens.CodigoCEST.ToUpper().PadRight(7, ' ') +
                           registroItens.CodigoNCM.ToUpper().PadRight(8, ' ') +
                           RemoverCaracteresEspeciaisEAcentos(registroItens.DescricaoProduto).ToUpper().PadRight(50, ' ') +
