@@ -12,7 +12,7 @@ public record ObterParametroOutput
 
     public string? ValorTexto => Valor;
 
-    public bool Ativado() => Valor?[..1].ToUpper() == "S";
-    public bool Desativado() => Valor?[..1].ToUpper() != "S";
-    public bool DesativadoExplicito() => Valor?[..1].ToUpper() == "N";
+    public bool Ativado() => Valor?[..System.Math.Min(1, Valor.Length)].ToUpper() == "S";
+    public bool Desativado() => Valor?[..System.Math.Min(1, Valor.Length)].ToUpper() != "S";
+    public bool DesativadoExplicito() => Valor?[..System.Math.Min(1, Valor.Length)].ToUpper() == "N";
 }
