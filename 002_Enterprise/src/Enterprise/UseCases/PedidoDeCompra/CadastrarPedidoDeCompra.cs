@@ -18,6 +18,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 
 namespace Enterprise.UseCases.PedidoDeCompra
 {
@@ -310,7 +311,9 @@ namespace Enterprise.UseCases.PedidoDeCompra
         }
 
         //Moeda padrão encontrada pelo parâmetro Moeda1 do dado adicional.
-        private static Func<EnterpriseDBContext, Moeda> _ObterMoedaPadrao = new MemoizeOneArgument<EnterpriseDBContext, Moeda>((dbContext) =>
+        private static readonly ConditionalWeakTable<EnterpriseDBContext, Moeda> _MoedaPadraoPorContexto = new ConditionalWeakTable<EnterpriseDBContext, Moeda>();
+
+        private static Func<EnterpriseDBContext, Moeda> _ObterMoedaPadrao = contexto => _MoedaPadraoPorContexto.GetValue(contexto, (dbContext) =>
         {
             var aditivoMoeda1 = dbContext.Aditivos.Select(x => x).Include(x => x.DadoAdicional)
                 .Where(x => x.DadoAdicional.CategoriaOid == Oid.Categoria.Parametro.MOEDA_1 && x.ItemOid == 1)
@@ -321,7 +324,7 @@ namespace Enterprise.UseCases.PedidoDeCompra
             dbContext.DisposeEntity(moedaPadrao);
 
             return moedaPadrao;
-        }).Memoize();
+        });
 
         /// <summary>
         /// Método que retorna o valor do pedido com a seguinte fórmula: Σ (PrecoUnitarioFinal * Quantidade) de todos os itens
@@ -513,7 +516,7 @@ namespace Enterprise.UseCases.PedidoDeCompra
 
         private Composicao _AtualizarValorComposicaoFrete(Composicao composicao, ItemPedidoFornecedor item, PedidoFornecedor pedidoFornecedor, decimal valorTotalItens)
         {
-            var totalItem = item.PrecoLista * item.Quantidade.Value + item.ValorIPI;
+            var totalItem = item.Preco * item.Quantidade.Value + item.ValorIPI;
 
             var participacaoNoFrete = totalItem / valorTotalItens;
             var valorFreteParaOItem = pedidoFornecedor.ValorFrete.Value * participacaoNoFrete;
@@ -975,8 +978,8 @@ namespace Enterprise.UseCases.PedidoDeCompra
                     Quantidade = item.Quantidade,
                     AliquotaIPI = item.AliquotaIPI > 0 ? item.AliquotaIPI : 0,
                     Unidade = item.Unidade,
-                    FatorConversao = item.Unidade == produto.Unidade2 ? produto.FatorConversao :
-                                     item.Unidade == produto.Unidade3 ? produto.FatorConversao3 : 1,
+                    FatorConversao = item.Unidade.Trim() == produto.Unidade2?.Trim() ? produto.FatorConversao :
+                                     item.Unidade.Trim() == produto.Unidade3?.Trim() ? produto.FatorConversao3 : 1,
                     Preco = item.PrecoUnitario - item.ValorDescontoUnitario,
                     PrecoBase = item.PrecoUnitario,
                     DescontoUnitario = (item.ValorDescontoUnitario / item.PrecoUnitario) * 100,
