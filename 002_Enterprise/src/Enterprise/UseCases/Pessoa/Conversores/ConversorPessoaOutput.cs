@@ -30,7 +30,7 @@ namespace Enterprise.UseCases.Pessoa.Conversores
                         : Oid.DadoAdicional.PessoaFisica.INSCRICAO_ESTADUAL)
                 )?.FirstOrDefault()?.ValorTexto,
                 InscricaoSuframa = cliente.ClasseOid == 46
-                    ? cliente.Aditivos.Where(x => x.DadoAdicionalOid == Oid.DadoAdicional.PessoaJuridica.INSCRICAO_SUFRAMA).FirstOrDefault()?.ValorTexto
+                    ? cliente.Aditivos?.Where(x => x.DadoAdicionalOid == Oid.DadoAdicional.PessoaJuridica.INSCRICAO_SUFRAMA).FirstOrDefault()?.ValorTexto
                     : null,
                 Contribuinte = (cliente.Aditivos?.Where(x => x.DadoAdicionalOid == Oid.DadoAdicional.PessoaFisicaJuridica.CONTRIBUINTE)?.FirstOrDefault()?.ValorTexto ?? "N") == "S",
                 DataNascimento = cliente.Aditivos?.Where(a => a.DadoAdicionalOid == Oid.DadoAdicional.PessoaFisicaJuridica.DATA_NASCIMENTO)?.FirstOrDefault()?.ValorDataHora,
