@@ -171,7 +171,7 @@ namespace Enterprise.UseCases.Produto
 
             itemFilialEstoque.QuantidadeMinimaCompra = dados.QtdeMinimaCompra.GetValueOrDefault() > 0 ? dados.QtdeMinimaCompra.Value : itemFilialEstoque.QuantidadeMinimaCompra;
 
-            itemFilialEstoque.TipoEntrega = dados.TipoEntrega;
+            itemFilialEstoque.TipoEntrega = !string.IsNullOrEmpty(dados.TipoEntrega) ? dados.TipoEntrega : itemFilialEstoque.TipoEntrega;
 
             dbContext.Update(itemFilialEstoque);
 
