@@ -108,7 +108,7 @@ namespace Enterprise.UseCases.Produto
 
         private bool _ValidarExtensoesValidas(string caminhoImagem)
         {
-            return caminhoImagem.Trim().Contains(".gif") || caminhoImagem.Contains(".jpg") || caminhoImagem.Contains(".bmp") ? true : false;
+            return caminhoImagem.Trim().EndsWith(".gif", StringComparison.OrdinalIgnoreCase) || caminhoImagem.Trim().EndsWith(".jpg", StringComparison.OrdinalIgnoreCase) || caminhoImagem.Trim().EndsWith(".bmp", StringComparison.OrdinalIgnoreCase) ? true : false;
         }
 
         public ResultadoOperacao<CadastrarImagemProdutoOutput> _ContinuarAposValidacoes(CadastrarImagemProdutoInput dados, EnterpriseDBContext dbContext, Enterprise.DB.TransactionContext.ITransactionContext transactionContext)
