@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Concurrent;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using Enterprise.Oids;
 using Enterprise.Utils;
 
@@ -22,13 +24,16 @@ namespace Enterprise.UseCases.Recebimento
         /// <summary>Aditivo do tipo de documento: "S" quando a fonte pagadora é o local portador da administradora.</summary>
         private const string CONSIDERAR_LOCAL_PORTADOR_ADMINSTRADORA_MUNDIDE = "CONSIDERAR_LOCAL_PORTADOR_ADMINSTRADORA_MUNDIDE";
 
-        private static int _ObterOidCategoria(string nomeInterno, DB.EnterpriseDBContext dbContext) => _ObterOidCategoriaMemoize((nomeInterno, dbContext));
+        private static readonly ConditionalWeakTable<DB.EnterpriseDBContext, ConcurrentDictionary<string, int>> _oidCategoriaPorContexto = new ConditionalWeakTable<DB.EnterpriseDBContext, ConcurrentDictionary<string, int>>();
+
+        private static int _ObterOidCategoria(string nomeInterno, DB.EnterpriseDBContext dbContext) =>
+            _oidCategoriaPorContexto.GetOrCreateValue(dbContext).GetOrAdd(nomeInterno, _ => _ObterOidCategoriaMemoize((nomeInterno, dbContext)));
 
         private static readonly Func<(string nomeInterno, DB.EnterpriseDBContext dbContext), int> _ObterOidCategoriaMemoize
-            = new MemoizeOneArgument<(string nomeInterno, DB.EnterpriseDBContext dbContext), int>(input =>
+            = input =>
                 input.dbContext.Categorias
                     .Where(c => c.NomeInterno == input.nomeInterno)
                     .Select(c => (int?)c.Oid)
-                    .FirstOrDefault() ?? Oid.INDETERMINADO).Memoize();
+                    .FirstOrDefault() ?? Oid.INDETERMINADO;
     }
 }
