@@ -10,8 +10,10 @@ using Enterprise.UseCases.Usuario;
 using Enterprise.Utils;
 using static Enterprise.Utils.Parametros.NucleoComercial;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 
 namespace Enterprise.UseCases.Recebimento
 {
@@ -48,6 +50,8 @@ namespace Enterprise.UseCases.Recebimento
                 CartaoSemTef = new List<GravarDocumentoRecebidoOutputCartaoSemTef>()
             };
 
+            var chequesLancados = false;
+
             foreach (var recebeAVista in input.RecebeAVista)
             {
                 if (recebeAVista.Valor != decimal.Zero)
@@ -71,9 +75,10 @@ namespace Enterprise.UseCases.Recebimento
                                     }
                                 }
 
-                                if (!input.Consolidar && recebeAVista.Manual == 0)
+                                if (!input.Consolidar && recebeAVista.Manual == 0 && !chequesLancados)
                                 {
                                     _LancarCheques(input, dbContext);
+                                    chequesLancados = true;
                                 }
                             }
 
@@ -375,12 +380,12 @@ namespace Enterprise.UseCases.Recebimento
 
         private static ObterDadosUsuarioOutput _ObterDadosUsuario(int oidUsuario, DB.EnterpriseDBContext dbContext)
         {
-            var result = _ObterDadosUsuarioMemoize((oidUsuario, dbContext));
+            var result = _dadosUsuarioPorContexto.GetOrCreateValue(dbContext).GetOrAdd(oidUsuario, _ => new ObterDadosUsuario().Executar(oidUsuario, dbContext));
 
             return result.Resultado;
         }
 
-        private static readonly Func<(int oidUsuario, DB.EnterpriseDBContext dbContext), ResultadoOperacao<ObterDadosUsuarioOutput>> _ObterDadosUsuarioMemoize = new MemoizeOneArgument<(int oidUsuario, DB.EnterpriseDBContext dbContext), ResultadoOperacao<ObterDadosUsuarioOutput>>(input => new ObterDadosUsuario().Executar(input.oidUsuario, input.dbContext)).Memoize();
+        private static readonly ConditionalWeakTable<DB.EnterpriseDBContext, ConcurrentDictionary<int, ResultadoOperacao<ObterDadosUsuarioOutput>>> _dadosUsuarioPorContexto = new ConditionalWeakTable<DB.EnterpriseDBContext, ConcurrentDictionary<int, ResultadoOperacao<ObterDadosUsuarioOutput>>>();
 
         private static VersaoSistema _ObterVersaoSistema(int oidFilial, DB.EnterpriseDBContext dbContext)
         {
@@ -418,7 +423,7 @@ namespace Enterprise.UseCases.Recebimento
         {
             var dadosUsuario = _ObterDadosUsuario(oidUsuario, dbContext);
 
-            var result = _ObterParametroUtilizaFechamentoAutomaticoCartoesMemoize((dadosUsuario.OidFilial, dbContext));
+            var result = _parametroUtilizaFechamentoAutomaticoCartoesPorContexto.GetOrCreateValue(dbContext).GetOrAdd(dadosUsuario.OidFilial, _ => _ObterParametroUtilizaFechamentoAutomaticoCartoesMemoize((dadosUsuario.OidFilial, dbContext)));
 
             var output = result.Resultado;
             var valor = output?.Valor;
@@ -431,8 +436,10 @@ namespace Enterprise.UseCases.Recebimento
             return false;
         }
 
+        private static readonly ConditionalWeakTable<DB.EnterpriseDBContext, ConcurrentDictionary<int, ResultadoOperacao<ObterParametroOutput>>> _parametroUtilizaFechamentoAutomaticoCartoesPorContexto = new ConditionalWeakTable<DB.EnterpriseDBContext, ConcurrentDictionary<int, ResultadoOperacao<ObterParametroOutput>>>();
+
         private static readonly Func<(int oidFilial, DB.EnterpriseDBContext dbContext), ResultadoOperacao<ObterParametroOutput>> _ObterParametroUtilizaFechamentoAutomaticoCartoesMemoize
-            = new MemoizeOneArgument<(int oidFilial, DB.EnterpriseDBContext dbContext), ResultadoOperacao<ObterParametroOutput>>(input =>
+            = input =>
             {
                 var request = new ObterParametroInput
                 {
@@ -441,7 +448,7 @@ namespace Enterprise.UseCases.Recebimento
                 };
 
                 return new ObterParametros().Executar(request, input.dbContext, true);
-            }).Memoize();
+            };
 
         private static bool _ObterParametroTrocoChequeCheckout(int oidUsuario, DB.EnterpriseDBContext dbContext)
         {
