@@ -237,6 +237,7 @@ namespace Enterprise.UseCases.Seguranca
                 }
 
                 CopiarAcessoListaSuperior(listaEscopo, listas, dbContext);
+                lista.Acesso = listaEscopo.Acesso;
             }
         }
         private int ObterAcessoPermissao(int oidEscopo, int[] oidUsuarios, EnterpriseDBContext dbContext)
