@@ -143,7 +143,7 @@ namespace Enterprise.UseCases.Separacao
 
             return new Output
             {
-                Gravou = true
+                Gravou = datasPedido is not null
             };
         }
     }
