@@ -32,7 +32,15 @@ public class BancoSubstitutoTests
                 var resultado = new GravarApuracaoCDNaoVinculado().Executar(new() { entrada, entrada with { NumOrdEntrada = 99 } }, dbContext, new Enterprise.DB.TransactionContext.TransactionContext());
 
                 Assert.Equal(StatusOperacao.SUCESSO, resultado.Status);
-                Assert.False(resultado.Resultado); // a segunda linha aponta para um item de nota que não existe
+                Assert.False(resultado.Resultado); // a segunda linha aponta para um item de nota que não existe: nada fica gravado
+            }
+
+            using (var dbContext = new ObterDBContext().Obter())
+            {
+                Assert.Equal(5m, dbContext.ItensNotaFiscalEntradaComplemento.Single().RegimeEspecialEstornoICMS);
+                Assert.Empty(dbContext.ApuracoesCdNaoVinculado);
+
+                Assert.True(new GravarApuracaoCDNaoVinculado().Executar(new() { entrada }, dbContext, new Enterprise.DB.TransactionContext.TransactionContext()).Resultado);
             }
 
             using (var dbContext = new ObterDBContext().Obter())

@@ -2,6 +2,7 @@ using Enterprise.Application.ContextoRepresentante.Inputs;
 using Enterprise.DB.TransactionContext;
 using Enterprise.DB.Utils;
 using Enterprise.UseCases;
+using Enterprise.UseCases.AgrupamentoFrete;
 using Enterprise.UseCases.Caixa;
 using Enterprise.UseCases.CanalVenda;
 using Enterprise.UseCases.CaracteristicaVolume;
@@ -98,9 +99,8 @@ public class DiversosTests
         AssertSucesso(comFechamento);
         Assert.Equal(3001, comFechamento.Resultado.Caixa);
         Assert.Equal("S", comFechamento.Resultado.Integrado);
-        // Sem fechamento no dia, o caso de uso devolve o registro vazio (caixa 0).
-        AssertSucesso(semFechamento);
-        Assert.Equal(0, semFechamento.Resultado.Caixa);
+        // Sem fechamento no dia, a validação recusa.
+        AssertErro(semFechamento, "Sem registro de fechamento para o caixa 3001");
     }
 
     // Aditivo 39434 da filial: o caixa do checkout (ObterCaixaCheckoutFilial).
@@ -131,6 +131,22 @@ public class DiversosTests
         GravarCaixaCheckout(db, 101, "3001");
 
         AssertErro(new VerificarCaixaCheckoutFilial().Executar("01", db), "é diferente da filial do caixa associado");
+    }
+
+    // ---------- agrupamento de frete por peso ----------
+
+    [Fact]
+    public void AgrupamentoFrete_GravarOutraFilialEFornecedor_AtualizaOAgrupamento()
+    {
+        using var db = NovoBanco();
+        // IDENT é gerado pelo banco (identidade no SQL Server): a linha entra por SQL.
+        db.Database.ExecuteSqlRaw("INSERT INTO AGRUPAMENTO (OID, RITEM, RGRUPO, RPAPEL, VALOR, IDENT) VALUES (9001, 500, 101, 41442, 10, 1)");
+
+        var r = new GravarAgrupamentoFretePorPeso().Executar(9001, 102, 600, 12.5m, db, new TransactionContext());
+
+        AssertSucesso(r);
+        var agrupamento = Assert.Single(db.Agrupamentos.AsNoTracking());
+        Assert.Equal((9001, 102, 600, 12.5m), (agrupamento.Oid, agrupamento.GrupoOid, agrupamento.ItemOid, agrupamento.Valor));
     }
 
     // ---------- log do catálogo padrão (controller) ----------
@@ -405,6 +421,17 @@ public class DiversosTests
         AssertErro(resultado, mensagem);
     }
 
+    [Fact]
+    public void ChaveUnica_ExcluirChaveInexistente_NaoDizQueAtualizou()
+    {
+        using var db = NovoBanco();
+
+        var resultado = new AlterarChaveUnica().Executar(new AlterarChaveUnica.Input { Prefixo = "##PD##", Valor = "123", EstadoObjeto = EstadoObjeto.Excluido }, db);
+
+        AssertSucesso(resultado);
+        Assert.False(resultado.Resultado.Atualizou);
+    }
+
     // ---------- coletor ----------
 
     // Os logs são gravados como os casos de uso os gravam, sem NumeroOperacao (identidade no banco): a situação
@@ -557,5 +584,15 @@ public class DiversosTests
 
         AssertErro(new SalvarCanalVenda().Executar(new SalvarCanalVendaInput { Descricao = "LOJA FISICA" }, db, new TransactionContext()), "Já existe um registro com a descrição");
         AssertErro(new ListarCanaisVenda().Executar(new ListarCanaisVendaInput(), db), "pelo menos um dos filtros");
+    }
+
+    // Parâmetro gravado com valor vazio: fica desligado, sem exceção.
+    [Fact]
+    public void ObterParametroOutput_ValorVazio_FicaDesativado()
+    {
+        var parametro = new Enterprise.UseCases.Parametro.ObterParametroOutput { Valor = "" };
+
+        Assert.False(parametro.Ativado());
+        Assert.True(parametro.Desativado());
     }
 }

@@ -1,7 +1,10 @@
+using System.Collections.Immutable;
 using System.Text;
 using Enterprise.Application.ContextoETL;
 using Enterprise.DB.TransactionContext;
+using Enterprise.Tests.Pessoas;
 using Enterprise.Tests.Seguranca;
+using Enterprise.UseCases.ETL;
 using Enterprise.UseCases.ETL.Contratos;
 using Enterprise.UseCases.Usuario;
 using Enterprise.Web.Controllers;
@@ -92,6 +95,21 @@ public class ETLTests
         }
     }
 
+    [Fact]
+    public void CargaDePessoaComCpfSemMascaraDePessoaJaCadastradaEhRecusada()
+    {
+        AmbienteDeTeste.NovoBancoSqlite();
+        using var db = DadosDeReferencia.NovoContexto();
+        DadosDeReferencia.CriarPessoaFisica(db, 5001, "MARIA DA SILVA", "529.982.247-25");
+
+        var resultado = new CadastrarPessoaETL().Executar(
+            new CadastrarPessoaETLInput { UsuarioOid = 1, TipoPessoa = "PF", Nome = "MARIA DA SILVA", CpfCnpj = "52998224725", ListaOids = Enumerable.Range(1, 8).ToImmutableList() },
+            db, new CadastrarEnderecoETL(), new TransactionContext(), dryRun: true);
+
+        Assert.Equal(StatusOperacao.ERRO, resultado.Status);
+        Assert.Contains("já cadastrado", resultado.Erro.Mensagem);
+    }
+
     [Theory]
     [InlineData("nao-e-md5", "Hash de sessão inválido")]
     public void SessaoSoAbreComHashMd5(string hash, string mensagem)
@@ -100,6 +118,13 @@ public class ETLTests
 
         Assert.False(sucesso);
         Assert.Contains(mensagem, texto);
+    }
+
+    // Carga de produto: o código seguinte a um código numérico terminado em 9999 mantém os cinco dígitos.
+    [Fact]
+    public void CargaDeProduto_CodigoSeguinteA09999Eh10000()
+    {
+        Assert.Equal("10000", new Enterprise.UseCases.ETL.CadastrarProdutoETL()._RetornarCodigoProduto("09999", null));
     }
 
     /// <summary>

@@ -65,4 +65,21 @@ public class RecebimentoTests
         Assert.Equal(88001, lancamento.OidDocumento);
         Assert.StartsWith("Devolução de crédito: ", lancamento.Historico);
     }
+
+    // Dinheiro e cheque (ambos sem valor manual): os cheques informados são lançados uma vez só.
+    [Fact]
+    public void GravarDocumentoRecebido_DinheiroECheque_LancaOChequeUmaVez()
+    {
+        using var db = FinanceiroTests.NovoBanco();
+        GravarUsuarioDoCaixa(db);
+        var entrada = Entrada(false,
+            new GravarDocumentoRecebidoInputRecebeAVista { Valor = 60m, Manual = 0, Oid = 11056, Tipo = 11056, NumeroDocumento = "D1", NumeroParcelas = 1 },
+            new GravarDocumentoRecebidoInputRecebeAVista { Valor = 40m, ValorCheques = 40m, Manual = 0, Oid = 11054, Tipo = 11054, NumeroParcelas = 1 });
+        entrada.RecebeAVistaCheque.Add(new GravarDocumentoRecebidoInputRecebeAVistaCheque { Tipo = 11054, Valor = 40m, Vencimento = new DateTime(2026, 3, 10), NumeroDocumento = "CH-1" });
+
+        var resultado = new GravarDocumentoRecebido().Executar(entrada, db, new TransactionContext());
+
+        Assert.True(resultado.Status == StatusOperacao.SUCESSO, resultado.Erro?.Mensagem);
+        Assert.Equal(1, db.LancamentosRecebimentosDocumentosAVista.AsNoTracking().Count(l => l.NumeroCheque == "CH-1"));
+    }
 }

@@ -114,6 +114,23 @@ public class EventosAtivoFixoPdvTests
         Assert.Single(r.Resultado.ClassificacaoTributariaDetalhes);
     }
 
+    // Sem data de fim a vigência fica aberta (gravada até 2400): início sem fim passa na validação
+    [Fact]
+    public void SalvarClassificacaoTributariaDetalhe_InicioSemFimDaVigencia_PassaNasValidacoes()
+    {
+        using var db = NovoBanco();
+        db.ClassificacoesTributarias.Add(new Models.ClassificacaoTributaria { Codigo = "200001", CodigoSituacaoTributaria = "200", Descricao = "Redução de 60%" });
+        db.SaveChanges();
+
+        var v = new Enterprise.UseCases.ClassificacaoTributaria.SalvarClassificacaoTributariaDetalhe()._ExecutarValidacoes(
+            new Enterprise.UseCases.ClassificacaoTributaria.SalvarClassificacaoTributariaDetalheInput
+            {
+                Codigo = "200001", PercentualReducaoCBS = 60, PercentualReducaoIBS = 60, DataInicioVigencia = new DateTime(2026, 1, 1), UsuarioOid = 10
+            }, db);
+
+        Assert.True(v.DadosValidos, v.Mensagem);
+    }
+
     [Theory]
     [InlineData("2000", "Informe o código da classificação tributária com todos os caracteres")]
     [InlineData("999999", "Classificação Tributária não cadastrada")]

@@ -85,4 +85,18 @@ public class FiscalTests
         Assert.False(v.DadosValidos);
         Assert.Equal("Filial deve ser informada", v.Mensagem);
     }
+
+    // Duas operações eventuais da mesma filial, mês, ano e tipo numa chamada: cada uma recebe o seu sequencial.
+    [Fact]
+    public void InserirOperacaoEventualICMSLivroFiscal_DuasDoMesmoMes_GravaSequenciais001E002()
+    {
+        AmbienteDeTeste.NovoBancoSqlite();
+        using var db = new ObterDBContext().Obter();
+        OperacaoEventualICMSLivroFiscalInput Operacao(string descricao) => new() { Filial = "01", TipOper = "D", MesRef = "03", AnoRef = "2026", Descricao = descricao, Valor = 10m, Cod_Aj_Apur = "", TipoImposto = "ICMS" };
+
+        var r = new InserirOperacaoEventualICMSLivroFiscal().Executar(new List<OperacaoEventualICMSLivroFiscalInput> { Operacao("A"), Operacao("B") }, db, new Enterprise.DB.TransactionContext.TransactionContext());
+
+        Assert.True(r.Status == StatusOperacao.SUCESSO, r.Erro?.Mensagem);
+        Assert.Equal(new[] { "001", "002" }, db.OperacoesEventuaisICMSLivroFiscal.Select(x => x.SequencialOperacao).OrderBy(x => x).ToArray());
+    }
 }

@@ -59,6 +59,15 @@ public class ClienteFoxTests
         Assert.Equal(new object[] { 2, "Custo zerado" }, linhas[1]);
     }
 
+    [Fact]
+    public void CursorFox_ListaVaziaComColunas_NaoTemBlocoParaLer()
+    {
+        var cursor = CursorFox.ConverterListaParaCursorFox(new List<MotivoRejeicaoCustoMedio>(), "Id", "Motivo");
+
+        Assert.Equal(0, cursor.NumeroRegistrosTotal);
+        Assert.False(cursor.PegarProximoBloco());
+    }
+
     // ---------- eventos NF-e ----------
 
     [Fact]

@@ -10,6 +10,7 @@ using Enterprise.UseCases.Usuario;
 using Enterprise.Web;
 using Enterprise.Web.Controllers;
 using Microsoft.AspNetCore.Mvc;
+using Microsoft.EntityFrameworkCore;
 
 namespace Enterprise.Tests.Logistica;
 
@@ -64,6 +65,22 @@ public class LogisticaTests
         AssertSucesso(r);
         Assert.Equal(new[] { 10, 20 }, r.Resultado.Cargas.Select(p => p.NumeroCarga));
         Assert.Equal(new DateTime(2026, 3, 10, 11, 0, 0), r.Resultado.Cargas[1].DataReserva);
+    }
+
+    [Fact]
+    public void AdicionarCargaParaListaPedidosItens_PedidoSemSituacaoManutencao_NaoEstaEmUso()
+    {
+        using var db = NovoBanco();
+        db.Pedidos.Add(new Pedido { NumeroPedido = 700, SituacaoVenda = "2", Filial = "01" });
+        db.Produtos.Add(new Produto { Codigo = "P1", Referencia = "REF1" });
+        db.ItensPedidos.Add(new ItemPedido { NumeroItem = 71, NumeroPedido = 700, CodigoProduto = "P1", TipoEntrega = "E", CodigoCarga = "", ItemFat = "", Quantidade = 1 });
+        db.Transportadoras.Add(new Transportadora { CodigoTran = "T01", Nome = "TRANSPORTES RAPIDOS" });
+        db.SaveChanges();
+        var entrada = new AdicionarCargaParaListaPedidosItensInput { CodigoTransportadora = "T01", Pedidos = new List<PedidoCarga_AdicionarCargaParaListaPedidosItensInput> { new() { NumeroPedido = 700, Itens = new List<int> { 71 } } } };
+
+        var validacao = new AdicionarCargaParaListaPedidosItens()._ExecutarValidacoes(entrada, new UsuarioLogado { OidUsuario = 10, Nome = "TESTE", OidEmpresa = 100 }, db);
+
+        Assert.True(validacao.DadosValidos, validacao.Mensagem);
     }
 
     [Fact]
@@ -311,6 +328,24 @@ public class LogisticaTests
         db.ControlesIntegracoes.Add(new ControleIntegracao { OidIntegracao = WMS, ChavePrimaria = "2002", ChavePrimariaRelacionada = "", OidOperacao = 1, Observacao = "" });
         db.ItensNotasFiscaisSaidas.Add(new ItemNotaFiscalSaida { Id = 1, NumeroOrdem = 2001, Item = "001", CodigoProduto = "P1", Quantidade = 2, NumeroNota = "000201", Serie = "1", DigitoVerificador = "", Unidade = "UN", CodigoFilial = "01", CodigoMensagemTributaria = "", CodigoClassificacaoFiscal = "", Cst = "" });
         db.SaveChanges();
+    }
+
+    [Fact]
+    public void ItensNotaFiscalSaida_DoisItensDoMesmoProduto_SaoGravadosELidos()
+    {
+        using (var db = NovoBanco())
+        {
+            db.Produtos.Add(new Produto { Codigo = "P1", Referencia = "REF1" });
+            db.ItensNotasFiscaisSaidas.AddRange(
+                new ItemNotaFiscalSaida { Id = 1, NumeroOrdem = 2001, Item = "001", CodigoProduto = "P1", Quantidade = 2, NumeroNota = "000201", Serie = "1", DigitoVerificador = "", Unidade = "UN", CodigoFilial = "01", CodigoMensagemTributaria = "", CodigoClassificacaoFiscal = "", Cst = "" },
+                new ItemNotaFiscalSaida { Id = 2, NumeroOrdem = 2001, Item = "002", CodigoProduto = "P1", Quantidade = 1, NumeroNota = "000201", Serie = "1", DigitoVerificador = "", Unidade = "UN", CodigoFilial = "01", CodigoMensagemTributaria = "", CodigoClassificacaoFiscal = "", Cst = "" });
+            db.SaveChanges();
+        }
+
+        using var contexto = new ObterDBContext().Obter();
+        var itens = contexto.ItensNotasFiscaisSaidas.Include(i => i.Produto).ToList();
+        Assert.Equal(2, itens.Count);
+        Assert.All(itens, i => Assert.Equal("P1", i.Produto?.Codigo));
     }
 
     [Fact]

@@ -108,4 +108,18 @@ public class HandlersProcessamentoTests
         Assert.Contains("Não foi encontrada nenhuma configuração intercompany no banco de dados", agendamento.RetornoRequisicao);
         Assert.NotNull(agendamento.ProcessadoEm);
     }
+
+    // Token desconhecido: nenhum usuário vem do token e o handler segue com o usuário não logado (a baixa volta
+    // erro e o agendamento sai da fila com ele).
+    [Fact]
+    public void AgendamentoIntercompany_TokenDesconhecido_UsuarioNaoLogado()
+    {
+        AmbienteDeTeste.NovoBancoSqlite();
+        using var dbContext = new ObterDBContext().Obter();
+
+        var usuario = new ProcessarAgendamentoIntercompanyEventHandler().getUsuarioLogado("tok-desconhecido", dbContext, new ObterDadosUsuarioPorToken());
+
+        Assert.Null(usuario.OidUsuario);
+        Assert.False(usuario.Logado);
+    }
 }

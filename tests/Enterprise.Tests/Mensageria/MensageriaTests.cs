@@ -6,6 +6,7 @@ using Enterprise.UseCases.Evento.Contratos.PixAPrazo;
 using Enterprise.UseCases.Mensageria;
 using Enterprise.UseCases.Mensageria.Gerenciador;
 using Enterprise.UseCases.Mensageria.ModeloMensagem;
+using Enterprise.UseCases.Mensageria.WhatsappApi;
 using Enterprise.Utils;
 using Enterprise.Web;
 using Newtonsoft.Json;
@@ -110,6 +111,34 @@ public class MensageriaTests
             Assert.Equal(StatusOperacao.ERRO, output.Status);
             Assert.StartsWith("Erro ao registrar email no Micro Kafka:", output.Erro.Mensagem);
         }
+    }
+
+    private sealed class ProdutorWhatsappDeTeste : IRegistrarEnvioWhatsappApiMicroKafka
+    {
+        public List<int> IdsPublicados { get; } = new();
+        public Task<ResultadoOperacao<ResultadoRegistroKafka>> Registrar(RegistrarEventoWhatsappApiInput dados)
+        {
+            IdsPublicados.Add(dados.idControleMensageria);
+            return Task.FromResult(new ResultadoOperacao<ResultadoRegistroKafka> { Status = StatusOperacao.SUCESSO, Resultado = new ResultadoRegistroKafka { Sucesso = true } });
+        }
+    }
+
+    [Fact]
+    public void FilaDeWhatsapp_CadaEventoPublicaOIdDaSuaLinhaNoControleMensageria()
+    {
+        AmbienteDeTeste.NovoBancoSqlite();
+        using var db = new ObterDBContext().Obter();
+        var produtor = new ProdutorWhatsappDeTeste();
+        var eventos = new List<AdicionarEventoMuWhatsappApi.EventoMuWhatsappApiInput>
+        {
+            new() { Telefone = "5511999990001", Mensagem = "Pedido 1 faturado" },
+            new() { Telefone = "5511999990002", Mensagem = "Pedido 2 faturado" },
+        };
+
+        var output = new AdicionarEventoMuWhatsappApi()._ContinuarAposValidacao(eventos, 5, db, new DB.TransactionContext.TransactionContext(), produtor);
+
+        Assert.Equal(StatusOperacao.SUCESSO, output.Status);
+        Assert.Equal(output.Resultado.IdsControleMensageriaSucesso, produtor.IdsPublicados);
     }
 
     [Fact]

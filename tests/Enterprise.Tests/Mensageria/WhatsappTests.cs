@@ -46,6 +46,20 @@ public class WhatsappTests
         }
     }
 
+    // Erro HTTP do host (aqui 404) na consulta do número: volta falha, não "número sem WhatsApp"
+    [Fact]
+    public void ConsultarNumero_HostRespondeErroHttp_VoltaFalha()
+    {
+        int porta = AmbienteDeTeste.PortaLivre();
+        Environment.SetEnvironmentVariable("MU_WHATSAPP_API_HOST", "127.0.0.1");
+        Environment.SetEnvironmentVariable("MU_WHATSAPP_API_PORT", porta.ToString());
+        using (HostMuWhatsapp(porta))
+        {
+            var resultado = new Enterprise.UseCases.MuWhatsapp.EndPoints.ConsultarNumeroTelefone().Execute("SessaoPadrao", "5511999999999");
+            Assert.Equal(StatusOperacao.ERRO, resultado.Status);
+        }
+    }
+
     [Theory]
     [InlineData(1, "ENVIADA", false, false)]
     [InlineData(2, "ENTREGUE", true, false)]

@@ -74,6 +74,55 @@ public class PedidosEComprasTests
         Assert.Equal(mensagem, validacao.Mensagem);
     }
 
+    [Fact]
+    public void DesdobrarItemPedido_RatearDescontoGeral_CadaQuantidadeGanhaOProximoCodigoDeCarga()
+    {
+        using var db = NovoBanco();
+        db.ItensPedidos.Add(new ItemPedido { NumeroItem = 77, NumeroPedido = 500, CodigoProduto = "00001", TipoEntrega = "E", CodigoCarga = "A", ItemFat = "", Quantidade = 9, CodigoFilial = "01", CodigoFilialRetirada = "", Complemento = new ItemPedidoComplemento { DescontoGeral = 0 } });
+        db.SaveChanges();
+
+        var lista = new DesdobrarItemPedido()._RatearDescontoGeral(500, new List<ObjetoDesdobramento>(), Desdobramento(77, 9, 2, 3, 4), db);
+
+        Assert.Equal(new[] { "A", "B", "C" }, lista.Select(o => o.CodigoCarga));
+    }
+
+    [Fact]
+    public void DesdobrarItemPedido_AtualizaEmpenho_AtualizaALinhaDoItemECopiaParaOItemNovo()
+    {
+        using var db = NovoBanco();
+        db.Pedidos.Add(new Pedido { NumeroPedido = 500, Empenho = true });
+        db.ItensPedidosEmpenho.AddRange(
+            new ItemPedidoEmpenho { NumeroPedido = 500, NumeroItem = 76, QuantidadeNotaFiscal = 5, TextoTecnico = "OUTRO" },
+            new ItemPedidoEmpenho { NumeroPedido = 500, NumeroItem = 77, QuantidadeNotaFiscal = 10, TextoTecnico = "DESDOBRADO" });
+        db.SaveChanges();
+        var desdobrar = new DesdobrarItemPedido();
+        var itemPedido = new ItemPedido { NumeroItem = 77, NumeroPedido = 500 };
+
+        desdobrar._AtualizaEmpenho(500, 77, new ObjetoDesdobramento { NumeroPedido = 500, Item = 77, Quantidade = 4 }, itemPedido, db);
+        desdobrar._AtualizaEmpenho(500, 78, new ObjetoDesdobramento { NumeroPedido = 500, Item = 77, Quantidade = 6 }, itemPedido, db);
+
+        var empenhos = db.ItensPedidosEmpenho.AsNoTracking().OrderBy(e => e.NumeroItem).AsEnumerable().Select(e => (e.NumeroItem, e.QuantidadeNotaFiscal, e.TextoTecnico));
+        Assert.Equal(new[] { (76, 5m, "OUTRO"), (77, 4m, "DESDOBRADO"), (78, 6m, "DESDOBRADO") }, empenhos);
+    }
+
+    // Vários itens do pedido com o mesmo produto; sem pedido de transferência, numpedfil fica 0.
+    [Fact]
+    public void ItensPedido_DoisItensDoMesmoProduto_SaoGravadosSemPedidoDeTransferencia()
+    {
+        using (var db = NovoBanco())
+        {
+            db.ItensPedidos.AddRange(
+                new ItemPedido { NumeroItem = 77, NumeroPedido = 500, CodigoProduto = "00001", TipoEntrega = "E", CodigoCarga = "", ItemFat = "", Quantidade = 10 },
+                new ItemPedido { NumeroItem = 78, NumeroPedido = 500, CodigoProduto = "00001", TipoEntrega = "E", CodigoCarga = "", ItemFat = "", Quantidade = 5 });
+            db.SaveChanges();
+        }
+
+        using var contexto = new ObterDBContext().Obter();
+        var itens = contexto.ItensPedidos.Where(i => i.NumeroPedido == 500).ToList();
+        Assert.Equal(2, itens.Count);
+        Assert.All(itens, i => Assert.Equal(0, i.NumeroPedidoTransferencia));
+    }
+
     // ---------- orçamento: reserva de lotes ----------
 
     [Fact]
@@ -100,6 +149,20 @@ public class PedidosEComprasTests
 
         Assert.False(validacao.DadosValidos);
         Assert.Equal(mensagem, validacao.Mensagem);
+    }
+
+    // Pedido em uso por outro processo: a recusa não libera a marca de manutenção que o outro processo pôs.
+    [Fact]
+    public void ReservarLotesProduto_PedidoEmUso_MantemASituacaoDeManutencao()
+    {
+        using var db = NovoBanco();
+        db.Pedidos.Add(new Pedido { NumeroPedido = 600, SituacaoManutencao = "S" });
+        db.SaveChanges();
+
+        var resultado = new ReservarLotesProduto().Executar(600, new ReservarLotesProdutoInput { ListaItens = new() }, 10, db, new TransactionContext());
+
+        Assert.Equal(StatusOperacao.ERRO, resultado.Status);
+        Assert.Equal("S", db.Pedidos.AsNoTracking().Single(x => x.NumeroPedido == 600).SituacaoManutencao);
     }
 
     // ---------- orçamento: sinalizar em uso no coletor ----------

@@ -79,6 +79,23 @@ public class ReferenciaTests
         Assert.IsAssignableFrom<FileResult>(relatorio);
     }
 
+    [Fact]
+    public async Task LgpdConsultaListaCadaEmailDaPessoa()
+    {
+        AmbienteDeTeste.NovoBancoSqlite();
+        using var db = DadosDeReferencia.NovoContexto();
+        DadosDeReferencia.CriarPessoaFisica(db, 5001, "MARIA DA SILVA", "529.982.247-25");
+        db.Categorias.Add(new Categoria { Oid = 1073, Nome = "E-MAIL", Codigo = "", Observacao = "", NomeInterno = "EMAIL", CategoriaPaiOid = 2, EscopoOid = 7 });
+        db.SaveChanges();
+        // IDENT é identidade no SQL Server: aqui vai à mão.
+        db.Database.ExecuteSqlRaw("INSERT INTO COMUNICACAO (OID, IDENT, RITEM, RTIPO, VALOR) VALUES (6001, 1, 5001, 1073, 'maria@casa.com.br'), (6002, 2, 5001, 1073, 'maria@trabalho.com.br')");
+
+        string json = Json(await new ConsultasLGPDController(db, new TransactionContext()).Buscar("529.982.247-25", Usuario));
+
+        Assert.Contains("MARIA@CASA.COM.BR", json);
+        Assert.Contains("MARIA@TRABALHO.COM.BR", json);
+    }
+
     [Theory]
     [InlineData("123", 1, "CPF informado inválido")]
     [InlineData("52998224725", 0, "OidUsuario é obrigatório")]

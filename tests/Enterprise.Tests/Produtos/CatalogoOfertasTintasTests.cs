@@ -2,6 +2,7 @@ using Enterprise.DB.TransactionContext;
 using Enterprise.UseCases.Oferta;
 using Enterprise.UseCases.ProdutoECommerce;
 using Enterprise.UseCases.ProdutoECommerce.Contratos;
+using Enterprise.UseCases.ProdutoECommerce.Conversores;
 using Enterprise.UseCases.Tintometrico;
 using Enterprise.Utils;
 
@@ -44,6 +45,16 @@ public class CatalogoOfertasTintasTests
 
         Assert.Equal(StatusOperacao.ERRO, resultado.Status);
         Assert.Contains(mensagem, resultado.Erro.Mensagem);
+    }
+
+    [Fact]
+    public void ConverterProdutoECommerce_MedidasReaisDoSku_CadaUmaNoSeuCampo()
+    {
+        var produto = new ProdutoECommerce { Id = 1, Nome = "Tinta Acrílica", SkuProdutoECommerce = new SkuProdutoECommerce { Id = 11, AlturaReal = 40m, ComprimentoReal = 30m, LarguraReal = 20m } };
+
+        var output = new ConversorProdutoECommerceOutput().Converter(produto, null);
+
+        Assert.Equal((40m, 30m, 20m), (output.AlturaRealCm, output.ComprimentoRealCm, output.LarguraRealCm));
     }
 
     [Fact]

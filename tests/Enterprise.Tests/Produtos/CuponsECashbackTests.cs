@@ -63,6 +63,50 @@ public class CuponsECashbackTests
         Assert.DoesNotContain("[00001]", validacao.Mensagem);
     }
 
+    private static Enterprise.Models.CupomDesconto GravarCupomFilial01Produto00002(EnterpriseDBContext db, string descricao, DateTime inicio, DateTime fim)
+    {
+        var cupom = new Enterprise.Models.CupomDesconto
+        {
+            Descricao = descricao, TipoDesconto = 1, ValorDesconto = 5, ValidadeInicial = inicio, ValidadeFinal = fim,
+            MaximoUtilizacao = 1, ClienteMais = "A", OidUsuario = 10, AtualizadoEm = DateTime.Now
+        };
+        db.Add(cupom);
+        db.SaveChanges();
+        db.Add(new CupomDescontoFilial { IdCupomDesconto = cupom.Id, CodigoFilial = "01" });
+        db.Add(new CupomDescontoProduto { IdCupomDesconto = cupom.Id, CodigoProduto = "00002" });
+        db.SaveChanges();
+        return cupom;
+    }
+
+    // O outro cupom começa dentro da validade do novo (só parte dos períodos coincide).
+    [Fact]
+    public void CadastrarCupom_ProdutoEmOutroCupomComValidadeQueSeSobrepoe_EhRecusado()
+    {
+        using var db = ContextoProdutos.Novo();
+        GravarFilialEProduto(db);
+        GravarCupomFilial01Produto00002(db, "CUPOM1", DateTime.Today.AddDays(20), DateTime.Today.AddDays(60));
+
+        var validacao = new CadastrarCupomDesconto()._ExecutarValidacoes(Cupom("CUPOM2"), db);
+
+        Assert.False(validacao.DadosValidos);
+        Assert.Contains("O produto [00002] já foi cadastrado em outro Cupom de Desconto", validacao.Mensagem);
+    }
+
+    // Alteração só da validade (sem filiais nem produtos): vale para as filiais e produtos que o cupom já tem.
+    [Fact]
+    public void AtualizarCupom_SoAValidade_SobrepondoOutroCupomDoMesmoProdutoEFilial_EhRecusada()
+    {
+        using var db = ContextoProdutos.Novo();
+        GravarFilialEProduto(db);
+        GravarCupomFilial01Produto00002(db, "CUPOM1", DateTime.Today, DateTime.Today.AddDays(10));
+        var cupom = GravarCupomFilial01Produto00002(db, "CUPOM2", DateTime.Today.AddDays(20), DateTime.Today.AddDays(30));
+
+        var validacao = new AtualizarCupomDesconto()._ExecutarValidacoes(cupom.Id, new CupomDescontoInput { ValidadeInicial = DateTime.Today.AddDays(5) }, db);
+
+        Assert.False(validacao.DadosValidos);
+        Assert.Contains("Um dos produtos já foi cadastrado em outro Cupom de Desconto", validacao.Mensagem);
+    }
+
     [Theory]
     [InlineData("", 1, "A", "Campo 'Descricao' é obrigatório.")]
     [InlineData("X", 4, "A", "Tipo desconto deve ser 1, 2 ou 3.")]

@@ -1,9 +1,13 @@
 using System.Reflection;
 using Enterprise.Datasets.Comissao.Produto;
+using Enterprise.Datasets.Compras.PedidosCompras;
 using Enterprise.Datasets.ContaPagar;
 using Enterprise.Datasets.Estoque.ValorTotalDoEstoque;
 using Enterprise.Datasets.Lib;
 using Enterprise.Datasets.LivroFiscal.RegistroDeEntrada;
+using Enterprise.Datasets.LivroFiscal.RegistroDeSaida;
+using Enterprise.Datasets.Saida.DiarioDeSaida;
+using Enterprise.Datasets.Venda.PedidosDeVenda;
 using Enterprise.Datasets.Venda.ResumoDeSaida;
 using Enterprise.UseCases.CentralDeRelatorios.Filtros.Contratos.Inputs;
 
@@ -91,6 +95,34 @@ public class RelatoriosPorFamiliaTests
         Assert.Equal(85.71m, tintas.PercentualSobreTotal);
     }
 
+    [Theory]
+    [InlineData(">=", "P.CLASPROD >= '01'")]
+    [InlineData(">", "P.CLASPROD >= '02'")]
+    public void Estoque_FiltroClasseSintetica_MaiorOuMaiorIgual_IncluiAsClassesSeguintes(string operador, string esperado)
+    {
+        var filtro = new FiltroClasse(operador, "01", new MascaraClasseProduto("99.99"));
+
+        Assert.Equal(esperado, filtro.ToSqlWhere("P.CLASPROD"));
+    }
+
+    // ---------- compras: R001E pedidos de compras ----------
+
+    [Fact]
+    public void Compras_R001E_SemFilial_NaoFiltraFilialVazia_EEmAbertoDescontaCancelado()
+    {
+        var dataset = new PedidosComprasDataSet(null, new PedidosComprasDataSet.FiltrosPedidosCompras
+        {
+            TipoDeRelatorioPedidosCompras = PedidosComprasDataSet.EnumTipoDeRelatorioPedidosCompras.Analitico,
+            SituacaoDoItem = "EM ABERTO"
+        }, new ParametrosImutaveis { OidUsuario = 1 }, PedidosComprasDataSet.EnumTipoDeRelatorioPedidosCompras.Analitico);
+        Chamar(dataset, typeof(PedidosComprasDataSet), "_InicializaFiltros");
+
+        var where = (string)Chamar(dataset, typeof(PedidosComprasDataSet), "ClausulaWhere");
+
+        Assert.DoesNotContain("PD.FILIAL", where);
+        Assert.Contains("IT.QUANT - IT.QUANTREC - IT.QUANTCAN > 0", where);
+    }
+
     // ---------- fiscal: R0018 registro de entradas ----------
 
     private sealed class RegistroDeEntradaDeTeste : RegistroDeEntradaDataSet
@@ -150,6 +182,43 @@ public class RelatoriosPorFamiliaTests
         Assert.Equal("Filial deve ser informada.", erro.Mensagem);
     }
 
+    // ---------- fiscal: R0017 registro de saídas ----------
+
+    [Fact]
+    public void Fiscal_R0017_StSemAOpcaoNaoVaiParaOutras_ELinhaDeIpiSemValoresDeIcms()
+    {
+        var dataset = new RegistroDeSaidaDataSet(null, new FiltrosRelatorioR0017
+        {
+            ImprimirUfDaNotaFiscal = "N", ImprimirReducaoZ = "S", ConsiderarStDestacadoEmOutrasDeIcms = "N"
+        }, new ParametrosImutaveis { OidUsuario = 1 });
+        Chamar(dataset, typeof(RegistroDeSaidaDataSet), "_InicializaFiltros");
+
+        var nota = new Dictionary<string, string>
+        {
+            ["NF_NUMNOTA"] = "700", ["NF_TPO"] = "2", ["NF_CODCLIE"] = "901", ["NF_ESTADO"] = "SP", ["NF_SITUACAONFE"] = "S", ["NF_DTCANCEL"] = "",
+            ["NF_FAT"] = "0", ["NF_FLAGEMIT"] = "1", ["NF_ESPDOC"] = "NFE", ["MODELONF"] = "55", ["OBS_TIPO"] = "", ["OBS_OBSERVACAO"] = "",
+            ["BASEICM"] = "100", ["VALICM"] = "18", ["VALSEMICM"] = "0", ["ISENTOICMOUTRAS"] = "5", ["OUTRICM"] = "0", ["OBSVALSUBSTRI"] = "7",
+            ["BASEIPI"] = "100", ["VALIPI"] = "10", ["VALSEMIPI"] = "0", ["OUTRIPI"] = "0", ["VALICM5"] = "0"
+        };
+
+        var linhas = (List<Dictionary<string, string>>)Chamar(dataset, typeof(RegistroDeSaidaDataSet), "AjustarListaDeRegistros", new List<Dictionary<string, string>> { nota });
+
+        Assert.Equal(new[] { "ICMS", "IPI" }, linhas.Select(l => l["TIPOIMPOSTO"]));
+        Assert.Equal(0m, Convert.ToDecimal(linhas[0]["OUTRICM"]));
+        Assert.All(new[] { "BASEICM", "VALICM", "ISENTOICMOUTRAS" }, c => Assert.Equal(0m, Convert.ToDecimal(linhas[1][c])));
+    }
+
+    // ---------- saídas: R0039 diário de saída por item ----------
+
+    [Fact]
+    public void Saida_R0039_ValorUnitario_DivideODescontoDaLinhaPelaQuantidade()
+    {
+        var dataset = new DiarioDeSaidaPorItemDataSet(null, new FiltrosRelatorioR0039(), new ParametrosImutaveis { OidUsuario = 1 });
+        var linha = new Dictionary<string, object> { ["Preco"] = 10m, ["Quant"] = 4m, ["ValDesc"] = 4m, ["Desconto"] = 0m, ["ValContab"] = 36m };
+
+        Assert.Equal(9m, (decimal)Chamar(dataset, typeof(DiarioDeSaidaPorItemDataSet), "CalcularPreco", linha, "Unitario"));
+    }
+
     // ---------- vendas: R0015 resumo de saída ----------
 
     [Fact]
@@ -177,6 +246,54 @@ public class RelatoriosPorFamiliaTests
         // líquido 300 - 10 - 50 = 240; custo 160 → markup (240/160 - 1) × 100 = 50; margem (160/240 - 1) × -100 = 33,33
         Assert.Equal(50m, dataset.TotalMarkupCalculado);
         Assert.Equal(33.33m, dataset.TotalMargemBrutaCalculada);
+    }
+
+    [Fact]
+    public void Vendas_R0015_FreteECancelamentoNaoInformados_FicamForaDaVendaEDaMargem()
+    {
+        var dataset = new ResumoDeSaidaSinteticoDataSet(null, new FiltrosRelatorioR0015
+        {
+            AnaliticoOuSintetico = "S", CondicaoAnaliticoOuSintetico = "="
+        }, new ParametrosImutaveis { OidUsuario = 1 });
+        Chamar(dataset, typeof(ResumoDeSaidaDataSet), "_InicializaFiltros");
+
+        var notas = (List<ResumoDeSaidaDataSet.ObjetoNfSai>)Chamar(dataset, typeof(ResumoDeSaidaDataSet), "ConsiderarFreteVenda",
+            new List<ResumoDeSaidaDataSet.ObjetoNfSai> { new() { ValContab = 110, ValFrete = 10 } });
+        var linhas = new List<ResumoDeSaidaDataSet.ArquivoTemporario> { new() { ValorPrecoVendido = 200, ValorCusto = 100, ValorCancelado = 50 } };
+        Chamar(dataset, typeof(ResumoDeSaidaDataSet), "RecalcularMarkupSintetico", linhas);
+
+        Assert.Equal(100m, notas.Single().ValContab);
+        // sem deduzir o cancelamento: markup (200/100 - 1) × 100 = 100; margem (100/200 - 1) × -100 = 50
+        Assert.Equal(100m, linhas[0].Markup);
+        Assert.Equal(50m, linhas[0].ValorMargemBruta);
+    }
+
+    // ---------- vendas: R0028 pedidos de venda ----------
+
+    private sealed class PedidosDeVendaDeTeste : PedidosDeVendaSinteticoDataSet
+    {
+        public PedidosDeVendaDeTeste(FiltrosPedidosDeVenda filtros) : base(null, filtros, new ParametrosImutaveis { OidUsuario = 1 }) { }
+        public void Inicializar() => _InicializaFiltros();
+    }
+
+    [Fact]
+    public void Vendas_R0028_SituacaoParcialSemFaturado_TrazOsParcialmenteFaturados()
+    {
+        var dataset = new PedidosDeVendaDeTeste(new FiltrosPedidosDeVenda { SituacoesPedido = new[] { "P" } });
+        dataset.Inicializar();
+
+        Assert.Contains("OR (SITVEN = '2' AND SITUACAO = 'P')", dataset.CondicoesDaConsulta());
+    }
+
+    // ---------- filtros: NOT IN com mais de mil valores ----------
+
+    [Fact]
+    public void Filtro_NotInComMaisDeMilValores_ExcluiTodosOsBlocosEOInversoTrazQualquerBloco()
+    {
+        var filtro = new FiltroNotIn<int[]>(Enumerable.Range(1, 1001).ToArray(), null);
+
+        Assert.EndsWith(") AND C.OID NOT IN (1001) )", filtro.ToSqlWhere("C.OID"));
+        Assert.EndsWith(") OR C.OID IN (1001) )", filtro.ToSqlWhereInverso("C.OID"));
     }
 
     // ---------- financeiro: R0045 contas a pagar ----------
