@@ -32,7 +32,10 @@ namespace Enterprise.UseCases.TaxaseImpostos
                         }
                     };
 
-                transactionContext.Commit();
+                if (resultado.Status == StatusOperacao.SUCESSO)
+                    transactionContext.Commit();
+                else
+                    transactionContext.Rollback();
 
                 return resultado;
             }
