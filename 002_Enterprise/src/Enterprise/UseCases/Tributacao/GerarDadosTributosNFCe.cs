@@ -331,24 +331,24 @@ namespace Enterprise.UseCases.Tributacao
 
         private static decimal _CalcularValorItem(ItemNotaFiscalSaidaComplemento? itemComplemento, ItemNotaFiscalSaida item)
         {
-            return (item.Quantidade * item.Preco) - (itemComplemento.ValorDesconto ?? 0)
-                               - item.ValorDesconto + (itemComplemento.ValorFrete ?? 0)
-                               + (itemComplemento.ValorSeguro ?? 0) + (itemComplemento.ValorDespesaInclusa ?? 0)
-                               + (itemComplemento.ValorAcrescimo ?? 0);
+            return (item.Quantidade * item.Preco) - (itemComplemento?.ValorDesconto ?? 0)
+                               - item.ValorDesconto + (itemComplemento?.ValorFrete ?? 0)
+                               + (itemComplemento?.ValorSeguro ?? 0) + (itemComplemento?.ValorDespesaInclusa ?? 0)
+                               + (itemComplemento?.ValorAcrescimo ?? 0);
         }
 
 
         private static decimal _CalcularValorBaseCalculoCBSIBS(ItemNotaFiscalSaida item, ItemNotaFiscalSaidaComplemento? itemComplemento)
         {
-            return (item.Quantidade * item.Preco) + (itemComplemento.ValorFrete ?? 0)
-                + (itemComplemento.ValorSeguro ?? 0) + (itemComplemento.ValorDespesaInclusa ?? 0)
-                + (itemComplemento.ValorAcrescimo ?? 0)
-                - (itemComplemento.ValorDesconto ?? 0)
+            return (item.Quantidade * item.Preco) + (itemComplemento?.ValorFrete ?? 0)
+                + (itemComplemento?.ValorSeguro ?? 0) + (itemComplemento?.ValorDespesaInclusa ?? 0)
+                + (itemComplemento?.ValorAcrescimo ?? 0)
+                - (itemComplemento?.ValorDesconto ?? 0)
                 - item.ValorDesconto
-                - itemComplemento!.PisValor
-                - itemComplemento.CofinsValor
-                - (itemComplemento.ValorICMS ?? 0)
-                - (itemComplemento.ValorFCP ?? 0);
+                - (itemComplemento?.PisValor ?? 0)
+                - (itemComplemento?.CofinsValor ?? 0)
+                - (itemComplemento?.ValorICMS ?? 0)
+                - (itemComplemento?.ValorFCP ?? 0);
         }
 
         private void _AtualizarDadosNotaTributos(DadosNotaTributos dadosNotaTributos, List<DadosItemTributos> dadosItensTributos, EnterpriseDBContext dbContext)
