@@ -174,7 +174,7 @@ public class GerarDadosTributosNotaFiscalEntrada : IGerarDadosTributosNotaFiscal
                                 NomeInterno = "SIMPLES_NACIONAL_RECOLHER_CBSIBSIS",
                                 CodigoFilial = dadosNota.CodigoFilial
                             }, dbContext, true)
-                            .RBang().Valor.ToUpper() != "S")
+                            .RBang().Valor?.ToUpper() != "S")
                     {
                         return new ResultadoOperacao<bool>()
                             { Resultado = true, Erro = null, Status = StatusOperacao.SUCESSO };
@@ -188,8 +188,7 @@ public class GerarDadosTributosNotaFiscalEntrada : IGerarDadosTributosNotaFiscal
         List<ItemNFEntrada> itensNota = _BuscarItensNota(input, dbContext);
 
         //Ordens de devolução que entrarão no tratamento de tributos como notas que devolveram algo.
-        var numOrdDev = itensNota.Where(x => x.NumOrdDev > 0
-                                             && x.NumOrdDev != 7).Select(x => x.NumOrdDev).Distinct()
+        var numOrdDev = itensNota.Where(x => x.NumOrdDev > 7).Select(x => x.NumOrdDev).Distinct()
             .ToArray();
         if (numOrdDev.Length > 0)
         {
@@ -308,7 +307,7 @@ public class GerarDadosTributosNotaFiscalEntrada : IGerarDadosTributosNotaFiscal
                         .Where(x => x.Item == item.Item)
                         .FirstOrDefault();
                     ObterEnderecosPessoaOutput enderecoFilial = _BuscarEnderecoFilial(dadosNota.CodigoFilial, dbContext);
-                    _AtualizarDadosTributacaoRegular(itemTributos, aliquotas.IndicadorDeGTribRegular, itemNotaFiscal.CodigoProduto, enderecoFilial.SiglaUF,
+                    _AtualizarDadosTributacaoRegular(itemTributos, aliquotas.IndicadorDeGTribRegular, itemNotaFiscal?.CodigoProduto ?? string.Empty, enderecoFilial.SiglaUF,
                         enderecoFilial.OidCidade, dadosNota.DataEmissao, dbContext);
                 }
             }
@@ -435,7 +434,7 @@ public class GerarDadosTributosNotaFiscalEntrada : IGerarDadosTributosNotaFiscal
     {
         //Quando o item tem devolução, pega a tributaração que a nota devolvida tem, pois a que ela tem é a correta.
         ObterTributacaoCBSIBSPorOperacaoOutput tributacao = null;
-        if (item.NumOrdDev > 0
+        if (item.NumOrdDev > 7
         && !string.IsNullOrWhiteSpace(item.ItemDev))
         {
             DadosItemTributos aliquotaNotaDevolvida = dadosTributacaoNotaDevolvida
