@@ -91,7 +91,7 @@ namespace Enterprise.DB
 
         public SqlTextBuilder AdicionarWhere(SqlTextBuilder where)
         {
-            var v = where.ToString().TrimStart();
+            var v = where.ToString()?.TrimStart();
 
             if (!string.IsNullOrWhiteSpace(v))
             {
@@ -171,7 +171,7 @@ namespace Enterprise.DB
 
         protected void ImportarParametros(List<ParametroSQL> lista)
         {
-            if (!_DesativarParametros)
+            if (!_DesativarParametros && lista != null)
             {
                 var paramsQueNaoExistem = lista.ExceptBy(ParametrosSql.Select(p => p.Nome), p => p.Nome);
                 ParametrosSql.AddRange(paramsQueNaoExistem);
