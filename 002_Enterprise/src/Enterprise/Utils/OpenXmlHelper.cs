@@ -13,7 +13,7 @@ namespace GalraRo.OpenXml
             var clone = element.CloneNode(true);
             
             // Update the rsids in the SdtPlaceholders, as they are reference to the original Sdt (in the same document), and if they ramain the same, the document will be corrupted when saved
-            var sdts = element.Descendants<SdtPlaceholder>();
+            var sdts = clone.Descendants<SdtPlaceholder>();
             if (sdts != null && sdts.Any(p => p.DocPartReference != null))
             {
                 foreach(var sdt in sdts)
@@ -21,8 +21,8 @@ namespace GalraRo.OpenXml
             }
 
             // Remove BookmarkStart and BookmarkEnd elements
-            RemoveElements<BookmarkStart>(element);
-            RemoveElements<BookmarkEnd>(element);
+            RemoveElements<BookmarkStart>(clone);
+            RemoveElements<BookmarkEnd>(clone);
 
             return clone;
         }
@@ -189,7 +189,7 @@ namespace GalraRo.OpenXml
         }
         public static void RemoveElements<T>(this OpenXmlElement element) where T : OpenXmlElement
         {
-            var descendants = element.Descendants<T>();
+            var descendants = element.Descendants<T>().ToList();
 
             if (descendants != null && descendants.Any())
             {
@@ -207,7 +207,7 @@ namespace GalraRo.OpenXml
         }
         public static void RemoveRemainingRuns(this OpenXmlElement? content)
         {
-            var runs = content?.Descendants<Run>();
+            var runs = content?.Descendants<Run>().ToList();
         
             if (runs == null || runs.Any() == false)
                 return;
