@@ -121,6 +121,10 @@ namespace Enterprise.Web.Controllers
             {
                 var dbSet = dbContext.Set<TEntity>();
                 var existingEntity = dbSet.Find(id);
+                if (existingEntity == null)
+                {
+                    return NotFound();
+                }
 
                 Action<object, object, PropertyInfo> copyPropertyIfNotNull = (object source, object target, PropertyInfo propertyInfo) =>
                 {
