@@ -77,10 +77,18 @@ namespace Enterprise.UseCases.CustoMedio
             }
             catch (Exception erro)
             {
-                var oidEmpresa = _ObterOidEmpresaPadrao(dbContext);
-                var dataEncerramento = _ObterDataEncerramento(oidEmpresa, dbContext);
+                try
+                {
+                    var oidEmpresa = _ObterOidEmpresaPadrao(dbContext);
+                    var dataEncerramento = _ObterDataEncerramento(oidEmpresa, dbContext);
 
-                _GravarControleReprocessamentoCustoMedioOnline(dataEncerramento, 2, erro.Message, dbContext);
+                    _GravarControleReprocessamentoCustoMedioOnline(dataEncerramento, 2, erro.Message, dbContext);
+                }
+                catch (Exception erroGravacao)
+                {
+                    log.Error($"Não foi possível gravar a situação de erro do reprocessamento custo médio: {erroGravacao.Message} | Erro original: {erro.Message}");
+                }
+
                 return Enterprise.Utils.ObterResultadoOperacaoParaExcecao<List<string>>.Obter(erro);
             }
         }
