@@ -9,8 +9,12 @@ namespace Enterprise.UseCases.Pedido
 {
     public class InserirItensPedidoVenda
     {
+        private static readonly object _travaNumeracao = new object();
+
         public ResultadoOperacao<Output> Executar(Input input, EnterpriseDBContext dbContext, DB.TransactionContext.ITransactionContext transacao)
         {
+            lock (_travaNumeracao)
+            {
             try
             { 
                 transacao.BeginTransaction(dbContext);
@@ -37,6 +41,7 @@ namespace Enterprise.UseCases.Pedido
             {
                 transacao.Rollback();
                 return ObterResultadoOperacaoParaExcecao<Output>.Obter(ex);
+            }
             }
         }
 
