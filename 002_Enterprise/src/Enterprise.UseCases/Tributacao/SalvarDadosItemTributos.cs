@@ -16,11 +16,11 @@ namespace Enterprise.UseCases.Tributacao
         /// Função que verifica se exstem uma nota com o numOrd enviado.
         /// </summary>
         private static readonly Func<int, TipoNota, EnterpriseDBContext, bool> VerificarNumOrdExiste
-            = new Memoize<int, TipoNota, EnterpriseDBContext, bool>((numOrd, tipoNota, dbContext) =>
+            = (numOrd, tipoNota, dbContext) =>
                 ExecutarSQL.ObterColuna<int>(
                     "NUMORD",
                     tipoNota == TipoNota.SAIDA ? "NFSAIDACAD" : "NFENTRACAD",
-                    "NUMORD", numOrd, dbContext) == numOrd).Memoize();
+                    "NUMORD", numOrd, dbContext) == numOrd;
 
         public SalvarDadosItemTributos()
         {

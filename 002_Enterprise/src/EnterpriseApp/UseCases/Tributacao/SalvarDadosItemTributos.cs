@@ -219,29 +219,26 @@ namespace Enterprise.UseCases.Tributacao
         #region *** FUNÇÕES validação (memoize) ***
 
         static Func<int, TipoNota, EnterpriseDBContext, bool> _VerificarNumOrdExiste = 
-            new Memoize<int, TipoNota, EnterpriseDBContext, bool>((numOrd, tipoNota, dbContext) =>
+            (numOrd, tipoNota, dbContext) =>
                 ExecutarSQL.ObterColuna<int>( "NUMORD", 
                     tipoNota == TipoNota.SAIDA ? "NFSAIDACAD" : "NFENTRACAD", "NUMORD", 
-                        numOrd, dbContext) == numOrd)._();
+                        numOrd, dbContext) == numOrd;
         
         static Func<int, int, TipoNota, EnterpriseDBContext, bool> _VerificarItemNotaExiste = 
-            new Memoize<int, int, TipoNota, EnterpriseDBContext, bool>((
-            numOrd, numItem, tipoNota, dbContext) =>
+            (numOrd, numItem, tipoNota, dbContext) =>
         {
             List<string> itensNota = _ObterItensNota(numOrd, tipoNota, dbContext);
             return itensNota.Where(x => x == numItem.ToString().PadLeft(5, '0')).SingleOrDefault() != null;
-        })._();
+        };
 
         static Func<int, TipoNota, EnterpriseDBContext, List<string>> _ObterItensNota = 
-            new Memoize<int, TipoNota, EnterpriseDBContext, List<string>>((
-            numOrd, tipoNota, dbContext) =>
+            (numOrd, tipoNota, dbContext) =>
                 ExecutarSQL.ObterColunaList<string>( "ITEM", 
                     tipoNota == TipoNota.SAIDA ? "ITNFSAICAD" : "ITNFENTCAD",
-                        "NUMORD", numOrd, dbContext))._();
+                        "NUMORD", numOrd, dbContext);
 
         static Func<int, int, TipoNota, EnterpriseDBContext, bool> _VerificarNotaTemItem = 
-            new Memoize<int, int, TipoNota, EnterpriseDBContext, bool>((
-            numOrd, numItem, tipoNota, dbContext) =>
+            (numOrd, numItem, tipoNota, dbContext) =>
         {    
             List<ParametroSQL> parametros = new List<ParametroSQL>() {
                 new ParametroSQL() { Nome = "@NUMORD", Valor = numOrd }
@@ -250,17 +247,15 @@ namespace Enterprise.UseCases.Tributacao
             return ExecutarSQL.VerificarExisteRegistro(
                 $"SELECT 1 FROM {(tipoNota == TipoNota.SAIDA ? "ITNFSAICAD" : "ITNFENTCAD")} WHERE NUMORD = @NUMORD", 
                     dbContext, parametros);
-        })._();
+        };
 
         static Func<string, EnterpriseDBContext, bool> _VerificarCSTExiste = 
-            new Memoize<string, EnterpriseDBContext, bool>((
-            cst, dbContext) => ExecutarSQL.ObterColuna<string>("CST", "CBSIBS_CST", 
-                "CST", cst, dbContext) == cst)._();
+            (cst, dbContext) => ExecutarSQL.ObterColuna<string>("CST", "CBSIBS_CST", 
+                "CST", cst, dbContext) == cst;
 
         static Func<string, EnterpriseDBContext, bool> _VerificarClassificacaoTributariaExiste = 
-            new Memoize<string, EnterpriseDBContext, bool>((
-            classTrib, dbContext) => ExecutarSQL.ObterColuna<string>("cCLASSTRIB", 
-                "CBSIBS_CLASSTRIB", "cCLASSTRIB", classTrib, dbContext) == classTrib)._();
+            (classTrib, dbContext) => ExecutarSQL.ObterColuna<string>("cCLASSTRIB", 
+                "CBSIBS_CLASSTRIB", "cCLASSTRIB", classTrib, dbContext) == classTrib;
 
         #endregion
 
