@@ -79,6 +79,19 @@ namespace Enterprise.UseCases.TaxaseImpostos
                 case "ISS":
                     oidIMposto = 10516;
                     break;
+                default:
+                    return new ResultadoOperacao<ObterAliquotaDosImpostosOutput>()
+                    {
+                        Status = StatusOperacao.ERRO,
+                        Erro = new ErroSistema()
+                        {
+                            CodigoErro = "CTI0132",
+                            Mensagem = new Erros.ObterMensagemErro().Executar("CTI0132", new Dictionary<string, string>()
+                            {
+                                { "%mensagem", "Imposto inválido." },
+                            })
+                        }
+                    };
             }
             // A partir do movimento de saída ou não escolhe o OID da situação
             var oidSituacaoItem = input.MovSaida ? 10510 : 10503;
