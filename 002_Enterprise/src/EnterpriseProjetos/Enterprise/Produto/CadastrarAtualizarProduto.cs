@@ -929,9 +929,9 @@ namespace Enterprise.UseCases.Produto {
 
             return permiteAlterarFatorConversaoComMovimentacao == "S" ? true :
                 (
-                    !_PossuiMovimentacaoEntrada(unidadeOriginal, unidadeAlterada, codigoProduto, dbContext) ||
+                    !(_PossuiMovimentacaoEntrada(unidadeOriginal, unidadeAlterada, codigoProduto, dbContext) ||
                     _PossuiMovimentacaoSaida(unidadeOriginal, unidadeAlterada, codigoProduto, dbContext) ||
-                    _PossuiMovimentacaoInventario(unidadeOriginal, unidadeAlterada, codigoProduto, dbContext)
+                    _PossuiMovimentacaoInventario(unidadeOriginal, unidadeAlterada, codigoProduto, dbContext))
                 );
         }
 
