@@ -2,7 +2,7 @@ using System.ComponentModel;
 
 namespace Enterprise
 {
-    [TypeConverter(typeof(TipoDeParcela))]
+    [TypeConverter(typeof(EnumConverter))]
     public enum TipoDeParcela
     {
         // Orgine - Finanças::FormaDePagamento
