@@ -34,7 +34,7 @@ public static class IQueryableExtensions
     {
         var parameter = Expression.Parameter(typeof(T), "x");
         var propertyAccess = Expression.Property(parameter, propertyName);
-        var constantValue = Expression.Convert(Expression.Constant(value), typeof(decimal));
+        var constantValue = Expression.Convert(Expression.Constant(value), propertyAccess.Type);
         var equality = Expression.GreaterThan(propertyAccess, constantValue);
         var lambda = Expression.Lambda<Func<T, bool>>(equality, parameter);
         return source.Where(lambda);
@@ -44,7 +44,7 @@ public static class IQueryableExtensions
     {
         var parameter = Expression.Parameter(typeof(T), "x");
         var propertyAccess = Expression.Property(parameter, propertyName);
-        var constantValue = Expression.Convert(Expression.Constant(value), typeof(decimal));
+        var constantValue = Expression.Convert(Expression.Constant(value), propertyAccess.Type);
         var equality = Expression.GreaterThanOrEqual(propertyAccess, constantValue);
         var lambda = Expression.Lambda<Func<T, bool>>(equality, parameter);
         return source.Where(lambda);
@@ -54,7 +54,7 @@ public static class IQueryableExtensions
     {
         var parameter = Expression.Parameter(typeof(T), "x");
         var propertyAccess = Expression.Property(parameter, propertyName);
-        var constantValue = Expression.Convert(Expression.Constant(value), typeof(decimal));
+        var constantValue = Expression.Convert(Expression.Constant(value), propertyAccess.Type);
         var equality = Expression.LessThan(propertyAccess, constantValue);
         var lambda = Expression.Lambda<Func<T, bool>>(equality, parameter);
         return source.Where(lambda);
@@ -64,7 +64,7 @@ public static class IQueryableExtensions
     {
         var parameter = Expression.Parameter(typeof(T), "x");
         var propertyAccess = Expression.Property(parameter, propertyName);
-        var constantValue = Expression.Convert(Expression.Constant(value), typeof(decimal));
+        var constantValue = Expression.Convert(Expression.Constant(value), propertyAccess.Type);
         var equality = Expression.LessThanOrEqual(propertyAccess, constantValue);
         var lambda = Expression.Lambda<Func<T, bool>>(equality, parameter);
         return source.Where(lambda);
