@@ -41,8 +41,8 @@ namespace Enterprise.Validacoes
 
         private static List<KeyValuePair<PropertyInfo, Tuple<string, string>>> ExecutarComparacaoObjeto(List<KeyValuePair<PropertyInfo, Tuple<string, string>>> diferencas, PropertyInfo property, object primeroValor, object segundoValor)
         {
-            // Se primitivo adiciona a lista de diferenças
-            if (ValidarObjetoTipoPrimitivo(property))
+            // Se primitivo ou nulo adiciona a lista de diferenças
+            if (ValidarObjetoTipoPrimitivo(property) || primeroValor == null || segundoValor == null)
             {
                 diferencas.Add(CompararObjetos(primeroValor, segundoValor, property));
             }
@@ -71,6 +71,9 @@ namespace Enterprise.Validacoes
             return property.PropertyType == typeof(string) ||
                     property.PropertyType == typeof(DateTime) ||
                     property.PropertyType == typeof(decimal) ||
+                    property.PropertyType == typeof(Guid) ||
+                    property.PropertyType.IsEnum ||
+                    Nullable.GetUnderlyingType(property.PropertyType) != null ||
                     property.PropertyType.IsPrimitive;
         }
 
@@ -95,7 +98,7 @@ namespace Enterprise.Validacoes
             }
 
             // Caso os valores não sejam iguais, retorna a diferença entre os campos comparados.
-            return new KeyValuePair<PropertyInfo, Tuple<string, string>>(info, new Tuple<string, string>(objeto1.ToString(), objeto2.ToString()));
+            return new KeyValuePair<PropertyInfo, Tuple<string, string>>(info, new Tuple<string, string>(objeto1.ToString(), objeto2 == null ? "null" : objeto2.ToString()));
         }
 
 
