@@ -15,6 +15,8 @@ namespace Enterprise.Validacoes
             return objeto.GetType() == typeof(string) ||
                    objeto.GetType() == typeof(DateTime) ||
                    objeto.GetType() == typeof(decimal) ||
+                   objeto.GetType() == typeof(Guid) ||
+                   objeto.GetType().IsEnum ||
                    objeto.GetType().IsPrimitive;
         }
 
@@ -50,6 +52,7 @@ namespace Enterprise.Validacoes
             Func<bool> _demaisPropriedadesPublicasSaoIguais = () => objeto1 == null ||
                                                                     objeto2 == null ||
                                                                     _ObjetoEhPrimitivo(objeto1) ||
+                                                                    _EhLista(objeto1) ||
                                                                     objeto1.GetType().GetProperties().All(propriedade =>
                                                                     {
                                                                         try
