@@ -101,7 +101,10 @@ namespace Enterprise.Validacoes
 
             for (int i = 0; i < 11; i++)
             {
-                numbers[i] = int.Parse(cleanedCpf[i].ToString());
+                if (!int.TryParse(cleanedCpf[i].ToString(), out numbers[i]))
+                {
+                    return false;
+                }
             }
 
             int sum = 0;
