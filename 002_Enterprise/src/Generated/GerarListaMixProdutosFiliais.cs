@@ -72,7 +72,7 @@ namespace Enterprise.UseCases.Produto
             var dadosFaltando = faltando
                     .Join(produtos, a => a.CodigoProduto, b => b.Codigo, (a, b) => new { Faltando = a, Produto = b })
                     .Join(filiais, a => a.Faltando.CodigoFilial, b => b.CodigoFilial, (a, b) => new { a.Faltando, a.Produto, Filial = b })
-                    .Select(p => new BuscarDadosMixProdutosFilial.OutputItem { CodigoProduto = p.Faltando.CodigoProduto, Referencia = p.Produto.Referencia, Descricao = p.Produto.Descricao, ClasseProduto = p.Produto.ClasseProduto, FornecedorOid = p.Produto.OidFornecedor.Value, CodigoFilial = p.Faltando.CodigoFilial, NomeFilial = p.Filial.NomeFilial }).ToList();
+                    .Select(p => new BuscarDadosMixProdutosFilial.OutputItem { CodigoProduto = p.Faltando.CodigoProduto, Referencia = p.Produto.Referencia, Descricao = p.Produto.Descricao, ClasseProduto = p.Produto.ClasseProduto, FornecedorOid = p.Produto.OidFornecedor.GetValueOrDefault(), CodigoFilial = p.Faltando.CodigoFilial, NomeFilial = p.Filial.NomeFilial }).ToList();
 
             var output = new Output { Itens = existentes.Concat(dadosFaltando).OrderBy(p => p.CodigoProduto).ThenBy(p => p.CodigoFilial).ThenBy(p => p.Descricao).ToList() };
 
