@@ -183,7 +183,7 @@ namespace Enterprise.Utils
         {
             string banco = usarTmpEnter ? "TmpEnter.." : "";
             string sql = $@"SELECT T.NAME, T.CRDATE FROM {banco}SYSOBJECTS T 
-                         WHERE TYPE = 'U' AND NAME LIKE '_#%' AND CRDATE < (GETDATE() - 1)";
+                         WHERE TYPE = 'U' AND NAME LIKE '[_]#%' AND CRDATE < (GETDATE() - 1)";
             var arrDict = ExecutarSQL.Dict(sql, dbContext);
             if (arrDict.Count > 0)
             {
@@ -281,7 +281,11 @@ namespace Enterprise.Utils
                 {
                     // se tem ORDER BY na query principal, cria a tabela temporária sem o ORDER BY
                     selectComOrderByInseridoViaInsert = true;
-                    selectBase = "SELECT TOP 0" + select.Trim().Substring(6);
+                    string restoSelect = select.Trim().Substring(6);
+                    if (selectBase.StartsWith("SELECT DISTINCT ", StringComparison.OrdinalIgnoreCase))
+                        selectBase = "SELECT DISTINCT TOP 0" + restoSelect.TrimStart().Substring(8);
+                    else
+                        selectBase = "SELECT TOP 0" + restoSelect;
                 }
             }
 
