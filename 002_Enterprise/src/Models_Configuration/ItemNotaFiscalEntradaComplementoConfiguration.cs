@@ -74,7 +74,7 @@ public class ItemNotaFiscalEntradaComplementoConfiguration : IEntityTypeConfigur
 
         builder.Property(n => n.ValorISS)
             .HasColumnName("valoriss")
-            .HasPrecision(5, 2);
+            .HasPrecision(15, 2);
         builder.Property(n => n.AliquotaISS)
             .HasColumnName("aliqiss")
             .HasPrecision(15, 2);
