@@ -174,7 +174,7 @@ namespace Enterprise.Datasets.Venda.ProdutosRemarcados
         public override ResultadoOperacao<PrecoFuturoDataSet> _Carregar()
         {
             var paramSubstituirMarkupPorMargem = ParamSubstituirMarkupPorMargem(1, dbContext);
-            var paramBloquearAcessoCustoRelatorio = ParamBloqueiaAcessoCustoRelatorioProdutosRemarcados(ParametrosImutaveis.OidEmpresa, dbContext);
+            var paramBloquearAcessoCustoRelatorio = ParamBloqueiaAcessoCustoRelatorioProdutosRemarcados(ParametrosImutaveis.OidUsuario, dbContext);
             var listaAreaVenda = FiltroDefinido(ListaAreaDeVenda);
             var sql = ObterConsultaPrincipal(listaAreaVenda);
 
