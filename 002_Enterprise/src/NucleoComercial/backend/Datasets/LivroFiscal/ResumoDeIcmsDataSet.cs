@@ -138,7 +138,7 @@ namespace Enterprise.Datasets.LivroFiscal
                     if (string.IsNullOrEmpty(tpoFiliais) || tpoFiliais.Contains(item["FILIAL"]))
                     {
                         var plDesativaDestaqueIPIDevolucaoCompra = ((item["TPO"].StartsWith("3") || item["TPO"].StartsWith("7")) && DesativaDestaqueIpiDevolucaoCompra(dbContext, BuscarOidFilial((CodigoFilial.Valor, dbContext)))) ? true : false;
-                        var plDesativaDestaqueSTDevolucaoCompra = (item["TPO"].StartsWith("3") && DesativaDestaqueStDevolucaoCompra(dbContext, BuscarOidFilial((CodigoFilial.Valor, dbContext)))) ? false : false;
+                        var plDesativaDestaqueSTDevolucaoCompra = (item["TPO"].StartsWith("3") && DesativaDestaqueStDevolucaoCompra(dbContext, BuscarOidFilial((CodigoFilial.Valor, dbContext)))) ? true : false;
                         bSql = "select NUMNOTA, SERIE, ";
                         bSql += TipoResumoIcms == TipoResumoIcms.Saida ? "cfo.CODCLIE as TERCEIRO, " : "cfo.CODFOR as TERCEIRO, ";
                         bSql += @"CFO.NUMORD, CFO.CFO, CFO.CODNATOP, CFO.BASEICM, CFO.BASEICM2, CFO.BASEICM3, CFO.BASEICM4, CFO.BASEICM5, CFO.ALQICM,
