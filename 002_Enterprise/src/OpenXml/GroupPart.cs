@@ -47,6 +47,10 @@ public class GroupPart : ElementPart
             {
                 this.Parent.InsertBefore(contentElement, this.Parent.LastChild);
             }
+            else
+            {
+                this.Parent.AppendChild(contentElement);
+            }
         }
     }
 }
