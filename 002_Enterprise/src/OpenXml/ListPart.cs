@@ -47,6 +47,10 @@ public class ListPart : ElementPart
             {
                 this.Parent.InsertBefore(contentElement, this.Parent.LastChild);
             }
+            else
+            {
+                this.Parent.AppendChild(contentElement);
+            }
         }
     }
 }
