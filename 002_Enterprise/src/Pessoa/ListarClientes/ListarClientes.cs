@@ -159,7 +159,7 @@ namespace Enterprise.UseCases.Pessoa
 
         private string _ObterSqlConsultaPorPeriodicidade(ClienteInput input)
         {
-            return $@"AND  A.OID IN
+            return $@" AND  A.OID IN
             (SELECT RITEM FROM ADITIVO WHERE RDEFINICAO = {Oid.DadoAdicional.ACERTO_CONTA_CORRENTE} AND 
             NVALOR = {
                 input.Periodicidade switch
