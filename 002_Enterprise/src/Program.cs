@@ -75,8 +75,11 @@ namespace Enterprise
 
                 Thread threadEventHandlerNotaFiscalVendaEmitida = new Thread(() =>
                 {
-                    new IniciarEventHandlers()
-                        .IniciarEventHandlerNotaFiscalVendaEmitida(() => serviceProvider.GetRequiredService<EnterpriseDBContext>());
+                    using (var scope = scopeFactory.CreateScope())
+                    {
+                        new IniciarEventHandlers()
+                            .IniciarEventHandlerNotaFiscalVendaEmitida(() => scope.ServiceProvider.GetRequiredService<EnterpriseDBContext>());
+                    }
                 });
 
                 Thread threadEventHandlerEnvioEmail = new Thread(() =>
@@ -86,8 +89,11 @@ namespace Enterprise
 
                     Thread threadEventHandlerProcessarAgendamentoIntercompany = new Thread(() =>
                 {
-                    new IniciarEventHandlers()
-                        .IniciarEventHandlerProcessarAgendamentoIntercompany(() => serviceProvider.GetRequiredService<EnterpriseDBContext>(), () => serviceProvider.GetRequiredService<ITransactionContext>(), () => serviceProvider.GetRequiredService<IObterDadosUsuarioPorToken>());
+                    using (var scope = scopeFactory.CreateScope())
+                    {
+                        new IniciarEventHandlers()
+                            .IniciarEventHandlerProcessarAgendamentoIntercompany(() => scope.ServiceProvider.GetRequiredService<EnterpriseDBContext>(), () => scope.ServiceProvider.GetRequiredService<ITransactionContext>(), () => scope.ServiceProvider.GetRequiredService<IObterDadosUsuarioPorToken>());
+                    }
                 });
 
                 Thread threadCobrancaPixAPrazoEventHandler = new Thread(() =>
