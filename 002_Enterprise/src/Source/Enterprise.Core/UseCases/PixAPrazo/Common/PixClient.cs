@@ -59,7 +59,7 @@ namespace Enterprise.UseCases.PixAPrazo.Common
             var handler = new HttpClientHandler()
             {
                 ClientCertificateOptions = ClientCertificateOption.Manual,
-                AutomaticDecompression = System.Net.DecompressionMethods.GZip | System.Net.DecompressionMethods.Deflate
+                AutomaticDecompression = System.Net.DecompressionMethods.All
             };
 
             if(!ambienteTeste)
@@ -104,7 +104,10 @@ namespace Enterprise.UseCases.PixAPrazo.Common
             _urlIntegracao = urlIntegracao;
             _urlAutenticacao = urlAutenticacao;
             _ambienteDesenvolvimento = true;
-            HttpClientHandler handler = new HttpClientHandler();
+            HttpClientHandler handler = new HttpClientHandler()
+            {
+                AutomaticDecompression = System.Net.DecompressionMethods.All
+            };
 
             _httpClient = new HttpClient(handler);
 
