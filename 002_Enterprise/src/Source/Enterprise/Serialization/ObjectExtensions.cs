@@ -215,6 +215,9 @@ namespace GalraRo.Core
             return null;
         }
         
+        [ThreadStatic]
+        private static List<KeyValuePair<object, object>> _copiasEmAndamento;
+
         public static T CopyPropertiesTo<T>(this object source, T target, bool inclusiveNaoPublicas = false)
         {
             if (source == null || target == null)
@@ -227,6 +230,11 @@ namespace GalraRo.Core
                 : BindingFlags.Instance | BindingFlags.Public;
 
             var properties = sourceType.GetProperties(flags);
+
+            var emAndamento = _copiasEmAndamento ?? (_copiasEmAndamento = new List<KeyValuePair<object, object>>());
+            emAndamento.Add(new KeyValuePair<object, object>(source, target));
+            try
+            {
 
             foreach (var sourceProperty in properties)
             {
@@ -260,6 +268,14 @@ namespace GalraRo.Core
                                 //IMPLEMENTA Logica para o caso do source ser Complexo (registro detalhe), atribuir em uma propriedade simples do target
                                 //Observação: Só se aplica caso a Propriedade simples do target seja do "mesmo tipo" que uma propriedade do source
 
+                                var emCopia = emAndamento.FirstOrDefault(p => ReferenceEquals(p.Key, sourceValue));
+                                if (emCopia.Key != null)
+                                {
+                                    if (targetProperty.PropertyType.IsInstanceOfType(emCopia.Value))
+                                        targetProperty.SetValue(target, emCopia.Value, null);
+                                    continue;
+                                }
+
                                 //tenta obter o valor da propriedade complexa do target
                                 var targetClone = targetProperty.GetValue(target, null);
 
@@ -284,6 +300,12 @@ namespace GalraRo.Core
                         }
                     }
                 }
+            }
+
+            }
+            finally
+            {
+                emAndamento.RemoveAt(emAndamento.Count - 1);
             }
 
             return target;
