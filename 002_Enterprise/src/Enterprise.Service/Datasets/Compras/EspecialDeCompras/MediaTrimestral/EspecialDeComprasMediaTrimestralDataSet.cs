@@ -591,6 +591,7 @@ public class EspecialDeComprasMediaTrimestralDataSet : Dataset<EspecialDeCompras
                 FROM ItNfSaiCad 
                 INNER JOIN NfSaidaCad ON ItNfSaiCad.NumOrd = NfSaidaCad.NumOrd
                 WHERE LEFT(NfSaidaCad.Tpo,1) = '2'
+                {tpoVarejoWhere}
                 AND NfSaidaCad.Atualiz = 1
                 AND NfSaidaCad.FlagEmit = 1
                 AND NfSaidaCad.DtCancel IS NULL

@@ -396,6 +396,7 @@ namespace Enterprise.Datasets.Compras.EspecialDeCompras.MediaTrimestral
                 FROM ItNfSaiCad 
                 INNER JOIN NfSaidaCad ON ItNfSaiCad.NumOrd = NfSaidaCad.NumOrd
                 WHERE LEFT(NfSaidaCad.Tpo,1) = '2'
+                {tpoVarejoTpoPedidoReturn}
                 AND NfSaidaCad.Atualiz = 1
                 AND NfSaidaCad.FlagEmit = 1
                 AND NfSaidaCad.DtCancel IS NULL
