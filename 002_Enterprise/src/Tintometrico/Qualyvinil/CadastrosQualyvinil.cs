@@ -33,7 +33,7 @@ namespace Enterprise.UseCases.Tintometrico.Qualyvinil{
             public List<ListaCadastroOutputItem> _ListarFormulasQualyvinil(DadosConexaoPostgreInput dados)
             {
 
-                var conexao = new DBPostgreSQL().InicializarConexao(dados);
+                using var conexao = new DBPostgreSQL().InicializarConexao(dados);
                                                 
                 var Cores = _ObterCores(conexao, dados.ListaProdutosFinais);
                 
@@ -101,7 +101,7 @@ _ObterCores(NpgsqlConnection conexao, string listaProdutosFinais)
             public List<ListaCadastroOutputItem> _ListarCadastrosQualyvinil(DadosConexaoPostgreInput dados)
             {
 
-                var conexao = new DBPostgreSQL().InicializarConexao(dados);
+                using var conexao = new DBPostgreSQL().InicializarConexao(dados);
                                 
                 var Embalagens = _ObterEmbalagens(conexao);
                 var Bases =_ObterBases(conexao);
