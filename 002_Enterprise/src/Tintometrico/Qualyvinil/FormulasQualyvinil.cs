@@ -22,7 +22,7 @@ namespace Enterprise.UseCases.Tintometrico.Qualyvinil{
             public List<ListaFormulaOutputItem> _ListarFormulaQualyvinil(DadosConexaoPostgreInput dados)
             {
 
-                var conexao = new DBPostgreSQL().InicializarConexao(dados);
+                using var conexao = new DBPostgreSQL().InicializarConexao(dados);
 
                 List<ListaFormulaOutputItem> listaFormula = new List<ListaFormulaOutputItem>();
 
