@@ -221,10 +221,11 @@ namespace Enterprise.Datasets.Entrada.DiarioDeEntrada
             if (FiltroDefinido(DataEmissaoFinal))
                 filtros.Add($"IT.DTCHEG <= '{DataEmissaoFinal.Valor:yyyy-MM-dd}'");
 
-            if (FiltroDefinido(ListaClientes))
+            if (FiltroDefinido(ListaClientes) && FiltroDefinido(ListaFornecedores))
+                filtros.Add($"({ListaClientes.ToSqlWhere("NF.CODFOR")} OR {ListaFornecedores.ToSqlWhere("NF.CODFOR")})");
+            else if (FiltroDefinido(ListaClientes))
                 filtros.Add(ListaClientes.ToSqlWhere("NF.CODFOR"));
-
-            if (FiltroDefinido(ListaFornecedores))
+            else if (FiltroDefinido(ListaFornecedores))
                 filtros.Add(ListaFornecedores.ToSqlWhere("NF.CODFOR"));
 
             if (FiltroDefinido(ListaProdutos))

@@ -301,12 +301,15 @@ namespace Enterprise.Datasets.Entrada.DiarioDeEntrada
                 condicoes.Add(ListaTpos.ToSqlWhere("NFEC.tpo"));
             }
 
-            if (FiltroDefinido(ListaClientes))
+            if (FiltroDefinido(ListaClientes) && FiltroDefinido(ListaFornecedores))
+            {
+                condicoes.Add($"({ListaClientes.ToSqlWhere("NFEC.codfor")} OR {ListaFornecedores.ToSqlWhere("NFEC.codfor")})");
+            }
+            else if (FiltroDefinido(ListaClientes))
             {
                 condicoes.Add(ListaClientes.ToSqlWhere("NFEC.codfor"));
             }
-
-            if (FiltroDefinido(ListaFornecedores))
+            else if (FiltroDefinido(ListaFornecedores))
             {
                 condicoes.Add(ListaFornecedores.ToSqlWhere("NFEC.codfor"));
             }
