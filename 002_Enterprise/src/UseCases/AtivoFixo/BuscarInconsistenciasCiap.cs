@@ -16,7 +16,7 @@ namespace Enterprise.UseCases.AtivoFixo
                         .Adicionar(p => p != null, "Dados de entrada inválidos.")
                         .Adicionar(p => p.Ano.HasValue ? p.Ano.ToString().Length == 4 : true, "Informe o ano com 4 dígitos.")
                         .Adicionar(p => p.Mes.HasValue ? p.Mes >= 1 && p.Mes <= 12 : true, "Mês inválido.")
-                        .Adicionar(p => p.Mes.HasValue, p => p.Mes.HasValue ? "Informe o ano." : "Informe o mês.", null)
+                        .Adicionar(p => p.Mes.HasValue == p.Ano.HasValue, p => p.Mes.HasValue ? "Informe o ano." : "Informe o mês.", null)
                         .Executar();
 
             if (!resultadoValidacao.DadosValidos)
