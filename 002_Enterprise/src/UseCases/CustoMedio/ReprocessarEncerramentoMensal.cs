@@ -29,7 +29,12 @@ namespace Enterprise.UseCases.CustoMedio
                 ResultadoValidacao<ReprocessarEncerramentoMensalInput> validacao = _ExecutarValidacoes(input, dbContext);
 
                 if (validacao.DadosValidos)
-                    return _ContinuarAposValidacao(input, dbContext);
+                {
+                    transactionContext.BeginTransaction(dbContext);
+                    var resultado = _ContinuarAposValidacao(input, dbContext);
+                    transactionContext.Commit();
+                    return resultado;
+                }
                 else
                     return new ResultadoOperacao<bool>()
                     {
@@ -47,6 +52,7 @@ namespace Enterprise.UseCases.CustoMedio
             }
             catch (Exception ex)
             {
+                transactionContext.Rollback();
                 return ObterResultadoOperacaoParaExcecao<bool>.Obter(ex);
             }
         }

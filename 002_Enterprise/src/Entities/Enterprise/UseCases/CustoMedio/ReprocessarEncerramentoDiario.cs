@@ -26,7 +26,10 @@ namespace Enterprise.UseCases.CustoMedio
                 var resultadoValidacao = _ExecutarValidacoes(input, dbContext);
                 if (resultadoValidacao.DadosValidos)
                 {
-                    return _ContinuarAposValidacao(input, dbContext, transactionContext);
+                    transactionContext.BeginTransaction(dbContext);
+                    var resultado = _ContinuarAposValidacao(input, dbContext, transactionContext);
+                    transactionContext.Commit();
+                    return resultado;
                 }
 
                 var mensagens = new Dictionary<string, string> {
@@ -47,6 +50,7 @@ namespace Enterprise.UseCases.CustoMedio
             }
             catch (Exception e)
             {
+                transactionContext.Rollback();
                 return ObterResultadoOperacaoParaExcecao<bool>.Obter(e);
             }
         }
