@@ -19,7 +19,7 @@
 
             public IComponenteNFe.Ambientes Ambiente
             {
-                get { return nfe.Ambiente; }
+                get { return (IComponenteNFe.Ambientes)(int)nfe.Ambiente; }
                 set { nfe.Ambiente = value; }
             }
 
@@ -85,7 +85,7 @@
 
             public IComponenteNFe.TiposCertificado TipoCertificado
             {
-                get { return nfe.TipoCertificado; }
+                get { return (IComponenteNFe.TiposCertificado)(int)nfe.TipoCertificado; }
                 set { nfe.TipoCertificado = value; }
             }
 
@@ -115,7 +115,7 @@
 
             public IComponenteNFe.ModosOperacao ModoOperacao
             {
-                get { return nfe.ModoOperacao; }
+                get { return (IComponenteNFe.ModosOperacao)(int)nfe.ModoOperacao; }
                 set { nfe.ModoOperacao = value; }
             }
 
