@@ -55,7 +55,7 @@ public class ListarFiliaisPorEstado
                 new()
                 {
                     Nome = (String)reader["NOME"],
-                    Codigo = (String)reader["FILIAL"],
+                    Codigo = reader["FILIAL"] as String,
                     Oid = (int)reader["OID"]
                 });
         }

@@ -58,7 +58,7 @@ public class ListarFiliaisPorRegionalCompra
                     lstFiliais.Add(new FilialPorRegionalCompraOutPut
                     {
                         Nome = (string)reader["NOME"],
-                        Codigo = (string)reader["FILIAL"],
+                        Codigo = reader["FILIAL"] as string,
                         Oid  = (int)reader["OID"]
                     });
                 }

@@ -89,7 +89,7 @@ namespace Enterprise.UseCases.Filial
                                 new FilialOutPut
                                 {
                                     Nome = (string)reader["NOME"],
-                                    Codigo = (string)reader["FILIAL"],
+                                    Codigo = reader["FILIAL"] as string,
                                     Oid = (int)reader["OID"],
                                 }
                             );
