@@ -56,7 +56,7 @@ public class ListarFiliaisPorNome
                 new()
                 {
                     Nome = (String)reader["NOME"],
-                    Codigo = (String)reader["FILIAL"],
+                    Codigo = reader["FILIAL"] as String,
                     Oid = (int)reader["OID"]
                 });
         }
