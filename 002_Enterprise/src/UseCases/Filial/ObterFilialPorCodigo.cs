@@ -73,8 +73,8 @@ public class ObterFilialPorCodigo
                     {
                         Resultado = new ObterFilialPorCodigoOutPut
                         {
-                            Nome = (string)reader["NOME"] ?? "",
-                            Codigo = (string)reader["FILIAL"] ?? "",
+                            Nome = reader["NOME"] as string ?? "",
+                            Codigo = reader["FILIAL"] as string ?? "",
                             Oid = (int)reader["OID"]
                         },
                         Erro = null,
