@@ -223,7 +223,10 @@ namespace Enterprise.UseCases.Financeiro.Comum
                                 detalheNota.CofinsValor = itemSaida.Complemento?.CofinsValor ?? 0;
                                 detalheNota.CofinsCST = itemSaida.Complemento?.CofinsCst ?? "";
 
-                                entidadeOutput.TotalDosItens = entidadeOutput.TotalDosItens + detalheNota.ValorTotal;
+                                if (dn == detalhesDeNota[0])
+                                {
+                                    entidadeOutput.TotalDosItens = entidadeOutput.TotalDosItens + detalheNota.ValorTotal;
+                                }
 
                                 string descricaoComplementar = dbContext.ProdutosForaEstoque
                                     .Where(x => x.NumeroOrdem == notaSaida.NumeroOrdem)
@@ -236,8 +239,8 @@ namespace Enterprise.UseCases.Financeiro.Comum
                                 }
 
                             }
-                            entidadeOutput.DescontoGeraisNF += notaSaida.Desconto;
-                            entidadeOutput.DespesasInclusas = entidadeOutput.DespesasInclusas + notaSaida.ValorFrete + notaSaida.ValorSeguro + notaSaida.ValorSubstituicaoTributaria;
+                            entidadeOutput.DescontoGeraisNF = notaSaida.Desconto;
+                            entidadeOutput.DespesasInclusas = notaSaida.ValorFrete + notaSaida.ValorSeguro + notaSaida.ValorSubstituicaoTributaria;
                             entidadeOutput.TotalDaNota = (notaSaida.ValorContabil - entidadeOutput.DescontoGeraisNF + entidadeOutput.DespesasInclusas);
                         }
                     }
@@ -267,7 +270,7 @@ namespace Enterprise.UseCases.Financeiro.Comum
                                 detalheNota.ValorUnitario = itemEntrada.Preco;
                                 detalheNota.Ipi = itemEntrada.ValorIpi;
                                 detalheNota.Desconto = itemEntrada.ValorDesconto;
-                                detalheNota.ValorTotal = notaEntrada.ValorContabil + detalheNota.Ipi;
+                                detalheNota.ValorTotal = MathHelper.Truncar(itemEntrada.Preco * itemEntrada.Quantidade, 2) + detalheNota.Ipi - detalheNota.Desconto;
 
                                 ItemNotaFiscalEntradaComplemento entradaComplemento = dbContext.ItensNotaFiscalEntradaComplemento.Where(x => x.NumeroOrdem == notaEntrada.NumeroOrdem).Where(x => x.Item == itemEntrada.Item).AsNoTracking().Take(1).FirstOrDefault();
 
@@ -292,7 +295,10 @@ namespace Enterprise.UseCases.Financeiro.Comum
                                     detalheNota.EqualizacaoValor = custosAdicionais?.ValorEqualizacao ?? 0;
                                 }
 
-                                entidadeOutput.TotalDosItens = entidadeOutput.TotalDosItens + detalheNota.ValorTotal;
+                                if (dn == detalhesDeNota[0])
+                                {
+                                    entidadeOutput.TotalDosItens = entidadeOutput.TotalDosItens + detalheNota.ValorTotal;
+                                }
 
                                 string descricaoComplementar = dbContext.ProdutosForaEstoque
                                     .Where(x => x.NumeroOrdem == itemEntrada.NumeroOrdem)
@@ -305,7 +311,7 @@ namespace Enterprise.UseCases.Financeiro.Comum
                                 }
 
                             }
-                            entidadeOutput.DescontoGeraisNF += notaEntrada.Desconto;
+                            entidadeOutput.DescontoGeraisNF = notaEntrada.Desconto;
                             entidadeOutput.TotalDaNota = (notaEntrada.ValorContabil - entidadeOutput.DescontoGeraisNF + entidadeOutput.DespesasInclusas);
                         }
                     }
