@@ -127,7 +127,7 @@ namespace Enterprise.UseCases.Financeiro.Pagar
                 .AddOrderBy("ORDER BY Fornecedor, CP.REMITENTE, CP.EMISSAO, CP.CODIGO ");
             if (tmp3 != null)
             {
-                sql.AddFrom($" LEFT JOIN {tmp3.Nome} TMP2 ON T2.OID = TMP2.OID ")
+                sql.AddFrom($" LEFT JOIN {tmp3.Nome} TMP2 ON CP.OID = TMP2.OID ")
                     .AddSelect(", TMP2.SITUACAOANTERIOR", true);
             }
             var obterProximoDiaUtil = new ObterProximoDiaUtil();
