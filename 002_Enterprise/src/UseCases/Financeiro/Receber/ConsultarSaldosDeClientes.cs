@@ -104,7 +104,7 @@ public class ConsultarSaldosDeClientes
 
             if (tmpSituacao != null)
             {
-                sql.AddFrom($" LEFT JOIN {tmpSituacao.Nome} TMP2 ON T2.OID = TMP2.OID ", false)
+                sql.AddFrom($" LEFT JOIN {tmpSituacao.Nome} TMP2 ON CR.OID = TMP2.OID ", false)
                     .AddSelect(", TMP2.SITUACAOANTERIOR", true);
             }
 
