@@ -3,7 +3,9 @@ using Enterprise.Logging;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
 using Microsoft.EntityFrameworkCore;
+using System.Collections.Concurrent;
 using System.Linq.Expressions;
+using System.Runtime.CompilerServices;
 
 namespace Enterprise.UseCases.Parametro
 {
@@ -68,13 +70,16 @@ namespace Enterprise.UseCases.Parametro
             return new()
             {
                 Status = StatusOperacao.SUCESSO,
-                Resultado = _ObterParametroPorNomeInterno.Invoke((input, dbContext))
+                Resultado = _ObterParametroPorNomeInterno((input, dbContext))
             };
         }
 
-        private static Func<(ObterParametroECommerceInput, EnterpriseDBContext), ObterParametroECommerceOutput> _ObterParametroPorNomeInterno =
-            new MemoizeOneArgument<(ObterParametroECommerceInput, EnterpriseDBContext), ObterParametroECommerceOutput>(
-                ((ObterParametroECommerceInput, EnterpriseDBContext) input) =>
+        private static readonly ConditionalWeakTable<EnterpriseDBContext, ConcurrentDictionary<(string, int), ObterParametroECommerceOutput>> _parametroPorContexto = new ConditionalWeakTable<EnterpriseDBContext, ConcurrentDictionary<(string, int), ObterParametroECommerceOutput>>();
+
+        private static Func<(ObterParametroECommerceInput, EnterpriseDBContext), ObterParametroECommerceOutput> _ObterParametroPorNomeInterno = input =>
+            _parametroPorContexto.GetOrCreateValue(input.Item2).GetOrAdd((input.Item1.NomeInterno, input.Item1.PlataformaECommerceOid), _ => _ConsultarParametroPorNomeInterno(input));
+
+        private static ObterParametroECommerceOutput _ConsultarParametroPorNomeInterno((ObterParametroECommerceInput, EnterpriseDBContext) input)
                 {
                     var parametrosECommerce =
                         (from pe in input.Item2.ParametrizacoesECommerce
@@ -97,7 +102,6 @@ namespace Enterprise.UseCases.Parametro
 
                     return parametroECommerceRetorno;
                 }
-            ).Memoize();
     }
     public record ObterParametroECommerceInput
     {

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using Enterprise.DB;
 using Enterprise.Logging;
 using Enterprise.Utils;
@@ -29,12 +31,17 @@ namespace Enterprise.UseCases.Parametro
     {
         private Log log = new Log(nameof(ObterParametros));
 
-        private static Func<(ObterParametroInput input, EnterpriseDBContext dbContext), ResultadoOperacao<ObterParametroOutput>> _ExecutarComCache = new MemoizeOneArgument<(ObterParametroInput input, EnterpriseDBContext dbContext), ResultadoOperacao<ObterParametroOutput>>(input =>
-        {
-            return _Executar(input.input, input.dbContext);
-        }).Memoize();
+        private static readonly ConditionalWeakTable<EnterpriseDBContext, ConcurrentDictionary<ObterParametroInput, ResultadoOperacao<ObterParametroOutput>>> _resultadoPorContexto = new ConditionalWeakTable<EnterpriseDBContext, ConcurrentDictionary<ObterParametroInput, ResultadoOperacao<ObterParametroOutput>>>();
 
-        private static Func<(int OidItem, string CodigoFilial, EnterpriseDBContext dbContext), int> ObterOidFilialIntegradaEstoque = new MemoizeOneArgument<(int OidItem, string CodigoFilial, EnterpriseDBContext dbContext), int>(input =>
+        private static Func<(ObterParametroInput input, EnterpriseDBContext dbContext), ResultadoOperacao<ObterParametroOutput>> _ExecutarComCache = input =>
+            _resultadoPorContexto.GetOrCreateValue(input.dbContext).GetOrAdd(input.input, _ => _Executar(input.input, input.dbContext));
+
+        private static readonly ConditionalWeakTable<EnterpriseDBContext, ConcurrentDictionary<(int, string), int>> _oidFilialIntegradaPorContexto = new ConditionalWeakTable<EnterpriseDBContext, ConcurrentDictionary<(int, string), int>>();
+
+        private static Func<(int OidItem, string CodigoFilial, EnterpriseDBContext dbContext), int> ObterOidFilialIntegradaEstoque = input =>
+            _oidFilialIntegradaPorContexto.GetOrCreateValue(input.dbContext).GetOrAdd((input.OidItem, input.CodigoFilial), _ => _ConsultarOidFilialIntegradaEstoque(input));
+
+        private static Func<(int OidItem, string CodigoFilial, EnterpriseDBContext dbContext), int> _ConsultarOidFilialIntegradaEstoque = input =>
         {
             List<ParametroSQL> lstParametrosSQL = new List<ParametroSQL>();
 
@@ -62,7 +69,7 @@ namespace Enterprise.UseCases.Parametro
             }
 
             return oidFilialIntegrada;
-        }).Memoize();
+        };
 
         // suppressError: um erro (validação ou exceção) volta como sucesso sem resultado.
         // returnNullValue: parâmetro sem valor volta com Valor nulo (e não "").

@@ -3,8 +3,10 @@ using Enterprise.DB;
 using Enterprise.UseCases.Erros;
 using Enterprise.Utils;
 using Enterprise.Validacoes;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using Enterprise.Logging;
 using static Enterprise.Utils.Parametros.NucleoComercial;
 using Enterprise.UseCases.Filial;
@@ -140,7 +142,9 @@ namespace Enterprise.UseCases.Parametro
 
         private Log log = new Log("ObterParametroItens");
 
+        private static readonly ConditionalWeakTable<EnterpriseDBContext, ConcurrentDictionary<ObterParametroItensInput, ResultadoOperacao<ObterParametroItensOutput>>> _resultadoPorContexto = new ConditionalWeakTable<EnterpriseDBContext, ConcurrentDictionary<ObterParametroItensInput, ResultadoOperacao<ObterParametroItensOutput>>>();
+
         private static Func<(ObterParametroItensInput, EnterpriseDBContext), ResultadoOperacao<ObterParametroItensOutput>> _ExecutarComCache =
-            new MemoizeOneArgument<(ObterParametroItensInput, EnterpriseDBContext), ResultadoOperacao<ObterParametroItensOutput>>(input => _Executar(input.Item1, input.Item2)).Memoize();
+            input => _resultadoPorContexto.GetOrCreateValue(input.Item2).GetOrAdd(input.Item1, _ => _Executar(input.Item1, input.Item2));
     }
 }

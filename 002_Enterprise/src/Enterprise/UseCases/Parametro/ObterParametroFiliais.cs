@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using Enterprise.DB;
 using Enterprise.Logging;
 using Enterprise.UseCases.Erros;
@@ -213,10 +215,11 @@ namespace Enterprise.UseCases.Parametro
                 .Executar(input1, dbContext).RBang();
         }
 
+        private static readonly ConditionalWeakTable<EnterpriseDBContext, ConcurrentDictionary<ObterParametroFiliaisInput, ResultadoOperacao<ObterParametroFiliaisOutput>>> _resultadoPorContexto =
+                new ConditionalWeakTable<EnterpriseDBContext, ConcurrentDictionary<ObterParametroFiliaisInput, ResultadoOperacao<ObterParametroFiliaisOutput>>>();
+
         private static Func<(ObterParametroFiliaisInput, EnterpriseDBContext), ResultadoOperacao<ObterParametroFiliaisOutput>> _ExecutarComCache =
-                new MemoizeOneArgument<(ObterParametroFiliaisInput, EnterpriseDBContext), ResultadoOperacao<ObterParametroFiliaisOutput>>(
-                    ((ObterParametroFiliaisInput, EnterpriseDBContext) input) => _Executar(input.Item1, input.Item2))
-                .Memoize();
+                ((ObterParametroFiliaisInput, EnterpriseDBContext) input) => _resultadoPorContexto.GetOrCreateValue(input.Item2).GetOrAdd(input.Item1, _ => _Executar(input.Item1, input.Item2));
 
     }
 }
