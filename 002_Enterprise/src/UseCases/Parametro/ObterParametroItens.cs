@@ -65,7 +65,7 @@ namespace Enterprise.UseCases.Parametro
 
             if (sqlRetorno != null && sqlRetorno.Count() > 0)
             {
-                oidFilialIntegrada = Convert.ToInt32(sqlRetorno[0]["SVALOR"]);
+                int.TryParse(sqlRetorno[0]["SVALOR"], out oidFilialIntegrada);
             }
 
             return oidFilialIntegrada;
