@@ -58,7 +58,7 @@ namespace Enterprise.UseCases.Pedido
                 .Append($"{input.ItemPedido.Preco?.ToString(CultureInfo.InvariantCulture) ?? "NULL"}, ")
                 .Append($"{input.ItemPedido.ValorDesconto.ToString(CultureInfo.InvariantCulture)}, ")
                 .Append($"{input.ItemPedido.QuantidadeEntregue.ToString(CultureInfo.InvariantCulture)}, ")
-                .Append($"CONVERT(datetime, '{input.ItemPedido.DataPrevisaoEntrega?.ToString("yyyy-MM-dd HH:mm:ss") ?? null}', 120), ")
+                .Append($"{(input.ItemPedido.DataPrevisaoEntrega.HasValue ? "CONVERT(datetime, '" + input.ItemPedido.DataPrevisaoEntrega.Value.ToString("yyyy-MM-dd HH:mm:ss") + "', 120)" : "NULL")}, ")
                 .Append($"{Parametro(parametros, Texto(input.ItemPedido.CodigoFilial))}, ")
                 .Append($"{input.ItemPedido.NumeroOrdem}, ")
                 .Append($"{input.ItemPedido.ValorIPI.ToString(CultureInfo.InvariantCulture)}, ")
