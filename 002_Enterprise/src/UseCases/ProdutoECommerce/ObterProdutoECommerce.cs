@@ -81,7 +81,7 @@ public class ObterProdutoECommerce
     {
         Func<List<SkuProdutoECommerce>> ObterListaProdutosECommerce = () => dbContext.SkusProdutosECommerce.Where(x => x.ProdutoECommerceId == id).ToList();
         var produtoECommerceOutput = produtoECommerce != null ? new ConversorProdutoECommerceOutput().Converter(produtoECommerce, ObterListaProdutosECommerce()) : null;
-        produtoECommerceOutput.PrecoVenda = string.IsNullOrWhiteSpace(produtoECommerceOutput.CodigoProdutoErp) ? decimal.Zero : dbContext.Produtos.Where(x => x.Codigo == produtoECommerceOutput.CodigoProdutoErp).SingleOrDefault().PrecoVenda;
+        produtoECommerceOutput.PrecoVenda = string.IsNullOrWhiteSpace(produtoECommerceOutput.CodigoProdutoErp) ? decimal.Zero : dbContext.Produtos.Where(x => x.Codigo == produtoECommerceOutput.CodigoProdutoErp).SingleOrDefault()?.PrecoVenda ?? decimal.Zero;
         produtoECommerceOutput.Ean = !string.IsNullOrWhiteSpace(produtoECommerce.SkuProdutoECommerce.CodigoEan) 
             ? produtoECommerce.SkuProdutoECommerce.CodigoEan 
             : !string.IsNullOrWhiteSpace(produtoECommerceOutput.CodigoProdutoErp) 
