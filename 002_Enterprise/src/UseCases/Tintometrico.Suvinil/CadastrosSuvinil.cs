@@ -314,7 +314,7 @@ namespace Enterprise.UseCases.Tintometrico.Suvinil
                         var dadosCadastro = new DadosCadastro();
                         dadosCadastro.CodigoExterno = dr.GetString(0).Trim();
                         dadosCadastro.Descricao = dr.GetString(1).Trim();
-                        dadosCadastro.ExigeFundoLoc = dr.GetString(2).Trim().ToInt16();
+                        dadosCadastro.ExigeFundoLoc = dr.GetString(3).Trim().ToInt16();
                         lista.Add(dadosCadastro);
                     }
                     dr.Close();
