@@ -37,7 +37,7 @@ namespace Enterprise.UseCases.Tintometrico.Renner
             List<DadosCadastro> lstResultado;
              
             DBPostgreSQL db = new DBPostgreSQL();
-            NpgsqlConnection conexao = db.InicializarConexao(dados);
+            using NpgsqlConnection conexao = db.InicializarConexao(dados);
 
             lstResultado = _ObterCores(conexao, dados.ListaProdutosFinais); 
 
@@ -98,7 +98,7 @@ namespace Enterprise.UseCases.Tintometrico.Renner
             List<DadosCadastro> lstResultado;
 
             DBPostgreSQL db = new DBPostgreSQL();
-            NpgsqlConnection conexao = db.InicializarConexao(dados);
+            using NpgsqlConnection conexao = db.InicializarConexao(dados);
 
             //embalagens
             lstResultado = _ObterEmbalagens(conexao);
