@@ -28,7 +28,7 @@ namespace Enterprise.UseCases.Tintometrico.Renner
             List<ListaFormulaOutputItem> ListaRetorno = new List<ListaFormulaOutputItem>();
           
             DBPostgreSQL db = new DBPostgreSQL();
-            NpgsqlConnection conexao = db.InicializarConexao(dados);
+            using NpgsqlConnection conexao = db.InicializarConexao(dados);
 
             string[] produtos = (dados.ListaProdutosFinais ?? "").Split(',').Select(codigo => codigo.Trim().Trim('\'').Trim()).ToArray();
 
@@ -75,7 +75,7 @@ namespace Enterprise.UseCases.Tintometrico.Renner
                     L.QuantidadeCorante6 = dr.GetDouble(17);
 
                     L.NaoCadastrado = " ";
-                    if (dr.GetInt32(4) > 0)
+                    if (!dr.IsDBNull(4) && dr.GetInt32(4) > 0)
                     {
                         L.CodigoFormula = L.CodigoFormula + dr.GetInt32(4).ToString().Trim();
                         L.CodigoEmbalagem = dr.GetInt32(4).ToString();
