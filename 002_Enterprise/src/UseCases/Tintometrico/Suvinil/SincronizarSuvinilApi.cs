@@ -211,15 +211,17 @@ public class SincronizarSuvinilAPI
 
          using var conexao = new SqlConnection(connString);
          await conexao.OpenAsync(cancellationToken);
+         // Limpeza e carga ocorrem na mesma transacao; sem Commit a tabela volta ao estado anterior.
+         using var transacao = conexao.BeginTransaction();
 
          // No fluxo de atualizacao completa, o conteudo da tabela e limpo antes da carga.
          var clearSql = $"DELETE FROM {nomeTabela} WHERE ID > 0";
-         using var comandoLimpar = new SqlCommand(clearSql, conexao);
+         using var comandoLimpar = new SqlCommand(clearSql, conexao, transacao);
          await comandoLimpar.ExecuteNonQueryAsync(cancellationToken);
 
          // A DataTable representa o lote atual antes de ser enviada ao SQL Server.
-         using var tabelaLote = await CriarTabelaLote(conexao, nomeTabela, cabecalhos, cancellationToken);
-         using var bulkCopy = CriarBulkCopy(conexao, nomeTabela, tabelaLote);
+         using var tabelaLote = await CriarTabelaLote(conexao, transacao, nomeTabela, cabecalhos, cancellationToken);
+         using var bulkCopy = CriarBulkCopy(conexao, transacao, nomeTabela, tabelaLote);
          var numeroLinha = 2;
          // Guarda o intervalo aproximado das linhas agrupadas no lote atual.
          var primeiraLinhaLote = numeroLinha;
@@ -250,17 +252,18 @@ public class SincronizarSuvinilAPI
          // Tabelas sem auditoria de atualizacao nao bloqueiam a importacao dos dados.
          var existsSql = @"SELECT 1 FROM INFORMATION_SCHEMA.COLUMNS
                 WHERE TABLE_NAME = @nomeTabela AND COLUMN_NAME = 'AtualizadoEm'";
-         using var comandoVerificarColuna = new SqlCommand(existsSql, conexao);
+         using var comandoVerificarColuna = new SqlCommand(existsSql, conexao, transacao);
          comandoVerificarColuna.Parameters.AddWithValue("@nomeTabela", nomeTabela);
          var existeColuna = await comandoVerificarColuna.ExecuteScalarAsync(cancellationToken) != null;
 
          if (existeColuna)
          {
             var updateSql = $"UPDATE {nomeTabela} SET AtualizadoEm = GETDATE() WHERE Id > 0";
-            using var comandoAtualizar = new SqlCommand(updateSql, conexao);
+            using var comandoAtualizar = new SqlCommand(updateSql, conexao, transacao);
             await comandoAtualizar.ExecuteNonQueryAsync(cancellationToken);
          }
 
+         transacao.Commit();
          log.Info("Importação do arquivo CSV concluída com sucesso: " + caminhoArquivo);
          return retorno;
       }
@@ -275,18 +278,18 @@ public class SincronizarSuvinilAPI
       }
    }
 
-   private static async Task<DataTable> CriarTabelaLote(SqlConnection conexao, string nomeTabela, string[] cabecalhos, CancellationToken cancellationToken)
+   private static async Task<DataTable> CriarTabelaLote(SqlConnection conexao, SqlTransaction transacao, string nomeTabela, string[] cabecalhos, CancellationToken cancellationToken)
    {
       var colunasEscape = string.Join(", ", cabecalhos.Select(EscaparIdentificadorSql));
       // SELECT TOP 0 preserva o schema real (tipos e limites) para criar um buffer compativel com SqlBulkCopy.
-      using var comandoSchema = new SqlCommand($"SELECT TOP 0 {colunasEscape} FROM {EscaparIdentificadorSql(nomeTabela)}", conexao);
+      using var comandoSchema = new SqlCommand($"SELECT TOP 0 {colunasEscape} FROM {EscaparIdentificadorSql(nomeTabela)}", conexao, transacao);
       using var reader = await comandoSchema.ExecuteReaderAsync(cancellationToken);
       var tabela = new DataTable() { Locale = CultureInfo.InvariantCulture };
       tabela.Load(reader);
       return tabela;
    }
 
-   private static SqlBulkCopy CriarBulkCopy(SqlConnection conexao, string nomeTabela, DataTable tabelaLote)
+   private static SqlBulkCopy CriarBulkCopy(SqlConnection conexao, SqlTransaction transacao, string nomeTabela, DataTable tabelaLote)
    {
       // Carrega o schema da tabela destino para mapear cada coluna da CSV pelo nome real.
       const string schemaSql = @"SELECT COLUMN_NAME
@@ -294,7 +297,7 @@ public class SincronizarSuvinilAPI
             WHERE TABLE_NAME = @nomeTabela";
 
       var colunasDestino = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-      using (var comandoSchema = new SqlCommand(schemaSql, conexao))
+      using (var comandoSchema = new SqlCommand(schemaSql, conexao, transacao))
       {
          comandoSchema.Parameters.AddWithValue("@nomeTabela", nomeTabela);
          using var reader = comandoSchema.ExecuteReader();
@@ -306,7 +309,7 @@ public class SincronizarSuvinilAPI
       }
 
       // BulkCopyTimeout amplia o limite padrao de 30s para dar tempo de concluir cada lote.
-      var bulkCopy = new SqlBulkCopy(conexao)
+      var bulkCopy = new SqlBulkCopy(conexao, SqlBulkCopyOptions.Default, transacao)
       {
          DestinationTableName = EscaparIdentificadorSql(nomeTabela),
          BatchSize = TamanhoLoteImportacao,
