@@ -176,6 +176,7 @@ namespace Enterprise.UseCases.TipoDocumento
                     (
                         x.Aditivos.Any(a => a.DadoAdicionalOid == 19751 && a.ValorNumerico > 1)
                     )
+                    && x.Excluido == false
                 )
                 .ToList();
 
