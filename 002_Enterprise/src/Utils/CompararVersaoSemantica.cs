@@ -14,20 +14,20 @@ namespace Enterprise.Utils
                 return 0;
             }
 
-            Func<string, double> converter = (versao) =>
+            Func<string, (int, int, int)> converter = (versao) =>
             {
                 var major = versao.Split(".")[0];
                 var minor = versao.Split(".")[1];
                 var patch = versao.Split(".")[2];
 
-                var numMajor = int.Parse(major) / Math.Pow(10, major.Length - 1);
-                var numMinor = int.Parse(minor) / Math.Pow(10, minor.Length - 1);
-                var numPatch = int.Parse(patch) / Math.Pow(10, patch.Length - 1);
+                var numMajor = int.Parse(major);
+                var numMinor = int.Parse(minor);
+                var numPatch = int.Parse(patch);
 
-                return numMajor * 10000 + numMinor * 100 + numPatch;
+                return (numMajor, numMinor, numPatch);
             };
 
-            if (converter(versao1) > converter(versao2))
+            if (converter(versao1).CompareTo(converter(versao2)) > 0)
             {
                 return 1;
             }
