@@ -581,7 +581,7 @@ namespace Enterprise.Datasets.Venda.ResumoDeSaida
 
                 ArquivoTemporario? arquivoTemporario = null;
 
-                if (AnaliticoOuSintetico.Valor == "S")
+                if (AnaliticoOuSintetico.Valor == "A")
                 {
                     // Busca por vendedor + ordem, sem pedido
                     arquivoTemporario = listaArquivoTemporario.FirstOrDefault(x =>
