@@ -4,6 +4,8 @@ namespace Enterprise.Web.SSR.Sessao
   {
     public static List<string> TokensSessao { get; set; }
 
+    private static readonly object TokensSessaoLock = new object();
+
     static ControleTokenSessaoParaLogsEmMemoria()
     {
       TokensSessao = new List<string>();
@@ -12,13 +14,19 @@ namespace Enterprise.Web.SSR.Sessao
     public string CriarSessao()
     {
       string novoToken = Guid.NewGuid().ToString();
-      TokensSessao.Add(novoToken);
+      lock (TokensSessaoLock)
+      {
+        TokensSessao.Add(novoToken);
+      }
       return novoToken;
     }
 
     public bool ValidarSessao(string tokenSessao)
     {
-      return TokensSessao.Contains(tokenSessao);
+      lock (TokensSessaoLock)
+      {
+        return TokensSessao.Contains(tokenSessao);
+      }
     }
   }
 }
