@@ -188,7 +188,7 @@ public class CadastrarEstoqueVendaETL
 
         if (item.PrecoUltimaCompraUnitario.HasValue)
         {
-            itemFilialEstoque.PrecoUnitarioUltimaCompra = item.PrecoUltimaCompraUnitario;
+            itemFilialEstoque.PrecoUnitarioUltimaCompra = item.PrecoUltimaCompraUnitario / itemPreparado.FatorConversao;
             itemFilialEstoque.QuantidadeUltimaCompra = itemPreparado.QuantidadeConvertida;
             itemFilialEstoque.DataUltimaCompra = dataHoraBancoDados.Date;
         }
