@@ -231,11 +231,6 @@ namespace Enterprise.UseCases.MontagemMoveis
 
             var agrupado =
                 resultados
-                    .OrderBy(p => p.Montadora.Nome)
-                    .ThenBy(p => p.HistoricoAtendimentoExpedicao.DataPrevisaoEntrega)
-                    .ThenBy(p => p.HistoricoAtendimentoExpedicao.NumeroOrdemMontagem)
-                    .ThenBy(p => p.ItemNotaFiscalSaida.NumeroNota)
-                    .ThenBy(p => p.ItemNotaFiscalSaida.Serie)
                     .GroupBy(p =>
                         new
                         {
@@ -262,6 +257,11 @@ namespace Enterprise.UseCases.MontagemMoveis
                         Valor1 = p.Sum(q => (q.ItemNotaFiscalSaida.Quantidade - q.ItemNotaFiscalSaida.QuantidadeDevolvida) * (decimal)q.ItemNotaFiscalSaida.Produto.ValorServico),
                         Valor2 = p.Sum(q => (q.ItemNotaFiscalSaida.Quantidade - q.ItemNotaFiscalSaida.QuantidadeDevolvida) * q.ItemNotaFiscalSaida.Preco * (q.ItemNotaFiscalSaida.Produto.PercentualValorServico / 100)),
                     })
+                    .OrderBy(p => p.Nome)
+                    .ThenBy(p => p.DataPrevisaoEntrega)
+                    .ThenBy(p => p.NumeroOrdemMontagem)
+                    .ThenBy(p => p.NumeroNota)
+                    .ThenBy(p => p.Serie)
                     .Select(p => new OutputItem
                     {
                         CodigoMontadora = p.CodigoTransportadora.TrimEnd(),
