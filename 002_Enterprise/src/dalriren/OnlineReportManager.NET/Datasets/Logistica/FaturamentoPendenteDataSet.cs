@@ -846,7 +846,7 @@ private List<RegistroBaseFaturamentoPendente> CarregarRegistros(List<Dictionary<
                 {
                     Condicao.nenhuma => registros.Where(r => r.NumeroPedido == numeroPedido),
                     Condicao.RateioOutrasDespesas => registros.Where(r => r.NumeroPedido == numeroPedido && r.RateioOutrasDespesas == 1),
-                    Condicao.TipoEntrEF => registros.Where(r => r.NumeroPedido == numeroPedido && r.TipoEntrega == "EF"),
+                    Condicao.TipoEntrEF => registros.Where(r => r.NumeroPedido == numeroPedido && (r.TipoEntrega == "E" || r.TipoEntrega == "F")),
                     Condicao.TipoEntrF => registros.Where(r => r.NumeroPedido == numeroPedido && r.TipoEntrega == "F"),
                 };
 
@@ -869,16 +869,20 @@ private List<RegistroBaseFaturamentoPendente> CarregarRegistros(List<Dictionary<
             {
                 var registrosPorPedido = registros.Where(r => r.NumeroPedido == pedido).ToList();
 
+                decimal valTotalPedido = SomarValorLiquidoPedido(pedido);
+                decimal valTotalComplementarPedido = SomarValorLiquidoPedido(pedido, Condicao.RateioOutrasDespesas);
+                decimal valTotalFretePedido = permiteFreteNaVendaParaExpedicao ? SomarValorLiquidoPedido(pedido, Condicao.TipoEntrEF) : 0;
+
                 foreach (RegistroBaseFaturamentoPendente item in registrosPorPedido)
                 {
                     int NumeroPedido = item.NumeroPedido;
                     decimal Quantidade = item.Quantidade;
-                    decimal valTotal = SomarValorLiquidoPedido(NumeroPedido);
+                    decimal valTotal = valTotalPedido;
 
                     if (Quantidade > 0 && valTotal > 0)
                     {
-                        decimal valTotalComplementar = SomarValorLiquidoPedido(NumeroPedido, Condicao.RateioOutrasDespesas);
-                        decimal valTotalFrete = permiteFreteNaVendaParaExpedicao ? SomarValorLiquidoPedido(NumeroPedido, Condicao.TipoEntrEF) : 0;
+                        decimal valTotalComplementar = valTotalComplementarPedido;
+                        decimal valTotalFrete = valTotalFretePedido;
 
                         decimal soma = (item.PrecoUnitario * Quantidade) - item.DescontoUnitario * Quantidade;
 
