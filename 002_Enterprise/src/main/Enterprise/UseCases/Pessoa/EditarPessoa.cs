@@ -101,6 +101,7 @@ namespace Enterprise.UseCases.Pessoa
                 .Adicionar(_ => dbContext.Pessoas.Any(p => p.Oid == dados.Oid), input => $"Pessoa de Oid [{dados.Oid}] não encontrada.")
                 // Razão Social não pode ser apagada para PJ
                 .Adicionar(_ =>
+                    !dbContext.Pessoas.Any(p => p.Oid == dados.Oid && p.ClasseOid == Oid.Classificacao.Pessoa.JURIDICA) ||
                     dados.RazaoSocial is null ||
                     !string.IsNullOrEmpty(dados.RazaoSocial),
                     "Não é permitido apagar a Razão Social de uma pessoa jurídica.")
@@ -120,7 +121,7 @@ namespace Enterprise.UseCases.Pessoa
                     .Adicionar(_ => !NecessarioValidarCpfOuCnpj() ? true : tipoPessoa == "PJ" ? Validadores.ValidarCnpj(dados.CpfCnpj!) : true, input => $"CNPJ [{dados.CpfCnpj}] inválido.")
                     .Adicionar(_ => !NecessarioValidarCpfOuCnpj() ? true : tipoPessoa == "PF" ? Validadores.ValidarCpf(dados.CpfCnpj!) : true, input => $"CPF [{dados.CpfCnpj}] inválido.")
                     .Adicionar(_ => IdentificadorPessoaHelper.PodeAlterar(pessoaExistente!, dados, tipoPessoa) || (NecessarioValidarCpfOuCnpj()
-                                    && IdentificadorPessoaHelper.CpfCnpjFoiAlterado(pessoaExistente!, dados.CpfCnpj, tipoPessoa)), _ =>
+                                    && !IdentificadorPessoaHelper.CpfCnpjFoiAlterado(pessoaExistente!, dados.CpfCnpj, tipoPessoa)), _ =>
                                         $"Não é possivel alterar o CPF/CNPJ da Pessoa de Oid [{dados.Oid}] pois ela já possui CPF/CNPJ válido cadastrado.");
             }
 
