@@ -598,7 +598,9 @@ namespace Enterprise.UseCases.MuWhatsapp
             }
 
             // Inclui Histório do orçamento
-            ResultadoOperacao<bool> resultadoHistorico = _IncluirHistoricoOrcamento(dados.IdentificadorTipoMensagem, usuario.OidUsuario ?? 7, dbContext);
+            ResultadoOperacao<bool> resultadoHistorico = dados.TipoMensagem == TipoMensagem.ORCAMENTO.ToString()
+                ? _IncluirHistoricoOrcamento(dados.IdentificadorTipoMensagem, usuario.OidUsuario ?? 7, dbContext)
+                : ResultadoOperacao<bool>.Sucesso(true);
             if (resultadoHistorico.Status != StatusOperacao.SUCESSO)
             {
                 return new ResultadoOperacao<EnviarMensagemWhatsappOutput>

@@ -262,7 +262,17 @@ namespace Enterprise.UseCases.Evento
             }        
 
             return 
-                _IncluirHistoricoOrcamento(dados.IdentificadorTipoMensagem, OidUsuario, dbContext);
+                dados.TipoMensagem == TipoMensagem.ORCAMENTO.ToString()
+                ? _IncluirHistoricoOrcamento(dados.IdentificadorTipoMensagem, OidUsuario, dbContext)
+                : new ResultadoOperacao<AdiconarEventoSucessoOutput>
+                {
+                    Status = StatusOperacao.SUCESSO,
+                    Resultado = new AdiconarEventoSucessoOutput
+                    {
+                        Sucesso = true,
+                        Mensagem = "Mensagem adicionada para fila de envio do MuWhatsappBot!!"
+                    }
+                };
         }        
 
         public ResultadoOperacao<AdiconarEventoSucessoOutput> _IncluirHistoricoOrcamento(int numeroPedido, int oidUsuario, EnterpriseDBContext dbContext)
