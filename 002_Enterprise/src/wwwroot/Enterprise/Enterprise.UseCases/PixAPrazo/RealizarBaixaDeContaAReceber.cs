@@ -168,7 +168,7 @@ namespace Enterprise.UseCases.PixAPrazo
                                     $"({previsao.ValorPrevisto - contaAReceber.CreditoAcumulado.GetValueOrDefault()})."
                     }
                 }
-                : !SaoIguaisAposArredondamento(previsao.ValorPrevisto, decimal.Parse(transacaoPix.Valor, CultureInfo.InvariantCulture), 2)
+                : !SaoIguaisAposArredondamento(previsao.ValorPrevisto, decimal.Parse(transacaoPix.Valor, CultureInfo.InvariantCulture) + contaAReceber.CreditoAcumulado.GetValueOrDefault(), 2)
                 ? new ResultadoOperacao<BaixaContaAReceberOutput>()
                 {
                     Resultado = null,
