@@ -320,7 +320,7 @@ public class MovimentarFluxoLote
 
     public decimal _AtualizarSaidaLote(MovimentacaoLoteProduto movimentacaoLoteExistente, ItemNotaFiscalEntrada item, decimal saldoQuantidadeParaRegistrarSaidaLote, EnterpriseDBContext dbContext)
     {
-        var diferencaParaRegistrarSaidaLoteAtual = _ConverterQuantidadeParaPrimeiraUnidade(item) - (movimentacaoLoteExistente.Quantidade ?? 0);
+        var diferencaParaRegistrarSaidaLoteAtual = _ConverterQuantidadeParaPrimeiraUnidade(item) - dbContext.MovimentacoesLotesProdutos.Where(x => x.CodigoFilial == movimentacaoLoteExistente.CodigoFilial && x.NumeroOrdem == movimentacaoLoteExistente.NumeroOrdem && x.CodigoProduto == movimentacaoLoteExistente.CodigoProduto && x.Item == movimentacaoLoteExistente.Item).ToList().Sum(x => x.Quantidade ?? 0);
 
         var valorParaRegistrarSaidaLote = saldoQuantidadeParaRegistrarSaidaLote <= diferencaParaRegistrarSaidaLoteAtual ? saldoQuantidadeParaRegistrarSaidaLote : diferencaParaRegistrarSaidaLoteAtual;
 
@@ -335,7 +335,7 @@ public class MovimentarFluxoLote
 
     public decimal _GravarSaidaLote(LoteProduto lote, ItemNotaFiscalEntrada item, decimal saldoQuantidadeParaRegistrarSaidaLote, List<MovimentacaoLoteProduto> saidasLotesExistentes, EnterpriseDBContext dbContext)
     {
-        var quantidadeParaCadastrar = saldoQuantidadeParaRegistrarSaidaLote <= _ConverterQuantidadeParaPrimeiraUnidade(item) ? saidasLotesExistentes.Count > 0 ? _ConverterQuantidadeParaPrimeiraUnidade(item) - saidasLotesExistentes.Sum(x => x.Quantidade ?? 0) >= saldoQuantidadeParaRegistrarSaidaLote ? saldoQuantidadeParaRegistrarSaidaLote : _ConverterQuantidadeParaPrimeiraUnidade(item) - saidasLotesExistentes.Sum(x => x.Quantidade ?? 0) : _ConverterQuantidadeParaPrimeiraUnidade(item) >= saldoQuantidadeParaRegistrarSaidaLote ? saldoQuantidadeParaRegistrarSaidaLote : _ConverterQuantidadeParaPrimeiraUnidade(item) : _ConverterQuantidadeParaPrimeiraUnidade(item);
+        var quantidadeParaCadastrar = saldoQuantidadeParaRegistrarSaidaLote <= _ConverterQuantidadeParaPrimeiraUnidade(item) ? saidasLotesExistentes.Count > 0 ? _ConverterQuantidadeParaPrimeiraUnidade(item) - saidasLotesExistentes.Sum(x => x.Quantidade ?? 0) >= saldoQuantidadeParaRegistrarSaidaLote ? saldoQuantidadeParaRegistrarSaidaLote : _ConverterQuantidadeParaPrimeiraUnidade(item) - saidasLotesExistentes.Sum(x => x.Quantidade ?? 0) : _ConverterQuantidadeParaPrimeiraUnidade(item) >= saldoQuantidadeParaRegistrarSaidaLote ? saldoQuantidadeParaRegistrarSaidaLote : _ConverterQuantidadeParaPrimeiraUnidade(item) : _ConverterQuantidadeParaPrimeiraUnidade(item) - saidasLotesExistentes.Sum(x => x.Quantidade ?? 0);
 
         var movimentacaoLoteProduto = new MovimentacaoLoteProduto
         {
