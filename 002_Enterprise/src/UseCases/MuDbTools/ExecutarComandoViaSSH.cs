@@ -51,6 +51,7 @@ public class ExecutarComandoViaSSH
 
             process.WaitForExit();
             log.Debug($"Código de saída do processo: {process.ExitCode}");
+            retorno.CodigoRetorno = process.ExitCode;
 
             // Exibir o resultado
             if(!string.IsNullOrEmpty(output))
