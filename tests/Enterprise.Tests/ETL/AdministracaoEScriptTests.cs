@@ -36,6 +36,13 @@ public class AdministracaoEScriptTests
         Assert.Contains(saida, resultado.Resultado.SaidaPadrao + resultado.Resultado.SaidaErro);
     }
 
+    // MuDbTools: a versão publicada só é baixada quando é maior que a instalada.
+    [Fact]
+    public void MuDbTools_VersaoComPartesDeVariosDigitos_ComparaParteAParte()
+    {
+        Assert.Equal(1, Enterprise.Utils.CompararVersaoSemantica._("1.10.0", "1.9.150"));
+    }
+
     [Fact]
     public async Task MuDllRestSemEnderecoConfiguradoNaoEstaDisponivel()
     {

@@ -168,6 +168,30 @@ public class FinanceiroTests
         Assert.Contains("Documento de Origem a Pagar [910] não encontrada", pagarDoReceber.Erro.Mensagem);
     }
 
+    // Documento a pagar com duas linhas de detalhe e a nota de entrada de um item (2 x 10,00 com IPI de 1,00): o total
+    // dos itens é o do item, contado uma vez, e não o valor contábil da nota repetido a cada linha de detalhe.
+    [Fact]
+    public void DocumentosDeOrigem_DetalhesDaNotaDeEntrada_TotalDosItensUmaVez()
+    {
+        using var db = NovoBanco();
+        GravarDocumento(db, 900);
+        db.Database.ExecuteSql($@"UPDATE ITEM SET CID = 142 WHERE OID = 900;
+           INSERT INTO ITEM (OID, NOME, CODIGO, EXCLUIDO) VALUES (920, 'UNIDADE', 'UN', 0);
+           INSERT INTO UNIDADE (OID, SIMBOLO) VALUES (920, 'UN');
+           INSERT INTO CLASSIFICACAO (OID, RITEM, RCATEGORIA) VALUES (930, 900, 26785);");
+        db.DetalhesDeNota.AddRange(
+            new DetalheDeNota { Oid = 901, DocumentoDeOrigemOid = 900, UnidadeOid = 920, Descricao = "TINTA", Quantidade = 1m, ValorUnitario = 10m },
+            new DetalheDeNota { Oid = 902, DocumentoDeOrigemOid = 900, UnidadeOid = 920, Descricao = "TINTA", Quantidade = 1m, ValorUnitario = 10m });
+        db.NotasFiscaisEntradas.Add(new NotaFiscalEntrada { NumeroOrdem = 9001, NumeroNota = "123", Serie = "1", CodigoFilial = "01", TPO = "1.1", IntegracaoEstoque = "1", DocumentoDeOrigemOid = 900, ValorContabil = 100m });
+        db.ItensNotasFiscaisEntradas.Add(new ItemNotaFiscalEntrada { NumeroOrdem = 9001, Item = "1", NumeroNota = "123", Serie = "1", CodigoFilial = "01", DigitoVerificador = "0", CodigoProduto = "00001", Unidade = "UN", Quantidade = 2m, Preco = 10m, ValorIpi = 1m });
+        db.SaveChanges();
+
+        var resultado = new BuscarDetalhesDeNotaDocumentosDoDocumentoDeOrigem().Executar(900, ClassesMasterEn.DocumentoOrigemPagar, Usuario(), db);
+
+        Assert.True(resultado.Status == StatusOperacao.SUCESSO, resultado.Erro?.Mensagem);
+        Assert.Equal(21m, resultado.Resultado.TotalDosItens);
+    }
+
     [Theory]
     [InlineData("pagar")]
     [InlineData("receber")]
@@ -302,6 +326,26 @@ public class FinanceiroTests
         Assert.Equal(new[] { "BANCO", "CARTEIRA" }, resultado.Resultado.Select(x => x.Nome));
         Assert.Equal("BANCO", categoria.Resultado.Nome);
         Assert.Equal(StatusOperacao.ERRO, new ObterCategoriaPorOid().Executar(3003, db).Status);
+    }
+
+    [Fact]
+    public void TiposDeDocumento_APrazo_NaoListaAdministradoraDeCartoesExcluida()
+    {
+        using var db = NovoBanco();
+        Pessoas.DadosDeReferencia.CriarPessoaFisica(db, 5001, "CARTOES ATIVA", "");
+        Pessoas.DadosDeReferencia.CriarPessoaFisica(db, 5002, "CARTOES EXCLUIDA", "");
+        db.Pessoas.Single(x => x.Oid == 5002).Excluido = true;
+        db.AddRange(
+            new Classificacao { Oid = 6001, ItemOid = 5001, CategoriaOid = Oids.Oid.Categoria.ADMINISTRADORA_CARTOES },
+            new Classificacao { Oid = 6002, ItemOid = 5002, CategoriaOid = Oids.Oid.Categoria.ADMINISTRADORA_CARTOES });
+        db.SaveChanges();
+        // Aditivo 19751 (máximo de parcelas a prazo); IDENT é gerado pelo banco (identidade no SQL Server): a linha entra por SQL.
+        db.Database.ExecuteSqlRaw("INSERT INTO ADITIVO (OID, RITEM, RDEFINICAO, NVALOR, IDENT) VALUES (7001, 5001, 19751, 12, 7001), (7002, 5002, 19751, 12, 7002)");
+
+        var resultado = new Enterprise.UseCases.TipoDocumento.ListarTiposDocumentos().Executar(2, db);
+
+        Assert.Equal(StatusOperacao.SUCESSO, resultado.Status);
+        Assert.Equal(new[] { 5001 }, resultado.Resultado.TiposDocumentos.Select(x => x.Oid));
     }
 
     // ---------- boletos ----------

@@ -92,6 +92,26 @@ public class EventosAtivoFixoPdvTests
             Assert.Equal(mensagem, v.Mensagem);
     }
 
+    // A exclusão grava o log de operação na mesma transação; no SQLite o log volta em erro (o OID vem por T-SQL),
+    // como quando a gravação do log falha: a exclusão é desfeita junto e o registro continua lá.
+    [Fact]
+    public void ExcluirCBSIBS_Nacional_LogDeOperacaoEmErro_DesfazAExclusao()
+    {
+        using var db = NovoBanco();
+        var registro = new CBSIBS_Nacional
+        {
+            PercentualCBS = 0.9m, PercentualIBSEstadual = 0.1m, DataInicioVigencia = new DateTime(2025, 1, 1), DataFimVigencia = new DateTime(2025, 12, 31), AtualizadoPor = 1
+        };
+        db.CBSIBS_Nacionais.Add(registro);
+        db.SaveChanges();
+
+        var r = new ExcluirCBSIBS_Nacional().Executar(new ExcluirCBSIBS_NacionalInput { Id = registro.Id, AtualizadoPor = 1 }, db, new TransactionContext());
+
+        Assert.Equal(StatusOperacao.ERRO, r.Status);
+        using var depois = new ObterDBContext().Obter();
+        Assert.True(depois.CBSIBS_Nacionais.Any(x => x.Id == registro.Id));
+    }
+
     // ---- Tabela de classificação tributária ----
 
     [Fact]
@@ -348,6 +368,18 @@ public class EventosAtivoFixoPdvTests
         Assert.True(r.Status == StatusOperacao.SUCESSO, r.Erro?.Mensagem);
         Assert.True(r.Resultado.Processado);
         Assert.Empty(db.CadastroItensAtivoFixo.AsNoTracking());
+    }
+
+    // Como VerificarInconsistenciasCadastroAutomaticoPatrimonio busca as inconsistências: só pelos Ids, sem mês e ano
+    [Fact]
+    public void BuscarInconsistenciasCiap_SoPelosIdsSemPeriodo_Busca()
+    {
+        using var db = NovoBanco();
+
+        var r = new BuscarInconsistenciasCiap().Executar(new BuscarInconsistenciasCiap.Input { Ids = new List<int> { 1, 2 } }, db);
+
+        Assert.True(r.Status == StatusOperacao.SUCESSO, r.Erro?.Mensagem);
+        Assert.Empty(r.Resultado.Inconsistencias);
     }
 
     private static ResultadoOperacao<CadastrarPatrimonioPendente.Output> ExecutarCadastroPatrimonio(EnterpriseDBContext db, CadastrarPatrimonioPendente.Input input)

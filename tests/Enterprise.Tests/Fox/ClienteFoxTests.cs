@@ -145,6 +145,25 @@ public class ClienteFoxTests
         Assert.Contains("Informe ao menos um filtro.", resultado.Erro.Mensagem);
     }
 
+    [Fact]
+    public void MixProdutos_GerarListaMixProdutosFiliais_ProdutoSemFornecedorForaDoMixEntraNaLista()
+    {
+        using (var db = NovoBanco())
+        {
+            db.Produtos.Add(new Produto { Codigo = "00001", Referencia = "REF1" });
+            db.ProdutosComplemento.Add(new ProdutoComplemento { CodigoProduto = "00001", DescricaoLonga = "TINTA ACRILICA 18L" });
+            db.Filiais.Add(new Filial { Oid = 101, CodigoFilial = "01", Nome = "MATRIZ", EmpresaOid = 100 });
+            db.SaveChanges();
+        }
+        object produtos = "00001";
+        object filiais = "01";
+
+        var resultado = new Enterprise.Fox.UseCases.Produto.GerarListaMixProdutosFiliais().Executar(ref produtos, ref filiais, false);
+
+        AssertSucesso(resultado);
+        Assert.Equal(new object[] { "00001", "TINTA ACRILICA 18L", "01", "MATRIZ" }, Assert.Single(CursorDoCliente.Ler(resultado, "Codigo", "Descricao", "Filial", "NomeFilial")));
+    }
+
     // ---------- classificação tributária, CBS/IBS, códigos NBS ----------
 
     [Fact]

@@ -6,6 +6,7 @@ using Enterprise.UseCases.Evento.Contratos.PixAPrazo;
 using Enterprise.UseCases.Mensageria;
 using Enterprise.UseCases.Mensageria.Gerenciador;
 using Enterprise.UseCases.Mensageria.ModeloMensagem;
+using Enterprise.UseCases.Mensageria.Whatsapp;
 using Enterprise.UseCases.Mensageria.WhatsappApi;
 using Enterprise.Utils;
 using Enterprise.Web;
@@ -139,6 +140,32 @@ public class MensageriaTests
 
         Assert.Equal(StatusOperacao.SUCESSO, output.Status);
         Assert.Equal(output.Resultado.IdsControleMensageriaSucesso, produtor.IdsPublicados);
+    }
+
+    private sealed class ProdutorWhatsappKafkaDeTeste : IRegistrarEnvioWhatsappMicroKafka
+    {
+        public List<string> Celulares { get; } = new();
+        public Task<ResultadoOperacao<bool>> Registrar(RegistrarEventoWhatsappInput dados)
+        {
+            Celulares.Add(dados.Celular);
+            return Task.FromResult(new ResultadoOperacao<bool> { Status = StatusOperacao.SUCESSO, Resultado = true });
+        }
+    }
+
+    [Fact]
+    public void FilaDeWhatsapp_MensagemSemTipo_PublicaSemGravarHistoricoDePedido()
+    {
+        AmbienteDeTeste.NovoBancoSqlite();
+        using var db = new ObterDBContext().Obter();
+        var produtor = new ProdutorWhatsappKafkaDeTeste();
+
+        var output = new AdicionarEventoWhatsapp()._ContinuarAposValidacao(
+            new EventoWhatsappInput { Telefone = "5511999990001", Mensagem = "Seu pedido saiu para entrega" },
+            5, db, new DB.TransactionContext.TransactionContext(), produtor);
+
+        Assert.True(output.Status == StatusOperacao.SUCESSO, output.Erro?.Mensagem);
+        Assert.Equal(new[] { "5511999990001" }, produtor.Celulares);
+        Assert.Empty(db.HistoricosPedidos);
     }
 
     [Fact]

@@ -108,6 +108,17 @@ public class ObrasTests
         Assert.Equal(new[] { "PRECO ACIMA DO CONCORRENTE", "SEM ESTOQUE" }, depois.Motivos.OrderBy(m => m.Codigo).Select(m => m.Nome));
     }
 
+    // PATCH de um código que não existe: responde 404, como o GET e o PUT, e não estoura no objeto nulo
+    [Fact]
+    public async Task Motivos_PatchDeCodigoInexistente_RespondeNotFound()
+    {
+        AmbienteDeTeste.NovoBancoSqlite();
+
+        var resposta = await new MotivosController(new ObterDBContext().Obter()).Patch(new Motivo { Nome = "PRECO ALTO" }, "99");
+
+        Assert.IsType<NotFoundResult>(resposta);
+    }
+
     // ---------- obras (ObrasController: POST '', POST buscar, GET {id}) ----------
 
     private static readonly UsuarioLogado Usuario = new() { OidUsuario = 1, OidFilial = 10 };
@@ -159,6 +170,23 @@ public class ObrasTests
         Assert.Equal("Casa da praia II", Assert.Single(lista).Apelido);
         Assert.Equal(("CLIENTE DA OBRA", "VENDEDOR UM", "2026-03-01"), (consultada.NomeProprietario, consultada.NomeVendedor, Assert.Single(consultada.FasesObra).dataReferencia));
         Assert.Equal(c.status2, Assert.Single(db.RelacionamentosObrasStatus).StatusId);
+    }
+
+    // Obra INCOMPLETA só com os dados gerais (apelido e vendedor): grava sem cliente (Oid 7) e devolve a obra sem proprietário.
+    [Fact]
+    public async Task Obra_CadastrarIncompletaSemCliente_DevolveAObraSemProprietario()
+    {
+        AmbienteDeTeste.NovoBancoSqlite();
+        using var db = new ObterDBContext().Obter();
+        var c = CadastrosDaObra(db);
+        var controller = new ObrasController(db, new TransactionContext(), null);
+        var input = NovaObra(c);
+        input.DadosClienteObra = null;
+
+        var criada = (ObraOutput)Assert.IsType<OkObjectResult>(await controller.Salvar(input, null, Usuario)).Value;
+
+        Assert.Equal(("INCOMPLETO", "VENDEDOR UM", (string)null), (criada.StatusCadastro, criada.NomeVendedor, criada.NomeProprietario));
+        Assert.Equal(7, Assert.Single(db.Obras).ClienteOid);
     }
 
     // Regras do cadastro de obra (vendedor, vínculos inexistentes, apelido repetido para o mesmo cliente)

@@ -340,6 +340,32 @@ public class PedidosEComprasTests
         Assert.NotNull(ErroDe(resposta).Mensagem);
     }
 
+    // Fluxo de lote da nota de entrada: dois itens de 10 UN do mesmo produto, com saídas de lote já lançadas.
+    // SaidaLote.Id é identidade no SQL Server: as saídas existentes entram por SQL, com o Id; o caso só atualiza saídas.
+    [Fact]
+    public void NotasFiscaisEntrada_FluxoLote_LoteJaLancadoNoItem_DescontaAsSaidasDosOutrosLotes()
+    {
+        using (var db = NovoBanco())
+        {
+            db.Produtos.Add(new Produto { Codigo = "00001", Referencia = "REF1", DescricaoCurta = "PISO", Unidade1 = "UN", Unidade2 = "CX", FatorConversao = 2m, Unidade3 = "", FatorConversao3 = 0m });
+            GravarNota(db, 9001, "01", "123", new DateTime(2026, 3, 10));
+            foreach (var item in new[] { "1", "2" })
+                db.ItensNotasFiscaisEntradas.Add(new ItemNotaFiscalEntrada { NumeroOrdem = 9001, Item = item, NumeroNota = "123", Serie = "1", CodigoFilial = "01", DigitoVerificador = "0", CodigoProduto = "00001", Unidade = "UN", Quantidade = 10m });
+            db.SaveChanges();
+            db.Database.ExecuteSqlRaw(@"INSERT INTO SaidaLote (FILIAL, NumOrd, CodPro, RItem, LoteInterno, ItemPedido, Deposito, Quant, Atualizado, Id)
+                VALUES ('01', 9001, '00001', '1', '0000001', 0, '', 4, 1, 1), ('01', 9001, '00001', '1', '0000002', 0, '', 3, 1, 2), ('01', 9001, '00001', '2', '0000001', 0, '', 1, 1, 3)");
+        }
+        using var contexto = new ObterDBContext().Obter();
+        var nota = contexto.NotasFiscaisEntradas.Include(x => x.ItensNota).ThenInclude(x => x.Produto).AsNoTracking().Single(x => x.NumeroOrdem == 9001);
+        var lote = new Enterprise.Models.LoteProduto { CodigoFilial = "01", NumeroOrdem = 9001, CodigoProduto = "00001", LoteInterno = "0000001", Lote = "A" };
+
+        new MovimentarFluxoLote()._GravarAtualizarSaidaLote(nota, lote, new LoteProdutoInput { Lote = "A", QuantidadePrimeiraUnidade = 5m }, contexto);
+
+        var saidas = contexto.MovimentacoesLotesProdutos.AsNoTracking().Where(x => x.LoteInterno == "0000001").ToDictionary(x => x.Item, x => x.Quantidade);
+        Assert.Equal(7m, saidas["1"]);    // o item 1 só comporta mais 3: 10 - 4 - 3 do lote 0000002
+        Assert.Equal(3m, saidas["2"]);    // os outros 2 vão para o item 2
+    }
+
     // ---------- centros de distribuição ----------
 
     [Fact]

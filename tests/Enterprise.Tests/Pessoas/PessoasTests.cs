@@ -43,6 +43,7 @@ public class PessoasTests
     [InlineData("", "52998224725", null, "É obrigatório informar o Tipo de Pessoa")]
     [InlineData("PF", "123", null, "número de caracteres inconsistente")]
     [InlineData("PF", "52998224700", null, "CPF [52998224700] inválido")]
+    [InlineData("PF", "5299822472A", null, "CPF [5299822472A] inválido")]
     [InlineData("PJ", "11222333000181", null, "Razão Social deve ser informada")]
     [InlineData("PF", "11144477735", null, "já cadastrado")]
     public async Task CadastrarPessoaRecusaDadosInvalidosSemGravar(string tipo, string cpfCnpj, string razaoSocial, string mensagem)
@@ -65,6 +66,19 @@ public class PessoasTests
 
         var validacao = new CadastrarPessoa()._ExecutarValidacoes(
             new CadastrarPessoaInput { TipoPessoa = "PJ", Nome = "LOJA X", RazaoSocial = "LOJA X LTDA", CpfCnpj = "11.222.333/0001-81" }, db);
+
+        Assert.True(validacao.DadosValidos, validacao.Mensagem);
+    }
+
+    [Fact]
+    public void EdicaoDePessoaFisicaComOMesmoCpfERazaoSocialVaziaPassaPelasValidacoes()
+    {
+        AmbienteDeTeste.NovoBancoSqlite();
+        using var db = DadosDeReferencia.NovoContexto();
+        DadosDeReferencia.CriarPessoaFisica(db, 5001, "MARIA DA SILVA", "529.982.247-25");
+
+        var validacao = new EditarPessoa()._ExecutarValidacoes(
+            new EditarPessoaInput { Oid = 5001, Nome = "MARIA DA SILVA SANTOS", RazaoSocial = "", CpfCnpj = "52998224725" }, db);
 
         Assert.True(validacao.DadosValidos, validacao.Mensagem);
     }

@@ -48,6 +48,24 @@ public class CatalogoOfertasTintasTests
     }
 
     [Fact]
+    public void ObterProdutoECommerce_CodigoErpSemProdutoNoErp_DevolveOProdutoComPrecoZero()
+    {
+        using var db = ContextoProdutos.Novo();
+        db.DepartamentosECommerce.Add(new DepartamentoECommerce { Id = 1, Codigo = "1", Nome = "Tintas", PlataformaECommerceOid = 39215 });
+        db.SubCategoriasECommercece.Add(new SubCategoriaECommerce { Id = 1, Codigo = "1", Nome = "Acrílicas", PlataformaECommerceOid = 39215 });
+        db.SkusProdutosECommerce.Add(new SkuProdutoECommerce { Id = 11, ProdutoECommerceId = 1, PlataformaECommerceOid = 39215, Nome = "18L Branco", Referencia = "TA-18-BR", CodigoProduto = "99999", CodigoEan = "7890000000017", DataAtualizacaoCadastro = DateTime.Now });
+        db.SaveChanges();
+        db.ProdutosECommerce.Add(new ProdutoECommerce { Id = 1, Nome = "Tinta Acrílica", PlataformaECommerceOid = 39215, SkuProdutoECommerceId = 11, DepartamentoECommerceId = 1, SubCategoriaECommerceId = 1, DataAtualizacaoCadastro = DateTime.Now });
+        db.SaveChanges();
+
+        var resultado = new ObterProdutoECommerce().Executar(new ObterProdutoECommerceInput { Id = 1 }, db);
+
+        Assert.True(resultado.Status == StatusOperacao.SUCESSO, resultado.Erro?.Mensagem);
+        Assert.Equal("99999", resultado.Resultado.ProdutoECommerce.CodigoProdutoErp);
+        Assert.Equal(0m, resultado.Resultado.ProdutoECommerce.PrecoVenda);
+    }
+
+    [Fact]
     public void ConverterProdutoECommerce_MedidasReaisDoSku_CadaUmaNoSeuCampo()
     {
         var produto = new ProdutoECommerce { Id = 1, Nome = "Tinta Acrílica", SkuProdutoECommerce = new SkuProdutoECommerce { Id = 11, AlturaReal = 40m, ComprimentoReal = 30m, LarguraReal = 20m } };

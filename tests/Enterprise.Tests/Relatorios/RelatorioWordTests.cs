@@ -1,4 +1,5 @@
 using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Wordprocessing;
 using Enterprise.UseCases.Relatorios;
 using Enterprise.UseCases.TipoImovel;
 using GalraRo.OpenXml;
@@ -43,5 +44,35 @@ public class RelatorioWordTests
 
         Assert.Equal(StatusOperacao.ERRO, resultado.Status);
         Assert.Contains(mensagem, resultado.Erro.Mensagem);
+    }
+
+    // Lista (alias "repeat#...") dentro de uma célula de tabela: o último filho da célula não é o SectionProperties,
+    // e os itens têm de entrar na célula no lugar do modelo (ListPart).
+    [Fact]
+    public void ListaNaCelulaDaTabela_RepeteUmParagrafoPorItem()
+    {
+        string modelo = Path.Combine(Path.GetTempPath(), $"modelo-lista-{Guid.NewGuid():N}.docx");
+        using (var documento = WordprocessingDocument.Create(modelo, DocumentFormat.OpenXml.WordprocessingDocumentType.Document))
+        {
+            var campoNome = new SdtRun(
+                new SdtProperties(new SdtAlias { Val = "Nome" }, new SdtPlaceholder(new DocPartReference { Val = "DefaultPlaceholder" }), new ShowingPlaceholder()),
+                new SdtContentRun(new Run(new Text("[Nome]"))));
+            var lista = new SdtBlock(
+                new SdtProperties(new SdtAlias { Val = "repeat#Itens" }),
+                new SdtContentBlock(new Paragraph(campoNome)));
+            var tabela = new Table(new SdtRow(new SdtContentRow(new TableRow(new TableCell(lista)))));
+            documento.AddMainDocumentPart().Document = new Document(new Body(tabela, new SectionProperties()));
+        }
+
+        byte[] gerado;
+        using (var word = new WordDocument(new { Itens = new[] { new { Nome = "PISO" }, new { Nome = "TINTA" } } }, modelo, null))
+        {
+            gerado = word.SaveAsDoc(null);
+        }
+        File.Delete(modelo);
+
+        using var saida = WordprocessingDocument.Open(new MemoryStream(gerado), false);
+        var celula = saida.MainDocumentPart!.Document.Body!.Descendants<TableCell>().Single();
+        Assert.Equal(new[] { "PISO", "TINTA" }, celula.Descendants<Paragraph>().Select(p => p.InnerText));
     }
 }
