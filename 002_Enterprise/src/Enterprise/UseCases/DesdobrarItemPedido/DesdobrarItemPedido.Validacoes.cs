@@ -9,8 +9,8 @@ namespace Enterprise.UseCases.DesdobrarItemPedido
     // Validações do desdobramento no contrato atual (ItensDesdobrar -> QuantidadesDesdobrar por item do pedido).
     // Reúne as regras espalhadas pelas partes da classe: as do pipeline de DesdobrarItensPedido
     // (Enterprise.WebApi/CommandHandlers/UseCases/DesdobrarItemPedido), as validações por quantidade/ordem de produção/
-    // faturamento/capacidade de carga (Desdobramento_pedido_processo_estado), as de DesdobrarItemPedido.4 e a
-    // validação de venda mínima e datas de ValidarItemPedidoSelecionado (DesdobrarItemPedido.7), que usa o estado abaixo.
+    // faturamento/capacidade de carga (Desdobramento_pedido_processo_estado), as de DesdobrarItemPedido.Auxiliares e a
+    // validação de venda mínima e datas de ValidarItemPedidoSelecionado (DesdobrarItemPedido.ValidarItemPedidoSelecionado), que usa o estado abaixo.
     public partial class DesdobrarItemPedido
     {
         public PipelineValidacoes<DesdobrarItemPedidoInput> pipelineValidacoes;
