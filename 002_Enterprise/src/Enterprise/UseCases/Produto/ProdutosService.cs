@@ -7,7 +7,6 @@ using Enterprise.Utils;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 using System.Linq;
-using PersonalPayloadCodec = Enterprise.UseCases.Produto.ProdutoLinkPayloadCodec;
 
 namespace Enterprise.UseCases.Produto
 {
@@ -36,7 +35,7 @@ namespace Enterprise.UseCases.Produto
 					AreaVenda = string.IsNullOrWhiteSpace(av) ? null : av
 				};
 
-				var d = PersonalPayloadCodec.Encode(payload);
+				var d = ProdutoLinkPayloadCodec.Encode(payload);
 				var sig = UrlSigner.ComputeSig(d);
 
 				var link = $"{baseGondola}/?D={Uri.EscapeDataString(d)}&A={Uri.EscapeDataString(sig)}";
