@@ -23,22 +23,17 @@ namespace Enterprise.UseCases.Produto
 					OidItem = _ObterFilialOid.Invoke((input.Filial, dbContext))
 				}, dbContext, true).Resultado.Valor;
 
-				string baseGondola = urlGondola;
-				string cod = input.CodigoProduto;
-				string fil = input.Filial;
-				string av = input.AreaVenda;
-
 				var payload = new ProdutoLinkPayload
 				{
-					CodigoProduto = cod,
-					Filial = fil,
-					AreaVenda = string.IsNullOrWhiteSpace(av) ? null : av
+					CodigoProduto = input.CodigoProduto,
+					Filial = input.Filial,
+					AreaVenda = string.IsNullOrWhiteSpace(input.AreaVenda) ? null : input.AreaVenda
 				};
 
 				var d = ProdutoLinkPayloadCodec.Encode(payload);
 				var sig = UrlSigner.ComputeSig(d);
 
-				var link = $"{baseGondola}/?D={Uri.EscapeDataString(d)}&A={Uri.EscapeDataString(sig)}";
+				var link = $"{urlGondola}/?D={Uri.EscapeDataString(d)}&A={Uri.EscapeDataString(sig)}";
 
 				return new ResultadoOperacao<string>
 				{
