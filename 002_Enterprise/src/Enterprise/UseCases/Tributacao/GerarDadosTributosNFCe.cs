@@ -104,14 +104,14 @@ namespace Enterprise.UseCases.Tributacao
 
         private bool _VerificarSimplesNacionalRecolheCBSIBS(NotaFiscalSaida dadosNota, EnterpriseDBContext dbContext)
         {
-            var oidInformacoesTributacaoFilial = new ObterValorDadoAdicional();
+            var obterValorDadoAdicional = new ObterValorDadoAdicional();
             var input = new ObterValorDadoAdicionalInput
             {
                 RDefinicao = Oid.DadoAdicional.OID_OPTANTE_SIMPLES_NACIONAL,
                 CodigoFilial = dadosNota.CodigoFilial
             };
 
-            var valorSimplesNacional = oidInformacoesTributacaoFilial.Executar(input, dbContext, false).RBang();
+            var valorSimplesNacional = obterValorDadoAdicional.Executar(input, dbContext, false).RBang();
 
             return valorSimplesNacional.ValorTexto?.ToUpper() != "S" ||
                    new ObterParametros().Executar(new()
