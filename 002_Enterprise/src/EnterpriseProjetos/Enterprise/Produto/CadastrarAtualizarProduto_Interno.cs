@@ -473,7 +473,7 @@ namespace Enterprise.UseCases.Produto {
                 }
                 else {
 
-                    if (resultado.Erro.CodigoErro != "E0005") {
+                    if (resultado.Erro.CodigoErro != Utils.ObterCodigoProdutoDisponivel.CodigoErroSemCodigoDisponivel) {
 
                         erro = resultado;
                         break;
