@@ -14,15 +14,15 @@ namespace GalraRo.OpenXml
             if (string.IsNullOrEmpty(imagePath))
                 return;
 
-            var sqlStatement = MemberHelper.GetValue(this.Instance, imagePath)?.ToString();
-            if (string.IsNullOrEmpty(sqlStatement))
+            var imageFilePath = MemberHelper.GetValue(this.Instance, imagePath)?.ToString();
+            if (string.IsNullOrEmpty(imageFilePath))
                 return;
 
-            var type = OpenXmlHelper.GetImagePartType(sqlStatement);
+            var type = OpenXmlHelper.GetImagePartType(imageFilePath);
             if (!type.HasValue)
                 return;
 
-            var imageBytes = File.ReadAllBytes(sqlStatement);
+            var imageBytes = File.ReadAllBytes(imageFilePath);
             if(imageBytes == null || imageBytes.Length == 0)
                 return;
 
