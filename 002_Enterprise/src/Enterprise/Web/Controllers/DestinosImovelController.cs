@@ -75,8 +75,8 @@ namespace Enterprise.Web.Controllers
         {
             var task = new Task<IActionResult>(() =>
             {
-                var listarContratos = new ListarDestinoImovel();
-                var resultadoOperacao = listarContratos.Executar(dados, dbContext);
+                var listarDestinoImovel = new ListarDestinoImovel();
+                var resultadoOperacao = listarDestinoImovel.Executar(dados, dbContext);
                 if (resultadoOperacao.Status != StatusOperacao.SUCESSO)
                 {
                     return BadRequest(resultadoOperacao.Erro);
