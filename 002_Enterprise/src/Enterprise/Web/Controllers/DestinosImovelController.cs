@@ -55,8 +55,8 @@ namespace Enterprise.Web.Controllers
             var task = new Task<IActionResult>(() =>
             {
                 dados.UsuarioOid = usuario.OidUsuario;
-                var xdocCadastrarAtualizarDestinoImovel = new CadastrarAtualizarDestinoImovel();
-                var resultadoOperacao = xdocCadastrarAtualizarDestinoImovel.Executar(dados, dbContext, transactionContext);
+                var cadastrarAtualizarDestinoImovel = new CadastrarAtualizarDestinoImovel();
+                var resultadoOperacao = cadastrarAtualizarDestinoImovel.Executar(dados, dbContext, transactionContext);
                 if (resultadoOperacao.Status != StatusOperacao.SUCESSO)
                 {
                     return BadRequest(resultadoOperacao.Erro);
@@ -96,8 +96,8 @@ namespace Enterprise.Web.Controllers
         {
             var task = new Task<IActionResult>(() =>
             {
-                var xdocCadastrarAtualizarDestinoImovel = new CadastrarAtualizarDestinoImovel();
-                var resultadoOperacao = xdocCadastrarAtualizarDestinoImovel.Executar(dados with { Id = id }, dbContext, transactionContext);
+                var cadastrarAtualizarDestinoImovel = new CadastrarAtualizarDestinoImovel();
+                var resultadoOperacao = cadastrarAtualizarDestinoImovel.Executar(dados with { Id = id }, dbContext, transactionContext);
                 if (resultadoOperacao.Status != StatusOperacao.SUCESSO)
                 {
                     return BadRequest(resultadoOperacao.Erro);
@@ -115,8 +115,8 @@ namespace Enterprise.Web.Controllers
         {
             var task = new Task<IActionResult>(() =>
             {
-                var xdocDeletarDestinoImovel = new DeletarDestinoImovel();
-                var resultadoOperacao = xdocDeletarDestinoImovel.Executar(id, dbContext, transactionContext);
+                var deletarDestinoImovel = new DeletarDestinoImovel();
+                var resultadoOperacao = deletarDestinoImovel.Executar(id, dbContext, transactionContext);
                 if (resultadoOperacao.Status != StatusOperacao.SUCESSO)
                 {
                     return BadRequest(resultadoOperacao.Erro);
@@ -153,8 +153,8 @@ namespace Enterprise.Web.Controllers
                     return resultadoOperacao.Resultado;
                 }).Memoize();
 
-                var xdocGerarRelatorioDestinoImovel = new GerarRelatorioDestinoImovel();
-                var resultadoOperacao = xdocGerarRelatorioDestinoImovel.Executar(new GerarRelatorioDestinoImovelInput()
+                var gerarRelatorioDestinoImovel = new GerarRelatorioDestinoImovel();
+                var resultadoOperacao = gerarRelatorioDestinoImovel.Executar(new GerarRelatorioDestinoImovelInput()
                 {
                     NomeUsuario = usuario.Nome,
                     Empresa = obterEmpresaUsuarioLogado().NomeEmpresa,
@@ -202,8 +202,8 @@ namespace Enterprise.Web.Controllers
                     return resultadoOperacao.Resultado;
                 }).Memoize();
 
-                var xdocGerarRelatorioDestinoImovel = new GerarRelatorioDestinoImovelPDF();
-                var resultadoOperacao = xdocGerarRelatorioDestinoImovel.Executar(new GerarRelatorioDestinoImovelInput()
+                var gerarRelatorioDestinoImovel = new GerarRelatorioDestinoImovelPDF();
+                var resultadoOperacao = gerarRelatorioDestinoImovel.Executar(new GerarRelatorioDestinoImovelInput()
                 {
                     NomeUsuario = usuario.Nome,
                     Empresa = obterEmpresaUsuarioLogado().NomeEmpresa,
