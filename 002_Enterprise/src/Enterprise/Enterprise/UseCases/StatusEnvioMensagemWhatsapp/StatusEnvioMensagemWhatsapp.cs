@@ -58,10 +58,8 @@ namespace Enterprise.UseCases.StatusEnvioMensagemWhatsapp
                     };
                 }
 
-                var resultado = resultadoOperacao;
-
                 transactionContext.Commit();
-                return resultado;
+                return resultadoOperacao;
             }
             catch (Exception e)
             {
