@@ -875,20 +875,15 @@ private List<RegistroBaseFaturamentoPendente> CarregarRegistros(List<Dictionary<
 
                 foreach (RegistroBaseFaturamentoPendente item in registrosPorPedido)
                 {
-                    int NumeroPedido = item.NumeroPedido;
                     decimal Quantidade = item.Quantidade;
-                    decimal valTotal = valTotalPedido;
 
-                    if (Quantidade > 0 && valTotal > 0)
+                    if (Quantidade > 0 && valTotalPedido > 0)
                     {
-                        decimal valTotalComplementar = valTotalComplementarPedido;
-                        decimal valTotalFrete = valTotalFretePedido;
-
                         decimal soma = (item.PrecoUnitario * Quantidade) - item.DescontoUnitario * Quantidade;
 
-                        decimal perTotalFrete = valTotalFrete > 0 ? soma / valTotalFrete : 0;
-                        decimal perTotalComplementar = valTotalComplementar > 0 ? soma / valTotalComplementar : 0;
-                        decimal perTotal = soma / valTotal;
+                        decimal perTotalFrete = valTotalFretePedido > 0 ? soma / valTotalFretePedido : 0;
+                        decimal perTotalComplementar = valTotalComplementarPedido > 0 ? soma / valTotalComplementarPedido : 0;
+                        decimal perTotal = soma / valTotalPedido;
 
                         decimal consolidadoFreteSubstituicao = item.ValorSubsTributaria / Quantidade;
                         decimal consolidadoTotalIPI = item.ValorIPI / Quantidade;
