@@ -344,7 +344,7 @@ namespace Enterprise.UseCases.Oferta
         
         public ResultadoOperacao<AtualizarProdutoOfertaOutput> _ContinuarAposValidacoes(AtualizarProdutoOfertaInput input, EnterpriseDBContext dbContext, ITransactionContext transactionContext) 
         {
-            var grp = 100; // 100 (percentual)
+            var cemPorCento = 100; // 100 (percentual)
 
             var chaveUnicaBusca = dbContext.ChavesUnicas
                 .SingleOrDefault(i => i.Descricao == $"##OFERTA##{input.OidOferta}");
@@ -365,7 +365,7 @@ namespace Enterprise.UseCases.Oferta
                 var produtoCadastro = dbContext.Produtos.SingleOrDefault(p => p.Codigo == input.CodigoProduto);
                 
                 produtoPromocao.Preco = input.PrecoOferta ?? (input.PercentualDesconto is decimal _percentual ?
-                    (produtoCadastro.PrecoVenda * ((grp - _percentual) / grp)) :
+                    (produtoCadastro.PrecoVenda * ((cemPorCento - _percentual) / cemPorCento)) :
                     (input.PrecoOferta ?? produtoPromocao.Preco));
                 
                 produtoPromocao.QuantidadeOfertada = input.QuantidadeOfertada is decimal _quantidade ? input.QuantidadeOfertada : produtoPromocao.QuantidadeOfertada;
@@ -381,8 +381,8 @@ namespace Enterprise.UseCases.Oferta
                 var deveDerivarPercentualDescontoAtacado = _DeveDerivarPercentualDescontoAtacado(input, produtoPromocao);
                 var percentualDescontoAtacadoDerivado = _ObterPercentualDescontoAtacadoDerivado(input, produtoPromocao, produtoCadastro.PrecoVenda);
 
-                produtoPromocao.PrecoAtacado = input.PrecoAtacado ?? ((input.PercentualDescontoAtacado ?? 0) is decimal _len && _len > 0 ?
-                    (produtoCadastro.PrecoVenda * ((grp - _len) / grp)) :
+                produtoPromocao.PrecoAtacado = input.PrecoAtacado ?? ((input.PercentualDescontoAtacado ?? 0) is decimal _percentualAtacado && _percentualAtacado > 0 ?
+                    (produtoCadastro.PrecoVenda * ((cemPorCento - _percentualAtacado) / cemPorCento)) :
                     (input.PrecoAtacado ?? produtoPromocao.PrecoAtacado));
 
                 produtoPromocao.PercDescAtacado = input.PercentualDescontoAtacado.HasValue ?
