@@ -315,7 +315,7 @@ namespace Enterprise.Datasets.Danfe
             P("Logotipo", (logotipo != null && logotipo.Length > 0) ? Convert.ToBase64String(logotipo) : string.Empty);
 
             P("MostrarCsosn", SimNao(itensSql.Count > 0 && FormatadoresDanfe.Aparar(itensSql[0]["CSOSN"]).Length > 0));
-            P("ColunaCodigoLarga", SimNao(itensSql.Count > 0 && itensSql.Max(i => FormatadoresDanfe.Aparar(i["CProd"]).Length) > 5));
+            P("ColunaCodigoLarga", SimNao(itensSql.Count > 0 && itensSql.Max(i => FormatadoresDanfe.Aparar(i["CProd"]).Length) > LimiteDaColunaDeCodigoEstreita));
 
             P("ExibeIss", SimNao(exibeQuadroIss));
             P("AjusteTransfCreditoIcms", SimNao(transferenciaDeCredito));
