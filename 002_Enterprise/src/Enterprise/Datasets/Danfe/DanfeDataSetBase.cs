@@ -149,10 +149,9 @@ namespace Enterprise.Datasets.Danfe
         {
             string ordenacaoPorParametro = ObterParametroTexto(Parametros.SistemaVendas.Empresa.ORDENACAO_ITEM_NF, empresaOid).Trim().ToUpperInvariant();
             string colunaDeOrdenacao = ConsultasDanfe.ColunaDeOrdenacaoDosItens(ordenacaoPorParametro, "d", "itf");
-            const int limiteDaDescricao = LimiteDeCaracteresDaDescricaoDoProduto;
             string tabelaDosItens = ConsultasDanfe.TabelaDosItensDaNota(NotaDeSaida);
             return $@"
-            SELECT d.NumOrd, d.nItem, d.CProd, LEFT(d.xProd, {limiteDaDescricao}) AS xProd, d.CSOSN, d.infadprod, d.NCM, d.Orig, d.Cfop, d.uCom, d.qCom,
+            SELECT d.NumOrd, d.nItem, d.CProd, LEFT(d.xProd, {LimiteDeCaracteresDaDescricaoDoProduto}) AS xProd, d.CSOSN, d.infadprod, d.NCM, d.Orig, d.Cfop, d.uCom, d.qCom,
                    d.vUnCom, d.VProd, d.VDesc, d.CST, d.Vbc, d.VICMS, d.Vipi, d.Picms, d.Pipi, d.Vbcst, d.VICMSST, itf.Localiz,
                    d.uTrib, d.qTrib, d.vUnTrib
             FROM DadosItemNFE d
@@ -175,8 +174,6 @@ namespace Enterprise.Datasets.Danfe
 
         private void MontarParametros(Dictionary<string, object> nota, List<Dictionary<string, object>> itensSql, int empresaOid)
         {
-            const int TpNfSaida = 1;
-
             string origem = (opcoes.Origem ?? string.Empty).Trim();
 
             decimal flag = FormatadoresDanfe.DecimalOuNulo(nota["FlagEmitContingencia"]) ?? decimal.Zero;
