@@ -14,8 +14,8 @@ public class ListarNomesRelatorios
     {
         try
         {
-            var ambientede = Enterprise.Utils.ObterAmbienteDeExecucao._();
-            var diretorio = ambientede == Ambiente.CONTAINER_LINUX ?
+            var ambiente = Enterprise.Utils.ObterAmbienteDeExecucao._();
+            var diretorio = ambiente == Ambiente.CONTAINER_LINUX ?
                 Path.Combine("/", "Relatorios", "Indice") :
                 Path.Combine("C:", "TrabalhoWeb", "enterprise", "Relatorios", "Indice"); // Caminho para o diretório dos arquivos
 
