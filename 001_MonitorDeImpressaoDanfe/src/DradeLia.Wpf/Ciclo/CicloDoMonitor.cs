@@ -113,10 +113,10 @@ namespace DradeLia.Wpf.Ciclo
                     break;
                 }
 
-                var espera2 = resultado.EsperaAntesDeTentarDeNovo ?? IntervaloEntreCiclos;
+                var esperaAteOProximoCiclo = resultado.EsperaAntesDeTentarDeNovo ?? IntervaloEntreCiclos;
                 try
                 {
-                    await _aguardar(espera2, cancelamento).ConfigureAwait(false);
+                    await _aguardar(esperaAteOProximoCiclo, cancelamento).ConfigureAwait(false);
                 }
                 catch (OperationCanceledException)
                 {
@@ -189,7 +189,7 @@ namespace DradeLia.Wpf.Ciclo
             var naoReservados = 0;
             var motivo = MotivoDoFimDoCiclo.Completo;
             var detalheDaConexao = "";
-            TimeSpan? espera2 = null;
+            TimeSpan? esperaDeReconexao = null;
 
             foreach (var grupo in itens.GroupBy(i => i.NumOrd).Select(g => g.ToList()))
             {
@@ -213,8 +213,8 @@ namespace DradeLia.Wpf.Ciclo
                         falhos++;
                         motivo = MotivoDoFimDoCiclo.ConexaoPerdidaNoItem;
                         detalheDaConexao = MensagemConexaoPerdidaNaLinha;
-                        espera2 = AvancarEspera();
-                        _observador.ConexaoPerdida(detalheDaConexao, espera2.Value);
+                        esperaDeReconexao = AvancarEspera();
+                        _observador.ConexaoPerdida(detalheDaConexao, esperaDeReconexao.Value);
                         break;
                 }
 
@@ -226,7 +226,7 @@ namespace DradeLia.Wpf.Ciclo
 
             _observador.CicloTerminado(motivo);
             _log.Info($"Ciclo {motivo}: {itens.Count} itens, {impressos} impressos, {falhos} falhas, {naoReservados} não reservados, {cronometro.ElapsedMilliseconds} ms.");
-            return new ResultadoDoCiclo(motivo, impressos, falhos, naoReservados, detalheDaConexao, espera2);
+            return new ResultadoDoCiclo(motivo, impressos, falhos, naoReservados, detalheDaConexao, esperaDeReconexao);
         }
 
         private void MarcarGrupo(List<ItemDaFila> grupo, string situacao)
