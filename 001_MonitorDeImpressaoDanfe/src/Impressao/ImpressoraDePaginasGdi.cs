@@ -38,8 +38,8 @@ public sealed class ImpressoraDePaginasGdi : IImpressoraDePaginas
         doc.DefaultPageSettings.Margins = new Margins(0, 0, 0, 0);    // margem zero
 
         var sizes  = ajustes.PaperSizes.Cast<PaperSize>().ToList();
-        var a4Land = sizes.FirstOrDefault(p => p.Kind == PaperKind.A4);
-        if (a4Land is not null) doc.DefaultPageSettings.PaperSize = a4Land;
+        var a4 = sizes.FirstOrDefault(p => p.Kind == PaperKind.A4);
+        if (a4 is not null) doc.DefaultPageSettings.PaperSize = a4;
 
         doc.DefaultPageSettings.Landscape = documento.Paginas[0].Paisagem;
         // A orientação marcada no papel padrão vale só para a primeira página: as

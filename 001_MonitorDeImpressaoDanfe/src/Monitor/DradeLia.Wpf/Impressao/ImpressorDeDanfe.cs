@@ -50,7 +50,7 @@ public sealed class ImpressorDeDanfe : IImpressorDeDanfe
 
         // A conferência só existe quando há com o que comparar: sem listador (testes, usos sem UI)
         // a fila é passada adiante como veio.
-        string? infForcada = null; // o que a nota trazia, quando foi outra coisa
+        string? impressoraDaNota = null; // o que a nota trazia, quando foi outra coisa
         string? usada = null;      // o que vai chamar a via de fato
 
         if (!ImpressoraExiste(impressora))
@@ -59,15 +59,15 @@ public sealed class ImpressorDeDanfe : IImpressorDeDanfe
             if (padrao is not null)
             {
                 _log.Aviso($"Impressora '{impressora.Trim()}' não encontrada; usada a impressora padrão '{padrao}'.");
-                infForcada = impressora.Trim();
+                impressoraDaNota = impressora.Trim();
                 usada = padrao;
             }
             else return ResultadoDaImpressao.ImpressoraNaoEncontrada(impressora.Trim(), null);
         }
 
-        var falha = ImprimirNaFila(pdf, usada ?? impressora, vias);
-        if (!falha.Sucesso || infForcada is null) return falha;
-        return ResultadoDaImpressao.OkNaImpressoraPadrao(infForcada, usada!);
+        var resultado = ImprimirNaFila(pdf, usada ?? impressora, vias);
+        if (!resultado.Sucesso || impressoraDaNota is null) return resultado;
+        return ResultadoDaImpressao.OkNaImpressoraPadrao(impressoraDaNota, usada!);
     }
 
     /// <summary>
