@@ -63,7 +63,7 @@ namespace DradeLia.Wpf.Views
             try
             {
                 var caminho = _caminhoDoLog();
-                var linhas = await Task.Run(() => LeitorDeLog.UltimasLinhas(caminho, 1000));
+                var linhas = await Task.Run(() => LeitorDeLog.UltimasLinhas(caminho, LeitorDeLog.LimiteDeLinhas));
                 AtualizarSubtitulo();
 
                 var texto = string.Join(Environment.NewLine, linhas);

@@ -1,4 +1,5 @@
 using System.IO;
+using DradeLia.Wpf.Infra;
 
 namespace DradeLia.Wpf.Configuracao;
 
@@ -18,7 +19,7 @@ public static class EscritorMuConfigNfe
         if (problemas.Count > 0)
             throw new ConfiguracaoInvalidaException(string.Join(Environment.NewLine, problemas));
 
-        if (indiceDoMonitor is < 1 or > 10)
+        if (indiceDoMonitor is < 1 or > InstanciaUnica.MaximoDeMonitores)
             throw new ConfiguracaoInvalidaException($"Monitor {indiceDoMonitor} inválido: use de 1 a 10.");
 
         var ini = File.Exists(caminho) ? ArquivoIni.Ler(caminho) : ArquivoIni.Vazio();

@@ -1,4 +1,5 @@
 using System.IO;
+using DradeLia.Wpf.Infra;
 
 namespace DradeLia.Wpf.Configuracao;
 
@@ -18,7 +19,7 @@ public static class LeitorMuConfigNfe
     /// <paramref name="padrao" />.
     /// </summary>
     private static int DiasValidos(string? texto, int padrao)
-        => int.TryParse(texto?.Trim(), out var v) && v is >= 1 and <= 3650 ? v : padrao;
+        => int.TryParse(texto?.Trim(), out var v) && v is >= 1 and <= LimpadorDeTemporarios.MaximoDeDias ? v : padrao;
 
     /// <summary>
     /// Carrega o arquivo. Se não existir, retorna uma configuração vazia
@@ -55,8 +56,8 @@ public static class LeitorMuConfigNfe
             IndiceDoMonitor = indiceDoMonitor,
             Filiais = AnalisadorDeValores.SepararFiliais(filial),
             UsuarioOid = InterpretadorDeInteiros.PositivoOuPadrao(ini.Obter("MONITOR", "UsuarioOid"), 1),
-            DiasDeRetencaoDosTemporarios = DiasValidos(ini.Obter("MONITOR", "DiasRetencaoTemporarios"), 2),
-            DiasDeRetencaoDosLogs = DiasValidos(ini.Obter("MONITOR", "DiasRetencaoLogs"), 30),
+            DiasDeRetencaoDosTemporarios = DiasValidos(ini.Obter("MONITOR", "DiasRetencaoTemporarios"), LimpadorDeTemporarios.DiasPadraoDosTemporarios),
+            DiasDeRetencaoDosLogs = DiasValidos(ini.Obter("MONITOR", "DiasRetencaoLogs"), LimpadorDeTemporarios.DiasPadraoDosLogs),
             CasasDecimaisQuantidade = InterpretadorDeInteiros.CasasDecimais(ini.Obter("Danfe", "numerodecimaisquantidade")),
             CasasDecimaisValorUnitario = InterpretadorDeInteiros.CasasDecimais(ini.Obter("Danfe", "numerodecimaispreco")),
             CaminhoDaLogoDoDanfe = (ini.Obter("Danfe", "LogoTipoDanfe") ?? "").Trim().Trim('"'),

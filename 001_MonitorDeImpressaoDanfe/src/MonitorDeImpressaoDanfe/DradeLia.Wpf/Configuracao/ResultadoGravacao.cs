@@ -1,5 +1,6 @@
 using System.IO;
 using System.Text.Json;
+using DradeLia.Wpf.Infra;
 
 namespace DradeLia.Wpf.Configuracao;
 
@@ -133,7 +134,7 @@ public static class AplicadorElevado
             var json = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(base64));
             var carga = JsonSerializer.Deserialize<Carga>(json);
 
-            if (carga is null || carga.Indice is < 1 or > 10)
+            if (carga is null || carga.Indice is < 1 or > InstanciaUnica.MaximoDeMonitores)
             {
                 return 2;
             }
