@@ -58,7 +58,7 @@ namespace DradeLia.Wpf.Infra
         }
 
         /// <summary>Apaga arquivos mais velhos que <paramref name="dias"/>, para a pasta não crescer pra sempre.</summary>
-        public void LimparAntigos(int dias = 30)
+        public void LimparAntigos(int dias = LimpadorDeTemporarios.DiasPadraoDosLogs)
         {
             try
             {

@@ -1,3 +1,5 @@
+using DradeLia.Wpf.Infra;
+
 namespace DradeLia.Wpf.Configuracao;
 
 /// <summary>
@@ -15,9 +17,9 @@ public sealed class ConfiguracaoDoMonitor
 
     public int UsuarioOid { get; init; } = 1;
 
-    public int DiasDeRetencaoDosTemporarios { get; init; } = 2;
+    public int DiasDeRetencaoDosTemporarios { get; init; } = LimpadorDeTemporarios.DiasPadraoDosTemporarios;
 
-    public int DiasDeRetencaoDosLogs { get; init; } = 30;
+    public int DiasDeRetencaoDosLogs { get; init; } = LimpadorDeTemporarios.DiasPadraoDosLogs;
 
     public int CasasDecimaisQuantidade { get; init; } = 4;
 
