@@ -93,7 +93,6 @@ namespace Enterprise.UseCases.DesdobrarItemPedido
                                       .Adicionar(e => _ValidarTipoEntregaCarroComGerenciamento(input, numeroPedido, dbContext), i => "Tipo de entrega carro(C) só é permitida com parâmetro Utiliza Gerenciamento Capacidade Carga=S")
                                       .Adicionar(e =>
                                                 {
-                                                    // Regra #74577->#74616
                                                     DateTime? data = null;
                                                     if(c.TipoEntrega == ETipoEntrega.Carro)
                                                     {
@@ -148,7 +147,7 @@ namespace Enterprise.UseCases.DesdobrarItemPedido
                                                     var itemPedidoTipoEntregaFutura = dbContext.tb_it_pedi_tipo_entrega_futura.Where(x => x.NumeroPedido == c.NumeroPedido &&
                                                                                         x.NumeroItem == c.Item).OrderByDescending(o=>o.DataVendaFutura).FirstOrDefault();
                                                                                         
-                                                    // adicionado a validação para verificar se o orçamento esta com entrega futura por item e se esta delegado o tipo de entrega e já faz a validação da regra seguindo#83193
+                                                    // adicionado a validação para verificar se o orçamento esta com entrega futura por item e se esta delegado o tipo de entrega e já faz a validação da regra
                                                     if (c.TipoEntrega == ETipoEntrega.FuturaVendaPosterior && HasEntregaPosteriorPorItemEmAberto(c.NumeroPedido))
                                                     {
                                                         if(itemPedidoTipoEntregaFutura?.DataVendaFutura != null)
