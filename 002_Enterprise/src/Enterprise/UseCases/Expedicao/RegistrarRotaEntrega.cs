@@ -96,7 +96,7 @@ namespace Enterprise.UseCases.Expedicao
             string tipohist = input.Estorno ? _TEXTO_ESTORNO : _TEXTO_SINALIZACAO;
             int saiuParaEntrega = input.Estorno ? 0 : 1;
 
-            var belts = new List<OutputItem>();
+            var itensResultado = new List<OutputItem>();
             var sinalizadasComSucesso = new List<int>();
 
             try
@@ -121,11 +121,11 @@ ORDER BY dthist DESC, ID DESC");
                     if (linhasAfetadas > 0)
                     {
                         sinalizadasComSucesso.Add(numord);
-                        belts.Add(new OutputItem() { NumeroOrdem = numord, Gravado = true });
+                        itensResultado.Add(new OutputItem() { NumeroOrdem = numord, Gravado = true });
                     }
                     else
                     {
-                        belts.Add(new OutputItem()
+                        itensResultado.Add(new OutputItem()
                         {
                             NumeroOrdem = numord,
                             Gravado = false,
@@ -146,7 +146,7 @@ ORDER BY dthist DESC, ID DESC");
             {
                 TotalSolicitado = input.NumerosOrdem.Distinct().Count(),
                 TotalGravado = sinalizadasComSucesso.Count,
-                Itens = belts
+                Itens = itensResultado
             };
 
             if (!input.Estorno && sinalizadasComSucesso.Count > 0)
