@@ -285,7 +285,7 @@ namespace Enterprise.UseCases.CalcularPreco
         {
             var oidTipoCalculo = oidCalculo ?? dbContext.TiposPesquisa
                 .Where(t => t.Oid == oidTipoPesquisa)
-                .Select(t => (int?)t.OidCalculo)
+                .Select(t => t.OidCalculo)
                 .FirstOrDefault() ?? Oid.Categoria.TipoPesquisa.TipoCalculo.PERCENTUAL;
 
             var indice = composicoes.FindIndex(x => x.OidTipoPesquisa == oidTipoPesquisa);
@@ -611,7 +611,7 @@ namespace Enterprise.UseCases.CalcularPreco
         {
             var oidTipoCalculo = oidCalculo ?? dbContext.TiposPesquisa
                 .Where(t => t.Oid == oidTipoPesquisa)
-                .Select(t => (int?)t.OidCalculo)
+                .Select(t => t.OidCalculo)
                 .FirstOrDefault() ?? Oid.Categoria.TipoPesquisa.TipoCalculo.PERCENTUAL;
 
             var indice = composicoes.FindIndex(x => x.OidTipoPesquisa == oidTipoPesquisa);

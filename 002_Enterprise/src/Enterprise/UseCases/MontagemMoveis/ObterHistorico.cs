@@ -37,7 +37,7 @@ namespace Enterprise.UseCases.MontagemMoveis
             {
                 if (!_ExecutarValidacoes(input, out ErroSistema? erroSistema))
                 {
-                    return ResultadoOperacao<Output>.Falha((ErroSistema)erroSistema!);
+                    return ResultadoOperacao<Output>.Falha(erroSistema!);
                 }
 
                 return ResultadoOperacao<Output>.Sucesso(_ContinuarAposValidacoes(input, dbContext));

@@ -693,7 +693,7 @@ namespace Enterprise.UseCases.PedidoDeCompra
             Func<decimal, decimal> ArrendondarComDuasCasas = valor => decimal.Round(valor, 2);
             Func<bool> ehUltimaParcela = () => totalParcelas == parcelaAtual;
             Func<decimal> ValorParaPagarRestante = () => ArrendondarComDuasCasas(((decimal)pedidoFornecedor.ValorPedido) - previsoesFornecedor.Sum(x => x.ValorPrevisao));
-            Func<decimal> ValorParcelaAtual = () => ArrendondarComDuasCasas((pedidoFornecedor.ValorPedido.Value * ((decimal)parcelas[parcelaAtual - 1].Percentual.Value) / new decimal(100.0)));
+            Func<decimal> ValorParcelaAtual = () => ArrendondarComDuasCasas((pedidoFornecedor.ValorPedido.Value * (parcelas[parcelaAtual - 1].Percentual.Value) / new decimal(100.0)));
             Func<int> _ObterTipoParcela = () => parcelas[parcelaAtual - 1].TipoOid == 1159 ? 0 :
                 parcelas[parcelaAtual - 1].TipoOid == 1160 ? 1 : 2;
 
