@@ -364,7 +364,7 @@ namespace Enterprise.UseCases.CalcularPreco
             {
                 pnMargemNormalBaseIpi = pnValor;
             }
-            else if (pOID == 23151)
+            else if (pOID == _OID_CREDITO_ICMS)
             {
                 pnMargemNormalBaseIpi = 0;
             }
@@ -377,7 +377,7 @@ namespace Enterprise.UseCases.CalcularPreco
                 pnMargemNormalBaseIpi = pnBaseICMS * (valorReducaoBaseIcms / 100) * (pnValor / 100);
                 memoria.LogCreditoIcms = $"{_ComExpressao(memoria.LogBaseIcms, pnBaseICMS)} = {_FormatarNumeroLog(pnBaseICMS)} * ({_FormatarNumeroLog(valorReducaoBaseIcms)} / 100) * ({_FormatarNumeroLog(pnValor)} / 100)";
 
-                _InserirItemComposicaoInterno(composicoes, 23151,
+                _InserirItemComposicaoInterno(composicoes, _OID_CREDITO_ICMS,
                     pnMargemNormalBaseIpi, null, decimal.One, dbContext);
 
                 // --- ST Aproveitamento (23157) ---
@@ -493,7 +493,7 @@ namespace Enterprise.UseCases.CalcularPreco
             {
                 pnMargemNormalBaseIpi = pnBaseDeCalculo * pnValor / 100;
 
-                decimal creditoIcms = BuscarValorComposicao._BuscarValor(composicoes, 23151);
+                decimal creditoIcms = BuscarValorComposicao._BuscarValor(composicoes, _OID_CREDITO_ICMS);
                 if (creditoIcms > 0 && comSubstituicao == 0)
                 {
                     decimal valorReducaoBaseIcms = BuscarValorComposicao._BuscarValor(composicoes, 23188);
