@@ -74,7 +74,7 @@ public class ExcluirAgrupamentoFretePorPeso
 
     private bool _ExcluirRegistro(int OidAgrupamento, EnterpriseDBContext dbContext)
     {
-        Agrupamento? agrupamento = dbContext.Agrupamentos.FirstOrDefault(p => p.Oid == OidAgrupamento && p.PapelOid == 41442);
+        Agrupamento? agrupamento = dbContext.Agrupamentos.FirstOrDefault(p => p.Oid == OidAgrupamento && p.PapelOid == Oids.Oid.Categoria.Papel.PAPEL_FRETE_POR_PESO);
 
         if (agrupamento != null)
         {

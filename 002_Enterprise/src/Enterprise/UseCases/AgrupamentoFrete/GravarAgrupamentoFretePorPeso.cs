@@ -80,7 +80,7 @@ public class GravarAgrupamentoFretePorPeso
 
     private bool _GravarRegistro(int OidAgrupamento, int OidFilial, int OidFornecedor, decimal valor, EnterpriseDBContext dbContext)
     {
-        Agrupamento? agrupamento = dbContext.Agrupamentos.FirstOrDefault(p => p.Oid == OidAgrupamento && p.PapelOid == 41442);
+        Agrupamento? agrupamento = dbContext.Agrupamentos.FirstOrDefault(p => p.Oid == OidAgrupamento && p.PapelOid == Oids.Oid.Categoria.Papel.PAPEL_FRETE_POR_PESO);
 
         if (agrupamento == null)
         {
@@ -89,7 +89,7 @@ public class GravarAgrupamentoFretePorPeso
                 Oid = new GerarOid().Executar<Agrupamento>(dbContext),
                 GrupoOid = OidFilial,
                 ItemOid = OidFornecedor,
-                PapelOid = 41442,
+                PapelOid = Oids.Oid.Categoria.Papel.PAPEL_FRETE_POR_PESO,
                 Valor = valor
             };
 

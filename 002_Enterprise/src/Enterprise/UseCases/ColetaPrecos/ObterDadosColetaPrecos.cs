@@ -99,7 +99,7 @@ namespace Enterprise.UseCases.ColetaPrecos
         private List<string> _ObterDadosComunicacaoColetaPrecos(int rFornecedor, bool telefone, EnterpriseDBContext dbContext)
         {
             List<string> listaComunicacao = dbContext.Comunicacoes
-            .Where(c => c.Oid > 7 && (telefone == true ? c.CategoriaOid == 1071 || c.CategoriaOid == 1072 : c.CategoriaOid == 1073) && c.ItemOid == rFornecedor)
+            .Where(c => c.Oid > 7 && (telefone == true ? c.CategoriaOid == Oids.Oid.Comunicacao.TELEFONE || c.CategoriaOid == Oids.Oid.Comunicacao.FAX : c.CategoriaOid == Oids.Oid.Comunicacao.EMAIL) && c.ItemOid == rFornecedor)
             .OrderBy(c => c.CategoriaOid) 
             .ThenByDescending(c => c.EnderecoOid) 
             .Select(c => c.Valor)       

@@ -229,7 +229,7 @@ namespace Enterprise.UseCases.CondicoesDePagamento
 
         private readonly Func<EnterpriseDBContext, List<Parcela>> _ObterListaParcelasAVista = new MemoizeOneArgument<EnterpriseDBContext, List<Parcela>>(new Func<EnterpriseDBContext, List<Parcela>>(dbContext =>
         {
-            IQueryable<Parcela> results = dbContext.Parcelas.Where(x => x.TipoOid == 1159
+            IQueryable<Parcela> results = dbContext.Parcelas.Where(x => x.TipoOid == Oids.Oid.Categoria.TipoParcela.A_VISTA
                                                                 && x.Ordem == 1
                                                                 && x.NumeroDeDias == 0
                                                                 && x.Percentual == 100);

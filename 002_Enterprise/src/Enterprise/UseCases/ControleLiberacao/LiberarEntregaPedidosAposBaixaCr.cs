@@ -100,7 +100,7 @@ public class LiberarEntregaPedidosAposBaixaCr
         // Releitura no banco: a situacao da baixa aparece aqui como
         // transacao ja commitada.
         var cr = dbContext.ContasAReceber.FirstOrDefault(c => c.Oid == oidConta);
-        if (cr == null || cr.SituacaoOid != 2346)
+        if (cr == null || cr.SituacaoOid != Oids.Oid.Categoria.SituacaoContasReceberPagar.PAGO)
         {
             return; // baixa parcial: aguarda nova execucao com o evento Quitada
         }
@@ -224,8 +224,8 @@ public class LiberarEntregaPedidosAposBaixaCr
 
         return dbContext.ContasAReceber
             .Any(c => c.DocumentoDeOrigemAReceberOid == documentoDeOrigemOid
-                   && c.SituacaoOid != 2346
-                   && c.SituacaoOid != 2348
+                   && c.SituacaoOid != Oids.Oid.Categoria.SituacaoContasReceberPagar.PAGO
+                   && c.SituacaoOid != Oids.Oid.Categoria.SituacaoContasReceberPagar.CANCELADO
                    && tiposExigentes.Contains(c.TipoOid));
     }
 

@@ -126,7 +126,7 @@ namespace Enterprise.UseCases.ETL
                 Nome = string.Empty,
                 Excluido = false,
                 ClienteOid = dados.ClienteOid!.Value,
-                SituacaoOid = 2347,
+                SituacaoOid = Oid.Categoria.SituacaoContasReceberPagar.EM_ABERTO,
                 RepresentanteOid = 7,
                 FornecedorOid = filial.Oid,
                 FormaDePagarOid = 7,

@@ -21,7 +21,7 @@ public class ConfigurarComponenteNFe : IConfigurarComponenteNFe
         var dadosFilial = dbContext.Filiais.GroupJoin(dbContext.Aditivos, a => new
         {
             ItemOid = a.Oid,
-            DadoAdicionalOid = 38636
+            DadoAdicionalOid = Oids.Oid.DadoAdicional.Filial.NOME_CERTIFICADO_DIGITAL
         }, b => new
         {
             b.ItemOid,
@@ -47,7 +47,7 @@ public class ConfigurarComponenteNFe : IConfigurarComponenteNFe
         }).GroupJoin(dbContext.Aditivos, a => new
         {
             ItemOid = a.Endereco.Cidade.Provincia.Oid,
-            DadoAdicionalOid = 31762
+            DadoAdicionalOid = Oids.Oid.DadoAdicional.Provincia.CODIGO_IBGE
         }, b => new
         {
             b.ItemOid,

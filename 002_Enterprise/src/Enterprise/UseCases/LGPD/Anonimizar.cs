@@ -345,24 +345,24 @@ namespace Enterprise.UseCases.LGPD
 
             var oidPessoas = dbContext.Pessoas.Where(x => x.Identificador.Trim() == cpf).Select(x => x.Oid).ToList();
 
-            dbContext.Comunicacoes.Where(x => oidPessoas.Contains(x.ItemOid) && (x.CategoriaOid == 1071 || x.CategoriaOid == 1075)).ToList().ForEach(x =>
+            dbContext.Comunicacoes.Where(x => oidPessoas.Contains(x.ItemOid) && (x.CategoriaOid == Oid.Comunicacao.TELEFONE || x.CategoriaOid == Oid.Comunicacao.CELULAR)).ToList().ForEach(x =>
             {
                 x.Valor = "9999-9999";
             });
 
-            var comunicacoes = dbContext.Comunicacoes.Where(x => oidPessoas.Contains(x.ItemOid) && (x.CategoriaOid == 1071 || x.CategoriaOid == 1075)).ToList().Select(x => x.ItemOid);
+            var comunicacoes = dbContext.Comunicacoes.Where(x => oidPessoas.Contains(x.ItemOid) && (x.CategoriaOid == Oid.Comunicacao.TELEFONE || x.CategoriaOid == Oid.Comunicacao.CELULAR)).ToList().Select(x => x.ItemOid);
 
             dbContext.Pessoas.Where(x => comunicacoes.Contains(x.Oid)).ToList().ForEach(x =>
             {
                 x.Identificador = "";
             });
 
-            dbContext.Comunicacoes.Where(x => oidPessoas.Contains(x.ItemOid) && (x.CategoriaOid == 1073 || x.CategoriaOid == 32979 || x.CategoriaOid == 34362)).ToList().ForEach(x =>
+            dbContext.Comunicacoes.Where(x => oidPessoas.Contains(x.ItemOid) && (x.CategoriaOid == Oid.Comunicacao.EMAIL || x.CategoriaOid == Oid.Comunicacao.EMAIL_NFE || x.CategoriaOid == Oid.Comunicacao.EMAIL_INTRANET)).ToList().ForEach(x =>
             {
                 x.Valor = "";
             });
 
-            comunicacoes = dbContext.Comunicacoes.Where(x => oidPessoas.Contains(x.ItemOid) && (x.CategoriaOid == 1073 || x.CategoriaOid == 32979 || x.CategoriaOid == 34362)).ToList().Select(x => x.ItemOid);
+            comunicacoes = dbContext.Comunicacoes.Where(x => oidPessoas.Contains(x.ItemOid) && (x.CategoriaOid == Oid.Comunicacao.EMAIL || x.CategoriaOid == Oid.Comunicacao.EMAIL_NFE || x.CategoriaOid == Oid.Comunicacao.EMAIL_INTRANET)).ToList().Select(x => x.ItemOid);
 
             dbContext.Pessoas.Where(x => comunicacoes.Contains(x.Oid)).ToList().ForEach(x =>
             {
@@ -371,9 +371,9 @@ namespace Enterprise.UseCases.LGPD
 
 
 
-            dbContext.RemoveRange(dbContext.Comunicacoes.Where(x => oidPessoas.Contains(x.ItemOid) && (x.CategoriaOid == Oid.Classificacao.ENDERECO || x.CategoriaOid == 1072 || x.CategoriaOid == 1074 || x.CategoriaOid == 1076)));
+            dbContext.RemoveRange(dbContext.Comunicacoes.Where(x => oidPessoas.Contains(x.ItemOid) && (x.CategoriaOid == Oid.Classificacao.ENDERECO || x.CategoriaOid == Oid.Comunicacao.FAX || x.CategoriaOid == Oid.Comunicacao.CAIXA_POSTAL || x.CategoriaOid == Oid.Comunicacao.INTERNET)));
 
-            comunicacoes = dbContext.Comunicacoes.Where(x => oidPessoas.Contains(x.ItemOid) && (x.CategoriaOid == Oid.Classificacao.ENDERECO || x.CategoriaOid == 1072 || x.CategoriaOid == 1074 || x.CategoriaOid == 1076)).ToList().Select(x => x.ItemOid);
+            comunicacoes = dbContext.Comunicacoes.Where(x => oidPessoas.Contains(x.ItemOid) && (x.CategoriaOid == Oid.Classificacao.ENDERECO || x.CategoriaOid == Oid.Comunicacao.FAX || x.CategoriaOid == Oid.Comunicacao.CAIXA_POSTAL || x.CategoriaOid == Oid.Comunicacao.INTERNET)).ToList().Select(x => x.ItemOid);
 
             dbContext.Pessoas.Where(x => comunicacoes.Contains(x.Oid)).ToList().ForEach(x =>
             {

@@ -120,7 +120,7 @@ namespace Enterprise.UseCases.MuWhatsapp
             var celularesVendedor = dbContext.Comunicacoes
                 .AsNoTracking()
                 .Where(c => c.ItemOid == vendedor.Pessoa.Oid
-                         && c.CategoriaOid == 39619)
+                         && c.CategoriaOid == Oids.Oid.Comunicacao.WHATSAPP)
                 .Select(c => c.Valor)
                 .ToList();
 
@@ -524,7 +524,7 @@ namespace Enterprise.UseCases.MuWhatsapp
                     var oidPessoaGerente = gerenteVendedor?.Pessoa?.Oid;
 
                     var celularesGerente = dbContext.Comunicacoes.AsNoTracking()
-                        .Where(c => c.ItemOid == oidPessoaGerente && c.CategoriaOid == 39619)
+                        .Where(c => c.ItemOid == oidPessoaGerente && c.CategoriaOid == Oids.Oid.Comunicacao.WHATSAPP)
                         .Select(c => c.Valor)
                         .ToList();
 

@@ -694,8 +694,8 @@ namespace Enterprise.UseCases.PedidoDeCompra
             Func<bool> ehUltimaParcela = () => totalParcelas == parcelaAtual;
             Func<decimal> ValorParaPagarRestante = () => ArrendondarComDuasCasas(((decimal)pedidoFornecedor.ValorPedido) - previsoesFornecedor.Sum(x => x.ValorPrevisao));
             Func<decimal> ValorParcelaAtual = () => ArrendondarComDuasCasas((pedidoFornecedor.ValorPedido.Value * (parcelas[parcelaAtual - 1].Percentual.Value) / new decimal(100.0)));
-            Func<int> _ObterTipoParcela = () => parcelas[parcelaAtual - 1].TipoOid == 1159 ? 0 :
-                parcelas[parcelaAtual - 1].TipoOid == 1160 ? 1 : 2;
+            Func<int> _ObterTipoParcela = () => parcelas[parcelaAtual - 1].TipoOid == Oid.Categoria.TipoParcela.A_VISTA ? 0 :
+                parcelas[parcelaAtual - 1].TipoOid == Oid.Categoria.TipoParcela.ENTRADA ? 1 : 2;
 
             Func<DateTime> _DataPrevisaoComBaseNaParcelaAtual = () =>
             {
