@@ -52,7 +52,7 @@ namespace Enterprise.UseCases.Pessoa
             query         = query.Where(p => !string.IsNullOrEmpty(filtros.RazaoSocial)   ? p.RazaoSocial.StartsWith(filtros.RazaoSocial)      : true);
             query         = query.Where(p => !string.IsNullOrEmpty(filtros.CpfCnpj)       ? p.Identificador == filtros.CpfCnpj                 : true);
             query         = query.Where(p => string.IsNullOrEmpty(filtros.Celular) || p.Comunicacoes
-                                                                                          .Any(c=> c.CategoriaOid == 1075 && c.Valor.Contains(filtros.Celular)));
+                                                                                          .Any(c=> c.CategoriaOid == Oid.Comunicacao.CELULAR && c.Valor.Contains(filtros.Celular)));
             query         = query.Where(p => p.Classificacoes.Any(c => c.CategoriaOid == Oid.Classificacao.CLIENTE));
             query         = query.Where(p => p.Excluido == false);
             query         = filtros.SomenteDadosBasicos.GetValueOrDefault()

@@ -127,9 +127,9 @@ namespace Enterprise.UseCases.PedidoDeCompra
         {
             var (numeroPedido, dbContext) = input;
 
-            var AditivoOid = 41372;
-            var AditivoOidCDGeral = 38564;
-            var AditivoOidCD = 26804;
+            var AditivoOid = Enterprise.Oids.Oid.DadoAdicional.Filial.FILIAL_AUTORIZADA_GERAR_PEDIDO_COMPRA_ENCOMENDA_EXPRESSA;
+            var AditivoOidCDGeral = Enterprise.Oids.Oid.DadoAdicional.Filial.REGIME_ESPECIAL_ST_CD_GERAL;
+            var AditivoOidCD = Enterprise.Oids.Oid.DadoAdicional.Filial.CENTRO_DISTRIBUICAO;
 
             var fornecedorFilial = dbContext.ItensPedidos
                 .Where(p => p.NumeroPedido == numeroPedido)

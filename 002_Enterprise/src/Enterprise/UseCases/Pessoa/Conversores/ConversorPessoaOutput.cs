@@ -34,9 +34,9 @@ namespace Enterprise.UseCases.Pessoa.Conversores
                     : null,
                 Contribuinte = (cliente.Aditivos?.Where(x => x.DadoAdicionalOid == Oid.DadoAdicional.PessoaFisicaJuridica.CONTRIBUINTE)?.FirstOrDefault()?.ValorTexto ?? "N") == "S",
                 DataNascimento = cliente.Aditivos?.Where(a => a.DadoAdicionalOid == Oid.DadoAdicional.PessoaFisicaJuridica.DATA_NASCIMENTO)?.FirstOrDefault()?.ValorDataHora,
-                Telefone = cliente.Comunicacoes?.Where(c => c.CategoriaOid == 1071)?.FirstOrDefault()?.Valor,
-                Celular = cliente.Comunicacoes?.Where(c => c.CategoriaOid == 1075)?.FirstOrDefault()?.Valor,
-                Email = cliente.Comunicacoes?.Where(c => c.CategoriaOid == 1073)?.FirstOrDefault()?.Valor,
+                Telefone = cliente.Comunicacoes?.Where(c => c.CategoriaOid == Oid.Comunicacao.TELEFONE)?.FirstOrDefault()?.Valor,
+                Celular = cliente.Comunicacoes?.Where(c => c.CategoriaOid == Oid.Comunicacao.CELULAR)?.FirstOrDefault()?.Valor,
+                Email = cliente.Comunicacoes?.Where(c => c.CategoriaOid == Oid.Comunicacao.EMAIL)?.FirstOrDefault()?.Valor,
                 Comunicacoes = cliente.Comunicacoes?.Select(c => c.Oid).ToList(),
                 Enderecos = cliente.Enderecos != null ? cliente.Enderecos.ToList().Select(e =>
                         ConversorEnderecoOutput.ConverterObjetoEnderecoEmEnderecoOutput(e))
