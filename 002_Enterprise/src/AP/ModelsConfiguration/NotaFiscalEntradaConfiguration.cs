@@ -62,13 +62,13 @@ public class NotaFiscalEntradaConfiguration : IEntityTypeConfiguration<NotaFisca
         builder.Property(n => n.RecalcularCustoMedio)
             .HasColumnName("REC_CUSTO")
             .HasConversion(
-                v => (byte?)(v == true ? 1 : (int)0),
+                v => (byte?)(v == true ? 1 : 0),
                 v => ((v ?? 0) != 0));
 
         builder.Property(n => n.AguardandoConferencia)
             .HasColumnName("AGUARDA_CONFERENCIA")
             .HasConversion(
-                v => (byte?)(v == true ? 1 : (int)0),
+                v => (byte?)(v == true ? 1 : 0),
                 v => ((v ?? 0) != 0));
         
         builder.Property(n => n.ModeloNF)

@@ -424,7 +424,7 @@ namespace Enterprise.Datasets.ContaPagar
                         vencimentoUtil = resultCalcularDiasAtraso.VencimentoUtil.Value;
                 }
 
-                if (objeto.OidTipo != (int)Categoria.AutoFatura && objeto.OidSituacao.IsIn((int)Situacoes.RotinaPagamento.Aberto, (int)Situacoes.RotinaPagamento.EmAprovacao, (int)Situacoes.RotinaPagamento.LiberadoParaPrever))
+                if (objeto.OidTipo != Categoria.AutoFatura && objeto.OidSituacao.IsIn((int)Situacoes.RotinaPagamento.Aberto, (int)Situacoes.RotinaPagamento.EmAprovacao, (int)Situacoes.RotinaPagamento.LiberadoParaPrever))
                 {
                     var encargos = encargosAReceber[objeto.Oid];
 
@@ -468,7 +468,7 @@ namespace Enterprise.Datasets.ContaPagar
                 {
                     objeto.ValorAPagar = objeto.ValorNominal + objeto.ValorEncargos - objeto.ValorDescontos;
 
-                    if (objeto.OidTipo == (int)Categoria.AutoFatura)
+                    if (objeto.OidTipo == Categoria.AutoFatura)
                         objeto.ValorCreditos = decimal.Zero;
                 }
                 else if (objeto.OidSituacao == (int)Situacoes.RotinaPagamento.PagarEmEspecie)
@@ -492,7 +492,7 @@ namespace Enterprise.Datasets.ContaPagar
                 else
                     objeto.Grupo1 = objeto.OidFornecedor.ToString();
 
-                if (objeto.OidFornecedor == (int)Lib.Constantes.ItemIndeterminado && MostrarTpONoLugarDeFornecedorIndeterminado)
+                if (objeto.OidFornecedor == Lib.Constantes.ItemIndeterminado && MostrarTpONoLugarDeFornecedorIndeterminado)
                     objeto.Fornecedor = objeto.TpO;
 
                 var dadoMapeado = objeto.MapearPara<T>();
@@ -528,7 +528,7 @@ namespace Enterprise.Datasets.ContaPagar
             List<EncargoContaAPagar>? encargosDasContasAPagar = null;
 
             // Se a situação do contas a pagar for diferente de Aberto, Em Aprovação ou Lib para Prever não tem encargos a serem calculados.
-            if (!Situacao.FiltroPreenchido() || (int)Situacao.Valor == (int)Situacoes.RotinaPagamento.Aberto || (int)Situacao.Valor == (int)Situacoes.RotinaPagamento.EmAprovacao || (int)Situacao.Valor == (int)Situacoes.RotinaPagamento.LiberadoParaPrever)
+            if (!Situacao.FiltroPreenchido() || Situacao.Valor == (int)Situacoes.RotinaPagamento.Aberto || Situacao.Valor == (int)Situacoes.RotinaPagamento.EmAprovacao || Situacao.Valor == (int)Situacoes.RotinaPagamento.LiberadoParaPrever)
             {
                 var sqlEncargos = new SqlTextBuilder();
                 sqlEncargos.Adicionar(@"SELECT CP.OID OidContaPagar, E.VALOR ValorEncargo, E.INCIDENCIA IncidenciaDesconto, T.RTRATAMENTO OidTratamento,")

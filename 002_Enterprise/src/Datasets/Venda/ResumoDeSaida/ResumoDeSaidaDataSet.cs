@@ -36,7 +36,7 @@ public partial class ResumoDeSaidaDataSet : Dataset<ResumoDeSaidaDataSet>
             {
                 var razaoSocial = item.RazaoSocial.Trim();
                 var sobra = (razaoSocial).Length;
-                nomeCliente = ((string)razaoSocial.Substring(
+                nomeCliente = (razaoSocial.Substring(
                             0,
                             Math.Min(40, sobra)
                         ));
@@ -45,7 +45,7 @@ public partial class ResumoDeSaidaDataSet : Dataset<ResumoDeSaidaDataSet>
             {
                 var rs = (item.NomePessoa ?? "").Trim() ?? "";
                 var sobra = (rs).Length;
-                nomeCliente = ((string)rs.Substring(
+                nomeCliente = (rs.Substring(
                             0,
                             Math.Min(40, sobra)
                         ));

@@ -33,7 +33,7 @@ namespace Enterprise.UseCases.ClassificacaoTributaria
                                                                             DataFimVigencia = x.DataFimVigencia,
                                                                             AtualizadoEm = x.AtualizadoEm,
                                                                             AtualizadoPorOid = x.AtualizadoPor,
-                                                                            AtualizadoPorNome = dbContext.Usuarios.Where(u=> u.Oid == (int?)x.AtualizadoPor).Select(u=> u.Nome).FirstOrDefault()
+                                                                            AtualizadoPorNome = dbContext.Usuarios.Where(u=> u.Oid == x.AtualizadoPor).Select(u=> u.Nome).FirstOrDefault()
                                                                         }).ToList();
                 return lista;
             }

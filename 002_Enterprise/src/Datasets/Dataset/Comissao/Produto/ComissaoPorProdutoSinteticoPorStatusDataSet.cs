@@ -33,7 +33,7 @@ public class ComissaoPorProdutoSinteticoPorStatusDataSet : ComissaoPorProdutoDat
             ComissaoDevolucao = g.Sum(x => x.ComissaoDevolucao),
         }).AsQueryable();
 
-        if ((int)this.OrdemRelatorio == 1)
+        if (this.OrdemRelatorio == 1)
         {
             if (this.ExibirOrigemVenda)
             {
@@ -53,7 +53,7 @@ public class ComissaoPorProdutoSinteticoPorStatusDataSet : ComissaoPorProdutoDat
                              .ThenBy(x => x.CodigoFilial);
             }
         }
-        else if ((int)this.OrdemRelatorio == 2)
+        else if (this.OrdemRelatorio == 2)
         {
             if (this.ExibirOrigemVenda)
             {
@@ -75,7 +75,7 @@ public class ComissaoPorProdutoSinteticoPorStatusDataSet : ComissaoPorProdutoDat
                              .ThenBy(x => x.CodigoFilial);
             }
         }
-        else if ((int)this.OrdemRelatorio == 4)
+        else if (this.OrdemRelatorio == 4)
         {
             if (this.ExibirOrigemVenda)
             {
@@ -97,7 +97,7 @@ public class ComissaoPorProdutoSinteticoPorStatusDataSet : ComissaoPorProdutoDat
                              .ThenBy(x => x.CodigoFilial);
             }
         }
-        else if ((int)this.OrdemRelatorio == 3)
+        else if (this.OrdemRelatorio == 3)
         {
             if (this.ExibirOrigemVenda)
             {
