@@ -23,8 +23,7 @@ namespace Enterprise.Mensageria.EventHandlers
         {
             // obtem usuario logado pelo token
             UseCases.Usuario.ObterDadosUsuario obterDadosUsuario = new UseCases.Usuario.ObterDadosUsuario();
-            IObterDadosUsuarioPorToken useCaseObterDadosUsuarioPorToken = getObterDadosUsuario;
-            UseCases.Usuario.ObterDadosUsuarioPorTokenOutput? dadosUsuarioPorToken = useCaseObterDadosUsuarioPorToken.Executar(token, dbContext, obterDadosUsuario)?.Resultado;
+            UseCases.Usuario.ObterDadosUsuarioPorTokenOutput? dadosUsuarioPorToken = getObterDadosUsuario.Executar(token, dbContext, obterDadosUsuario)?.Resultado;
             UseCases.Usuario.ObterDadosUsuarioOutput? dadosUsuario = new UseCases.Usuario.ObterDadosUsuario().Executar(
                 dadosUsuarioPorToken?.OidUsuario, dbContext)?.Resultado;
             var filiais = dadosUsuarioPorToken?.OidUsuario == null ? null : new UseCases.Filial.ListarFiliaisAutorizadasPorUsuario()

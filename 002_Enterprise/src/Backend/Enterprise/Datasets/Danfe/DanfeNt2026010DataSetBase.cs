@@ -265,7 +265,6 @@ namespace Enterprise.Datasets.Danfe
                               dbContext.ComplementosNotaFiscalSaida.AsNoTracking().Any(c => c.NumeroOrdem == numeroOrdem) &&
                               dbContext.HistoricosNfe.AsNoTracking().Any(h => h.NumeroOrdem == numeroOrdem && EF.Functions.Like(h.Historico, "%recuperado% Amb : %2%"));
 
-            var precoT5 = DescontoPorItemAtivo;
             var chave = FormatadoresDanfe.Aparar(nota["ChavedeAcessoNfe"]);
             var chaveValida = chave.Length > 0 && chave.All(char.IsDigit);
             var dadoFsda = tpEmis == TipoEmissaoFsda ? MontarCodigoFsda(nota, true) : string.Empty;
@@ -433,7 +432,7 @@ namespace Enterprise.Datasets.Danfe
             P("ExibeIssqn", "N");
             P("ExibeQrCode", "N");
             P("AjusteTransfCreditoIcms", SimNao(transferenciaDeCreditoIcms));
-            P("DestacarDescontoPorItem", SimNao(precoT5));
+            P("DestacarDescontoPorItem", SimNao(DescontoPorItemAtivo));
             P("AjusteMargemInferiorCm", opcoes.AjusteMargemInferiorCm.ToString("0.##", CultureInfo.InvariantCulture));
 
             // Número da nota e a série para o carimbo da folha de dados adicionais do verso.
