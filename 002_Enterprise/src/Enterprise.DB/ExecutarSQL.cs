@@ -636,8 +636,8 @@ namespace Enterprise.DB
                 $"SELECT 1 EXISTE FROM USUARIO U (NOLOCK) WHERE U.OID = 1 AND EXISTS({query})";
             using (var dataReader = ExecutarSQL.RetornarDataReader(sqlEndcapsulado, dbContext, parametrosSql))
             {
-                var teste = dataReader != null && dataReader.Read();
-                return teste;
+                var existe = dataReader != null && dataReader.Read();
+                return existe;
             }
         }
 
