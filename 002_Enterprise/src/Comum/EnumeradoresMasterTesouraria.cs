@@ -14,7 +14,7 @@ namespace Enterprise
     public enum SituacaoPagamentoEn : int
     {
         /// <summary>Pagamento efetivado: a mesma situação (2396) que GravarAcaoFinanceira grava nos pagamentos.</summary>
-        Confirmado = 2396
+        Confirmado = Oids.Oid.Categoria.SituacaoContasReceberPagar.EFETIVADO
     }
 
     /// <summary>Campo Transferencia do fato financeiro.</summary>
@@ -37,9 +37,9 @@ namespace Enterprise
     public static class TipoDocumentoFatoFinanceiroMaster
     {
         /// <summary>Imposto de renda retido (Oid.Categoria.TipoDocumento.Compromisso.IMPOSTO_RENDA).</summary>
-        public const int IRF = 10896;
+        public const int IRF = Oids.Oid.Categoria.TipoDocumento.Compromisso.IMPOSTO_RENDA;
         /// <summary>ISS retido (Oid.Categoria.TipoDocumento.Compromisso.ISS_RETIDO).</summary>
-        public const int ISS = 14670;
+        public const int ISS = Oids.Oid.Categoria.TipoDocumento.Compromisso.ISS_RETIDO;
         // IOF, IOA, IPMF e SDF: o OID destas categorias não aparece em nenhum lugar deste repositório;
         // 0 não corresponde a nenhuma categoria, então esses tipos não entram na verificação.
         public const int IOF = 0;

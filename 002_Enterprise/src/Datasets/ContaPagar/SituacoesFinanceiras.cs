@@ -14,13 +14,13 @@ namespace Enterprise.ProjetoWeb.Core
         /// </summary>
         public enum RotinaPagamento
         {
-            Pago = 2346,
-            Aberto = 2347,
-            Cancelado = 2348,
+            Pago = Oids.Oid.Categoria.SituacaoContasReceberPagar.PAGO,
+            Aberto = Oids.Oid.Categoria.SituacaoContasReceberPagar.EM_ABERTO,
+            Cancelado = Oids.Oid.Categoria.SituacaoContasReceberPagar.CANCELADO,
             // Pagamento solicitado, aguardando aprovação.
-            EmAprovacao = 30200,
+            EmAprovacao = Oids.Oid.Categoria.SituacaoContasReceberPagar.PAGAMENTO_SOLICITADO,
             // Em pagamento: liberado, ainda em aberto para a previsão.
-            LiberadoParaPrever = 2371,
+            LiberadoParaPrever = Oids.Oid.Categoria.SituacaoContasReceberPagar.EM_PAGAMENTO,
             // Mesmo tratamento que o contas a receber dá à situação 2401 (valor a pagar = nominal, nominal zerado).
             PagarEmEspecie = 2401
         }
@@ -31,8 +31,8 @@ namespace Enterprise.ProjetoWeb.Core
     /// </summary>
     public static class SituacaoReceber
     {
-        public const int LIQUIDADO = 2346;
-        public const int ABERTO = 2347;
+        public const int LIQUIDADO = Oids.Oid.Categoria.SituacaoContasReceberPagar.PAGO;
+        public const int ABERTO = Oids.Oid.Categoria.SituacaoContasReceberPagar.EM_ABERTO;
     }
 
     /// <summary>
@@ -61,9 +61,9 @@ namespace Enterprise.ProjetoWeb.Core
     /// </summary>
     public static class Categoria
     {
-        // Adiantamento (Oid.Financeiro.TipoDocumento.Compromisso.ADIANTAMENTO): a consulta do contas a pagar
+        // Adiantamento (Oid.Categoria.TipoDocumento.Compromisso.ADIANTAMENTO): a consulta do contas a pagar
         // exclui este RTIPO das ações, como o contas a receber faz com CREDITO_COMPENSACAO.
-        public const int AutoFatura = 23669;
+        public const int AutoFatura = Oids.Oid.Categoria.TipoDocumento.Compromisso.ADIANTAMENTO;
     }
 
     /// <summary>
@@ -71,8 +71,8 @@ namespace Enterprise.ProjetoWeb.Core
     /// </summary>
     public static class TipoDocumento
     {
-        // Crédito de adiantamento compensado (Oid.Financeiro.TipoDocumento.Compromisso.ADIANTAMENTO).
-        public const int CREDITO_COMPENSACAO = 23669;
+        // Crédito de adiantamento compensado (Oid.Categoria.TipoDocumento.Compromisso.ADIANTAMENTO).
+        public const int CREDITO_COMPENSACAO = Oids.Oid.Categoria.TipoDocumento.Compromisso.ADIANTAMENTO;
     }
 
 }
