@@ -621,8 +621,6 @@ public class PosicaoFisicaEstoqueAtualModeloSeteDataSet : Dataset<PosicaoFisicaE
     {
         var parametroUtilizarDescricaoLongaProdutos = ParametroUtilizarDescricaoLongaProdutos(dbContext, ParametrosImutaveis.OidEmpresa);
 
-        var parametrosImutaveis = ParametrosImutaveis;
-
         var clausulaWhere = new List<string>();
 
         clausulaWhere.Add(QuantidadeEmEstoque.ToSqlWhere("E.QUANT"));

@@ -16,15 +16,13 @@ namespace Enterprise.UseCases.Obra
         {
             try
             {
-                var dados = input;
-
                 var inputGetGerarRelatorioBaseadoEmTemplate = new GerarRelatorioBaseadoEmTemplateInput
                 {
                     NomeTemplate = @"template_obra.docx",
                     PrefixoArquivoSaida = $"obra-{input.IdObra}",
                     Dados = new GalraRo.OpenXml.ReportData()
                     {
-                       Data = dados
+                       Data = input
                     }
                 };
                 var procedimentoGeracaoRelatorio = new GerarRelatorioBaseadoEmTemplatePDF();
