@@ -153,7 +153,7 @@ namespace Enterprise.Datasets
         }
 
         /// <summary>
-        /// Processa os dados aplicando as regras de agrupamento, consolidados e rastros, conforme pro24662.
+        /// Processa os dados aplicando as regras de agrupamento, consolidados e rastros.
         /// Opera na lista em memória resultado da consulta SQL.
         /// </summary>
         private void ProcessarDados(List<DadosRecebimento> resultado)
@@ -164,7 +164,7 @@ namespace Enterprise.Datasets
             int prazoInadimplencia = ObterPrazoInadimplenciaDocumento();
             DateTime hoje = DateTime.Today;
 
-            // Regra 4 do pro24662 — Consolidados YA_VENCER e seus rastros órfãos
+            // Consolidados YA_VENCER e seus rastros órfãos
             bool listarConsolidadosNaoVencidos = ListarConsolidadosNaoVencidos.FiltroPreenchido() && ListarConsolidadosNaoVencidos.Valor == "S";
             if (!listarConsolidadosNaoVencidos)
             {
@@ -187,7 +187,7 @@ namespace Enterprise.Datasets
                 consolidado.ValorNaMoeda1 = 0;
             }
 
-            // Regras 1, 3, 5 do pro24662, aplicadas por item:
+            // Regras aplicadas por item:
             for (int i = resultado.Count - 1; i >= 0; i--)
             {
                 var item = resultado[i];
@@ -779,7 +779,7 @@ namespace Enterprise.Datasets
 
         #endregion
 
-        #region PRO24662 — Query SQL de ContaaReceber + regras auxiliares (filial, período, hierarquia, rastros)
+        #region Query SQL de ContaaReceber + regras auxiliares (filial, período, hierarquia, rastros)
 
         /// <summary>
         /// Executa a query de recebimentos.
@@ -954,7 +954,6 @@ namespace Enterprise.Datasets
 
         /// <summary>
         /// Coleta os OIDs de rastros de consolidados do mesmo consolidado, mas que nao são o consolidado em questao. (para serem descartados na query do relatorio de cobrança)
-        /// PRO24662 — regra 4.
         /// </summary>
         private HashSet<int> ObterOidsRastrosDeConsolidados(HashSet<int> oidsConsolidados)
         {
@@ -985,7 +984,6 @@ namespace Enterprise.Datasets
 
         /// <summary>
         /// Busca o parâmetro global de maximo de dias de inadimplencia e devolve seu valor em int (0 quando ausente/inválido).
-        /// PRO24662.
         /// </summary>
         private int ObterPrazoInadimplenciaDocumento()
         {
