@@ -64,16 +64,16 @@ public class ValidarPeriodoContabil : IValidarPeriodoContabil
 
         var consulta = listagem.Select(p => new { p.Oid, Inicio = p.PeriodoInicial, Fim = p.PeriodoFinal }).FirstOrDefault();
         
-        var boo = true;
+        var dentroPeriodoContabil = true;
 
         if (consulta != null)
         {
-            boo = input.Data >= consulta.Inicio && input.Data <= consulta.Fim;
+            dentroPeriodoContabil = input.Data >= consulta.Inicio && input.Data <= consulta.Fim;
         }
 
         return new Output
         {
-            DentroPeriodoContabil = boo
+            DentroPeriodoContabil = dentroPeriodoContabil
         };
     }
 
