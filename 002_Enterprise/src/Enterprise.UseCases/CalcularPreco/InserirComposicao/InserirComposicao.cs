@@ -38,7 +38,7 @@ public class InserirComposicao: IInserirComposicao
     var oidCalculo = (dados.OidCalculo ?? 0) <= 0 ? 
       dbContext.TiposPesquisa.Where(t => t.Oid == dados.OidTipoPesquisa).Select(t => t.OidCalculo).FirstOrDefault() ?? Oid.Categoria.TipoPesquisa.TipoCalculo.PERCENTUAL : dados.OidCalculo;
 
-    var fretes = _ObterColunas710(dados.OidTipoPesquisa, dbContext);
+    var fretes = _ObterIndicadoresDoTipoPesquisa(dados.OidTipoPesquisa, dbContext);
     var composicoes = new List<ItemComposicao>(dados.Composicoes);
     var indiceExistente = composicoes.FindIndex(x => x.OidTipoPesquisa == dados.OidTipoPesquisa);
     var itemComposicao = new ItemComposicao()
@@ -68,7 +68,7 @@ public class InserirComposicao: IInserirComposicao
     };
   }
 
-  internal static (string FreteNaoInclusoImportacao, string FreteNaoIncluso, string SomarStSobreFreteNaoIncluso, string RecuperaPisCofins) _ObterColunas710(int oidTipoPesquisa, EnterpriseDBContext dbContext)
+  internal static (string FreteNaoInclusoImportacao, string FreteNaoIncluso, string SomarStSobreFreteNaoIncluso, string RecuperaPisCofins) _ObterIndicadoresDoTipoPesquisa(int oidTipoPesquisa, EnterpriseDBContext dbContext)
   {
     var rdefinicoes = new[] { 38245, 38844, 41408, 38843 };
     var aditivos = dbContext.Aditivos.Where(a => a.ItemOid == oidTipoPesquisa && rdefinicoes.Contains(a.DadoAdicionalOid))
