@@ -826,7 +826,7 @@ public class EspecialDeComprasMediaTrimestralDataSet : Dataset<EspecialDeCompras
 
         // 2. Converter OID para HIERARQUIANUMERO (que é o que está gravado na NF)
         // O parâmetro retorna o OID (ex: "99"), mas a NF grava HIERARQUIANUMERO (ex: "2.1.1.5")
-        if (!int.TryParse(Convert.ToString(parametro.Valor), out int oidTpo))
+        if (!int.TryParse(parametro.Valor, out int oidTpo))
         {
             return string.Empty;
         }

@@ -496,7 +496,7 @@ namespace Enterprise.Datasets.Compras.EspecialDeCompras.MediaTrimestral
                 return string.Empty;
             }
 
-            if (!long.TryParse(Convert.ToString(resultado.Valor), out var oidTpo))
+            if (!long.TryParse(resultado.Valor, out var oidTpo))
             {
                 return string.Empty;
             }
