@@ -92,7 +92,7 @@ namespace Enterprise.Fox.UseCases.CalcularPreco
             bool recuperaIpi = true,
             bool inibirCreditoIcms = false,
             bool abaterPisCofins = true,
-            int oidFornecedor = 7)
+            int oidFornecedor = OidPadrao)
         {
             try
             {
