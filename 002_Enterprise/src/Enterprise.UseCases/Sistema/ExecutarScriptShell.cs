@@ -51,14 +51,12 @@ public class ExecutarScriptShell
     {
 
 
-        string arquivo = nomeScript;
-
         var process = new Process
         {
             StartInfo = new ProcessStartInfo
             {
                 FileName = "/bin/bash",
-                ArgumentList = { arquivo },
+                ArgumentList = { nomeScript },
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
                 UseShellExecute = false,
