@@ -28,7 +28,7 @@ namespace Enterprise.DB
                 Log log = new("SaveOrUpdateEntity");
 
                 // Use a local function to make the code more concise
-                bool LocalFunction()
+                bool IsKeyViolation()
                 {
                     var isPrimaryKeyViolation = (Exception ex_) => !string.IsNullOrEmpty(ex_.Message) && ex_.Message.Contains("Violation of PRIMARY KEY constraint");
                     var isIdentityColumnViolation = (Exception ex_) => !string.IsNullOrEmpty(ex_.Message) && ex_.Message.Contains("Cannot insert explicit value for identity column in table");
@@ -52,7 +52,7 @@ namespace Enterprise.DB
                 }
 
                 // Retry as an update when the insert hit an existing key
-                if (LocalFunction())
+                if (IsKeyViolation())
                 {
                     var entry = dBContext.Update(entidade);
                     entry.State = EntityState.Modified;
