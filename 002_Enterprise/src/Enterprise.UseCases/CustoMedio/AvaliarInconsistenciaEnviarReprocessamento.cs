@@ -31,7 +31,7 @@ namespace Enterprise.UseCases.CustoMedio
 
             var result = rejeicoesCustoOnlineItensItensFiliaisEstoques.Where(p => p.RejeicaoCustoOnline.Tipo == "E" && p.RejeicaoCustoOnline.NumeroOrdem == numeroOrdem)
                  .Where(p => (int?)p.RejeicaoCustoOnline.Situacao == (int)situacao)
-                 .Where(p => p.RejeicaoCustoOnline.CodigoMotivo == 11)
+                 .Where(p => p.RejeicaoCustoOnline.CodigoMotivo == (int)CodigoMotivoRejeicaoCustoMedio.EntradaManutencaoCustoCorrenteZerado)
                  .Where(p => p.ItemNotaFiscalEntrada.Nota.CustoMedio == null || p.ItemNotaFiscalEntrada.Nota.CustoMedio == false)
                  .Where(p => p.ItemNotaFiscalEntrada.Quantidade > 0)
                  .Where(p => p.ItemFilialEstoque.CustoMedio == null || p.ItemFilialEstoque.CustoMedio <= 0)
