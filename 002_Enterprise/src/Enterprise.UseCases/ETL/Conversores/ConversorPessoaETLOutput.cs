@@ -18,13 +18,13 @@ namespace Enterprise.UseCases.ETL.Conversores
             contratoCliente.Nome = cliente.Nome;
             contratoCliente.RazaoSocial = cliente.RazaoSocial;
             contratoCliente.CpfCnpj = cliente.Identificador;
-            contratoCliente.InscricaoEstadual = cliente.Aditivos?.Where(x => x.DadoAdicionalOid == (cliente.ClasseOid == 46 ? Enterprise.Oids.Oid.DadoAdicional.PessoaJuridica.INSCRICAO_ESTADUAL : Enterprise.Oids.Oid.DadoAdicional.PessoaFisica.INSCRICAO_ESTADUAL)).FirstOrDefault()?.ValorTexto;
-            contratoCliente.InscricaoSuframa = cliente.ClasseOid == 46 ? cliente.Aditivos?.Where(x => x.DadoAdicionalOid == Enterprise.Oids.Oid.DadoAdicional.PessoaJuridica.INSCRICAO_SUFRAMA).FirstOrDefault()?.ValorTexto : null;
+            contratoCliente.InscricaoEstadual = cliente.Aditivos?.Where(x => x.DadoAdicionalOid == (cliente.ClasseOid == Enterprise.Oids.Oid.Classificacao.Pessoa.JURIDICA ? Enterprise.Oids.Oid.DadoAdicional.PessoaJuridica.INSCRICAO_ESTADUAL : Enterprise.Oids.Oid.DadoAdicional.PessoaFisica.INSCRICAO_ESTADUAL)).FirstOrDefault()?.ValorTexto;
+            contratoCliente.InscricaoSuframa = cliente.ClasseOid == Enterprise.Oids.Oid.Classificacao.Pessoa.JURIDICA ? cliente.Aditivos?.Where(x => x.DadoAdicionalOid == Enterprise.Oids.Oid.DadoAdicional.PessoaJuridica.INSCRICAO_SUFRAMA).FirstOrDefault()?.ValorTexto : null;
             contratoCliente.Contribuinte =  (cliente.Aditivos?.Where(x => x.DadoAdicionalOid == Enterprise.Oids.Oid.DadoAdicional.PessoaFisicaJuridica.CONTRIBUINTE).FirstOrDefault()?.ValorTexto ?? "N") == "S";
             contratoCliente.DataNascimento = cliente.Aditivos?.Where(a => a.DadoAdicionalOid == Enterprise.Oids.Oid.DadoAdicional.PessoaFisicaJuridica.DATA_NASCIMENTO).FirstOrDefault()?.ValorDataHora;
-            contratoCliente.Telefone = cliente.Comunicacoes?.Where(c => c.CategoriaOid == 1071).FirstOrDefault()?.Valor;
-            contratoCliente.Celular = cliente.Comunicacoes?.Where(c => c.CategoriaOid == 1075).FirstOrDefault()?.Valor;
-            contratoCliente.Email = cliente.Comunicacoes?.Where(c => c.CategoriaOid == 1073).FirstOrDefault()?.Valor;
+            contratoCliente.Telefone = cliente.Comunicacoes?.Where(c => c.CategoriaOid == Enterprise.Oids.Oid.Comunicacao.TELEFONE).FirstOrDefault()?.Valor;
+            contratoCliente.Celular = cliente.Comunicacoes?.Where(c => c.CategoriaOid == Enterprise.Oids.Oid.Comunicacao.CELULAR).FirstOrDefault()?.Valor;
+            contratoCliente.Email = cliente.Comunicacoes?.Where(c => c.CategoriaOid == Enterprise.Oids.Oid.Comunicacao.EMAIL).FirstOrDefault()?.Valor;
             contratoCliente.Enderecos = cliente.Enderecos != null ? ImmutableList.ToImmutableList(
                                             cliente.Enderecos.ToList().Select(e => ConversorEnderecoETLOutput.ConverterObjetoEnderecoEmEnderecoOutput(e))) : null;
             contratoCliente.Classificacoes = cliente.Classificacoes?
