@@ -36,7 +36,7 @@ public class ValidarExigenciaDocumentoCrediario
                 (a, b) => new { PrevisaoPedido = a, Aditivo = b })
             .Where(p => p.PrevisaoPedido.Pedido.NumeroPedido == numeroPedido)
             .Where(p => p.PrevisaoPedido.TipoDocumento > 7)
-            .Where(p => p.Aditivo.DadoAdicionalOid == 37193)
+            .Where(p => p.Aditivo.DadoAdicionalOid == Enterprise.Oids.Oid.DadoAdicional.TipoDocumento.EXIGIR_DOCUMENTO_CLIENTE_CREDIARIO)
             .Where(p => p.Aditivo.ValorTexto.StartsWith("S"))
             .Any();
         return ret;
@@ -52,7 +52,7 @@ public class ValidarExigenciaDocumentoCrediario
                         (a, b) => new { PrevisaoPedido = a, Aditivo = b })
                     .Where(p => p.PrevisaoPedido.Pedido.NumeroPedido == numeroPedido)
                     .Where(p => p.PrevisaoPedido.CarenciaParcelaOid > 7)
-                    .Where(p => p.Aditivo.DadoAdicionalOid == 37193)
+                    .Where(p => p.Aditivo.DadoAdicionalOid == Enterprise.Oids.Oid.DadoAdicional.TipoDocumento.EXIGIR_DOCUMENTO_CLIENTE_CREDIARIO)
                     .Where(p => p.Aditivo.ValorTexto.StartsWith("S"))
                     .Any();
         return ret;
