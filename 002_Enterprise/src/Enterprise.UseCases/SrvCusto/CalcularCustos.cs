@@ -122,7 +122,7 @@ public class CalcularCustos : ICalcularCustos
     private static CalcularCustosOutput _MapearOutput(CalcularCustosInput dados, CalcularPrecosOutput resultado)
     {
         var aliquotaIpi = resultado.ComposicoesCalculadas.FirstOrDefault(c => c.OidTipoPesquisa == Oid.Categoria.TipoPesquisa.ALIQUOTA_IPI)?.ValorCalculado ?? 0;
-        var valorST = resultado.ComposicoesCalculadas.FirstOrDefault(c => c.OidTipoPesquisa == 23157)?.Valor ?? 0;
+        var valorST = resultado.ComposicoesCalculadas.FirstOrDefault(c => c.OidTipoPesquisa == Oid.CalcularPreco.TipoPesquisa.VALORSUBSTITUICAO)?.Valor ?? 0;
         
         return new CalcularCustosOutput
         {
