@@ -44,7 +44,7 @@ namespace Enterprise.UseCases.Empresa
                                 .Include(x => x.FilialUtilizada)
                                 .ThenInclude(f => f.Empresa);
 
-            var utilizacao = query.Where(u => u.ItemOid == oidUsuario && u.UnidadeOid == 10449).SingleOrDefault();
+            var utilizacao = query.Where(u => u.ItemOid == oidUsuario && u.UnidadeOid == Enterprise.Oids.Oid.Categoria.Unidade.UNIDADE_PADRAO).SingleOrDefault();
             
             return new ResultadoOperacao<ObterEmpresaUsuarioLogadoOutput>() {
                 Status = utilizacao == null ? StatusOperacao.ERRO : StatusOperacao.SUCESSO,
