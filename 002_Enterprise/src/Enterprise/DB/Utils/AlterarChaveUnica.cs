@@ -316,7 +316,7 @@ public class AlterarChaveUnica : IAlterarChaveUnica
                                                     a => a.Oid,
                                                     b => b.ItemOid,
                                                     (a, b) => new { Filial = a, Aditivo = b })
-                                                .Where(p => p.Aditivo.DadoAdicionalOid == 26804)
+                                                .Where(p => p.Aditivo.DadoAdicionalOid == Enterprise.Oids.Oid.DadoAdicional.Filial.CENTRO_DISTRIBUICAO)
                                                 .Where(p => p.Aditivo.ValorTexto == "S")
                                                 .Select(p => p.Filial)
                                                 .FirstOrDefault();
