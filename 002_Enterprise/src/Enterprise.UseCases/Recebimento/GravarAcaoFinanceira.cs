@@ -67,7 +67,7 @@ namespace Enterprise.UseCases.Recebimento
 
                 if (documentoDeOrigem != null)
                 {
-                    documentoDeOrigem.SituacaoOid = 2346;
+                    documentoDeOrigem.SituacaoOid = Oid.Categoria.SituacaoContasReceberPagar.PAGO;
                 }
             }
 
@@ -88,8 +88,8 @@ namespace Enterprise.UseCases.Recebimento
                 input.OidDocumentoDeOrigem,
                 input.ValorDevido,
                 input.ValorDevido == input.ValorDevidoOriginal ?
-                    2977 :
-                    2976,
+                    Oid.Categoria.Recebimento.PRINCIPAL :
+                    Oid.Categoria.Recebimento.CREDITO,
                 input.OidMoeda,
                 dbContext);
 
@@ -124,7 +124,7 @@ namespace Enterprise.UseCases.Recebimento
                 DocumentoDeOrigemOid = oidDocumentoDeOrigem,
                 Valor = valorDevido,
                 TipoOid = oidTipo,
-                SituacaoOid = 2396,
+                SituacaoOid = Oid.Categoria.SituacaoContasReceberPagar.EFETIVADO,
                 MoedaOid = oidMoeda,
             };
             dbContext.Pagamentos.Add(pagamento);
