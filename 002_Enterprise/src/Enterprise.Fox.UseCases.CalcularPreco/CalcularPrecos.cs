@@ -599,7 +599,7 @@ namespace Enterprise.Fox.UseCases.CalcularPreco
                 {
                     var tipoPesquisa = dbContext.TiposPesquisa
                         .Where(t => t.Oid == oid)
-                        .Select(t => (int?)t.OidCalculo)
+                        .Select(t => t.OidCalculo)
                         .FirstOrDefault();
 
                     tipoCalculo = tipoPesquisa ?? Enterprise.Oids.Oid.Categoria.TipoPesquisa.TipoCalculo.PERCENTUAL;
