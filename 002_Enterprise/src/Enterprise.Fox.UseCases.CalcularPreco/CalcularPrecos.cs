@@ -92,7 +92,7 @@ namespace Enterprise.Fox.UseCases.CalcularPreco
             bool recuperaIpi = true,
             bool inibirCreditoIcms = false,
             bool abaterPisCofins = true,
-            int oidFornecedor = 7)
+            int oidFornecedor = OidPadrao)
         {
             try
             {
@@ -599,7 +599,7 @@ namespace Enterprise.Fox.UseCases.CalcularPreco
                 {
                     var tipoPesquisa = dbContext.TiposPesquisa
                         .Where(t => t.Oid == oid)
-                        .Select(t => (int?)t.OidCalculo)
+                        .Select(t => t.OidCalculo)
                         .FirstOrDefault();
 
                     tipoCalculo = tipoPesquisa ?? Enterprise.Oids.Oid.Categoria.TipoPesquisa.TipoCalculo.PERCENTUAL;
