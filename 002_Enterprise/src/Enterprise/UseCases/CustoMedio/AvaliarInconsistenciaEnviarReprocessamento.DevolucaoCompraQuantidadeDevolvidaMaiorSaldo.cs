@@ -17,7 +17,7 @@ namespace Enterprise.UseCases.CustoMedio
 				where a.Tipo == "S"
 				where a.NumeroOrdem == numeroOrdem
 				where (int?)a.Situacao == (int?)situacao
-				where a.CodigoMotivo == 10
+				where a.CodigoMotivo == (int)CodigoMotivoRejeicaoCustoMedio.DevolucaoCompraQuantidadeDevolvidaMaiorSaldo
 				where b.Quantidade > c.SaldoEstoque
 				select new OutputInconsistenciaItem
 				{

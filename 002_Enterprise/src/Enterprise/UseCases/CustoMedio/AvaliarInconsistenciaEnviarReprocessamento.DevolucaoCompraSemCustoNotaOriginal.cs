@@ -46,7 +46,7 @@ public partial class AvaliarInconsistenciaEnviarReprocessamento : IAvaliarIncons
             }).Where(p => p.RejeicaoCustoOnline.Tipo == "S" &&
                           p.RejeicaoCustoOnline.NumeroOrdem == numeroOrdem &&
                           p.RejeicaoCustoOnline.Situacao == situacao &&
-                          p.RejeicaoCustoOnline.CodigoMotivo == 4 &&
+                          p.RejeicaoCustoOnline.CodigoMotivo == (int)CodigoMotivoRejeicaoCustoMedio.DevolucaoCompraSemCustoNotaOriginal &&
                           p.ItemNotaFiscalSaida.NumeroOrdemDevolucao > 7 &&
                           (p.ItemNotaFiscalEntrada.Complemento.ValorCustoMedioAtualizado == default(decimal?) || p.ItemNotaFiscalEntrada.Complemento.ValorCustoMedioAtualizado <= (decimal?)0)
             ).Select(p => new OutputInconsistenciaItem

@@ -16,7 +16,7 @@ namespace Enterprise.UseCases.CustoMedio
 			items = (from p in dbContext.RejeicoesCustoOnline
 					 join m in dbContext.ItensNotasFiscaisEntradas on new { NumeroOrdem = p.NumeroOrdem.Value, Item = p.Item } equals new { NumeroOrdem = m.NumeroOrdem, Item = m.Item }
 					 join l in dbContext.ItensNotasFiscaisSaidas on new { NumeroOrdem = m.NumeroOrdemDevolucao, Item = m.ItemDevolucao } equals new { NumeroOrdem = l.NumeroOrdem, Item = l.Item }
-					 where p.Tipo == "E" && p.NumeroOrdem == numeroOrdem && p.Situacao == situacao && p.CodigoMotivo == 3 && m.NumeroOrdemDevolucao > 7 && (l.ValorCustoMedio == null || l.ValorCustoMedio <= (decimal?)0)
+					 where p.Tipo == "E" && p.NumeroOrdem == numeroOrdem && p.Situacao == situacao && p.CodigoMotivo == (int)CodigoMotivoRejeicaoCustoMedio.DevolucaoVendaSemCustoNotaOriginal && m.NumeroOrdemDevolucao > 7 && (l.ValorCustoMedio == null || l.ValorCustoMedio <= (decimal?)0)
                      select new OutputInconsistenciaItem
                      {
                          Item = m.Item,

@@ -18,7 +18,7 @@ namespace Enterprise.UseCases.CustoMedio
             .Where(p => p.RejeicaoCustoOnline.Tipo == "E")
             .Where(p => p.RejeicaoCustoOnline.NumeroOrdem == numeroOrdem)
             .Where(p => p.RejeicaoCustoOnline.Situacao == situacao)
-            .Where(p => p.RejeicaoCustoOnline.CodigoMotivo == 5)
+            .Where(p => p.RejeicaoCustoOnline.CodigoMotivo == (int)CodigoMotivoRejeicaoCustoMedio.EntradaComPrecoZerado)
             .Where(p =>
                 p.ItemNotaFiscalEntrada.Quantidade != 0 &&
                 (p.ItemNotaFiscalEntrada.PrecoTotal +

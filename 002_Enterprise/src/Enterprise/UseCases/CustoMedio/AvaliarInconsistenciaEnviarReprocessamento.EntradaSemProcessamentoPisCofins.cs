@@ -19,7 +19,7 @@ namespace Enterprise.UseCases.CustoMedio
                           where a.Tipo == "E" &&
                           a.NumeroOrdem == numeroOrdem &&
                           a.Situacao == situacao &&
-                          a.CodigoMotivo == 6 &&
+                          a.CodigoMotivo == (int)CodigoMotivoRejeicaoCustoMedio.EntradaSemProcessamentoPisCofins &&
                           b.Nota.CustoMedio == true &&
                           (b.Nota.TPO.StartsWith("1") || b.Nota.TPO.StartsWith("7")) &&
                           (b.Nota.ComplementoNotaFiscalEntrada.FlagPisCofins == null || b.Nota.ComplementoNotaFiscalEntrada.FlagPisCofins == 0)

@@ -11,7 +11,7 @@ namespace Enterprise.UseCases.CustoMedio
         {
             return dbContext.RejeicoesCustoOnline
                             .Join(dbContext.ItensNotasFiscaisEntradas, a => new { NumeroOrdem = a.NumeroOrdem.Value, a.Item }, b => new { b.NumeroOrdem, b.Item }, (a, b) => new { a, b })
-                            .Where(p => p.a.Tipo == "E" && p.a.NumeroOrdem == numeroOrdem && (int?)p.a.Situacao == (int?)situacao && p.a.CodigoMotivo == 2)
+                            .Where(p => p.a.Tipo == "E" && p.a.NumeroOrdem == numeroOrdem && (int?)p.a.Situacao == (int?)situacao && p.a.CodigoMotivo == (int)CodigoMotivoRejeicaoCustoMedio.EntradaValorIcmsNegativo)
                             .Where(p => p.b.Complemento.ValorICMS < (decimal?)0)
                             .Select(p => new OutputInconsistenciaItem()
                             {

@@ -18,7 +18,7 @@ public partial class AvaliarInconsistenciaEnviarReprocessamento : IAvaliarIncons
         var result = dbContext.RejeicoesCustoOnline
             .Join(dbContext.ItensNotasFiscaisSaidas, a => new { NumeroOrdem = a.NumeroOrdem.Value, Item = a.Item }, b => new { NumeroOrdem = b.NumeroOrdem, Item = b.Item }, (a, b) => new { RejeicaoCustoOnline = a, ItemNotaFiscalSaida = b})
             .Join(dbContext.ItensFiliaisEstoque, a => new { CodigoFilial = a.ItemNotaFiscalSaida.CodigoFilial, CodigoProduto = a.ItemNotaFiscalSaida.CodigoProduto}, b => new { CodigoFilial = b.CodigoFilial, CodigoProduto = b.CodigoProduto}, (a, b) => new { RejeicaoCustoOnline = a.RejeicaoCustoOnline, ItemNotaFiscalSaida = a.ItemNotaFiscalSaida, ItemFilialEstoque = b})
-            .Where(p => p.RejeicaoCustoOnline.Tipo == "S").Where(p => p.RejeicaoCustoOnline.NumeroOrdem == numeroOrdem).Where(p => p.RejeicaoCustoOnline.Situacao == situacao).Where(p => p.RejeicaoCustoOnline.CodigoMotivo == 8)
+            .Where(p => p.RejeicaoCustoOnline.Tipo == "S").Where(p => p.RejeicaoCustoOnline.NumeroOrdem == numeroOrdem).Where(p => p.RejeicaoCustoOnline.Situacao == situacao).Where(p => p.RejeicaoCustoOnline.CodigoMotivo == (int)CodigoMotivoRejeicaoCustoMedio.SaidaQuantidadeAcimaSaldo)
             .Where(p => p.ItemNotaFiscalSaida.Quantidade > p.ItemFilialEstoque.SaldoEstoque)
             .Select(p => new OutputInconsistenciaItem
             {
