@@ -77,61 +77,61 @@ public class BuscarDadosCBSIBS : IBuscarDadosCBSIBS
         var queryItensTributos = from a in dbContext.DadosItensTributos.AsQueryable()
             join b in dbContext.ItensNotasFiscaisSaidas on new { NumeroOrdem = a.NumeroDeOrdem, Item = a.NumeroItem, TipoNota = input.TipoNotaFiscal } equals new
                 { NumeroOrdem = b.NumeroOrdem, Item = Convert.ToInt32(b.Item), TipoNota = TipoNota.SAIDA } into
-                defGroups
-            from defItem in defGroups.DefaultIfEmpty()
+                itensSaida
+            from itemSaida in itensSaida.DefaultIfEmpty()
             join c in dbContext.ItensNotasFiscaisEntradas on new { NumeroOrdem = a.NumeroDeOrdem, Item = a.NumeroItem, TipoNota = input.TipoNotaFiscal } equals new
                 { NumeroOrdem = c.NumeroOrdem, Item = Convert.ToInt32(c.Item), TipoNota = TipoNota.ENTRADA } into
-                ghiGroups
-            from ghiItem in ghiGroups.DefaultIfEmpty()
+                itensEntrada
+            from itemEntrada in itensEntrada.DefaultIfEmpty()
             select new
             {
                 DadosItemTributos = a,
                 ItemNotaFiscal = new
                 {
-                    NumeroOrdem = input.TipoNotaFiscal == TipoNota.ENTRADA ? ghiItem.NumeroOrdem : defItem.NumeroOrdem,
-                    Item = input.TipoNotaFiscal == TipoNota.ENTRADA ? ghiItem.Item : defItem.Item,
-                    CodigoProduto = input.TipoNotaFiscal == TipoNota.ENTRADA ? ghiItem.CodigoProduto : defItem.CodigoProduto
+                    NumeroOrdem = input.TipoNotaFiscal == TipoNota.ENTRADA ? itemEntrada.NumeroOrdem : itemSaida.NumeroOrdem,
+                    Item = input.TipoNotaFiscal == TipoNota.ENTRADA ? itemEntrada.Item : itemSaida.Item,
+                    CodigoProduto = input.TipoNotaFiscal == TipoNota.ENTRADA ? itemEntrada.CodigoProduto : itemSaida.CodigoProduto
                 }
             }
-            into jkmGroups
-            where jkmGroups.ItemNotaFiscal.NumeroOrdem == input.NumeroOrdem
-            join d in dbContext.Produtos on jkmGroups.ItemNotaFiscal.CodigoProduto equals d.Codigo into nopGroup
-            from nopItem in nopGroup.DefaultIfEmpty()
-            join e in dbContext.TextosPadrao on jkmGroups.ItemNotaFiscal.CodigoProduto equals e.CodigoProduto into qrsGroup
-            from qrsItem in qrsGroup.DefaultIfEmpty()
+            into itemTributos
+            where itemTributos.ItemNotaFiscal.NumeroOrdem == input.NumeroOrdem
+            join d in dbContext.Produtos on itemTributos.ItemNotaFiscal.CodigoProduto equals d.Codigo into produtos
+            from produto in produtos.DefaultIfEmpty()
+            join e in dbContext.TextosPadrao on itemTributos.ItemNotaFiscal.CodigoProduto equals e.CodigoProduto into textosPadrao
+            from textoPadrao in textosPadrao.DefaultIfEmpty()
             select new OutputItem
             {
-                Item = jkmGroups.ItemNotaFiscal.Item,
-                CodigoProduto = jkmGroups.ItemNotaFiscal.CodigoProduto,
-                Referencia = nopItem.Referencia.TrimEnd(),
-                CodigoFabricante = nopItem.Complemento.CodigoProdutoNoFabricante.TrimEnd(),
-                Descricao = nopItem != null
+                Item = itemTributos.ItemNotaFiscal.Item,
+                CodigoProduto = itemTributos.ItemNotaFiscal.CodigoProduto,
+                Referencia = produto.Referencia.TrimEnd(),
+                CodigoFabricante = produto.Complemento.CodigoProdutoNoFabricante.TrimEnd(),
+                Descricao = produto != null
                     ? (utilizarDescricaoLongaProdutos
-                        ? nopItem.Complemento.DescricaoLonga
-                        : nopItem.DescricaoCurta).TrimEnd()
-                    : (qrsItem.Descricao + qrsItem.Descricao2 + qrsItem.Descricao3 + qrsItem.Descricao4 +
-                       qrsItem.Descricao5).TrimEnd(),
-                ClassificacaoTributaria = jkmGroups.DadosItemTributos.CodigoClassificacaoTributariaCBSIBS,
-                CST = jkmGroups.DadosItemTributos.CSTCBSIBS,
-                BaseCalculoCBSIBS = jkmGroups.DadosItemTributos.ValorBaseCalculoCBSIBS,
-                PercentualReducaoAliquotaCBS = jkmGroups.DadosItemTributos.PercentualReducaoAliquotaCBS,
-                PercentualCBS = jkmGroups.DadosItemTributos.PercentualCBS,
-                PercentualAliquotaEfetivaCBS = jkmGroups.DadosItemTributos.AliquotaEfetivaCBS,
-                ValorCBS = jkmGroups.DadosItemTributos.ValorCBS,
-                PercentualReducaoAliquotaIBS = jkmGroups.DadosItemTributos.PercentualReducaoAliquotaEstado,
-                PercentualIBSUF = jkmGroups.DadosItemTributos.PercentualIBSEstado,
-                PercentualAliquotaEfetivaIBSUF = jkmGroups.DadosItemTributos.AliquotaEfetivaEstado,
-                ValorIBSUF = jkmGroups.DadosItemTributos.ValorIBSEstado,
-                PercentualIBSMunicipio = jkmGroups.DadosItemTributos.PercentualIBSMunicipio,
-                PercentualAliquotaEfetivaIBSMunicipio = jkmGroups.DadosItemTributos.AliquotaEfetivaMunicipio,
-                ValorIBSMunicipio = jkmGroups.DadosItemTributos.ValorIBSMunicipio,
-                PercentualDiferimentoCBS = jkmGroups.DadosItemTributos.PercentualDiferimentoCBS,
-                ValorDiferimentoCBS = jkmGroups.DadosItemTributos.ValorDiferimentoCBS,
-                PercentualDiferimentoIBSUF = jkmGroups.DadosItemTributos.PercentualDiferimentoEstado,
-                ValorDiferimentoIBSUF = jkmGroups.DadosItemTributos.ValorDiferimentoEstado,
-                PercentualDiferimentoIBSMunicipio = jkmGroups.DadosItemTributos.PercentualDiferimentoMunicipio,
-                ValorDiferimentoIBSMunicipio = jkmGroups.DadosItemTributos.ValorDiferimentoMunicipio,
-                ValorTotal = jkmGroups.DadosItemTributos.ValorItem
+                        ? produto.Complemento.DescricaoLonga
+                        : produto.DescricaoCurta).TrimEnd()
+                    : (textoPadrao.Descricao + textoPadrao.Descricao2 + textoPadrao.Descricao3 + textoPadrao.Descricao4 +
+                       textoPadrao.Descricao5).TrimEnd(),
+                ClassificacaoTributaria = itemTributos.DadosItemTributos.CodigoClassificacaoTributariaCBSIBS,
+                CST = itemTributos.DadosItemTributos.CSTCBSIBS,
+                BaseCalculoCBSIBS = itemTributos.DadosItemTributos.ValorBaseCalculoCBSIBS,
+                PercentualReducaoAliquotaCBS = itemTributos.DadosItemTributos.PercentualReducaoAliquotaCBS,
+                PercentualCBS = itemTributos.DadosItemTributos.PercentualCBS,
+                PercentualAliquotaEfetivaCBS = itemTributos.DadosItemTributos.AliquotaEfetivaCBS,
+                ValorCBS = itemTributos.DadosItemTributos.ValorCBS,
+                PercentualReducaoAliquotaIBS = itemTributos.DadosItemTributos.PercentualReducaoAliquotaEstado,
+                PercentualIBSUF = itemTributos.DadosItemTributos.PercentualIBSEstado,
+                PercentualAliquotaEfetivaIBSUF = itemTributos.DadosItemTributos.AliquotaEfetivaEstado,
+                ValorIBSUF = itemTributos.DadosItemTributos.ValorIBSEstado,
+                PercentualIBSMunicipio = itemTributos.DadosItemTributos.PercentualIBSMunicipio,
+                PercentualAliquotaEfetivaIBSMunicipio = itemTributos.DadosItemTributos.AliquotaEfetivaMunicipio,
+                ValorIBSMunicipio = itemTributos.DadosItemTributos.ValorIBSMunicipio,
+                PercentualDiferimentoCBS = itemTributos.DadosItemTributos.PercentualDiferimentoCBS,
+                ValorDiferimentoCBS = itemTributos.DadosItemTributos.ValorDiferimentoCBS,
+                PercentualDiferimentoIBSUF = itemTributos.DadosItemTributos.PercentualDiferimentoEstado,
+                ValorDiferimentoIBSUF = itemTributos.DadosItemTributos.ValorDiferimentoEstado,
+                PercentualDiferimentoIBSMunicipio = itemTributos.DadosItemTributos.PercentualDiferimentoMunicipio,
+                ValorDiferimentoIBSMunicipio = itemTributos.DadosItemTributos.ValorDiferimentoMunicipio,
+                ValorTotal = itemTributos.DadosItemTributos.ValorItem
             };
 
         var itens = queryItensTributos.ToList();
