@@ -51,10 +51,10 @@ namespace Enterprise.UseCases.Tributacao
                 var listTpOIntegracao = obterValorIntegracoesTpO.Executar(new ObterValorIntegracoesTpOInput { TpO = tpo, TpOIntegracaoOid = new int[] { 41457, 41456 }}, dbContext, false)
                                                 .RBang();
 
-                string daoUsarMotorCalculoCBSIBS = listTpOIntegracao.Where(x => x.TpOIntegracaoOid == 41456)
+                string naoUsarMotorCalculoCBSIBS = listTpOIntegracao.Where(x => x.TpOIntegracaoOid == 41456)
                                                                     .Select(x => x.Valor)
                                                                     .FirstOrDefault();
-                if (daoUsarMotorCalculoCBSIBS?.ToUpper() == "S")
+                if (naoUsarMotorCalculoCBSIBS?.ToUpper() == "S")
                     return null;
 
                 codigoClassificacaoTributaria = listTpOIntegracao.Where(x => x.TpOIntegracaoOid == 41457)
