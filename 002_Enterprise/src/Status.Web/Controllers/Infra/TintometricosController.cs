@@ -34,8 +34,8 @@ namespace Enterprise.Web.Controllers
                 return Unauthorized("Token inválido ou não fornecido.");
             }
 
-            var semaareTomado = await TintometricosController.SincronizacaoSuvinilLock.WaitAsync(0);
-            if (!semaareTomado)
+            var semaforoTomado = await TintometricosController.SincronizacaoSuvinilLock.WaitAsync(0);
+            if (!semaforoTomado)
             {
                 return Conflict("Sincronizacao Suvinil ja esta em andamento.");
             }
