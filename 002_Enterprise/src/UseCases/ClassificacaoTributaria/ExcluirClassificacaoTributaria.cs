@@ -86,12 +86,12 @@ public class ExcluirClassificacaoTributaria
         if (string.IsNullOrEmpty(codigo))
             return "";
 
-        var campo1 = dbContext.ClassificacoesFiscais
+        var classificacaoFiscal = dbContext.ClassificacoesFiscais
             .Where(x => (x.CodigoClassificacaoTributaria ?? "") == codigo)
             .Select(x => string.Format("Código Classificação Fiscal [{0}] - {1}", x.CodigoClassificacaoFiscal, x.ClassificacaoFiscalCompleta))
             .FirstOrDefault();
 
-        if (campo1 != null)
+        if (classificacaoFiscal != null)
             return "Classificação tributária está relacionada no cadastro de alíquota de IPI e/ou cadastro de produtos e não pode ser excluída.";
 
         var produtos = dbContext.Produtos
