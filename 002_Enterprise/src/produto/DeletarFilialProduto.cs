@@ -71,9 +71,9 @@ namespace Enterprise.UseCases.Produto
 
         private bool _ValidarQuantidadeEmEstoque(string CodigoProduto, string CodigoFilial, EnterpriseDBContext dbContext)
         {
-            var filail = dbContext.ItensFiliaisEstoque.Where(x => x.CodigoProduto == CodigoProduto && x.CodigoFilial == CodigoFilial);
+            var itensFilialEstoque = dbContext.ItensFiliaisEstoque.Where(x => x.CodigoProduto == CodigoProduto && x.CodigoFilial == CodigoFilial);
 
-            decimal total = filail.Sum(x => x.Quantidade + x.QuantidadeEstoqueAntigo);
+            decimal total = itensFilialEstoque.Sum(x => x.Quantidade + x.QuantidadeEstoqueAntigo);
             return total == (decimal)0.000;
         }
 
