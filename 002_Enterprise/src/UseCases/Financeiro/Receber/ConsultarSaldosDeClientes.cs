@@ -305,10 +305,7 @@ public class ConsultarSaldosDeClientes
 
         sqlFiltrosDocumento.AddWhereAnd("CR.SITUACAOPREVISAO > 0 ", false);
 
-        DateTime? dataReferencia = _input.DataReferencia;
-        DateTime dataAtual = _dataAtual;
-
-        if (dataReferencia == dataAtual)
+        if (_input.DataReferencia == _dataAtual)
         {
             sqlFiltrosDocumento.AddWhereAnd("CR.SITUACAOPREVISAO != 2 ", false);
         }
@@ -323,10 +320,7 @@ public class ConsultarSaldosDeClientes
         var sqlConsolidados = new SqlQueryBuilder();
         var tmpConsolidados = new TabelaTemporaria();
 
-        DateTime? dataReferencia1 = _input.DataReferencia;
-        DateTime dataAtual1 = _dataAtual;
-
-        if (dataReferencia1 != dataAtual1)
+        if (_input.DataReferencia != _dataAtual)
         {
             sqlConsolidados.AddSelect("SELECT A.RCONTA, COUNT(1) QTDCONSOLID, (CASE WHEN CR.RDOCDEORIGEM = 9 THEN MIN(B.DATA) ELSE NULL END) DTGERADOCONSOLID, ", false)
                 .AddSelect("(CASE WHEN CR.SITUACAOPREVISAO = 2 THEN MAX(B.DATA) ELSE NULL END) AS DTCONSOLIDADO ", false)
