@@ -178,10 +178,10 @@ namespace Enterprise.UseCases.Financeiro.Comum
                     DetalheDeNotaDocumentoDeOrigemDocumentoOutput detalheNota = new DetalheDeNotaDocumentoDeOrigemDocumentoOutput()
                     {
                         Descricao = dn.Descricao?.Trim(),
-                        Quantidade = (decimal)dn.Quantidade,
-                        ValorUnitario = (decimal)dn.ValorUnitario,
+                        Quantidade = dn.Quantidade,
+                        ValorUnitario = dn.ValorUnitario,
                         Unidade = dn.Unidade?.Simbolo?.Trim(),
-                        ValorTotal = (decimal)dn.Quantidade * (decimal)dn.ValorUnitario
+                        ValorTotal = dn.Quantidade * dn.ValorUnitario
                     };
 
                     if (notaSaida != null)
@@ -209,7 +209,7 @@ namespace Enterprise.UseCases.Financeiro.Comum
                                 detalheNota.ValorUnitario = itemSaida.Preco;
 
                                 decimal subTotal = itemSaida.Preco * itemSaida.Quantidade;
-                                detalheNota.Ipi =  itemSaida.AliquitaIpi == 0 ? 0 :  MathHelper.Truncar( (subTotal * itemSaida.AliquitaIpi /(decimal)100), 2);
+                                detalheNota.Ipi =  itemSaida.AliquitaIpi == 0 ? 0 :  MathHelper.Truncar( (subTotal * itemSaida.AliquitaIpi /100), 2);
                                 detalheNota.Desconto = itemSaida.ValorDesconto;
                                 detalheNota.ValorTotal = MathHelper.Truncar(subTotal, 2) + detalheNota.Ipi - detalheNota.Desconto;
 
@@ -352,7 +352,7 @@ namespace Enterprise.UseCases.Financeiro.Comum
                             detalheNota.ValorUnitario = itemSaida.Preco;
 
                             decimal subTotal = itemSaida.Preco * itemSaida.Quantidade;
-                            detalheNota.Ipi = itemSaida.AliquitaIpi == 0 ? 0 : MathHelper.Truncar((subTotal * itemSaida.AliquitaIpi / (decimal)100), 2);
+                            detalheNota.Ipi = itemSaida.AliquitaIpi == 0 ? 0 : MathHelper.Truncar((subTotal * itemSaida.AliquitaIpi / 100), 2);
                             detalheNota.Desconto = itemSaida.ValorDesconto;
                             detalheNota.ValorTotal = MathHelper.Truncar(subTotal, 2) + detalheNota.Ipi - detalheNota.Desconto;
 
