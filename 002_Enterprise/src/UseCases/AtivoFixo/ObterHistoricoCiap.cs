@@ -66,7 +66,7 @@ namespace Enterprise.UseCases.AtivoFixo
                             on c.FornecedorOid equals d.Oid into ad
                         from d in ad.DefaultIfEmpty()
                         join e in dbContext.ItensNotasFiscaisEntradas
-                            on new { NumeroOrdem = (int)a.NumeroOrdem, Item = a.Item } equals new { e.NumeroOrdem, Item = e.Item } into ae
+                            on new { NumeroOrdem = a.NumeroOrdem, Item = a.Item } equals new { e.NumeroOrdem, Item = e.Item } into ae
                         from e in ae.DefaultIfEmpty()
                         select new
                         {

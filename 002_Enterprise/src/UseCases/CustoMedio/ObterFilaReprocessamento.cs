@@ -47,7 +47,7 @@ namespace Enterprise.UseCases.CustoMedio
                              CodigoNomeTpo = (a.Tipo == "E" ? dbContext.TPOs.Where(q => q.HierarquiaNumero == NotaFiscalEntrada.TPO).Select(q => q.Codigo.Trim() + "-" + q.Nome).First() :
                                                             dbContext.TPOs.Where(q => q.HierarquiaNumero == NotaFiscalSaida.TPO).Select(q => q.Codigo.Trim() + "-" + q.Nome).First()),
                              Tipo = a.Tipo,
-                             FornecedorOid = (int?)Pessoa.Oid,
+                             FornecedorOid = Pessoa.Oid,
                              Fornecedor = Pessoa.Nome,
                              Data = a.Data,
                              InclusaoManual = a.InclusaoManual

@@ -48,7 +48,7 @@ public partial class BuscarNotasSaidasCrossDockingParaEnviarWMS
         Func<int, bool> _validarOidIntegracao = oidIntegracao => _ValidarOidIntegracao(oidIntegracao, dbContext);
 
         PipelineValidacoes<BuscarNotasSaidasCrossDockingParaEnviarWMSInput> pipeline = new PipelineValidacoes<BuscarNotasSaidasCrossDockingParaEnviarWMSInput>(filtros)
-            .Adicionar(x => _validarOidIntegracao(filtros.OidIntegracao), "OidIntegracao não existe.", (string)null);
+            .Adicionar(x => _validarOidIntegracao(filtros.OidIntegracao), "OidIntegracao não existe.", null);
 
         return pipeline.Executar();
     }
