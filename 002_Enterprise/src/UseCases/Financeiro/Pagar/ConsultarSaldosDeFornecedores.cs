@@ -104,12 +104,12 @@ namespace Enterprise.UseCases.Financeiro.Pagar
             if (!_input.DataReferencia.PossuiValor())
                 _input.DataReferencia = _dataAtual;
 
-            using var tmp1 = CriarTemporariaDocumentos();
-            using var tmp2 = CriarTemporariaBaixas(tmp1);
-            using var tmp3 = (_input.DataReferencia == _dataAtual ? null : CriarTemporariaSituacaoPrevisao(tmp1))!;
+            using var tmpDocumentos = CriarTemporariaDocumentos();
+            using var tmpBaixas = CriarTemporariaBaixas(tmpDocumentos);
+            using var tmpSituacao = (_input.DataReferencia == _dataAtual ? null : CriarTemporariaSituacaoPrevisao(tmpDocumentos))!;
             var dataReferenciaMaisUmDia = _input.DataReferencia!.Value.AddDays(1);
             var encontrouPrimeiraPosicao = true;
-            var encargosDocumento = _input.ConsiderarEncargosDescontos ? BuscarEncargosPrevistos(tmp1, tmp2) : null;
+            var encargosDocumento = _input.ConsiderarEncargosDescontos ? BuscarEncargosPrevistos(tmpDocumentos, tmpBaixas) : null;
             SqlQueryBuilder sql = new SqlQueryBuilder();
             sql.AddSelect("SELECT CP.OID, CP.CODIGO, CP.EMISSAO, CP.CHEGADA, CP.VENCIMENTO, ")
                 .AddSelect("CP.VALORNAMOEDA1, CP.CREDITOACUMULADO, CP.REMITENTE, CP.RDESTINATARIO, ")
@@ -117,17 +117,17 @@ namespace Enterprise.UseCases.Financeiro.Pagar
                 .AddSelect("TCRED.VALORACUMULADO, TMP1.DATACONSOLIDACAO, TCRED.DTULTIMOMOV, ")
                 .AddSelect("F.NOME AS FILIAL, F.FILIAL AS CODFILIAL, CP.RDOCDEORIGEM, CP.RTIPO, TPO.NOME NOMETPO ")
                 .AddFrom("FROM CONTAAPAGAR_R CP (NOLOCK) ")
-                .AddFrom($" JOIN {tmp1.Nome} TMP1 ON CP.OID = TMP1.OID ")
+                .AddFrom($" JOIN {tmpDocumentos.Nome} TMP1 ON CP.OID = TMP1.OID ")
                 .AddFrom(" JOIN PESSOA_R T2 (NOLOCK) ON CP.REMITENTE = T2.OID ")
                 .AddFrom(" JOIN FILIALCAD F (NOLOCK) ON CP.RDESTINATARIO = F.OID ")
                 .AddFrom(" JOIN TPO_R TPO (NOLOCK) ON CP.RTPO = TPO.OID ")
-                .AddFrom($" LEFT JOIN {tmp2.Nome} TCRED ON CP.OID = TCRED.RCONTA ")
+                .AddFrom($" LEFT JOIN {tmpBaixas.Nome} TCRED ON CP.OID = TCRED.RCONTA ")
                 .AddWhere("WHERE 1=1 AND CP.SITUACAOPREVISAO > -1 ")
                 .AddWhere("AND ABS(CP.VALORNAMOEDA1) > ISNULL(ABS(TCRED.VALORACUMULADO),0)")
                 .AddOrderBy("ORDER BY Fornecedor, CP.REMITENTE, CP.EMISSAO, CP.CODIGO ");
-            if (tmp3 != null)
+            if (tmpSituacao != null)
             {
-                sql.AddFrom($" LEFT JOIN {tmp3.Nome} TMP2 ON CP.OID = TMP2.OID ")
+                sql.AddFrom($" LEFT JOIN {tmpSituacao.Nome} TMP2 ON CP.OID = TMP2.OID ")
                     .AddSelect(", TMP2.SITUACAOANTERIOR", true);
             }
             var obterProximoDiaUtil = new ObterProximoDiaUtil();
@@ -139,7 +139,7 @@ namespace Enterprise.UseCases.Financeiro.Pagar
             {
                 var adicionar = true;
                 var situacaoPrevisao = dataReader.GetValue<double>("SITUACAOPREVISAO").ToInt32();
-                var situacaoAnterior = tmp3 != null ? dataReader.GetValue<int>("SITUACAOANTERIOR") : 0;
+                var situacaoAnterior = tmpSituacao != null ? dataReader.GetValue<int>("SITUACAOANTERIOR") : 0;
                 var dataConsolidacao = dataReader.GetNullableValue<DateTime>("DATACONSOLIDACAO");
                 if (!_input.ConsiderarDocumentosPrevistos)
                 {
