@@ -32,7 +32,7 @@ namespace Enterprise.Web.Controllers
             {
                 AdicionarCargaParaListaPedidosItens usecaseAdicionarCargaParaListaPedidosItens = new AdicionarCargaParaListaPedidosItens();
                 var resultado = usecaseAdicionarCargaParaListaPedidosItens.Executar(input, enderecoIpApiEnterprise, usuario, this.dbContext, this.transactionContext);
-                return resultado.Status != 0 ? BadRequest(resultado.Erro) : (IActionResult) Ok(resultado.Resultado);
+                return resultado.Status != StatusOperacao.SUCESSO ? BadRequest(resultado.Erro) : (IActionResult) Ok(resultado.Resultado);
             });
             task.Start(); await task;
             return task.Result;
@@ -55,7 +55,7 @@ namespace Enterprise.Web.Controllers
             {
                 AdicionarItensCargaParaListaPedidosItens usecaseAdicionarItensCargaParaListaPedidosItens = new AdicionarItensCargaParaListaPedidosItens();
                 var resultado = usecaseAdicionarItensCargaParaListaPedidosItens.Executar(input, numeroCarga, enderecoIpApiEnterprise, usuario, this.dbContext, this.transactionContext);
-                return resultado.Status != 0 ? BadRequest(resultado.Erro) : (IActionResult) Ok(resultado.Resultado);
+                return resultado.Status != StatusOperacao.SUCESSO ? BadRequest(resultado.Erro) : (IActionResult) Ok(resultado.Resultado);
             });
             task.Start(); await task;
             return task.Result;
@@ -74,7 +74,7 @@ namespace Enterprise.Web.Controllers
 
                 bool iniciarViagem = true;
                 var resultado = usecaseIniciarViagemCarga.Executar(numeroCarga, iniciarViagem, enderecoIpApiEnterprise, usuario, this.dbContext, this.transactionContext);
-                return resultado.Status != 0 ? BadRequest(resultado.Erro) : (IActionResult) Ok(resultado.Resultado);
+                return resultado.Status != StatusOperacao.SUCESSO ? BadRequest(resultado.Erro) : (IActionResult) Ok(resultado.Resultado);
             });
             task.Start(); await task;
             return task.Result;
@@ -93,7 +93,7 @@ namespace Enterprise.Web.Controllers
 
                 bool iniciarViagem = false;
                 var resultado = usecaseIniciarViagemCarga.Executar(numeroCarga, iniciarViagem, enderecoIpApiEnterprise, usuario, this.dbContext, this.transactionContext);
-                return resultado.Status != 0 ? BadRequest(resultado.Erro) : (IActionResult) Ok(resultado.Resultado);
+                return resultado.Status != StatusOperacao.SUCESSO ? BadRequest(resultado.Erro) : (IActionResult) Ok(resultado.Resultado);
             });
             task.Start(); await task;
             return task.Result;
@@ -111,7 +111,7 @@ namespace Enterprise.Web.Controllers
 
                 ExcluirItensCargaInput input = new ExcluirItensCargaInput() { numeroCarga = numeroCarga, enderecoIpApiEnterprise = enderecoIpApiEnterprise, rotaApi = "api/Carga/{numeroCarga}", usuarioLogado = usuario, numeroPedido = null, idItem = null };
                 var resultado = apagarCarga.Executar(input, this.dbContext, this.transactionContext);
-                return resultado.Status != 0 ? BadRequest(resultado.Erro) : (IActionResult) Ok(resultado.Resultado);
+                return resultado.Status != StatusOperacao.SUCESSO ? BadRequest(resultado.Erro) : (IActionResult) Ok(resultado.Resultado);
             });
             task.Start(); await task;
             return task.Result;
@@ -128,7 +128,7 @@ namespace Enterprise.Web.Controllers
 
                 ExcluirItensCargaInput input = new ExcluirItensCargaInput() { numeroCarga = numeroCarga, enderecoIpApiEnterprise = enderecoIpApiEnterprise, rotaApi = "api/Carga/{numeroCarga}/Pedido/{numeroPedido}", usuarioLogado = usuario, numeroPedido = numeroPedido, idItem = null };
                 var resultado = apagarCarga.Executar(input, this.dbContext, this.transactionContext);
-                return resultado.Status != 0 ? BadRequest(resultado.Erro) : (IActionResult) Ok(resultado.Resultado);
+                return resultado.Status != StatusOperacao.SUCESSO ? BadRequest(resultado.Erro) : (IActionResult) Ok(resultado.Resultado);
             });
             task.Start(); await task;
             return task.Result;
@@ -145,7 +145,7 @@ namespace Enterprise.Web.Controllers
 
                 ExcluirItensCargaInput input = new ExcluirItensCargaInput() { numeroCarga = numeroCarga, enderecoIpApiEnterprise = enderecoIpApiEnterprise, rotaApi = "/api/Carga/{numeroCarga}/Pedido/{numeroPedido}/Item/{idItem}", usuarioLogado = usuario, numeroPedido = numeroPedido, idItem = idItem };
                 var resultado = apagarCarga.Executar(input, this.dbContext, this.transactionContext);
-                return resultado.Status != 0 ? BadRequest(resultado.Erro) : (IActionResult) Ok(resultado.Resultado);
+                return resultado.Status != StatusOperacao.SUCESSO ? BadRequest(resultado.Erro) : (IActionResult) Ok(resultado.Resultado);
             });
             task.Start(); await task;
             return task.Result;

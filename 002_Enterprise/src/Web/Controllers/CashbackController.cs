@@ -27,7 +27,7 @@ namespace Enterprise.Web.Controllers
             {
                 var usecase = new ListarCashback();
                 var resultado = usecase.Executar(filtros, this.dbContext);
-                return resultado.Status != 0 ? BadRequest(resultado.Erro) : (IActionResult) Ok(resultado.Resultado);
+                return resultado.Status != StatusOperacao.SUCESSO ? BadRequest(resultado.Erro) : (IActionResult) Ok(resultado.Resultado);
             });
             task.Start(); await task;
             return task.Result;

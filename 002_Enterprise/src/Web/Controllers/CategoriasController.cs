@@ -23,7 +23,7 @@ namespace Enterprise.Web.Controllers
             {
                 ObterCategoriasPorTipoPessoa usecase = new ObterCategoriasPorTipoPessoa();
                 var resultado = usecase.Executar(tipoPessoa, this._dbContext);
-                return resultado.Status != 0 ? BadRequest(resultado.Erro) : (IActionResult) Ok(resultado.Resultado.Categorias);
+                return resultado.Status != StatusOperacao.SUCESSO ? BadRequest(resultado.Erro) : (IActionResult) Ok(resultado.Resultado.Categorias);
             });
             task.Start(); await task;
             return task.Result;
@@ -47,8 +47,8 @@ namespace Enterprise.Web.Controllers
 
                 ObterCategoriasPorTipo usecase = new ObterCategoriasPorTipo();
                 var resultado = usecase.Executar(categoriaPaiOid.ToInt32(), somentePrimeiroNivel.HasValue ? somentePrimeiroNivel.Value : true, usuarioLogado, this._dbContext);
-                if (resultado.Status == 0 && resultado.Resultado.Categorias.Count == 0) return NotFound();
-                return resultado.Status == 0 && resultado.Resultado.Categorias.Count > 0 ? Ok(resultado.Resultado.Categorias) : (IActionResult) BadRequest(resultado.Erro);
+                if (resultado.Status == StatusOperacao.SUCESSO && resultado.Resultado.Categorias.Count == 0) return NotFound();
+                return resultado.Status == StatusOperacao.SUCESSO && resultado.Resultado.Categorias.Count > 0 ? Ok(resultado.Resultado.Categorias) : (IActionResult) BadRequest(resultado.Erro);
             });
             task.Start(); await task;
             return task.Result;
@@ -61,7 +61,7 @@ namespace Enterprise.Web.Controllers
             {
                 ObterCategoriaPorOid usecase = new ObterCategoriaPorOid();
                 var resultado = usecase.Executar(oid, this._dbContext);
-                return resultado.Status != 0 ? BadRequest(resultado.Erro) : (IActionResult) Ok(resultado.Resultado);
+                return resultado.Status != StatusOperacao.SUCESSO ? BadRequest(resultado.Erro) : (IActionResult) Ok(resultado.Resultado);
             });
             task.Start(); await task;
             return task.Result;
@@ -82,7 +82,7 @@ namespace Enterprise.Web.Controllers
             {
                 ListarCategoriasDescendentes usecase = new ListarCategoriasDescendentes();
                 var resultado = usecase.Executar(input, this._dbContext);
-                return resultado.Status != 0 ? BadRequest(resultado.Erro) : (IActionResult) Ok(resultado.Resultado);
+                return resultado.Status != StatusOperacao.SUCESSO ? BadRequest(resultado.Erro) : (IActionResult) Ok(resultado.Resultado);
             });
             task.Start(); await task;
             return task.Result;
@@ -100,7 +100,7 @@ namespace Enterprise.Web.Controllers
             {
                 ListarTiposClassificacoesPessoa usecase = new ListarTiposClassificacoesPessoa();
                 var resultado = usecase.Executar(this._dbContext);
-                return resultado.Status != 0 ? BadRequest(resultado.Erro) : (IActionResult) Ok(resultado.Resultado);
+                return resultado.Status != StatusOperacao.SUCESSO ? BadRequest(resultado.Erro) : (IActionResult) Ok(resultado.Resultado);
             });
             task.Start(); await task;
             return task.Result;

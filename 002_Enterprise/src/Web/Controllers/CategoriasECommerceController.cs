@@ -49,7 +49,7 @@ namespace Enterprise.Web.Controllers
 
                 var usecase = new ListarCategoriasECommerce();
                 var resultado = usecase.Executar(filtros, this.dbContext);
-                return resultado.Status != 0 ? BadRequest(resultado.Erro) : (IActionResult) Ok(resultado.Resultado);
+                return resultado.Status != StatusOperacao.SUCESSO ? BadRequest(resultado.Erro) : (IActionResult) Ok(resultado.Resultado);
             });
             task.Start(); await task;
             return task.Result;
@@ -62,7 +62,7 @@ namespace Enterprise.Web.Controllers
             {
                 var resultado = new AtualizarCategoriaECommerce().Executar(id, dados, dbContext, transactionContext);
 
-                return resultado.Status != 0 ? BadRequest(resultado.Erro) : (IActionResult)Ok(resultado.Resultado.CategoriaECommerce);
+                return resultado.Status != StatusOperacao.SUCESSO ? BadRequest(resultado.Erro) : (IActionResult)Ok(resultado.Resultado.CategoriaECommerce);
             });
             task.Start(); await task;
             return task.Result;

@@ -28,7 +28,7 @@ namespace Enterprise.Web.Controllers
             var task = new Task<IActionResult>(() =>
             {
                 var resultado = new ListarCentrosDeDistribuicao().Executar(this.dbContext);
-                return resultado.Status != 0 ? BadRequest(resultado.Erro) : (IActionResult)Ok(resultado.Resultado.CDs);
+                return resultado.Status != StatusOperacao.SUCESSO ? BadRequest(resultado.Erro) : (IActionResult)Ok(resultado.Resultado.CDs);
             });
             task.Start(); await task;
             return task.Result;
