@@ -34,7 +34,7 @@ namespace Enterprise.UseCases.CustoMedio
 				.Where(p => p.RejeicaoCustoOnline.Tipo == "E")
 				.Where(p => p.RejeicaoCustoOnline.NumeroOrdem == numeroOrdem)
 				.Where(p => p.RejeicaoCustoOnline.Situacao == situacao)
-				.Where(p => p.RejeicaoCustoOnline.CodigoMotivo == 12)
+				.Where(p => p.RejeicaoCustoOnline.CodigoMotivo == (int)CodigoMotivoRejeicaoCustoMedio.EntradaNotaSaldoAnteriorNegativo)
 				.Where(p => p.ItemNotaFiscalEntrada.Quantidade > 0)
 				.Where(p => p.ItemFilialEstoque.SaldoEstoque < 0)
 				.Select(p => new OutputInconsistenciaItem

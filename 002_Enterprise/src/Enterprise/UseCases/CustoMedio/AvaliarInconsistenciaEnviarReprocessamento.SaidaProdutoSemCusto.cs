@@ -31,7 +31,7 @@ namespace Enterprise.UseCases.CustoMedio
                 .Where(p => p.RejeicaoCustoOnline.Tipo == "S")
                 .Where(p => p.RejeicaoCustoOnline.NumeroOrdem == numeroOrdem)
                 .Where(p => (int?)p.RejeicaoCustoOnline.Situacao == (int?)situacao)
-                .Where(p => p.RejeicaoCustoOnline.CodigoMotivo == 9)
+                .Where(p => p.RejeicaoCustoOnline.CodigoMotivo == (int)CodigoMotivoRejeicaoCustoMedio.SaidaProdutoSemCusto)
                 .Where(p => p.ItemNotaFiscalSaida.Quantidade > 0)
                 .Where(p => p.ItemFilialEstoque.CustoMedio == null || p.ItemFilialEstoque.CustoMedio <= 0)
                 .Select(p => new OutputInconsistenciaItem
