@@ -33,7 +33,7 @@ namespace Enterprise.Web.Controllers
 
                 var usecase = new BuscarEnderecoPorCep();
                 var resultado = usecase.Executar(input, this.dbContext);
-                return resultado.Status != 0 ? BadRequest(resultado.Erro) : resultado.Resultado == null ? (IActionResult)NotFound() : Ok(resultado.Resultado);
+                return resultado.Status != StatusOperacao.SUCESSO ? BadRequest(resultado.Erro) : resultado.Resultado == null ? (IActionResult)NotFound() : Ok(resultado.Resultado);
             });
             task.Start(); await task;
             return task.Result;

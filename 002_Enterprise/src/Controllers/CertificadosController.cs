@@ -31,7 +31,7 @@ namespace Enterprise.Web.Controllers
                 ObterValidadeCertificado usecase = new ObterValidadeCertificado();
 
                 var resultado = usecase.Executar();
-                return resultado.Status == 0 ? Ok(resultado.Resultado) : (IActionResult)BadRequest(resultado.Erro);
+                return resultado.Status == StatusOperacao.SUCESSO ? Ok(resultado.Resultado) : (IActionResult)BadRequest(resultado.Erro);
             });
             task.Start(); await task;
             return task.Result;
