@@ -43,6 +43,41 @@ public class AdministracaoEScriptTests
         Assert.Equal(1, Enterprise.Utils.CompararVersaoSemantica._("1.10.0", "1.9.150"));
     }
 
+    // MuDbTools: o nome do banco com espaço chega como um argumento só, rodando aqui ou via SSH.
+    [Fact]
+    public void MuDbTools_NomeDoBancoComEspaco_ChegaComoUmArgumentoSo()
+    {
+        string pasta = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), $"mudbtools-{Guid.NewGuid():N}")).FullName;
+        string ferramenta = Path.Combine(pasta, "MuDbTools");
+        File.WriteAllText(ferramenta, "#!/bin/sh\nprintf '[%s]' \"$@\"\n");
+        string ssh = Path.Combine(pasta, "ssh");
+        File.WriteAllText(ssh, "#!/bin/sh\nfor a; do linha=$a; done; printf '%s' \"$linha\"\n");
+        File.SetUnixFileMode(ferramenta, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+        File.SetUnixFileMode(ssh, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+        string path = Environment.GetEnvironmentVariable("PATH");
+        Environment.SetEnvironmentVariable("MUDBTOOLS_PATH_LINUX", ferramenta);
+        try
+        {
+            var local = new Enterprise.MuDbTools.ExecutarComando()._("restaurar", new() { "-nome", "Banco Loja", "" });
+
+            Environment.SetEnvironmentVariable("RESTAURAR_BANCO_VIA_SSH", "S");
+            Environment.SetEnvironmentVariable("HOST_SSH", "servidor");
+            Environment.SetEnvironmentVariable("USUARIO_SSH", "usuario");
+            Environment.SetEnvironmentVariable("CHAVE_SSH", "chave");
+            Environment.SetEnvironmentVariable("PATH", pasta + Path.PathSeparator + path);
+            var viaSsh = new Enterprise.MuDbTools.ExecutarComando()._("restaurar", new() { "-nome", "Banco Loja", "" });
+
+            Assert.Equal("[restaurar][-nome][Banco Loja]", local.Resultado.Saida);
+            Assert.Equal(Path.Combine(Enterprise.MuDbTools.ExecutarComando.PATH_MU_DB_TOOLS_MT, "MuDbTools.exe") + " restaurar  '-nome' 'Banco Loja'", viaSsh.Resultado.Saida);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("PATH", path);
+            foreach (var variavel in new[] { "MUDBTOOLS_PATH_LINUX", "RESTAURAR_BANCO_VIA_SSH", "HOST_SSH", "USUARIO_SSH", "CHAVE_SSH" })
+                Environment.SetEnvironmentVariable(variavel, null);
+        }
+    }
+
     [Fact]
     public async Task MuDllRestSemEnderecoConfiguradoNaoEstaDisponivel()
     {

@@ -60,7 +60,8 @@ public class ExecutarComando
                 string usuario = ConfigEnv.LerVariavelDoConfigEnv("USUARIO_SSH");
                 string chavePrivada = ConfigEnv.LerVariavelDoConfigEnv("CHAVE_SSH");
                 log.Debug($"Executando comando via SSH no host '{host}' com usuário '{usuario}' e chave privada em '{chavePrivada}'");
-                string comandoCompleto = comando + " " + (argumentos == null ? "" : " " + string.Join(" ", argumentos));
+                // Cada argumento entre aspas simples, para o shell (PowerShell) do servidor remoto não interpretar o texto
+                string comandoCompleto = comando + " " + (argumentos == null ? "" : " " + string.Join(" ", argumentos.Where(a => a != "").Select(a => "'" + EscaparStringPowerShell(a) + "'")));
                 var retornoSSH = new ExecutarComandoViaSSH()._(host, usuario, chavePrivada, comandoCompleto, path_mudbtools);
                 log.Debug($"Retorno comando via SSH: {retornoSSH.Saida} (Código: {retornoSSH.CodigoRetorno})");
                 return ResultadoOperacao<Output>.Sucesso(new Output
@@ -73,7 +74,8 @@ public class ExecutarComando
             Process p = new Process();
 
             p.StartInfo.FileName = pathDoExecutavel;
-            p.StartInfo.Arguments = comando + (argumentos == null ? "" : " " + string.Join(" ", argumentos));
+            p.StartInfo.ArgumentList.Add(comando);
+            argumentos?.Where(a => a != "").ToList().ForEach(p.StartInfo.ArgumentList.Add);
             p.StartInfo.UseShellExecute = false;
             p.StartInfo.RedirectStandardOutput = true;
 
