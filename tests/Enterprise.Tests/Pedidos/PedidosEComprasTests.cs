@@ -215,6 +215,18 @@ public class PedidosEComprasTests
         Assert.NotNull(ErroDe(resposta));
     }
 
+    [Fact]
+    public async Task PedidosDeCompra_Cadastrar_CorpoComOutroUsuario_UsaOUsuarioLogado()
+    {
+        using var db = NovoBanco();
+        var controller = new PedidosDeCompraController(db, new TransactionContext());
+        var dados = new PedidoDeCompraInput { CodigoFilial = "01", UsuarioOid = 50 };
+
+        await controller.Salvar(dados, Usuario);
+
+        Assert.Equal(Usuario.OidUsuario, dados.UsuarioOid);
+    }
+
     private sealed class DesfazerEncomendaExpressaEspiao : IDesfazerEncomendaExpressa
     {
         public int Chamadas;

@@ -31,7 +31,7 @@ namespace Enterprise.Web.Controllers
 
             return await Task.Run<IActionResult>(() =>
             {
-                if (dados.UsuarioOid <= 0 || dados.UsuarioOid == 7 || dados.UsuarioOid == null)
+                if (usuario.Logado || dados.UsuarioOid <= 0 || dados.UsuarioOid == 7 || dados.UsuarioOid == null)
                     dados.UsuarioOid = usuario.OidUsuario;
                 ResultadoOperacao<CadastrarPedidoDeCompraOutput> resultado = new CadastrarPedidoDeCompra().Executar(dados, dbContext, transactionContext, new CalcularCustos());
 
