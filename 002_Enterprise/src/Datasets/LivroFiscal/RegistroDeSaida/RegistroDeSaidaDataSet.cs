@@ -663,6 +663,7 @@ namespace Enterprise.Datasets.LivroFiscal.RegistroDeSaida
                         {
                             ["TIPOIMPOSTO"] = "IPI",
                             ["BASEICM"] = "0.00",
+                            ["BASEICM2"] = "0.00",
                             ["VALICM"] = "0.00",
                             ["VALSEMICM"] = "0.00",
                             ["ISENTOICMOUTRAS"] = "0.00",
@@ -682,9 +683,11 @@ namespace Enterprise.Datasets.LivroFiscal.RegistroDeSaida
                         var dic = new Dictionary<string, string>(resultadoItens)
                         {
                             ["BASEICM"] = "0.00",
+                            ["BASEICM2"] = "0.00",
                             ["ALQICM"] = "0.00",
                             ["VALICM"] = resultadoItens["VALICM5"],
                             ["VALSEMICM"] = "0.00",
+                            ["ISENTOICMOUTRAS"] = "0.00",
                             ["OUTRICM"] = "0.00",
                             ["CFO"] = "",
                             ["NF_VALCONTAB"] = "0.00"
