@@ -186,6 +186,9 @@ namespace Enterprise.UseCases.DesdobrarItemPedido
                                 {
                                     int statusExcedente = _ExecutarCapacidadeCarga(filialASerConsiderada, dataPrevista, rotaCapacidadeCarga, numeroPedido, item.ConsultarCapacidadeDeCargaPorDataOuMesEAno, dbContext);
 
+                                    if (statusExcedente != (int)Constantes.StatusRotaCapacidadeCarga.Disponivel)
+                                        capacidadeCargaExcedida = true;
+
                                     if (statusExcedente == (int)Constantes.StatusRotaCapacidadeCarga.BloqueioCarga)
                                         break;
                                     else if (statusExcedente == (int)Constantes.StatusRotaCapacidadeCarga.Disponivel)
@@ -240,7 +243,7 @@ namespace Enterprise.UseCases.DesdobrarItemPedido
                     !ParametroRoteiroObrigatorioOrcamento)
                 {
                     var dados = lista.FirstOrDefault(x => x.Data == dataPrevista
-                        && (x.CodigoRota.Contains(rotas) || String.IsNullOrEmpty(rotas))
+                        && (String.IsNullOrEmpty(rotas) || rotas.Contains(x.CodigoRota))
                         && (parametroTrabalhaComFretePorFaixaPesoCubagem ?
                         (!(x.IdTipoFrete != null)
                         ||
