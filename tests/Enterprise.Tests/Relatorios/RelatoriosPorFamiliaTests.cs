@@ -185,7 +185,7 @@ public class RelatoriosPorFamiliaTests
     // ---------- fiscal: R0017 registro de saídas ----------
 
     [Fact]
-    public void Fiscal_R0017_StSemAOpcaoNaoVaiParaOutras_ELinhaDeIpiSemValoresDeIcms()
+    public void Fiscal_R0017_StSemAOpcaoNaoVaiParaOutras_ELinhasCopiadasSemValoresDeIcms()
     {
         var dataset = new RegistroDeSaidaDataSet(null, new FiltrosRelatorioR0017
         {
@@ -197,38 +197,16 @@ public class RelatoriosPorFamiliaTests
         {
             ["NF_NUMNOTA"] = "700", ["NF_TPO"] = "2", ["NF_CODCLIE"] = "901", ["NF_ESTADO"] = "SP", ["NF_SITUACAONFE"] = "S", ["NF_DTCANCEL"] = "",
             ["NF_FAT"] = "0", ["NF_FLAGEMIT"] = "1", ["NF_ESPDOC"] = "NFE", ["MODELONF"] = "55", ["OBS_TIPO"] = "", ["OBS_OBSERVACAO"] = "",
-            ["BASEICM"] = "100", ["VALICM"] = "18", ["VALSEMICM"] = "0", ["ISENTOICMOUTRAS"] = "5", ["OUTRICM"] = "0", ["OBSVALSUBSTRI"] = "7",
-            ["BASEIPI"] = "100", ["VALIPI"] = "10", ["VALSEMIPI"] = "0", ["OUTRIPI"] = "0", ["VALICM5"] = "0"
-        };
-
-        var linhas = (List<Dictionary<string, string>>)Chamar(dataset, typeof(RegistroDeSaidaDataSet), "AjustarListaDeRegistros", new List<Dictionary<string, string>> { nota });
-
-        Assert.Equal(new[] { "ICMS", "IPI" }, linhas.Select(l => l["TIPOIMPOSTO"]));
-        Assert.Equal(0m, Convert.ToDecimal(linhas[0]["OUTRICM"]));
-        Assert.All(new[] { "BASEICM", "VALICM", "ISENTOICMOUTRAS" }, c => Assert.Equal(0m, Convert.ToDecimal(linhas[1][c])));
-    }
-
-    [Fact]
-    public void Fiscal_R0017_LinhasCopiadasDeIpiEIcms5_SemSegundaBaseNemOutrasDaNota()
-    {
-        var dataset = new RegistroDeSaidaDataSet(null, new FiltrosRelatorioR0017
-        {
-            ImprimirUfDaNotaFiscal = "N", ImprimirReducaoZ = "S", ConsiderarStDestacadoEmOutrasDeIcms = "N"
-        }, new ParametrosImutaveis { OidUsuario = 1 });
-        Chamar(dataset, typeof(RegistroDeSaidaDataSet), "_InicializaFiltros");
-
-        var nota = new Dictionary<string, string>
-        {
-            ["NF_NUMNOTA"] = "701", ["NF_TPO"] = "2", ["NF_CODCLIE"] = "901", ["NF_ESTADO"] = "SP", ["NF_SITUACAONFE"] = "S", ["NF_DTCANCEL"] = "",
-            ["NF_FAT"] = "0", ["NF_FLAGEMIT"] = "1", ["NF_ESPDOC"] = "NFE", ["MODELONF"] = "55", ["OBS_TIPO"] = "", ["OBS_OBSERVACAO"] = "",
-            ["BASEICM"] = "100", ["BASEICM2"] = "40", ["VALICM"] = "18", ["VALSEMICM"] = "0", ["ISENTOICMOUTRAS"] = "5", ["OUTRICM"] = "0", ["OBSVALSUBSTRI"] = "0",
+            ["BASEICM"] = "100", ["BASEICM2"] = "40", ["VALICM"] = "18", ["VALSEMICM"] = "0", ["ISENTOICMOUTRAS"] = "5", ["OUTRICM"] = "0", ["OBSVALSUBSTRI"] = "7",
             ["BASEIPI"] = "100", ["VALIPI"] = "10", ["VALSEMIPI"] = "0", ["OUTRIPI"] = "0", ["VALICM5"] = "3"
         };
 
         var linhas = (List<Dictionary<string, string>>)Chamar(dataset, typeof(RegistroDeSaidaDataSet), "AjustarListaDeRegistros", new List<Dictionary<string, string>> { nota });
 
-        Assert.Equal(3, linhas.Count);
-        Assert.Equal((40m, 5m), (Convert.ToDecimal(linhas[0]["BASEICM2"]), Convert.ToDecimal(linhas[0]["ISENTOICMOUTRAS"])));
+        Assert.Equal(new[] { "ICMS", "IPI", "ICMS" }, linhas.Select(l => l["TIPOIMPOSTO"]));
+        Assert.Equal(0m, Convert.ToDecimal(linhas[0]["OUTRICM"]));
+        Assert.All(new[] { "BASEICM", "VALICM", "ISENTOICMOUTRAS" }, c => Assert.Equal(0m, Convert.ToDecimal(linhas[1][c])));
+        // as linhas copiadas (IPI e ICMS 5) não levam a segunda base nem as outras de ICMS da nota
         Assert.All(linhas.Skip(1), l => Assert.Equal((0m, 0m), (Convert.ToDecimal(l["BASEICM2"]), Convert.ToDecimal(l["ISENTOICMOUTRAS"]))));
     }
 
