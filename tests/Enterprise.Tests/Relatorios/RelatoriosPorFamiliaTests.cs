@@ -2,6 +2,7 @@ using System.Reflection;
 using Enterprise.Datasets.Comissao.Produto;
 using Enterprise.Datasets.Compras.PedidosCompras;
 using Enterprise.Datasets.ContaPagar;
+using Enterprise.Datasets.ContaReceber;
 using Enterprise.Datasets.Estoque.ValorTotalDoEstoque;
 using Enterprise.Datasets.Lib;
 using Enterprise.Datasets.LivroFiscal.RegistroDeEntrada;
@@ -321,6 +322,22 @@ public class RelatoriosPorFamiliaTests
 
         Assert.Contains(esperadoPrevisao.Replace(" ", ""), where);
         Assert.Contains(esperadoCartorio.Replace(" ", ""), where);
+    }
+
+    // ---------- financeiro: R0043 contas a receber ----------
+
+    [Fact]
+    public void Financeiro_R0043_OrdemPorPortador_SelecionaOPortadorDaConta()
+    {
+        var dataset = new ContaReceberAnaliticoDataSet(null, new FiltrosAnaliticoSinteticoContaReceber
+        {
+            ListaFiliais = new[] { 8 }, OrdemRelatorio = (int)ContaReceberDataSetBase.OrdenacaoRelatorioContaReceber.Portador
+        }, new ParametrosImutaveis { OidUsuario = 1 });
+        Chamar(dataset, typeof(ContaReceberDataSetBase), "_InicializaFiltros");
+
+        var select = (SqlQueryBuilder)Chamar(dataset, typeof(ContaReceberDataSetBase), "MontarSelectRelatorio");
+
+        Assert.Contains("CR.RPORTADOR OidPortador", select.Texto);
     }
 
     // ---------- comissão: R003E comissão por produto ----------

@@ -692,7 +692,7 @@ namespace Enterprise.Datasets.ContaReceber
                   .AddSelect("CR.Pagamento, CR.Programacao, CR.RTIPODECOBRANCA OidTipoDeCobranca, CR.CodigoBarra NumeroBancario, CR.UltimaBaixaParcial,", false)
                   .AddSelect("FIL.OID OidFilial, FIL.NOME Filial, FIL.FILIAL CodigoFilial, CLI.OID OidCliente, CLI.NOME Cliente, PORT.NOME LocalPortador, ", false)
                   .AddSelect("CR.RDOCDEORIGEM OidDocDeOrigem, CR.RTIPO OidTipo, CR.SituacaoPrevisao CodigoSituacaoPrevisao, CR.SituacaoProtesto CodigoSituacaoCartorio, ", false)
-                  .AddSelect("TPO.NOME TpO, CR.RSITUACAO OidSituacao, SIT.Nome Situacao, CR.RTIPO OidTipo, ISNULL(BO.Nome,'') AS Bordero, BO.CRIADOEM AS DataBordero,", false)
+                  .AddSelect("TPO.NOME TpO, CR.RSITUACAO OidSituacao, SIT.Nome Situacao, CR.RPORTADOR OidPortador, ISNULL(BO.Nome,'') AS Bordero, BO.CRIADOEM AS DataBordero,", false)
                   .AddSelect("TIPO.NOME TipoDeDocumento, TCOB.NOME TipoDeCobranca, TMP.FoneCliente, CR.RTPO OidTpO, TMP.SituacaoPrevisao AS Status, TMP.SituacaoCartorio, ", false)
                   .AddSelect("ISNULL(R.Descontos,0) ValorDescontos,", false)
                   .AddSelect("ISNULL(R.Juros,0) ValorEncargos,", false)
