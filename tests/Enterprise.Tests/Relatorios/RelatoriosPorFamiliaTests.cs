@@ -346,6 +346,7 @@ public class RelatoriosPorFamiliaTests
     {
         public ComissaoDeTeste(FiltrosComissaoPorProduto filtros) : base(null, filtros, new ParametrosImutaveis { OidUsuario = 1 }) { }
         public bool Validar(out ErroSistema erro) => _ExecutarValidacoes(out erro);
+        public void Inicializar() => _InicializaFiltros();
     }
 
     [Theory]
@@ -365,5 +366,23 @@ public class RelatoriosPorFamiliaTests
         Assert.False(dataset.Validar(out var erro));
         Assert.Equal("E000A", erro.CodigoErro);
         Assert.Contains(mensagem, erro.Mensagem);
+    }
+
+    [Fact]
+    public void Comissao_R003E_DevolucaoComVendedorSoNoItem_FiltraOVendedorDoItem()
+    {
+        var dataset = new ComissaoDeTeste(new FiltrosComissaoPorProduto
+        {
+            ListaFiliais = new[] { "01" }, ListaVendedores = new[] { "V1" }, TipoDaComissao = 1,
+            DataInicial = new DateTime(2026, 12, 1), DataFinal = new DateTime(2026, 12, 31)
+        });
+        dataset.Inicializar();
+
+        var sql = (string)Chamar(dataset, typeof(ComissaoPorProdutoDataSetBase), "ObterSqlDevolucoes");
+        // o ramo das devoluções sem vendedor na nota (M.CodVend = '') filtra a lista pelo vendedor do item
+        string ramoDoItem = sql[sql.IndexOf("UNION ALL")..sql.IndexOf("AND M.CodVend = ''")];
+
+        Assert.DoesNotContain("M.CodVend", ramoDoItem);
+        Assert.Contains("D.CodVend", ramoDoItem);
     }
 }

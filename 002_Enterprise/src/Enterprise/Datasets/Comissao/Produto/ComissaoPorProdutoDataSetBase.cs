@@ -578,7 +578,7 @@ namespace Enterprise.Datasets.Comissao.Produto {
             }
 
             sql.Append($@"
-		                    WHERE {whereItemDevolucao}
+		                    WHERE {this.MontarClausulaWhere("DEV", false, "D.CodVend")}
                             AND M.CodVend = ''
                             AND D.CodVend != ''
 		                    GROUP BY M.NumOrd, M.NumNota, M.DtEmis, D.CodVend{(ModeloPorStatus ? ", " + colunaStatus : "")}, M.Filial, {colunaComissao}{(exibirProduto ? ", D.CodPro" : "")}");
@@ -669,7 +669,7 @@ namespace Enterprise.Datasets.Comissao.Produto {
             return sql.ToString();
         }
 
-        private string MontarClausulaWhere(string tipoSelect, bool unificado = false)
+        private string MontarClausulaWhere(string tipoSelect, bool unificado = false, string colunaVendedor = "M.CodVend")
         {
             var isNota = tipoSelect == "NF";
             var isDevolucao = tipoSelect == "DEV";
@@ -682,7 +682,7 @@ namespace Enterprise.Datasets.Comissao.Produto {
             
             if (!unificado)
             {
-                sql.AdicionarAndCondicao("M.CodVend", ListaVendedores);
+                sql.AdicionarAndCondicao(colunaVendedor, ListaVendedores);
             }
 
             if (!unificado && UtilizaOrcamentoUnificado)
