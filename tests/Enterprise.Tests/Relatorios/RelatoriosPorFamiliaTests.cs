@@ -2,6 +2,7 @@ using System.Reflection;
 using Enterprise.Datasets.Comissao.Produto;
 using Enterprise.Datasets.Compras.PedidosCompras;
 using Enterprise.Datasets.ContaPagar;
+using Enterprise.Datasets.ContaReceber;
 using Enterprise.Datasets.Estoque.ValorTotalDoEstoque;
 using Enterprise.Datasets.Lib;
 using Enterprise.Datasets.LivroFiscal.RegistroDeEntrada;
@@ -323,12 +324,29 @@ public class RelatoriosPorFamiliaTests
         Assert.Contains(esperadoCartorio.Replace(" ", ""), where);
     }
 
+    // ---------- financeiro: R0043 contas a receber ----------
+
+    [Fact]
+    public void Financeiro_R0043_OrdemPorPortador_SelecionaOPortadorDaConta()
+    {
+        var dataset = new ContaReceberAnaliticoDataSet(null, new FiltrosAnaliticoSinteticoContaReceber
+        {
+            ListaFiliais = new[] { 8 }, OrdemRelatorio = (int)ContaReceberDataSetBase.OrdenacaoRelatorioContaReceber.Portador
+        }, new ParametrosImutaveis { OidUsuario = 1 });
+        Chamar(dataset, typeof(ContaReceberDataSetBase), "_InicializaFiltros");
+
+        var select = (SqlQueryBuilder)Chamar(dataset, typeof(ContaReceberDataSetBase), "MontarSelectRelatorio");
+
+        Assert.Contains("CR.RPORTADOR OidPortador", select.Texto);
+    }
+
     // ---------- comissão: R003E comissão por produto ----------
 
     private sealed class ComissaoDeTeste : ComissaoPorProdutoSinteticoDataSet
     {
         public ComissaoDeTeste(FiltrosComissaoPorProduto filtros) : base(null, filtros, new ParametrosImutaveis { OidUsuario = 1 }) { }
         public bool Validar(out ErroSistema erro) => _ExecutarValidacoes(out erro);
+        public void Inicializar() => _InicializaFiltros();
     }
 
     [Theory]
@@ -348,5 +366,23 @@ public class RelatoriosPorFamiliaTests
         Assert.False(dataset.Validar(out var erro));
         Assert.Equal("E000A", erro.CodigoErro);
         Assert.Contains(mensagem, erro.Mensagem);
+    }
+
+    [Fact]
+    public void Comissao_R003E_DevolucaoComVendedorSoNoItem_FiltraOVendedorDoItem()
+    {
+        var dataset = new ComissaoDeTeste(new FiltrosComissaoPorProduto
+        {
+            ListaFiliais = new[] { "01" }, ListaVendedores = new[] { "V1" }, TipoDaComissao = 1,
+            DataInicial = new DateTime(2026, 12, 1), DataFinal = new DateTime(2026, 12, 31)
+        });
+        dataset.Inicializar();
+
+        var sql = (string)Chamar(dataset, typeof(ComissaoPorProdutoDataSetBase), "ObterSqlDevolucoes");
+        // o ramo das devoluções sem vendedor na nota (M.CodVend = '') filtra a lista pelo vendedor do item
+        string ramoDoItem = sql[sql.IndexOf("UNION ALL")..sql.IndexOf("AND M.CodVend = ''")];
+
+        Assert.DoesNotContain("M.CodVend", ramoDoItem);
+        Assert.Contains("D.CodVend", ramoDoItem);
     }
 }
