@@ -115,4 +115,23 @@ public class CatalogoOfertasTintasTests
         Assert.Equal(StatusOperacao.ERRO, resultado.Status);
         Assert.Contains("Oid Categoria Tintométrico deve ser informado", resultado.Erro.Mensagem);
     }
+
+    [Theory]
+    [InlineData("00001")]
+    [InlineData("")]
+    public void AtualizarProdutoECommerce_SemVariacaoPlataformaPorReferencia_MantemCodigoEReferenciaDoSku(string codigoProduto)
+    {
+        using var db = ContextoProdutos.Novo();
+        db.PlataformasECommerce.Add(new PlataformaECommerce { Oid = 39215, Nome = "TRAY CORP", CategoriaPaiOid = 39215, ChaveReferenciaProduto = "R", IntegraProdutos = true, Desativado = false });
+        db.ProdutosECommerce.Add(new ProdutoECommerce { Id = 1, Nome = "Tinta Acrílica", Referencia = "TA-18-BR", PlataformaECommerceOid = 39215, DataAtualizacaoCadastro = DateTime.Now });
+        db.SkusProdutosECommerce.Add(new SkuProdutoECommerce { Id = 11, ProdutoECommerceId = 1, PlataformaECommerceOid = 39215, ProdutoSemVariacao = true, Nome = "18L Branco", Referencia = "TA-18-BR", CodigoProduto = "00001", Preco = 10m, DataAtualizacaoCadastro = DateTime.Now });
+        db.SaveChanges();
+
+        var resultado = new CadastrarAtualizarProdutoECommerce().Executar(1, new CadastrarAtualizarProdutoECommerceInput { DadosProduto = new CadastrarAtualizarProdutoECommerceDadosInput { CodigoProduto = codigoProduto, Preco = 12m } }, db, new TransactionContext());
+
+        Assert.True(resultado.Status == StatusOperacao.SUCESSO, resultado.Erro?.Mensagem);
+        db.ChangeTracker.Clear();
+        var sku = db.SkusProdutosECommerce.Single(x => x.Id == 11);
+        Assert.Equal(("00001", "TA-18-BR", 12m), (sku.CodigoProduto, sku.Referencia, sku.Preco));
+    }
 }

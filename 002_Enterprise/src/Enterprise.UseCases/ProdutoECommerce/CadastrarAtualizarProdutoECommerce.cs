@@ -604,8 +604,8 @@ public class CadastrarAtualizarProdutoECommerce
     {
         SkuProdutoECommerce _SkuProdutoECommerce = _ObterSkuProdutoECommercePorId((idProdutoECommerce, dbContext))!;
         
-        _SkuProdutoECommerce.CodigoProduto = (dados.DadosProduto!.CodigoProduto != null ? dados.DadosProduto!.CodigoProduto : _SkuProdutoECommerce.CodigoProduto);
-        _SkuProdutoECommerce.Referencia = (dados.DadosProduto!.CodigoProduto != null ? dados.DadosProduto!.CodigoProduto : _SkuProdutoECommerce.Referencia);
+        _SkuProdutoECommerce.CodigoProduto = (!string.IsNullOrEmpty(dados.DadosProduto!.CodigoProduto) ? dados.DadosProduto!.CodigoProduto : _SkuProdutoECommerce.CodigoProduto);
+        _SkuProdutoECommerce.Referencia = (!string.IsNullOrEmpty(dados.DadosProduto!.CodigoProduto) && _SkuProdutoECommerce.PlataformaECommerce.ChaveReferenciaProduto != "R" ? dados.DadosProduto!.CodigoProduto : _SkuProdutoECommerce.Referencia);
         _SkuProdutoECommerce.Preco = (dados.DadosProduto!.Preco == null ? _SkuProdutoECommerce.Preco : dados.DadosProduto!.Preco!.Value);
         _SkuProdutoECommerce.PrecoDeLista = (dados.DadosProduto!.PrecoLista == null ? _SkuProdutoECommerce.PrecoDeLista : dados.DadosProduto!.PrecoLista);
         _SkuProdutoECommerce.PercentualAcrescimoPrecoLista = (dados.DadosProduto!.PercentualAcrescimoPrecoLista == null ? _SkuProdutoECommerce.PercentualAcrescimoPrecoLista : dados.DadosProduto!.PercentualAcrescimoPrecoLista);
