@@ -243,6 +243,35 @@ public class ObrasTests
         Assert.Empty(db.TiposImoveis);
     }
 
+    // O relatório PDF usa o mesmo modelo do Word, que mostra a fase do tipo de imóvel.
+    // Sem LibreOffice aqui: um soffice falso "converte" copiando o docx.
+    [Fact]
+    public async Task TipoImovel_RelatorioPDF_TrazAFaseDoTipo()
+    {
+        AmbienteDeTeste.NovoBancoSqlite();
+        using var db = new ObterDBContext().Obter();
+        var fase = new CadastrarAtualizarFaseObra().Executar(new CadastrarAtualizarFaseObraInput { Nome = "Alvenaria" }, db, new TransactionContext());
+        var tipo = new CadastrarAtualizarTipoImovel().Executar(new CadastrarAtualizarTipoImovelInput { Nome = "Apartamento", ValorM2 = 2100m, IdFase = fase.Resultado.FaseObra.Id.Value }, db, new TransactionContext());
+        Directory.CreateDirectory("/temp");
+        string pasta = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), $"soffice-{Guid.NewGuid():N}")).FullName;
+        string soffice = Path.Combine(pasta, "soffice");
+        File.WriteAllText(soffice, "#!/bin/sh\ncp \"$6\" \"$5/documento.pdf\"\n");
+        File.SetUnixFileMode(soffice, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+        string path = Environment.GetEnvironmentVariable("PATH");
+        Environment.SetEnvironmentVariable("PATH", pasta + Path.PathSeparator + path);
+        try
+        {
+            var resposta = await new TiposImovelController(db, new TransactionContext()).GeraRelatorioTipoImovelPDF(tipo.Resultado.TipoImovel.Id.Value, Usuario);
+
+            using var gerado = DocumentFormat.OpenXml.Packaging.WordprocessingDocument.Open(new MemoryStream(Assert.IsType<FileContentResult>(resposta).FileContents), false);
+            Assert.Contains("Fase: Alvenaria", gerado.MainDocumentPart!.Document.Body!.InnerText);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("PATH", path);
+        }
+    }
+
     [Fact]
     public void DestinoImovel_CadastrarListarEExcluir_PeloEF()
     {

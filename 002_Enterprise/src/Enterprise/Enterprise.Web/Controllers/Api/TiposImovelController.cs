@@ -218,6 +218,8 @@ namespace Enterprise.Web.Controllers
                     IdTipoImovel = idTipoImovel,
                     Nome = tipoImovel.Nome,
                     Ativo = !tipoImovel.Inativo ? "Sim" : "Não",
+                    Fase = dbContext.FasesObras.Where(fase => fase.Id == tipoImovel.IdFase)
+                                                .SingleOrDefault()?.Nome,
                 });
 
                 if (resultado.Status != StatusOperacao.SUCESSO)
