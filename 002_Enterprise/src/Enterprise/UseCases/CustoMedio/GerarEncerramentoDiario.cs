@@ -17,11 +17,14 @@ namespace Enterprise.UseCases.CustoMedio
             try
             {
                 log.Debug($"Gerando Encerramento Diario Geral. DataEncerramento: [{dataEncerramento}]");
+                transactionContext.BeginTransaction(dbContext);
                 var resultado = _GerarEncerramentoDiario(dataEncerramento.Date, dbContext);
+                transactionContext.Commit();
                 return resultado;
             }
             catch (Exception ex)
             {
+                transactionContext.Rollback();
                 return ObterResultadoOperacaoParaExcecao<bool>.Obter(ex);
             }
         }
