@@ -63,10 +63,14 @@ public class GerarEncerramentoMensal
                     }
                 };
 
-            return _ContinuarAposValidacao(input, oidEmpresa, dbContext);
+            transactionContext.BeginTransaction(dbContext);
+            var resultado = _ContinuarAposValidacao(input, oidEmpresa, dbContext);
+            transactionContext.Commit();
+            return resultado;
         }
         catch (Exception e)
         {
+            transactionContext.Rollback();
             return ObterResultadoOperacaoParaExcecao<bool>.Obter(e);
         }
     }
