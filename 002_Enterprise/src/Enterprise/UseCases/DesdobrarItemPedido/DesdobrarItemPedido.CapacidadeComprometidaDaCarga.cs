@@ -20,6 +20,7 @@ namespace Enterprise.UseCases.DesdobrarItemPedido
             bool desconsiderarItensSemReserva = _ParametroCapacidadeCargaDesconsiderarItensSemReserva((_ObterOidFilial((numeroPedido, dbContext)), dbContext));
 
             List<string> listaRotas = string.IsNullOrEmpty(rotas) ? new List<string>() : rotas.Split(',').Select(r => r.Trim()).ToList();
+            List<int> listaTiposFrete = string.IsNullOrEmpty(listaIdTipoFrete) ? new List<int>() : listaIdTipoFrete.Split(',').Select(t => int.Parse(t.Trim())).ToList();
 
             var joinPedidosItens = (from pedido in dbContext.Pedidos.AsNoTracking()
                                     where pedido.SituacaoVenda != "3"
@@ -67,7 +68,7 @@ namespace Enterprise.UseCases.DesdobrarItemPedido
                                                                                 .Any(ccr => ccr.CodigoRota == joinPedidoItemProdutoItemComplementoFrete.ItemComplemento.PedidoItem.PedidoItem.Pedido.CodigoRoteiro)
                                                                         && (string.IsNullOrEmpty(listaIdTipoFrete)
                                                                         || dbContext.CapacidadesCargasTiposFretes
-                                                                                .Any(ccr_tf => ccr_tf.IdTipoFrete == joinPedidoItemProdutoItemComplementoFrete.FretePesoCubagem.IdTipoFrete)))
+                                                                                .Any(ccr_tf => listaTiposFrete.Contains(ccr_tf.IdTipoFrete) && ccr_tf.IdTipoFrete == joinPedidoItemProdutoItemComplementoFrete.FretePesoCubagem.IdTipoFrete)))
                                                             ));
 
             var groupJoinPedidoItemProdutoItemComplementoFrete = from p in joinPedidoItemProdutoItemComplementoFreteFiltrado
