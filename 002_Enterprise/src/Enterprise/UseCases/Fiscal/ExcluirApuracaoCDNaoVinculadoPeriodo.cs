@@ -45,7 +45,7 @@ public class ExcluirApuracaoCDNaoVinculadoPeriodo
             var itemNotaFiscalEntradaComplemento = dbContext.ItensNotaFiscalEntradaComplemento.FirstOrDefault(p => p.NumeroOrdem == apuracao.NumeroDeOrdemEntrada && p.Item == apuracao.ItemEntrada);
             if (itemNotaFiscalEntradaComplemento != null)
             {
-                itemNotaFiscalEntradaComplemento.RegimeEspecialEstornoICMS = itemNotaFiscalEntradaComplemento.RegimeEspecialEstornoICMS - apuracao.QuantidadeEstornoEntrada;
+                itemNotaFiscalEntradaComplemento.RegimeEspecialEstornoICMS = itemNotaFiscalEntradaComplemento.RegimeEspecialEstornoICMS - apuracao.EstornoCredito;
                 dbContext.SaveChanges();
             }
             
