@@ -77,6 +77,7 @@ namespace Enterprise.UseCases.InterCompany
                 }
 
                 var transaction = new TransactionContext();
+                transactionContext ??= transaction; // chamada sem a transação do chamador: a baixa usa a própria
 
                 try
                 {
