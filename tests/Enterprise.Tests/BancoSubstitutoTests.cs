@@ -47,6 +47,12 @@ public class BancoSubstitutoTests
             {
                 Assert.Equal(7.5m, dbContext.ItensNotaFiscalEntradaComplemento.Single().RegimeEspecialEstornoICMS);
                 Assert.Equal("P1", dbContext.ApuracoesCdNaoVinculado.Single().CodigoProduto);
+
+                // Excluir a apuração do período devolve ao item o crédito que a gravação somou (não a quantidade estornada).
+                var exclusao = new ExcluirApuracaoCDNaoVinculadoPeriodo().Executar("01", entrada.DataInicial, entrada.DataFinal, dbContext, new Enterprise.DB.TransactionContext.TransactionContext());
+                Assert.True(exclusao.Status == StatusOperacao.SUCESSO, exclusao.Erro?.Mensagem);
+                Assert.Empty(dbContext.ApuracoesCdNaoVinculado);
+                Assert.Equal(5m, dbContext.ItensNotaFiscalEntradaComplemento.Single().RegimeEspecialEstornoICMS);
             }
         }
         finally

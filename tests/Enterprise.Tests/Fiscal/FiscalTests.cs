@@ -99,27 +99,4 @@ public class FiscalTests
         Assert.True(r.Status == StatusOperacao.SUCESSO, r.Erro?.Mensagem);
         Assert.Equal(new[] { "001", "002" }, db.OperacoesEventuaisICMSLivroFiscal.Select(x => x.SequencialOperacao).OrderBy(x => x).ToArray());
     }
-
-    // Excluir a apuração devolve ao item da nota o crédito que a gravação somou, não a quantidade estornada.
-    [Fact]
-    public void ExcluirApuracaoCDNaoVinculadoPeriodo_DepoisDeGravar_DevolveOEstornoDoItemAoValorAnterior()
-    {
-        AmbienteDeTeste.NovoBancoSqlite();
-        using var db = new ObterDBContext().Obter();
-        db.ItensNotaFiscalEntradaComplemento.Add(new ItemNotaFiscalEntradaComplemento { NumeroOrdem = 10, Item = "001", RegimeEspecialEstornoICMS = 5m });
-        db.SaveChanges();
-        var entrada = new GravarApuracaoCdNaoVinculadoInput
-        {
-            Filial = "01", DataInicial = new DateTime(2026, 11, 1), DataFinal = new DateTime(2026, 11, 30), CodPro = "P1",
-            NumOrdSaida = 20, ItemSaida = "001", QtdeEstornoSaida = 1m, NumOrdEntrada = 10, ItemEntrada = "001",
-            QtdeEstornoEntrada = 1m, EstornoCredito = 2.5m, TipoOperacao = "C"
-        };
-        Assert.True(new GravarApuracaoCDNaoVinculado().Executar(new() { entrada }, db, new Enterprise.DB.TransactionContext.TransactionContext()).Resultado);
-
-        var r = new ExcluirApuracaoCDNaoVinculadoPeriodo().Executar("01", new DateTime(2026, 11, 1), new DateTime(2026, 11, 30), db, new Enterprise.DB.TransactionContext.TransactionContext());
-
-        Assert.True(r.Status == StatusOperacao.SUCESSO, r.Erro?.Mensagem);
-        Assert.Empty(db.ApuracoesCdNaoVinculado);
-        Assert.Equal(5m, db.ItensNotaFiscalEntradaComplemento.Single().RegimeEspecialEstornoICMS);
-    }
 }
